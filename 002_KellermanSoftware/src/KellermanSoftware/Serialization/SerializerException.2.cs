@@ -1,0 +1,41 @@
+namespace KellermanSoftware.Serialization
+{
+	using System;
+
+	/// <summary>
+	/// Raised when writing or rebuilding serialized data fails, for example when bitmap dimensions
+	/// or data are invalid.
+	/// </summary>
+	public class SerializerException : Exception
+	{
+		#region Constructors
+
+		public SerializerException(string message)
+			: base(message)
+		{
+		}
+
+		public SerializerException(string message, Exception innerException)
+			: base(message, innerException)
+		{
+		}
+
+		#endregion
+
+		/// <summary>
+		/// A field together with its position
+		/// </summary>
+		internal sealed class MemberEntry
+		{
+			/// <summary>
+			/// Position of the field within its owning entry set.
+			/// </summary>
+			internal int Index;
+			internal System.Reflection.FieldInfo Field;
+
+			internal MemberEntry()
+			{
+			}
+		}
+	}
+}

@@ -1,0 +1,15 @@
+namespace System.Runtime.CompilerServices
+{
+    /// <summary>
+    /// Suppress ILDasm from being able read the IL
+    /// </summary>
+    public class SuppressIldasmAttribute : Attribute
+    {
+        /// <summary>
+        /// Default Constructor
+        /// </summary>
+        public SuppressIldasmAttribute()
+        {
+        }
+    }
+}

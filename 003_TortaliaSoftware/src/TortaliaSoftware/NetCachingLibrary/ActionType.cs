@@ -1,0 +1,11 @@
+namespace TortaliaSoftware.NetCachingLibrary
+{
+    /// <summary>
+    /// What a queued item asks the async processor to do.
+    /// </summary>
+    internal enum ActionType
+    {
+        Save,
+        Delete
+    }
+}

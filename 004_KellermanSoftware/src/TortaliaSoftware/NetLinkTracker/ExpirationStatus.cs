@@ -1,0 +1,21 @@
+namespace TortaliaSoftware.NetLinkTracker
+{
+    /// <summary>
+    /// Values have no explicit numbers, so inserting or reordering members changes stored integers.
+    /// </summary>
+    public enum ExpirationStatus
+    {
+        /// <summary>
+        /// Default value, so an uninitialized status reads as Active.
+        /// </summary>
+        Active,
+        ExceededRequestLimit,
+        ExceededRequestsPerDayLimit,
+        ExceededRequestsPerWeekLimit,
+        ExceededRequestsPerMonthLimit,
+        ExceededRequestsPerYearLimit,
+        ExceededMaximumIpAddresses,
+        Expired,
+        FileNotFound
+    }
+}

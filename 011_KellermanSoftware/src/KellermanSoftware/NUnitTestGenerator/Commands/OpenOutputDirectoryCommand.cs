@@ -1,0 +1,33 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Windows.Input;
+using CyreVan;
+
+namespace KellermanSoftware.NUnitTestGenerator.Commands
+{
+    /// <summary>
+    ///  Instead of using App.xaml.cs to track the command this static class is used
+    /// </summary>
+    static class OpenOutputDirectoryCommand
+    {
+        public static void Executed(object sender, ExecutedRoutedEventArgs e)
+        {
+            try
+            {
+                // Starting a directory path opens it in the shell's file browser.
+                Process.Start(ApplicationSettings.Instance.OutputPath);
+            }
+            catch(Exception ex)
+            {
+                GuiException.HandleException(ex);
+            }
+        }
+
+        public static void CanExecute(object sender, CanExecuteRoutedEventArgs e)
+        {
+            // Enabled only when the output directory already exists.
+            e.CanExecute = Directory.Exists(ApplicationSettings.Instance.OutputPath);
+        }
+    }
+}

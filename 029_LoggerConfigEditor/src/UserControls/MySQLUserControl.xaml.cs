@@ -1,0 +1,39 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace LoggerConfigEditor.UserControls {
+    /// <summary>
+    /// Interaction logic for MySQLUserControl.xaml
+    /// </summary>
+    public partial class MySQLUserControl : UserControl {
+        public TortaliaSoftware.NetLoggingLibrary.Targets.MySqlTarget SelectedTarget { get; set; }
+
+       
+        #region Constructor
+
+        public MySQLUserControl() {
+            InitializeComponent();
+        }
+
+        #endregion Constructor
+        private void UserControl_Loaded(object sender, RoutedEventArgs e) {
+            try {
+                InitializeScreen();
+            }
+            catch (Exception exception) {
+                MessageBox.Show(exception.Message, "Tortalia Config Editor", MessageBoxButton.OK,
+                    MessageBoxImage.Error);
+            }
+        }
+        private void InitializeScreen() {
+  
+                connectionStringTextBox.Text = SelectedTarget.ConnectionString;
+                tableNameTextBox.Text = SelectedTarget.TableName;
+                maxEntriesTextBox.Text = SelectedTarget.MaxEntries.ToString();
+                storedProcedureNameTextBox.Text = SelectedTarget.StoredProcedureName;
+                chkAutoCreateTable.IsChecked = SelectedTarget.AutoCreateTable;
+                chkAutoCreateStoredProcedure.IsChecked = SelectedTarget.AutoCreateStoredProcedure;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using TortaliaSoftware.Serialization;
+
+namespace TortaliaSoftware.Caching.CacheProviders
+{
+    public partial class FileCacheProvider : StorageProvider
+    {
+
+    }
+}

@@ -1,0 +1,115 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Globalization;
+
+namespace TortaliaSoftware.CheapReportsForShopify.Reports
+{
+    class SalesByStateReport : SalesByReport
+    {
+
+        /// <summary>
+        /// Same per-order yearly totals as the country report, but keyed by BillingProvince and
+        /// with the table built inline.
+        /// </summary>
+        public DataTable Build(DataTable data)
+        {
+            var outputTable = new DataTable();
+            var stateYearDictionary = new Dictionary<Tuple<string, int>, double>();
+            string mostRecentOrderNumber = string.Empty;
+
+            foreach (DataRow orderLineItem in data.Rows)
+            {
+                if (orderLineItem["Createdat"] == null || orderLineItem["BillingProvince"] == null || orderLineItem["Lineitemprice"] == null)
+                {
+                    continue;
+                }
+
+                // Skips further line items of the same order. This assumes its rows are adjacent.
+                if (orderLineItem["Name"].ToString()== mostRecentOrderNumber)
+                {
+                    continue;
+                }
+                
+                mostRecentOrderNumber = orderLineItem["Name"].ToString();
+
+                DateTime rowDate;
+                double orderTotal;
+                double lineItemPrice;
+
+                if (!DateTime.TryParse(orderLineItem["Createdat"].ToString(), out rowDate))
+                {
+                    continue;
+                }
+
+                if (!double.TryParse(orderLineItem["Total"].ToString(), NumberStyles.Any, CultureInfo.InvariantCulture, out orderTotal))
+                {
+                    continue;
+                }
+
+                // Free or zero-total orders add nothing and are skipped.
+                if (orderTotal == 0)
+                {
+                    continue;
+                }
+
+                if (!double.TryParse(orderLineItem["Lineitemprice"].ToString(), NumberStyles.Any, CultureInfo.InvariantCulture, out lineItemPrice))
+                {
+                    continue;
+                }
+                
+                double discountAmount;
+                // A missing discount counts as 0.
+                double.TryParse(orderLineItem["Discountamount"].ToString(), NumberStyles.Any, CultureInfo.InvariantCulture, out discountAmount);
+
+                var stateYearTuple = new Tuple<string, int>(orderLineItem["BillingProvince"].ToString(), rowDate.Year);
+
+                if (stateYearDictionary.ContainsKey(stateYearTuple))
+                {
+                    stateYearDictionary[stateYearTuple] += (lineItemPrice - discountAmount);
+                }
+                else
+                {
+                    stateYearDictionary.Add(stateYearTuple, (lineItemPrice - discountAmount));
+                }
+            }
+            AddColumns("State", outputTable, stateYearDictionary);
+
+            foreach (KeyValuePair<Tuple<string, int>, double> kvp in stateYearDictionary)
+            {
+                var state = kvp.Key.Item1;
+                // Escaped so that a province containing an apostrophe still forms a valid filter
+                // expression.
+                var filteredRows = outputTable.Select("State = '" + EscapeFilterValue(state) + "'");
+
+                if (filteredRows.Length > 0)
+                {
+                    DataRow row = filteredRows[0];
+
+                    double rowTotal;
+
+                    if (double.TryParse(row["Total"].ToString(), NumberStyles.Any, CultureInfo.InvariantCulture, out rowTotal))
+                    {
+                        double rowYearTotal;
+                        if (!double.TryParse(row[kvp.Key.Item2.ToString()].ToString(), NumberStyles.Any, CultureInfo.InvariantCulture, out rowYearTotal))
+                        {
+                            rowYearTotal = 0;
+                        }
+
+                        row[kvp.Key.Item2.ToString()] = rowYearTotal + kvp.Value;
+                        row["Total"] = rowTotal + kvp.Value;
+                    }
+                }
+                else
+                {
+                    DataRow row = outputTable.NewRow();
+                    row["State"] = kvp.Key.Item1;
+                    row[kvp.Key.Item2.ToString()] = kvp.Value;
+                    row["Total"] = kvp.Value;
+                    outputTable.Rows.Add(row);
+                }
+            }
+            return outputTable;
+        }
+    }
+}

@@ -1,0 +1,20 @@
+using System;
+using System.IO;
+
+namespace TortaliaSoftware.NinjaDatabasePro
+{
+	/// <summary>
+	/// Describes a persisted member by its CLR type and name.
+	/// </summary>
+	public class Field
+	{	
+		public Type FieldType { get; set; }
+
+		public string Name { get; set; }
+
+		internal sealed class FileStreamHolder
+		{
+			internal FileStream stream;
+		}
+	}
+}

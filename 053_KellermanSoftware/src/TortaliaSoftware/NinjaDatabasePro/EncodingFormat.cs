@@ -1,0 +1,13 @@
+namespace TortaliaSoftware.NinjaDatabasePro
+{
+  /// <summary>
+  /// Member order fixes the underlying values, so reordering changes stored values.
+  /// </summary>
+  public enum EncodingFormat
+  {
+    Plain,
+    EncryptedAndCompressed,
+    Encrypted,
+    Compressed,
+  }
+}

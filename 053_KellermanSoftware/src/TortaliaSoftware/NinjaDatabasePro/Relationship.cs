@@ -1,0 +1,11 @@
+namespace TortaliaSoftware.NinjaDatabasePro
+{
+  /// <summary>
+  /// Member order fixes the underlying values, so reordering changes stored values.
+  /// </summary>
+  public enum Relationship
+  {
+    Parent,
+    Child,
+  }
+}

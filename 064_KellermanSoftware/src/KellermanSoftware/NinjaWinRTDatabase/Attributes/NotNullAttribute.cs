@@ -1,0 +1,14 @@
+using System;
+namespace KellermanSoftware.NinjaWinRTDatabase.Attributes
+{
+    /// <summary>
+    /// Property-only marker with no members; applying it to a class or field fails to compile.
+    /// </summary>
+    [System.AttributeUsageAttribute(System.AttributeTargets.Property)]
+    public sealed class NotNullAttribute : System.Attribute
+    {
+        public NotNullAttribute()
+        {
+        }
+    }
+}

@@ -1,0 +1,36 @@
+using System;
+using System.Threading.Tasks;
+using KellermanSoftware.Caching;
+using KellermanSoftware.NinjaWinRTDatabase.Indices;
+using KellermanSoftware.NinjaWinRTDatabase.Storages;
+
+namespace KellermanSoftware.NinjaWinRTDatabase
+{
+    public sealed partial class NinjaDbPro : IDisposable
+    {
+        internal async Task Setup(decimal version)
+        {
+            decimal num = await ReadDecimalAsync(databaseContext.Read).ConfigureAwait(false), 
+                    num2 = await ReadDecimalAsync(databaseContext.Write).ConfigureAwait(false);
+
+            // Files stored with a version below 1.0 get an index row count before any version is
+            // rewritten; only the read file's version decides this.
+            if (num < 1.0m)
+            {
+                await CountRowsAsync<TableIndex>().ConfigureAwait(false);
+            }
+            if (num != version)
+            {
+                // The value written is DatabaseAssemblyVersion, not the version argument, so the
+                // two may differ.
+                await StreamWriter.WriteDecimalAsync(databaseContext.Read, DatabaseAssemblyVersion).ConfigureAwait(false);
+            }
+            // Each file is checked and rewritten on its own.
+            if (num2 != version)
+            {
+                await StreamWriter.WriteDecimalAsync(databaseContext.Write, DatabaseAssemblyVersion).ConfigureAwait(false);
+            }
+            DatabaseFileVersion = version;
+        }
+    }
+}

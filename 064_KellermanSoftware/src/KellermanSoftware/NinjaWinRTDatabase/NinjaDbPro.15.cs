@@ -1,0 +1,93 @@
+using System;
+using System.Threading.Tasks;
+using Windows.Storage;
+using KellermanSoftware.Caching;
+using KellermanSoftware.NinjaWinRTDatabase.Attributes;
+using KellermanSoftware.NinjaWinRTDatabase.Storages;
+
+namespace KellermanSoftware.NinjaWinRTDatabase
+{
+    ///<summary>
+    ///    ninja database pro
+    ///</summary>
+    public sealed partial class NinjaDbPro : IDisposable
+    {
+        /// <summary>
+        /// Save the changes to disk
+        /// </summary>
+        public async Task SaveChanges()
+        {
+            // Throws before touching the writer or stream when the database is not open, so the
+            // null checks below only cover a context that is open but lacks one of them.
+            EnsureDatabaseOpen();
+
+            if (databaseContext.Writer != null)
+            {
+                // The writer is flushed before the underlying stream so its buffered bytes reach
+                // the stream before that stream is flushed to the file.
+                await databaseContext.Writer.FlushAsync().ConfigureAwait(false);
+            }
+            if (databaseContext.DbStream != null)
+            {
+                await databaseContext.DbStream.FlushAsync().ConfigureAwait(false);
+            }
+        }
+
+        /// <summary>
+        /// Delete the modified database contents and go back to the last save point
+        /// </summary>
+        public async Task Rollback()
+        {
+            EnsureDatabaseOpen();
+            if (!IsTransactionOpen)
+                throw new NinjaDbProException("You must call StartTransaction() first");
+
+            // Cleared before reopening, so a failure in a later step still leaves no transaction
+            // open and Rollback cannot be repeated.
+            IsTransactionOpen = false;
+
+            await OpenAsync().ConfigureAwait(false);
+
+            nestedOffsets.Clear();
+
+            // The backup made by StartTransaction is removed only after the data has been
+            // reopened.
+            await databaseContext.Storage.DeleteFileAsync(GetLogFilePath()).ConfigureAwait(false);
+
+            databaseContext.State = DatabaseState.Normal;
+
+            await databaseContext.IndexManager.SaveAllDirtyTables().ConfigureAwait(false);
+
+            await TruncateAsync2().ConfigureAwait(false);
+        }
+
+        /// <summary>
+        /// Start a transaction that can be reverted with Rollback()
+        /// </summary>
+        public async Task StartTransaction()
+        {
+            EnsureDatabaseOpen();
+            if (IsTransactionOpen)
+                throw new NinjaDbProException("You already called StartTransaction()");
+
+            nestedOffsets.Clear();
+            databaseContext.State = DatabaseState.InTransaction;
+
+            // Journaling is turned off before the copy so the backup taken here is the only save
+            // point for this transaction.
+            await SetJournalingAsync(false).ConfigureAwait(false);
+            // Rewinds the writer so the copy starts at offset 0 and the backup holds the whole
+            // data file.
+            databaseContext.Writer.Seek(0);
+
+            using (var ninjaBackupStream = (IStorageStream)await databaseContext.Storage.StreamFactoryAsync(GetLogFilePath(), FileMode.Create, FileAccessMode.ReadWrite).ConfigureAwait(false))
+            {
+                await databaseContext.Storage.CopyStreamAsync(databaseContext.Writer, ninjaBackupStream).ConfigureAwait(false);
+            }
+
+            // Set only after the backup stream is closed, so a failed copy leaves no transaction
+            // open.
+            IsTransactionOpen = true;
+        }
+    }
+}

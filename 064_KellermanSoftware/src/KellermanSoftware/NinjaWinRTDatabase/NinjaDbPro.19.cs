@@ -1,0 +1,107 @@
+using KellermanSoftware.Caching;
+using System;
+using System.Threading.Tasks;
+#pragma warning disable 4014
+
+namespace KellermanSoftware.NinjaWinRTDatabase
+{		
+	#region NinjaDbPro Database
+	public sealed partial class NinjaDbPro : IDisposable
+	{   						
+		#region Size
+		/// <summary>
+		/// Gets the total size of the database in bytes
+		/// </summary>
+		/// <returns>The size in bytes</returns>
+		public async Task<long> GetDatabaseSizeAsync()
+		{
+			// The lock is held across the await, so other locked operations cannot run while the
+			// size is read.
+			using (accessLock.Enter())
+			{
+				EnsureDatabaseOpen();
+
+				long schemaSize = await schemaManager.GetSizeAsync().ConfigureAwait(false);
+
+				// The total adds the data size, the in-memory context buffer length and the schema
+				// size.
+				return GetSizeBytes() + databaseContext.Buffer.Length + schemaSize;
+			}
+		}
+		#endregion
+
+		#region Open/Close		
+		/// <summary>
+		/// Compacts the database
+		/// </summary>
+		/// <returns>Asynchronous task</returns>
+		public async Task CompactDatabaseAsync()
+		{
+			using (accessLock.Enter())
+			{
+				await CompactAsync().ConfigureAwait(false);
+			}
+		}
+
+		/// <summary>
+		/// Opens the database
+		/// </summary>
+		/// <returns>Asynchronous task</returns>
+		public async Task OpenDatabaseAsync()
+		{
+			using (accessLock.Enter())
+			{
+				await OpenAsync().ConfigureAwait(false);
+			}
+		}
+
+		/// <summary>
+		/// Closes the database
+		/// </summary>
+		/// <returns>Asynchronous task</returns>
+		public async Task CloseDatabaseAsync()
+		{
+            using (accessLock.Enter())
+            {
+                // Closing an already closed database throws, so a second close call fails instead
+                // of doing nothing.
+                if (!IsDatabaseOpen) throw new NinjaDbProException(CacheStore.DecodeString(1, 593056167, null, null), new object[0]);
+
+                // The open transaction is committed while the streams still exist, so its changes
+                // are written before they are released.
+                if (IsTransactionOpen) await CommitAsync().ConfigureAwait(false);
+
+                databaseContext.State = DatabaseState.Closed;
+                dataWriter = ColumnCache.Disabled;
+
+                // Journaling is switched off before DisposeStreams, while the streams it uses are
+                // still open.
+                await SetJournalingAsync(false).ConfigureAwait(false);
+
+                DisposeStreams();
+                databaseHeader = null;
+
+                // Caches and indexes are cleared so a later open starts fresh instead of reusing
+                // entries from this session.
+                databaseContext.Cache.Clear();
+                databaseContext.Indexes.Reset();
+
+                IsDatabaseOpen = false;
+            }
+		}
+
+		/// <summary>
+		/// Closes the database while holding the access lock
+		/// </summary>
+		/// <returns>Asynchronous task</returns>
+		public async Task ReleaseDatabaseAsync()
+		{
+			using (accessLock.Enter())
+			{
+				await CloseAsync().ConfigureAwait(false);
+			}
+		}
+		#endregion
+	}
+	#endregion	
+}

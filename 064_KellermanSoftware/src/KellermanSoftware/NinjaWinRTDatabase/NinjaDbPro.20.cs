@@ -1,0 +1,27 @@
+namespace KellermanSoftware.NinjaWinRTDatabase
+{
+    using System;
+    using System.Threading.Tasks;
+    using Windows.Storage;    
+    using KellermanSoftware.Caching;
+    using Attributes;
+
+    public sealed partial class NinjaDbPro : IDisposable
+    {
+        /// <summary>
+        /// Ends a bulk operation; throws if no transaction is open. The flag and nested offsets are
+        /// reset before any file work, so a failure partway leaves no open transaction. The log is
+        /// deleted and the state reset before reopening, so the reopened store does not see them.
+        /// </summary>
+        private async Task CommitBulkOperationAsync() { using (var scope = accessLock.b()) { EnsureDatabaseOpen(); if (!IsTransactionOpen) throw new NinjaDbProException(cp.TransactionOpenOnOpen); IsTransactionOpen = false; nestedOffsets.Clear(); await databaseContext.f.DeleteFileAsync(GetLogFilePath()).ConfigureAwait(false); databaseContext.y = default(DatabaseState); await databaseContext.gd.hh().ConfigureAwait(false); await OpenAsync().ConfigureAwait(false); databaseContext.l.o(); if (IsEmpty()) { await WriteRecordCountAsync(databaseContext.w).ConfigureAwait(false); } else { await SetJournalingAsync(false).ConfigureAwait(false); } } }
+        /// <summary>
+        /// Both existence checks start before either is awaited; either file being present counts
+        /// as an existing database.
+        /// </summary>
+        private async Task<bool> DoesDatabaseExistAsync() { var indexExists = databaseContext.f.FileExistsAsync(GetIndexFilePath()); var dataExists = databaseContext.f.FileExistsAsync(GetDataFilePath()); if (await indexExists.ConfigureAwait(false)) return true; return await dataExists.ConfigureAwait(false); }
+        /// <summary>
+        /// Runs only on a closed database. The schema file is deleted after the lock is released.
+        /// </summary>
+        private async Task DeleteEntireDatabaseAsync() { using (var scope = accessLock.b()) { if (IsDatabaseOpen) throw new NinjaDbProException(cp.NotOpen); await databaseContext.f.DeleteFileAsync(GetDataFilePath()).ConfigureAwait(false); await databaseContext.f.DeleteFileAsync(GetIndexFilePath()).ConfigureAwait(false); } await databaseContext.f.DeleteFileAsync(schemaManager.d()).ConfigureAwait(false); databaseHeader = null; }
+    }
+}

@@ -1,0 +1,83 @@
+using System;
+
+namespace TortaliaSoftware.NinjaWinRTDatabase
+{
+    /// <summary>
+    /// Indicates type information for a table
+    /// </summary>
+    public sealed class Field
+    {
+        //Field Name
+        private TortaliaSoftware.Caching.SqlScriptBuilder.CaptionHolder nameHolder;
+
+        //Field Type
+        private Type fieldType;
+        #region Properties
+
+        /// <summary>
+        /// Type of data contained in field
+        /// </summary>
+        public Type FieldType
+        { get { return fieldType; } set { fieldType = value; } }
+
+        /// <summary>
+        /// Name of field
+        /// </summary>
+        public string Name
+        {
+            // Reads through nameHolder, so the name is empty or null until a holder is assigned,
+            // and an unset holder throws here.
+            get { return nameHolder.Caption; }
+            set { nameHolder.Caption = value; }
+        }
+        #endregion
+
+        [System.Security.SecuritySafeCriticalAttribute]
+        internal static string GetTypeName<T0>(T0 type, int first, int second) where T0 : Type
+        {
+            // The call only returns the type's full name when first XOR second equals 54; any
+            // other pair yields null, so callers must pass a matching pair.
+            if (((second ^ first) - 54) == 0)
+                return type.FullName;
+
+            return null;
+        }
+
+
+        /// <summary>
+        /// Plain field bag for one open database; it has no behaviour of its own, so every member
+        /// can be null or zero until the code that opens the database fills it in.
+        /// </summary>
+        internal sealed class DatabaseState
+        {
+            public DatabaseState()
+            { }
+            public string TableName;
+            public string FilePath;
+            public TortaliaSoftware.NinjaWinRTDatabase.Storages.IStorage Storage;
+            public TortaliaSoftware.NinjaWinRTDatabase.Storages.IStorageStream DataStream;
+            public TortaliaSoftware.NinjaWinRTDatabase.Storages.IStorageStream IndexStream;
+            public TortaliaSoftware.Caching.CacheManager Schema;
+            public TortaliaSoftware.SerializationWinRT.Encryptor EncryptionProvider;
+            public System.Collections.Generic.List<ITrigger> Triggers;
+            public System.Collections.Generic.Dictionary<System.Type, int> ColumnOffsets;
+            public System.Collections.Generic.Dictionary<int, System.Collections.Generic.List<int>> IndexMap;
+            public System.Collections.Generic.Dictionary<int, System.Collections.Generic.List<long>> RowOffsets;
+            public System.Collections.Generic.Dictionary<long, int> FreeSpace;
+            public TortaliaSoftware.Caching.DatabaseState Index;
+            public TortaliaSoftware.Caching.SqlScriptBuilder Definition;
+            public TortaliaSoftware.Caching.IndexManager Mapper;
+            public TortaliaSoftware.Caching.RecordHeader Header;
+            public TortaliaSoftware.Caching.RecordKey Key;
+            public TortaliaSoftware.Caching.EntryCache Writer;
+            public EncodingFormat Format;
+            public int Version;
+            public int Position;
+            public string DatabaseName;
+            public bool IsOpen;
+            public bool IsEncrypted;
+            public bool IsDirty;
+            public string Label;
+        }
+    }
+}

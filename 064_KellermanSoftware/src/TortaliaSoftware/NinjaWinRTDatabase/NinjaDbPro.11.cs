@@ -1,0 +1,127 @@
+using System;
+using System.IO;
+using System.Linq.Expressions;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices.WindowsRuntime;
+using System.Threading.Tasks;
+using System.Windows;
+
+using TortaliaSoftware.Caching;
+using TortaliaSoftware.NinjaWinRTDatabase.Attributes;
+using TortaliaSoftware.NinjaWinRTDatabase.Indices;
+using TortaliaSoftware.NinjaWinRTDatabase.Storages;
+
+
+using Windows.Storage;
+using Windows.Storage.Streams;
+
+namespace TortaliaSoftware.NinjaWinRTDatabase
+{
+    /// <summary>
+    /// Object oriented NoSQL database for Windows Phone 8
+    /// </summary>
+    /// <seealso cref="NinjaDbProException"/>
+    /// <seealso cref="DefaultValueAttribute"/>
+    /// <seealso cref="FieldNameAttribute"/>
+    /// <seealso cref="FriendlyNameAttribute"/>
+    /// <seealso cref="IgnoreAttribute"/>
+    /// <seealso cref="NinjaDbPro"/>
+    /// <seealso cref="TableNameAttribute"/>
+    public sealed partial class NinjaDbPro : IDisposable
+    {
+        /// <summary>
+        /// Open the data and index files and prepare the database for use
+        /// </summary>
+        private async Task OpenStorageAsync()
+        {
+            if (databaseContext.IsDisposed)
+                throw new ObjectDisposedException(RecordKey.DecodeText(1752048726, 24, null, 7));
+
+            if (IsDatabaseOpen)
+                throw new NinjaDbProException(RecordKey.DecodeText(1752049060, 18, null, 2), new object[0]);
+
+            // Pending writes are flushed before the caches below are cleared, so nothing buffered
+            // from an earlier session is dropped.
+            await FlushAsync2().ConfigureAwait(false);
+
+            // All per-open state is reset so that nothing read from a previous open survives into
+            // this one.
+            databaseContext.TableCache.Clear();
+            typeIds.Clear();
+            indexEntries.Clear();
+            databaseContext.PageCache.Reset();
+            databaseHeader = null;
+
+            // Both files are requested before either is awaited, so the two opens can run at the
+            // same time. OpenOrCreate makes a missing file appear as an empty stream.
+            Task<IStorageStream> dataStreamTask = databaseContext.StorageProvider.StreamFactoryAsync(GetDataFilePath(), Storages.FileMode.OpenOrCreate, FileAccessMode.ReadWrite);
+            Task<IStorageStream> indexStreamTask = databaseContext.StorageProvider.StreamFactoryAsync(GetIndexFilePath(), Storages.FileMode.OpenOrCreate, FileAccessMode.ReadWrite);
+
+            databaseContext.DataStream = await dataStreamTask.ConfigureAwait(false);
+            databaseContext.IndexStream = await indexStreamTask.ConfigureAwait(false);
+
+            bool isNewDatabase = false;
+
+            // The database counts as new only when both files are empty. If only one of them is
+            // empty, the existing-file path below is taken.
+            if (databaseContext.DataStream.Length == 0L && databaseContext.IndexStream.Length == 0L)
+            {
+                isNewDatabase = true;
+                // A new database is stamped with the assembly's own version.
+                DatabaseFileVersion = DatabaseAssemblyVersion;
+                await ReadHeaderAsync(databaseContext.DataStream).ConfigureAwait(false);
+                await WriteHeaderAsync(databaseContext.IndexStream).ConfigureAwait(false);
+                await WriteRecordCountAsync(databaseContext.IndexStream).ConfigureAwait(false);
+                dataWriter = ColumnCache.None;
+                await WriteFlagsAsync(databaseContext.IndexStream).ConfigureAwait(false);
+                await ReadSignatureAsync(databaseContext.IndexStream).ConfigureAwait(false);
+                await WriteFooterAsync(databaseContext.IndexStream).ConfigureAwait(false);
+                await ReadIndexAsync(databaseContext.IndexStream).ConfigureAwait(false);
+            }
+            else
+            {
+                databaseContext.State = await ReadFooterAsync().ConfigureAwait(false);
+                dataWriter = await ReadFileVersionAsync().ConfigureAwait(false);
+                await CloseAsync2().ConfigureAwait(false);
+                await DisposeAsync().ConfigureAwait(false);
+
+                if (databaseContext.State != DatabaseState.TransactionOpen)
+                    await CommitAsync2().ConfigureAwait(false);
+            }
+
+            // The open flag and the Opened event come before the recovery steps below, which run
+            // against the open database.
+            IsDatabaseOpen = true;
+            databaseContext.Events.RaiseOpened();
+
+            // A dirty state is reset to clean and written back, so the next open does not see it
+            // again.
+            if (databaseContext.State == DatabaseState.Dirty)
+            {
+                databaseContext.State = DatabaseState.Clean;
+                await WriteRecordCountAsync(databaseContext.IndexStream).ConfigureAwait(false);
+            }
+            else if (databaseContext.State == DatabaseState.TransactionOpen)
+            {
+                // An interrupted transaction is marked open so that CommitAsync can finish it.
+                IsTransactionOpen = true;
+                await CommitAsync().ConfigureAwait(false);
+            }
+            else if (!isNewDatabase && !isEncrypted && dataWriter == ColumnCache.None)
+            {
+                await RebuildAsync().ConfigureAwait(false);
+                databaseContext.PageCache.Reset();
+                await SetJournalingAsync(true).ConfigureAwait(false);
+            }
+
+            // The flags are rewritten on every open, whichever branch ran.
+            dataWriter = ColumnCache.None;
+            await WriteFlagsAsync(databaseContext.IndexStream).ConfigureAwait(false);
+
+            // A new database was already stamped at creation, so only existing files get the
+            // current version here.
+            if (!isNewDatabase)
+                await SetScaleAsync(DatabaseAssemblyVersion).ConfigureAwait(false);
+        }
+    }
+}

@@ -1,0 +1,130 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
+using TortaliaSoftware.Caching;
+using TortaliaSoftware.NinjaWinRTDatabase.Attributes;
+using TortaliaSoftware.NinjaWinRTDatabase.Storages;
+using Windows.Storage;
+
+namespace TortaliaSoftware.NinjaWinRTDatabase
+{
+    public sealed partial class NinjaDbPro : IDisposable
+    {
+        /// <summary>
+        /// Commits the open transaction: the journal is copied into a freshly created data file,
+        /// then the store is closed, compacted and the pending intervals are merged back.
+        /// </summary>
+        public async Task InsertRemainingRecordsAsync()
+        {
+            // The caches are emptied before the open checks, so they end up cleared even when this
+            // method throws.
+            databaseContext.IndexManager.ClearTableCache();
+            databaseContext.Cache.Clear();
+            EnsureDatabaseOpen();
+            if (!IsTransactionOpen)
+            {
+                throw new NinjaDbProException(DefaultValueAttribute.DecodeString(0, 'A', 2103422652, null), new object[0]);
+            }
+
+            databaseContext.DataStream.Seek(0L);
+            // The flag is cleared before the streams are swapped, so the store no longer counts as
+            // in a transaction during the copy.
+            IsTransactionOpen = false;
+
+            databaseContext.DataStream.Dispose();
+            // FileMode.Create truncates any existing file, so the data stream starts empty before
+            // the journal is copied in.
+            var storageStream =
+                await
+                databaseContext.Storage.StreamFactoryAsync(GetIndexFilePath(),
+                        FileMode.Create,
+                        FileAccessMode.ReadWrite)
+                    .ConfigureAwait(false);
+
+            databaseContext.DataStream = storageStream;
+            storageStream =
+                await
+                databaseContext.Storage.StreamFactoryAsync(GetLogFilePath(),
+                        FileMode.Open,
+                        FileAccessMode.Read)
+                    .ConfigureAwait(false);
+
+            using (var logStream = storageStream)
+            {
+                databaseContext.Storage.CopyStreamAsync(logStream, databaseContext.DataStream);
+            }
+
+            // The journal is deleted only after its contents have been handed to the data stream.
+            await databaseContext.Storage.DeleteFileAsync(GetLogFilePath()).ConfigureAwait(false);
+            databaseContext.State = DatabaseState.None;
+
+            await WriteRecordCountAsync(databaseContext.DataStream).ConfigureAwait(false);
+
+            // The intervals are captured while the header, offsets and streams are still live,
+            // because all of them are reset below.
+            List<CacheEntry2> intervals = GetAllIntervals();
+            databaseHeader = null;
+            nestedOffsets.Clear();
+            databaseContext.DataStream.Dispose();
+            databaseContext.IndexStream.Dispose();
+            IsDatabaseOpen = false;
+
+            isEncrypted = true;
+            await CompactAsync().ConfigureAwait(false);
+            isEncrypted = false;
+
+            // Journaling is switched off only when at least one interval was merged back.
+            if (intervals.Count > 0)
+            {
+                foreach (var interval in intervals)
+                {
+                    MergeInterval(interval);
+                }
+
+                await SetJournalingAsync(false).ConfigureAwait(false);
+            }
+        }
+
+        private async Task<TLoadObject> LoadRecordAsync<TLoadObject>(long location, CancellationToken token)
+            where TLoadObject : class, new()
+        {
+            var obj =
+                await
+                ReadValueAsync(
+                        typeof(TLoadObject), location,
+                        token)
+                    .ConfigureAwait(false);
+
+            return (TLoadObject) obj;
+        }
+
+        private async Task<object> ReadValueAsync(Type type, long keyValue, CancellationToken token)
+        {
+            EnsureDatabaseOpen();
+            int tableId;
+            // A type with no registered table yields null rather than an error.
+            if (!databaseContext.TableIds.TryGetValue(type, out tableId))
+            {
+                return null;
+            }
+
+            CacheStore cacheStore = await LoadDatabaseAsync().ConfigureAwait(false);
+
+            long? offset = cacheStore.FindValue(tableId, keyValue);
+
+            // No offset means the key is not stored.
+            if (!offset.HasValue)
+            {
+                return null;
+            }
+
+            var result = await ReadValueAsync(offset.Value, type, keyValue, token).ConfigureAwait(false);
+
+            // Every successful read is written back through the store before it is returned.
+            await WriteRecordAsync(result, type, keyValue, token).ConfigureAwait(false);
+
+            return result;
+        }
+    }
+}

@@ -1,0 +1,111 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using TortaliaSoftware.NinjaWinRTDatabase.Attributes;
+using TortaliaSoftware.NinjaWinRTDatabase.Indices;
+using TortaliaSoftware.NinjaWinRTDatabase.Properties;
+using TortaliaSoftware.NinjaWinRTDatabase.Storages;
+using Windows.Storage;
+
+namespace TortaliaSoftware.NinjaWinRTDatabase
+{
+    public sealed partial class NinjaDbPro : IDisposable
+    {
+        #region Backup and Restore
+        public async Task BackupDatabaseAsync(int backupNumber)
+        {
+            using (accessLock.b())
+            {
+                if (!IsDatabaseOpen)
+                {
+                    throw new NinjaDbProException(Resources.DatabaseMustBeOpenFirst);
+                }
+
+                // The open check and the copy run under the same lock, so the database cannot be
+                // closed between them.
+                await databaseContext.f.CopyDirectoryAsync(DatabaseDirectory, FormatName(backupNumber)).ConfigureAwait(false);
+            }
+        }
+
+        public async Task DeleteBackupAsync()
+        {
+            using (accessLock.b())
+            {
+                // Only the backup formatted from number 1 is removed; backups made with any other
+                // number are left in place.
+                await databaseContext.f.DeleteDirectoryAsync(FormatName(1)).ConfigureAwait(false);
+            }
+        }
+
+        public async Task RestoreDatabaseAsync(int backupNumber)
+        {
+            using (accessLock.b())
+            {
+                if (!IsDatabaseOpen)
+                {
+                    throw new NinjaDbProException(Resources.DatabaseMustBeOpenFirst);
+                }
+
+                // Copying in the reverse direction of the backup writes the numbered backup folder
+                // over the live database directory, which stays open while this runs.
+                await databaseContext.f.CopyDirectoryAsync(FormatName(backupNumber), DatabaseDirectory).ConfigureAwait(false);
+            }
+        }
+
+        #endregion
+
+        #region ExistsColumn
+
+        /// <summary>
+        /// Check to see if the column exists for the class in the database
+        /// </summary>
+        /// <returns>If the column exists</returns>
+        public async Task<bool> ExistsColumnAsync(Type type, string columnName)
+        {
+            // A null type or a null or empty column name fails before any lookup.
+            if (type == null)
+            {
+                throw new ArgumentNullException(Resources.ArgumentCanNotBeNull);
+            }
+
+            if (string.IsNullOrEmpty(columnName))
+            {
+                throw new ArgumentNullException(Resources.ArgumentCanNotBeNull);
+            }
+
+            // A class that has never been stored has no entry here and reports false without
+            // reading the column names.
+            if (!databaseContext.m.ContainsKey(type))
+            {
+                return false;
+            }
+
+            var columnNames = await GetColumnNamesAsync(type).ConfigureAwait(false);
+
+            return columnNames.Contains(columnName);
+        }
+        #endregion
+
+        /// <summary>
+        /// Return the number of objects in the specified table (Generic)
+        /// </summary>
+        public async Task<int> CountAsync<ClassToCount>() where ClassToCount : class, new()
+        {
+            using (accessLock.b())
+            {
+                EnsureDatabaseOpen();
+                Type type = typeof(ClassToCount);
+
+                // An unknown class counts as zero instead of throwing, and the database is not
+                // loaded for it.
+                if (!databaseContext.m.ContainsKey(type))
+                {
+                    return 0;
+                }
+
+                var cache = await LoadDatabaseAsync().ConfigureAwait(false);
+                return cache.GetAllEntries(databaseContext.m[type]).Count;
+            }
+        }
+    }
+}

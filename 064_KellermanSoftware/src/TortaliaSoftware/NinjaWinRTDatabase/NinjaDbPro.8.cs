@@ -1,0 +1,115 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using TortaliaSoftware.NinjaWinRTDatabase.Storages;
+using TortaliaSoftware.Caching;
+using Windows.Storage;
+
+namespace TortaliaSoftware.NinjaWinRTDatabase
+{
+    public sealed partial class NinjaDbPro : IDisposable
+    {
+#region Database Operations
+
+        /// <summary>
+        /// Writes the database into a temporary file, replaces the data file with it and reopens the database
+        /// </summary>
+        public async Task SaveAsync(bool isRetry)
+        {
+            // Set only on the merge path, and it decides whether a flush runs before reopening.
+            bool found = false;
+
+            // Move to the end of the data that has already been written
+            databaseContext.StreamMemory.Seek(ComputeFileLength());
+
+            // Create a working file
+            using (IStorageStream tempStream = await databaseContext.Factory.StreamFactoryAsync(GetTempFilePath(),
+                                  FileMode.Create, FileAccessMode.ReadWrite).ConfigureAwait(false))
+            {
+                await WriteHeaderAsync(tempStream).ConfigureAwait(false);
+                await WriteRecordCountAsync(tempStream).ConfigureAwait(false);
+                await WriteFlagsAsync(tempStream).ConfigureAwait(false);
+                await ReadSignatureAsync(tempStream).ConfigureAwait(false);
+                await WriteFooterAsync(tempStream).ConfigureAwait(false);
+                await ReadIndexAsync(tempStream).ConfigureAwait(false);
+
+                if (IsEmpty() && !isRetry)
+                {
+                    // Only copy when bytes remain past the current position, so nothing is
+                    // appended for a stream already at its end.
+                    if (databaseContext.StreamMemory.Length > databaseContext.StreamMemory.Position)
+                    {
+                        // The header may be null, in which case the data is copied without
+                        // shifting offsets.
+                        if (databaseHeader != null)
+                        {
+                            // Stored offsets move by the distance between where the data sat and
+                            // where it now lands, e.g. temp at 120 and memory at 200 gives -80.
+                            long offset = tempStream.Position - databaseContext.StreamMemory.Position;
+                            databaseHeader.ShiftOffsets(offset);
+                        }
+
+                        await databaseContext.Factory.CopyStreamAsync(databaseContext.StreamMemory, tempStream).ConfigureAwait(false);
+                    }
+                }
+                else
+                {
+                    found = true;
+                    await CopyStreamAsync(databaseContext.StreamMemory, tempStream).ConfigureAwait(false);
+
+                    if (IsTransactionOpen)
+                    {
+                        foreach (KeyValuePair<int, List<long>> indexRow in databaseContext.Blocks)
+                        {
+                            foreach (long address in indexRow.Value)
+                            {
+                                long? value = FindValue(indexRow.Key, address);
+                                if (value.HasValue)
+                                {
+                                    // A missing cache entry is skipped, but the index value is
+                                    // still removed.
+                                    CacheEntry2 cacheEntry = (CacheEntry2)databaseContext.Cache.GetItem(FieldType.Row, value.Value);
+                                    if (cacheEntry != null)
+                                        MergeInterval(cacheEntry);
+
+                                    RemoveValue(indexRow.Key, address);
+                                }
+                            }
+                        }
+                    }
+                    else
+                    {
+                        // Without an open transaction, the data is loaded back through the
+                        // temporary stream.
+                        await LoadAsync2(tempStream).ConfigureAwait(false);
+                    }
+
+                    // Pending index entries are cleared once they are merged or loaded.
+                    indexEntries.Clear();
+                }
+
+                databaseContext.StreamMemory.Dispose();
+                // FileMode.Create replaces the old data file, so the previous stream is disposed
+                // before it is reopened.
+                databaseContext.StreamMemory = await databaseContext.Factory.StreamFactoryAsync(GetIndexFilePath(),
+                                  FileMode.Create, FileAccessMode.ReadWrite).ConfigureAwait(false);
+
+                // Go to the beginning of the file
+                tempStream.Seek(0L);
+                // The whole temporary file, from offset 0, becomes the new data file.
+                await databaseContext.Factory.CopyStreamAsync(tempStream, databaseContext.StreamMemory).ConfigureAwait(false);
+            }
+
+            // The temporary file is deleted only after the using block has closed its stream.
+            await databaseContext.Factory.DeleteFileAsync(GetTempFilePath()).ConfigureAwait(false);
+            databaseContext.IsDirty = false;
+
+            if (found)
+                await FlushAsync3().ConfigureAwait(false);
+
+            // Reopening rebuilds the in-memory state from the file just written.
+            await OpenAsync().ConfigureAwait(false);
+        }
+        #endregion
+    }
+}

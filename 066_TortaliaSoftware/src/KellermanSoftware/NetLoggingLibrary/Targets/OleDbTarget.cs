@@ -1,0 +1,124 @@
+using System;
+using System.Data;
+using System.Data.OleDb;
+
+namespace KellermanSoftware.NetLoggingLibrary.Targets
+{
+    /// <summary>
+    /// Implements a generic OleDb log target
+    /// </summary>
+    [Serializable]
+    public class OleDbTarget : BaseDatabaseTarget, IDatabaseRolling
+    {
+        /// <summary>
+        /// Gets or sets the connection on this target
+        /// </summary>
+        [System.Xml.Serialization.XmlIgnore()]
+        public override IDbConnection Connection
+        {
+            get => _conn;
+            set => _conn = (OleDbConnection)value;
+        }
+
+        private OleDbConnection _conn;
+
+        /// <summary>
+        /// Gets or sets the character used a a parameter begin such as "@" for sql server
+        /// </summary>
+        public string ParameterCharacter { get; set; }
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="OleDbTarget"/> class.
+        /// </summary>
+        public OleDbTarget()
+        {
+            Name = "OleDbTarget";
+            ParameterCharacter = "@";
+        }
+
+        /// <summary>
+        /// Inserts the log record.
+        /// </summary>
+        /// <param name="entry">The entry.</param>
+        public override void InsertLogRecord(LogEntry entry)
+        {
+            string aSql = "insert into " + TableName + "(LogDate, Message, Additional, ElapsedMilliseconds, LogLevel, MachineName, UserName, ProcessName, CallingMethod, LineNumber)" +
+                "values(@LogDate, @Message,@Additional, @ElapsedMilliseconds, @LogLevel, @MachineName, @UserName, @ProcessName, @CallingMethod, @LineNumber)";
+            // Every "@" in the SQL text, including any in TableName, is replaced with
+            // ParameterCharacter.
+            aSql = aSql.Replace("@", ParameterCharacter);
+
+            // OLE DB binds these by position, not by name, so the Add order below must match the
+            // values list.
+            OleDbCommand aCommand = new(aSql, _conn)
+            {
+                CommandType = CommandType.Text
+            };
+            aCommand.Parameters.Add(ParameterCharacter + nameof(entry.LogDate), OleDbType.DBTimeStamp).Value = entry.LogDate;
+            aCommand.Parameters.Add(ParameterCharacter + nameof(entry.Message), OleDbType.VarChar).Value = entry.Message;
+            aCommand.Parameters.Add(ParameterCharacter + "Additional", OleDbType.VarChar).Value = entry.AdditionalData;
+            // ElapsedMilliseconds is sent as Decimal, while the ODBC target sends it as Real.
+            aCommand.Parameters.Add(ParameterCharacter + "ElapsedMilliseconds", OleDbType.Decimal).Value = entry.ElapsedMilliseconds;
+            aCommand.Parameters.Add(ParameterCharacter + "LogLevel", OleDbType.VarChar, 50).Value = entry.Level;
+            aCommand.Parameters.Add(ParameterCharacter + nameof(entry.MachineName), OleDbType.VarChar, 100).Value = entry.MachineName;
+            aCommand.Parameters.Add(ParameterCharacter + nameof(entry.UserName), OleDbType.VarChar, 100).Value = entry.UserName;
+            aCommand.Parameters.Add(ParameterCharacter + nameof(entry.ProcessName), OleDbType.VarChar, 100).Value = entry.ProcessName;
+            aCommand.Parameters.Add(ParameterCharacter + nameof(entry.CallingMethod), OleDbType.VarChar, 255).Value = entry.CallingMethod;
+            aCommand.Parameters.Add(ParameterCharacter + nameof(entry.LineNumber), OleDbType.VarChar, 100).Value = entry.LineNumber;
+
+            aCommand.ExecuteNonQuery();
+        }
+
+        /// <summary>
+        /// Deletes the log entries over the maxEntries if the max entries setting is greater than 0
+        /// </summary>
+        public void RollMaxEntries()
+        {
+            if (MaxEntries > 0)
+            {
+                // Keeps rows whose LogID is above max minus (MaxEntries + 1); with max 100 and
+                // MaxEntries 10, rows up to 89 are deleted, so 11 remain.
+                string cmd = "delete from " + TableName + " where LogId <= (select max(LogID) from " + TableName + ") - " + (MaxEntries + 1);
+                OleDbCommand aCommand = new(cmd, _conn)
+                {
+                    CommandType = CommandType.Text
+                };
+
+                aCommand.ExecuteNonQuery();
+            }
+        }
+
+        /// <summary>
+        /// Opens the connection for this target
+        /// </summary>
+        /// <param name="connectionString">The connection string</param>
+        public override void OpenConnection(string connectionString)
+        {
+            // A connection is created only once; later calls reopen it only when it is Closed, and
+            // a Broken state is left as it is.
+            if (_conn == null)
+            {
+                _conn = new OleDbConnection(connectionString);
+                _conn.Open();
+            }
+            else if (_conn.State == ConnectionState.Closed)
+            {
+                _conn.Open();
+            }
+        }
+
+        /// <summary>
+        /// Removes all of the data from the log table but leaves the table intact
+        /// </summary>
+        public override void ClearTable(string tableName)
+        {
+            // The tableName argument is ignored, and the TableName property is used instead.
+            string aSql = "delete from " + TableName;
+            OleDbCommand aCommand = new(aSql, _conn)
+            {
+                CommandType = CommandType.Text
+            };
+            aCommand.ExecuteNonQuery();
+        }
+    }
+}

@@ -1,0 +1,54 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System;
+
+namespace TortaliaSoftware.NetLoggingLibrary.ChainSaw
+{
+    internal class TcpChainSawHelper : ChainSawHelper
+    {
+        private readonly Encoding _encoding;
+        private Socket _socket;
+
+        public TcpChainSawHelper(string url)
+            : base(url)
+        {
+            Uri uri = new Uri(url);
+
+            // Only the first resolved address is tried. The socket is IPv4-only, so an IPv6 first
+            // address makes Connect fail.
+            IPHostEntry ipHostEntry = Dns.GetHostEntry(uri.Host);
+            int remotePort = uri.Port;
+
+            _socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+
+            _socket.Connect(new IPEndPoint(ipHostEntry.AddressList[0], remotePort));
+
+            _encoding = Encoding.UTF8;
+        }
+
+        protected override void SendMessage(string text)
+        {
+            // The lock serializes sends so that messages from different threads do not interleave
+            // on the stream.
+            lock (this)
+            {
+                byte[] bytes = _encoding.GetBytes(text);
+                _socket.Send(bytes);
+            }
+        }
+
+        public override void Close()
+        {
+            lock (this)
+            {
+                // A socket that is no longer connected is left open rather than closed.
+                if (_socket != null && _socket.Connected)
+                {
+                    _socket.Close();
+                    _socket = null;
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,28 @@
+using System;
+
+namespace TortaliaSoftware.NetLoggingLibrary.Targets
+{
+	/// <summary>
+	/// This target logs messages using the Trace object.
+	/// </summary>
+	[Serializable]
+	public class DebugTarget : BaseTarget
+	{
+		/// <summary>
+		/// Explicit Constructor
+		/// </summary>
+		public DebugTarget()
+		{
+		    Name = "DebugTarget";
+		}
+		
+		/// <summary>
+		/// Call the Trace output
+		/// </summary>
+		/// <param name="entry"></param>
+		public override bool LogMessage(LogEntry entry)
+		{
+		    return true;
+		}
+	}
+}

@@ -1,0 +1,4 @@
+namespace KellermanSoftware.WinRTDemo.ViewModels
+{
+    public enum GoalPriority { Low, Medium, High }
+}
