@@ -217,7 +217,7 @@ namespace TortaliaSoftware.Licensing
                 buffer = ReadAllBytes(isoStream);
             }
 
-            byte[] decryptedBytes = DecryptBytes(buffer, LicensingStrings.LicenseKeyPassword);
+            byte[] decryptedBytes = DecryptBytes(buffer, LicensingStrings.TrialFilePassword);
 
             var expirationStatement = Encoding.ASCII.GetString(decryptedBytes, 0, decryptedBytes.Length);
             var expirationDate =
@@ -261,7 +261,7 @@ namespace TortaliaSoftware.Licensing
 
             foreach (string fileName in fileNames)
             {
-                if (string.Compare(fileName, expectedFileName, StringComparison.OrdinalIgnoreCase) == 0)
+                if (fileName.StartsWith(expectedFileName, StringComparison.OrdinalIgnoreCase))
                     return fileName;
             }
 
