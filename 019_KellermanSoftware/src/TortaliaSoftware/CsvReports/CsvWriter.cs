@@ -3,6 +3,7 @@ namespace TortaliaSoftware.CsvReports
     using System;
     using System.Collections.Generic;
     using System.Linq;
+    using KellermanSoftware.CsvReports;
 
     /// <summary>
     /// Takes a list of objects and creates a Csv file
