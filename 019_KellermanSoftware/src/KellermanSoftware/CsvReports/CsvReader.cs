@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Globalization;
@@ -113,7 +114,11 @@ namespace KellermanSoftware.CsvReports
 
                         if (propertyInfo == null) continue;
 
-                        propertyInfo.SetValue(objectValue, ConvertLogic.ChangeType(reader.GetString(i), propertyInfo.PropertyType, CultureInfo.CurrentCulture), null);
+                        //the writer writes a null value as an empty field
+                        var value = reader.GetString(i);
+                        if (value.Length == 0 && Nullable.GetUnderlyingType(propertyInfo.PropertyType) != null) value = null;
+
+                        propertyInfo.SetValue(objectValue, ConvertLogic.ChangeType(value, propertyInfo.PropertyType, CultureInfo.CurrentCulture), null);
                     }
 
                     list.Add(objectValue);

@@ -421,14 +421,14 @@ namespace TortaliaSoftware.CsvReports
             if (stringValue.Contains(QuoteCharacter.ToString()))
             {
                 // Quotes are doubled before the field is wrapped, so the wrapping quotes are never
-                // doubled themselves: a"b becomes a""b.
+                // doubled themselves: a"b becomes "a""b".
                 stringValue = stringValue.Replace(QuoteCharacter.ToString(), QuoteCharacter.ToString() + QuoteCharacter.ToString());
             }
 
-            //If the field contains a seperator or a line break add surrounding quotes "lof" becomes """lof"""
-            if (stringValue.Contains(Seperator.ToString()) || stringValue.IndexOfAny(new[] { '\r', '\n' }) >= 0 || QuoteEachField)
+            //If the field contains a seperator, a quote or a line break add surrounding quotes "lof" becomes """lof"""
+            if (stringValue.Contains(Seperator.ToString()) || stringValue.Contains(QuoteCharacter.ToString()) || stringValue.IndexOfAny(new[] { '\r', '\n' }) >= 0 || QuoteEachField)
             {
-                // A field is wrapped when it holds the separator, a CR or LF, or QuoteEachField is
+                // A field is wrapped when it holds the separator, a quote, a CR or LF, or QuoteEachField is
                 // set; with a ';' separator a value holding only a comma stays bare.
                 stringValue = string.Format("{0}{1}{0}", QuoteCharacter, stringValue);
             }
