@@ -30,7 +30,8 @@ namespace KellermanSoftware.FileSearchLibrary
                 return true;
             }
 
-            if (searchParms.ValidExtensions.Count == 0)
+            // Without defaults ValidExtensions is null, which searches all types as an empty set does.
+            if (searchParms.ValidExtensions == null || searchParms.ValidExtensions.Count == 0)
             {
                 return true;
             }

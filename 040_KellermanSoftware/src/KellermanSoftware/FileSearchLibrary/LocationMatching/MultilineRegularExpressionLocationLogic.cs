@@ -55,9 +55,9 @@ namespace KellermanSoftware.FileSearchLibrary.LocationMatching
                     if (index >= 0)
                     {
                         result.Add(new MatchLocation(index, word.Length, fileText.Substring(index, word.Length)));
-                        // The search resumes SearchString.Length characters past the hit, which is
-                        // the length of the pattern, not of the matched text.
-                        index += searchParms.SearchString.Length;
+                        // The search resumes past the matched text (at least one character, as a
+                        // pattern can match empty text).
+                        index += System.Math.Max(word.Length, 1);
                     }
                 }
             }
