@@ -8,7 +8,9 @@ using TortaliaSoftware.FileSearchLibrary;
 namespace Tests.FileSearch
 {
     /// <summary>
-    /// A fresh folder tree per test, removed afterwards.
+    /// A fresh folder tree per test, removed afterwards. The test classes share one collection, so
+    /// they run one after another: the first licence check starts the trial in the isolated store,
+    /// and two first checks at once would both write it.
     /// </summary>
     public abstract class FileSearchTestBase : IDisposable
     {

@@ -10,6 +10,7 @@ using Xunit;
 namespace Tests.FileSearch
 {
     /// <summary>Job 1: search files by name and content, with and without the exclusion report, at once and in the background.</summary>
+    [Collection("FileSearch")]
     public class FileSearchTests : FileSearchTestBase
     {
         public FileSearchTests()

@@ -8,6 +8,7 @@ using Xunit;
 namespace Tests.FileSearch
 {
     /// <summary>Job 3: which files and folders a search takes in.</summary>
+    [Collection("FileSearch")]
     public class FilterTests : FileSearchTestBase
     {
         [Theory]

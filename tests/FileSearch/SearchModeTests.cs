@@ -6,6 +6,7 @@ using Xunit;
 namespace Tests.FileSearch
 {
     /// <summary>Job 2: each search expression type, and case sensitivity.</summary>
+    [Collection("FileSearch")]
     public class SearchModeTests : FileSearchTestBase
     {
         [Fact]
