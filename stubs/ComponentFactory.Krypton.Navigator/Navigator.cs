@@ -11,9 +11,7 @@ namespace ComponentFactory.Krypton.Navigator
     public enum ButtonDisplay
     {
         Logic,
-        Hide,
-        ShowDisabled,
-        ShowEnabled
+        Hide
     }
 
     /// <summary>The navigator's Button settings (close, context, next, previous).</summary>

@@ -10,9 +10,7 @@ namespace ComponentFactory.Krypton.Toolkit
     public enum PaletteRelativeAlign
     {
         Inherit,
-        Near,
-        Center,
-        Far
+        Near
     }
 
     /// <summary>Look of a KryptonLabel.</summary>

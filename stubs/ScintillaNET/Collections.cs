@@ -31,13 +31,11 @@ namespace ScintillaNET
             public const int Commentlinedoc = 15;
         }
 
-        internal Style(int index)
+        internal Style()
         {
-            Index = index;
             Reset();
         }
 
-        public int Index { get; }
         public Color ForeColor { get; set; }
         public Color BackColor { get; set; }
         public string Font { get; set; }
@@ -66,7 +64,7 @@ namespace ScintillaNET
 
         internal StyleCollection()
         {
-            for (int i = 0; i < _styles.Length; i++) _styles[i] = new Style(i);
+            for (int i = 0; i < _styles.Length; i++) _styles[i] = new Style();
         }
 
         public Style this[int index] => _styles[index];
@@ -92,12 +90,6 @@ namespace ScintillaNET
     /// <summary>How an indicator draws; the ranges it covers are kept by the Scintilla control.</summary>
     public class Indicator
     {
-        internal Indicator(int index)
-        {
-            Index = index;
-        }
-
-        public int Index { get; }
         public IndicatorStyle Style { get; set; }
         public bool Under { get; set; }
         public Color ForeColor { get; set; }
@@ -111,7 +103,7 @@ namespace ScintillaNET
 
         internal IndicatorCollection()
         {
-            for (int i = 0; i < _indicators.Length; i++) _indicators[i] = new Indicator(i);
+            for (int i = 0; i < _indicators.Length; i++) _indicators[i] = new Indicator();
         }
 
         public Indicator this[int index] => _indicators[index];
@@ -120,14 +112,12 @@ namespace ScintillaNET
     /// <summary>A line of the text: Position is its first character, EndPosition is after its line end.</summary>
     public class Line
     {
-        internal Line(int index, int position, int endPosition)
+        internal Line(int position, int endPosition)
         {
-            Index = index;
             Position = position;
             EndPosition = endPosition;
         }
 
-        public int Index { get; }
         public int Position { get; }
         public int EndPosition { get; }
         public int Length => EndPosition - Position;
@@ -143,10 +133,6 @@ namespace ScintillaNET
             _owner = owner;
         }
 
-        public int Count => Split().Count;
-
-        public Line this[int index] => Split()[index];
-
         public IEnumerator<Line> GetEnumerator() => Split().GetEnumerator();
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
@@ -161,12 +147,12 @@ namespace ScintillaNET
                 if (text[i] == '\r' && i + 1 < text.Length && text[i + 1] == '\n') i++;
                 if (text[i] == '\n' || text[i] == '\r')
                 {
-                    lines.Add(new Line(lines.Count, start, i + 1));
+                    lines.Add(new Line(start, i + 1));
                     start = i + 1;
                 }
             }
 
-            lines.Add(new Line(lines.Count, start, text.Length));
+            lines.Add(new Line(start, text.Length));
             return lines;
         }
     }
