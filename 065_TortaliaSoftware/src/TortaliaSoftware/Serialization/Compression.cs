@@ -4,7 +4,7 @@ using System.IO.Compression;
 using System.IO.IsolatedStorage;
 using System.Reflection;
 
-namespace TortaliaSoftware.Serialization
+namespace KellermanSoftware.Serialization
 {
     /// <summary>
     /// Compresses or decompresses files and streams

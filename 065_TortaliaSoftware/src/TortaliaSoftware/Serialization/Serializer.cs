@@ -11,7 +11,7 @@ using System.Runtime.InteropServices;
 
 using Tortalia.Serialization.Metadata;
 
-namespace TortaliaSoftware.Serialization
+namespace KellermanSoftware.Serialization
 {
     /// <summary>
     /// Serialize an in memory object

@@ -1,9 +1,9 @@
 using System.Security.Cryptography;
-using TortaliaSoftware.Serialization.Compression;
+using static KellermanSoftware.Serialization.Compression;
 using TortaliaSoftware.Serialization;
 using System.Runtime.CompilerServices;
 
-namespace TortaliaSoftware.Serialization
+namespace KellermanSoftware.Serialization
 {
     /// <summary>
     /// Interface for encryption to implement

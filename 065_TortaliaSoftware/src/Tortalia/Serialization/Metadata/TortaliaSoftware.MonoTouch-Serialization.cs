@@ -1,6 +1,6 @@
 using System.Reflection;
 using System.Runtime.InteropServices;
-using TortaliaSoftware.Serialization.Compression;
+using static KellermanSoftware.Serialization.Compression;
 
 namespace Tortalia.Serialization.Metadata
 {

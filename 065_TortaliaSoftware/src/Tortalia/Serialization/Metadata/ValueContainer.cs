@@ -91,13 +91,13 @@ namespace Tortalia.Serialization.Metadata
         /// Get the object after it has been populated
         /// </summary>
         /// <returns></returns>
-        public object BuildObject()
+        public object ChangeValue()
         {
             var ordered = indexHolders.OrderBy(p => p.GetIndex());
 
             switch (GetKind())
             {
-                case ContainerKind.IDictionary:
+                case ContainerKind.Dictionary:
                     var dict = (IDictionary)objectToPopulate;
                     bool storeKey = false;
                     object key = null;
@@ -121,7 +121,7 @@ namespace Tortalia.Serialization.Metadata
                     }
 
                     break;
-                case ContainerKind.IList:
+                case ContainerKind.List:
 
                     var list = (IList)objectToPopulate;
                     foreach (IndexedEntry holder in ordered)
@@ -176,7 +176,7 @@ namespace Tortalia.Serialization.Metadata
         /// </summary>
         /// <param name="index"></param>
         /// <param name="value"></param>
-        public void AddEntry(int index, object value)
+        public void SetValue(int index, object value)
         {
             indexHolders.Add(new IndexedEntry(index, value));
         }
