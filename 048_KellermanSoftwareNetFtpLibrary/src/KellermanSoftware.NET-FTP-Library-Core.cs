@@ -7,8 +7,6 @@ using System.Text.RegularExpressions;
 using System.IO;
 using System.Text;
 using KellermanSoftware.NetFtpLibrary.Sockets;
-using KellermanSoftware.NetFtpLibrary.Exceptions;
-using KellermanSoftware.Networking;
 using System.Globalization;
 using KellermanSoftware.Common;
 using System.Runtime.InteropServices;

@@ -498,6 +498,8 @@ namespace KellermanSoftware.NetFtpLibrary.Sockets
             try
             {
                 StreamWriter writer = EnableSsl ? _sslWriter : _writer;
+                // FTP commands end with CR LF on every platform (Environment.NewLine is LF on Linux)
+                writer.NewLine = "\r\n";
 
                 if (data == null || data.Length == 0)
                 {
@@ -792,6 +794,11 @@ namespace KellermanSoftware.NetFtpLibrary.Sockets
             catch (SocketException e)
             {
                 throw new ConnectionException(ConnectionStatus.CannotConnect, e, host, port);
+            }
+            catch (AggregateException e) when (e.InnerException is SocketException)
+            {
+                // Task.Wait wraps the refused connect of ConnectAsync
+                throw new ConnectionException(ConnectionStatus.CannotConnect, e.InnerException, host, port);
             }
             catch (Exception e)
             {

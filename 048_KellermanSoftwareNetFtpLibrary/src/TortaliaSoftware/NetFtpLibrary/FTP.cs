@@ -6,17 +6,17 @@ using System.Net;
 using System.Net.Security;
 using System.Reflection;
 using System.Runtime.CompilerServices;
-using TortaliaSoftware.NetFtpLibrary.Sockets;
+using KellermanSoftware.NetFtpLibrary.Sockets;
 using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text.RegularExpressions;
 using System.Security.Principal;
 using System.Net.Sockets;
-using TortaliaSoftware.Common;
+using KellermanSoftware.Common;
 using System.ComponentModel;
 
-namespace TortaliaSoftware.NetFtpLibrary
+namespace KellermanSoftware.NetFtpLibrary
 {
     /// <summary>
     /// The FTP class is a class for connecting, sending and retrieving files with a FTP server. 
@@ -280,11 +280,11 @@ namespace TortaliaSoftware.NetFtpLibrary
                     !value.StartsWith(FtpDirectorySeparator.ToString()))
                 {
                     updated += FtpDirectorySeparator;
-                    updated += value.Replace(TortaliaSoftware.Common.Util.DirectorySeparatorChar, FtpDirectorySeparator);
+                    updated += value.Replace(KellermanSoftware.Common.Util.DirectorySeparatorChar, FtpDirectorySeparator);
                 }
                 else
                 {
-                    updated = value.Replace(TortaliaSoftware.Common.Util.DirectorySeparatorChar, FtpDirectorySeparator);
+                    updated = value.Replace(KellermanSoftware.Common.Util.DirectorySeparatorChar, FtpDirectorySeparator);
                 }
 
                 if (!updated.EndsWith(FtpDirectorySeparator.ToString()))
@@ -1543,7 +1543,7 @@ namespace TortaliaSoftware.NetFtpLibrary
         {
             try
             {
-                CheckAsyncTransfer(AsyncInProgress && !TortaliaSoftware.Common.Util.InternalCall());
+                CheckAsyncTransfer(AsyncInProgress && !KellermanSoftware.Common.Util.InternalCall());
 
                 List<FTPFileInfo> list = GetDirectoryListing();
 
@@ -1581,7 +1581,7 @@ namespace TortaliaSoftware.NetFtpLibrary
         {
             try
             {
-                CheckAsyncTransfer(AsyncInProgress && !TortaliaSoftware.Common.Util.InternalCall());
+                CheckAsyncTransfer(AsyncInProgress && !KellermanSoftware.Common.Util.InternalCall());
 
                 List<FTPFileInfo> list = GetDirectoryListing();
                 //Go backwards in the list so we don't modify the collection while enumerating it
@@ -1617,7 +1617,7 @@ namespace TortaliaSoftware.NetFtpLibrary
         {
             try
             {
-                CheckAsyncTransfer(AsyncInProgress && !TortaliaSoftware.Common.Util.InternalCall());
+                CheckAsyncTransfer(AsyncInProgress && !KellermanSoftware.Common.Util.InternalCall());
 
                 Regex reg = new Regex(WildcardToRegex(wildCardPattern));
                 return GetDirectoryListing(reg, showDirectories);
@@ -1640,7 +1640,7 @@ namespace TortaliaSoftware.NetFtpLibrary
         {
             try
             {
-                CheckAsyncTransfer(AsyncInProgress && !TortaliaSoftware.Common.Util.InternalCall());
+                CheckAsyncTransfer(AsyncInProgress && !KellermanSoftware.Common.Util.InternalCall());
 
                 List<FTPFileInfo> list = GetDirectoryListing();
                 //Go backwards in the list so we don't modify the collection while enumerating it
@@ -1674,7 +1674,7 @@ namespace TortaliaSoftware.NetFtpLibrary
         /// <returns>The directory listing as an XML file</returns>
         public string GetDirectoryListingAsXML(List<FTPFileInfo> directoryListing)
         {
-            return TortaliaSoftware.Common.Util.GetXMLFromObject(directoryListing);
+            return KellermanSoftware.Common.Util.GetXMLFromObject(directoryListing);
         }
 
 
@@ -1697,8 +1697,8 @@ namespace TortaliaSoftware.NetFtpLibrary
         {
             try
             {
-                CheckAsyncTransfer(AsyncInProgress && !TortaliaSoftware.Common.Util.InternalCall());
-                if (!TortaliaSoftware.Common.Util.InternalCall()) Logger.Log(string.Format("ResumeUploadStream {0}", ftpFileName));
+                CheckAsyncTransfer(AsyncInProgress && !KellermanSoftware.Common.Util.InternalCall());
+                if (!KellermanSoftware.Common.Util.InternalCall()) Logger.Log(string.Format("ResumeUploadStream {0}", ftpFileName));
 
                 long offset = GetFileSize(ftpFileName, true);
 
@@ -1733,8 +1733,8 @@ namespace TortaliaSoftware.NetFtpLibrary
         {
             try
             {
-                CheckAsyncTransfer(AsyncInProgress && !TortaliaSoftware.Common.Util.InternalCall());
-                if (!TortaliaSoftware.Common.Util.InternalCall()) Logger.Log(string.Format("ResumeUploadStreamAsync {0}", ftpFileName));
+                CheckAsyncTransfer(AsyncInProgress && !KellermanSoftware.Common.Util.InternalCall());
+                if (!KellermanSoftware.Common.Util.InternalCall()) Logger.Log(string.Format("ResumeUploadStreamAsync {0}", ftpFileName));
 
                 long offset = GetFileSize(ftpFileName, true);
 
@@ -1769,8 +1769,8 @@ namespace TortaliaSoftware.NetFtpLibrary
         {
             try
             {
-                CheckAsyncTransfer(AsyncInProgress && !TortaliaSoftware.Common.Util.InternalCall());
-                if (!TortaliaSoftware.Common.Util.InternalCall()) Logger.Log(string.Format("ResumeUploadStreamAsync {0}", ftpFileName));
+                CheckAsyncTransfer(AsyncInProgress && !KellermanSoftware.Common.Util.InternalCall());
+                if (!KellermanSoftware.Common.Util.InternalCall()) Logger.Log(string.Format("ResumeUploadStreamAsync {0}", ftpFileName));
 
                 ResumeUploadStreamAsync(localStream, ftpFileName, null);
             }
@@ -1802,8 +1802,8 @@ namespace TortaliaSoftware.NetFtpLibrary
         {
             try
             {
-                CheckAsyncTransfer(AsyncInProgress && !TortaliaSoftware.Common.Util.InternalCall());
-                if (!TortaliaSoftware.Common.Util.InternalCall()) Logger.Log(string.Format("ResumeUploadFile {0}, {1}", localFilePath, ftpFileName));
+                CheckAsyncTransfer(AsyncInProgress && !KellermanSoftware.Common.Util.InternalCall());
+                if (!KellermanSoftware.Common.Util.InternalCall()) Logger.Log(string.Format("ResumeUploadFile {0}, {1}", localFilePath, ftpFileName));
 
                 long offset = GetFileSize(ftpFileName, true);
 
@@ -1839,8 +1839,8 @@ namespace TortaliaSoftware.NetFtpLibrary
         {
             try
             {
-                CheckAsyncTransfer(AsyncInProgress && !TortaliaSoftware.Common.Util.InternalCall());
-                if (!TortaliaSoftware.Common.Util.InternalCall()) Logger.Log(string.Format("ResumeUploadFileAsync {0}, {1}", localFilePath, ftpFileName));
+                CheckAsyncTransfer(AsyncInProgress && !KellermanSoftware.Common.Util.InternalCall());
+                if (!KellermanSoftware.Common.Util.InternalCall()) Logger.Log(string.Format("ResumeUploadFileAsync {0}, {1}", localFilePath, ftpFileName));
 
                 long offset = GetFileSize(ftpFileName, true);
 
@@ -1876,8 +1876,8 @@ namespace TortaliaSoftware.NetFtpLibrary
         {
             try
             {
-                CheckAsyncTransfer(AsyncInProgress && !TortaliaSoftware.Common.Util.InternalCall());
-                if (!TortaliaSoftware.Common.Util.InternalCall()) Logger.Log(string.Format("ResumeUploadFileAsync {0}, {1}", localFilePath, ftpFileName));
+                CheckAsyncTransfer(AsyncInProgress && !KellermanSoftware.Common.Util.InternalCall());
+                if (!KellermanSoftware.Common.Util.InternalCall()) Logger.Log(string.Format("ResumeUploadFileAsync {0}, {1}", localFilePath, ftpFileName));
 
                 ResumeUploadFileAsync(localFilePath, ftpFileName, null);
             }
@@ -1898,8 +1898,8 @@ namespace TortaliaSoftware.NetFtpLibrary
         {
             try
             {
-                CheckAsyncTransfer(AsyncInProgress && !TortaliaSoftware.Common.Util.InternalCall());
-                if (!TortaliaSoftware.Common.Util.InternalCall()) Logger.Log(string.Format("UploadStream {0}", ftpFileName));
+                CheckAsyncTransfer(AsyncInProgress && !KellermanSoftware.Common.Util.InternalCall());
+                if (!KellermanSoftware.Common.Util.InternalCall()) Logger.Log(string.Format("UploadStream {0}", ftpFileName));
 
                 UploadStream(localStream, ftpFileName, 0);
             }
@@ -1914,7 +1914,7 @@ namespace TortaliaSoftware.NetFtpLibrary
         {
             try
             {
-                CheckAsyncTransfer(AsyncInProgress && !TortaliaSoftware.Common.Util.InternalCall());
+                CheckAsyncTransfer(AsyncInProgress && !KellermanSoftware.Common.Util.InternalCall());
                 
                 Logger.Log(string.Format("DownloadChunkAsync {0} {1} {2}", ftpFileName, offset, chunkSize));
 
@@ -1946,7 +1946,7 @@ namespace TortaliaSoftware.NetFtpLibrary
                     localStream.Seek(0, SeekOrigin.Begin);
                 }
 
-                CheckAsyncTransfer(AsyncInProgress && !TortaliaSoftware.Common.Util.InternalCall());
+                CheckAsyncTransfer(AsyncInProgress && !KellermanSoftware.Common.Util.InternalCall());
 
                 Logger.Log(string.Format("UploadChunkAsync {0}", ftpFileName));
 
@@ -1984,8 +1984,8 @@ namespace TortaliaSoftware.NetFtpLibrary
         {
             try
             {
-                CheckAsyncTransfer(AsyncInProgress && !TortaliaSoftware.Common.Util.InternalCall());
-                if (!TortaliaSoftware.Common.Util.InternalCall() && restart > 0) Logger.Log(string.Format("UploadStream {0}, {1}", ftpFileName, restart));
+                CheckAsyncTransfer(AsyncInProgress && !KellermanSoftware.Common.Util.InternalCall());
+                if (!KellermanSoftware.Common.Util.InternalCall() && restart > 0) Logger.Log(string.Format("UploadStream {0}, {1}", ftpFileName, restart));
 
                 RetryInfo = new RetryInfo(this);
                 RetryInfo.CurrentDirectory = CurrentDirectory;
@@ -2013,8 +2013,8 @@ namespace TortaliaSoftware.NetFtpLibrary
         {
             try
             {
-                CheckAsyncTransfer(AsyncInProgress && !TortaliaSoftware.Common.Util.InternalCall());
-                if (!TortaliaSoftware.Common.Util.InternalCall()) Logger.Log(string.Format("UploadFile {0}, {1}", localFilePath, ftpFileName));
+                CheckAsyncTransfer(AsyncInProgress && !KellermanSoftware.Common.Util.InternalCall());
+                if (!KellermanSoftware.Common.Util.InternalCall()) Logger.Log(string.Format("UploadFile {0}, {1}", localFilePath, ftpFileName));
 
                 UploadFile(localFilePath, ftpFileName, 0);
             }
@@ -2034,8 +2034,8 @@ namespace TortaliaSoftware.NetFtpLibrary
         {
             try
             {
-                CheckAsyncTransfer(AsyncInProgress && !TortaliaSoftware.Common.Util.InternalCall());
-                if (!TortaliaSoftware.Common.Util.InternalCall()) Logger.Log(string.Format("UploadFileAsync {0}, {1}", localFilePath, ftpFileName));
+                CheckAsyncTransfer(AsyncInProgress && !KellermanSoftware.Common.Util.InternalCall());
+                if (!KellermanSoftware.Common.Util.InternalCall()) Logger.Log(string.Format("UploadFileAsync {0}, {1}", localFilePath, ftpFileName));
 
                 UploadFileAsync(localFilePath, ftpFileName, 0, customObject);
             }
@@ -2055,8 +2055,8 @@ namespace TortaliaSoftware.NetFtpLibrary
         {
             try
             {
-                CheckAsyncTransfer(AsyncInProgress && !TortaliaSoftware.Common.Util.InternalCall());
-                if (!TortaliaSoftware.Common.Util.InternalCall()) Logger.Log(string.Format("UploadFileAsync {0}, {1}", localFilePath, ftpFileName));
+                CheckAsyncTransfer(AsyncInProgress && !KellermanSoftware.Common.Util.InternalCall());
+                if (!KellermanSoftware.Common.Util.InternalCall()) Logger.Log(string.Format("UploadFileAsync {0}, {1}", localFilePath, ftpFileName));
 
                 UploadFileAsync(localFilePath, ftpFileName, 0, null);
             }
@@ -2077,8 +2077,8 @@ namespace TortaliaSoftware.NetFtpLibrary
         {
             try
             {
-                CheckAsyncTransfer(AsyncInProgress && !TortaliaSoftware.Common.Util.InternalCall());
-                if (!TortaliaSoftware.Common.Util.InternalCall()) Logger.Log(string.Format("UploadStreamAsync {0}", ftpFileName));
+                CheckAsyncTransfer(AsyncInProgress && !KellermanSoftware.Common.Util.InternalCall());
+                if (!KellermanSoftware.Common.Util.InternalCall()) Logger.Log(string.Format("UploadStreamAsync {0}", ftpFileName));
 
                 UploadStreamAsync(localStream, ftpFileName, 0, customObject);
             }
@@ -2099,8 +2099,8 @@ namespace TortaliaSoftware.NetFtpLibrary
         {
             try
             {
-                CheckAsyncTransfer(AsyncInProgress && !TortaliaSoftware.Common.Util.InternalCall());
-                if (!TortaliaSoftware.Common.Util.InternalCall()) Logger.Log(string.Format("UploadStreamAsync {0}", ftpFileName));
+                CheckAsyncTransfer(AsyncInProgress && !KellermanSoftware.Common.Util.InternalCall());
+                if (!KellermanSoftware.Common.Util.InternalCall()) Logger.Log(string.Format("UploadStreamAsync {0}", ftpFileName));
 
                 UploadStreamAsync(localStream, ftpFileName, 0, null);
             }
