@@ -1,0 +1,170 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using KellermanSoftware.NetFtpLibrary;
+using Xunit;
+
+namespace Tests.Ftp
+{
+    public class TransferTests
+    {
+        private static byte[] Data(int size)
+        {
+            byte[] data = new byte[size];
+            new Random(size).NextBytes(data);
+            return data;
+        }
+
+        [Fact]
+        public void UploadsAndDownloadsFilesAndStreams()
+        {
+            string local = FtpServer.TempDirectory();
+            byte[] data = Data(300000);
+            File.WriteAllBytes(Path.Combine(local, "up.bin"), data);
+
+            using (FTP ftp = FtpServer.Create())
+            {
+                ftp.CurrentDirectory = "/";
+                FtpServer.FreshDirectory(ftp, "transfer");
+                ftp.UploadFile(Path.Combine(local, "up.bin"), "/transfer/up.bin");
+                Assert.False(ftp.IsConnected); // an implicit connection is closed again
+
+                ftp.DownloadFile(Path.Combine(local, "down.bin"), "/transfer/up.bin");
+                Assert.Equal(data, File.ReadAllBytes(Path.Combine(local, "down.bin")));
+
+                ftp.UploadStream(new MemoryStream(data, 0, 1000), "/transfer/stream.bin");
+                MemoryStream back = new MemoryStream();
+                ftp.DownloadStream(back, "/transfer/stream.bin");
+                Assert.Equal(data.Take(1000).ToArray(), back.ToArray());
+            }
+        }
+
+        [Fact]
+        public void AsyncUploadReportsProgressAndCompletion()
+        {
+            string local = FtpServer.TempDirectory();
+            File.WriteAllBytes(Path.Combine(local, "async.bin"), Data(500000));
+
+            using (FTP ftp = FtpServer.Create())
+            using (ManualResetEvent done = new ManualResetEvent(false))
+            {
+                FtpServer.FreshDirectory(ftp, "async");
+                int progress = 0;
+                TransferCompletedEventArgs completed = null;
+                ftp.OverallProgressEvent += (s, e) => Interlocked.Increment(ref progress);
+                ftp.TransferCompleteEvent += (s, e) => { completed = e; done.Set(); };
+
+                ftp.UploadFileAsync(Path.Combine(local, "async.bin"), "async.bin", "mine");
+                Assert.True(done.WaitOne(30000));
+
+                Assert.Null(completed.LastException);
+                Assert.Equal("mine", completed.CustomObject);
+                Assert.True(progress > 0);
+                Assert.False(ftp.AsyncInProgress);
+                Assert.Equal(500000, ftp.GetFileSize("/async/async.bin"));
+            }
+        }
+
+        [Fact]
+        public void CancelStopsAThrottledDownload()
+        {
+            string local = FtpServer.TempDirectory();
+            File.WriteAllBytes(Path.Combine(local, "slow.bin"), Data(400000));
+
+            using (FTP ftp = FtpServer.Create())
+            using (ManualResetEvent cancelled = new ManualResetEvent(false))
+            {
+                FtpServer.FreshDirectory(ftp, "cancel");
+                ftp.UploadFile(Path.Combine(local, "slow.bin"), "slow.bin");
+
+                ftp.KiloBytePerSecThrottle = 50;
+                ftp.TransferCancelEvent += (s, e) => cancelled.Set();
+                ftp.DownloadFileAsync(Path.Combine(local, "partial.bin"), "slow.bin");
+                Thread.Sleep(1000);
+                ftp.Cancel();
+
+                Assert.True(cancelled.WaitOne(20000));
+                for (int i = 0; i < 100 && ftp.AsyncInProgress; i++)
+                    Thread.Sleep(100);
+                Assert.True(new FileInfo(Path.Combine(local, "partial.bin")).Length < 400000);
+            }
+        }
+
+        [Fact]
+        public void ThrottleLimitsTheRate()
+        {
+            string local = FtpServer.TempDirectory();
+            File.WriteAllBytes(Path.Combine(local, "rate.bin"), Data(200 * 1024));
+
+            using (FTP ftp = FtpServer.Create())
+            {
+                ftp.Connect();
+                FtpServer.FreshDirectory(ftp, "throttle");
+                ftp.KiloBytePerSecThrottle = 100;
+                DateTime start = DateTime.Now;
+                ftp.UploadFile(Path.Combine(local, "rate.bin"), "rate.bin");
+                Assert.True((DateTime.Now - start).TotalSeconds >= 1.5);
+            }
+        }
+
+        [Fact]
+        public void ResumesUploadsAndDownloads()
+        {
+            string local = FtpServer.TempDirectory();
+            byte[] data = Data(100000);
+            File.WriteAllBytes(Path.Combine(local, "full.bin"), data);
+
+            using (FTP ftp = FtpServer.Create())
+            {
+                ftp.Connect();
+                FtpServer.FreshDirectory(ftp, "resume");
+
+                ftp.UploadStream(new MemoryStream(data, 0, 40000), "full.bin");
+                ftp.ResumeUploadFile(Path.Combine(local, "full.bin"), "full.bin");
+                Assert.Equal(100000, ftp.GetFileSize("full.bin"));
+
+                File.WriteAllBytes(Path.Combine(local, "part.bin"), data.Take(30000).ToArray());
+                ftp.ResumeDownloadFile(Path.Combine(local, "part.bin"), "full.bin");
+                Assert.Equal(data, File.ReadAllBytes(Path.Combine(local, "part.bin")));
+            }
+        }
+
+        [Fact]
+        public void UploadFileUniqueNumbersTakenNames()
+        {
+            string local = FtpServer.TempDirectory();
+            File.WriteAllText(Path.Combine(local, "u.txt"), "unique");
+
+            using (FTP ftp = FtpServer.Create())
+            {
+                ftp.Connect();
+                FtpServer.FreshDirectory(ftp, "unique");
+                Assert.Equal("u.txt", ftp.UploadFileUnique(Path.Combine(local, "u.txt"), "u.txt"));
+                Assert.Equal("[0]u.txt", ftp.UploadFileUnique(Path.Combine(local, "u.txt"), "u.txt"));
+                Assert.Equal("[1]u.txt", ftp.UploadFileUnique(Path.Combine(local, "u.txt"), "u.txt"));
+            }
+        }
+
+        [Fact]
+        public void ChunkedDownloadFetchesOnlyTheChunk()
+        {
+            byte[] data = Data(50000);
+
+            using (FTP ftp = FtpServer.Create())
+            using (ManualResetEvent done = new ManualResetEvent(false))
+            {
+                ftp.Connect();
+                FtpServer.FreshDirectory(ftp, "chunk");
+                ftp.UploadStream(new MemoryStream(data), "chunk.bin");
+
+                MemoryStream chunk = new MemoryStream();
+                ftp.TransferCompleteEvent += (s, e) => done.Set();
+                ftp.DownloadChunkAsync(chunk, "chunk.bin", 10000, 5000, null);
+                Assert.True(done.WaitOne(20000));
+                Assert.Equal(data.Skip(10000).Take(5000).ToArray(), chunk.ToArray());
+            }
+        }
+    }
+}
