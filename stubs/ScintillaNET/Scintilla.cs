@@ -87,6 +87,8 @@ namespace ScintillaNET
 
         public int CurrentPosition => _editor.SelectionStart;
 
+        public string SelectedText => _editor.SelectedText;
+
         /// <summary>The indicator that IndicatorFillRange and IndicatorClearRange act on.</summary>
         public int IndicatorCurrent { get; set; }
 

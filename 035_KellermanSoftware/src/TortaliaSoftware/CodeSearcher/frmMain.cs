@@ -59,122 +59,6 @@ namespace TortaliaSoftware.CodeSearcher
 
         #endregion
 
-        #region Controls
-
-        private IContainer components;
-        private MenuStrip menuBar;
-        private ToolStripMenuItem fileToolStripMenuItem;
-        private ToolStripMenuItem exitToolStripMenuItem;
-        private ToolStripMenuItem helpToolStripMenuItem;
-        private ToolStripMenuItem aboutToolStripMenuItem;
-        private ToolStripMenuItem enterRegistrationCodeToolStripMenuItem;
-        private ToolStripMenuItem helpMenuItem;
-        private KryptonPanel pnlTop;
-        private KryptonNavigator nav;
-        private KryptonPage pgSearch;
-        private KryptonPage pgOptions;
-        private KryptonPanel pnlSearchTabLeft;
-        private KryptonPanel pnlSearchTabRight;
-        private KryptonLabel lblDirectories;
-        private KryptonLabel lblSearchText;
-        private KryptonComboBox cboFileSearchType;
-        private KryptonComboBox cboExcludeFileType;
-        private KryptonComboBox cboSearchType;
-        private KryptonLabel lblExcludeDirectories;
-        private KryptonLabel lblExcludeFiles;
-        private KryptonLabel lblFiles;
-        private KryptonCheckBox chkCase;
-        private KryptonComboBox cboExcludeDirectoryType;
-        private KryptonCheckBox chkSubfolders;
-        private KryptonComboBox cboDirectoriesToExclude;
-        private KryptonComboBox cboFilesToExclude;
-        private KryptonComboBox cboFilesToInclude;
-        private KryptonComboBox cboDirectoriesToSearch;
-        private KryptonComboBox cboSearchText;
-        private KryptonLabel lblIndexes;
-        private KryptonComboBox cboIndexes;
-        private KryptonButton btnSearch;
-        private KryptonButton btnCancel;
-        private KryptonPanel pnlOptions;
-        private KryptonGroupBox kryptonGroupBox3;
-        private KryptonLabel kryptonLabel11;
-        private KryptonLabel kryptonLabel12;
-        private KryptonGroupBox kryptonGroupBox2;
-        private KryptonLabel kryptonLabel9;
-        private KryptonMaskedTextBox txtMaxKB;
-        private KryptonMaskedTextBox txtMinKB;
-        private KryptonLabel kryptonLabel10;
-        private KryptonGroupBox kryptonGroupBox1;
-        private KryptonLabel kryptonLabel7;
-        private KryptonMaskedTextBox txtMaxResults;
-        private KryptonMaskedTextBox txtFuzzyEditMax;
-        private KryptonLabel kryptonLabel8;
-        private KryptonDateTimePicker dtMaxDate;
-        private KryptonDateTimePicker dtMinDate;
-        private StatusStrip statusBar;
-        private ToolStripProgressBar progressBar;
-        private ToolStripStatusLabel lblOperationStatus;
-        private ToolStripStatusLabel lblSearchStatus;
-        private ToolStripStatusLabel lblMatchedFileStatus;
-        private KryptonSplitContainer splitFiles;
-        private KryptonButton btnValidExtensions;
-        private KryptonCheckBox chkIgnoreCommented;
-        private ErrorProvider epValidation;
-        private FolderBrowserDialog folderDialog;
-        private KryptonDataGridView grdFiles;
-        private KryptonButton btnFolder;
-        private KryptonButton btnAddIndex;
-        private KryptonButton btnRefreshIndex;
-        private KryptonButton btnDeleteIndex;
-        private KryptonPanel pnlButtons;
-        private KryptonButton btnLast;
-        private KryptonButton btnNext;
-        private KryptonButton btnPrevious;
-        private KryptonButton btnFirst;
-        private KryptonLabel lblMatches;
-        private KryptonPanel pnlFile;
-        private KryptonNavigator navFile;
-        private KryptonPage pgFile;
-        private Scintilla txtFile;
-        private KryptonLabel lblFilePath;
-        private KryptonGroupBox grpOtherOptions;
-        private KryptonGroupBox grpEditors;
-        private KryptonButton btnEditors;
-        private KryptonLabel lblDefaultEditor;
-        private KryptonComboBox cboDefaultEditor;
-        private KryptonCheckBox chkAdvanced;
-        private ToolStripMenuItem maintainListsToolStripMenuItem;
-        private ToolStripMenuItem maintainSearchTextToolStripMenuItem;
-        private ToolStripMenuItem maintainDirectoriesToolStripMenuItem;
-        private ToolStripMenuItem maintainFilesToolStripMenuItem;
-        private ToolStripMenuItem maintainExcludeFilesToolStripMenuItem;
-        private ToolStripMenuItem maintainExcludeDirectoriesToolStripMenuItem;
-        private ContextMenuStrip contextMenuStrip;
-        private ToolStripMenuItem openWithDefaultToolStripMenuItem;
-        private ToolStripMenuItem openWithToolStripMenuItem;
-        private ToolStripMenuItem browseToFolderToolStripMenuItem;
-        private ToolStripMenuItem openConsoleWindowToolStripMenuItem;
-        private ToolStripMenuItem openAdminConsoleWindowToolStripMenuItem;
-        private ToolStripMenuItem openPowershellWindowToolStripMenuItem;
-        private ToolStripMenuItem openPowershellAdminWindowToolStripMenuItem;
-        private ToolStripSeparator toolStripSeparator1;
-        private ToolStripSeparator toolStripSeparator2;
-        private ToolStripMenuItem copyPathToClipboardToolStripMenuItem;
-        private KryptonLabel lblPathHeader;
-        private ContextMenuStrip fileContextMenuStrip;
-        private ToolStripMenuItem copyToolStripMenuItem;
-        private ToolStripMenuItem copyAllToolStripMenuItem;
-        private ToolStripMenuItem visualStudioOpenSolutionMenuItem;
-        private ToolStripMenuItem javaProjectMenuItem;
-        private ToolStripMenuItem vsCodeProjectMenuItem;
-        private ToolStripMenuItem browseWithDirectoryOpusMenuItem;
-        private ToolStripMenuItem browseWithTotalCommanderMenuItem;
-        private ToolStripSeparator toolStripSeparator3;
-        private ToolStripMenuItem exportAllPathsToClipboardToolStripMenuItem;
-        private KryptonButton btnSave;
-
-        #endregion
-
         #region Initialization
 
         public frmMain(string initialDirectory)
@@ -496,7 +380,7 @@ namespace TortaliaSoftware.CodeSearcher
 
                 // Boolean query results give no match offsets to show, so the viewer and
                 // navigation are disabled and the file text is not loaded.
-                if (cboSearchType.Text == ObjectUtil.GetEnumDescription(SearchExpressionType.BooleanQueryExpression))
+                if (cboSearchType.Text == ObjectUtil.GetEnumDescription(SearchExpressionType.BooleanExpression))
                 {
                     txtFile.Enabled = false;
                     btnSave.Enabled = false;

@@ -113,7 +113,7 @@ namespace KellermanSoftware.CodeSearcher.Logic
     /// </summary>
     public SearchParms SearchParms
     {
-      get { return Load<SearchParms>(nameof(SearchParms)) ?? new SearchParms(); }
+      get { return Load<SearchParms>(nameof(SearchParms)) ?? new SearchParms(true); }
       set { Save(nameof(SearchParms), value); }
     }
 

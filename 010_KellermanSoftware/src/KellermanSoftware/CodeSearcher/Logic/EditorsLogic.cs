@@ -64,7 +64,7 @@ namespace KellermanSoftware.CodeSearcher.Logic
       //Go find the first pom.xml file
       SearchParms parms = new SearchParms
       {
-        SearchExpressionType = SearchExpressionType.FileSearchOptions,
+        SearchExpressionType = SearchExpressionType.FilesOnly,
         FilesToInclude = new List<string> { "pom.xml" },
         DirectoriesToSearch = new List<string> { projectPath }
       };
@@ -92,7 +92,7 @@ namespace KellermanSoftware.CodeSearcher.Logic
       //Go find the first .sln file
       SearchParms parms = new SearchParms
       {
-        SearchExpressionType = SearchExpressionType.FileSearchOptions,
+        SearchExpressionType = SearchExpressionType.FilesOnly,
         FilesToInclude = new List<string> { "*.sln" },
         DirectoriesToSearch = new List<string> { projectPath }
       };
@@ -265,7 +265,7 @@ namespace KellermanSoftware.CodeSearcher.Logic
     {
       SearchParms parms = new SearchParms
       {
-        SearchExpressionType = SearchExpressionType.FileSearchOptions,
+        SearchExpressionType = SearchExpressionType.FilesOnly,
         DirectoriesToSearch = directories,
         FilesToInclude = new List<string> { fileName },
         DirectoriesToExclude = new List<string>(),

@@ -93,7 +93,7 @@ namespace TortaliaSoftware.CodeSearcher.Logic.Presenters
             {
                 // Starts from the default extensions of a fresh SearchParms, then adds the
                 // resource list, one extension per line.
-                var exts = new List<string>(new SearchParms().ValidExtensions);
+                var exts = new List<string>(new SearchParms(true).ValidExtensions);
                 var fileExtensions =
                     Properties.Resources.ValidFilesToSave.Split(new char[] {'\r', '\n'}, StringSplitOptions.RemoveEmptyEntries);
 
@@ -455,10 +455,10 @@ namespace TortaliaSoftware.CodeSearcher.Logic.Presenters
 
             bool isValid = true;
 
-            // StartsWith and Equals may run with empty text, as may any search with an index path;
+            // Files Only and Directories Only may run with empty text, as may any search with an index path;
             // every other expression type needs search text.
-            if (_searchParms.SearchExpressionType != SearchExpressionType.StartsWith
-                && _searchParms.SearchExpressionType != SearchExpressionType.Equals
+            if (_searchParms.SearchExpressionType != SearchExpressionType.FilesOnly
+                && _searchParms.SearchExpressionType != SearchExpressionType.DirectoriesOnly
                 && String.IsNullOrWhiteSpace(this._searchParms.IndexPath)
                 && string.IsNullOrWhiteSpace(_searchParms.SearchString))
             {
