@@ -98,6 +98,12 @@ namespace ComponentFactory.Krypton.Toolkit
 
         public ToolTipValues ToolTipValues { get; }
 
+        /// <summary>An empty text for no item (Mono's ComboBox throws on null).</summary>
+        public new string GetItemText(object item)
+        {
+            return item == null ? string.Empty : base.GetItemText(item);
+        }
+
         public void BeginInit() { }
         public void EndInit() { }
     }
