@@ -87,6 +87,9 @@ namespace KellermanSoftware.HtmlReports
                     _parms.SbTables.AppendLine("</td>");
                 }
                 
+                _parms.SbTables.Append(' ', _parms.Settings.RowIndent);
+                _parms.SbTables.AppendLine("</tr>");
+
                 // This toggles once per data item. Group rows do not shift the alternation.
                 isNormalRow = !isNormalRow;
             }
@@ -176,6 +179,9 @@ namespace KellermanSoftware.HtmlReports
                     _parms.SbTables.AppendLine("</td>");
                 }
                 
+                _parms.SbTables.Append(' ', _parms.Settings.RowIndent);
+                _parms.SbTables.AppendLine("</tr>");
+
                 isAltRow = !isAltRow;
             }
         }
