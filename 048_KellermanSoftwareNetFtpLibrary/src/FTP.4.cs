@@ -213,8 +213,8 @@ namespace KellermanSoftware.NetFtpLibrary
                     response = _socketControl.ReadLine();
                     Logger.Log(">" + response);
                     int.TryParse(Util.GetField(response, 1, " "), out code);
-                    if (code != LastFtpResponse.Code) //Add support for multi line responses from the last server
-                        LastFtpResponse.Text += string.Format("{0}{1}", Environment.NewLine, response);
+                    //Every line is kept, the last one too: it holds the answer of some commands (XCRC)
+                    LastFtpResponse.Text += string.Format("{0}{1}", Environment.NewLine, response);
                 } while (code != LastFtpResponse.Code);
             }
 

@@ -820,7 +820,9 @@ namespace KellermanSoftware.NetFtpLibrary
                 WriteCommand("XCRC {0}", name);
                 WaitResponse(250);
 
-                string remote = Util.GetField(LastFtpResponse.Text.Trim(), 1, " ").ToLower();
+                // The CRC is the last word of the reply (a multi-line reply starts with other text)
+                string reply = LastFtpResponse.Text.Trim();
+                string remote = reply.Substring(reply.LastIndexOfAny(new[] { ' ', '\n' }) + 1).ToLower();
                 string local = GetCrcLocal(localFilePath);
 
                 Logger.Log(string.Format("CRC local {0}, FTP {1}", local, remote));

@@ -35,14 +35,14 @@ namespace KellermanSoftware.NetFtpLibrary
             get { return port; }
             set { port = value; }
         }
-        private string username;
+        private string username = string.Empty;
 
         public string UserName
         {
             get { return username; }
             set { username = value; }
         }
-        private string password;
+        private string password = string.Empty;
 
         /// <summary>
         /// The password is held as a plain string in memory.

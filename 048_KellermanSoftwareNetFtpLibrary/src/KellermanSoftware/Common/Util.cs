@@ -90,9 +90,9 @@ namespace KellermanSoftware.Common
 
         public static string GetSystemDrive()
         {
-            return PathSlash(Path.GetPathRoot(typeof(Environment)
-                         .GetProperty("SystemDirectory", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
-                         .GetValue(null, null) as string));
+            // SystemDirectory is public (the non-public lookup found nothing) and empty on Linux, whose root is "/"
+            string systemDirectory = Environment.SystemDirectory;
+            return PathSlash(Path.GetPathRoot(systemDirectory.Length > 0 ? systemDirectory : "/"));
         }
 
         /// <summary>
