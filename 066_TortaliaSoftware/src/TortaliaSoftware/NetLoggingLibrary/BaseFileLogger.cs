@@ -1,10 +1,10 @@
 using System;
 using System.IO;
-using TortaliaSoftware.Common;
-using TortaliaSoftware.NetLoggingLibrary.Properties;
+using KellermanSoftware.Common;
+using KellermanSoftware.NetLoggingLibrary.Properties;
 using Microsoft.VisualBasic;
 
-namespace TortaliaSoftware.NetLoggingLibrary
+namespace KellermanSoftware.NetLoggingLibrary
 {
     /// <summary>
     /// Base class for logging to files with a header and a footer.

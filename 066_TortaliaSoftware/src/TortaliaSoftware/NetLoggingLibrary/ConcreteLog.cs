@@ -8,10 +8,10 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Xml;
-using TortaliaSoftware.Common;
+using KellermanSoftware.Common;
 using TortaliaSoftware.Licensing;
 
-namespace TortaliaSoftware.NetLoggingLibrary
+namespace KellermanSoftware.NetLoggingLibrary
 {
     /// <summary>
     /// Central logger that sends entries to every configured target. Level checks, licence

@@ -1,9 +1,9 @@
 using System;
 using System.IO;
 using System.Xml.Serialization;
-using TortaliaSoftware.Common;
+using KellermanSoftware.Common;
 
-namespace TortaliaSoftware.NetLoggingLibrary
+namespace KellermanSoftware.NetLoggingLibrary
 {
     /// <summary>
     /// Builds a Configuration from Log.Config, the application config, or environment defaults, and

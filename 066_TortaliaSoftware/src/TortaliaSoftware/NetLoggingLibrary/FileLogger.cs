@@ -3,7 +3,7 @@ using System.IO;
 using System.Security.Policy;
 using TortaliaSoftware.Licensing;
 
-namespace TortaliaSoftware.NetLoggingLibrary
+namespace KellermanSoftware.NetLoggingLibrary
 {
     /// <summary>
     /// Logs entries to a file

@@ -4,13 +4,11 @@ using System.Diagnostics;
 using System.Net.Mail;
 using System.Xml;
 
-using TortaliaSoftware.Common;
+using KellermanSoftware.Common;
 using TortaliaSoftware.Licensing;
-using TortaliaSoftware.NetLoggingLibrary.Helpers;
-using TortaliaSoftware.NetLoggingLibrary.Targets;
-using TortaliaSoftware.Services;
+using KellermanSoftware.NetLoggingLibrary.Targets;
 
-namespace TortaliaSoftware.NetLoggingLibrary
+namespace KellermanSoftware.NetLoggingLibrary
 {
     /// <summary>
     /// Defines the interface for the Log class

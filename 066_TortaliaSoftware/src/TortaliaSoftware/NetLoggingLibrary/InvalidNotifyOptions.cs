@@ -1,6 +1,6 @@
 using System;
 
-namespace TortaliaSoftware.NetLoggingLibrary
+namespace KellermanSoftware.NetLoggingLibrary
 {
     /// <summary>
     /// An enumeration of options when an exception occurs

@@ -1,7 +1,7 @@
 using System;
-using TortaliaSoftware.NetLoggingLibrary.Targets;
+using KellermanSoftware.NetLoggingLibrary.Targets;
 
-namespace TortaliaSoftware.NetLoggingLibrary
+namespace KellermanSoftware.NetLoggingLibrary
 {
     /// <summary>
     /// This class will fire when an exception happens in the library.

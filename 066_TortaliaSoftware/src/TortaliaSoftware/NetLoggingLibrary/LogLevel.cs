@@ -1,4 +1,4 @@
-namespace TortaliaSoftware.NetLoggingLibrary
+namespace KellermanSoftware.NetLoggingLibrary
 {
     /// <summary>
     /// All log entries have a log level.  The Logger LogLevel property 

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace TortaliaSoftware.NetLoggingLibrary
+namespace KellermanSoftware.NetLoggingLibrary
 {
     /// <summary>
     /// A class to store the response when logging a message

@@ -4,7 +4,7 @@ using System.Data;
 using System.Text;
 using System.Xml;
 
-namespace TortaliaSoftware.NetLoggingLibrary
+namespace KellermanSoftware.NetLoggingLibrary
 {
     /// <summary>
     /// Object logging will take an object, dataset, datatable, dataview, or exception and write

@@ -1,6 +1,6 @@
 using System;
 
-namespace TortaliaSoftware.NetLoggingLibrary
+namespace KellermanSoftware.NetLoggingLibrary
 {
     /// <summary>
     /// One entered method; unset names stay null, PushTime stays DateTime.MinValue.

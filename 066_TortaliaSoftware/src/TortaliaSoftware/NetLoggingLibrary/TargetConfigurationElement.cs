@@ -3,7 +3,7 @@ using System.Configuration;
 using System.Collections;
 using System.Text;
 
-namespace TortaliaSoftware.NetLoggingLibrary
+namespace KellermanSoftware.NetLoggingLibrary
 {
     /// <summary>
     /// One configured target; it carries the settings for every kind of target, and each target

@@ -1,6 +1,6 @@
 using System.Configuration;
 
-namespace TortaliaSoftware.NetLoggingLibrary
+namespace KellermanSoftware.NetLoggingLibrary
 {
     /// <summary>
     /// Entries appear as "Target" elements and are keyed by their name attribute.

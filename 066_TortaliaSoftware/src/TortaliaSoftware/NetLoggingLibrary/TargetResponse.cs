@@ -1,4 +1,4 @@
-namespace TortaliaSoftware.NetLoggingLibrary
+namespace KellermanSoftware.NetLoggingLibrary
 {
     /// <summary>
     /// The outcome of one log call for one target.

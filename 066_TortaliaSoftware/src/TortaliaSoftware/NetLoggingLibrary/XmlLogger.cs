@@ -1,7 +1,7 @@
 using System;
 using System.Globalization;
 
-namespace TortaliaSoftware.NetLoggingLibrary
+namespace KellermanSoftware.NetLoggingLibrary
 {
     /// <summary>
     /// Writes log entries to a file as XML elements

@@ -1,8 +1,6 @@
 using System;
 using System.Web;
 using System.Diagnostics;
-using KellermanSoftware.CompareNetObjects;
-using KellermanSoftware.NetLoggingLibrary.Helpers;
 
 namespace KellermanSoftware.NetLoggingLibrary.Targets
 {

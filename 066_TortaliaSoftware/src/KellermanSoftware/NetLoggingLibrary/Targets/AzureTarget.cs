@@ -1,4 +1,3 @@
-using KellermanSoftware.NetLoggingLibrary.Helper;
 using System;
 using System.Data;
 using System.Data.SqlClient;

@@ -16,6 +16,7 @@ namespace KellermanSoftware.NetLoggingLibrary.Targets
 
         public BaseIsolatedFileTarget()
         {
+            LogFilePath = "Log" + Extension;
             Setup();
         }
 

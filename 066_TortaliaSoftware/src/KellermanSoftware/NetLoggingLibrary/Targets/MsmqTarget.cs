@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using KellermanSoftware.CompareNetObjects;
-using KellermanSoftware.NetLoggingLibrary.Helpers;
 
 namespace KellermanSoftware.NetLoggingLibrary.Targets
 {

@@ -102,14 +102,14 @@ namespace KellermanSoftware.NetLoggingLibrary.Targets
         /// <summary>Opens the connection.</summary>
         private void OpenConnection()
         {
-            if (_socket == null)
-            {
-                _socket = new Socket(AddressFamily.Unspecified, SocketType.Dgram, ProtocolType.Udp);
-            }
-
             if (_endpoint == null)
             {
                 _endpoint = GetEndpoint(new Uri(Url), AddressFamily.Unspecified);
+            }
+
+            if (_socket == null)
+            {
+                _socket = new Socket(_endpoint.AddressFamily, SocketType.Dgram, ProtocolType.Udp);
             }
 
             _encoding = Encoding.UTF8;

@@ -1,6 +1,6 @@
 using System;
 
-namespace TortaliaSoftware.NetLoggingLibrary.ChainSaw
+namespace KellermanSoftware.NetLoggingLibrary.ChainSaw
 {
     internal abstract class ChainSawHelper : IDisposable
     {

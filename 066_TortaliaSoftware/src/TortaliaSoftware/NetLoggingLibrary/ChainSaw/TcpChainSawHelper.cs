@@ -3,7 +3,7 @@ using System.Net.Sockets;
 using System.Text;
 using System;
 
-namespace TortaliaSoftware.NetLoggingLibrary.ChainSaw
+namespace KellermanSoftware.NetLoggingLibrary.ChainSaw
 {
     internal class TcpChainSawHelper : ChainSawHelper
     {

@@ -3,7 +3,7 @@ using System.Net.Sockets;
 using System.Text;
 using System;
 
-namespace TortaliaSoftware.NetLoggingLibrary.ChainSaw
+namespace KellermanSoftware.NetLoggingLibrary.ChainSaw
 {
     internal class UdpChainSawHelper : ChainSawHelper
     {
@@ -19,10 +19,10 @@ namespace TortaliaSoftware.NetLoggingLibrary.ChainSaw
             IPHostEntry ipHostEntry = Dns.GetHostEntry(uri.Host);
             int remotePort = uri.Port;
 
-            _socket = new Socket(AddressFamily.Unspecified, SocketType.Dgram, ProtocolType.Udp);
             // Only the endpoint found here is used; the host lookup and port read just above are
-            // not used anywhere.
+            // not used anywhere. The socket takes the endpoint's address family.
             _endpoint = GetEndpoint(new Uri(url), AddressFamily.Unspecified);
+            _socket = new Socket(_endpoint.AddressFamily, SocketType.Dgram, ProtocolType.Udp);
             _encoding = Encoding.UTF8;
         }
 

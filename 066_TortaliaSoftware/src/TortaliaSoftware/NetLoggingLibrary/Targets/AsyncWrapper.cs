@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using TortaliaSoftware.NetLoggingLibrary;
+using KellermanSoftware.NetLoggingLibrary;
 
-namespace TortaliaSoftware.NetLoggingLibrary.Targets
+namespace KellermanSoftware.NetLoggingLibrary.Targets
 {
     /// <summary>
     /// This class will place the wrapped target into a storage queue and write to it

@@ -3,13 +3,14 @@ using System.Data;
 using System.Globalization;
 using System.Text;
 using System.Xml.Serialization;
-using TortaliaSoftware.Common;
+using KellermanSoftware.Common;
 
-namespace TortaliaSoftware.NetLoggingLibrary.Targets
+namespace KellermanSoftware.NetLoggingLibrary.Targets
 {
     // The XmlInclude list lets XmlSerializer write and read any of these concrete targets through
     // a BaseTarget-typed member. A new target type must be added here, or serializing it through
-    // the base type fails.
+    // the base type fails. The two WPF targets are not listed: naming them makes XmlSerializer load
+    // PresentationFramework, which Mono lacks, so no configuration could be saved or loaded there.
     [Serializable]
     [XmlInclude(typeof(BinaryFileTarget))]
     [XmlInclude(typeof(ChainSawTarget))]
@@ -50,8 +51,6 @@ namespace TortaliaSoftware.NetLoggingLibrary.Targets
     [XmlInclude(typeof(Log4ViewUdpTarget))]
     [XmlInclude(typeof(MessageBoxTarget))]
     [XmlInclude(typeof(AzureTarget))]
-    [XmlInclude(typeof(WpfTextboxTarget))]
-    [XmlInclude(typeof(WpfRichTextboxTarget))]
     [XmlInclude(typeof(SybaseOdbcTarget))]
     public abstract class BaseTarget : ITarget, IDisposable
     {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace TortaliaSoftware.NetLoggingLibrary.Targets
+namespace KellermanSoftware.NetLoggingLibrary.Targets
 {
 	/// <summary>
 	/// Buffers LogEntries before sending then to the wrapped target. 

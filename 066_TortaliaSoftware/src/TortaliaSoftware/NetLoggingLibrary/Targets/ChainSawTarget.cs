@@ -1,9 +1,9 @@
 using System;
 using System.Globalization;
 using System.Text;
-using TortaliaSoftware.NetLoggingLibrary.ChainSaw;
+using KellermanSoftware.NetLoggingLibrary.ChainSaw;
 
-namespace TortaliaSoftware.NetLoggingLibrary.Targets
+namespace KellermanSoftware.NetLoggingLibrary.Targets
 {
 	/// <summary>
 	/// Send log messages to the log4j server, default port is 4448

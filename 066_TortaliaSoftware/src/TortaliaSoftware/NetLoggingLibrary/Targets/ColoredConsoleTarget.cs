@@ -1,6 +1,6 @@
 using System;
 
-namespace TortaliaSoftware.NetLoggingLibrary.Targets
+namespace KellermanSoftware.NetLoggingLibrary.Targets
 {
 	/// <summary>
 	/// The colored Console target allows you to log to SDTOUT with 

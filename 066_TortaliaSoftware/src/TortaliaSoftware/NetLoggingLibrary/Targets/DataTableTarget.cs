@@ -1,7 +1,7 @@
 using System;
 using System.Data;
 
-namespace TortaliaSoftware.NetLoggingLibrary.Targets
+namespace KellermanSoftware.NetLoggingLibrary.Targets
 {
 	/// <summary>
 	/// This target logs messages to a table in memory.

@@ -1,5 +1,5 @@
 using System;
-namespace TortaliaSoftware.NetLoggingLibrary.Targets
+namespace KellermanSoftware.NetLoggingLibrary.Targets
 {
 	/// <summary>
 	/// Sends an email message for any exception

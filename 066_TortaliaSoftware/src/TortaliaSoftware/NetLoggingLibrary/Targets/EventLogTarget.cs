@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics;
 
-namespace TortaliaSoftware.NetLoggingLibrary.Targets
+namespace KellermanSoftware.NetLoggingLibrary.Targets
 {
 	/// <summary>
 	/// This target logs messages to the windows event log.

@@ -3,7 +3,7 @@ using System.Data;
 using System.Xml.Serialization;
 using System.Data.Odbc;
 
-namespace TortaliaSoftware.NetLoggingLibrary.Targets
+namespace KellermanSoftware.NetLoggingLibrary.Targets
 {
     /// <summary>
     /// Writes log entries to a Firebird table through ODBC, using a sequence named after the table
@@ -37,7 +37,7 @@ namespace TortaliaSoftware.NetLoggingLibrary.Targets
             }
         }
 
-        public override void InsertLogRecord(TortaliaSoftware.NetLoggingLibrary.LogEntry entry)
+        public override void InsertLogRecord(KellermanSoftware.NetLoggingLibrary.LogEntry entry)
         {
             // ODBC binds "?" placeholders by position, so the parameters below must be added in
             // the same order as the column list.

@@ -4,7 +4,7 @@ using System.Net;
 using System.IO;
 using System.Text;
 
-namespace TortaliaSoftware.NetLoggingLibrary.Targets
+namespace KellermanSoftware.NetLoggingLibrary.Targets
 {
 
     /// <summary>

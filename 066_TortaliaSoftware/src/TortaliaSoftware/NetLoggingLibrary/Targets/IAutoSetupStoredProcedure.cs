@@ -1,4 +1,4 @@
-namespace TortaliaSoftware.NetLoggingLibrary.Targets
+namespace KellermanSoftware.NetLoggingLibrary.Targets
 {
     /// <summary>
     /// Implements methods for creating stored procedures

@@ -1,4 +1,4 @@
-namespace TortaliaSoftware.NetLoggingLibrary.Targets
+namespace KellermanSoftware.NetLoggingLibrary.Targets
 {
     /// <summary>
     /// This interface is for targets that require a CloseConnection method to release a underlying resource

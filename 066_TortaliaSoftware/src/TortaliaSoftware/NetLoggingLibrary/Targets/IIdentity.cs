@@ -1,4 +1,4 @@
-namespace TortaliaSoftware.NetLoggingLibrary.Targets
+namespace KellermanSoftware.NetLoggingLibrary.Targets
 {
     /// <summary>
     /// This interface encapsulates getting the last primary key generated from inserting into a table

@@ -1,7 +1,6 @@
 using System;
-using TortaliaSoftware.NetLoggingLibrary.Targets.Base;
 
-namespace TortaliaSoftware.NetLoggingLibrary.Targets
+namespace KellermanSoftware.NetLoggingLibrary.Targets
 {
     /// <summary>
     /// Writes each entry as one plain text line, using the unmodified MessageFormat, to a per-user

@@ -1,10 +1,9 @@
 using System;
 using System.IO;
 using System.IO.IsolatedStorage;
-using TortaliaSoftware.Common;
-using TortaliaSoftware.NetLoggingLibrary.Targets.Base;
+using KellermanSoftware.Common;
 
-namespace TortaliaSoftware.NetLoggingLibrary.Targets
+namespace KellermanSoftware.NetLoggingLibrary.Targets
 {
     /// <summary>
     /// Writes entries as table rows of an XHTML page in isolated storage. Each row's class is its

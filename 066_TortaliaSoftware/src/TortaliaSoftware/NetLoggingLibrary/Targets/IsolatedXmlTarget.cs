@@ -1,8 +1,7 @@
 using System;
-using TortaliaSoftware.Common;
-using TortaliaSoftware.NetLoggingLibrary.Targets.Base;
+using KellermanSoftware.Common;
 
-namespace TortaliaSoftware.NetLoggingLibrary.Targets
+namespace KellermanSoftware.NetLoggingLibrary.Targets
 {
     /// <summary>
     /// Writes entries as LogEntry elements inside a LogEntries root in isolated storage.

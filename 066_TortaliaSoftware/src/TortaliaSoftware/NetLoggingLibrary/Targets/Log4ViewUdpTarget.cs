@@ -1,7 +1,7 @@
 using System;
-using TortaliaSoftware.Common;
+using KellermanSoftware.Common;
 
-namespace TortaliaSoftware.NetLoggingLibrary.Targets
+namespace KellermanSoftware.NetLoggingLibrary.Targets
 {
     /// <summary>
     /// Sends entries as log4net XML events over UDP, by default to the local host on port 878.

@@ -1,11 +1,10 @@
 using System;
-using TortaliaSoftware.Common;
-using TortaliaSoftware.NetLoggingLibrary.Targets.Base;
+using KellermanSoftware.Common;
 using System.IO;
 using System.Text;
 using System.Xml.Serialization;
 
-namespace TortaliaSoftware.NetLoggingLibrary.Targets
+namespace KellermanSoftware.NetLoggingLibrary.Targets
 {
     /// <summary>
     /// Appends UTF-8 encoded formatted entries to a memory stream. The stream can be read back by

@@ -2,7 +2,7 @@ using System;
 using System.Windows.Forms;
 using System.Xml.Serialization;
 
-namespace TortaliaSoftware.NetLoggingLibrary.Targets
+namespace KellermanSoftware.NetLoggingLibrary.Targets
 {
     /// <summary>
     /// Shows each entry in a modal message box, which blocks the logging thread until the user

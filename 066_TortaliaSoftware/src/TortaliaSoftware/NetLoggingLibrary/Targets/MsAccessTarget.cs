@@ -2,7 +2,7 @@ using System;
 using System.Data;
 using System.Xml.Serialization;
 using System.Data.OleDb;
-namespace TortaliaSoftware.NetLoggingLibrary.Targets
+namespace KellermanSoftware.NetLoggingLibrary.Targets
 {
     /// <summary>
     /// Writes log entries to an Access table through OLE DB. The COUNTER column assigns LogID.

@@ -4,7 +4,7 @@ using System.IO;
 using System.Net;
 using System.Xml.Serialization;
 
-namespace TortaliaSoftware.NetLoggingLibrary.Targets
+namespace KellermanSoftware.NetLoggingLibrary.Targets
 {
     /// <summary>
     /// This target sends the log entry to a web service

@@ -1,4 +1,4 @@
-using TortaliaSoftware.NetLoggingLibrary;
+using KellermanSoftware.NetLoggingLibrary;
 using System;
 using System.Linq;
 using System.Windows.Controls;
@@ -6,7 +6,7 @@ using System.Windows.Media;
 using System.Xml.Serialization;
 using System.Windows.Documents;
 
-namespace TortaliaSoftware.NetLoggingLibrary.Targets
+namespace KellermanSoftware.NetLoggingLibrary.Targets
 {
     /// <summary>
     /// This target logs to an WPF Toolkit RichTextbox control

@@ -1,9 +1,9 @@
-using TortaliaSoftware.NetLoggingLibrary;
+using KellermanSoftware.NetLoggingLibrary;
 using System;
 using System.Windows.Controls;
 using System.Xml.Serialization;
 
-namespace TortaliaSoftware.NetLoggingLibrary.Targets
+namespace KellermanSoftware.NetLoggingLibrary.Targets
 {
     /// <summary>
     /// This target logs to an WPF Toolkit textbox control

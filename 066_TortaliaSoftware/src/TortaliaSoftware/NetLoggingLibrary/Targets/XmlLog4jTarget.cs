@@ -1,7 +1,7 @@
-using TortaliaSoftware.Common;
+using KellermanSoftware.Common;
 using System;
 
-namespace TortaliaSoftware.NetLoggingLibrary.Targets
+namespace KellermanSoftware.NetLoggingLibrary.Targets
 {
     /// <summary>
     /// This target logs to a file with the Log4j XML format

@@ -1,0 +1,63 @@
+using System;
+using System.IO;
+using KellermanSoftware.Common;
+
+namespace KellermanSoftware.NetLoggingLibrary.Targets
+{
+    /// <summary>
+    /// Writes entries as table rows of an XHTML page on disk, with log.css beside it. Each row's
+    /// class is its log level, which log.css colours.
+    /// </summary>
+    [Serializable]
+    public sealed class HtmlTarget : BaseFileTarget
+    {
+        public HtmlTarget()
+        {
+            Name = "HtmlTarget";
+            Setup();
+        }
+
+        public HtmlTarget(string path) : base(path)
+        {
+            Name = "HtmlTarget";
+            Setup();
+        }
+
+        private void Setup()
+        {
+            Header = "<!DOCTYPE html PUBLIC \"-//W3C//DTD XHTML 1.0 Transitional//EN\" \"http://www.w3.org/TR/xhtml1/DTD/xhtml1-transitional.dtd\"><html xmlns=\"http://www.w3.org/1999/xhtml\"><head><title>Tortalia Logger</title><link href=\"log.css\" rel=\"stylesheet\" type=\"text/css\" /></head><body><table><thead><tr id=\"headerrow\"><th>Log Time</th><th>Message</th><th>Additional</th><th>Total Milliseconds</th><th>Log Level</th><th>Machine Name</th><th>User Name</th><th>Process Name</th><th>Calling Method</th><th>Line Number</th></tr></thead><tbody>" + Environment.NewLine;
+            Footer = "</tbody></table></body></html>" + Environment.NewLine;
+            MessageFormat = "<tr class=\"%LogLevel%\"><td>%LogTime%</td><td>%Message%</td><td>%Additional%</td><td>%TotalMilliseconds%</td><td>%LogLevel%</td><td>%MachineName%</td><td>%UserName%</td><td>%ProcessName%</td><td>%CallingMethod%</td><td>%LineNumber%</td></tr>%NewLine%";
+        }
+
+        override protected string Extension => ".htm";
+
+        override protected void ProcessLine()
+        {
+            // The page links log.css by a relative path, so the stylesheet is written beside it
+            // when missing.
+            string cssPath = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(LogFilePathExpanded)), "log.css");
+            if (!File.Exists(cssPath))
+            {
+                File.WriteAllText(cssPath, "#headerrow { color: White; background-color: Black; }" + Environment.NewLine +
+                                           ".DEBUG { background-color: #99FFCC; }" + Environment.NewLine +
+                                           ".INFO { background-color: #99FFFF; }" + Environment.NewLine +
+                                           ".WARN { background-color: #FFFFCC; }" + Environment.NewLine +
+                                           ".ERROR { background-color: #FF99CC; }" + Environment.NewLine);
+            }
+
+            CurrentLine = FormatMessage(CurrentEntry);
+        }
+
+        /// <summary>
+        /// Null fields become empty. Newlines become "|" so each entry stays on one line, and XML
+        /// special characters are escaped so field text cannot break the markup.
+        /// </summary>
+        override protected string ProcessField(string field)
+        {
+            field = field ?? string.Empty;
+            field = field.Replace(Environment.NewLine, "|");
+            return Util.ReplaceXMLCharacters(field);
+        }
+    }
+}
