@@ -22,6 +22,7 @@ namespace KellermanSoftware.NetLoggingLibrary.Targets
 		/// <param name="entry"></param>
 		public override bool LogMessage(LogEntry entry)
 		{
+		    System.Diagnostics.Debug.Write(FormatMessage(entry), entry.Level.ToString());
 		    return true;
 		}
 	}
