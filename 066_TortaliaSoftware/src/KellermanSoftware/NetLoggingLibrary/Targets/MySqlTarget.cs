@@ -171,7 +171,7 @@ namespace KellermanSoftware.NetLoggingLibrary.Targets
             // Trimming uses the highest LogID before this insert, so the window assumes LogID
             // values have no large gaps.
             aSql += " SET @maxVal = (SELECT MAX(LogID) FROM " + tableName + ");";
-            aSql += " DELETE FROM " + tableName + " where LogID <= @maxVal - @MaxEntries + 1 and @MaxEntries > 0;";
+            aSql += " DELETE FROM " + tableName + " where LogID <= @maxVal - @val + 1 and @val > 0;";
             aSql += " DROP TABLE TempTable;";
             aSql += " END;";
             aSql += " END IF;";
