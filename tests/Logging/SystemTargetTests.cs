@@ -69,22 +69,29 @@ namespace Tests.Logging
         }
 
         [Fact]
-        public void TextboxTargetAppendsAndClears()
+        public void TextboxAndRichTextboxTargetsAppendAndClear()
         {
             RunSta(() =>
             {
                 using (var form = new Form())
                 {
                     var box = new TextBox { Multiline = true };
+                    var rich = new RichTextBox();
                     form.Controls.Add(box);
+                    form.Controls.Add(rich);
                     Use(new TextboxTarget { TextboxControl = box, MessageFormat = "%LogLevel% %Message%%NewLine%" });
+                    Use(new RichTextboxTarget { RichTextboxControl = rich, MessageFormat = "%LogLevel% %Message%\n" });
 
                     Log.Info("one");
                     Log.Error("two");
                     Assert.Equal("INFO one" + Environment.NewLine + "ERROR two" + Environment.NewLine, box.Text);
+                    Assert.Equal("INFO one\nERROR two\n", rich.Text);
+                    rich.Select(rich.Text.IndexOf("ERROR"), 5);
+                    Assert.Equal(System.Drawing.Color.Red.ToArgb(), rich.SelectionColor.ToArgb());
 
                     Log.ClearLog();
                     Assert.Equal("", box.Text);
+                    Assert.Equal("", rich.Text);
                 }
             });
         }

@@ -52,6 +52,9 @@ namespace KellermanSoftware.NetLoggingLibrary.Targets
     [XmlInclude(typeof(MessageBoxTarget))]
     [XmlInclude(typeof(AzureTarget))]
     [XmlInclude(typeof(SybaseOdbcTarget))]
+    [XmlInclude(typeof(PerfCounterTarget))]
+    [XmlInclude(typeof(ResponseWriteTarget))]
+    [XmlInclude(typeof(RichTextboxTarget))]
     public abstract class BaseTarget : ITarget, IDisposable
     {
         #region Private Variables
