@@ -1,6 +1,6 @@
 using System;
 
-namespace TortaliaSoftware.NetLoggingLibrary.Targets
+namespace KellermanSoftware.NetLoggingLibrary.Targets
 {
 	/// <summary>
 	/// This target logs messages using the Trace object.
@@ -22,6 +22,7 @@ namespace TortaliaSoftware.NetLoggingLibrary.Targets
 		/// <param name="entry"></param>
 		public override bool LogMessage(LogEntry entry)
 		{
+		    System.Diagnostics.Debug.Write(FormatMessage(entry), entry.Level.ToString());
 		    return true;
 		}
 	}
