@@ -254,7 +254,7 @@ namespace TortaliaSoftware.NetDataAccessLayer
 
             if (field.FieldType == null && field.DatabaseType != null)
             {
-                fieldType = Common.GetClrTypeForDbType(field.DatabaseType.Value).UnderlyingSystemType.Name;
+                fieldType = KellermanSoftware.NetDataAccessLayer.Common.GetClrTypeForDbType(field.DatabaseType.Value).UnderlyingSystemType.Name;
                 if (field.AllowDbNull) fieldType = fieldType + "?";
             }
             else if (IsNullableType(field))

@@ -353,7 +353,7 @@ namespace TortaliaSoftware.NetDataAccessLayer
             // AllowDbNull.
             if (field.FieldType == null && field.DatabaseType != null)
             {
-                var type = Common.GetClrTypeForDbType(field.DatabaseType.Value);
+                var type = KellermanSoftware.NetDataAccessLayer.Common.GetClrTypeForDbType(field.DatabaseType.Value);
                 // This path returns the CLR name unmapped, so Int32 stays Int32 rather than
                 // becoming Integer.
                 result = type.UnderlyingSystemType.Name;                

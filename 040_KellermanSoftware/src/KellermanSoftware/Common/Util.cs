@@ -8,7 +8,7 @@ namespace KellermanSoftware.Common
     /// <summary>
     ///     File utilities
     /// </summary>
-    public static class Util
+    public static partial class Util
     {
         /// <summary>
         ///     A locking object

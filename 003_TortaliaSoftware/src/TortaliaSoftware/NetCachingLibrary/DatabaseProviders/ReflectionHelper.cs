@@ -9,7 +9,7 @@ namespace TortaliaSoftware.NetCachingLibrary.DatabaseProviders
     /// <summary>
     /// Reflection lookups cached in static dictionaries; every read and write goes through _locker.
     /// </summary>
-    internal static class ReflectionHelper
+    internal static partial class ReflectionHelper
     {
         private static Dictionary<Type, PropertyInfo[]> _propertyList;
         private static Dictionary<PropertyInfo, object[]> _attributeList;

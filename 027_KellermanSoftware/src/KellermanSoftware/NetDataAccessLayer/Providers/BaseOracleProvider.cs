@@ -532,9 +532,9 @@ WHERE c.constraint_type = 'R'";
                 Table table = tables.Find(t => t.TableName == localRecord["TABLE_NAME"].ToString());
                 if (table != null)
                 {
-                    string columnName = Common.Util.cStr(record["COLUMN_NAME"]);
-                    bool nullable = Common.Util.cBool(record["NULLABLE"]);
-                    string dataType = Common.Util.cStr(record["DATA_TYPE"]);
+                    string columnName = Util.cStr(record["COLUMN_NAME"]);
+                    bool nullable = Util.cBool(record["NULLABLE"]);
+                    string dataType = Util.cStr(record["DATA_TYPE"]);
 
                     if (dataType == "NUMBER")
                     {
@@ -563,7 +563,7 @@ WHERE c.constraint_type = 'R'";
                     {
                         // CHAR_LENGTH holds the length in characters, not bytes. It is 0 for types
                         // such as CLOB that have no declared length.
-                        field.Length = Common.Util.cInt(record["CHAR_LENGTH"]);
+                        field.Length = Util.cInt(record["CHAR_LENGTH"]);
 
                         // A length of zero or less is widened to int.MaxValue, so unbounded text
                         // columns are treated as having no length limit.
@@ -622,7 +622,7 @@ WHERE c.constraint_type = 'R'";
 
         public override DateTime GetDatabaseServerDate()
         {
-            return Common.Util.cDate(ExecuteScalar("SELECT SYSDATE FROM DUAL"));
+            return Util.cDate(ExecuteScalar("SELECT SYSDATE FROM DUAL"));
         }
 
         public override bool DatabaseExists(string databaseName)

@@ -9,7 +9,7 @@ namespace KellermanSoftware.NetDataAccessLayer.Providers
     using System.Data.Common;
     using System.Linq;
     using System.Text;
-    using Common;
+    using KellermanSoftware.Common;
 
     #endregion
 

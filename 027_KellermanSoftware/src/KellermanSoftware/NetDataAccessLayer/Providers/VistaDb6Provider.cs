@@ -8,7 +8,7 @@ namespace KellermanSoftware.NetDataAccessLayer.Providers
     using System.Linq;
     using System.Text;
     using Attributes;
-    using Common;
+    using KellermanSoftware.Common;
 
     /// <summary>
     /// VistaDb 6 Provider

@@ -5,7 +5,7 @@ using System.Data.Common;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using TortaliaSoftware.Common;
+using KellermanSoftware.Common;
 using TortaliaSoftware.NetDataAccessLayer.Attributes;
 
 namespace TortaliaSoftware.NetDataAccessLayer.Providers

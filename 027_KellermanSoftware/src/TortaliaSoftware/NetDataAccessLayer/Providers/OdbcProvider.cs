@@ -4,7 +4,7 @@ using System.Data;
 using System.Data.Common;
 
 using System.IO;
-using TortaliaSoftware.Common;
+using KellermanSoftware.Common;
 
 
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using System.IO;
-using TortaliaSoftware.Common;
+using KellermanSoftware.Common;
 
 
 
