@@ -57,7 +57,7 @@ namespace Examples
                 db.DropTableIfExists("Author");
                 db.CreateTableFromClass<Author>();
                 db.CreateTableFromClass<Book>();
-                Console.WriteLine("Provider: " + db.ProviderName + ", tables: " + string.Join(", ", db.GetDatabaseTables().Select(o => o.TableName).Where(o => o == "Author" || o == "Book")));
+                Console.WriteLine("Provider: " + db.ProviderName + ", tables: " + string.Join(", ", db.GetDatabaseTables().Select(o => o.TableName).Where(o => o.Equals("Author", StringComparison.OrdinalIgnoreCase) || o.Equals("Book", StringComparison.OrdinalIgnoreCase))));
 
                 var author = new Author { Name = "Ada", Books = new List<Book> { new Book { Title = "Notes", Year = 1843 }, new Book { Title = "Letters", Year = 1840 } } };
                 db.SaveWithChildren(author);

@@ -20,10 +20,10 @@ namespace Tests.DataAccess.Model
 
         public string CreateUser { get; set; }
 
-        public List<Order> Orders { get; set; }
+        public List<Purchase> Purchases { get; set; }
     }
 
-    public class Order
+    public class Purchase
     {
         public int Id { get; set; }
 
@@ -36,17 +36,21 @@ namespace Tests.DataAccess.Model
         public Customer Customer { get; set; }
     }
 
-    public class Tag
-    {
-        public Guid Id { get; set; }
-
-        public string Label { get; set; }
-    }
-
     public enum Color
     {
         Red = 1,
         Green = 2,
         Blue = 3
+    }
+}
+
+// A class with a GUID key, outside the namespace above (MySQL's provider maps no GUID columns).
+namespace Tests.DataAccess.GuidModel
+{
+    public class Tag
+    {
+        public Guid Id { get; set; }
+
+        public string Label { get; set; }
     }
 }

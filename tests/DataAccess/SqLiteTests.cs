@@ -8,6 +8,7 @@ using KellermanSoftware.NetDataAccessLayer.Attributes;
 using KellermanSoftware.NetDataAccessLayer.Providers;
 using TortaliaSoftware.NetDataAccessLayer;
 using Tests.DataAccess.Model;
+using Tests.DataAccess.GuidModel;
 using Xunit;
 
 namespace Tests.DataAccess
@@ -45,14 +46,6 @@ namespace Tests.DataAccess
             _db.Insert("People", new Dictionary<string, object> { { "Name", "Ann" }, { "Age", 30 } });
             _db.Insert("People", new Dictionary<string, object> { { "Name", "Bob" }, { "Age", 40 } });
             _db.Insert("People", new Dictionary<string, object> { { "Name", "Cy" }, { "Age", 50 } });
-        }
-
-        private Customer AddCustomer(string name, string city, params string[] products)
-        {
-            var customer = new Customer { Name = name, City = city, Orders = new List<Order>() };
-            foreach (string product in products)
-                customer.Orders.Add(new Order { Product = product, Quantity = product.Length });
-            return _db.SaveWithChildren(customer);
         }
 
         // Job 1: parameterised SQL
@@ -236,31 +229,31 @@ namespace Tests.DataAccess
         public void ObjectGraphsSaveLoadAndDeleteWithChildren()
         {
             _db.CreateTablesFromNamespace(typeof(Customer).Assembly, typeof(Customer).Namespace);
-            Customer ann = AddCustomer("Ann", "Oslo", "Tea", "Milk");
-            AddCustomer("Bob", "Rome", "Wine");
-            Assert.All(ann.Orders, o => Assert.Equal(ann.Id, o.CustomerId));
+            Customer ann = ServerTests.AddCustomer(_db, "Ann", "Oslo", "Tea", "Milk");
+            ServerTests.AddCustomer(_db, "Bob", "Rome", "Wine");
+            Assert.All(ann.Purchases, o => Assert.Equal(ann.Id, o.CustomerId));
 
             Customer loaded = _db.LoadWithChildren<Customer>(ann.Id);
-            Assert.Equal(new[] { "Milk", "Tea" }, loaded.Orders.Select(o => o.Product).OrderBy(o => o));
-            Assert.Same(loaded, loaded.Orders[0].Customer);
+            Assert.Equal(new[] { "Milk", "Tea" }, loaded.Purchases.Select(o => o.Product).OrderBy(o => o));
+            Assert.Same(loaded, loaded.Purchases[0].Customer);
             Assert.Equal(2, _db.LoadAllWithChildren<Customer>().Count);
 
-            Order order = _db.LoadByColumn<Order>("Product", "Wine").Single();
+            Purchase order = _db.LoadByColumn<Purchase>("Product", "Wine").Single();
             Assert.Null(order.Customer);
             Assert.Equal("Bob", _db.GetLazyValue(order, o => o.Customer).Name);
             var bare = _db.LoadByPrimaryKey<Customer>(ann.Id);
-            Assert.Equal(2, _db.GetLazyValue(bare, o => o.Orders).Count);
+            Assert.Equal(2, _db.GetLazyValue(bare, o => o.Purchases).Count);
 
-            Assert.True(_db.ForeignKeyExists("Order", "CustomerId", "Customer", "Id"));
+            Assert.True(_db.ForeignKeyExists("Purchase", "CustomerId", "Customer", "Id"));
             Assert.Equal(3, _db.DeleteWithChildren<Customer>(ann.Id));
-            Assert.Equal(1L, _db.Count<Order>());
+            Assert.Equal(1L, _db.Count<Purchase>());
         }
 
         [Fact]
         public void SetForeignKeysPointsChildrenAtTheParent()
         {
             var parent = new Customer { Id = 7 };
-            var children = new List<Order> { new Order(), new Order() };
+            var children = new List<Purchase> { new Purchase(), new Purchase() };
             Assert.True(_db.SetForeignKeys(parent, children));
             Assert.All(children, o => Assert.Equal(7, o.CustomerId));
             Assert.All(children, o => Assert.Same(parent, o.Customer));
@@ -272,18 +265,18 @@ namespace Tests.DataAccess
         {
             _db.CreateTablesFromNamespace(typeof(Customer).Assembly, typeof(Customer).Namespace);
             Assert.True(_db.TableExists("Customer"));
-            Assert.True(_db.TableExists<Order>());
+            Assert.True(_db.TableExists<Purchase>());
             Assert.False(_db.TableExists("Nothing"));
             List<Table> tables = _db.GetDatabaseTables();
-            Table order = tables.Single(o => o.TableName == "Order");
+            Table order = tables.Single(o => o.TableName == "Purchase");
             Assert.Equal("Id", order.PrimaryKey.ColumnName);
             Assert.Equal("Customer", order.Fields.Single(o => o.ColumnName == "CustomerId").ForeignKeyTable.TableName);
             Assert.True(_db.IndexExists("Customer", "IX_Customer_Name"));
             Assert.Equal("Name", _db.GetIndexesForTable("Customer").Single().IndexColumns.Single().ColumnName);
-            var index = new Index { IndexName = "IX_Order_Product", IsUnique = true };
+            var index = new Index { IndexName = "IX_Purchase_Product", IsUnique = true };
             index.IndexColumns.Add(new IndexColumn { ColumnName = "Product", IsAscending = false });
-            _db.CreateIndex("Order", index);
-            Index read = _db.GetIndexesForTable("Order").Single(o => o.IndexName == "IX_Order_Product");
+            _db.CreateIndex("Purchase", index);
+            Index read = _db.GetIndexesForTable("Purchase").Single(o => o.IndexName == "IX_Purchase_Product");
             Assert.True(read.IsUnique);
             Assert.False(read.IndexColumns.Single().IsAscending);
             Assert.Equal("CustomerId", _db.GetAllConstraints().Single().ColumnName);
@@ -302,7 +295,7 @@ namespace Tests.DataAccess
         public void TablesAreCreatedAndSynchronizedFromClasses()
         {
             string sql = _db.GenerateNamespaceSql(typeof(Customer).Assembly, typeof(Customer).Namespace);
-            Assert.True(sql.IndexOf("CREATE TABLE [Customer]") < sql.IndexOf("CREATE TABLE [Order]"));
+            Assert.True(sql.IndexOf("CREATE TABLE [Customer]") < sql.IndexOf("CREATE TABLE [Purchase]"));
             Assert.Contains("FOREIGN KEY (CustomerId) REFERENCES [Customer] (Id)", sql);
 
             _db.ExecuteNonQuery("CREATE TABLE Customer (Id INTEGER PRIMARY KEY AUTOINCREMENT, Name VARCHAR(50))");
@@ -311,7 +304,7 @@ namespace Tests.DataAccess
             Assert.Contains(_db.GetDatabaseTables().Single(o => o.TableName == "Customer").Fields, o => o.ColumnName == "City");
 
             _db.Setup(typeof(Customer).Assembly, typeof(Customer).Namespace);
-            Assert.True(_db.TableExists("Order"));
+            Assert.True(_db.TableExists("Purchase"));
             _db.Insert(new Customer { Name = "Ann" });
             Assert.Equal(1L, _db.TruncateTable<Customer>());
             Assert.Equal(0L, _db.Count<Customer>());
@@ -319,8 +312,8 @@ namespace Tests.DataAccess
             Table table = _db.GetObjectMap<Customer>();
             _db.AddColumn(table, new Field { ColumnName = "Note", DatabaseType = DbType.String, Length = 20, AllowDbNull = true });
             Assert.Contains(_db.GetDatabaseTables().Single(o => o.TableName == "Customer").Fields, o => o.ColumnName == "Note");
-            _db.DropTable<Order>();
-            Assert.False(_db.TableExists("Order"));
+            _db.DropTable<Purchase>();
+            Assert.False(_db.TableExists("Purchase"));
         }
 
         [Fact]
@@ -401,9 +394,9 @@ namespace Tests.DataAccess
             Table customer = _db.Mapper.GetObjectMap(typeof(Customer));
             Assert.Equal("Id", customer.PrimaryKey.ColumnName);
             Assert.Equal(PrimaryKeyType.Identity, customer.PrimaryKey.KeyType);
-            Assert.Same(customer, _db.Mapper.GetObjectMap(typeof(Order)).Fields.Single(o => o.PropertyInfo != null && o.PropertyInfo.Name == "Customer").ForeignKeyTable);
+            Assert.Same(customer, _db.Mapper.GetObjectMap(typeof(Purchase)).Fields.Single(o => o.PropertyInfo != null && o.PropertyInfo.Name == "Customer").ForeignKeyTable);
             _db.CreateTablesFromNamespace(typeof(Customer).Assembly, typeof(Customer).Namespace);
-            Assert.Equal("Ann", _db.LoadByPrimaryKey<Customer>(AddCustomer("Ann", "Oslo", "Tea").Id).Name);
+            Assert.Equal("Ann", _db.LoadByPrimaryKey<Customer>(ServerTests.AddCustomer(_db, "Ann", "Oslo", "Tea").Id).Name);
         }
 
         [Fact]

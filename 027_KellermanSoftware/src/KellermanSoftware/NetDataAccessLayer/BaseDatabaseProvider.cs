@@ -89,9 +89,15 @@ namespace KellermanSoftware.NetDataAccessLayer
             get { return true; }
         }
 
+        /// <summary>The database the open connection uses (ChangeDatabase may have changed it), else the connection string's.</summary>
         public virtual string DatabaseName
         {
-            get { return GetDatabaseNameFromConnectionString(); }
+            get
+            {
+                if (IsConnectionOpen && !string.IsNullOrEmpty(_connection.Database))
+                    return _connection.Database;
+                return GetDatabaseNameFromConnectionString();
+            }
         }
 
         public virtual string DirtyReadClause

@@ -477,8 +477,9 @@ namespace KellermanSoftware.NetDataAccessLayer.LoadWithChildren
                 foreach (KeyValuePair<string, object> pair in record)
                 {
                     //Get the mapping item for the column name as returned in the SQL statement
+                    //(a server may fold an unquoted alias to lower case)
                     var mapItem = map.MappedItems.FirstOrDefault(o => o.TableName == table.TableName
-                    && o.ColumnAlias == pair.Key);
+                    && string.Equals(o.ColumnAlias, pair.Key, StringComparison.OrdinalIgnoreCase));
 
                     if (mapItem != null)
                     {

@@ -24,6 +24,10 @@ namespace KellermanSoftware.NetDataAccessLayer.Providers
             : base("Npgsql", "Npgsql", "Npgsql.NpgsqlConnection", "Npgsql.NpgsqlCommand")
         {
             ParameterPrefix = "@";
+            // Stored procedures here are PostgreSQL functions: Npgsql 7 and later run
+            // CommandType.StoredProcedure as CALL (procedures only) unless this switch asks for
+            // SELECT * FROM function(...).
+            AppContext.SetSwitch("Npgsql.EnableStoredProcedureCompatMode", true);
         }
 
         #endregion
@@ -709,6 +713,8 @@ AND    i.indisprimary";
                 case "datetime":
                 case "timestamp":
                 case "timestamptz":
+                case "timestamp without time zone":
+                case "timestamp with time zone":
                 case "time":
                 case "timetz":
                 case "smalldatetime":
@@ -793,6 +799,8 @@ AND    i.indisprimary";
                 case "date":
                 case "timestamp":
                 case "timestamptz":
+                case "timestamp without time zone":
+                case "timestamp with time zone":
                 case "time":
                 case "timetz":
                     return nullable ? typeof(DateTime?) : typeof(DateTime);

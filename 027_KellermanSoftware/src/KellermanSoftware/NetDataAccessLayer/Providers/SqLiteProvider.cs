@@ -34,6 +34,12 @@ namespace KellermanSoftware.NetDataAccessLayer.Providers
 
         public sealed override string ParameterPrefix { get; set; }
 
+        /// <summary>The database file of the connection string (an open connection names it "main").</summary>
+        public override string DatabaseName
+        {
+            get { return GetDatabaseNameFromConnectionString(); }
+        }
+
         #endregion
 
         #region Connection string
