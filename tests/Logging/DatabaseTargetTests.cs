@@ -84,5 +84,38 @@ namespace Tests.Logging
                 Query(connection, "drop table " + table);
             }
         }
+
+        [Fact]
+        public void OdbcTargetInsertsAndRollsOnMariaDb()
+        {
+            string table = "odbc_" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            using (var connection = new OdbcConnection(MariaDb))
+            {
+                connection.Open();
+                Query(connection, "create table " + table + " (LogID int auto_increment primary key, LogDate datetime, Message text, Additional text, " +
+                                  "ElapsedMilliseconds float, LogLevel varchar(50), MachineName varchar(100), UserName varchar(100), " +
+                                  "ProcessName varchar(100), CallingMethod varchar(255), LineNumber varchar(100))");
+            }
+
+            Use(new OdbcTarget { ConnectionString = MariaDb, TableName = table, MaxEntries = 2 });
+            for (int i = 0; i < 5; i++)
+            {
+                Log.Debug("odbc " + i, "more " + i);
+            }
+            Assert.Null(Log.LoggingException);
+            Log.CloseAllConnections();
+
+            using (var connection = new OdbcConnection(MariaDb))
+            {
+                connection.Open();
+                DataTable rows = Query(connection, "select Message, Additional, LogLevel from " + table + " order by LogID");
+                // The ODBC target trims before the insert to the newest MaxEntries + 1 rows
+                Assert.Equal(4, rows.Rows.Count);
+                Assert.Equal("odbc 1", rows.Rows[0]["Message"]);
+                Assert.Equal("more 4", rows.Rows[3]["Additional"]);
+                Assert.Equal("DEBUG", rows.Rows[3]["LogLevel"]);
+                Query(connection, "drop table " + table);
+            }
+        }
     }
 }
