@@ -19,7 +19,7 @@ namespace KellermanSoftware.ExcelReports
         /// <para/> FL =                  FL
         /// </summary>
         /// <param name="input">Input camel cased string</param>
-        public static string InsertSpaces(string input)
+        public static string InsertSpaces(this string input)
         {
             var foundUpperCase = false;
             var foundNumber = false;
@@ -41,6 +41,7 @@ namespace KellermanSoftware.ExcelReports
 
             var c = input.ToCharArray();
             n.Append(c[0]);
+            lastCharWasCap = !(c[0] >= 'a' && c[0] <= 'z');
 
             for (int i = 1; i < c.Length; i++)
             {

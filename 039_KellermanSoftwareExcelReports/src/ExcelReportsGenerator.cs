@@ -566,8 +566,9 @@ namespace KellermanSoftware.ExcelReports
                             if (!range.Merge)
                                 ReplaceValue(range, replacementValues);
                         }
+                    // A merged block's value is held by its top-left cell.
                     foreach (var address in sheet.MergedCells)
-                        ReplaceValue(sheet.Cells[address], replacementValues);
+                        ReplaceValue(sheet.Cells[new ExcelAddress(address).Start.Address], replacementValues);
                 }
 
                 // Saving to a separate file leaves the template untouched for reuse.

@@ -7,7 +7,7 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using TortaliaSoftware.CsvReports;
-using TortaliaSoftware.ExcelReports;
+using KellermanSoftware.ExcelReports;
 using TortaliaSoftware.FileSearchLibrary;
 using TortaliaSoftware.HTMLReports;
 using TortaliaSoftware.HtmlReports;
