@@ -79,6 +79,17 @@ namespace KellermanSoftware.ExcelReports
             // ForegroundColor, so an unset value would reach the cell.
             ForegroundColor = Color.Black;
         }
+
+        /// <summary>
+        /// Creates a new column specification: no background fill, bold total
+        /// </summary>
+        /// <param name="columnName">Name of the column from</param>
+        public ColumnDefinition(string columnName) : this()
+        {
+            ColumnName = columnName;
+            BackgroundColor = Color.Transparent;
+            TotalBold = true;
+        }
     }
 
     /// <summary>

@@ -182,7 +182,7 @@ namespace Tests.ExcelReports
             var workbook = generator.WorkbookFactory("unused.xlsx");
             var sheet = generator.AddWorksheet(workbook, "Formats", new[]
             {
-                new ColumnDefinition { ColumnName = "Name", Format = CellFormat.General },
+                new ColumnDefinition("Name") { Format = CellFormat.General },
                 new ColumnDefinition { ColumnName = "Age", Format = CellFormat.Percent, AddTotalAtTheEnd = true, TotalBold = true },
                 new ColumnDefinition { ColumnName = "Balance", Format = CellFormat.Percent, BackgroundColor = Color.Yellow, ForegroundColor = Color.Red },
                 new ColumnDefinition { ColumnName = "Joined", Format = CellFormat.CustomNet, CustomFormatString = "yyyy/MM" },
@@ -224,6 +224,8 @@ namespace Tests.ExcelReports
                 Assert.Contains("m/d/yy", cells["M2"].Style.Numberformat.Format);
                 Assert.Equal("0.000E+00", cells["N2"].Style.Numberformat.Format);
                 Assert.Equal(ExcelBorderStyle.Thin, cells["A2"].Style.Border.Top.Style);
+                // a column made by name has no fill of its own
+                Assert.Equal(ExcelFillStyle.None, cells["A2"].Style.Fill.PatternType);
 
                 // the total sums the data rows below the header, in bold
                 Assert.Equal("Sum(B2:B3)", cells["B4"].Formula);
