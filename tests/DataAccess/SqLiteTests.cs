@@ -399,16 +399,32 @@ namespace Tests.DataAccess
             Assert.Equal("Ann", _db.LoadByPrimaryKey<Customer>(ServerTests.AddCustomer(_db, "Ann", "Oslo", "Tea").Id).Name);
         }
 
-        [Fact]
-        public void WrapperOpensAndClosesTheSessionHelper()
+        public class Note : BaseActiveRecord<Note>
         {
-            _db.CreateTableFromClass<Customer>();
+            public int Id { get; set; }
+
+            public string Text { get; set; }
+        }
+
+        [Fact]
+        public void ActiveRecordsAndWrappersUseTheSessionHelper()
+        {
             DataHelper.Session = _db;
             using (new OpenCloseWrapper())
             {
                 Assert.True(_db.IsConnectionOpen);
+                _db.CreateTableFromClass<Note>();
+                new Note { Text = "first" }.Save();
+                new Note { Text = "second" }.Save();
             }
             Assert.False(_db.IsConnectionOpen);
+            Note first = new Note().LoadOne(1);
+            first.Text = "changed";
+            first.Save();
+            Assert.Equal(new[] { "changed", "second" }, new Note().LoadAll("Id").Select(o => o.Text));
+            Assert.Equal(1, new Note().CreateQuery().Count(o => o.Text == "second"));
+            first.Delete();
+            Assert.Equal(1L, new Note().Count());
         }
     }
 }

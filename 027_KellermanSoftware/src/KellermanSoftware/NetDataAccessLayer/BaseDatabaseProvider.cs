@@ -830,11 +830,6 @@ namespace KellermanSoftware.NetDataAccessLayer
                 }
                 foreach (string sql in GetCreateTableSql(table))
                     sb.AppendLine(sql);
-                if (table.PrimaryKey != null && table.PrimaryKey.KeyType == PrimaryKeyType.Sequence && this is ISequence)
-                {
-                    sb.AppendLine(((ISequence)this).GetCreateSequenceSql(table.TableName));
-                    sb.AppendLine(((ISequence)this).GetCreateTriggerSql(table.TableName));
-                }
             }
             sb.Append(GetEndBatchSql());
             return sb.ToString();

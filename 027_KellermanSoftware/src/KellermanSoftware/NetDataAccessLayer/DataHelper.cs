@@ -34,7 +34,8 @@ namespace KellermanSoftware.NetDataAccessLayer
             _tableCrud = new TableCrud(provider, _identity, _mapper);
             _objectCrud = new ObjectCrud(provider, _mapper, _tableCrud, _sprocs);
             NestedTransactions = true;
-            _session = this;
+            if (_session == null)
+                _session = this;
         }
 
         public DataHelper(BaseDatabaseProvider provider, string connectionString) : this(provider)
@@ -42,7 +43,7 @@ namespace KellermanSoftware.NetDataAccessLayer
             ConnectionString = connectionString;
         }
 
-        /// <summary>The helper of the current session: the one set here, else the last one created.</summary>
+        /// <summary>The helper of the current session: the one set here, else the first one created and not disposed.</summary>
         public static IDataHelper Session
         {
             get { return _session; }

@@ -9,6 +9,18 @@ global using TortaliaSoftware.NetCachingLibrary.DatabaseProviders;
 global using ForeignKeyConstraint = KellermanSoftware.NetDataAccessLayer.Providers.ForeignKeyConstraint;
 global using Index = TortaliaSoftware.NetDataAccessLayer.Index;
 
-namespace TortaliaSoftware.NetDataAccessLayer.Attributes { internal static class AttributesNamespace { } }
-namespace TortaliaSoftware.NetDataAccessLayer.Providers { internal static class ProvidersNamespace { } }
-namespace KellermanSoftware.NetDataAccessLayer.Properties { internal static class PropertiesNamespace { } }
+// Namespaces that files of the part name in using directives; their types stand under the other vendor name.
+namespace TortaliaSoftware.NetDataAccessLayer.Attributes
+{
+    /// <summary>
+    /// Names this namespace for other assemblies (038 uses it); the attribute types are in
+    /// KellermanSoftware.NetDataAccessLayer.Attributes.
+    /// </summary>
+    public static class AttributesNamespace
+    {
+    }
+}
+
+namespace KellermanSoftware.NetDataAccessLayer.Properties
+{
+}

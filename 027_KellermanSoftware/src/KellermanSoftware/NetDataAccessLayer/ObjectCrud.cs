@@ -835,12 +835,8 @@ namespace KellermanSoftware.NetDataAccessLayer
 
         private void CreateTable(Table table)
         {
+            // The provider's statements include the sequence and trigger of an identity key where it needs them.
             ExecuteAll(_provider.GetCreateTableSql(table));
-            var sequence = _provider as ISequence;
-            if (sequence != null && table.PrimaryKey != null && table.PrimaryKey.KeyType == PrimaryKeyType.Sequence)
-            {
-                ExecuteAll(new[] { sequence.GetCreateSequenceSql(table.TableName), sequence.GetCreateTriggerSql(table.TableName) });
-            }
             var indexProvider = _provider as IIndexProvider;
             if (indexProvider != null)
             {

@@ -48,7 +48,7 @@ namespace TortaliaSoftware.NetDataAccessLayer.Providers
         /// </summary>
         /// <param name="tableNameOrFieldName"></param>
         /// <returns></returns>
-        public virtual string Wrap(string tableNameOrFieldName)
+        public override string Wrap(string tableNameOrFieldName)
         {
             return tableNameOrFieldName;
         }
