@@ -12,19 +12,18 @@ namespace KellermanSoftware.NetDataAccessLayer
     /// </summary>
     internal static class IndexHelper
     {
-        /// <summary>CREATE [UNIQUE] INDEX name ON table (col ASC, ...) [WHERE ...]</summary>
+        /// <summary>CREATE [UNIQUE] INDEX name ON table (col, col DESC, ...) [WHERE ...], without a closing semicolon (callers wrap it in batches).</summary>
         public static string GetDefaultIndexSql(IDatabaseProvider provider, string tableName, Index index)
         {
             var sb = new StringBuilder();
             sb.AppendFormat("CREATE {0}INDEX {1} ON {2} (", index.IsUnique ? "UNIQUE " : string.Empty, provider.Wrap(index.IndexName), provider.Wrap(tableName));
-            sb.Append(string.Join(", ", index.IndexColumns.Select(o => provider.Wrap(o.ColumnName) + (o.IsAscending ? " ASC" : " DESC"))));
+            sb.Append(string.Join(", ", index.IndexColumns.Select(o => provider.Wrap(o.ColumnName) + (o.IsAscending ? string.Empty : " DESC"))));
             sb.Append(")");
             if (!string.IsNullOrEmpty(index.WhereClause))
             {
                 string where = index.WhereClause.Trim();
                 sb.Append(where.StartsWith("WHERE", StringComparison.OrdinalIgnoreCase) ? " " + where : " WHERE " + where);
             }
-            sb.Append(";");
             return sb.ToString();
         }
 
