@@ -5,7 +5,7 @@ using System.Data.Common;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using TortaliaSoftware.Common;
+using KellermanSoftware.Common;
 using TortaliaSoftware.NetDataAccessLayer.Attributes;
 
 namespace TortaliaSoftware.NetDataAccessLayer.Providers
@@ -48,7 +48,7 @@ namespace TortaliaSoftware.NetDataAccessLayer.Providers
         /// </summary>
         /// <param name="tableNameOrFieldName"></param>
         /// <returns></returns>
-        public virtual string Wrap(string tableNameOrFieldName)
+        public override string Wrap(string tableNameOrFieldName)
         {
             return tableNameOrFieldName;
         }
