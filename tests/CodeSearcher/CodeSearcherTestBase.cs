@@ -15,6 +15,7 @@ namespace Tests.CodeSearcher
         protected readonly string Root;
         protected readonly string Data;
         protected readonly string Source;
+        private readonly string _dataHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
 
         protected CodeSearcherTestBase()
         {
@@ -39,6 +40,7 @@ namespace Tests.CodeSearcher
 
         public void Dispose()
         {
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", _dataHome);
             try { Directory.Delete(Root, true); } catch (IOException) { }
         }
     }
