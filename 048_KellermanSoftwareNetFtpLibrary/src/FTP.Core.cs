@@ -295,9 +295,15 @@ namespace KellermanSoftware.NetFtpLibrary
             {
                 if (IsConnected)
                 {
+                    // The last command and response stay those of the last operation (the download
+                    // checks read the SIZE reply after an implicit connection is closed)
+                    FtpCommand lastCommand = LastFtpCommand;
+                    FtpResponse lastResponse = LastFtpResponse;
                     Logger.Log("Disconnect");
                     WriteCommand("QUIT");
                     WaitResponse(0);
+                    LastFtpCommand = lastCommand;
+                    LastFtpResponse = lastResponse;
                 }
             }
             catch (Exception ex)
@@ -1057,6 +1063,30 @@ namespace KellermanSoftware.NetFtpLibrary
                 e.LocalFilePath = localFilePath;
                 copy(this, e);
             }
+        }
+        #endregion
+
+        #region Site To Site
+        /// <summary>
+        /// Copies a file of this server to another server: this connection downloads into a pipe that the
+        /// destination uploads from at the same time, so nothing is stored locally.
+        /// </summary>
+        /// <param name="destination">The FTP session of the destination server</param>
+        /// <param name="ftpFileName">The file on this server</param>
+        /// <param name="destinationFileName">The file name on the destination server</param>
+        public void SiteToSiteTransferFile(FTP destination, string ftpFileName, string destinationFileName)
+        {
+            Logger.Log(string.Format("SiteToSiteTransferFile {0}, {1}", ftpFileName, destinationFileName));
+
+            SiteToSiteStream stream = new SiteToSiteStream(GetFileSize(ftpFileName));
+            stream.ReadTimeout = ReadWriteTimeout;
+            stream.WriteTimeout = ReadWriteTimeout;
+
+            TransferStreamDelegate upload = destination.UploadStream;
+            IAsyncResult result = upload.BeginInvoke(stream, destinationFileName, 0, EndSiteToSiteTransferFile, stream);
+
+            DownloadStream(stream, ftpFileName);
+            upload.EndInvoke(result);
         }
         #endregion
 

@@ -1283,10 +1283,12 @@ namespace KellermanSoftware.NetFtpLibrary
                 if (!Directory.Exists(localPath2))
                     return false;
 
-                // Entries are paired by position. Both listings must come back in the same order
-                // for equal trees to compare equal.
+                // Entries are paired by position, so both listings are sorted (Linux lists in no
+                // particular order).
                 string[] directories1 = Directory.GetDirectories(localPath1);
                 string[] directories2 = Directory.GetDirectories(localPath2);
+                Array.Sort(directories1, StringComparer.Ordinal);
+                Array.Sort(directories2, StringComparer.Ordinal);
 
                 // Different counts cannot be equal, so this exits before any names or CRCs are
                 // read.
@@ -1295,10 +1297,9 @@ namespace KellermanSoftware.NetFtpLibrary
 
                 for (int count = 0; count < directories1.Length; count++)
                 {
-                    // Compares only the final segment after the last backslash. The two parents
-                    // differ by design, so full paths would never match.
-                    if (Util.GetLastWords(directories1[count], @"\", Util.NumberOfWords(directories1[count], @"\")) !=
-                          Util.GetLastWords(directories2[count], @"\", Util.NumberOfWords(directories2[count], @"\")))
+                    // Compares only the final segment of the path. The two parents differ by design,
+                    // so full paths would never match (and "\" is no separator on Linux).
+                    if (Path.GetFileName(directories1[count]) != Path.GetFileName(directories2[count]))
                         return false;
 
                     // Recurses depth-first. The first differing subtree stops the whole
@@ -1309,6 +1310,8 @@ namespace KellermanSoftware.NetFtpLibrary
 
                 string[] files1 = Directory.GetFiles(localPath1);
                 string[] files2 = Directory.GetFiles(localPath2);
+                Array.Sort(files1, StringComparer.Ordinal);
+                Array.Sort(files2, StringComparer.Ordinal);
 
                 if (files1.Length != files2.Length)
                     return false;

@@ -48,6 +48,7 @@ namespace Tests.Ftp
             {
                 ftp.Connect();
                 FtpServer.FreshDirectory(ftp, "tree");
+                ftp.IgnoreDirectoriesWithNoPermission = true;
                 List<TransferInfo> up = ftp.UploadDirectory(tree, "/tree/copy");
                 Assert.Equal(3, up.Count);
                 Assert.True(ftp.DirectoryExists("/tree/copy/sub/deeper"));
@@ -56,6 +57,10 @@ namespace Tests.Ftp
                 ftp.DownloadDirectory(target, "/tree/copy");
                 Assert.Equal("low", File.ReadAllText(Path.Combine(target, "copy", "sub", "deeper", "low.txt")));
                 Assert.Equal("top", File.ReadAllText(Path.Combine(target, "copy", "top.txt")));
+
+                Assert.True(ftp.DirectoriesEqual(tree, Path.Combine(target, "copy")));
+                File.WriteAllText(Path.Combine(target, "copy", "sub", "mid.txt"), "changed");
+                Assert.False(ftp.DirectoriesEqual(tree, Path.Combine(target, "copy")));
             }
         }
 

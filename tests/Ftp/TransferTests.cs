@@ -168,3 +168,74 @@ namespace Tests.Ftp
         }
     }
 }
+
+namespace Tests.Ftp
+{
+    public class RetryAndSiteToSiteTests
+    {
+        [Fact]
+        public void FailedAsyncDownloadCanBeRetried()
+        {
+            string local = FtpServer.TempDirectory();
+            using (FTP ftp = FtpServer.Create())
+            using (System.Threading.AutoResetEvent done = new System.Threading.AutoResetEvent(false))
+            {
+                ftp.Connect();
+                FtpServer.FreshDirectory(ftp, "retry");
+                ftp.UploadStream(new System.IO.MemoryStream(System.Text.Encoding.ASCII.GetBytes("arrived")), "later.txt");
+                SiteCommand(ftp, "SITE CHMOD 000 later.txt");
+
+                TransferCompletedEventArgs completed = null;
+                ftp.TransferCompleteEvent += (s, e) => { completed = e; done.Set(); };
+                ftp.DownloadFileAsync(System.IO.Path.Combine(local, "later.txt"), "later.txt");
+                Assert.True(done.WaitOne(20000));
+                Assert.IsType<FtpException>(completed.LastException);
+
+                SiteCommand(ftp, "SITE CHMOD 644 later.txt");
+                completed.Retry();
+                Assert.True(done.WaitOne(20000));
+                Assert.Null(completed.LastException);
+                Assert.Equal("arrived", System.IO.File.ReadAllText(System.IO.Path.Combine(local, "later.txt")));
+            }
+        }
+
+        private static void SiteCommand(FTP ftp, string command)
+        {
+            // a plain FTP client on the side: the library has no SITE command
+            using (System.Net.Sockets.TcpClient client = new System.Net.Sockets.TcpClient(FtpServer.Host, FtpServer.Port))
+            {
+                System.IO.StreamReader reader = new System.IO.StreamReader(client.GetStream());
+                System.IO.StreamWriter writer = new System.IO.StreamWriter(client.GetStream()) { NewLine = "\r\n", AutoFlush = true };
+                reader.ReadLine();
+                foreach (string line in new[] { "USER " + FtpServer.User, "PASS " + FtpServer.Password, "CWD /retry", command, "QUIT" })
+                {
+                    writer.WriteLine(line);
+                    string reply = reader.ReadLine();
+                    Assert.True(reply.StartsWith("2") || reply.StartsWith("3"), reply);
+                }
+            }
+        }
+
+        [Fact]
+        public void SiteToSiteCopiesBetweenSessions()
+        {
+            byte[] data = new byte[200000];
+            new System.Random(7).NextBytes(data);
+            using (FTP source = FtpServer.Create())
+            using (FTP destination = FtpServer.Create())
+            {
+                source.Connect();
+                destination.Connect();
+                FtpServer.FreshDirectory(source, "s2s-from");
+                FtpServer.FreshDirectory(destination, "s2s-to");
+                source.UploadStream(new System.IO.MemoryStream(data), "file.bin");
+
+                source.SiteToSiteTransferFile(destination, "file.bin", "copy.bin");
+
+                System.IO.MemoryStream back = new System.IO.MemoryStream();
+                destination.DownloadStream(back, "copy.bin");
+                Assert.Equal(data, back.ToArray());
+            }
+        }
+    }
+}

@@ -76,6 +76,19 @@ namespace KellermanSoftware.Common
 
                 return IsGranted;
             }
+            catch (PlatformNotSupportedException)
+            {
+                // No NTFS access rules (Linux): the directory is readable when it can be listed
+                try
+                {
+                    Directory.GetFileSystemEntries(directoryPath);
+                    return true;
+                }
+                catch
+                {
+                    return false;
+                }
+            }
             catch
             {
                 return false;
