@@ -31,6 +31,11 @@ namespace Tests.Ftp
 
                 Assert.Contains("a.txt", ftp.GetDirectoryListingAsXML(listing));
                 Assert.Contains("b.txt", ftp.GetNameList());
+
+                ftp.UseStandardDirectoryListing = true; // MLSD
+                List<FTPFileInfo> standard = ftp.GetDirectoryListing();
+                Assert.Equal(10, standard.Single(f => f.FileName == "a.txt").SizeInBytes);
+                Assert.True(standard.Single(f => f.FileName == "sub").IsDirectory);
             }
         }
 

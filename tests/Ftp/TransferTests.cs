@@ -42,6 +42,23 @@ namespace Tests.Ftp
         }
 
         [Fact]
+        public void ActiveModeTransfersAndLists()
+        {
+            byte[] data = Data(70000);
+            using (FTP ftp = FtpServer.Create())
+            {
+                ftp.UsePassive = false;
+                ftp.Connect();
+                FtpServer.FreshDirectory(ftp, "active");
+                ftp.UploadStream(new MemoryStream(data), "a.bin");
+                Assert.Equal(70000, ftp.GetDirectoryListing().Single(f => f.FileName == "a.bin").SizeInBytes);
+                MemoryStream back = new MemoryStream();
+                ftp.DownloadStream(back, "a.bin");
+                Assert.Equal(data, back.ToArray());
+            }
+        }
+
+        [Fact]
         public void AsyncUploadReportsProgressAndCompletion()
         {
             string local = FtpServer.TempDirectory();
