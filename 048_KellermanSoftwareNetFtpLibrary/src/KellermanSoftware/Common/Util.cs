@@ -76,19 +76,6 @@ namespace KellermanSoftware.Common
 
                 return IsGranted;
             }
-            catch (PlatformNotSupportedException)
-            {
-                // No NTFS access rules (Linux): the directory is readable when it can be listed
-                try
-                {
-                    Directory.GetFileSystemEntries(directoryPath);
-                    return true;
-                }
-                catch
-                {
-                    return false;
-                }
-            }
             catch
             {
                 return false;
@@ -103,9 +90,9 @@ namespace KellermanSoftware.Common
 
         public static string GetSystemDrive()
         {
-            // SystemDirectory is public (the non-public lookup found nothing) and empty on Linux, whose root is "/"
-            string systemDirectory = Environment.SystemDirectory;
-            return PathSlash(Path.GetPathRoot(systemDirectory.Length > 0 ? systemDirectory : "/"));
+            return PathSlash(Path.GetPathRoot(typeof(Environment)
+                         .GetProperty("SystemDirectory", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
+                         .GetValue(null, null) as string));
         }
 
         /// <summary>
