@@ -361,11 +361,12 @@ namespace KellermanSoftware.NetFtpLibrary
         }
 
         /// <summary>
-        /// The encoding of commands and replies
+        /// The encoding of commands and replies: UTF-8 once OPTS UTF8 is sent, else single bytes (Latin-1), so that
+        /// names come back to the server byte for byte. Neither writes a byte order mark.
         /// </summary>
         internal Encoding GetCurrentEncoding()
         {
-            return Utf8Mode == Utf8Mode.None ? Encoding.ASCII : (Encoding)new UTF8Encoding(false);
+            return Utf8Mode == Utf8Mode.None ? Encoding.GetEncoding(28591) : new UTF8Encoding(false);
         }
         #endregion
 

@@ -48,6 +48,20 @@ namespace Tests.Ftp
         }
 
         [Fact]
+        public void Utf8ModeKeepsNonAsciiNames()
+        {
+            using (FTP ftp = FtpServer.Create())
+            {
+                ftp.Utf8Mode = Utf8Mode.SendAfterLogin;
+                ftp.Connect();
+                FtpServer.FreshDirectory(ftp, "utf8");
+                ftp.UploadStream(new MemoryStream(new byte[] { 1, 2 }), "caf\u00e9.txt");
+                Assert.Equal("caf\u00e9.txt", ftp.GetDirectoryListing().Single().FileName);
+                Assert.Equal(2, ftp.GetFileSize("caf\u00e9.txt"));
+            }
+        }
+
+        [Fact]
         public void ComparesCrcsLocallyAndWithTheServer()
         {
             string local = FtpServer.TempDirectory();
