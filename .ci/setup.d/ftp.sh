@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
 # FTP library (048): proftpd (FTP, FTPS via mod_tls, MODE Z via mod_deflate, XCRC via mod_digest) on 127.0.0.1:2121
-# (implicit FTPS on 127.0.0.1:9990), a SOCKS5 proxy (dante) on 127.0.0.1:1080 and an HTTP CONNECT proxy (tinyproxy)
+# (implicit FTPS on 127.0.0.1:9990), a SOCKS4/5 proxy (dante) on 127.0.0.1:1080 and an HTTP CONNECT proxy (tinyproxy)
 # on 127.0.0.1:8888. Test user ftptest / ftptest. Idempotent; the servers run in the background.
 set -euo pipefail
 export DEBIAN_FRONTEND=noninteractive
