@@ -456,23 +456,22 @@ namespace KellermanSoftware.Serialization
 
             Type objType = valueType.GetElementType();
 
+            // 1 dimensional arrays of bytes can be handled seperately to improve performance
+            if (objType == typeof(byte) && rank == 1)
+            {
+                object resultBytes = w.ReadBytes(allRank);
+                EnqueueInternalValue(value, (byte[])resultBytes, typeof(byte[]));
+                return;
+            }
+
             if (value != null)
             {
-
-                // 1 dimensional arrays of bytes can be handled seperately to improve performance
-                if (objType == typeof(byte) && rank == 1)
-                {
-                    object resultBytes = w.ReadBytes(allRank);
-                    EnqueueInternalValue(value, (byte[])resultBytes, typeof(byte[]));
-                    return;
-                }
-
                 // Increment the memory locations size to hold the list
                 this.memoryLocations.members.Add(new MemberDescriptor(new ValueContainer(ContainerKind.Array, Array.CreateInstance(objType, (int[])lengthElement)), value.Pointer(), value.Field(), value.Property(), value.Index()));
             }
 
             for (int i = 0; i < allRank; i++)
-                this.deserializeQueue.Enqueue(new ConstantTables(this.memoryLocations.members.Count - 1, objType, null, null, i));
+                this.deserializeQueue.Enqueue(value == null ? null : new ConstantTables(this.memoryLocations.members.Count - 1, objType, null, null, i));
         }
 
         /// <summary>
@@ -547,7 +546,7 @@ namespace KellermanSoftware.Serialization
 
             // Process count number of items
             for (int i = 0; i < count; i++)
-                this.deserializeQueue.Enqueue(new ConstantTables(this.memoryLocations.members.Count - 1, collectionElementType, null, null, i));
+                this.deserializeQueue.Enqueue(value == null ? null : new ConstantTables(this.memoryLocations.members.Count - 1, collectionElementType, null, null, i));
         }
 
         /// <summary>
@@ -637,8 +636,8 @@ namespace KellermanSoftware.Serialization
             // Process count number of items
             for (int i = 0; i < count; i++)
             {
-                this.deserializeQueue.Enqueue(new ConstantTables(this.memoryLocations.members.Count - 1, keyCollectionElementType, null, null, internalPointer++));
-                this.deserializeQueue.Enqueue(new ConstantTables(this.memoryLocations.members.Count - 1, valueCollectionElementType, null, null, internalPointer++));
+                this.deserializeQueue.Enqueue(value == null ? null : new ConstantTables(this.memoryLocations.members.Count - 1, keyCollectionElementType, null, null, internalPointer++));
+                this.deserializeQueue.Enqueue(value == null ? null : new ConstantTables(this.memoryLocations.members.Count - 1, valueCollectionElementType, null, null, internalPointer++));
             }
         }
 
@@ -876,11 +875,20 @@ namespace KellermanSoftware.Serialization
             }
             else
             {
+                // A member the target class does not have: read past it
+                if (valueType == ValueFlag.Null)
+                {
+                    return;
+                }
+
                 if (w.ReadByte() == (byte)ValueReference.Pointer)
                 {
                     w.ReadInt32();
                     return;
                 }
+
+                // The writer counted this object too, so later pointers stay in step
+                this.references.Add(null);
             }
 
 
@@ -1094,9 +1102,13 @@ namespace KellermanSoftware.Serialization
         /// <returns>The type</returns>
         public static Type GetCustomType(string typeName, string errorMessage)
         {
-            if (CachedCustomTypes.ContainsKey(typeName))
+            // Locked as the other caches are: serializers run on several threads at once
+            lock (CachedCustomTypes)
             {
-                return CachedCustomTypes[typeName];
+                if (CachedCustomTypes.ContainsKey(typeName))
+                {
+                    return CachedCustomTypes[typeName];
+                }
             }
 
             IReflect inputType;
@@ -1136,7 +1148,10 @@ namespace KellermanSoftware.Serialization
                 throw new SerializerException(string.Format(errorMessage, typeName), innerEx);
             }
 
-            CachedCustomTypes.Add(typeName, (Type)inputType);
+            lock (CachedCustomTypes)
+            {
+                CachedCustomTypes[typeName] = (Type)inputType;
+            }
             return inputType as Type;
         }
 
