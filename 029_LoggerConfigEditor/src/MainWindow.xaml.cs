@@ -5,8 +5,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.IO;
 using Microsoft.Win32;
-using TortaliaSoftware.NetLoggingLibrary;
-using TortaliaSoftware.NetLoggingLibrary.Targets;
+using KellermanSoftware.NetLoggingLibrary;
+using KellermanSoftware.NetLoggingLibrary.Targets;
 using LoggerConfigEditor.Forms;
 
 namespace LoggerConfigEditor
@@ -133,7 +133,7 @@ namespace LoggerConfigEditor
         {
 
             //Validate registration
-            Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software\\TortaliaSoftware\\Logger");
+            Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software\\KellermanSoftware\\Logger");
             // CreateSubKey opens the key or creates it if missing. A missing value reads as an
             // empty string, which is then passed on for validation instead of being skipped.
             string storedKey = key.GetValue("UserName", string.Empty).ToString();
@@ -145,7 +145,7 @@ namespace LoggerConfigEditor
                 Log.LicenseKey = storedLicense;
                 // Throws when the name/key pair is rejected. Control then passes to the catch,
                 // which offers registration.
-                Log.ValidateUserNameAndKey(InvalidNotifyOptions.EventViewerAndMessageBox);
+                Log.ValidateUserNameAndKey(InvalidNotifyOptions.ThrowError);
             }
             catch (Exception ex)
             {
@@ -376,187 +376,187 @@ namespace LoggerConfigEditor
             {
                 //AspTraceTarget
                 case "AspTraceTarget":
-                    Log.Config.Targets.Add(new TortaliaSoftware.NetLoggingLibrary.Targets.AspTraceTarget());
+                    Log.Config.Targets.Add(new KellermanSoftware.NetLoggingLibrary.Targets.AspTraceTarget());
                     break;
                 //BinaryFileTarget
                 case "BinaryFileTarget":
-                    Log.Config.Targets.Add(new TortaliaSoftware.NetLoggingLibrary.Targets.BinaryFileTarget());
+                    Log.Config.Targets.Add(new KellermanSoftware.NetLoggingLibrary.Targets.BinaryFileTarget());
                     break;
                 //ChainSawTarget
                 case "ChainSawTarget":
-                    Log.Config.Targets.Add(new TortaliaSoftware.NetLoggingLibrary.Targets.ChainSawTarget());
+                    Log.Config.Targets.Add(new KellermanSoftware.NetLoggingLibrary.Targets.ChainSawTarget());
                     break;
                 //ColoredConsoleTarget
                 case "ColoredConsoleTarget":
-                    Log.Config.Targets.Add(new TortaliaSoftware.NetLoggingLibrary.Targets.ColoredConsoleTarget());
+                    Log.Config.Targets.Add(new KellermanSoftware.NetLoggingLibrary.Targets.ColoredConsoleTarget());
                     break;
                 //ConsoleTarget
                 case "ConsoleTarget":
-                    Log.Config.Targets.Add(new TortaliaSoftware.NetLoggingLibrary.Targets.ConsoleTarget());
+                    Log.Config.Targets.Add(new KellermanSoftware.NetLoggingLibrary.Targets.ConsoleTarget());
                     break;
                 //CsvTarget
                 case "CsvTarget":
-                    Log.Config.Targets.Add(new TortaliaSoftware.NetLoggingLibrary.Targets.CsvTarget());
+                    Log.Config.Targets.Add(new KellermanSoftware.NetLoggingLibrary.Targets.CsvTarget());
                     break;
                 //DataTableTarget
                 case "DataTableTarget":
-                    Log.Config.Targets.Add(new TortaliaSoftware.NetLoggingLibrary.Targets.DataTableTarget());
+                    Log.Config.Targets.Add(new KellermanSoftware.NetLoggingLibrary.Targets.DataTableTarget());
                     break;
                 //DebugTarget
                 case "DebugTarget":
-                    Log.Config.Targets.Add(new TortaliaSoftware.NetLoggingLibrary.Targets.DebugTarget());
+                    Log.Config.Targets.Add(new KellermanSoftware.NetLoggingLibrary.Targets.DebugTarget());
                     break;
                 //EmailTarget
                 case "EmailTarget":
-                    Log.Config.Targets.Add(new TortaliaSoftware.NetLoggingLibrary.Targets.EmailTarget());
+                    Log.Config.Targets.Add(new KellermanSoftware.NetLoggingLibrary.Targets.EmailTarget());
                     break;
                 //EventLogTarget
                 case "EventLogTarget":
-                    Log.Config.Targets.Add(new TortaliaSoftware.NetLoggingLibrary.Targets.EventLogTarget());
+                    Log.Config.Targets.Add(new KellermanSoftware.NetLoggingLibrary.Targets.EventLogTarget());
                     break;
                 //FileTarget
                 case "FileTarget":
-                    Log.Config.Targets.Add(new TortaliaSoftware.NetLoggingLibrary.Targets.FileTarget());
+                    Log.Config.Targets.Add(new KellermanSoftware.NetLoggingLibrary.Targets.FileTarget());
                     break;
                 //FirebirdTarget
                 case "FirebirdTarget":
-                    Log.Config.Targets.Add(new TortaliaSoftware.NetLoggingLibrary.Targets.FirebirdTarget());
+                    Log.Config.Targets.Add(new KellermanSoftware.NetLoggingLibrary.Targets.FirebirdTarget());
                     break;
                 //HtmlTarget
                 case "HtmlTarget":
-                    Log.Config.Targets.Add(new TortaliaSoftware.NetLoggingLibrary.Targets.HtmlTarget());
+                    Log.Config.Targets.Add(new KellermanSoftware.NetLoggingLibrary.Targets.HtmlTarget());
                     break;
                 //HttpPostTarget
                 case "HttpPostTarget":
-                    Log.Config.Targets.Add(new TortaliaSoftware.NetLoggingLibrary.Targets.HttpPostTarget());
+                    Log.Config.Targets.Add(new KellermanSoftware.NetLoggingLibrary.Targets.HttpPostTarget());
                     break;
                 //IsolatedCsvTarget
                 case "IsolatedCsvTarget":
-                    Log.Config.Targets.Add(new TortaliaSoftware.NetLoggingLibrary.Targets.IsolatedCsvTarget());
+                    Log.Config.Targets.Add(new KellermanSoftware.NetLoggingLibrary.Targets.IsolatedCsvTarget());
                     break;
                 //IsolatedFileTarget
                 case "IsolatedFileTarget":
-                    Log.Config.Targets.Add(new TortaliaSoftware.NetLoggingLibrary.Targets.IsolatedFileTarget());
+                    Log.Config.Targets.Add(new KellermanSoftware.NetLoggingLibrary.Targets.IsolatedFileTarget());
                     break;
                 //IsolatedHtmlTarget
                 case "IsolatedHtmlTarget":
-                    Log.Config.Targets.Add(new TortaliaSoftware.NetLoggingLibrary.Targets.IsolatedHtmlTarget());
+                    Log.Config.Targets.Add(new KellermanSoftware.NetLoggingLibrary.Targets.IsolatedHtmlTarget());
                     break;
                 //IsolatedXmlTarget
                 case "IsolatedXmlTarget":
-                    Log.Config.Targets.Add(new TortaliaSoftware.NetLoggingLibrary.Targets.IsolatedXmlTarget());
+                    Log.Config.Targets.Add(new KellermanSoftware.NetLoggingLibrary.Targets.IsolatedXmlTarget());
                     break;
                 //MemoryStreamTarget
                 case "MemoryStreamTarget":
-                    Log.Config.Targets.Add(new TortaliaSoftware.NetLoggingLibrary.Targets.MemoryStreamTarget());
+                    Log.Config.Targets.Add(new KellermanSoftware.NetLoggingLibrary.Targets.MemoryStreamTarget());
                     break;
                 //MessageBoxTarget
                 case "MessageBoxTarget":
-                    Log.Config.Targets.Add(new TortaliaSoftware.NetLoggingLibrary.Targets.MessageBoxTarget());
+                    Log.Config.Targets.Add(new KellermanSoftware.NetLoggingLibrary.Targets.MessageBoxTarget());
                     break;
                 //MsAccessTarget
                 case "MsAccessTarget":
-                    Log.Config.Targets.Add(new TortaliaSoftware.NetLoggingLibrary.Targets.MsAccessTarget());
+                    Log.Config.Targets.Add(new KellermanSoftware.NetLoggingLibrary.Targets.MsAccessTarget());
                     break;
                 //AzureTarget
                 case "AzureTarget":
-                    Log.Config.Targets.Add(new TortaliaSoftware.NetLoggingLibrary.Targets.AzureTarget());
+                    Log.Config.Targets.Add(new KellermanSoftware.NetLoggingLibrary.Targets.AzureTarget());
                     break;
                 //MsmqTarget
                 case "MsmqTarget":
-                    Log.Config.Targets.Add(new TortaliaSoftware.NetLoggingLibrary.Targets.MsmqTarget());
+                    Log.Config.Targets.Add(new KellermanSoftware.NetLoggingLibrary.Targets.MsmqTarget());
                     break;
                 //MySqlTarget
                 case "MySqlTarget":
-                    Log.Config.Targets.Add(new TortaliaSoftware.NetLoggingLibrary.Targets.MySqlTarget());
+                    Log.Config.Targets.Add(new KellermanSoftware.NetLoggingLibrary.Targets.MySqlTarget());
                     break;
                 //NLogViewerTarget
                 case "NLogViewerTarget":
-                    Log.Config.Targets.Add(new TortaliaSoftware.NetLoggingLibrary.Targets.NLogViewerTarget());
+                    Log.Config.Targets.Add(new KellermanSoftware.NetLoggingLibrary.Targets.NLogViewerTarget());
                     break;
                 //OdbcTarget
                 case "OdbcTarget":
-                    Log.Config.Targets.Add(new TortaliaSoftware.NetLoggingLibrary.Targets.OdbcTarget());
+                    Log.Config.Targets.Add(new KellermanSoftware.NetLoggingLibrary.Targets.OdbcTarget());
                     break;
                 //OleDbTarget
                 case "OleDbTarget":
-                    Log.Config.Targets.Add(new TortaliaSoftware.NetLoggingLibrary.Targets.OleDbTarget());
+                    Log.Config.Targets.Add(new KellermanSoftware.NetLoggingLibrary.Targets.OleDbTarget());
                     break;
                 //OracleTarget
                 case "OracleTarget":
-                    Log.Config.Targets.Add(new TortaliaSoftware.NetLoggingLibrary.Targets.OracleTarget());
+                    Log.Config.Targets.Add(new KellermanSoftware.NetLoggingLibrary.Targets.OracleTarget());
                     break;
                 //PerfCounterTarget
                 case "PerfCounterTarget":
-                    Log.Config.Targets.Add(new TortaliaSoftware.NetLoggingLibrary.Targets.PerfCounterTarget());
+                    Log.Config.Targets.Add(new KellermanSoftware.NetLoggingLibrary.Targets.PerfCounterTarget());
                     break;
                 //ResponseWriteTarget
                 case "ResponseWriteTarget":
-                    Log.Config.Targets.Add(new TortaliaSoftware.NetLoggingLibrary.Targets.ResponseWriteTarget());
+                    Log.Config.Targets.Add(new KellermanSoftware.NetLoggingLibrary.Targets.ResponseWriteTarget());
                     break;
                 //RichTextboxTarget
                 case "RichTextboxTarget":
-                    Log.Config.Targets.Add(new TortaliaSoftware.NetLoggingLibrary.Targets.RichTextboxTarget());
+                    Log.Config.Targets.Add(new KellermanSoftware.NetLoggingLibrary.Targets.RichTextboxTarget());
                     break;
                 //SQLiteTarget
                 case "SqLiteTarget":
-                    Log.Config.Targets.Add(new TortaliaSoftware.NetLoggingLibrary.Targets.SqLiteTarget());
+                    Log.Config.Targets.Add(new KellermanSoftware.NetLoggingLibrary.Targets.SqLiteTarget());
                     break;
                 //SqlServerTarget
                 case "SqlServerTarget":
-                    Log.Config.Targets.Add(new TortaliaSoftware.NetLoggingLibrary.Targets.SqlServerTarget());
+                    Log.Config.Targets.Add(new KellermanSoftware.NetLoggingLibrary.Targets.SqlServerTarget());
                     break;
                 //SybaseOdbcTarget
                 case "SybaseOdbcTarget":
-                    Log.Config.Targets.Add(new TortaliaSoftware.NetLoggingLibrary.Targets.SybaseOdbcTarget());
+                    Log.Config.Targets.Add(new KellermanSoftware.NetLoggingLibrary.Targets.SybaseOdbcTarget());
                     break;
                 //StringBuilderTarget
                 case "StringBuilderTarget":
-                    Log.Config.Targets.Add(new TortaliaSoftware.NetLoggingLibrary.Targets.StringBuilderTarget());
+                    Log.Config.Targets.Add(new KellermanSoftware.NetLoggingLibrary.Targets.StringBuilderTarget());
                     break;
                 //TcpIpTarget
                 case "TcpIpTarget":
-                    Log.Config.Targets.Add(new TortaliaSoftware.NetLoggingLibrary.Targets.TcpIpTarget());
+                    Log.Config.Targets.Add(new KellermanSoftware.NetLoggingLibrary.Targets.TcpIpTarget());
                     break;
                 //TelnetTarget
                 case "TelnetTarget":
-                    Log.Config.Targets.Add(new TortaliaSoftware.NetLoggingLibrary.Targets.TelnetTarget());
+                    Log.Config.Targets.Add(new KellermanSoftware.NetLoggingLibrary.Targets.TelnetTarget());
                     break;
                 //TextboxTarget
                 case "TextboxTarget":
-                    Log.Config.Targets.Add(new TortaliaSoftware.NetLoggingLibrary.Targets.TextboxTarget());
+                    Log.Config.Targets.Add(new KellermanSoftware.NetLoggingLibrary.Targets.TextboxTarget());
                     break;
                 //TraceTarget
                 case "TraceTarget":
-                    Log.Config.Targets.Add(new TortaliaSoftware.NetLoggingLibrary.Targets.TraceTarget());
+                    Log.Config.Targets.Add(new KellermanSoftware.NetLoggingLibrary.Targets.TraceTarget());
                     break;
                 //UdpTarget
                 case "UdpTarget":
-                    Log.Config.Targets.Add(new TortaliaSoftware.NetLoggingLibrary.Targets.UdpTarget());
+                    Log.Config.Targets.Add(new KellermanSoftware.NetLoggingLibrary.Targets.UdpTarget());
                     break;
                 //Log4ViewUdpTarget
                 case "Log4ViewUdpTarget":
-                    Log.Config.Targets.Add(new TortaliaSoftware.NetLoggingLibrary.Targets.Log4ViewUdpTarget());
+                    Log.Config.Targets.Add(new KellermanSoftware.NetLoggingLibrary.Targets.Log4ViewUdpTarget());
                     break;
                 //WebserviceTarget
                 case "WebserviceTarget":
-                    Log.Config.Targets.Add(new TortaliaSoftware.NetLoggingLibrary.Targets.WebserviceTarget());
+                    Log.Config.Targets.Add(new KellermanSoftware.NetLoggingLibrary.Targets.WebserviceTarget());
                     break;
                 //XmlTarget
                 case "XmlTarget":
-                    Log.Config.Targets.Add(new TortaliaSoftware.NetLoggingLibrary.Targets.XmlTarget());
+                    Log.Config.Targets.Add(new KellermanSoftware.NetLoggingLibrary.Targets.XmlTarget());
                     break;
                 //XmlLog4JTarget
                 case "XmlLog4jTarget":
-                    Log.Config.Targets.Add(new TortaliaSoftware.NetLoggingLibrary.Targets.XmlLog4jTarget());
+                    Log.Config.Targets.Add(new KellermanSoftware.NetLoggingLibrary.Targets.XmlLog4jTarget());
                     break;
                 //WpfTextboxTarget
                 case "WpfTextboxTarget":
-                    Log.Config.Targets.Add(new TortaliaSoftware.NetLoggingLibrary.Targets.WpfTextboxTarget());
+                    Log.Config.Targets.Add(new KellermanSoftware.NetLoggingLibrary.Targets.WpfTextboxTarget());
                     break;
                 //WpfRichtextboxTarget
                 case "WpfRichTextboxTarget":
-                    Log.Config.Targets.Add(new TortaliaSoftware.NetLoggingLibrary.Targets.WpfRichTextboxTarget());
+                    Log.Config.Targets.Add(new KellermanSoftware.NetLoggingLibrary.Targets.WpfRichTextboxTarget());
                     break;
                 // An unrecognised name adds nothing to the collection.
                 default:

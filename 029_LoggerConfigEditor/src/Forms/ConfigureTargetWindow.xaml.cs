@@ -622,13 +622,13 @@ namespace LoggerConfigEditor.Forms
             ((ChainSawTarget)SelectedTarget).Address = _chainsawTarget.addressTextBox.Text;
 
             if (_chainsawTarget.networkTypeComboBox.Text.Equals("HTTP"))
-                ((ChainSawTarget)SelectedTarget).NetworkType = NetworkType.Http;
+                ((ChainSawTarget)SelectedTarget).NetworkType = NetworkType.HTTP;
 
             else if (_chainsawTarget.networkTypeComboBox.Text.Equals("UDP"))
-                ((ChainSawTarget)SelectedTarget).NetworkType = NetworkType.Udp;
+                ((ChainSawTarget)SelectedTarget).NetworkType = NetworkType.UDP;
 
             else if (_chainsawTarget.networkTypeComboBox.Text.Equals("TCP"))
-                ((ChainSawTarget)SelectedTarget).NetworkType = NetworkType.Tcp;
+                ((ChainSawTarget)SelectedTarget).NetworkType = NetworkType.TCP;
 
         }
 

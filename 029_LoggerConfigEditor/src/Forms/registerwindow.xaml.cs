@@ -24,7 +24,7 @@ namespace LoggerConfigEditor.Forms
 
 			try
 			{
-				KellermanSoftware.NetLoggingLibrary.Log.ValidateUserNameAndKey(KellermanSoftware.NetLoggingLibrary.InvalidNotifyOptions.ShowMessageBoxes);
+				KellermanSoftware.NetLoggingLibrary.Log.ValidateUserNameAndKey(KellermanSoftware.NetLoggingLibrary.InvalidNotifyOptions.ThrowError);
 
 				
 				_regKey.SetValue("UserName", usernameTextBox.Text, Microsoft.Win32.RegistryValueKind.String);

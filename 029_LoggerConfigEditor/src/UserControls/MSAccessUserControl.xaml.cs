@@ -1,7 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using TortaliaSoftware.NetLoggingLibrary.Targets;
+using KellermanSoftware.NetLoggingLibrary.Targets;
 
 namespace LoggerConfigEditor.UserControls
 {

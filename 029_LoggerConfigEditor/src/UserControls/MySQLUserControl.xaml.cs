@@ -7,7 +7,7 @@ namespace LoggerConfigEditor.UserControls {
     /// Interaction logic for MySQLUserControl.xaml
     /// </summary>
     public partial class MySQLUserControl : UserControl {
-        public TortaliaSoftware.NetLoggingLibrary.Targets.MySqlTarget SelectedTarget { get; set; }
+        public KellermanSoftware.NetLoggingLibrary.Targets.MySqlTarget SelectedTarget { get; set; }
 
        
         #region Constructor

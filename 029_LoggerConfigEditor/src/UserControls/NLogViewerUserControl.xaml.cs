@@ -7,7 +7,7 @@ namespace LoggerConfigEditor.UserControls {
     /// Interaction logic for NLogViewerUserControl.xaml
     /// </summary>
     public partial class NLogViewerUserControl : UserControl {
-        public TortaliaSoftware.NetLoggingLibrary.Targets.NLogViewerTarget SelectedTarget { get; set; }
+        public KellermanSoftware.NetLoggingLibrary.Targets.NLogViewerTarget SelectedTarget { get; set; }
 
        
         #region Constructor

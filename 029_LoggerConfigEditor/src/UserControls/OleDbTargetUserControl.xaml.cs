@@ -1,8 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using TortaliaSoftware.NetLoggingLibrary.Targets;
-using TortaliaSoftware.NetLoggingLibrary.Targets.Layouts;
+using KellermanSoftware.NetLoggingLibrary.Targets;
 
 namespace LoggerConfigEditor.UserControls
 {

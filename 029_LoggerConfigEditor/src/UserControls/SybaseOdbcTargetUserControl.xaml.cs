@@ -7,7 +7,7 @@ namespace LoggerConfigEditor.UserControls {
     /// Interaction logic for SybaseOdbcTargetUserControl.xaml
     /// </summary>
     public partial class SybaseOdbcTargetUserControl : UserControl {
-        public TortaliaSoftware.NetLoggingLibrary.Targets.SybaseOdbcTarget SelectedTarget { get; set; }
+        public KellermanSoftware.NetLoggingLibrary.Targets.SybaseOdbcTarget SelectedTarget { get; set; }
 
       
         #region Constructor

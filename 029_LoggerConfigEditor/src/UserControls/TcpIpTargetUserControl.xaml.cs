@@ -1,10 +1,8 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using TortaliaSoftware.NetLoggingLibrary;
-using TortaliaSoftware.NetLoggingLibrary.Targets;
-using TortaliaSoftware.NetLoggingLibrary.Targets.HttpProcessor;
-using TortaliaSoftware.NetLoggingLibrary.Targets.Layouts;
+using KellermanSoftware.NetLoggingLibrary;
+using KellermanSoftware.NetLoggingLibrary.Targets;
 
 
 namespace LoggerConfigEditor.UserControls

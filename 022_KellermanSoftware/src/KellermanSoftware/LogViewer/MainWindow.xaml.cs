@@ -566,12 +566,12 @@ namespace KellermanSoftware.LogViewer
 				Log.UserName = userName;
 				Log.LicenseKey = licenseKey;
 
-				Log.ValidateUserNameAndKey(InvalidNotifyOptions.ExceptionAndDebugDialog);
+				Log.ValidateUserNameAndKey(InvalidNotifyOptions.ThrowError);
 			}
 			catch (Exception ex)
 			{
 				MessageBox.Show(this, ex.Message, "Registration error", MessageBoxButton.OK, MessageBoxImage.Error);
-				Tortalia.LogViewer.RegisterWindow registerForm = new Tortalia.LogViewer.RegisterWindow();
+				LoggerConfigEditor.Forms.RegisterWindow registerForm = new LoggerConfigEditor.Forms.RegisterWindow();
 				registerForm.Owner = this;
 				bool? dialogOpen = registerForm.ShowDialog();
 
@@ -639,15 +639,15 @@ namespace KellermanSoftware.LogViewer
 				LogEntry current = (LogEntry)e.Row.Item;
 
 				//highlight some log messages
-				if (current.Level == LoggingLevel.Debug || current.Level == LoggingLevel.Verbose)
+				if (current.Level == LoggingLevel.DEBUG)
 				{
 					e.Row.Background = new SolidColorBrush(Colors.LightGreen);
 				}
-				else if (current.Level == LoggingLevel.Fatal || current.Level == LoggingLevel.Error)
+				else if (current.Level == LoggingLevel.FATAL || current.Level == LoggingLevel.ERROR)
 				{
 					e.Row.Background = new SolidColorBrush(Colors.OrangeRed);
 				}
-				else if (current.Level == LoggingLevel.Warning)
+				else if (current.Level == LoggingLevel.WARN)
 				{
 					e.Row.Background = new SolidColorBrush(Colors.Yellow);
 				}
@@ -732,7 +732,7 @@ namespace KellermanSoftware.LogViewer
 
 		private void RegisterMenuItem_Click(object sender, RoutedEventArgs e)
 		{
-			Tortalia.LogViewer.RegisterWindow registerForm = new Tortalia.LogViewer.RegisterWindow();
+			LoggerConfigEditor.Forms.RegisterWindow registerForm = new LoggerConfigEditor.Forms.RegisterWindow();
 			registerForm.Owner = this;
 			registerForm.ShowDialog();
 		}

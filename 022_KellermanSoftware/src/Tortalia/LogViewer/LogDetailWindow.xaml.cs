@@ -1,6 +1,6 @@
 using System;
 using System.Windows;
-using TortaliaSoftware.NetLoggingLibrary;
+using KellermanSoftware.NetLoggingLibrary;
 
 namespace Tortalia.LogViewer
 {
