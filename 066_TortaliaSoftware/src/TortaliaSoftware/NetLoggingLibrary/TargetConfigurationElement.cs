@@ -395,10 +395,27 @@ namespace KellermanSoftware.NetLoggingLibrary
         }
 
         [ConfigurationProperty("currentEncoding")]
+        [System.ComponentModel.TypeConverter(typeof(EncodingConverter))]
         public Encoding CurrentEncoding
         {
             get { return (Encoding)base["currentEncoding"]; }
             set { base["currentEncoding"] = value; }
+        }
+
+        /// <summary>
+        /// Stores an encoding by its web name, so that a saved currentEncoding can be read back.
+        /// </summary>
+        private class EncodingConverter : ConfigurationConverterBase
+        {
+            public override object ConvertTo(System.ComponentModel.ITypeDescriptorContext context, System.Globalization.CultureInfo culture, object value, Type destinationType)
+            {
+                return ((Encoding)value).WebName;
+            }
+
+            public override object ConvertFrom(System.ComponentModel.ITypeDescriptorContext context, System.Globalization.CultureInfo culture, object value)
+            {
+                return Encoding.GetEncoding((string)value);
+            }
         }
     }
 }

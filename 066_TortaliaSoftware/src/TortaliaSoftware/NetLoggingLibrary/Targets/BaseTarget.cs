@@ -55,6 +55,8 @@ namespace KellermanSoftware.NetLoggingLibrary.Targets
     [XmlInclude(typeof(PerfCounterTarget))]
     [XmlInclude(typeof(ResponseWriteTarget))]
     [XmlInclude(typeof(RichTextboxTarget))]
+    [XmlInclude(typeof(AspTraceTarget))]
+    [XmlInclude(typeof(MsmqTarget))]
     public abstract class BaseTarget : ITarget, IDisposable
     {
         #region Private Variables
