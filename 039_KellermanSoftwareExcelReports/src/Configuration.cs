@@ -73,6 +73,11 @@ namespace KellermanSoftware.ExcelReports
         public Color GrayBarColor { get; set; }
 
         /// <summary>
+        /// Word Reports: start each repeated record on a new page (defaults to false)
+        /// </summary>
+        public bool InsertPageBreaks { get; set; }
+
+        /// <summary>
         /// Creates a new ExcelReport configuration file
         /// <para/>CreateHeader = true;
         /// <para/>InsertSpacesIntoHeaderColumns = true;
