@@ -191,7 +191,7 @@ namespace KellermanSoftware.DocXWR
 
         public Image AddImage(Stream stream)
         {
-            return new Image(this, stream);
+            return new Image(stream);
         }
 
         /// <summary>Sets a core property by its element name (creator, title, subject, lastModifiedBy, created).</summary>

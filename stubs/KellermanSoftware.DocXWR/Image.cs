@@ -14,7 +14,7 @@ namespace KellermanSoftware.DocXWR
         private readonly byte[] _data;
         private readonly Dictionary<OpenXmlPart, string> _relationshipIds = new Dictionary<OpenXmlPart, string>();
 
-        internal Image(DocX document, Stream stream)
+        internal Image(Stream stream)
         {
             MemoryStream copy = new MemoryStream();
             stream.CopyTo(copy);
