@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using TortaliaSoftware.NinjaDatabasePro;
-using TortaliaSoftware.NinjaDatabasePro.Constraint;
+using KellermanSoftware.NinjaDatabasePro;
+using KellermanSoftware.NinjaDatabasePro.Constraint;
 
 namespace Indexing
 {

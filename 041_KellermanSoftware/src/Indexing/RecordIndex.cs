@@ -6,7 +6,7 @@ namespace Indexing {
 	/// Keeps a flat list of records plus three lookups per kind: by id, by position (sorted,
 	/// several records per position) and by id plus position added together.
 	/// </summary>
-	internal sealed class RecordIndex
+	internal sealed partial class RecordIndex
 	{
 		private readonly List<CharData> records;
 

@@ -238,7 +238,7 @@ namespace Indexing
     /// This describes one page: its slot, row count, offset, size, revision and timestamp. Most of
     /// these are stored in a shared header object.
     /// </summary>
-    internal sealed class PageHeader
+    internal sealed partial class PageHeader
     {
         private int slot;
         private long timestamp;

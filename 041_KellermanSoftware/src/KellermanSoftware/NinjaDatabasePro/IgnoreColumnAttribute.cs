@@ -6,7 +6,7 @@ namespace KellermanSoftware.NinjaDatabasePro
     /// Attribute to ignore public properties or fields in a database POCO
     /// </summary>
     [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field)]
-    public sealed class IgnoreColumnAttribute : Attribute
+    public sealed partial class IgnoreColumnAttribute : Attribute
     {
     }
 }

@@ -204,6 +204,9 @@ namespace KellermanSoftware.NinjaDatabasePro
         private void RewriteDatabaseFile(bool newFile)
         {
             bool needIndex = false;
+            // The page index is read from the old file while the header sizes still describe it;
+            // the merge below and the position shift work on it.
+            GetOrLoadPageIndex(storageStream);
             // Places the old stream at the start of the record area so it lines up with the new
             // file, which has just had its header tables written.
             storageStream.Seek(GetHeaderSize(), SeekOrigin.Begin);

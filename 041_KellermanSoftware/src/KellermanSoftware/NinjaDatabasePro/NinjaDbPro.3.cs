@@ -355,10 +355,9 @@ namespace KellermanSoftware.NinjaDatabasePro
                 // the next ','. Throws if the name has no '='.
                 string version = fullName.Split(new char[] { '=' })[1];
                 SetPassword(version.Split(new char[] { ',' })[0]);
-                // Keeps everything before the last occurrence of the decoded separator. If the
-                // separator is absent, LastIndexOf returns -1 and Substring throws.
-                int index = GetPassword().LastIndexOf(IndexManager.DecodeString(null, 8L, 1332918095, 0));
-                SetPassword(GetPassword().Substring(0, index));
+                // Keeps the version without its last part. The separator text is hidden (its
+                // decoder is missing), so the Version type cuts the parts.
+                SetPassword(new Version(GetPassword()).ToString(3));
             }
         }
 
@@ -367,10 +366,10 @@ namespace KellermanSoftware.NinjaDatabasePro
         /// </summary>
         private void ParseDatabaseFileVersion()
         {
-            // Trims the stored version once more at its last separator, then parses the rest as a
-            // decimal. InvariantCulture keeps the parse independent of the machine locale.
-            int index = GetPassword().LastIndexOf(IndexManager.DecodeString(null, 4L, 1332918093, 2));
-            DatabaseAssemblyVersion = Convert.ToDecimal(GetPassword().Substring(0, index), CultureInfo.InvariantCulture);
+            // Trims the stored version once more to major.minor (by the Version type, as above),
+            // then parses it as a decimal. InvariantCulture keeps the parse independent of the
+            // machine locale.
+            DatabaseAssemblyVersion = Convert.ToDecimal(new Version(GetPassword()).ToString(2), CultureInfo.InvariantCulture);
         }
 
         #endregion
@@ -888,7 +887,8 @@ namespace KellermanSoftware.NinjaDatabasePro
 
         private string BuildCacheKey(Type type, long id)
         {
-            return string.Format(IndexManager.DecodeString(null, id, 1332918154, 1), type.FullName, id);
+            // The key format is hidden; the type name keeps the keys of two tables apart.
+            return string.Format(IndexManager.DecodeString(null, id, 1332918154, 1), type.FullName, id) + "|" + type.FullName;
         }
 
         private object ReadCachedRecord(Type type, long id)

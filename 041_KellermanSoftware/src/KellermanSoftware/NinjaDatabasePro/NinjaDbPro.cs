@@ -132,7 +132,7 @@ namespace KellermanSoftware.NinjaDatabasePro
         {
             // Triggers match on the exact type, not on base types, and run in the order they were
             // registered. An exception from one trigger stops the rest.
-            var triggersToFire = context.Triggers.Where(trigger => trigger.TableType == type && trigger.TriggerAction == action);
+            var triggersToFire = context.Triggers.Where(trigger => trigger.TriggerType == type && trigger.TriggerAction == action);
 
             foreach (var trigger in triggersToFire)
             {
@@ -519,7 +519,7 @@ namespace KellermanSoftware.NinjaDatabasePro
 
             for (int i = 0; i < tableCount; i++)
             {
-                ReadInt32(storageStream);
+                int table = ReadInt32(storageStream);
 
                 context.IndexTableSize += 4;
 
@@ -533,6 +533,8 @@ namespace KellermanSoftware.NinjaDatabasePro
                     records.Add(ReadInt32(storageStream));
                     context.IndexTableSize += 4;
                 }
+
+                context.IndexTable.Add(table, records);
             }
         }
 

@@ -5,7 +5,7 @@ namespace KellermanSoftware.NinjaDatabasePro
     /// <summary>
     /// Thrown when a Ninja DB fails the database operation
     /// </summary>
-    public sealed class NinjaDbProException : Exception
+    public sealed partial class NinjaDbProException : Exception
     {
         private readonly string _message;
 

@@ -4,7 +4,7 @@ namespace KellermanSoftware.NinjaDatabasePro {
 	/// <summary>
 	/// Holds a stored type's name, definition and dates; no logic is attached.
 	/// </summary>
-	public class SchemaClass
+	public partial class SchemaClass
 	{
 		public string FullName;
 

@@ -37,7 +37,7 @@ namespace KellermanSoftware.NinjaDatabasePro
                 // only for a unique index, which leaves it empty otherwise.
                 NonUniqueItems = new List<SingleIndexRecord<T, TIndex>>(value.Count);
 
-                if (Style == IndexType.Unique)
+                if (Style == IndexStyle.Unique)
                     UniqueItems = new Dictionary<TIndex, SingleIndexRecord<T, TIndex>>(value.Count);
 
                 // Each item becomes one shared record placed in both collections, so a later
@@ -46,7 +46,7 @@ namespace KellermanSoftware.NinjaDatabasePro
                 {
                     NonUniqueItems.Add(item);
 
-                    if (Style == IndexType.Unique)
+                    if (Style == IndexStyle.Unique)
                         UniqueItems.Add(item.Index, item);
                 }
             }
@@ -89,7 +89,7 @@ namespace KellermanSoftware.NinjaDatabasePro
             IsDirty = true;
             NeedsSorted = true;
 
-            if (Style == IndexType.Unique)
+            if (Style == IndexStyle.Unique)
             {
                 // The check runs before anything is added, so a violation leaves both collections
                 // unchanged. Only IsDirty and NeedsSorted have been set by then.
@@ -112,7 +112,7 @@ namespace KellermanSoftware.NinjaDatabasePro
         public override void Update(long primaryKey, object indexValue)
         {
             //Adds if it doesn't exist, replaces if it does exist
-            if (Style == IndexType.Unique)
+            if (Style == IndexStyle.Unique)
                 ReplaceUnique(primaryKey, indexValue);
 
             // This runs for every style, so both collections end up holding the record for this
@@ -203,7 +203,7 @@ namespace KellermanSoftware.NinjaDatabasePro
         /// <param name="primaryKey">The primary key to delete</param>
         public override void Delete(long primaryKey)
         {
-            if (Style == IndexType.Unique)
+            if (Style == IndexStyle.Unique)
             {
                 if (UniqueItems.Any(x => x.Value.PrimaryKey == primaryKey))
                 {
@@ -249,7 +249,7 @@ namespace KellermanSoftware.NinjaDatabasePro
 
             // A unique index answers from the dictionary in constant time. Other styles scan the
             // list and use Common.Compare instead of dictionary equality.
-            if (Style == IndexType.Unique)
+            if (Style == IndexStyle.Unique)
             {
                 if (UniqueItems.ContainsKey(indexValue))
                 {

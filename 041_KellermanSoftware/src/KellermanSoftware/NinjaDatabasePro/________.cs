@@ -16,6 +16,8 @@ namespace KellermanSoftware.NinjaDatabasePro
 
         internal static char[] separatorChars;
 
+        // The key is marked, since the names of the Id convention are hidden strings here.
+        [PrimaryKey]
         public long Id
         {
             get

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 
-namespace TortaliaSoftware.NinjaDatabasePro
+namespace KellermanSoftware.NinjaDatabasePro
 {
 	/// <summary>
 	/// Describes a persisted member by its CLR type and name.

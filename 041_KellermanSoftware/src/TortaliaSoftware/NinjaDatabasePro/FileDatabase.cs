@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using Indexing;
 
-namespace TortaliaSoftware.NinjaDatabasePro
+namespace KellermanSoftware.NinjaDatabasePro
 {
 	/// <summary>
 	/// IStorage back end over the ordinary file system; paths are used as given, relative ones

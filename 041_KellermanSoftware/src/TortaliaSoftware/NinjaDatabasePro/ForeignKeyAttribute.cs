@@ -1,7 +1,7 @@
 using System;
 using Indexing;
 	
-namespace TortaliaSoftware.NinjaDatabasePro
+namespace KellermanSoftware.NinjaDatabasePro
 {
 	/// <summary>
 	/// Marks a property or field as linked to another table by the given relationship.

@@ -4,7 +4,7 @@ using System.IO.IsolatedStorage;
 using System.Linq;
 using Indexing;
 
-namespace TortaliaSoftware.NinjaDatabasePro
+namespace KellermanSoftware.NinjaDatabasePro
 {
 	/// <summary>
 	/// IStorage back end over the per-user, per-domain isolated store; every path is relative to

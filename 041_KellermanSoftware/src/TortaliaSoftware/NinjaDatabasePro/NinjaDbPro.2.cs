@@ -9,7 +9,7 @@ using Indexing;
 // ReSharper disable LoopCanBeConvertedToQuery
 
 
-namespace TortaliaSoftware.NinjaDatabasePro
+namespace KellermanSoftware.NinjaDatabasePro
 {
     public sealed partial class NinjaDbPro : IDisposable
     {

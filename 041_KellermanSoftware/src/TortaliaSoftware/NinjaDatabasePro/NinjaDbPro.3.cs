@@ -8,7 +8,7 @@ using Indexing;
 
 #endregion
 
-namespace TortaliaSoftware.NinjaDatabasePro
+namespace KellermanSoftware.NinjaDatabasePro
 {
     /// <summary>
     /// NinjaDbPro is an embedded database that can do Object Relational Mapping of

@@ -6,15 +6,10 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;
 using System.Xml.Serialization;
-using TortaliaSoftware.NinjaDatabasePro.Constraint;
-using TortaliaSoftware.NinjaDatabasePro.Data;
-using TortaliaSoftware.NinjaDatabasePro.Properties;
-using TortaliaSoftware.NinjaDatabasePro.Storage;
-using TortaliaSoftware.Serialization;
-using TortaliaSoftware.NinjaDatabasePro.Index;
-using TortaliaSoftware.NinjaDatabasePro.Trigger;
+using KellermanSoftware.NinjaDatabasePro.Constraint;
+using KellermanSoftware.Serialization;
 
-namespace TortaliaSoftware.NinjaDatabasePro
+namespace KellermanSoftware.NinjaDatabasePro
 {
     public sealed partial class NinjaDbPro : IDisposable
     {

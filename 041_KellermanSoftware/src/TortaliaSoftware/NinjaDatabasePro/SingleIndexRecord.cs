@@ -1,6 +1,6 @@
 using System;
 
-namespace TortaliaSoftware.NinjaDatabasePro
+namespace KellermanSoftware.NinjaDatabasePro
 {
     /// <summary>
     /// A single 1 x 1 record

@@ -1,9 +1,9 @@
 using System;
 using System.IO;
 using System.Reflection;
-using TortaliaSoftware.NinjaDatabasePro;
+using KellermanSoftware.NinjaDatabasePro;
 
-namespace App.Indexing;
+namespace Indexing;
 internal sealed class MemoryStorageStream : IStorageStream, IDisposable
 {
 	private readonly MemoryStream stream;

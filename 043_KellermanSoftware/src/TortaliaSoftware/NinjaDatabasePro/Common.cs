@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
 
-namespace TortaliaSoftware.NinjaDatabasePro;
+namespace KellermanSoftware.NinjaDatabasePro;
 
 public static class Common
 {

@@ -2,7 +2,7 @@ using System;
 using System.IO.IsolatedStorage;
 using System.Runtime.InteropServices;
 
-namespace TortaliaSoftware.NinjaDatabasePro
+namespace KellermanSoftware.NinjaDatabasePro
 {
     /// <summary>
     /// Tags a property to not be auto created

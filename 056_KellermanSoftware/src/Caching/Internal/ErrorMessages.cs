@@ -3,12 +3,12 @@ using System;
 using System.IO;
 using System.IO.IsolatedStorage;
 using KellermanSoftware.NinjaDatabasePro;
-namespace Caching.Internal
+namespace Indexing
 {
     /// <summary>
     /// Stream wrapper around IsolatedStorageFileStream
     /// </summary>
-    internal sealed class ErrorMessages : IStorageStream
+    internal sealed class IsolatedStorageStream : IStorageStream
     {
         /// <summary>
         /// IsolatedStorage stream
@@ -20,9 +20,9 @@ namespace Caching.Internal
         /// <param name="path">Path</param>
         /// <param name="mode">Mode</param>
         /// <param name="access">Access</param>
-        public ErrorMessages(string path, FileMode mode, FileAccess access)
+        public IsolatedStorageStream(string path, FileMode mode, FileAccess access)
         {            
-            IsolatedStorageFile iso = (IsolatedStorageFile)IsolatedStorageFile.GetUserStoreForApplication();
+            IsolatedStorageFile iso = (IsolatedStorageFile)IsolatedStorageFile.GetUserStoreForDomain();
             _Stream = new IsolatedStorageFileStream(path, mode, access, iso);            
         }
         /// <summary>

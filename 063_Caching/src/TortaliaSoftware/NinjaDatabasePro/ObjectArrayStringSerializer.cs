@@ -5,7 +5,7 @@ using System.Linq;
 using System.Text;
 using Caching;
 
-namespace TortaliaSoftware.NinjaDatabasePro
+namespace KellermanSoftware.NinjaDatabasePro
 {
     /// <summary>
     /// Binary serialization of individual objects into a string usable in serialization
@@ -42,9 +42,9 @@ namespace TortaliaSoftware.NinjaDatabasePro
         {
             // Capacity guesses about three bytes per value: marker, type code and one separator.
             List<byte> buildingArray = new List<byte>(objects.Count * 3);
-            var byteArray = IgnoreColumnAttribute.DecodeTypeName(typeof(SingleIndex<,>.DeleteFilter), 722059869, 6);
-            // Only the first byte of the decoded text is used as the separator, so it must be a
-            // single-byte character for the result to split correctly.
+            // The separator is the '|' that Deserialize splits on (as the other version of this
+            // class writes it in plain text).
+            var byteArray = "|";
             var separator = ConvertToBytes(byteArray).First();
 
             for (int i = 0; i < objects.Count; i++)

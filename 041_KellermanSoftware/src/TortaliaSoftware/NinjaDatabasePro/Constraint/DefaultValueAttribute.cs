@@ -1,6 +1,6 @@
 using System;
 
-namespace TortaliaSoftware.NinjaDatabasePro.Constraint
+namespace KellermanSoftware.NinjaDatabasePro.Constraint
 {
 	/// <summary>
 	/// Marks a persisted property with the value it takes when none is given.

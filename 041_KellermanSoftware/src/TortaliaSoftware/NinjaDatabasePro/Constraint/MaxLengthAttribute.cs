@@ -1,12 +1,12 @@
 using System;
 
-namespace TortaliaSoftware.NinjaDatabasePro.Constraint
+namespace KellermanSoftware.NinjaDatabasePro.Constraint
 {
 	/// <summary>
 	/// Marks a persisted property with a maximum length; the value is stored as given, unchecked.
 	/// </summary>
 	[AttributeUsage(AttributeTargets.Property)]
-	public sealed class MaxLengthAttribute : Attribute
+	public sealed partial class MaxLengthAttribute : Attribute
 	{
 		private readonly int _maxLength;
 

@@ -1,0 +1,194 @@
+using System;
+using System.Collections.Generic;
+using KellermanSoftware.NinjaDatabasePro;
+using KellermanSoftware.Serialization;
+
+namespace Indexing
+{
+    /// <summary>
+    /// The stored bytes of one record as the object cache keeps them.
+    /// </summary>
+    internal sealed partial class ColumnMetadata
+    {
+        private readonly byte[] bytes;
+
+        public ColumnMetadata(byte[] bytes)
+        {
+            this.bytes = bytes ?? new byte[0];
+        }
+
+        public byte[] GetBytes()
+        {
+            return bytes;
+        }
+
+        /// <summary>
+        /// The state of one NinjaDbPro instance. Several members are one value under two names
+        /// (the engine's files use both): the type table (TypeTable, TypeIds, TableIds, Types,
+        /// ႣႣ), the block map (RecordIndex, BlockMap, FreeBlocks, ႣႳ), the page index (PageIndex,
+        /// Graph), the data stream (DataStream, Ⴜ), the serializer (Serializer, ႣႥ), the storage
+        /// (Storage, Providers), the relations between tables (IndexTable, RelatedTypes, ႣႨ,
+        /// TableIndexes) and the record size cache (RecordSizes, RecordCache).
+        /// </summary>
+        internal sealed class DatabaseContext
+        {
+            private Dictionary<Type, int> typeIds = new Dictionary<Type, int>();
+            private SerializerContext serializer;
+
+            public DatabaseContext()
+            {
+                IndexTable = new Dictionary<int, List<int>>();
+                RecordSizes = new Dictionary<long, int>();
+                TypeIdsByOffset = new Dictionary<long, int>();
+                Indexes = new IndexCache();
+            }
+
+            public bool IsOpen { get; set; }
+            public bool IsDatabaseOpen { get; set; }
+            public bool IsLicenseChecked { get; set; }
+            public bool RequiresRewrite { get; set; }
+            public string DatabaseName { get; set; }
+            public string UserName { get; set; }
+            public string LicenseKey { get; set; }
+            public decimal AssemblyVersion { get; set; }
+            public EncodingFormat DataFormat { get; set; }
+            public int EncryptionKeySize { get; set; }
+            public int EncryptionBlockSize { get; set; }
+            public List<ITrigger> Triggers { get; set; }
+            public IStorage Storage { get; set; }
+            public IStorageStream DataStream { get; set; }
+            public SchemaManager SchemaManager { get; set; }
+            public IIndex2 PageIndex { get; set; }
+            public RecordIndex RecordIndex { get; set; }
+            public Dictionary<int, List<int>> IndexTable { get; set; }
+            public Dictionary<long, int> TypeIdsByOffset { get; set; }
+            public Dictionary<long, int> RecordSizes { get; set; }
+            public int TypeTableSize { get; set; }
+            public int IndexTableSize { get; set; }
+            public int RecordListSize { get; set; }
+            public int RowsDeleted { get; set; }
+            public int CascadeCount { get; set; }
+            public PageHeader CurrentHeader { get; set; }
+            public BlockInfo CurrentBlock { get; set; }
+            public IndexCache Indexes { get; private set; }
+            public IDisposable Cache { get; set; }
+
+            public Dictionary<Type, int> TypeIds
+            {
+                get { return typeIds; }
+                set { typeIds = value; }
+            }
+
+            /// <summary>
+            /// Parent table id to the ids of its child tables; stored as the index table.
+            /// </summary>
+            public Dictionary<int, List<int>> RelatedTypes
+            {
+                get { return IndexTable; }
+                set { IndexTable = value; }
+            }
+
+            public Dictionary<Type, int> TypeTable { get { return typeIds; } }
+            public Dictionary<Type, int> TableIds { get { return typeIds; } }
+            public Dictionary<Type, int> Types { get { return typeIds; } }
+            public Dictionary<Type, int> ႣႣ { get { return typeIds; } }
+
+            public SerializerContext Serializer
+            {
+                get { return serializer; }
+                set
+                {
+                    serializer = value;
+                    serializer.Owner = this;
+                }
+            }
+
+            public SerializerContext ႣႥ { get { return serializer; } }
+            public IStorageStream Ⴜ { get { return DataStream; } }
+            public IStorage Providers { get { return Storage; } }
+            public IIndex2 Graph { get { return PageIndex; } }
+            public RecordIndex BlockMap { get { return RecordIndex; } }
+            public RecordIndex FreeBlocks { get { return RecordIndex; } }
+            public RecordIndex ႣႳ { get { return RecordIndex; } }
+            public Dictionary<int, List<int>> ႣႨ { get { return IndexTable; } }
+            public Dictionary<int, List<int>> TableIndexes { get { return IndexTable; } }
+            public Dictionary<long, int> RecordCache { get { return RecordSizes; } }
+            public SchemaManager IndexFile { get { return SchemaManager; } }
+        }
+
+        /// <summary>
+        /// The record serializer of a database: the Serializer library plus the block map, into
+        /// which it hands the free blocks found while records are streamed.
+        /// </summary>
+        internal sealed class SerializerContext
+        {
+            private Serializer serializer;
+
+            private SerializerContext(Serializer serializer)
+            {
+                this.serializer = serializer;
+            }
+
+            internal DatabaseContext Owner { get; set; }
+
+            public static implicit operator SerializerContext(Serializer serializer)
+            {
+                return new SerializerContext(serializer);
+            }
+
+            public byte[] Serialize<T>(T value)
+            {
+                return serializer.Serialize<T>(value);
+            }
+
+            public byte[] Serialize(object value, Type type)
+            {
+                return serializer.Serialize(value, type);
+            }
+
+            public T Deserialize<T>(byte[] bytes)
+            {
+                return serializer.Deserialize<T>(bytes);
+            }
+
+            public object Deserialize(byte[] bytes, Type type)
+            {
+                return serializer.Deserialize(bytes, type);
+            }
+
+            /// <summary>
+            /// The block of that kind starting at the position, or null.
+            /// </summary>
+            public object Deserialize(BlockKind kind, long position)
+            {
+                return Owner.RecordIndex.FindStartingAt(kind, position);
+            }
+
+            public void AddFreeBlock(CharData block)
+            {
+                Owner.RecordIndex.Add(block);
+            }
+
+            /// <summary>
+            /// Starts over with a new serializer and forgets the cached record sizes.
+            /// </summary>
+            public void ClearCache()
+            {
+                serializer = new Serializer();
+                Owner.RecordSizes.Clear();
+            }
+        }
+
+        /// <summary>
+        /// Per-type cache of index data read from the file. The engine keeps none beside the
+        /// IndexManager's table cache (which saves through the same calls), so there is nothing to
+        /// drop.
+        /// </summary>
+        internal sealed class IndexCache
+        {
+            public void InvalidateTable(Type type)
+            {
+            }
+        }
+    }
+}

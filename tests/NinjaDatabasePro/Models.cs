@@ -1,0 +1,57 @@
+using System;
+using System.Collections.Generic;
+using KellermanSoftware.NinjaDatabasePro;
+using KellermanSoftware.NinjaDatabasePro.Constraint;
+
+namespace Tests.NinjaDatabasePro
+{
+    public class Person
+    {
+        [PrimaryKey]
+        public long PersonId { get; set; }
+
+        public string Name { get; set; }
+
+        public int Age { get; set; }
+
+        [IgnoreColumn]
+        public string Scratch { get; set; }
+
+        [ForeignKey(Relationship.Child)]
+        public List<Address> Addresses { get; set; }
+    }
+
+    public class Address
+    {
+        [PrimaryKey]
+        public long AddressId { get; set; }
+
+        public string City { get; set; }
+    }
+
+    public class Note
+    {
+        [PrimaryKey]
+        public long NoteId { get; set; }
+
+        public string Text { get; set; }
+    }
+
+    public class Customer
+    {
+        [PrimaryKey]
+        public long CustomerId { get; set; }
+
+        [Required, Caption("Customer name")]
+        public string Name { get; set; }
+
+        [NotNull]
+        public string Email { get; set; }
+
+        [MaxLength(5)]
+        public string Code { get; set; }
+
+        [DefaultValue(7)]
+        public int Level { get; set; }
+    }
+}
