@@ -1,5 +1,8 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using KellermanSoftware.NinjaDatabasePro;
 using KellermanSoftware.Serialization;
 
@@ -141,9 +144,54 @@ namespace Indexing
                 return serializer.Serialize<T>(value);
             }
 
+            /// <summary>
+            /// Serializes a record. Members marked [IgnoreColumn] on the objects it reaches are
+            /// registered with the Serializer first, so they are not stored.
+            /// </summary>
             public byte[] Serialize(object value, Type type)
             {
+                RegisterIgnoredColumns(value, new HashSet<object>());
                 return serializer.Serialize(value, type);
+            }
+
+            private static void RegisterIgnoredColumns(object value, HashSet<object> visited)
+            {
+                if (value == null || value is string || value.GetType().IsPrimitive || value.GetType().IsEnum || !visited.Add(value))
+                    return;
+
+                Type type = value.GetType();
+
+                if (value is IEnumerable)
+                {
+                    foreach (object item in (IEnumerable)value)
+                        RegisterIgnoredColumns(item, visited);
+
+                    return;
+                }
+
+                var members = new List<MemberInfo>();
+                members.AddRange(type.GetFields(BindingFlags.Instance | BindingFlags.Public));
+                members.AddRange(type.GetProperties(BindingFlags.Instance | BindingFlags.Public).Where(p => p.GetIndexParameters().Length == 0));
+
+                lock (KellermanSoftware.Serialization.Serializer.IgnoreProperties)
+                {
+                    if (!KellermanSoftware.Serialization.Serializer.IgnoreProperties.ContainsKey(type))
+                    {
+                        KellermanSoftware.Serialization.Serializer.IgnoreProperties[type] = members
+                            .Where(m => m.IsDefined(typeof(IgnoreColumnAttribute), true)).Select(m => m.Name).ToList();
+                    }
+                }
+
+                foreach (MemberInfo member in members.Where(m => !m.IsDefined(typeof(IgnoreColumnAttribute), true)))
+                {
+                    var field = member as FieldInfo;
+                    var property = member as PropertyInfo;
+
+                    if (property != null && !property.CanRead)
+                        continue;
+
+                    RegisterIgnoredColumns(field != null ? field.GetValue(value) : property.GetValue(value, null), visited);
+                }
             }
 
             public T Deserialize<T>(byte[] bytes)

@@ -244,6 +244,10 @@ namespace KellermanSoftware.Serialization
         /// <exception cref="System.IO.EndOfStreamException">Thrown if there was a problem reading or writing the stream</exception>
         private void Serialize(BinaryWriter stream, SerializeItem value)
         {
+            // An object or interface member is written under its runtime type, as Deserialize reads it back
+            if (value.Value() != null && (value.ItemType() == typeof(object) || value.ItemType().IsInterface))
+                value = new SerializeItem(value.Value(), value.Value().GetType());
+
             bool nullable = IsNullable(value.ItemType());
             var type = nullable ? Nullable.GetUnderlyingType(value.ItemType()) : value.ItemType();
 

@@ -1,0 +1,66 @@
+using System.Collections.Generic;
+using System.Linq;
+using KellermanSoftware.NinjaDatabasePro;
+using Xunit;
+
+namespace Tests.NinjaDatabasePro
+{
+    /// <summary>
+    /// Job 2/3: object graphs with [ForeignKey] children, partial saves and loads.
+    /// </summary>
+    public class GraphJobTests
+    {
+        [Fact]
+        public void ChildrenAreSavedAndLoadedWithTheParent()
+        {
+            var db = DbFixture.Open("File");
+            var ann = new Person { Name = "Ann", Addresses = new List<Address> { new Address { City = "Oslo" }, new Address { City = "Rome" } } };
+            db.Save(ann);
+            db.Save(new Person { Name = "Bob", Addresses = new List<Address> { new Address { City = "Kyiv" } } });
+
+            Assert.All(ann.Addresses, a => Assert.True(a.AddressId > 0));
+            Assert.Equal(3, db.RowCount<Address>());
+
+            db.CloseDatabase();
+            db.OpenDatabase();
+
+            var loaded = db.Load<Person>(ann.PersonId);
+            Assert.Equal(new[] { "Oslo", "Rome" }, loaded.Addresses.Select(a => a.City).OrderBy(c => c).ToArray());
+
+            var all = db.LoadAllWithChildren<Person>();
+            Assert.Equal(new[] { "Kyiv" }, all.Single(p => p.Name == "Bob").Addresses.Select(a => a.City).ToArray());
+            Assert.Equal(new[] { "Bob" }, db.LoadPageWithChildren<Person>(1, 1, false).Select(p => p.Name).ToArray());
+            db.CloseDatabase();
+        }
+
+        [Fact]
+        public void DeletingAParentDeletesItsChildren()
+        {
+            var db = DbFixture.Open("File");
+            var ann = db.Save(new Person { Name = "Ann", Addresses = new List<Address> { new Address { City = "Oslo" } } });
+            db.Save(new Person { Name = "Bob", Addresses = new List<Address> { new Address { City = "Kyiv" } } });
+
+            db.Delete(ann);
+
+            Assert.Equal(new[] { "Kyiv" }, db.LoadAll<Address>().Select(a => a.City).ToArray());
+            db.CloseDatabase();
+        }
+
+        [Fact]
+        public void PartialSaveAndLoadTouchOnlyTheListedMembers()
+        {
+            var db = DbFixture.Open("Memory");
+            var ann = db.Save(new Person { Name = "Ann", Age = 30 });
+
+            db.SavePartial(new Person { PersonId = ann.PersonId, Name = "Anna", Age = 99 }, new List<string> { "Person.Name" });
+            var stored = db.Load<Person>(ann.PersonId);
+            Assert.Equal("Anna", stored.Name);
+            Assert.Equal(30, stored.Age);
+
+            var partial = db.LoadPartial<Person>(ann.PersonId, new List<string> { "Person.Age" });
+            Assert.Null(partial.Name);
+            Assert.Equal(30, partial.Age);
+            db.CloseDatabase();
+        }
+    }
+}
