@@ -40,7 +40,7 @@ namespace Tests.NinjaDatabasePro
             var ann = db.Save(new Person { Name = "Ann", Addresses = new List<Address> { new Address { City = "Oslo" } } });
             db.Save(new Person { Name = "Bob", Addresses = new List<Address> { new Address { City = "Kyiv" } } });
 
-            db.Delete(ann);
+            Assert.Equal(2, db.Delete(ann));
 
             Assert.Equal(new[] { "Kyiv" }, db.LoadAll<Address>().Select(a => a.City).ToArray());
             db.CloseDatabase();

@@ -43,10 +43,12 @@ namespace Tests.NinjaDatabasePro
             Assert.Equal(new[] { "Bob" }, db.LoadPage<Person>(2, 1, true).Select(p => p.Name).ToArray());
             Assert.Equal(new[] { "Bob", "Ann" }, db.CreateObjectQuery<Person>().OrderByDescending(p => p.Age).Select(p => p.Name).ToArray());
 
-            db.Delete<Person>(ann.PersonId);
+            Assert.Equal(1, db.Delete<Person>(ann.PersonId));
             Assert.Null(db.Load<Person>(ann.PersonId));
             Assert.Equal(1, db.RowCount<Person>());
             Assert.Equal(3, db.GetNextPrimaryKeyValue<Person>());
+            db.Truncate<Person>();
+            Assert.Equal(0, db.RowCount<Person>());
 
             db.CloseDatabase();
             Assert.False(db.IsDatabaseOpen);

@@ -31,7 +31,8 @@ namespace Indexing
         /// ႣႣ), the block map (RecordIndex, BlockMap, FreeBlocks, ႣႳ), the page index (PageIndex,
         /// Graph), the data stream (DataStream, Ⴜ), the serializer (Serializer, ႣႥ), the storage
         /// (Storage, Providers), the relations between tables (IndexTable, RelatedTypes, ႣႨ,
-        /// TableIndexes) and the record size cache (RecordSizes, RecordCache).
+        /// TableIndexes), the record size cache (RecordSizes, RecordCache) and the deleted rows
+        /// (RowsDeleted, CascadeCount).
         /// </summary>
         internal sealed class DatabaseContext
         {
@@ -70,7 +71,16 @@ namespace Indexing
             public int IndexTableSize { get; set; }
             public int RecordListSize { get; set; }
             public int RowsDeleted { get; set; }
-            public int CascadeCount { get; set; }
+
+            /// <summary>
+            /// Rows removed by cascade count as deleted rows.
+            /// </summary>
+            public int CascadeCount
+            {
+                get { return RowsDeleted; }
+                set { RowsDeleted = value; }
+            }
+
             public PageHeader CurrentHeader { get; set; }
             public BlockInfo CurrentBlock { get; set; }
             public IndexCache Indexes { get; private set; }

@@ -37,6 +37,7 @@ namespace KellermanSoftware.NinjaDatabasePro
                 // Records queued for deletion are not gathered, so they never reach the new file.
                 if (lazyValueCache.ContainsKey(block.GetTypeId()) && lazyValueCache[block.GetTypeId()].Contains(block.GetRecordId()))
                 {
+                    context.RowsDeleted++;
                     return true;
                 }
 
@@ -355,6 +356,9 @@ namespace KellermanSoftware.NinjaDatabasePro
                     // headers can be pointed at the moved records.
                     newMap[block.GetTypeId()][block.GetPosition()] = newStream.Position;
                     context.DataStream.Seek(block.GetPosition(), SeekOrigin.Begin);
+                    // A record is its format byte and its byte array; the page index follows it.
+                    newStream.WriteByte((byte)context.DataStream.ReadByte());
+                    pageIndex.Ⴃ(block.GetTypeId(), block.GetKey(), newMap[block.GetTypeId()][block.GetPosition()]);
                     WriteByteArray(newStream, ReadByteArray(context.DataStream));
                     return true;
                 };
@@ -366,6 +370,12 @@ namespace KellermanSoftware.NinjaDatabasePro
                     if (newMap.TryGetValue(header.GetSlot(), out positions) && positions.ContainsKey(header.GetRevision()))
                     {
                         header.SetRevision(positions[header.GetRevision()]);
+                    }
+
+                    // The child end (the timestamp) moves the same way.
+                    if (newMap.TryGetValue(header.GetRowCount(), out positions) && positions.ContainsKey(header.GetTimestamp()))
+                    {
+                        header.SetTimestamp(positions[header.GetTimestamp()]);
                     }
 
                     return true;
@@ -404,6 +414,11 @@ namespace KellermanSoftware.NinjaDatabasePro
             }
 
             context.Providers.DeleteFile(GetTempFilePath());
+
+            // The index file is written again from the moved page index, and the free space is
+            // counted anew.
+            context.RecordIndex.Clear();
+            RewriteDatabaseFile(true);
 
             return newSize;
 
