@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using KellermanSoftware.NinjaDatabasePro;
+using TortaliaSoftware.NinjaDatabasePro; // the second vendor name, as the cache product's files use it
 
 namespace Tests.NinjaDatabasePro
 {

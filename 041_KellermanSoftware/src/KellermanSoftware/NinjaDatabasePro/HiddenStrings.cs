@@ -4,7 +4,9 @@
 using System;
 using System.Globalization;
 
-namespace KellermanSoftware.NinjaDatabasePro
+// The token maker stands under the second vendor name, so that callers' "using
+// TortaliaSoftware.NinjaDatabasePro;" compiles; the public classes are KellermanSoftware.NinjaDatabasePro's.
+namespace TortaliaSoftware.NinjaDatabasePro
 {
     internal static class HiddenStringToken
     {
@@ -20,6 +22,11 @@ namespace KellermanSoftware.NinjaDatabasePro
             return "~" + owner + "." + string.Join(".", parts) + "~";
         }
     }
+}
+
+namespace KellermanSoftware.NinjaDatabasePro
+{
+    using TortaliaSoftware.NinjaDatabasePro;
 
     public sealed partial class IgnoreColumnAttribute
     {
@@ -63,6 +70,8 @@ namespace KellermanSoftware.NinjaDatabasePro
 
 namespace KellermanSoftware.NinjaDatabasePro.Constraint
 {
+    using TortaliaSoftware.NinjaDatabasePro;
+
     public sealed partial class MaxLengthAttribute
     {
         internal static string DecodeString(object a, int b, int c)
@@ -78,7 +87,7 @@ namespace Indexing
     {
         internal static string DecodeString(object a, int b, int c)
         {
-            return KellermanSoftware.NinjaDatabasePro.HiddenStringToken.Make("ColumnMetadata", a, b, c);
+            return TortaliaSoftware.NinjaDatabasePro.HiddenStringToken.Make("ColumnMetadata", a, b, c);
         }
     }
 
@@ -86,7 +95,7 @@ namespace Indexing
     {
         internal static string DecodeString(object a, long b, int c, int d)
         {
-            return KellermanSoftware.NinjaDatabasePro.HiddenStringToken.Make("IndexManager", a, b, c, d);
+            return TortaliaSoftware.NinjaDatabasePro.HiddenStringToken.Make("IndexManager", a, b, c, d);
         }
     }
 }
