@@ -205,15 +205,27 @@ namespace Tests.NinjaDatabasePro
         }
 
         [Fact]
-        public void CacheSettings()
+        public void CacheKeepsRecentRecordsWithinItsSizeAndTime()
         {
             var db = DbFixture.Open("File");
-            db.MaxCacheSize = 0;
-            db.CacheExpirationTime = TimeSpan.FromSeconds(1);
-            var ann = db.Save(new Person { Name = "Ann" });
-            Assert.Equal("Ann", db.Load<Person>(ann.PersonId).Name);
-            Assert.Equal(0, db.MaxCacheSize);
-            Assert.Equal(TimeSpan.FromSeconds(1), db.CacheExpirationTime);
+            db.CacheExpirationTime = TimeSpan.FromMinutes(5);
+            Assert.Equal(TimeSpan.FromMinutes(5), db.CacheExpirationTime);
+
+            var cache = new Indexing.FreeSpaceManager();
+            cache.SetMaxCacheSize(10);
+            cache.Set("a", new Indexing.ColumnMetadata(new byte[6]));
+            Assert.Equal(6, cache.Get("a").Length);
+            cache.Set("b", new Indexing.ColumnMetadata(new byte[6]));
+            Assert.Null(cache.Get("a"));
+
+            cache.SetExpirationTime(TimeSpan.Zero);
+            cache.Set("c", new Indexing.ColumnMetadata(new byte[2]));
+            System.Threading.Thread.Sleep(20);
+            Assert.Null(cache.Get("c"));
+
+            cache.SetMaxCacheSize(0);
+            cache.Set("d", new Indexing.ColumnMetadata(new byte[1]));
+            Assert.Null(cache.Get("d"));
             db.CloseDatabase();
         }
 

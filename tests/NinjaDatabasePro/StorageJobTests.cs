@@ -74,5 +74,32 @@ namespace Tests.NinjaDatabasePro
             db.DeleteEntireDatabase();
             Assert.False(db.DoesDatabaseExist());
         }
+
+        [Fact]
+        public void FreedSpaceIsReusedWithoutOverlap()
+        {
+            var db = DbFixture.Open("File");
+            db.IndexPadding = 0;
+            var people = db.Save(Enumerable.Range(0, 12).Select(i => new Person { Name = "P" + i + new string('x', 50) }).ToList());
+
+            for (int i = 0; i < 6; i++)
+            {
+                db.Delete<Person>(people[i * 2].PersonId);
+            }
+
+            db.CloseDatabase();
+            db.OpenDatabase();
+            db.Save(Enumerable.Range(0, 8).Select(i => new Person { Name = "N" + i + new string('y', 30) }).ToList());
+            db.ReCalculateUnusedSpace();
+            db.CloseDatabase();
+            db.OpenDatabase();
+            db.Save(Enumerable.Range(0, 8).Select(i => new Person { Name = "M" + i + new string('z', 30) }).ToList());
+
+            var expected = Enumerable.Range(0, 6).Select(i => "P" + (i * 2 + 1) + new string('x', 50))
+                .Concat(Enumerable.Range(0, 8).Select(i => "N" + i + new string('y', 30)))
+                .Concat(Enumerable.Range(0, 8).Select(i => "M" + i + new string('z', 30)));
+            Assert.Equal(expected.OrderBy(n => n), db.LoadAll<Person>().Select(p => p.Name).OrderBy(n => n));
+            db.CloseDatabase();
+        }
     }
 }

@@ -228,12 +228,17 @@ namespace Indexing
             }
 
             /// <summary>
-            /// Starts over with a new serializer and forgets the cached record sizes.
+            /// Starts over with a new serializer and forgets the cached record sizes and the free
+            /// blocks it handed to the block map, which are found again while the records are
+            /// streamed.
             /// </summary>
             public void ClearCache()
             {
                 serializer = new Serializer();
                 Owner.RecordSizes.Clear();
+
+                foreach (CharData block in Owner.RecordIndex.GetByKind(BlockKind.Free).Concat(Owner.RecordIndex.GetByKind(BlockKind.Index)))
+                    Owner.RecordIndex.Remove(block);
             }
         }
 
