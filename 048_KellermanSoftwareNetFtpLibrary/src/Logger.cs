@@ -31,6 +31,11 @@ namespace KellermanSoftware.NetFtpLibrary
 
         public long LogMemoryOffset { get; set; }
 
+        /// <summary>
+        /// Append the log to this StringBuilder
+        /// </summary>
+        public StringBuilder StringBuilder { get; set; }
+
         public Logger()
         {
             LogConsole = false;
@@ -136,6 +141,11 @@ namespace KellermanSoftware.NetFtpLibrary
                     LogMemory.Seek(LogMemoryOffset, SeekOrigin.Begin);
                     LogMemory.Write(b, 0, b.Length);
                     LogMemoryOffset = LogMemory.Position;
+                }
+
+                if (StringBuilder != null)
+                {
+                    StringBuilder.Append(line);
                 }
 
                 if (CustomLogger != null)

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using System.Text.RegularExpressions;
-using TortaliaSoftware.Common;
+using KellermanSoftware.Common;
 namespace TortaliaSoftware.NetSFtpLibrary
 {
 	public partial class SFTP : IDisposable

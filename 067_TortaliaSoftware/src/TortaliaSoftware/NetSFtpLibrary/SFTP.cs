@@ -4,8 +4,8 @@ using System.Text.RegularExpressions;
 using System.IO;
 using System.Text;
 using System.Security.Cryptography.X509Certificates;
-using TortaliaSoftware.Common;
-using TortaliaSoftware.EncryptionLibrary;
+using KellermanSoftware.Common;
+using KellermanSoftware.EncryptionLibrary;
 using TortaliaSoftware.NetSFtpLibrary.Interfaces;
 
 namespace TortaliaSoftware.NetSFtpLibrary

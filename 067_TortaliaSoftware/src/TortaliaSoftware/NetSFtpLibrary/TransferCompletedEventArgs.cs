@@ -49,7 +49,7 @@ namespace TortaliaSoftware.NetSFtpLibrary
         /// <summary>
         /// The list of files transfered
         /// </summary>
-        public List<TortaliaSoftware.NetSFtpLibrary.TransferInfo> FilesTransfered { get; set; }
+        public List<TransferInfo> FilesTransfered { get; set; }
 
         /// <summary>
         /// Retrys the upload or download in an async operation

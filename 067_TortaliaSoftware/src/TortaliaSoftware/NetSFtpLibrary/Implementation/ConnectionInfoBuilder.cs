@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using TortaliaSoftware.NetSFtpLibrary.Interfaces;
-using TortaliaSoftware.Renci.SshNet;
+using Renci.SshNet;
 using SshNet_Tests;
 
 namespace TortaliaSoftware.NetSFtpLibrary.Implementation
