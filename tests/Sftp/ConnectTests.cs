@@ -1,0 +1,97 @@
+using System.IO;
+using System.Linq;
+using System.Text;
+using Renci.SshNet.Common;
+using TortaliaSoftware.NetSFtpLibrary;
+using TortaliaSoftware.NetSFtpLibrary.Interfaces;
+using Xunit;
+
+namespace Tests.Sftp
+{
+    public class ConnectTests
+    {
+        private static void RoundTrip(SFTP sftp)
+        {
+            string greeting = sftp.Connect();
+            Assert.StartsWith("SSH-2.0-OpenSSH", greeting);
+            Assert.True(sftp.IsConnected);
+            string dir = SftpServer.FreshDirectory(sftp, "connect");
+            sftp.UploadStream(new MemoryStream(Encoding.ASCII.GetBytes("hello")), "a.txt");
+            Assert.Equal(new[] { "a.txt" }, sftp.GetDirectoryListing().Select(f => f.FileName));
+            sftp.CurrentDirectory = "";
+            Assert.True(sftp.DeleteDirectory(dir));
+            sftp.Disconnect();
+            Assert.False(sftp.IsConnected);
+        }
+
+        [Fact]
+        public void ConnectsWithPassword()
+        {
+            using (SFTP sftp = SftpServer.Create())
+                RoundTrip(sftp);
+        }
+
+        [Fact]
+        public void ConnectsWithPrivateKeyFile()
+        {
+            using (SFTP sftp = SftpServer.Create())
+            {
+                sftp.Password = null;
+                sftp.SshKeyFile = SftpServer.KeyFile;
+                RoundTrip(sftp);
+            }
+        }
+
+        [Fact]
+        public void ConnectsWithPuttyKeyStream()
+        {
+            using (SFTP sftp = SftpServer.Create())
+            {
+                sftp.Password = null;
+                sftp.SshKeyStream = new MemoryStream(File.ReadAllBytes(SftpServer.PuttyKeyFile));
+                RoundTrip(sftp);
+            }
+        }
+
+        [Fact]
+        public void ConnectsWithKeyboardInteractive()
+        {
+            // port 2223 takes keyboard-interactive only: the password answers its prompt
+            using (SFTP sftp = SftpServer.Create(2223))
+                RoundTrip(sftp);
+        }
+
+        [Fact]
+        public void ConnectsThroughSocks5Proxy()
+        {
+            using (SFTP sftp = SftpServer.Create())
+            {
+                sftp.Proxy = new ProxyInfo { Type = ProxyType.Socks5, Host = "127.0.0.1", Port = 1081 };
+                RoundTrip(sftp);
+            }
+        }
+
+        [Fact]
+        public void WrongPasswordFails()
+        {
+            using (SFTP sftp = SftpServer.Create())
+            {
+                sftp.Password = "wrong";
+                Assert.Throws<SshAuthenticationException>(() => sftp.Connect());
+                Assert.False(sftp.IsConnected);
+            }
+        }
+
+        [Fact]
+        public void UnknownHostFails()
+        {
+            using (SFTP sftp = SftpServer.Create())
+            {
+                sftp.HostAddress = "no-such-host.invalid";
+                Assert.ThrowsAny<System.Net.Sockets.SocketException>(() => sftp.Connect());
+                Assert.Same(sftp.LastException, sftp.LastException);
+                Assert.NotNull(sftp.LastException);
+            }
+        }
+    }
+}
