@@ -31,6 +31,8 @@ PubkeyAuthentication yes
 KbdInteractiveAuthentication yes
 UsePAM yes
 AllowUsers sftptest
+MaxStartups 200
+MaxAuthTries 20
 Subsystem sftp internal-sftp
 ForceCommand internal-sftp
 AllowTcpForwarding no

@@ -18,7 +18,7 @@ namespace Tests.Sftp
             string dir = SftpServer.FreshDirectory(sftp, "connect");
             sftp.UploadStream(new MemoryStream(Encoding.ASCII.GetBytes("hello")), "a.txt");
             Assert.Equal(new[] { "a.txt" }, sftp.GetDirectoryListing().Select(f => f.FileName));
-            sftp.CurrentDirectory = "";
+            sftp.CurrentDirectory = sftp.ParentDirectory;
             Assert.True(sftp.DeleteDirectory(dir));
             sftp.Disconnect();
             Assert.False(sftp.IsConnected);

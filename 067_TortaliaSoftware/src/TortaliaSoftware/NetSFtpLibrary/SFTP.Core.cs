@@ -197,8 +197,8 @@ namespace TortaliaSoftware.NetSFtpLibrary
         internal RetryInfo RetryInfo { get; set; }
 
         /// <summary>
-        /// The remote directory the methods work in; empty is the login directory. It always ends with "/".
-        /// Assigning replaces it; names with a "/" given to the methods are taken from the login directory (or the root).
+        /// The remote directory the methods work in, ending with "/"; empty is the login directory, which becomes its
+        /// full path on connecting. A full path assigned replaces it, a relative one goes below it, "" resets it.
         /// </summary>
         public string CurrentDirectory
         {
@@ -206,10 +206,17 @@ namespace TortaliaSoftware.NetSFtpLibrary
             set
             {
                 string path = (value ?? string.Empty).Replace('\\', '/');
-                if (path.Length > 0 && !path.EndsWith("/"))
-                    path += "/";
-                path = Regex.Replace(path, "/{2,}", "/");
-                lock (_locker) { _internalPath = path; }
+                lock (_locker)
+                {
+                    if (path.Length > 0 && !path.StartsWith("/"))
+                        path = _internalPath + path;
+                    if (path.Length > 0 && !path.EndsWith("/"))
+                        path += "/";
+                    path = Regex.Replace(path, "/{2,}", "/");
+                    while (Regex.IsMatch(path, "/[^/]+/\\.\\./"))
+                        path = Regex.Replace(path, "/[^/]+/\\.\\./", "/");
+                    _internalPath = path.Replace("/./", "/");
+                }
             }
         }
 
@@ -263,6 +270,8 @@ namespace TortaliaSoftware.NetSFtpLibrary
                 channel.Connect();
                 _channel = channel;
                 _connectedImplicitly = implicitConnect;
+                if (!_internalPath.StartsWith("/"))
+                    _internalPath = channel.GetFullPath(_internalPath).TrimEnd('/') + "/";
 
                 _logger.Log("Connected: " + channel.ServerVersion);
                 return channel.ServerVersion;
@@ -318,12 +327,12 @@ namespace TortaliaSoftware.NetSFtpLibrary
 
         #region Directory and file operations
         /// <summary>
-        /// The server path of a name: a name with a "/" stands for itself, a plain name is in CurrentDirectory
+        /// The server path of a name: a full path stands for itself, other names are below CurrentDirectory
         /// </summary>
         private string RemotePath(string name)
         {
             name = (name ?? string.Empty).Replace('\\', '/');
-            return name.IndexOf('/') >= 0 ? name : CurrentDirectory + name;
+            return name.StartsWith("/") ? name : CurrentDirectory + name;
         }
 
         internal string JoinPaths(string path1, string path2)
@@ -676,6 +685,7 @@ namespace TortaliaSoftware.NetSFtpLibrary
         {
             bool oldBusy = IsBusy;
             IsBusy = true;
+            List<TransferInfo> done = null;
             try
             {
                 _logger.Log($"{(upload ? "Upload" : "Download")} {localFilePath ?? "stream"}, {ftpFileName}, {restart}");
@@ -709,16 +719,23 @@ namespace TortaliaSoftware.NetSFtpLibrary
                 ClearCachedFileSize();
 
                 if (topLevel)
-                    RaiseTransferComplete(new List<TransferInfo>
+                {
+                    done = new List<TransferInfo>
                     {
                         new TransferInfo { Source = upload ? localFilePath : remote, Dest = upload ? remote : localFilePath, FileInfo = new FTPFileInfo { FileName = Path.GetFileName(remote), SizeInBytes = size } }
-                    });
+                    };
+                    AsyncInProgress = false;
+                }
             }
             finally
             {
                 DisconnectImplicit();
                 IsBusy = oldBusy && !topLevel;
             }
+
+            // raised when all is put back, so that the handlers may use this instance at once
+            if (done != null)
+                RaiseTransferComplete(done);
         }
 
         /// <summary>
@@ -769,6 +786,7 @@ namespace TortaliaSoftware.NetSFtpLibrary
             ImplicitConnection = false;
             IsBusy = true;
             string oldPath = CurrentDirectory;
+            List<TransferInfo> result;
 
             try
             {
@@ -854,11 +872,8 @@ namespace TortaliaSoftware.NetSFtpLibrary
                         transferred.Add(info);
                 }
 
-                CurrentDirectory = oldPath;
-                ImplicitConnection = previousImplicit;
-                DisconnectImplicit();
-                RaiseTransferComplete(FilesToTransfer);
-                return transferred;
+                result = transferred;
+                AsyncInProgress = false;
             }
             catch (Exception ex)
             {
@@ -876,6 +891,9 @@ namespace TortaliaSoftware.NetSFtpLibrary
                 DisconnectImplicit();
                 IsBusy = false;
             }
+
+            RaiseTransferComplete(FilesToTransfer);
+            return result;
         }
 
         private void RaiseFileComplete(string ftpDirectory, string ftpFileName, string localFilePath)
