@@ -102,7 +102,7 @@ namespace KellermanSoftware.NetSftpLibraryDemo
             // 
             // ListImageList
             // 
-            this.ListImageList.ImageStream = ((System.Windows.Forms.ImageListStreamer)(resources.GetObject("ListImageList.ImageStream")));
+            this.ListImageList.Images.AddRange(new System.Drawing.Image[] { new System.Drawing.Bitmap(16, 16), new System.Drawing.Bitmap(16, 16) }); // blank: the images of Demo.resx are missing
             this.ListImageList.TransparentColor = System.Drawing.Color.Transparent;
             this.ListImageList.Images.SetKeyName(0, "folder");
             this.ListImageList.Images.SetKeyName(1, "up");
@@ -297,7 +297,7 @@ namespace KellermanSoftware.NetSftpLibraryDemo
             // 
             // ConnectImageList
             // 
-            this.ConnectImageList.ImageStream = ((System.Windows.Forms.ImageListStreamer)(resources.GetObject("ConnectImageList.ImageStream")));
+            this.ConnectImageList.Images.AddRange(new System.Drawing.Image[] { new System.Drawing.Bitmap(16, 16), new System.Drawing.Bitmap(16, 16) }); // blank: the images of Demo.resx are missing
             this.ConnectImageList.TransparentColor = System.Drawing.Color.Transparent;
             this.ConnectImageList.Images.SetKeyName(0, "connect");
             this.ConnectImageList.Images.SetKeyName(1, "disconnect");
@@ -529,7 +529,6 @@ namespace KellermanSoftware.NetSftpLibraryDemo
             // btnLocalRefresh
             // 
             this.btnLocalRefresh.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
-            this.btnLocalRefresh.Image = ((System.Drawing.Image)(resources.GetObject("btnLocalRefresh.Image")));
             this.btnLocalRefresh.ImageAlign = System.Drawing.ContentAlignment.MiddleLeft;
             this.btnLocalRefresh.Location = new System.Drawing.Point(216, 112);
             this.btnLocalRefresh.Name = "btnLocalRefresh";
@@ -542,7 +541,6 @@ namespace KellermanSoftware.NetSftpLibraryDemo
             // btnLocalRename
             // 
             this.btnLocalRename.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
-            this.btnLocalRename.Image = ((System.Drawing.Image)(resources.GetObject("btnLocalRename.Image")));
             this.btnLocalRename.ImageAlign = System.Drawing.ContentAlignment.MiddleLeft;
             this.btnLocalRename.Location = new System.Drawing.Point(216, 50);
             this.btnLocalRename.Name = "btnLocalRename";
@@ -555,7 +553,6 @@ namespace KellermanSoftware.NetSftpLibraryDemo
             // btnLocalNewFolder
             // 
             this.btnLocalNewFolder.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
-            this.btnLocalNewFolder.Image = ((System.Drawing.Image)(resources.GetObject("btnLocalNewFolder.Image")));
             this.btnLocalNewFolder.ImageAlign = System.Drawing.ContentAlignment.MiddleLeft;
             this.btnLocalNewFolder.Location = new System.Drawing.Point(216, 19);
             this.btnLocalNewFolder.Name = "btnLocalNewFolder";
@@ -568,7 +565,6 @@ namespace KellermanSoftware.NetSftpLibraryDemo
             // btnLocalDelete
             // 
             this.btnLocalDelete.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
-            this.btnLocalDelete.Image = ((System.Drawing.Image)(resources.GetObject("btnLocalDelete.Image")));
             this.btnLocalDelete.ImageAlign = System.Drawing.ContentAlignment.MiddleLeft;
             this.btnLocalDelete.Location = new System.Drawing.Point(216, 81);
             this.btnLocalDelete.Name = "btnLocalDelete";
@@ -676,7 +672,6 @@ namespace KellermanSoftware.NetSftpLibraryDemo
             // btnRemoteRefresh
             // 
             this.btnRemoteRefresh.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
-            this.btnRemoteRefresh.Image = ((System.Drawing.Image)(resources.GetObject("btnRemoteRefresh.Image")));
             this.btnRemoteRefresh.ImageAlign = System.Drawing.ContentAlignment.MiddleLeft;
             this.btnRemoteRefresh.Location = new System.Drawing.Point(219, 112);
             this.btnRemoteRefresh.Name = "btnRemoteRefresh";
@@ -689,7 +684,6 @@ namespace KellermanSoftware.NetSftpLibraryDemo
             // btnRemoteRename
             // 
             this.btnRemoteRename.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
-            this.btnRemoteRename.Image = ((System.Drawing.Image)(resources.GetObject("btnRemoteRename.Image")));
             this.btnRemoteRename.ImageAlign = System.Drawing.ContentAlignment.MiddleLeft;
             this.btnRemoteRename.Location = new System.Drawing.Point(219, 50);
             this.btnRemoteRename.Name = "btnRemoteRename";
@@ -702,7 +696,6 @@ namespace KellermanSoftware.NetSftpLibraryDemo
             // btnRemoteNewFolder
             // 
             this.btnRemoteNewFolder.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
-            this.btnRemoteNewFolder.Image = ((System.Drawing.Image)(resources.GetObject("btnRemoteNewFolder.Image")));
             this.btnRemoteNewFolder.ImageAlign = System.Drawing.ContentAlignment.MiddleLeft;
             this.btnRemoteNewFolder.Location = new System.Drawing.Point(219, 19);
             this.btnRemoteNewFolder.Name = "btnRemoteNewFolder";
@@ -715,7 +708,6 @@ namespace KellermanSoftware.NetSftpLibraryDemo
             // btnRemoteDelete
             // 
             this.btnRemoteDelete.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
-            this.btnRemoteDelete.Image = ((System.Drawing.Image)(resources.GetObject("btnRemoteDelete.Image")));
             this.btnRemoteDelete.ImageAlign = System.Drawing.ContentAlignment.MiddleLeft;
             this.btnRemoteDelete.Location = new System.Drawing.Point(219, 81);
             this.btnRemoteDelete.Name = "btnRemoteDelete";
@@ -771,7 +763,6 @@ namespace KellermanSoftware.NetSftpLibraryDemo
             // 
             // btnDownload
             // 
-            this.btnDownload.Image = ((System.Drawing.Image)(resources.GetObject("btnDownload.Image")));
             this.btnDownload.ImageAlign = System.Drawing.ContentAlignment.MiddleLeft;
             this.btnDownload.Location = new System.Drawing.Point(6, 95);
             this.btnDownload.Name = "btnDownload";
@@ -783,7 +774,6 @@ namespace KellermanSoftware.NetSftpLibraryDemo
             // 
             // btnUpload
             // 
-            this.btnUpload.Image = ((System.Drawing.Image)(resources.GetObject("btnUpload.Image")));
             this.btnUpload.ImageAlign = System.Drawing.ContentAlignment.MiddleRight;
             this.btnUpload.Location = new System.Drawing.Point(5, 61);
             this.btnUpload.Name = "btnUpload";

@@ -1,4 +1,5 @@
-using KellermanSoftware.NetSFtpLibrary;
+using TortaliaSoftware.NetSFtpLibrary;
+using TortaliaSoftware.NetSFtpLibrary.Interfaces;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
@@ -222,7 +223,7 @@ namespace KellermanSoftware.NetSftpLibraryDemo
 
                 foreach (DriveInfo drive in DriveInfo.GetDrives())
                 {
-                    if (drive.Name == @"C:\")
+                    if (drive.Name == Path.GetPathRoot(Environment.CurrentDirectory))
                     {
                         int i = cmboDrive.Items.Add(drive.Name);
                         cmboDrive.SelectedIndex = i;
@@ -231,7 +232,7 @@ namespace KellermanSoftware.NetSftpLibraryDemo
                         cmboDrive.Items.Add(drive.Name);
                 }
 
-                CurrentLocalDirectory = @"C:\";
+                CurrentLocalDirectory = Path.GetPathRoot(Environment.CurrentDirectory);
 
                 LoadLocalDirectory(string.Empty);
 

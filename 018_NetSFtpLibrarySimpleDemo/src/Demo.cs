@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using System.IO;
-using KellermanSoftware.NetSFtpLibrary;
+using TortaliaSoftware.NetSFtpLibrary;
  
 namespace NetSFtpLibrarySimpleDemo
 {
