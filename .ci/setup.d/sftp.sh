@@ -1,7 +1,8 @@
 #!/usr/bin/env bash
 # SFTP library (067) and its demos (007, 018): a second sshd with internal-sftp on 127.0.0.1:2222 (password, public key
 # and keyboard-interactive) and 127.0.0.1:2223 (keyboard-interactive only), ed25519 host key only; test user
-# sftptest / sftptest whose ed25519 key the script makes at /etc/sftptest/id_ed25519 (and id_ed25519.ppk, PuTTY form);
+# sftptest / sftptest whose ed25519 key the script makes at /etc/sftptest/id_ed25519 (and in PuTTY form: id_ed25519.ppk,
+# and id_ed25519-v2.ppk encrypted with the passphrase sftppass);
 # a SOCKS5 proxy (dante) on 127.0.0.1:1081. Idempotent; the servers run in the background.
 set -euo pipefail
 export DEBIAN_FRONTEND=noninteractive
@@ -15,7 +16,10 @@ chown sftptest $D/home
 [ -f $E/ssh_host_ed25519_key ] || ssh-keygen -q -t ed25519 -N '' -f $E/ssh_host_ed25519_key
 [ -f $E/id_ed25519 ] || ssh-keygen -q -t ed25519 -N '' -C sftptest -f $E/id_ed25519
 [ -f $E/id_ed25519.ppk ] || puttygen $E/id_ed25519 -O private -o $E/id_ed25519.ppk
-chmod 644 $E/id_ed25519 $E/id_ed25519.ppk
+# the same key in PuTTY's version 2 form, encrypted (aes256-cbc) with the passphrase sftppass
+echo sftppass > $E/passphrase
+[ -f $E/id_ed25519-v2.ppk ] || puttygen $E/id_ed25519 -O private --ppk-param version=2 --new-passphrase $E/passphrase -o $E/id_ed25519-v2.ppk
+chmod 644 $E/id_ed25519 $E/id_ed25519.ppk $E/id_ed25519-v2.ppk
 mkdir -p $D/keys
 cp $E/id_ed25519.pub $D/keys/authorized_keys
 chmod 755 $D/keys; chmod 644 $D/keys/authorized_keys

@@ -54,6 +54,35 @@ namespace Tests.Sftp
         }
 
         [Fact]
+        public void ConnectsWithEncryptedPuttyVersion2KeyFile()
+        {
+            using (SFTP sftp = SftpServer.Create())
+            {
+                sftp.Password = null;
+                sftp.SshKeyFile = "/etc/sftptest/id_ed25519-v2.ppk";
+                sftp.SshPassphrase = "sftppass";
+                RoundTrip(sftp);
+            }
+        }
+
+        [Fact]
+        public void AlgorithmListsRestrictTheConnection()
+        {
+            using (SFTP sftp = SftpServer.Create())
+            {
+                sftp.FipsCompliantMode = true;
+                RoundTrip(sftp);
+            }
+
+            using (SFTP sftp = SftpServer.Create())
+            {
+                // a cipher the server does not offer leaves nothing to agree on
+                sftp.OverrideCiphers = "3des-cbc";
+                Assert.ThrowsAny<SshException>(() => sftp.Connect());
+            }
+        }
+
+        [Fact]
         public void ConnectsWithKeyboardInteractive()
         {
             // port 2223 takes keyboard-interactive only: the password answers its prompt
