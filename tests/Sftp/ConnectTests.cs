@@ -118,8 +118,7 @@ namespace Tests.Sftp
             {
                 sftp.HostAddress = "no-such-host.invalid";
                 Assert.ThrowsAny<System.Net.Sockets.SocketException>(() => sftp.Connect());
-                Assert.Same(sftp.LastException, sftp.LastException);
-                Assert.NotNull(sftp.LastException);
+                Assert.IsAssignableFrom<System.Net.Sockets.SocketException>(sftp.LastException);
             }
         }
     }

@@ -72,6 +72,21 @@ namespace Tests.Sftp
         }
 
         [Fact]
+        public void MeasuresTheServerClockOffset()
+        {
+            using (SFTP sftp = SftpServer.Create())
+            {
+                sftp.Connect();
+                SftpServer.FreshDirectory(sftp, "clock");
+                sftp.HourDifference = 5;
+                sftp.CalcHourDifference();
+                // the server is this machine: no offset, and the probe file is gone again
+                Assert.InRange(sftp.HourDifference, -0.05, 0.05);
+                Assert.Empty(sftp.GetDirectoryListing());
+            }
+        }
+
+        [Fact]
         public void DeletesByWildcardInSubdirectories()
         {
             using (SFTP sftp = SftpServer.Create())
