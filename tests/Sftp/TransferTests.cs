@@ -111,6 +111,23 @@ namespace Tests.Sftp
         }
 
         [Fact]
+        public void AsynchronousFailureEndsWithTheException()
+        {
+            using (SFTP sftp = SftpServer.Create())
+            {
+                TransferCompletedEventArgs completed = null;
+                var done = new ManualResetEventSlim();
+                sftp.TransferCompleteEvent += (s, e) => { completed = e; done.Set(); };
+                // implicit connection; the server refuses to write into /
+                sftp.UploadFileAsync(LocalFile("denied.txt", "x"), "/denied.txt");
+                Assert.True(done.Wait(30000));
+                Assert.NotNull(completed.LastException);
+                Assert.False(sftp.AsyncInProgress);
+                Assert.True(SpinWait.SpinUntil(() => !sftp.IsConnected, 5000));
+            }
+        }
+
+        [Fact]
         public void CancelStopsAnAsynchronousDownload()
         {
             byte[] data = new byte[2 * 1024 * 1024];

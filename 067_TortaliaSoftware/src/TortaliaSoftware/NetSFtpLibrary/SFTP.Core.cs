@@ -959,6 +959,7 @@ namespace TortaliaSoftware.NetSFtpLibrary
                     LastException = ex,
                     FilesTransfered = new List<TransferInfo>()
                 });
+                DisconnectImplicit();
             }
         }
 
