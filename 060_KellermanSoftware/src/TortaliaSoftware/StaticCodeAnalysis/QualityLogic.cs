@@ -107,7 +107,7 @@ namespace TortaliaSoftware.StaticCodeAnalysis
             searchParms.DirectoriesToExclude = Config.DirectoriesToExclude;
             searchParms.FilesToExclude = Config.FilesToExclude;
             searchParms.DirectoriesToSearch.Add(directoryPath);
-            searchParms.SearchExpressionType = SearchExpressionType.Wildcard;
+            searchParms.SearchExpressionType = SearchExpressionType.FilesOnly;
             // No cap on results. Every matching file under the search roots is scanned.
             searchParms.MaxSearchResults = int.MaxValue;
             // Only files with the configured extensions are searched. Exclusions come from the
@@ -171,7 +171,7 @@ namespace TortaliaSoftware.StaticCodeAnalysis
             searchParms.FilesToExclude = Config.FilesToExclude;
             foreach (var directoryPath in directories)
                 searchParms.DirectoriesToSearch.Add(directoryPath);
-            searchParms.SearchExpressionType = SearchExpressionType.Wildcard;
+            searchParms.SearchExpressionType = SearchExpressionType.FilesOnly;
             searchParms.MaxSearchResults = int.MaxValue;
             searchParms.FilesToInclude = Config.ValidExtensions;
             
@@ -641,7 +641,7 @@ namespace TortaliaSoftware.StaticCodeAnalysis
             searchParms.FilesToExclude = Config.FilesToExclude;
             foreach (var directoryPath in directories)
                 searchParms.DirectoriesToSearch.Add(directoryPath);
-            searchParms.SearchExpressionType = SearchExpressionType.Wildcard;
+            searchParms.SearchExpressionType = SearchExpressionType.FilesOnly;
             searchParms.MaxSearchResults = int.MaxValue;
             searchParms.FilesToInclude = Config.ValidExtensions;
 
@@ -675,7 +675,7 @@ namespace TortaliaSoftware.StaticCodeAnalysis
             searchParms.DirectoriesToExclude = Config.DirectoriesToExclude;
             searchParms.FilesToExclude = Config.FilesToExclude;
             searchParms.DirectoriesToSearch.Add(directoryPath);
-            searchParms.SearchExpressionType = SearchExpressionType.Wildcard;
+            searchParms.SearchExpressionType = SearchExpressionType.FilesOnly;
             searchParms.MaxSearchResults = int.MaxValue;
             searchParms.FilesToInclude = Config.ValidExtensions;
 
