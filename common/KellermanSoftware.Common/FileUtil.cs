@@ -18,6 +18,14 @@ namespace KellermanSoftware.Common
 		}
 
 		/// <summary>
+		/// The file name.ext of a path
+		/// </summary>
+		public static string ExtractFileName(string sFullPath)
+		{
+			return Path.GetFileName(sFullPath);
+		}
+
+		/// <summary>
 		/// Gets us the current working directory and makes sure there is a seperator at the end
 		/// </summary>
 		public static string GetCurrentDirectory()
