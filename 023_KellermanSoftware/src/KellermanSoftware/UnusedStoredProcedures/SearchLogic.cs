@@ -30,6 +30,14 @@ namespace KellermanSoftware.UnusedStoredProcedures
         [System.Security.SecuritySafeCritical]
         private void ScrollTextBoxEnd(TextBox tb)
         {
+            // User32 exists on Windows only; elsewhere (Mono) the caret is moved to the end instead
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+            {
+                tb.Select(tb.TextLength, 0);
+                tb.ScrollToCaret();
+                return;
+            }
+
             IntPtr ptrWparam = new IntPtr(SB_JUSTBOTTOMLEFT);
             IntPtr ptrLParam = new IntPtr(0);
             SendMessage(tb.Handle, WM_VSCROLL, ptrWparam, ptrLParam);
