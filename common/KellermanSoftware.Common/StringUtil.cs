@@ -17,5 +17,14 @@ namespace KellermanSoftware.Common
 				sOut = sIn.Substring(0, sIn.Length - sTakeOff.Length);
 			return sOut;
 		}
+
+		/// <summary>
+		/// Returns the text after the last delimiter, or the whole text when it holds none
+		/// </summary>
+		public static string GetLastWord(string text, string delimiter)
+		{
+			int i = text.LastIndexOf(delimiter, StringComparison.Ordinal);
+			return i < 0 ? text : text.Substring(i + delimiter.Length);
+		}
 	}
 }
