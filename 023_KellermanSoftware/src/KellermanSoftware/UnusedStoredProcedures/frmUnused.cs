@@ -25,14 +25,6 @@ namespace KellermanSoftware.UnusedStoredProcedures
             InitializeComponent();
         }
 
-        /// <summary>
-        /// The results of the last search
-        /// </summary>
-        public SearchResults Results
-        {
-            get { return _results; }
-        }
-
         private void frmUnused_Load(object sender, EventArgs e)
         {
             Settings settings = Settings.Default;
@@ -97,7 +89,7 @@ namespace KellermanSoftware.UnusedStoredProcedures
         /// <summary>
         /// The search parameters of the settings step, with the controls that show the progress
         /// </summary>
-        public SearchParams GetSearchParams()
+        private SearchParams GetSearchParams()
         {
             SearchParams parms = new SearchParams();
             parms.ConnectionString = txtConnectionString.Text.Trim();
