@@ -6,7 +6,7 @@ using System.Linq;
 namespace KellermanSoftware.Common
 {
 	/// <summary>
-	/// Folder helpers of FileUtil (ExtractFileName is 048's Util member).
+	/// Folder helpers of FileUtil.
 	/// </summary>
 	public static partial class FileUtil
 	{
@@ -41,14 +41,6 @@ namespace KellermanSoftware.Common
 		public static string FilterFileName(string fileName)
 		{
 			return FilterFileName(fileName, true);
-		}
-
-		/// <summary>
-		/// The file name and extension of a path
-		/// </summary>
-		public static string ExtractFileName(string fullPath)
-		{
-			return Util.ExtractFileName(fullPath);
 		}
 
 		/// <summary>
