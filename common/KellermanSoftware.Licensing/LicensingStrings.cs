@@ -16,6 +16,14 @@ namespace TortaliaSoftware.Licensing
         {
             return GetExpirationDate(matchingFile);
         }
+
+        /// <summary>
+        ///     The clock the caching product's CacheInfo dates and expiry checks read.
+        /// </summary>
+        internal static DateTime DateTimeNow
+        {
+            get { return DateTime.Now; }
+        }
     }
 
     internal static class LicensingStrings

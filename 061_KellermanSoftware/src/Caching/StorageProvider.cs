@@ -446,6 +446,7 @@ namespace KellermanSoftware.Caching
             // Contains without a null check.
             info.Dependencies = dependencies ?? new List<string>();
             info.ObjectType = typeof(T).FullName;
+            FillAssemblyNameAndVersion(info, typeof(T));
 
             //Save to this primary storage
             CacheParms<T> cacheParms = new CacheParms<T> { Info = info, ObjectValue = value };
@@ -806,7 +807,7 @@ namespace KellermanSoftware.Caching
                 // unreadable.
                 if (_compress && _encrypt)
                 {
-                    return BaseDeserializer<T>(_compression.DecompressBytes(_encryption.Decrypt(bytes, _encryptionKey)));
+                    return BaseDeserializer<T>(_compression.DecompressBytes(_encryption.DecryptBytes(bytes, _encryptionKey)));
                 }
 
                 if (_compress)
@@ -816,7 +817,7 @@ namespace KellermanSoftware.Caching
 
                 if (_encrypt)
                 {
-                    return BaseDeserializer<T>(_encryption.Decrypt(bytes, _encryptionKey));
+                    return BaseDeserializer<T>(_encryption.DecryptBytes(bytes, _encryptionKey));
                 }
 
                 return BaseDeserializer<T>(bytes);
@@ -839,14 +840,13 @@ namespace KellermanSoftware.Caching
         /// <returns>Serialized data as string</returns>
         public string SerializeToString<T>(T obj) where T : class, new()
         {
-            // The UTF-8 round trip preserves the bytes only when the serialized output is valid
-            // UTF-8. Compressed or encrypted output usually is not.
-            return Serialize(obj).ToStringUtf8();
+            // Base64 lets the bytes, which may be compressed or encrypted, travel as text.
+            return Convert.ToBase64String(Serialize(obj));
         }
 
         public T DeserializeFromString<T>(string value) where T:class, new()
         {
-            return Deserialize<T>(value.ToBytesUtf8());
+            return Deserialize<T>(Convert.FromBase64String(value));
         }
 
 
@@ -862,7 +862,7 @@ namespace KellermanSoftware.Caching
             {
                 // Data is compressed before it is encrypted. Once encrypted, the bytes cannot be
                 // compressed, so this order is the one that saves space.
-                return _encryption.Encrypt(_compression.CompressBytes(BaseSerialization(obj)), _encryptionKey);
+                return _encryption.EncryptBytes(_compression.CompressBytes(BaseSerialization(obj)), _encryptionKey);
             }
             
             if (_compress)
@@ -872,7 +872,7 @@ namespace KellermanSoftware.Caching
 
             if (_encrypt)
             {
-                return _encryption.Encrypt(BaseSerialization(obj), _encryptionKey);
+                return _encryption.EncryptBytes(BaseSerialization(obj), _encryptionKey);
             }
           
             return BaseSerialization(obj);

@@ -4,9 +4,9 @@ using System.Data.Sql;
 using System.Data.SqlClient;
 using System.Collections.Generic;
 using System.Data.Common;
-using TortaliaSoftware.Caching.CacheProviders;
+using KellermanSoftware.Caching.CacheProviders;
 
-namespace TortaliaSoftware.Caching
+namespace KellermanSoftware.Caching
 {
     /// <summary>
     /// Convenence class to use a static instance of the MemoryProvider if needed

@@ -2,12 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 
-namespace TortaliaSoftware.Caching
+namespace KellermanSoftware.Caching
 {
     /// <summary>
     /// Utility methods
     /// </summary>
-    internal static class Util
+    internal static partial class Util
     {
         /// <summary>
         /// Convert bytes to MB
@@ -180,9 +180,8 @@ namespace TortaliaSoftware.Caching
         /// <summary>
         /// Delete a database completely
         /// </summary>
-        /// <typeparam name="T"></typeparam>
         /// <param name="db"></param>
-        internal static void DeleteDatabase<T>(T db) where T : TortaliaSoftware.NinjaDatabasePro.NinjaDbPro
+        internal static void DeleteDatabase(KellermanSoftware.NinjaDatabasePro.NinjaDbPro db)
         {
             // Removes the whole database, not just cached entries.
             db.DeleteEntireDatabase();

@@ -43,7 +43,7 @@ namespace KellermanSoftware.Caching.CacheProviders
 
         #region "Abstract Methods"
 
-        protected abstract string ParameterPrefix { get; }
+        protected virtual string ParameterPrefix { get { return "@"; } }
 
         protected abstract int ExecuteNonQuery(string sql);
 

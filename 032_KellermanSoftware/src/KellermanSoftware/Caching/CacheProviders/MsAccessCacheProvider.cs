@@ -503,6 +503,23 @@ namespace KellermanSoftware.Caching.CacheProviders
         }
 
         /// <summary>
+        /// Creates the cache table, with the columns the base provider reads and writes
+        /// </summary>
+        protected override void CreateCacheTable()
+        {
+            string sql = @"Create Table $$$ ([" + CACHE_GUID + @"] [Text](36) NOT NULL,
+                                            [CacheKey] [Memo], [CacheObject] [Memo], [AssemblyName] [Text](255),
+                                            [AssemblyVersion] [Text](50), [BytesUsed] [Double], [ClassName] [Text](255),
+                                            [CreateDate] [datetime], [Dependencies] [Memo], [Expiration] [Text](50),
+                                            [ExpirationDate] [datetime] NULL, [ExpirationMinutes] [Integer] NULL,
+                                            [LastUsed] [datetime], [ObjectType] [Text](255), [TimesUsed] [Double])";
+
+            sql = sql.Replace("$$$", CacheTableName);
+
+            ExecuteNonQuery(sql);
+        }
+
+        /// <summary>
         /// Creates the sync table
         /// </summary>
         protected override void CreateSyncTable()
@@ -524,6 +541,14 @@ namespace KellermanSoftware.Caching.CacheProviders
         /// Creates the stored procedure to save a cache object
         /// </summary>
         protected override void CreateSaveCacheObjectSproc()
+        {
+            throw new NotImplementedException("Sprocs are not supported for Access");
+        }
+
+        /// <summary>
+        /// Creates the stored procedure to load the cache info list
+        /// </summary>
+        protected override void CreateLoadListSproc()
         {
             throw new NotImplementedException("Sprocs are not supported for Access");
         }

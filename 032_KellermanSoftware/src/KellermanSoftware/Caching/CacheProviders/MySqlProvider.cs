@@ -493,5 +493,16 @@ CacheTableName + @") THEN 0 ELSE 1 END AS Result FROM " + SyncTableName + " WHER
 
             ExecuteNonQuery(sql);
         }
+
+        /// <summary>
+        /// Creates the sproc that records the change date of the cache in the sync table
+        /// </summary>
+        protected override void CreateUpdateSyncSproc()
+        {
+            string sql = "CREATE PROCEDURE " + SprocNameUpdateSync + "(isChanged varchar(36)) BEGIN " +
+                "DELETE FROM " + SyncTableName + "; " +
+                "INSERT INTO " + SyncTableName + " (SyncGuid, ChangeDate) VALUES (isChanged, UTC_TIMESTAMP(6)); END;";
+            ExecuteNonQuery(sql);
+        }
     }
 }

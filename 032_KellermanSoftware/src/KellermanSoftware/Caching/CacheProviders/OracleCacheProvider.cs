@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using Oracle.DataAccess.Client;
+using System.Data.OracleClient;
 
 namespace KellermanSoftware.Caching.CacheProviders
 {	
@@ -305,6 +305,11 @@ namespace KellermanSoftware.Caching.CacheProviders
 			sql = sql.Replace("[[SYNCTABLENAME]]", this.SyncTableName);
 
             this.ExecuteNonQuery(sql);
+		}
+
+		protected override void CreateSaveCacheObjectSproc()
+		{
+			throw new NotImplementedException("Stored procedures are not implemented for Oracle.");
 		}
 
 		protected override void CreateLoadCacheObjectSproc()

@@ -432,6 +432,16 @@ namespace KellermanSoftware.Caching.CacheProviders
             throw new NotImplementedException("Stored procedures not applicable to SQLite");
         }
 
+        protected override void CreateLoadListSproc()
+        {
+            throw new NotImplementedException("Stored procedures not applicable to SQLite");
+        }
+
+        protected override void CreateUpdateSyncSproc()
+        {
+            throw new NotImplementedException("Stored procedures not applicable to SQLite");
+        }
+
         #endregion
     }
 }

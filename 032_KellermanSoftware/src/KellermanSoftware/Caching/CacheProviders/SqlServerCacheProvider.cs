@@ -561,6 +561,43 @@ namespace KellermanSoftware.Caching.CacheProviders
         }
 
         /// <summary>
+        /// Creates a sproc to save a cached item
+        /// </summary>
+        protected override void CreateSaveCacheObjectSproc()
+        {
+            string sql = null;
+
+            // The parameters are the ones the base provider passes, named after the columns.
+            sql = "CREATE Procedure [" + this.SprocNameSaveCacheObject + "] ( " + "@CacheGuid nvarchar(36), @CacheKey nvarchar(450), @CacheObject nvarchar(max), @AssemblyName nvarchar(450), " + "@AssemblyVersion nvarchar(50), @BytesUsed bigint, @ClassName nvarchar(450), @CreateDate datetime, @Dependencies nvarchar(max), " + "@Expiration nvarchar(50), @ExpirationDate datetime, @ExpirationMinutes int, @LastUsed datetime, @ObjectType nvarchar(450), @TimesUsed bigint" + ") as " + "DELETE FROM [" + this.CacheTableName + "] WHERE CacheGuid = @CacheGuid; " + "INSERT INTO [" + this.CacheTableName + "] (CacheGuid, CacheKey, CacheObject, AssemblyName, AssemblyVersion, BytesUsed, ClassName, CreateDate, Dependencies, Expiration, ExpirationDate, ExpirationMinutes, LastUsed, ObjectType, TimesUsed) " + "VALUES (@CacheGuid, @CacheKey, @CacheObject, @AssemblyName, @AssemblyVersion, @BytesUsed, @ClassName, @CreateDate, @Dependencies, @Expiration, @ExpirationDate, @ExpirationMinutes, @LastUsed, @ObjectType, @TimesUsed)";
+
+            this.ExecuteNonQuery(sql);
+        }
+
+        /// <summary>
+        /// Creates a sproc to delete a cached item
+        /// </summary>
+        protected override void CreateDeleteCacheObjectSproc()
+        {
+            string sql = null;
+
+            sql = "CREATE Procedure [" + this.SprocNameDeleteCacheObject + "] ( " + "@CacheGuid nvarchar(36)" + ") as " + "DELETE FROM [" + this.CacheTableName + "] WHERE CacheGuid = @CacheGuid";
+
+            this.ExecuteNonQuery(sql);
+        }
+
+        /// <summary>
+        /// Creates a sproc to load the cache information list
+        /// </summary>
+        protected override void CreateLoadListSproc()
+        {
+            string sql = null;
+
+            sql = "CREATE Procedure [" + this.SprocNameLoadList + "] as " + "SELECT AssemblyName, AssemblyVersion, BytesUsed, CacheGuid, CacheKey, ClassName, CreateDate, Dependencies, Expiration, ExpirationDate, ExpirationMinutes, LastUsed, ObjectType, TimesUsed FROM [" + this.CacheTableName + "]";
+
+            this.ExecuteNonQuery(sql);
+        }
+
+        /// <summary>
         /// Creates the sproc to update the cache
         /// </summary>
         protected override void CreateSaveListSproc()

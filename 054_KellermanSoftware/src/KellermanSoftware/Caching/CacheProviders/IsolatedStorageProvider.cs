@@ -32,7 +32,7 @@ namespace KellermanSoftware.Caching.CacheProviders
         public IsolatedStorageProvider(string userName, string licenseKey)
             : base(userName, licenseKey)
         {
-            _isolatedStorageFile = IsolatedStorageFile.GetUserStoreForApplication();
+            _isolatedStorageFile = IsolatedStorageFile.GetUserStoreForAssembly();
             CachePath = "IsolatedStorageProvider";
             CacheInfoListName = "CacheInfo.dat";
             _lockObject = new object();
