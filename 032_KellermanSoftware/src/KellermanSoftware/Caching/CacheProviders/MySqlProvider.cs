@@ -392,18 +392,22 @@ namespace KellermanSoftware.Caching.CacheProviders
             // procedure relies on that column.
             string createTablesSql = "" +
 "CREATE TABLE IF NOT EXISTS " + CacheTableName + " (" +
+" CacheGuid varchar (36), " +
 " CacheKey varchar (255), " +
-" CacheObject MEDIUMBLOB, " +
-" UseSlidingExpiration TINYINT, " +
-" DateAdded TIMESTAMP NOT NULL DEFAULT CURRENT_TIMESTAMP, " +
-" DateLastAccessed TIMESTAMP NOT NULL ON UPDATE CURRENT_TIMESTAMP, " +
-" ExpirationInMinutes INT, " +
-" ItemType int, " +
-" ExpirationDate DATETIME, " +
-" ExpirationType int, " +
-" CacheDependency TEXT, " +
-" Version BIGINT NOT NULL DEFAULT 0, " +
-" PRIMARY KEY (CacheKey)" +
+" CacheObject LONGTEXT, " +
+" AssemblyName varchar (255), " +
+" AssemblyVersion varchar (50), " +
+" BytesUsed BIGINT NOT NULL DEFAULT 0, " +
+" ClassName varchar (255), " +
+" CreateDate DATETIME(6), " +
+" Dependencies TEXT, " +
+" Expiration varchar (50), " +
+" ExpirationDate DATETIME(6), " +
+" ExpirationMinutes INT, " +
+" LastUsed DATETIME(6), " +
+" ObjectType varchar (255), " +
+" TimesUsed BIGINT NOT NULL DEFAULT 0, " +
+" PRIMARY KEY (CacheGuid)" +
 ") ENGINE=InnoDB DEFAULT CHARSET=utf8;" ;
 
             ExecuteNonQuery(createTablesSql);
@@ -415,11 +419,9 @@ namespace KellermanSoftware.Caching.CacheProviders
             // EXISTS leaves an existing table untouched.
             string createTablesSql = "" +
 "CREATE TABLE IF NOT EXISTS " + SyncTableName + " (" +
-" FolderPath varchar (255), " +
-" WatcherType TINYTEXT, " +
-" FilterName varchar (255), " +
-" SyncWithServerDate DATETIME, " +
-" PRIMARY KEY (FolderPath)" +
+" SyncGuid varchar (36), " +
+" ChangeDate DATETIME(6), " +
+" PRIMARY KEY (SyncGuid)" +
 ") ENGINE=InnoDB DEFAULT CHARSET=utf8;" ;
 
             ExecuteNonQuery(createTablesSql);
