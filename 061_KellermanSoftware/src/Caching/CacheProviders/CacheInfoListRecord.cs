@@ -15,6 +15,7 @@ namespace KellermanSoftware.Caching.CacheProviders
         /// <summary>
         /// Unique id for the database
         /// </summary>
+        [PrimaryKey]
         public long Id
         {
             // Only a stored value; nothing here assigns or checks uniqueness.

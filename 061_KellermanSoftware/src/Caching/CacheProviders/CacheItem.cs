@@ -14,6 +14,7 @@ namespace KellermanSoftware.Caching.CacheProviders
         /// <summary>
         /// The Id of the cache
         /// </summary>
+        [PrimaryKey]
         public long Id { get; set; }
         /// <summary>
         /// The guid of the cache

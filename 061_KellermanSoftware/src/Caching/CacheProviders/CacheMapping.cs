@@ -16,6 +16,7 @@ namespace KellermanSoftware.Caching.CacheProviders
         /// <summary>
         /// Unique id for the mapping
         /// </summary>
+        [PrimaryKey]
         public long Id
         {
             // Only a stored value; nothing here assigns or checks uniqueness.

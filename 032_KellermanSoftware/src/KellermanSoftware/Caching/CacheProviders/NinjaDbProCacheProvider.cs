@@ -87,7 +87,7 @@ namespace KellermanSoftware.Caching.CacheProviders
         {
             Setup();
 
-            if (_ninjaDb != null) return;
+            if (_ninjaDb == null || _ninjaDb.IsDatabaseOpen) return;
             _ninjaDb.OpenDatabase();
         }
 
@@ -95,7 +95,7 @@ namespace KellermanSoftware.Caching.CacheProviders
         {
             Setup();
 
-            if (_ninjaDb == null) return;
+            if (_ninjaDb == null || !_ninjaDb.IsDatabaseOpen) return;
             _ninjaDb.CloseDatabase();
         }
 

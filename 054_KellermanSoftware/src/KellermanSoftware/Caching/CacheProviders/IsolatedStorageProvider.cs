@@ -116,8 +116,11 @@ namespace KellermanSoftware.Caching.CacheProviders
 
                 // Only .dat files directly in the cache directory are candidates for deletion.
                 string[] filePaths = _isolatedStorageFile.GetFileNames(CachePath + "/*.dat");
-                foreach (string file in filePaths)
+                foreach (string fileName in filePaths)
                 {
+                    // The store returns bare names; the path joins them to the cache directory.
+                    string file = Path.Combine(CachePath, fileName);
+
                     // The index file also ends in .dat, so it is skipped here to avoid deleting
                     // it.
                     if (file == CacheInfoListPath)
@@ -125,7 +128,7 @@ namespace KellermanSoftware.Caching.CacheProviders
 
                     // A file is kept when its name, with ".dat" removed, equals a guid in the
                     // index. Every other .dat file is deleted.
-                    if (customScavenging.ContainsKey(file.Replace(".dat", "")))
+                    if (customScavenging.ContainsKey(Path.GetFileNameWithoutExtension(fileName)))
                         continue;
 
                     // This becomes true as soon as any file is deleted, even if later deletions
