@@ -122,7 +122,7 @@ namespace KellermanSoftware.Caching
 
             if (m.Success)
             {
-                info.AssemblyName = m.Groups[2].Value.Substring(m.Groups[2].Value.IndexOf(',') + 1).Trim();
+                info.AssemblyName = m.Groups[2].Value.Substring(m.Groups[2].Value.LastIndexOf(',') + 1).Trim();
                 info.AssemblyVersion = new Version(m.Groups[3].Value);
             }
 
