@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
 using KellermanSoftware.SerializationWinRT;
-using KellermanSoftware.SerializationWinRT.Compressor;
+using static TortaliaSoftware.SerializationWinRT.Compressor;
 
 namespace KellermanSoftware.Internal
 {

@@ -8,7 +8,7 @@ namespace KellermanSoftware.Internal
     /// <summary>
     /// Represents an object that has already been serialized
     /// </summary>
-    internal sealed class StringResolver
+    internal sealed partial class StringResolver
     {
         /// <summary>
         /// Table entry id

@@ -179,6 +179,18 @@ namespace KellermanSoftware.SerializationWinRT
         }
 
         /// <summary>
+        /// Deserialize an object from a byte array
+        /// </summary>
+        /// <typeparam name="T">Type of object you are deserializing</typeparam>
+        /// <param name="serializedBytes">Bytes of a serialized object</param>
+        /// <param name="token">Cancellation Token</param>
+        /// <returns>Deserialized object</returns>
+        public async Task<T> DeserializeAsync<T>(byte[] serializedBytes, CancellationToken token)
+        {
+            return (T)await DeserializeAsync(serializedBytes, typeof(T), token).ConfigureAwait(false);
+        }
+
+        /// <summary>
         /// Deserialize an object
         /// </summary>
         /// <param name="serializedBytes">Bytes to deserialize</param>

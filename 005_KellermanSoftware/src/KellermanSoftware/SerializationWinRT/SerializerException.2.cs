@@ -6,7 +6,7 @@ namespace KellermanSoftware.SerializationWinRT
     /// Thrown when a type cannot be resolved by name, as in TypeHelper.ResolveType, which wraps the
     /// last lookup failure as the inner exception.
     /// </summary>
-    public class SerializerException : Exception
+    public partial class SerializerException : Exception
     {
         /// <summary>
         /// Constructor with an explanation of the issue

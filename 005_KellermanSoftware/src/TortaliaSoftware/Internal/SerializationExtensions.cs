@@ -114,8 +114,8 @@ namespace TortaliaSoftware.Internal
         }
         #endregion
 
-        #region ReadValue
-        public static Object ReadValue(this BinaryReader reader, Type objectType)
+        #region ReadPrimitive
+        public static Object ReadPrimitive(this BinaryReader reader, Type objectType)
         {
             if (objectType == typeof(bool))
                 return reader.ReadBoolean();
@@ -237,8 +237,8 @@ namespace TortaliaSoftware.Internal
         }
         #endregion
 
-        #region WriteValue
-        public static void WriteValue(this BinaryWriter writer, Object obj, Type objectType)
+        #region WritePrimitive
+        public static void WritePrimitive(this BinaryWriter writer, Object obj, Type objectType)
         {
             if (objectType == typeof(bool))
                 writer.Write((bool)obj);
