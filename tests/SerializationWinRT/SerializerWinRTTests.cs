@@ -66,6 +66,36 @@ namespace Tests.SerializationWinRT
             public string Open { get; set; }
         }
 
+        public enum Mood { Calm, Busy }
+
+        public class Envelope
+        {
+            public object Payload { get; set; }
+            public Mood Mood { get; set; }
+            public Guid Id { get; set; }
+        }
+
+        [Fact]
+        public async Task ObjectTypedMembersKeepTheirRuntimeType()
+        {
+            var id = Guid.NewGuid();
+            var serializer = new Serializer();
+            byte[] bytes = await serializer.SerializeAsync(new Envelope { Payload = new Person { Name = "Cy" }, Mood = Mood.Busy, Id = id });
+            var copy = await serializer.DeserializeAsync<Envelope>(bytes);
+
+            Assert.Equal("Cy", Assert.IsType<Person>(copy.Payload).Name);
+            Assert.Equal(Mood.Busy, copy.Mood);
+            Assert.Equal(id, copy.Id);
+        }
+
+        [Fact]
+        public void GetCustomTypeResolvesNamesAndReportsUnknownOnes()
+        {
+            Assert.Equal(typeof(Person), Serializer.GetCustomType(typeof(Person).AssemblyQualifiedName, "no {0}"));
+            var error = Assert.Throws<SerializerException>(() => Serializer.GetCustomType("No.Such.Type", "missing {0}"));
+            Assert.Equal("missing No.Such.Type", error.Message);
+        }
+
         [Fact]
         public async Task CompressorRoundTripsAndShrinks()
         {
