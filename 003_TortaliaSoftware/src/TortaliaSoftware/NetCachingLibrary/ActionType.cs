@@ -1,4 +1,4 @@
-namespace TortaliaSoftware.NetCachingLibrary
+namespace KellermanSoftware.NetCachingLibrary
 {
     /// <summary>
     /// What a queued item asks the async processor to do.

@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.Caching;
 using System.Threading;
-using TortaliaSoftware.NetCachingLibrary.CacheProviders;
+using KellermanSoftware.NetCachingLibrary.CacheProviders;
 
-namespace TortaliaSoftware.NetCachingLibrary
+namespace KellermanSoftware.NetCachingLibrary
 {
     /// <summary>
     /// Saves and removes items from the cache provider on a background thread

@@ -1,7 +1,7 @@
 using System;
 using System.Threading;
 
-namespace TortaliaSoftware.NetCachingLibrary
+namespace KellermanSoftware.NetCachingLibrary
 {
     /// <summary>
     /// Wrap the lock in a using statement to close at the end

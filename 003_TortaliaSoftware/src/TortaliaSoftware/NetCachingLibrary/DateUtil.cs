@@ -2,7 +2,7 @@ using System;
 using System.Globalization;
 using System.Threading;
 
-namespace TortaliaSoftware.NetCachingLibrary
+namespace KellermanSoftware.NetCachingLibrary
 {
     /// <summary>
     /// Some helper date functions to get start and end dates of various periods

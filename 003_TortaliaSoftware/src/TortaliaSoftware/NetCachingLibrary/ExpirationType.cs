@@ -3,7 +3,7 @@
 
 #endregion
 
-namespace TortaliaSoftware.NetCachingLibrary
+namespace KellermanSoftware.NetCachingLibrary
 {
     /// <summary>
     /// Stored as integers, so the existing numeric values must stay fixed.

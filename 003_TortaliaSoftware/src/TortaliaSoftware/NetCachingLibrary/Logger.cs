@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Text;
 
-namespace TortaliaSoftware.NetCachingLibrary
+namespace KellermanSoftware.NetCachingLibrary
 {
     /// <summary>
     /// Provides a built in mechanism for logging to console, file, memory, or custom

@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.Caching;
 
-namespace TortaliaSoftware.NetCachingLibrary
+namespace KellermanSoftware.NetCachingLibrary
 {
     /// <summary>
     /// Represents an item in the async queue (save or delete)

@@ -1,4 +1,4 @@
-namespace TortaliaSoftware.NetCachingLibrary
+namespace KellermanSoftware.NetCachingLibrary
 {
     /// <summary>
     /// Scavenging is used to remove items in the cache due to old age or size constraints of the cache

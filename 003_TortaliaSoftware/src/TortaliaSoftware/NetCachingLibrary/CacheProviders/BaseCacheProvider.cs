@@ -3,13 +3,23 @@ using System.Collections.Generic;
 using System.Runtime.Caching;
 using TortaliaSoftware.Serialization;
 
-namespace TortaliaSoftware.NetCachingLibrary.CacheProviders
+namespace KellermanSoftware.NetCachingLibrary.CacheProviders
 {
     /// <summary>
     /// Abstract cache provider
     /// </summary>
     public abstract class BaseCacheProvider: IDisposable
     {
+        /// <summary>
+        /// The region used when none is given
+        /// </summary>
+        public const string DefaultRegion = "Default";
+
+        /// <summary>
+        /// The region used when none is given
+        /// </summary>
+        public const string DEFAULT_REGION = DefaultRegion;
+
         #region Constructors
 
         /// <summary>

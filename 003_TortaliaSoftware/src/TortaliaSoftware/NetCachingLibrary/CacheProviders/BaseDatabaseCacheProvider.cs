@@ -4,9 +4,9 @@ using System.Linq;
 using System.Runtime.Caching;
 using System.Threading;
 using System.Timers;
-using TortaliaSoftware.NetCachingLibrary.DatabaseProviders;
+using KellermanSoftware.NetCachingLibrary.DatabaseProviders;
 
-namespace TortaliaSoftware.NetCachingLibrary.CacheProviders
+namespace KellermanSoftware.NetCachingLibrary.CacheProviders
 {
     /// <summary>
     /// Abstract database cache provider

@@ -6,7 +6,7 @@ using System.Runtime.Caching;
 using System.Threading;
 using System.Timers;
 
-namespace TortaliaSoftware.NetCachingLibrary.CacheProviders
+namespace KellermanSoftware.NetCachingLibrary.CacheProviders
 {
     /// <summary>
     /// Caches any object to a folder on the disk

@@ -1,6 +1,6 @@
 using System.Runtime.Caching;
 
-namespace TortaliaSoftware.NetCachingLibrary.CacheProviders
+namespace KellermanSoftware.NetCachingLibrary.CacheProviders
 {
     /// <summary>
     /// Provides asynchronous support

@@ -4,7 +4,7 @@ using System.Collections.Specialized;
 using System.Linq;
 using System.Runtime.Caching;
 
-namespace TortaliaSoftware.NetCachingLibrary.CacheProviders
+namespace KellermanSoftware.NetCachingLibrary.CacheProviders
 {
     /// <summary>
     /// Provides access to the in memory object cache

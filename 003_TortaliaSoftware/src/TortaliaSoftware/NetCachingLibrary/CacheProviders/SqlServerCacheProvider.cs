@@ -1,6 +1,6 @@
-using TortaliaSoftware.NetCachingLibrary.DatabaseProviders;
+using KellermanSoftware.NetCachingLibrary.DatabaseProviders;
 
-namespace TortaliaSoftware.NetCachingLibrary.CacheProviders
+namespace KellermanSoftware.NetCachingLibrary.CacheProviders
 {
     /// <summary>
     /// Used to cache data to a SQL Server database

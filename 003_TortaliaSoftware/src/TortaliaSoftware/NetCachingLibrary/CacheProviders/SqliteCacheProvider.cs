@@ -1,6 +1,6 @@
-using TortaliaSoftware.NetCachingLibrary.DatabaseProviders;
+using KellermanSoftware.NetCachingLibrary.DatabaseProviders;
 
-namespace TortaliaSoftware.NetCachingLibrary.CacheProviders
+namespace KellermanSoftware.NetCachingLibrary.CacheProviders
 {
     /// <summary>
     /// Caches data in a SQLite database

@@ -4,7 +4,7 @@ using System.Data;
 using System.Data.Common;
 using System.Text;
 
-namespace TortaliaSoftware.NetCachingLibrary.DatabaseProviders
+namespace KellermanSoftware.NetCachingLibrary.DatabaseProviders
 {
     /// <summary>
     /// Contains methods for database access

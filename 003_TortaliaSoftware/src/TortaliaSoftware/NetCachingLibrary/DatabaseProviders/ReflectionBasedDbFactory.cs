@@ -3,7 +3,7 @@ using System.Data;
 using System.Data.Common;
 using System.Reflection;
 
-namespace TortaliaSoftware.NetCachingLibrary.DatabaseProviders
+namespace KellermanSoftware.NetCachingLibrary.DatabaseProviders
 {
     /// <summary>
     /// Builds connections and commands from type names loaded by reflection, or from a registered

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace TortaliaSoftware.NetCachingLibrary.DatabaseProviders
+namespace KellermanSoftware.NetCachingLibrary.DatabaseProviders
 {
     /// <summary>
     /// A database provider for SQL Server

@@ -3,7 +3,7 @@ using System.Collections.Concurrent;
 using System.Data.Common;
 using System.IO;
 
-namespace TortaliaSoftware.NetCachingLibrary.DatabaseProviders
+namespace KellermanSoftware.NetCachingLibrary.DatabaseProviders
 {
     /// <summary>
     /// A database provider for Sqlite
