@@ -914,10 +914,9 @@ namespace KellermanSoftware.NetCachingLibrary.CacheProviders
 
                 try
                 {
+                    var size = FileUtil.GetFileSize(path);
                     File.Delete(path);
-                    // The file is already deleted here, so the size read comes after deletion and
-                    // may not subtract the real byte count.
-                    _cacheSize -= FileUtil.GetFileSize(path);
+                    _cacheSize -= size;
                 }
                 catch (IOException)
                 {

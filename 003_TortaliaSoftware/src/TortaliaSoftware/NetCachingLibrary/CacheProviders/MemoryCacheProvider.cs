@@ -94,10 +94,7 @@ namespace KellermanSoftware.NetCachingLibrary.CacheProviders
 
                 foreach (var region in regions)
                 {
-                    // Disposing the default region disposes MemoryCache.Default for the whole
-                    // process.
-                    _regionCache[region].Dispose();
-                    _regionCache.Remove(region);
+                    RemoveRegionCache(region);
                 }
             }
         }
@@ -114,8 +111,7 @@ namespace KellermanSoftware.NetCachingLibrary.CacheProviders
 
                 if (_regionCache.ContainsKey(region))
                 {
-                    _regionCache[region].Dispose();
-                    _regionCache.Remove(region);
+                    RemoveRegionCache(region);
                 }
             }
         }
@@ -257,6 +253,25 @@ namespace KellermanSoftware.NetCachingLibrary.CacheProviders
 
             IsDisposed = true;
             ClearAll();
+        }
+
+        private void RemoveRegionCache(string region)
+        {
+            var cache = _regionCache[region];
+
+            // MemoryCache.Default is shared by the whole process and can't be made again once
+            // disposed, so the default region is emptied instead.
+            if (cache == MemoryCache.Default)
+            {
+                foreach (var key in cache.Select(o => o.Key).ToList())
+                    cache.Remove(key);
+            }
+            else
+            {
+                cache.Dispose();
+            }
+
+            _regionCache.Remove(region);
         }
 
         /// <summary>
