@@ -7,7 +7,7 @@ using KellermanSoftware.NetCachingLibrary;
 using KellermanSoftware.NetCachingLibrary.CacheProviders;
 using Xunit;
 
-namespace Tests.SmartCache
+namespace Tests.SmartCacheJobs
 {
     /// <summary>
     /// The cache providers of the two-level cache (003) used directly.

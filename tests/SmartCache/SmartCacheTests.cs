@@ -9,10 +9,11 @@ using KellermanSoftware.NetCachingLibrary;
 using KellermanSoftware.NetCachingLibrary.CacheProviders;
 using Xunit;
 
-namespace Tests.SmartCache
+namespace Tests.SmartCacheJobs
 {
     /// <summary>
     /// The two-level cache (003) as a caller joins it: a memory primary over a SQLite or a file secondary.
+    /// (Namespace Tests.SmartCacheJobs: a namespace Tests.SmartCache would hide the Caching product's SmartCache class from tests/Caching.)
     /// </summary>
     [Collection("SmartCache")]
     public class SmartCacheTests : IDisposable
@@ -243,7 +244,8 @@ namespace Tests.SmartCache
             cache.Remove<int>("k0", "r");
 
             cache.Flush(30);
-            Assert.False(cache.IsBusy);
+            // the writer thread marks the secondary idle just after its queue empties
+            Assert.True(SpinWait.SpinUntil(() => !cache.IsBusy, 5000));
             Assert.Equal(19, cache.GetSecondaryCount("r"));
             Assert.Equal(19, cache.Secondary.Get<int>("k19", "r"));
             Assert.False(cache.Secondary.Contains("k0", "r"));
