@@ -272,7 +272,7 @@ namespace Tests.SmartCacheJobs
         public void AWrongLicenceKeyMakesNoCache()
         {
             var config = new SmartConfig(new MemoryCacheProvider()) { UserName = "Some User", LicenseKey = "not-a-key" };
-            Assert.ThrowsAny<Exception>(() => new KellermanSoftware.NetCachingLibrary.SmartCache(config));
+            Assert.Throws<Exception>(() => new KellermanSoftware.NetCachingLibrary.SmartCache(config));
         }
     }
 }
