@@ -6,7 +6,7 @@ using System.Runtime.Caching;
 using System.Threading;
 using System.Timers;
 
-namespace TortaliaSoftware.NetCachingLibrary.CacheProviders
+namespace KellermanSoftware.NetCachingLibrary.CacheProviders
 {
     /// <summary>
     /// Caches any object to a folder on the disk
@@ -914,10 +914,9 @@ namespace TortaliaSoftware.NetCachingLibrary.CacheProviders
 
                 try
                 {
+                    var size = FileUtil.GetFileSize(path);
                     File.Delete(path);
-                    // The file is already deleted here, so the size read comes after deletion and
-                    // may not subtract the real byte count.
-                    _cacheSize -= FileUtil.GetFileSize(path);
+                    _cacheSize -= size;
                 }
                 catch (IOException)
                 {
