@@ -45,6 +45,7 @@ namespace TortaliaSoftware.NinjaDatabaseLite
 			return Attribute.GetCustomAttribute(type, attributetype);
 		}
 
+#if NINJADB_STREAM_CODECS // uncalled; written for a Compression enum (GZip/None) and an Encryption with EncryptionEnabled, which this build does not have (README)
         /// <summary>
         /// Saves a file in unencrypted BSON format to the storage object. Encrypts the stream if requested.
         /// </summary>
@@ -211,5 +212,6 @@ namespace TortaliaSoftware.NinjaDatabaseLite
 
             return bson.ToArray();
         }
+#endif
     }
 }
