@@ -485,9 +485,9 @@ namespace KellermanSoftware.NinjaDatabaseLite
                 }
 
                 //Copy files
-                foreach (var fileName in sourceStorage.GetFileNames(directoryName + "\\.*").ToArray())
+                foreach (var fileName in sourceStorage.GetFileNames(Path.Combine(directoryName, "*.*")).ToArray())
                 {
-                    var fileBytes = sourceStorage.GetFileBytes(directoryName + "\\" + fileName);
+                    var fileBytes = sourceStorage.GetFileBytes(Path.Combine(directoryName, fileName));
                     // Files that return null bytes are skipped rather than written as empty files.
                     if (fileBytes != null)
                     {

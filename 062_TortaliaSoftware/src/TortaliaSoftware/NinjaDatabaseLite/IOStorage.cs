@@ -12,16 +12,14 @@ namespace TortaliaSoftware.NinjaDatabaseLite
         #region IStorage Members
 
         /// <summary>
-        /// Disk back end. It keeps the same backslash-joined path format as the phone storage.
+        /// Disk back end. Paths are joined with the platform's separator.
         /// </summary>
         public void CopyDirectory(string source, string dest)
         {
             //If the directory exists, destroy it and start over
             if (Directory.Exists(dest))
             {
-                // Directory.Delete without the recursive flag throws if dest still contains
-                // anything.
-                Directory.Delete(dest);
+                Directory.Delete(dest, true);
             }
 
             string[] files = this.GetFileNames(source);
@@ -29,11 +27,11 @@ namespace TortaliaSoftware.NinjaDatabaseLite
 
             foreach (string fileName in files)
             {
-                IStorageStream inputStream = this.StreamFactory(source + "\\" + Path.GetFileName(fileName), FileMode.Open, FileAccess.Read);
-                IStorageStream outputStream = this.StreamFactory(dest + "\\" + Path.GetFileName(fileName), FileMode.Create, FileAccess.Write);
+                IStorageStream inputStream = this.StreamFactory(Path.Combine(source, Path.GetFileName(fileName)), FileMode.Open, FileAccess.Read);
+                IStorageStream outputStream = this.StreamFactory(Path.Combine(dest, Path.GetFileName(fileName)), FileMode.Create, FileAccess.Write);
                 CopyStream(inputStream, outputStream);
-                outputStream.Close();
-                inputStream.Close();
+                outputStream.Dispose();
+                inputStream.Dispose();
             }
         }
 
@@ -91,7 +89,7 @@ namespace TortaliaSoftware.NinjaDatabaseLite
             {
                 // Directory.GetDirectories returns full paths, so the name is cut out and rejoined
                 // with the given path to match the phone format.
-                directories[i] = path + "\\" + Path.GetFileName(directories[i]);
+                directories[i] = Path.Combine(path, Path.GetFileName(directories[i]));
             }
 
             return directories;
@@ -106,7 +104,7 @@ namespace TortaliaSoftware.NinjaDatabaseLite
 
             for (int i = 0; i < directories.Length; i++)
             {
-                directories[i] = path + "\\" + Path.GetFileName(directories[i]);
+                directories[i] = Path.Combine(path, Path.GetFileName(directories[i]));
             }
             
             return directories;

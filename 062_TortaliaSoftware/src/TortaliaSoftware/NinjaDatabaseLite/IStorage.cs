@@ -3,7 +3,7 @@ using System.IO;
 namespace TortaliaSoftware.NinjaDatabaseLite
 {
     /// <summary>
-    /// Storage back end contract. Paths passed in are joined with a backslash by the shown
+    /// Storage back end contract. Paths passed in are joined with the platform separator by the shown
     /// implementations, and GetFileNames returns paths already prefixed with the directory.
     /// </summary>
     public interface IStorage : IDisposable

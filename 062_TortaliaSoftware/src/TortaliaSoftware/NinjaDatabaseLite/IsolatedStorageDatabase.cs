@@ -93,18 +93,18 @@ namespace TortaliaSoftware.NinjaDatabaseLite
                 isolatedStorage.CreateDirectory(destDir); //The directory does not exist so you can create it
 
             //Get the files to be copied
-            string[] files = isolatedStorage.GetFileNames(sourceDir + "\\*.*");
+            string[] files = isolatedStorage.GetFileNames(Path.Combine(sourceDir, "*.*"));
 
             // Copy the files and overwrite if it exists
             foreach (string patientName in files)
             {
-                string fromName = sourceDir + "\\" + patientName;
+                string fromName = Path.Combine(sourceDir, patientName);
 
                 // The source stream stays open until the destination is written and closed, so
                 // each file pair is held open together.
                 using (IStorageStream source = this.StreamFactory(fromName, FileMode.Open, FileAccess.Read))
                 {
-                    string destinationName = destDir + "\\" + patientName;
+                    string destinationName = Path.Combine(destDir, patientName);
 
                     // FileMode.Create truncates an existing destination file, so a copy always
                     // replaces it rather than appending.
@@ -123,8 +123,6 @@ namespace TortaliaSoftware.NinjaDatabaseLite
         /// </summary>
         public void DeleteDirectory(string dir)
         {
-            // The pattern and path use '/', while CopyDirectory uses '\\'; both separators are
-            // passed straight to isolated storage.
             var files = isolatedStorage.GetFileNames(dir + "/*.*");
             foreach (string f in files)
             {
