@@ -5,7 +5,7 @@ using NinjaDatabaseLite.Demo.ViewModels;
 
 namespace NinjaDatabaseLite.Demo
 {
-    public class App : Application
+    public partial class App : Application
     {
         private static MainViewModel viewModel = null;
 

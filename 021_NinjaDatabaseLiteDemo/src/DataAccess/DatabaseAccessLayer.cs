@@ -18,11 +18,9 @@ namespace NinjaDatabaseLite.Demo.DataAccess
             {
                 if (connectedDatabase == null)
                 {
-                    NinjaDbConfig config = new NinjaDbConfig();
-                    
-                    config.Storage = new IsolatedStorageDatabase("Bucket List");
+                    connectedDatabase = new NinjaDb(new IsolatedStorageDatabase(), string.Empty, string.Empty);
 
-                    connectedDatabase = new NinjaDb(config);
+                    connectedDatabase.DatabaseName = "Bucket List";
                 }
 
                 return connectedDatabase;
@@ -172,7 +170,7 @@ namespace NinjaDatabaseLite.Demo.DataAccess
 
         private static void SaveGoals(List<GoalViewModel> table)
         {
-            ConnectedDatabase.Save<List<GoalViewModel>>("Goals", table);
+            ConnectedDatabase.Save<List<GoalViewModel>>(table, "Goals");
         }
     }
 }

@@ -1,0 +1,4 @@
+namespace NinjaDatabaseLite.Demo.ViewModels
+{
+    public enum GoalPriority { Low, Medium, High }
+}
