@@ -1778,7 +1778,7 @@ namespace KellermanSoftware.Serialization
                 }
 
                 // Look for type in specified assembly first
-                Type type = assembly.GetTypes().FirstOrDefault(m => m.Name == typeName);
+                Type type = LoadableTypes(assembly).FirstOrDefault(m => m.Name == typeName);
                 if (type != null)
                 {
                     CachedReflectedTypes.Add(typeName, type);
@@ -1789,7 +1789,7 @@ namespace KellermanSoftware.Serialization
                 var assemblies = AppDomain.CurrentDomain.GetAssemblies();
                 foreach (Assembly current in assemblies)
                 {
-                    type = current.GetTypes().FirstOrDefault(m => m.AssemblyQualifiedName == typeName);
+                    type = LoadableTypes(current).FirstOrDefault(m => m.AssemblyQualifiedName == typeName);
                     if (type != null)
                     {
                         CachedReflectedTypes.Add(typeName, type);
@@ -1804,7 +1804,7 @@ namespace KellermanSoftware.Serialization
                 {
                     // If it isn't loaded AppDomain will automatically load it for us
                     Assembly newAssembly = Assembly.Load(name.ToString());
-                    type = newAssembly.GetTypes().FirstOrDefault(m => m.Name == typeName);
+                    type = LoadableTypes(newAssembly).FirstOrDefault(m => m.Name == typeName);
                     if (type is Type)
                     {
                         CachedReflectedTypes.Add(typeName, type);
@@ -1815,6 +1815,22 @@ namespace KellermanSoftware.Serialization
 
             // Nothing found
             return null;
+        }
+
+        /// <summary>
+        /// The types of an assembly that load; an assembly of the app domain whose references are missing
+        /// (a WPF program under Mono) must not stop the search
+        /// </summary>
+        private static IEnumerable<Type> LoadableTypes(Assembly assembly)
+        {
+            try
+            {
+                return assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException ex)
+            {
+                return ex.Types.Where(t => t != null);
+            }
         }
 
         /// <summary>
