@@ -2,3 +2,4 @@ using System.Runtime.CompilerServices;
 
 [assembly: InternalsVisibleTo("Tests")]
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("KellermanSoftware.Caching")]
+[assembly: InternalsVisibleTo("KellermanSoftware.NinjaDatabaseLite")]
