@@ -26,5 +26,13 @@ namespace KellermanSoftware.Common
 			int i = text.LastIndexOf(delimiter, StringComparison.Ordinal);
 			return i < 0 ? text : text.Substring(i + delimiter.Length);
 		}
+
+		/// <summary>
+		/// Returns the first characters of a string, or the whole string when it is shorter
+		/// </summary>
+		public static string Left(this string text, int length)
+		{
+			return text.Length <= length ? text : text.Substring(0, length);
+		}
 	}
 }

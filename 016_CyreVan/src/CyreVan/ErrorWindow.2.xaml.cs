@@ -49,7 +49,7 @@ namespace CyreVan
         {
             try
             {
-                GuiUtility.OpenInNotepad(_errorInformation.GetNotepadMessage());
+                GuiUtility.CreateTextFileAndShowInNotepad(_errorInformation.GetNotepadMessage());
             }
             catch (Exception ex)
             {                

@@ -17,24 +17,9 @@ namespace CyreVan
     /// <summary>
     /// Some miscellaneous gui methods
     /// </summary>
-    public static class GuiUtility
+    public static partial class GuiUtility
     {
-        /// <summary>
-        /// Displays the wait cursor so the user understands something
-        /// is happening
-        /// </summary>
-        public static void ShowWaitCursor()
-        {
-            Mouse.OverrideCursor = Cursors.Wait;
-        }
-
-        /// <summary>
-        /// Hides the system wait cursor
-        /// </summary>
-        public static void HideWaitCursor()
-        {
-            Mouse.OverrideCursor = null;
-        }
+        // ShowWaitCursor and HideWaitCursor: one copy, in GuiUtility.cs (the same in both).
 
         internal static string GetScreenShot()
         {

@@ -16,7 +16,7 @@ namespace CyreVan
     /// <summary>
     /// Additional GUI utilities
     /// </summary>
-    public static class GuiUtility
+    public static partial class GuiUtility
     {
         #region Methods with No Arguments
 

@@ -34,7 +34,7 @@ namespace CyreVan
 
         private void HandleBuyClick(object sender, RoutedEventArgs e)
         {
-            Mapi.RunProcess(BuyNowLink, string.Empty, ProcessWindowStyle.Maximized, false);
+            ProcessUtil.Shell(BuyNowLink, string.Empty, ProcessWindowStyle.Maximized, false);
         }
 
         private void HandleRegisterClick(object sender, RoutedEventArgs e)
