@@ -2,7 +2,7 @@ using System.Windows;
 using TortaliaSoftware.Common;
 using TortaliaSoftware.OrthogonalSecurity;
 
-namespace Cheap_Taxes_For_Shopify
+namespace KellermanSoftware.CheapReportsForShopify
 {
     /// <summary>
     /// Interaction logic for App.xaml

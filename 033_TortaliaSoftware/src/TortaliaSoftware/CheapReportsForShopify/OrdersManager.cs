@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 
-namespace TortaliaSoftware.CheapReportsForShopify
+namespace KellermanSoftware.CheapReportsForShopify
 {
     class OrdersManager
     {
@@ -183,6 +183,8 @@ namespace TortaliaSoftware.CheapReportsForShopify
                 .ToList();
 
             products.Sort();
+            // "All" heads each list: the filters read it as "no filter".
+            products.Insert(0, "All");
             return products;
         }
 
@@ -203,6 +205,7 @@ namespace TortaliaSoftware.CheapReportsForShopify
                 .ToList();
 
             statuses.Sort();
+            statuses.Insert(0, "All");
 
             return statuses;
         }

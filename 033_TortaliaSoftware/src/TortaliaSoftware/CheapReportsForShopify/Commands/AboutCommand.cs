@@ -3,7 +3,7 @@ using System.Windows.Input;
 using System.Reflection;
 using System.Windows;
 
-namespace TortaliaSoftware.CheapReportsForShopify.Commands
+namespace KellermanSoftware.CheapReportsForShopify.Commands
 {
     static class AboutCommand
     {

@@ -1,8 +1,8 @@
 using System.Windows.Input;
 using System.Windows;
-using TortaliaSoftware.CheapReportsForShopify.Commands;
+using KellermanSoftware.CheapReportsForShopify.Commands;
 
-namespace TortaliaSoftware.CheapReportsForShopify.Commands
+namespace KellermanSoftware.CheapReportsForShopify.Commands
 {
     /// <summary>
     /// Holds the application's routed commands and attaches their handlers to a window. A command

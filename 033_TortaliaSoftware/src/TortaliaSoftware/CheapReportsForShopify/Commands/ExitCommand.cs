@@ -1,7 +1,7 @@
 using System.Windows.Input;
 using System.Windows;
 
-namespace TortaliaSoftware.CheapReportsForShopify.Commands
+namespace KellermanSoftware.CheapReportsForShopify.Commands
 {
     static class ExitCommand
     {

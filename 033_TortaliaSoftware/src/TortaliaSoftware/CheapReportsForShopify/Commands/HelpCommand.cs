@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.IO;
 
 
-namespace TortaliaSoftware.CheapReportsForShopify.Commands
+namespace KellermanSoftware.CheapReportsForShopify.Commands
 {
     static class HelpCommand
     {

@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Input;
 
-namespace TortaliaSoftware.CheapReportsForShopify.Commands
+namespace KellermanSoftware.CheapReportsForShopify.Commands
 {
     static class RegisterCommand
     {

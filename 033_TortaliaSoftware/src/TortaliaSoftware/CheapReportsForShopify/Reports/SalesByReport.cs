@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 
-namespace TortaliaSoftware.CheapReportsForShopify.Reports
+namespace KellermanSoftware.CheapReportsForShopify.Reports
 {
     abstract class SalesByReport
     {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Globalization;
 
-namespace TortaliaSoftware.CheapReportsForShopify.Reports
+namespace KellermanSoftware.CheapReportsForShopify.Reports
 {
     class SalesByZipReport : SalesByReport
     {
