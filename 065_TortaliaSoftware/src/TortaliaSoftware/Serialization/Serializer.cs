@@ -1763,6 +1763,22 @@ namespace KellermanSoftware.Serialization
         }
 
         /// <summary>
+        /// The types of an assembly that can be loaded: an assembly with types whose base classes live
+        /// in an assembly that is not there (WPF under Mono) still offers its other types to the search
+        /// </summary>
+        private static Type[] GetLoadableTypes(Assembly assembly)
+        {
+            try
+            {
+                return assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException ex)
+            {
+                return ex.Types.Where(t => t != null).ToArray();
+            }
+        }
+
+        /// <summary>
         /// Get a reflected type from a Member Name, FQN, or in the assembly
         /// </summary>
         /// <param name="assembly">The assembly</param>
@@ -1778,7 +1794,7 @@ namespace KellermanSoftware.Serialization
                 }
 
                 // Look for type in specified assembly first
-                Type type = assembly.GetTypes().FirstOrDefault(m => m.Name == typeName);
+                Type type = GetLoadableTypes(assembly).FirstOrDefault(m => m.Name == typeName);
                 if (type != null)
                 {
                     CachedReflectedTypes.Add(typeName, type);
@@ -1789,7 +1805,7 @@ namespace KellermanSoftware.Serialization
                 var assemblies = AppDomain.CurrentDomain.GetAssemblies();
                 foreach (Assembly current in assemblies)
                 {
-                    type = current.GetTypes().FirstOrDefault(m => m.AssemblyQualifiedName == typeName);
+                    type = GetLoadableTypes(current).FirstOrDefault(m => m.AssemblyQualifiedName == typeName);
                     if (type != null)
                     {
                         CachedReflectedTypes.Add(typeName, type);
@@ -1804,7 +1820,7 @@ namespace KellermanSoftware.Serialization
                 {
                     // If it isn't loaded AppDomain will automatically load it for us
                     Assembly newAssembly = Assembly.Load(name.ToString());
-                    type = newAssembly.GetTypes().FirstOrDefault(m => m.Name == typeName);
+                    type = GetLoadableTypes(newAssembly).FirstOrDefault(m => m.Name == typeName);
                     if (type is Type)
                     {
                         CachedReflectedTypes.Add(typeName, type);
