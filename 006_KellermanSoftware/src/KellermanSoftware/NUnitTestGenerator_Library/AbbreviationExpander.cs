@@ -45,11 +45,12 @@ namespace KellermanSoftware.NUnitTestGenerator_Library
         {
             _translations = new Dictionary<string, string>();
 
-            string[] words = TestGenerator.Properties.Resources.Abbreviations.Split(Environment.NewLine.ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+            string[] words = Properties.Resources.Abbreviations.Split(Environment.NewLine.ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
             foreach (string word in words)
             {
-                string abbreviation = word.Substring(1, 2);
-                string expanded = word.Substring(2);
+                string[] columns = word.Split('\t');
+                string abbreviation = columns[0];
+                string expanded = columns.Length > 1 ? columns[1] : null;
                 if (!String.IsNullOrEmpty(abbreviation) && !String.IsNullOrEmpty(expanded) && abbreviation != expanded && !_translations.ContainsKey(abbreviation))
                 {
                     _translations.Add(abbreviation, StringUtil.ProperCase(expanded));

@@ -61,6 +61,8 @@ namespace KellermanSoftware.NUnitTestGenerator_Library
 
         private readonly bool _processPrivateMethods;
 
+        internal const StringComparison Comparison = StringComparison.OrdinalIgnoreCase;
+
         protected static XNamespace XmlNamespace
         {
             get { return "http://schemas.microsoft.com/developer/msbuild/2003"; }
@@ -327,7 +329,7 @@ namespace KellermanSoftware.NUnitTestGenerator_Library
                 if(LineStartsWithANonSummaryComment(line))
                     continue;
 
-                string[] split = line.Split(new string[] { "" }, StringSplitOptions.RemoveEmptyEntries);
+                string[] split = line.Split(new string[] { " ", "\t" }, StringSplitOptions.RemoveEmptyEntries);
 
                 if (split.Length > 0)
                 {
@@ -616,7 +618,7 @@ namespace KellermanSoftware.NUnitTestGenerator_Library
 
         private XDocument CreateProjectDocument(IEnumerable<string> sourceFiles)
         {
-            var declaration = new XDeclaration("", "", null);
+            var declaration = new XDeclaration("1.0", "utf-8", null);
             var document = new XDocument(declaration);
 
             XElement projectElement = CreateProjectElement();
@@ -634,10 +636,10 @@ namespace KellermanSoftware.NUnitTestGenerator_Library
 
         private static XElement CreateProjectElement()
         {
-            return new XElement(XmlNamespace + "",
-                new XAttribute("", ""),
-                new XAttribute("", ""),
-                new XAttribute("", XmlNamespace));
+            return new XElement(XmlNamespace + "Project",
+                new XAttribute("ToolsVersion", "4.0"),
+                new XAttribute("DefaultTargets", "Build"),
+                new XAttribute("xmlns", XmlNamespace));
         }
 
         private static XElement CreateMainPropertyGroupElement()
@@ -645,66 +647,66 @@ namespace KellermanSoftware.NUnitTestGenerator_Library
             Guid projectGuid = Guid.NewGuid();
             string projectId = projectGuid.ToString().ToUpper();
 
-            return new XElement(XmlNamespace + "",
-                new XElement(XmlNamespace + "", new XAttribute("", ""), ""),
-                new XElement(XmlNamespace + "", new XAttribute("", ""), ""),
-                new XElement(XmlNamespace + "", string.Format("", projectId)),
-                new XElement(XmlNamespace + "", ""),
-                new XElement(XmlNamespace + "", ""),
-                new XElement(XmlNamespace + "Import", ""),
-                new XElement(XmlNamespace + "", ""),
-                new XElement(XmlNamespace + "", ""));
+            return new XElement(XmlNamespace + "PropertyGroup",
+                new XElement(XmlNamespace + "Configuration", new XAttribute("Condition", " '$(Configuration)' == '' "), "Debug"),
+                new XElement(XmlNamespace + "Platform", new XAttribute("Condition", " '$(Platform)' == '' "), "AnyCPU"),
+                new XElement(XmlNamespace + "ProjectGuid", string.Format("{{{0}}}", projectId)),
+                new XElement(XmlNamespace + "OutputType", "Library"),
+                new XElement(XmlNamespace + "RootNamespace", "UnitTests"),
+                new XElement(XmlNamespace + "AssemblyName", "UnitTests"),
+                new XElement(XmlNamespace + "TargetFrameworkVersion", "v4.8"),
+                new XElement(XmlNamespace + "FileAlignment", "512"));
         }
 
         private XElement CreateDebugAnyCpuElement()
         {
-            string condition = "";
+            string condition = " '$(Configuration)|$(Platform)' == 'Debug|AnyCPU' ";
 
-            var element = new XElement(XmlNamespace + "",
-                new XAttribute("", condition),
-                new XElement(XmlNamespace + "", ""),
-                new XElement(XmlNamespace + "", ""),
-                new XElement(XmlNamespace + "", ""),
-                new XElement(XmlNamespace + "", ""));
+            var element = new XElement(XmlNamespace + "PropertyGroup",
+                new XAttribute("Condition", condition),
+                new XElement(XmlNamespace + "DebugSymbols", "true"),
+                new XElement(XmlNamespace + "DebugType", "full"),
+                new XElement(XmlNamespace + "Optimize", "false"),
+                new XElement(XmlNamespace + "OutputPath", @"bin\Debug\"));
 
-            AddDefineConstantsElement(element, "");
-            AddErrorReportElement(element, "");
-            AddWarningLevelElement(element, "");
-            AddDefineDebugElement(element, "");
-            AddDefineTraceElement(element, "");
+            AddDefineConstantsElement(element, "DEBUG;TRACE");
+            AddErrorReportElement(element, "prompt");
+            AddWarningLevelElement(element, "4");
+            AddDefineDebugElement(element, "true");
+            AddDefineTraceElement(element, "true");
 
             return element;
         }
 
         private XElement CreateReleaseAnyCpuElement()
         {
-            string condition = "";
+            string condition = " '$(Configuration)|$(Platform)' == 'Release|AnyCPU' ";
 
-            var element = new XElement(XmlNamespace + "",
-                new XAttribute("", condition),
-                new XElement(XmlNamespace + "", ""),
-                new XElement(XmlNamespace + "", ""),
-                new XElement(XmlNamespace + "", ""));
+            var element = new XElement(XmlNamespace + "PropertyGroup",
+                new XAttribute("Condition", condition),
+                new XElement(XmlNamespace + "DebugType", "pdbonly"),
+                new XElement(XmlNamespace + "Optimize", "true"),
+                new XElement(XmlNamespace + "OutputPath", @"bin\Release\"));
 
-            AddDefineConstantsElement(element, "");
-            AddErrorReportElement(element, "");
-            AddWarningLevelElement(element, "");
-            AddDefineDebugElement(element, "");
-            AddDefineTraceElement(element, "");
+            AddDefineConstantsElement(element, "TRACE");
+            AddErrorReportElement(element, "prompt");
+            AddWarningLevelElement(element, "4");
+            AddDefineDebugElement(element, "false");
+            AddDefineTraceElement(element, "true");
 
             return element;
         }
 
         private static XElement CreateReferencesElement()
         {
-            return new XElement(XmlNamespace + "",
-                new XElement(XmlNamespace + "", new XAttribute("Include", "")),
-                new XElement(XmlNamespace + "", new XAttribute("Include", "")));
+            return new XElement(XmlNamespace + "ItemGroup",
+                new XElement(XmlNamespace + "Reference", new XAttribute("Include", "nunit.framework")),
+                new XElement(XmlNamespace + "Reference", new XAttribute("Include", "System")));
         }
 
         private static XElement CreateCompileElement(IEnumerable<string> sourceFiles)
         {
-            var compileElement = new XElement(XmlNamespace + "");
+            var compileElement = new XElement(XmlNamespace + "ItemGroup");
 
             foreach (string sourceFile in sourceFiles)
             {
@@ -731,7 +733,7 @@ namespace KellermanSoftware.NUnitTestGenerator_Library
         {
             XNamespace ns = projectDocument.Root.Name.Namespace;
 
-            IEnumerable<string> assemblyName = from node in projectDocument.Descendants(ns + "Import") select node.Value;
+            IEnumerable<string> assemblyName = from node in projectDocument.Descendants(ns + "AssemblyName") select node.Value;
 
             return assemblyName.FirstOrDefault();
         }
@@ -1247,6 +1249,22 @@ namespace KellermanSoftware.NUnitTestGenerator_Library
         }
 
         protected abstract void AddImportElement(XElement parent);
+
+        /// <summary>
+        /// Removes the brackets of an escaped name, e.g. [Integer]
+        /// </summary>
+        internal static string Unbrace(string word)
+        {
+            return word.TrimStart('[').TrimEnd(']');
+        }
+
+        /// <summary>
+        /// True if the type is the named type, with or without its namespace
+        /// </summary>
+        internal static bool LooksLike(string type, string name)
+        {
+            return type.Equals(name, Comparison) || type.EndsWith("." + name, Comparison);
+        }
 
         protected virtual void AddImportElements(XElement parent)
         {

@@ -9,7 +9,7 @@ namespace KellermanSoftware.NUnitTestGenerator_Library
     /// http://msdn.microsoft.com/en-us/library/aa664743(v=VS.71).aspx
     /// http://msdn.microsoft.com/en-us/library/aa664913(v=VS.71).aspx
     /// </summary>
-    internal sealed class CSharpParser : BaseParser
+    internal sealed partial class CSharpParser : BaseParser
     {
         #region Implementation
 
@@ -66,10 +66,7 @@ namespace KellermanSoftware.NUnitTestGenerator_Library
             }
 
             List<string> modifiers = (GetModifiers(CurrentSourceWord.Previous));
-            if (!modifiers.Contains("partial"))
-            {
-                return false;
-            }
+            bool isPartial = modifiers.Contains("partial");
 
             bool publicOrInternal = modifiers.Contains("public");
             bool isAbstract = modifiers.Contains("abstract");
@@ -86,7 +83,7 @@ namespace KellermanSoftware.NUnitTestGenerator_Library
                 return false;
             }
 
-            OpenClass(publicOrInternal, isAbstract, isInterface, isStatic, CurrentSourceWord.Next.ToString());
+            OpenClass(isStatic, isAbstract, isInterface, isPartial, CurrentSourceWord.Next.ToString());
             CurrentSourceWord = constructorWord.Next;
             IncludeCanBeFound = false;
             return true;

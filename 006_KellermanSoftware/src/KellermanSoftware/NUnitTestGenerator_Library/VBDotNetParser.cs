@@ -37,7 +37,7 @@ namespace KellermanSoftware.NUnitTestGenerator_Library
 
       public override string ExpectedDefinition
       {
-         get { return string.Format("Dim {1} As {0}", TemplateConstants.ReturnType, TemplateConstants.ExpectedReturn); }
+         get { return string.Format("Dim expected As {0} = {1}", TemplateConstants.ReturnType, TemplateConstants.ExpectedReturn); }
       }
 
       public override string ResultsDefinition
@@ -399,6 +399,15 @@ namespace KellermanSoftware.NUnitTestGenerator_Library
 
       }
 
+      /// <summary>
+      /// VB.Net has no multi line comments
+      /// </summary>
+      protected override bool TryParseSourceWordAsMultiLineComment(SourceWord sourceWord, out int endOfCommentOffset)
+      {
+         endOfCommentOffset = 0;
+         return false;
+      }
+
       protected override void ParseSourceWordAsStringLiteral(SourceWord sourceWord)
       {
          if (!sourceWord.GetWord().Equals("\"", Comparison))
@@ -656,7 +665,7 @@ namespace KellermanSoftware.NUnitTestGenerator_Library
          //skip the body of the method
          endOfMethod = isFunction ? "Function" : isOperator ? "Operator" : "Sub";
 
-         while (topWord != null && topWord.ToString() != endOfMethod && topWord.Previous.ToString() != "End")
+         while (topWord != null && !(topWord.ToString() == endOfMethod && topWord.Previous.ToString() == "End"))
          {
             topWord = topWord.Next;
          }

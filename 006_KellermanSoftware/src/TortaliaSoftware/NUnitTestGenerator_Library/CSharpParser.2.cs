@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace TortaliaSoftware.NUnitTestGenerator_Library
+namespace KellermanSoftware.NUnitTestGenerator_Library
 {
     /// <summary>
     /// This class will allow access to source code in a C# object

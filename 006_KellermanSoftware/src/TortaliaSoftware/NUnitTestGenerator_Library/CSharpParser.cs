@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 
-namespace TortaliaSoftware.NUnitTestGenerator_Library
+namespace KellermanSoftware.NUnitTestGenerator_Library
 {
     /// <summary>
     /// Parses a .cs file

@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TortaliaSoftware.Common;
+using KellermanSoftware.Common;
 
-namespace TortaliaSoftware.NUnitTestGenerator_Library
+namespace KellermanSoftware.NUnitTestGenerator_Library
 {
     /// <summary>
     /// Holds the generation information for a class

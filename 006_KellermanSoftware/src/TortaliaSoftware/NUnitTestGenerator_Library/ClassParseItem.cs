@@ -1,4 +1,4 @@
-namespace TortaliaSoftware.NUnitTestGenerator_Library
+namespace KellermanSoftware.NUnitTestGenerator_Library
 {
     /// <summary>
     /// Hold generation information for a class we are parsing

@@ -1,6 +1,6 @@
 using System;
 
-namespace TortaliaSoftware.NUnitTestGenerator_Library
+namespace KellermanSoftware.NUnitTestGenerator_Library
 {
     /// <summary>
     /// Message Type

@@ -1,7 +1,7 @@
 using System.IO;
 using System.Text;
 
-namespace TortaliaSoftware.NUnitTestGenerator_Library
+namespace KellermanSoftware.NUnitTestGenerator_Library
 {
     //https://msdn.microsoft.com/en-us/library/system.io.stringwriter.encoding(v=vs.110).aspx
     internal sealed class Utf8StringWriter : StringWriter
