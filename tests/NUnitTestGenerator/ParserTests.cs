@@ -70,7 +70,7 @@ namespace Tests.NUnitTestGenerator
 
             Assert.Equal("Acme.Billing", info.Namespace);
             Assert.Equal("Ledger", info.ClassName);
-            Assert.Equal(new[] { "System.Text" }, info.Includes);
+            Assert.Equal(new[] { "Imports System.Text" }, info.Includes);
 
             PropertyInfo total = info.Properties.First();
             Assert.Equal("Total", total.Name);

@@ -115,7 +115,7 @@ namespace KellermanSoftware.NUnitTestGenerator_Library
                     //User Defined Type
                     if (type == null || type.IndexOf(".", StringComparison.Ordinal) < 2)
                         return GetNewStatement(type);
-                    return type.Substring(0, type.IndexOf(".", StringComparison.Ordinal) - 2 ) + "()";
+                    return GetNewStatement(type);
             }
         }
         #endregion

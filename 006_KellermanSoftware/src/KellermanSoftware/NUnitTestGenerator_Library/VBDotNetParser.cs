@@ -226,7 +226,7 @@ namespace KellermanSoftware.NUnitTestGenerator_Library
          //Simple namespace Import - Imports System.Xml
          if (CurrentSourceWord.Next.IsLastInLine)
          {
-            AddInclude(CurrentSourceWord.Next.ToString());
+            AddInclude("Imports " + CurrentSourceWord.Next);
             CurrentSourceWord = CurrentSourceWord.Next.Next;
             return true;
          }
@@ -241,7 +241,7 @@ namespace KellermanSoftware.NUnitTestGenerator_Library
              && CurrentSourceWord.Next.Next.Next != null
              && CurrentSourceWord.Next.Next.Next.IsLastInLine)
          {
-            AddInclude(string.Format("{0} = {1}", CurrentSourceWord.Next, CurrentSourceWord.Next.Next.Next));
+            AddInclude(string.Format("Imports {0} = {1}", CurrentSourceWord.Next, CurrentSourceWord.Next.Next.Next));
             CurrentSourceWord = CurrentSourceWord.Next.Next.Next.Next;
             return true;
          }
@@ -271,7 +271,7 @@ namespace KellermanSoftware.NUnitTestGenerator_Library
          {
             foreach (string s in aliasImportString)
             {
-               AddInclude(string.Format("{0}", s));
+               AddInclude(string.Format("Imports {0}", s));
             }
 
             CurrentSourceWord = topWord != null ? topWord.Next : null;

@@ -175,7 +175,7 @@ namespace KellermanSoftware.NUnitTestGenerator
                   MessageBoxManager.ShowExclamation(message.Message, message.Caption);
                   break;
                }
-               case MessageType.Info:
+               case MessageType.Information:
                {
                   MessageBoxManager.ShowInformation(message.Message, message.Caption);
                   break;

@@ -1,5 +1,4 @@
 using System.Windows.Input;
-using KellermanSoftware.NUnitTestGenerator.Views;
 
 namespace KellermanSoftware.NUnitTestGenerator.Commands
 {
