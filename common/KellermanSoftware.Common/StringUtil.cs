@@ -5,7 +5,7 @@ namespace KellermanSoftware.Common
 	/// <summary>
 	/// String helpers (base: 003's StringUtil).
 	/// </summary>
-	public static class StringUtil
+	public static partial class StringUtil
 	{
 		/// <summary>
 		/// Removes a text from the end of a string.  Will not remove the middle of the string

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 
-namespace KellermanSoftware.ManagedConnectionDialog
+namespace TortaliaSoftware.ManagedConnectionDialog
 {
   /// <summary>
   /// A runtime object for holding advanced data values

@@ -1,4 +1,4 @@
-namespace KellermanSoftware.ManagedConnectionDialog
+namespace TortaliaSoftware.ManagedConnectionDialog
 {
     /// <summary>
     /// Contains a members name and description

@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 
-using KellermanSoftware.ManagedConnectionDialog.ConnectionStringProviders;
+using TortaliaSoftware.ManagedConnectionDialog.ConnectionStringProviders;
 
-namespace KellermanSoftware.ManagedConnectionDialog
+namespace TortaliaSoftware.ManagedConnectionDialog
 {
   /// <summary>
   /// A database is a container for groups of providers

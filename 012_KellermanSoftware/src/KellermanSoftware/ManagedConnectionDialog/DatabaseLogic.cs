@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
-using KellermanSoftware.ManagedConnectionDialog.ConnectionStringProviders;
+using TortaliaSoftware.ManagedConnectionDialog.ConnectionStringProviders;
 using System.Windows.Forms;
 using System.Linq;
 
-namespace KellermanSoftware.ManagedConnectionDialog
+namespace TortaliaSoftware.ManagedConnectionDialog
 {
     public class DatabaseLogic
     {

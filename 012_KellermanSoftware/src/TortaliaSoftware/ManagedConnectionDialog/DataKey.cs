@@ -27,7 +27,22 @@ namespace TortaliaSoftware.ManagedConnectionDialog
         /// <summary>
         /// The password of the connection
         /// </summary>
-        Password 
+        Password, 
+
+        /// <summary>
+        /// The database of the connection, as the programs name it
+        /// </summary>
+        DatabaseName = Database, 
+
+        /// <summary>
+        /// The server of the connection, as the programs name it
+        /// </summary>
+        ServerName = Server, 
+
+        /// <summary>
+        /// The user name of the connection, as the programs name it
+        /// </summary>
+        UserName = UserId 
     };
 
 }

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 
-namespace KellermanSoftware.ManagedConnectionDialog.ConnectionStringProviders
+namespace TortaliaSoftware.ManagedConnectionDialog.ConnectionStringProviders
 {
     /// <summary>
     /// A connection string provider

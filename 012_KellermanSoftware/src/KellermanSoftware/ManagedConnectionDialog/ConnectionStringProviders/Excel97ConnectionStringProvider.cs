@@ -1,6 +1,6 @@
 using System;
 
-namespace KellermanSoftware.ManagedConnectionDialog.ConnectionStringProviders
+namespace TortaliaSoftware.ManagedConnectionDialog.ConnectionStringProviders
 {
     /// <summary>
     /// Excel 97-2003 Connection String

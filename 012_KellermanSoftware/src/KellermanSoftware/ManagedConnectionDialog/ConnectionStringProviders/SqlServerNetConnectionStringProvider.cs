@@ -1,7 +1,7 @@
 using System.Data.SqlClient;
 using System.Text;
 
-namespace KellermanSoftware.ManagedConnectionDialog.ConnectionStringProviders
+namespace TortaliaSoftware.ManagedConnectionDialog.ConnectionStringProviders
 {
     /// <summary>
     /// Gets the common connection string used by the .NET Framework Data Provider for SQL Server.

@@ -1,4 +1,4 @@
-namespace KellermanSoftware.ManagedConnectionDialog.ConnectionStringProviders
+namespace TortaliaSoftware.ManagedConnectionDialog.ConnectionStringProviders
 {
     /// <summary>
     /// Gets the Sybase ASE OLE DB Provider connection string
@@ -25,6 +25,11 @@ namespace KellermanSoftware.ManagedConnectionDialog.ConnectionStringProviders
         public override DialogType DialogType
         {
             get { return DialogType.Simple; }
+        }
+
+        public override void TestConnection()
+        {
+            throw new System.NotImplementedException();
         }
     }
 }

@@ -1,6 +1,6 @@
 using System;
 
-namespace KellermanSoftware.ManagedConnectionDialog.ConnectionStringProviders
+namespace TortaliaSoftware.ManagedConnectionDialog.ConnectionStringProviders
 {
     /// <summary>
     /// Gets the Sybase Advantage .NET Data Provider connection string
@@ -40,6 +40,11 @@ namespace KellermanSoftware.ManagedConnectionDialog.ConnectionStringProviders
         public override DialogType DialogType
         {
             get { return DialogType.Simple; }
+        }
+
+        public override void TestConnection()
+        {
+            throw new System.NotImplementedException();
         }
     }
 }

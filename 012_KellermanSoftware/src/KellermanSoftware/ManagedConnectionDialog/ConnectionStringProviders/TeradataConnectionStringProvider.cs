@@ -1,7 +1,7 @@
 using System.Data.Common;
 using System.Security;
 
-namespace KellermanSoftware.ManagedConnectionDialog.ConnectionStringProviders
+namespace TortaliaSoftware.ManagedConnectionDialog.ConnectionStringProviders
 {
     /// <summary>
     /// Gets the Teradata .NET Data Provider connection string
@@ -33,6 +33,11 @@ namespace KellermanSoftware.ManagedConnectionDialog.ConnectionStringProviders
         public override DialogType DialogType
         {
             get { return DialogType.Simple; }
+        }
+
+        public override void TestConnection()
+        {
+            throw new System.NotImplementedException();
         }
     }
 }
