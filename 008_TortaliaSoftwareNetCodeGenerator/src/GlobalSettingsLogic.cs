@@ -53,7 +53,7 @@ namespace TortaliaSoftware.NetCodeGenerator.Logic
 		private static string GetDirectory()
 		{
 
-			var directoryPath = Path.Combine(TortaliaSoftware.Common.FileUtil.GetAppDataDirectory(), "TortaliaSoftware");
+			var directoryPath = Path.Combine(FileUtil.GetAppDataDirectory(), "TortaliaSoftware");
 
 
 			directoryPath = Path.Combine(directoryPath, "NetCodeGenerator");

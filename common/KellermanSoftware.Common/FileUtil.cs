@@ -7,7 +7,7 @@ namespace KellermanSoftware.Common
 	/// <summary>
 	/// File helpers (base: 003's and 012's FileUtil; ExtractPath is 040's Util.ExtractPath).
 	/// </summary>
-	public static class FileUtil
+	public static partial class FileUtil
 	{
 		/// <summary>
 		/// Removes the file name.ext from a path

@@ -9,7 +9,7 @@ namespace KellermanSoftware.Common
 	/// <summary>
 	/// Enum helpers: an enum value is shown by its Description attribute, or by its name when it has none.
 	/// </summary>
-	public static class ObjectUtil
+	public static partial class ObjectUtil
 	{
 		/// <summary>
 		/// The display texts of all the values of an enum, in declaration order

@@ -5,7 +5,7 @@ namespace KellermanSoftware.Common
 	/// <summary>
 	/// Starts programs.
 	/// </summary>
-	public static class ProcessUtil
+	public static partial class ProcessUtil
 	{
 		/// <summary>
 		/// Starts a program, or a file through its association, and optionally waits for it to end

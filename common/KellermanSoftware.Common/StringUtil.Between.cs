@@ -3,7 +3,7 @@ using System.Text.RegularExpressions;
 namespace KellermanSoftware.Common
 {
 	/// <summary>
-	/// Parsing helpers of StringUtil (base: 048's Util.StringBetween/StringAfter/StringBefore and 031's IsNumeric).
+	/// Parsing helpers of StringUtil (IsNumeric: 031's; StringBetween is 048's Util.StringBetween).
 	/// </summary>
 	public static partial class StringUtil
 	{
@@ -22,25 +22,7 @@ namespace KellermanSoftware.Common
 		/// </summary>
 		public static string StringBetween(string sentence, string fromWord, string toWord)
 		{
-			return StringBefore(StringAfter(sentence, fromWord), toWord);
-		}
-
-		/// <summary>
-		/// Returns everything in the string after a certain point
-		/// </summary>
-		public static string StringAfter(string sentence, string word)
-		{
-			int iIndex = sentence.IndexOf(word, System.StringComparison.Ordinal);
-			return iIndex >= 0 ? sentence.Substring(iIndex + word.Length) : string.Empty;
-		}
-
-		/// <summary>
-		/// Returns everything in the string before a certain point
-		/// </summary>
-		public static string StringBefore(string sentence, string word)
-		{
-			int iIndex = sentence.IndexOf(word, System.StringComparison.Ordinal);
-			return iIndex >= 0 ? sentence.Substring(0, iIndex) : string.Empty;
+			return Util.StringBetween(sentence, fromWord, toWord);
 		}
 	}
 }

@@ -121,11 +121,11 @@ public class CodeGenProject
         {
             case ControlNameOption.AddPrefix:
                 // Throws KeyNotFoundException if the control type has no entry in Prefixes.
-                return Settings.Prefixes[controlType] + TortaliaSoftware.Common.StringUtil.PascalCase(name);
+                return Settings.Prefixes[controlType] + StringUtil.PascalCase(name);
             case ControlNameOption.AddSuffix:
-                return TortaliaSoftware.Common.StringUtil.CamelCase(name) + Settings.Suffixes[controlType];
+                return StringUtil.CamelCase(name) + Settings.Suffixes[controlType];
             default:
-                return TortaliaSoftware.Common.StringUtil.CamelCase(name);
+                return StringUtil.CamelCase(name);
         }
     }
 

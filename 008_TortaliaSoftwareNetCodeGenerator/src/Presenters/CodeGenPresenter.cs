@@ -450,7 +450,7 @@ namespace TortaliaSoftware.NetCodeGenerator.Logic.Presenters
 
         private string IncrementColumnName(string columnName)
         {
-            var number = TortaliaSoftware.Common.StringUtil.ExtractNumbers(columnName);
+            var number = StringUtil.ExtractNumbers(columnName);
 
             if (columnName.EndsWith(number))
             {

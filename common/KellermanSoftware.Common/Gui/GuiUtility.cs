@@ -5,7 +5,7 @@ namespace KellermanSoftware.Common.Gui
 	/// <summary>
 	/// Message boxes of a WinForms program.
 	/// </summary>
-	public static class GuiUtility
+	public static partial class GuiUtility
 	{
 		public static void MessageBoxWarning(string text, string caption)
 		{

@@ -67,6 +67,16 @@ namespace KellermanSoftware.NetDataAccessLayer
         [XmlIgnore]
         public PropertyInfo CompositionProperty { get; set; }
 
+        /// <summary>Picked for import by the code generator.</summary>
+        public bool Selected { get; set; }
+
+        /// <summary>True when an index of the field's table holds the column.</summary>
+        [XmlIgnore]
+        public bool IsIndexed
+        {
+            get { return Table != null && Table.Indexes.Exists(i => i.IndexColumns.Exists(c => c.ColumnName == ColumnName)); }
+        }
+
         public override string ToString()
         {
             return ColumnName;

@@ -37,6 +37,12 @@ namespace KellermanSoftware.NetDataAccessLayer
 
         public List<Index> Indexes { get; set; }
 
+        /// <summary>Picked for import by the code generator.</summary>
+        public bool Selected { get; set; }
+
+        /// <summary>Set by the code generator when the map was read from a database schema.</summary>
+        public bool MappingFromDatabase { get; set; }
+
         [XmlIgnore]
         public Type ClassType { get; set; }
 

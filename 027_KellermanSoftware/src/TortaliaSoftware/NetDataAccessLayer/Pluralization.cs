@@ -25,6 +25,12 @@ namespace TortaliaSoftware.NetDataAccessLayer
             return word + "s";
         }
 
+        /// <summary>True when the word is a plural form, that is when MakeSingular changes it.</summary>
+        public static bool IsPlural(string word)
+        {
+            return !string.IsNullOrEmpty(word) && MakeSingular(word) != word;
+        }
+
         public static string MakeSingular(string word)
         {
             if (string.IsNullOrEmpty(word))

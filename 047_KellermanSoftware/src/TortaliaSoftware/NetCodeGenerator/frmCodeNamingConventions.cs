@@ -178,8 +178,8 @@ namespace TortaliaSoftware.NetCodeGenerator
         {
             try
             {
-                this.cboFileNamingConvention.Items.AddRange(Common.ObjectUtil.EnumToList<FileNameOption>().ToArray());
-                this.cboControlNamingConvention.Items.AddRange(Common.ObjectUtil.EnumToList<ControlNameOption>().ToArray());
+                this.cboFileNamingConvention.Items.AddRange(ObjectUtil.EnumToList<FileNameOption>().ToArray());
+                this.cboControlNamingConvention.Items.AddRange(ObjectUtil.EnumToList<ControlNameOption>().ToArray());
 
                 this.Presenter.Load();
             }
