@@ -794,12 +794,12 @@ namespace TortaliaSoftware.NetCodeGenerator.Logic.Presenters
 
         private void PostProcessIncludesDirectory(CodeGenParms parms)
         {
-            // The match takes everything from the drive letter up to the last
-            // "NET-Code-Generator-Templates" in the path, because .+ is greedy. Example:
+            // The match takes everything from the drive letter (or the root "/") up to the last
+            // "NET-Code-Generator-Templates" in the path, because .* is greedy. Example:
             // "C:\src\NET-Code-Generator-Templates\Web" gives
             // "C:\src\NET-Code-Generator-Templates". If nothing matches, match is empty and
             // Includes is looked up relative to the current directory.
-            var regex = new Regex(@"[A-Za-z]:\\.+\\NET-Code-Generator-Templates", RegexOptions.Compiled);
+            var regex = new Regex(@"(?:[A-Za-z]:\\|/).*[\\/]NET-Code-Generator-Templates", RegexOptions.Compiled);
             string match = regex.Match(parms.TemplateDirectory).ToString();
 
             var includeDir = Path.Combine(match, "Includes");
@@ -817,7 +817,7 @@ namespace TortaliaSoftware.NetCodeGenerator.Logic.Presenters
 
         private static void PostProcessTemplateDirectory(CodeGenParms parms)
         {
-            var regex = new Regex(@"[A-Za-z]:\\.+\\NET-Code-Generator-Templates", RegexOptions.Compiled);
+            var regex = new Regex(@"(?:[A-Za-z]:\\|/).*[\\/]NET-Code-Generator-Templates", RegexOptions.Compiled);
             string match = regex.Match(parms.TemplateDirectory).ToString();
 
             var templateDir = parms.TemplateDirectory.TrimEnd('\\');
@@ -926,7 +926,7 @@ namespace TortaliaSoftware.NetCodeGenerator.Logic.Presenters
         /// </summary>
         private void PreProcessIncludeDirectory(CodeGenParms parms)
         {
-            var regex = new Regex(@"[A-Za-z]:\\.+\\NET-Code-Generator-Templates", RegexOptions.Compiled);
+            var regex = new Regex(@"(?:[A-Za-z]:\\|/).*[\\/]NET-Code-Generator-Templates", RegexOptions.Compiled);
             string match = regex.Match(parms.TemplateDirectory).ToString();
 
             var includeDir = Path.Combine(match, "Includes");
@@ -942,7 +942,7 @@ namespace TortaliaSoftware.NetCodeGenerator.Logic.Presenters
 
         private static void PreProcessTemplateDirectory(CodeGenParms parms)
         {
-            var regex = new Regex(@"[A-Za-z]:\\.+\\NET-Code-Generator-Templates", RegexOptions.Compiled);
+            var regex = new Regex(@"(?:[A-Za-z]:\\|/).*[\\/]NET-Code-Generator-Templates", RegexOptions.Compiled);
             string match = regex.Match(parms.TemplateDirectory).ToString();
 
             var templateDir = parms.TemplateDirectory.TrimEnd('\\');
