@@ -70,6 +70,13 @@ namespace KellermanSoftware.NetDataAccessLayer
         /// <summary>Picked for import by the code generator.</summary>
         public bool Selected { get; set; }
 
+        /// <summary>The name of the DbType, as the code generator's column grid shows it.</summary>
+        [XmlIgnore]
+        public string DatabaseTypeString
+        {
+            get { return DatabaseType == null ? string.Empty : DatabaseType.ToString(); }
+        }
+
         /// <summary>True when an index of the field's table holds the column.</summary>
         [XmlIgnore]
         public bool IsIndexed
