@@ -359,7 +359,7 @@ namespace TortaliaSoftware.NetCodeGenerator
             generate.DropDownItems.Add(IdleItem("&Generate Code", Generate));
             _mnuCancel = generate.DropDownItems.Add("&Cancel");
             _mnuCancel.Click += (s, e) => Run(Presenter.Cancel);
-            generate.DropDownItems.Add(Item("&Open Result", () => Presenter.OpenSolution(OutputDirectory)));
+            generate.DropDownItems.Add(Item("&Open Result", () => Presenter.OpenSolution(TemplateDirectory)));
 
             menuMain.Items.AddRange(new ToolStripItem[] { file, import, settings, generate });
         }
@@ -421,7 +421,7 @@ namespace TortaliaSoftware.NetCodeGenerator
             btnSaveKeyword.Click += (s, e) => Run(SaveKeyword);
             btnGenerate.Click += (s, e) => Run(Generate);
             btnCancel.Click += (s, e) => Run(Presenter.Cancel);
-            btnOpenSolution.Click += (s, e) => Run(() => Presenter.OpenSolution(OutputDirectory));
+            btnOpenSolution.Click += (s, e) => Run(() => Presenter.OpenSolution(TemplateDirectory));
             txtTemplateDirectory.TextChanged += (s, e) => IsDirty = true;
             txtOutputDirectory.TextChanged += (s, e) => IsDirty = true;
         }

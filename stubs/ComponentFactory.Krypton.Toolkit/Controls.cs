@@ -165,6 +165,16 @@ namespace ComponentFactory.Krypton.Toolkit
 
         public KryptonGroupBoxPanel Panel { get; }
 
+        /// <summary>
+        /// The panel takes its size at once, also while layout is suspended, so that the anchors of
+        /// the controls a form places on it next are measured against its real size
+        /// </summary>
+        protected override void OnSizeChanged(System.EventArgs e)
+        {
+            base.OnSizeChanged(e);
+            Panel.Bounds = DisplayRectangle;
+        }
+
         public void BeginInit() { }
         public void EndInit() { }
     }
