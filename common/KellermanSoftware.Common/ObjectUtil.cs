@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Data;
 using System.Linq;
 using System.Reflection;
 
@@ -41,6 +42,46 @@ namespace KellermanSoftware.Common
 			}
 
 			return default(T);
+		}
+			/// <summary>
+		/// A table of two columns, one row per entry of the dictionary
+		/// </summary>
+		public static DataTable DictionaryToDataTable<TKey, TValue>(IDictionary<TKey, TValue> dictionary, string keyColumnName, string valueColumnName)
+		{
+			var table = new DataTable();
+			table.Columns.Add(keyColumnName, typeof(TKey));
+			table.Columns.Add(valueColumnName, typeof(TValue));
+			foreach (var pair in dictionary)
+				table.Rows.Add(pair.Key, pair.Value);
+			return table;
+		}
+
+		/// <summary>
+		/// A table of one column, one row per item of the list
+		/// </summary>
+		public static DataTable ListToDataTable<T>(IEnumerable<T> list, string columnName)
+		{
+			var table = new DataTable();
+			table.Columns.Add(columnName, typeof(T));
+			foreach (T item in list)
+				table.Rows.Add(item);
+			return table;
+		}
+
+		/// <summary>
+		/// Rows of two named values, one row per entry of the dictionary
+		/// </summary>
+		public static List<Dictionary<string, object>> DictionaryToListDictionary<TKey, TValue>(IDictionary<TKey, TValue> dictionary, string keyName, string valueName)
+		{
+			return dictionary.Select(o => new Dictionary<string, object> { { keyName, o.Key }, { valueName, o.Value } }).ToList();
+		}
+
+		/// <summary>
+		/// Rows of one named value, one row per item of the list
+		/// </summary>
+		public static List<Dictionary<string, object>> ListToListDictionary<T>(IEnumerable<T> list, string name)
+		{
+			return list.Select(o => new Dictionary<string, object> { { name, o } }).ToList();
 		}
 	}
 }
