@@ -67,6 +67,23 @@ namespace KellermanSoftware.NetDataAccessLayer
         [XmlIgnore]
         public PropertyInfo CompositionProperty { get; set; }
 
+        /// <summary>Picked for import by the code generator.</summary>
+        public bool Selected { get; set; }
+
+        /// <summary>The name of the DbType, as the code generator's column grid shows it.</summary>
+        [XmlIgnore]
+        public string DatabaseTypeString
+        {
+            get { return DatabaseType == null ? string.Empty : DatabaseType.ToString(); }
+        }
+
+        /// <summary>True when an index of the field's table holds the column.</summary>
+        [XmlIgnore]
+        public bool IsIndexed
+        {
+            get { return Table != null && Table.Indexes.Exists(i => i.IndexColumns.Exists(c => c.ColumnName == ColumnName)); }
+        }
+
         public override string ToString()
         {
             return ColumnName;
