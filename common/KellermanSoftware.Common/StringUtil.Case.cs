@@ -46,14 +46,6 @@ namespace KellermanSoftware.Common
 		}
 
 		/// <summary>
-		/// The first characters of a text (the whole text when it is shorter)
-		/// </summary>
-		public static string Left(string input, int length)
-		{
-			return input.Length <= length ? input : input.Substring(0, System.Math.Max(0, length));
-		}
-
-		/// <summary>
 		/// The digits of a text
 		/// </summary>
 		public static string ExtractNumbers(string value)
