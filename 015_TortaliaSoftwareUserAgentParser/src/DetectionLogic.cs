@@ -54,7 +54,7 @@ namespace TortaliaSoftware.UserAgentParser
             // The product code is built from the assembly's major version only, so minor and build
             // version changes keep the same licence product code.
             string version = Assembly.GetExecutingAssembly().GetName().Version.Major.ToString();
-            var library = new Licensing.LicensingLibrary("DEVICEUA-V" + version, "User-Agent-Parser", "https://vendor.example/products/user-agent-parser", string.Empty, string.Empty);
+            var library = new KellermanSoftware.Licensing.LicensingLibrary("DEVICEUA-V" + version, "User-Agent-Parser", "https://vendor.example/products/user-agent-parser", string.Empty, string.Empty);
             // This constructor extends the trial and skips CheckLicense, so it never throws for a
             // missing licence; _userName and _licenseKey stay null.
             library.ExtendTrial(trialExtension);
@@ -65,7 +65,7 @@ namespace TortaliaSoftware.UserAgentParser
         private void CheckLicense(string userName, string licenseKey)
         {
             string version = Assembly.GetExecutingAssembly().GetName().Version.Major.ToString();
-            var library = new Licensing.LicensingLibrary("DEVICEUA-V" + version, "User-Agent-Parser", "https://vendor.example/products/user-agent-parser", userName, licenseKey);
+            var library = new KellermanSoftware.Licensing.LicensingLibrary("DEVICEUA-V" + version, "User-Agent-Parser", "https://vendor.example/products/user-agent-parser", userName, licenseKey);
 
             if (!library.CheckLicense())
             {
