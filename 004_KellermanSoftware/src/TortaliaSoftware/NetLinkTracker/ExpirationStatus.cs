@@ -1,9 +1,9 @@
-namespace TortaliaSoftware.NetLinkTracker
+namespace KellermanSoftware.NetLinkTracker
 {
     /// <summary>
     /// Values have no explicit numbers, so inserting or reordering members changes stored integers.
     /// </summary>
-    public enum ExpirationStatus
+    public enum LinkStatus
     {
         /// <summary>
         /// Default value, so an uninitialized status reads as Active.
