@@ -132,6 +132,11 @@ namespace Tests.LinkTracker
             link = _logic.GetLinkByGuid(new WebRequest("127.0.0.1").Context, created.LinkGuid);
             Assert.Equal(new[] { 1, 1, 1, 1, 1 }, new[] { link.RequestCount, link.RequestsToday, link.RequestsThisWeek, link.RequestsThisMonth, link.RequestsThisYear });
 
+            link.LastRequest = DateTime.Today.AddDays(-(((int)DateTime.Today.DayOfWeek + 6) % 7)).AddMinutes(-1);
+            _logic.DatabaseLogic.SaveTrackedLink(link);
+            link = _logic.GetLinkByGuid(new WebRequest("127.0.0.1").Context, created.LinkGuid);
+            Assert.Equal(new[] { 1, 0, 0 }, new[] { link.RequestCount, link.RequestsToday, link.RequestsThisWeek });
+
             link.LastRequest = DateTime.Now.AddYears(-1);
             _logic.DatabaseLogic.SaveTrackedLink(link);
             link = _logic.GetLinkByGuid(new WebRequest("127.0.0.1").Context, created.LinkGuid);

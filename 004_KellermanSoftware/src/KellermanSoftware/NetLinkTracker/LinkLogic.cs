@@ -568,9 +568,9 @@ namespace KellermanSoftware.NetLinkTracker
         private bool IsLastWeekOrEarlier(DateTime date)
         {
             var startOfWeek = DateTime.Today.AddDays(-(int)DateTime.Today.DayOfWeek);
-            var monday = startOfWeek.AddDays(-1);
+            var monday = startOfWeek.AddDays(DateTime.Today.DayOfWeek == DayOfWeek.Sunday ? -6 : 1);
 
-            return date <= monday;
+            return date < monday;
         }
 
         private void UpdateCounts(TrackedLink link, TrackedLinkDetail detail)
