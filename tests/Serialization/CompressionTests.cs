@@ -8,6 +8,7 @@ using Xunit;
 
 namespace Tests.Serialization
 {
+    [Collection("Serialization")]
     public class CompressionTests
     {
         private static byte[] Sample()

@@ -5,6 +5,7 @@ using Xunit;
 
 namespace Tests.Serialization
 {
+    [Collection("Serialization")]
     public class EncryptionTests
     {
         private static readonly byte[] Plain = Encoding.UTF8.GetBytes("The quick brown fox jumps over the lazy dog");

@@ -80,6 +80,7 @@ namespace Tests.Serialization
         public NoDefaultConstructor Inner { get; set; }
     }
 
+    [Collection("Serialization")]
     public class SerializerTests
     {
         private static Person MakePerson()

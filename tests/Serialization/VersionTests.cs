@@ -30,6 +30,7 @@ namespace Tests.Serialization.After
 
 namespace Tests.Serialization
 {
+    [Collection("Serialization")]
     public class VersionTests
     {
         [Fact]
