@@ -83,9 +83,9 @@ namespace Tests.CodeGenerator
             {
                 form.Presenter.BuildProject();
                 form.Presenter.GenerateCode();
-                WaitFor(() => form.GenerationStatus.StartsWith("Transforming template"));
+                WaitFor(() => (form.GenerationStatus ?? "").StartsWith("Transforming template"));
                 form.Presenter.Cancel();
-                WaitFor(() => form.OperationStatus.StartsWith("Canceled after"));
+                WaitFor(() => (form.OperationStatus ?? "").StartsWith("Canceled after"));
 
                 Assert.Empty(Directory.GetFiles(_output, "*", SearchOption.AllDirectories));
                 Assert.Contains("$(projectDir)", File.ReadAllText(Path.Combine(_templates, "Entities", "Entities.tt")));
