@@ -50,7 +50,7 @@ namespace Tests.CodeGenerator
             {
                 form.Presenter.BuildProject();
                 form.Presenter.GenerateCode();
-                WaitFor(() => form.OperationStatus.StartsWith("Finished") || form.Exceptions.Any());
+                WaitFor(() => (form.OperationStatus ?? "").StartsWith("Finished") || form.Exceptions.Any());
 
                 Assert.Empty(form.Exceptions);
                 Assert.Equal(ViewState.ProjectSelected, form.State);
