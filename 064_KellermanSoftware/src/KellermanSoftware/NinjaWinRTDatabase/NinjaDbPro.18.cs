@@ -15,7 +15,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         /// </summary>
         private async Task RebuildFreeSpaceAsync(IStorageStream stream)
         {
-            databaseContext.l.Clear();
+            databaseContext.Writer.Clear();
             long totalSize = GetSizeBytes();
             CacheStore store = await ReadStreamAsync(stream).ConfigureAwait(false);
             List<RecordHeader> headers = store.GetAllEntries(null);
@@ -34,7 +34,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                         // A gap directly after a TableIndex block is tagged IndexFree rather than
                         // Free.
                         CacheEntry2 gap = new CacheEntry2(afterTableIndex ? FieldType.IndexFree : FieldType.Free, position, header.Size() - position);
-                        databaseContext.l.Add2(gap);
+                        databaseContext.Writer.Add2(gap);
                     }
                     Task<int> readTask = ReadPageAsync(databaseContext.n, header.Size());
                     long length = await readTask.ConfigureAwait(false);
@@ -47,11 +47,11 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 // Any space between the last block and the file size becomes one trailing free
                 // gap.
                 if (position < totalSize)
-                    databaseContext.l.Add2(new CacheEntry2(FieldType.Free, position, totalSize - position));
+                    databaseContext.Writer.Add2(new CacheEntry2(FieldType.Free, position, totalSize - position));
             }
             else if (totalSize > 8)
             {
-                databaseContext.l.Add2(new CacheEntry2(FieldType.Free, 8, totalSize - 8));
+                databaseContext.Writer.Add2(new CacheEntry2(FieldType.Free, 8, totalSize - 8));
             }
         }
 

@@ -17,7 +17,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 		{
 			// The lock is held across the await, so other locked operations cannot run while the
 			// size is read.
-			using (accessLock.Enter())
+			using (accessLock.CreateScope())
 			{
 				EnsureDatabaseOpen();
 
@@ -37,7 +37,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 		/// <returns>Asynchronous task</returns>
 		public async Task CompactDatabaseAsync()
 		{
-			using (accessLock.Enter())
+			using (accessLock.CreateScope())
 			{
 				await CompactAsync().ConfigureAwait(false);
 			}
@@ -49,7 +49,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 		/// <returns>Asynchronous task</returns>
 		public async Task OpenDatabaseAsync()
 		{
-			using (accessLock.Enter())
+			using (accessLock.CreateScope())
 			{
 				await OpenAsync().ConfigureAwait(false);
 			}
@@ -61,7 +61,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 		/// <returns>Asynchronous task</returns>
 		public async Task CloseDatabaseAsync()
 		{
-            using (accessLock.Enter())
+            using (accessLock.CreateScope())
             {
                 // Closing an already closed database throws, so a second close call fails instead
                 // of doing nothing.
@@ -96,7 +96,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 		/// <returns>Asynchronous task</returns>
 		public async Task ReleaseDatabaseAsync()
 		{
-			using (accessLock.Enter())
+			using (accessLock.CreateScope())
 			{
 				await CloseAsync().ConfigureAwait(false);
 			}

@@ -13,15 +13,15 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         /// reset before any file work, so a failure partway leaves no open transaction. The log is
         /// deleted and the state reset before reopening, so the reopened store does not see them.
         /// </summary>
-        private async Task CommitBulkOperationAsync() { using (var scope = accessLock.b()) { EnsureDatabaseOpen(); if (!IsTransactionOpen) throw new NinjaDbProException(cp.TransactionOpenOnOpen); IsTransactionOpen = false; nestedOffsets.Clear(); await databaseContext.f.DeleteFileAsync(GetLogFilePath()).ConfigureAwait(false); databaseContext.y = default(DatabaseState); await databaseContext.gd.hh().ConfigureAwait(false); await OpenAsync().ConfigureAwait(false); databaseContext.l.o(); if (IsEmpty()) { await WriteRecordCountAsync(databaseContext.w).ConfigureAwait(false); } else { await SetJournalingAsync(false).ConfigureAwait(false); } } }
+        private async Task CommitBulkOperationAsync() { using (var scope = accessLock.CreateScope()) { EnsureDatabaseOpen(); if (!IsTransactionOpen) throw new NinjaDbProException(cp.TransactionOpenOnOpen); IsTransactionOpen = false; nestedOffsets.Clear(); await databaseContext.Storage.DeleteFileAsync(GetLogFilePath()).ConfigureAwait(false); databaseContext.y = default(DatabaseState); await databaseContext.gd.hh().ConfigureAwait(false); await OpenAsync().ConfigureAwait(false); databaseContext.Writer.o(); if (IsEmpty()) { await WriteRecordCountAsync(databaseContext.w).ConfigureAwait(false); } else { await SetJournalingAsync(false).ConfigureAwait(false); } } }
         /// <summary>
         /// Both existence checks start before either is awaited; either file being present counts
         /// as an existing database.
         /// </summary>
-        private async Task<bool> DoesDatabaseExistAsync() { var indexExists = databaseContext.f.FileExistsAsync(GetIndexFilePath()); var dataExists = databaseContext.f.FileExistsAsync(GetDataFilePath()); if (await indexExists.ConfigureAwait(false)) return true; return await dataExists.ConfigureAwait(false); }
+        private async Task<bool> DoesDatabaseExistAsync() { var indexExists = databaseContext.Storage.FileExistsAsync(GetIndexFilePath()); var dataExists = databaseContext.Storage.FileExistsAsync(GetDataFilePath()); if (await indexExists.ConfigureAwait(false)) return true; return await dataExists.ConfigureAwait(false); }
         /// <summary>
         /// Runs only on a closed database. The schema file is deleted after the lock is released.
         /// </summary>
-        private async Task DeleteEntireDatabaseAsync() { using (var scope = accessLock.b()) { if (IsDatabaseOpen) throw new NinjaDbProException(cp.NotOpen); await databaseContext.f.DeleteFileAsync(GetDataFilePath()).ConfigureAwait(false); await databaseContext.f.DeleteFileAsync(GetIndexFilePath()).ConfigureAwait(false); } await databaseContext.f.DeleteFileAsync(schemaManager.d()).ConfigureAwait(false); databaseHeader = null; }
+        private async Task DeleteEntireDatabaseAsync() { using (var scope = accessLock.CreateScope()) { if (IsDatabaseOpen) throw new NinjaDbProException(cp.NotOpen); await databaseContext.Storage.DeleteFileAsync(GetDataFilePath()).ConfigureAwait(false); await databaseContext.Storage.DeleteFileAsync(GetIndexFilePath()).ConfigureAwait(false); } await databaseContext.Storage.DeleteFileAsync(schemaManager.d()).ConfigureAwait(false); databaseHeader = null; }
     }
 }

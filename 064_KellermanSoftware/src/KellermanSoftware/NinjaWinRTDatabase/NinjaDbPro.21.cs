@@ -18,7 +18,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         {
             // The lock is released only when the using block ends, so it stays held across the
             // await until the load completes.
-            using (accessLock.b())
+            using (accessLock.CreateScope())
             {
                 T item = await LoadObjectAsync<T>(id, cancellationToken).ConfigureAwait(false);
                 // Members not named in propertyNames keep the values a parameterless constructor
@@ -37,7 +37,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         /// <returns>The number of rows affected</returns>
         public async Task<int> SaveAsync<T>(T item) where T : class,new()
         {
-            using (accessLock.b())
+            using (accessLock.CreateScope())
             {
                 // The save runs inside the lock scope so it cannot overlap the other locked
                 // operations on this instance.
@@ -53,7 +53,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         /// <returns>Rows affected</returns>
         public async Task<int> DeleteByIDAsync<T>(long id) where T : class,new()
         {
-            using (accessLock.b())
+            using (accessLock.CreateScope())
             {
                 return await DeleteByIdAsync<T>(id).ConfigureAwait(false);
             }
@@ -67,7 +67,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         /// <returns>Rows affected</returns>
         public async Task<int> DeleteByIDAsync<T>(IEnumerable<long> ids) where T : class,new()
         {
-            using (accessLock.b())
+            using (accessLock.CreateScope())
             {
                 EnsureDatabaseOpen();
                 // This counter is reset before queuing, so the value returned reflects only this
@@ -100,7 +100,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         /// <returns>Count of objects</returns>
         public async Task<int> CountAsync<T>() where T : class,new()
         {
-            using (accessLock.b())
+            using (accessLock.CreateScope())
             {
                 return await CountRowsAsync<T>().ConfigureAwait(false);
             }

@@ -26,7 +26,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             // The whole body runs inside the access lock, including the awaits, so no other call
             // on this instance can interleave between creating the table and initializing its
             // index.
-            using (accessLock.EnterScope())
+            using (accessLock.CreateScope())
             {
                 EnsureDatabaseOpen();
 
@@ -54,7 +54,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         /// <returns>Records of the index</returns>
         public async Task<List<SingleIndexRecord<T, TKey>>> SelectAsync<T, TKey>(string indexPropertyName) where T : class, new()
         {
-            using (accessLock.EnterScope())
+            using (accessLock.CreateScope())
             {
                 EnsureDatabaseOpen();
 
@@ -82,7 +82,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         /// <returns>Records that have a matching value</returns>
         public async Task<List<SingleIndexRecord<T, TKey>>> SelectAsync<T, TKey>(string indexPropertyName, TKey indexValue) where T : class, new()
         {
-            using (accessLock.EnterScope())
+            using (accessLock.CreateScope())
             {
                 EnsureDatabaseOpen();
 
@@ -110,7 +110,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         /// <returns>Records of the composite index</returns>
         public async Task<List<CompositeIndexRecord<T>>> SelectAsync<T>(string columnName) where T : class, new()
         {
-            using (accessLock.EnterScope())
+            using (accessLock.CreateScope())
             {
                 EnsureDatabaseOpen();
 

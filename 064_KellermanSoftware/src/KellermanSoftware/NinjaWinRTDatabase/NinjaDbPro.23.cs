@@ -17,7 +17,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         /// </summary>
         public async Task<List<SchemaClass>> GetExportSchema()
         {
-            using (var scope = accessLock.b())
+            using (var scope = accessLock.CreateScope())
             {
                 // The await stays inside the using block so the scope is disposed only after the
                 // stored schema has been read; returning the task without awaiting would dispose
@@ -31,7 +31,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         /// </summary>
         public async Task SaveSchema(List<SchemaClass> schemas)
         {
-            using (var scope = accessLock.b())
+            using (var scope = accessLock.CreateScope())
             {
                 // Awaited inside the scope for the same reason: the save must finish before the
                 // scope is disposed.
@@ -44,7 +44,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         /// </summary>
         public async Task<List<Table>> LoadSchema()
         {
-            using (var scope = accessLock.b())
+            using (var scope = accessLock.CreateScope())
             {
                 var tables = new List<Table>();
 
@@ -84,7 +84,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         /// </summary>
         public async Task<string> ExportTableToXml<T>() where T : class, new()
         {
-            using (var scope = accessLock.b())
+            using (var scope = accessLock.CreateScope())
             {
                 List<T> items = await LoadAllListAsync<T>().ConfigureAwait(false);
 

@@ -20,7 +20,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         {
             // Each operation holds the access lock until its awaited storage call finishes, so
             // these calls never overlap on one database instance.
-            using (accessLock.Lock())
+            using (accessLock.CreateScope())
             {
                 EnsureDatabaseOpen();
 
@@ -43,7 +43,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         public async Task<long> CountAsync<T>()
             where T : class, new()
         {
-            using (accessLock.Lock())
+            using (accessLock.CreateScope())
             {
                 EnsureDatabaseOpen();
 
@@ -60,7 +60,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         /// <returns>The stored object</returns>
         public async Task<T> StoreObjectAsync<T>(T obj, CancellationToken cancellationToken = default(CancellationToken)) where T : class, new()
         {
-            using (accessLock.Lock())
+            using (accessLock.CreateScope())
             {
                 return await InsertAsync<T>(obj, cancellationToken).ConfigureAwait(false);
             }
@@ -75,7 +75,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         /// <returns>The stored objects</returns>
         public async Task<List<T>> StoreObjectsAsync<T>(List<T> list, CancellationToken cancellationToken = default(CancellationToken)) where T : class, new()
         {
-            using (accessLock.Lock())
+            using (accessLock.CreateScope())
             {
                 return await InsertManyAsync<T>(list, cancellationToken).ConfigureAwait(false);
             }
@@ -98,7 +98,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             PropertyInfo keyProperty = MetadataCache.GetPrimaryKeyProperty(entityType);
             long key = (long)PropertyMapping.GetPropertyValue<PropertyInfo, object>(keyProperty, (object)obj, null, 421, 390);
 
-            using (accessLock.Lock())
+            using (accessLock.CreateScope())
             {
                 T entity;
                 // A key of 0 means the object has never been stored, so a fresh instance is built

@@ -113,8 +113,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             return ((Type)type).IsArray;
         }
         [SecuritySafeCritical]
-        internal static void SetKeySize<T0>(T0 encryptor, uint keySize, short key1, char key2)
-            where T0 : KellermanSoftware.SerializationWinRT.Encryptor
+        internal static void SetKeySize(KellermanSoftware.SerializationWinRT.Encryptor encryptor, uint keySize, short key1, char key2)
         {
             // The key size is left unchanged unless key1 XOR key2 equals 42.
             if (((key1 ^ key2) - 42) == 0)

@@ -1,8 +1,8 @@
 using System;
 using System.Runtime.CompilerServices;
-using TortaliaSoftware.NinjaWinRTDatabase;
+using KellermanSoftware.NinjaWinRTDatabase;
 
-namespace TortaliaSoftware.Caching
+namespace KellermanSoftware.Caching
 {
     internal sealed class CacheEntry
     {

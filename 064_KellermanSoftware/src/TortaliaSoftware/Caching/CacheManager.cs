@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using TortaliaSoftware.NinjaWinRTDatabase.Storages;
+using KellermanSoftware.NinjaWinRTDatabase.Storages;
 
-namespace TortaliaSoftware.Caching
+namespace KellermanSoftware.Caching
 {
     internal sealed class CacheManager
     {

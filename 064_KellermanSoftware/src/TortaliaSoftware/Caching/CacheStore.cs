@@ -1,4 +1,4 @@
-namespace TortaliaSoftware.Caching
+namespace KellermanSoftware.Caching
 {
     using System.Collections.Generic;
     using System.Linq;

@@ -1,6 +1,6 @@
 using System;
 
-namespace TortaliaSoftware.Caching
+namespace KellermanSoftware.Caching
 {
     /// <summary>
     /// Keeps a session locked until disposed

@@ -1,7 +1,7 @@
 using System.Threading;
-using TortaliaSoftware.NinjaWinRTDatabase.Attributes;
+using KellermanSoftware.NinjaWinRTDatabase.Attributes;
 
-namespace TortaliaSoftware.Caching
+namespace KellermanSoftware.Caching
 {
     /// <summary>
     /// Lock shared by database sessions

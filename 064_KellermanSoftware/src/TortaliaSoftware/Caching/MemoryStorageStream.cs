@@ -1,11 +1,11 @@
 using System;
 using System.IO;
 using System.Threading.Tasks;
-using TortaliaSoftware.NinjaWinRTDatabase;
-using TortaliaSoftware.NinjaWinRTDatabase.Attributes;
-using TortaliaSoftware.NinjaWinRTDatabase.Storages;
+using KellermanSoftware.NinjaWinRTDatabase;
+using KellermanSoftware.NinjaWinRTDatabase.Attributes;
+using KellermanSoftware.NinjaWinRTDatabase.Storages;
 
-namespace TortaliaSoftware.Caching
+namespace KellermanSoftware.Caching
 {
     /// <summary>
     ///     Storage stream backed by memory.

@@ -1,7 +1,7 @@
 using System;
 using System.Reflection;
 
-namespace TortaliaSoftware.Caching
+namespace KellermanSoftware.Caching
 {
     /// <summary>
     /// Mapping details of a stored property

@@ -4,9 +4,9 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.WindowsRuntime;
 using System.Threading.Tasks;
-using TortaliaSoftware.NinjaWinRTDatabase.Storages;
+using KellermanSoftware.NinjaWinRTDatabase.Storages;
 
-namespace TortaliaSoftware.Caching
+namespace KellermanSoftware.Caching
 {
     /// <summary>
     /// Wraps a random access stream as a storage stream, holding appended data in memory

@@ -1,7 +1,7 @@
 using System;
 using System.Text;
 
-namespace TortaliaSoftware.Caching
+namespace KellermanSoftware.Caching
 {
     internal sealed class RecordKey
     {
@@ -61,7 +61,7 @@ namespace TortaliaSoftware.Caching
         [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Auto)]
         internal struct ColumnCollection
         {
-            internal System.Collections.Generic.List<TortaliaSoftware.Caching.CacheEntry2> Columns;
+            internal System.Collections.Generic.List<KellermanSoftware.Caching.CacheEntry2> Columns;
         }
 
         int rank;
@@ -71,8 +71,8 @@ namespace TortaliaSoftware.Caching
         /// Key id, key value and key limit live in this shared state object rather than in fields
         /// of this class, so the getters and setters below all route through it.
         /// </summary>
-        TortaliaSoftware.NinjaWinRTDatabase.Attributes.PrimaryKeyAttribute.PrimaryKeyState state = new 
-        TortaliaSoftware.NinjaWinRTDatabase.Attributes.PrimaryKeyAttribute.PrimaryKeyState();
+        KellermanSoftware.NinjaWinRTDatabase.Attributes.PrimaryKeyAttribute.PrimaryKeyState state = new 
+        KellermanSoftware.NinjaWinRTDatabase.Attributes.PrimaryKeyAttribute.PrimaryKeyState();
 
         internal sealed class CacheInfo
         {
@@ -188,9 +188,9 @@ namespace TortaliaSoftware.Caching
             // Both generic arguments are cast to string, so anything but strings throws
             // InvalidCastException on the matching path.
             if (((keyB ^ keyA) - 68) == 0)
-                return TortaliaSoftware.SerializationWinRT.Serializer.GetCustomType((string)(object)first, (string)(object)second);
+                return KellermanSoftware.SerializationWinRT.Serializer.GetCustomType((string)(object)first, (string)(object)second);
 
-            return typeof(TortaliaSoftware.NinjaWinRTDatabase.NinjaDbPro.GetExportSchemaStateMachine);
+            return typeof(KellermanSoftware.NinjaWinRTDatabase.NinjaDbPro.GetExportSchemaStateMachine);
         }
 
         internal static string DecodeName(int id, char marker, int salt)

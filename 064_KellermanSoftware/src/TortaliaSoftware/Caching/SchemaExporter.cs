@@ -5,12 +5,12 @@ using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
 using Windows.Storage;
-using TortaliaSoftware.NinjaWinRTDatabase;
-using TortaliaSoftware.NinjaWinRTDatabase.Attributes;
-using TortaliaSoftware.NinjaWinRTDatabase.Indices;
-using TortaliaSoftware.NinjaWinRTDatabase.Storages;
+using KellermanSoftware.NinjaWinRTDatabase;
+using KellermanSoftware.NinjaWinRTDatabase.Attributes;
+using KellermanSoftware.NinjaWinRTDatabase.Indices;
+using KellermanSoftware.NinjaWinRTDatabase.Storages;
 
-namespace TortaliaSoftware.Caching
+namespace KellermanSoftware.Caching
 {
     /// <summary>
     /// Keeps the schema definitions of the registered types
@@ -28,15 +28,15 @@ namespace TortaliaSoftware.Caching
         /// Holds the database and the cached schema list; the list is null until the first
         /// GetSchemaDb call fills it.
         /// </summary>
-        private NinjaDbProException.SchemaContext _ninjaDbProException;
+        private NinjaDbPro.SchemaContext _ninjaDbProException;
 
         public SchemaExporter(NinjaDbPro ninjaDatabase)
         {
-            _ninjaDbProException = new NinjaDbProException.SchemaContext();
+            _ninjaDbProException = new NinjaDbPro.SchemaContext();
             _inProcessTypes = new List<Type>();
             _serializationHelper = new SerializationWinRT.Serializer();
 
-            _ninjaDbProException.NinjaDatabase = ninjaDatabase;
+            _ninjaDbProException.Database = ninjaDatabase;
         }
 
         #region Public Methods
@@ -78,7 +78,7 @@ namespace TortaliaSoftware.Caching
                 info.Definition = definition;
                 // Writes the whole cached list, not just this entry; the list is the one
                 // GetSchemaDb returned, so the new entry is included.
-                await WriteSchemaAsync(_ninjaDbProException.SchemaClasses).ConfigureAwait(false);
+                await WriteSchemaAsync(_ninjaDbProException.Schemas).ConfigureAwait(false);
             }
         }
 
@@ -104,7 +104,7 @@ namespace TortaliaSoftware.Caching
         /// </summary>
         public async Task<long> GetSchemaFileSizeAsync()
         {
-            if (!await _ninjaDbProException.NinjaDatabase.Storage.FileExistsAsync(SchemaFilePath).ConfigureAwait(false))
+            if (!await _ninjaDbProException.Database.Storage.FileExistsAsync(SchemaFilePath).ConfigureAwait(false))
             {
                 return 0L;
             }
@@ -121,7 +121,7 @@ namespace TortaliaSoftware.Caching
         /// </summary>
         public string SchemaFilePath
         {
-            get { return System.IO.Path.Combine(_ninjaDbProException.NinjaDatabase.DatabaseDirectory, _ninjaDbProException.NinjaDatabase.DatabaseName + DefaultValueAttribute.DecodeString(7, '\u0095', 2103422157, null)); }
+            get { return System.IO.Path.Combine(_ninjaDbProException.Database.DatabaseDirectory, _ninjaDbProException.Database.DatabaseName + DefaultValueAttribute.DecodeString(7, '\u0095', 2103422157, null)); }
         }
         #endregion
 
@@ -133,16 +133,16 @@ namespace TortaliaSoftware.Caching
         {
             // Cached list wins; the file is read at most once per instance unless SchemaClasses is
             // reset elsewhere.
-            if (_ninjaDbProException.SchemaClasses != null)
+            if (_ninjaDbProException.Schemas != null)
             {
-                return _ninjaDbProException.SchemaClasses;
+                return _ninjaDbProException.Schemas;
             }
 
-            if (!await _ninjaDbProException.NinjaDatabase.Storage.FileExistsAsync(SchemaFilePath).ConfigureAwait(false))
+            if (!await _ninjaDbProException.Database.Storage.FileExistsAsync(SchemaFilePath).ConfigureAwait(false))
             {
                 // No file yet: start with an empty list, so the first changed definition creates
                 // the file.
-                _ninjaDbProException.SchemaClasses = new List<SchemaClass>();
+                _ninjaDbProException.Schemas = new List<SchemaClass>();
             }
             else
             {
@@ -150,10 +150,10 @@ namespace TortaliaSoftware.Caching
                 // ReadSchemaAsync returns null when the read or decryption throws, so the
                 // deserializer is handed null in that case; what comes back then depends on the
                 // serializer.
-                _ninjaDbProException.SchemaClasses = await _serializationHelper.DeserializeAsync<List<SchemaClass>>(bits).ConfigureAwait(false);
+                _ninjaDbProException.Schemas = await _serializationHelper.DeserializeAsync<List<SchemaClass>>(bits).ConfigureAwait(false);
             }
 
-            return _ninjaDbProException.SchemaClasses;
+            return _ninjaDbProException.Schemas;
         }
 
         /// <summary>
@@ -166,15 +166,15 @@ namespace TortaliaSoftware.Caching
             // An empty or null password means the file is written as plain serialized bytes;
             // ReadSchemaAsync uses the same test, so both sides must see the same password
             // setting.
-            if (!string.IsNullOrEmpty(_ninjaDbProException.NinjaDatabase.SchemaEncryptionPassword))
+            if (!string.IsNullOrEmpty(_ninjaDbProException.Database.SchemaEncryptionPassword))
             {
                 var encryptor = new SerializationWinRT.Encryptor();
-                content = BaseIndex.EncryptWithKey(encryptor, content, _ninjaDbProException.NinjaDatabase.SchemaEncryptionPassword, 'Ɇ', 565);
+                content = BaseIndex.EncryptWithKey(encryptor, content, _ninjaDbProException.Database.SchemaEncryptionPassword, 'Ɇ', 565);
             }
 
             // FileMode.Create replaces any earlier file, so a shorter schema leaves no old bytes
             // behind.
-            using (var stream = await _ninjaDbProException.NinjaDatabase.Storage.StreamFactoryAsync(fileName, FileMode.Create, FileAccessMode.ReadWrite).ConfigureAwait(false))
+            using (var stream = await _ninjaDbProException.Database.Storage.StreamFactoryAsync(fileName, FileMode.Create, FileAccessMode.ReadWrite).ConfigureAwait(false))
             {
                 await stream.WriteAsync(content, 0, content.Length).ConfigureAwait(false);
             }
@@ -191,21 +191,21 @@ namespace TortaliaSoftware.Caching
             {
                 byte[] bits;
 
-                using (var stream = await _ninjaDbProException.NinjaDatabase.Storage.StreamFactoryAsync(schemaFile, FileMode.Open, FileAccessMode.Read).ConfigureAwait(false))
+                using (var stream = await _ninjaDbProException.Database.Storage.StreamFactoryAsync(schemaFile, FileMode.Open, FileAccessMode.Read).ConfigureAwait(false))
                 {
                     bits = await stream.ReadAllBytesAsync().ConfigureAwait(false);
                 }
 
                 // No password: return the raw bytes even if the file was written encrypted; the
                 // deserializer then gets ciphertext.
-                if (string.IsNullOrEmpty(_ninjaDbProException.NinjaDatabase.SchemaEncryptionPassword))
+                if (string.IsNullOrEmpty(_ninjaDbProException.Database.SchemaEncryptionPassword))
                 {
                     return bits;
                 }
 
                 //We can decrypt it if we wrote it
                 var encryptor = new SerializationWinRT.Encryptor();
-                return CaptionAttribute.DecryptBytesWithKey(encryptor, bits, _ninjaDbProException.NinjaDatabase.SchemaEncryptionPassword, 153, 148);
+                return CaptionAttribute.DecryptBytesWithKey(encryptor, bits, _ninjaDbProException.Database.SchemaEncryptionPassword, 153, 148);
             }
             catch
             {

@@ -4,9 +4,9 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Text;
-using TortaliaSoftware.NinjaWinRTDatabase.Attributes;
+using KellermanSoftware.NinjaWinRTDatabase.Attributes;
 
-namespace TortaliaSoftware.Caching
+namespace KellermanSoftware.Caching
 {
    internal sealed class SqlScriptBuilder {
 

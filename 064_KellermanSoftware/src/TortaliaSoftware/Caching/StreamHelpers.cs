@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using TortaliaSoftware.NinjaWinRTDatabase.Attributes;
-using TortaliaSoftware.NinjaWinRTDatabase.Storages;
-using TortaliaSoftware.SerializationWinRT;
+using KellermanSoftware.NinjaWinRTDatabase.Attributes;
+using KellermanSoftware.NinjaWinRTDatabase.Storages;
+using KellermanSoftware.SerializationWinRT;
 
-namespace TortaliaSoftware.Caching
+namespace KellermanSoftware.Caching
 {
     /// <summary>
     /// Helper methods for asynchronous reads from storage

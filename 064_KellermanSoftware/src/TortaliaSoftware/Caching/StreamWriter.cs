@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
-using TortaliaSoftware.NinjaWinRTDatabase.Storages;
-using TortaliaSoftware.SerializationWinRT;
+using KellermanSoftware.NinjaWinRTDatabase.Storages;
+using KellermanSoftware.SerializationWinRT;
 
-namespace TortaliaSoftware.Caching
+namespace KellermanSoftware.Caching
 {
     /// <summary>
     /// Writes primitive values, tables and record headers to a storage stream

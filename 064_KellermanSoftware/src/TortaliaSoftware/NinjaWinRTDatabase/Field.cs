@@ -1,6 +1,6 @@
 using System;
 
-namespace TortaliaSoftware.NinjaWinRTDatabase
+namespace KellermanSoftware.NinjaWinRTDatabase
 {
     /// <summary>
     /// Indicates type information for a table
@@ -8,7 +8,7 @@ namespace TortaliaSoftware.NinjaWinRTDatabase
     public sealed class Field
     {
         //Field Name
-        private TortaliaSoftware.Caching.SqlScriptBuilder.CaptionHolder nameHolder;
+        private KellermanSoftware.Caching.SqlScriptBuilder.CaptionHolder nameHolder;
 
         //Field Type
         private Type fieldType;
@@ -54,22 +54,22 @@ namespace TortaliaSoftware.NinjaWinRTDatabase
             { }
             public string TableName;
             public string FilePath;
-            public TortaliaSoftware.NinjaWinRTDatabase.Storages.IStorage Storage;
-            public TortaliaSoftware.NinjaWinRTDatabase.Storages.IStorageStream DataStream;
-            public TortaliaSoftware.NinjaWinRTDatabase.Storages.IStorageStream IndexStream;
-            public TortaliaSoftware.Caching.CacheManager Schema;
-            public TortaliaSoftware.SerializationWinRT.Encryptor EncryptionProvider;
+            public KellermanSoftware.NinjaWinRTDatabase.Storages.IStorage Storage;
+            public KellermanSoftware.NinjaWinRTDatabase.Storages.IStorageStream DataStream;
+            public KellermanSoftware.NinjaWinRTDatabase.Storages.IStorageStream IndexStream;
+            public KellermanSoftware.Caching.CacheManager Schema;
+            public KellermanSoftware.SerializationWinRT.Encryptor EncryptionProvider;
             public System.Collections.Generic.List<ITrigger> Triggers;
             public System.Collections.Generic.Dictionary<System.Type, int> ColumnOffsets;
             public System.Collections.Generic.Dictionary<int, System.Collections.Generic.List<int>> IndexMap;
             public System.Collections.Generic.Dictionary<int, System.Collections.Generic.List<long>> RowOffsets;
             public System.Collections.Generic.Dictionary<long, int> FreeSpace;
-            public TortaliaSoftware.Caching.DatabaseState Index;
-            public TortaliaSoftware.Caching.SqlScriptBuilder Definition;
-            public TortaliaSoftware.Caching.IndexManager Mapper;
-            public TortaliaSoftware.Caching.RecordHeader Header;
-            public TortaliaSoftware.Caching.RecordKey Key;
-            public TortaliaSoftware.Caching.EntryCache Writer;
+            public KellermanSoftware.NinjaWinRTDatabase.DatabaseState Index;
+            public KellermanSoftware.Caching.SqlScriptBuilder Definition;
+            public KellermanSoftware.Caching.IndexManager Mapper;
+            public KellermanSoftware.Caching.RecordHeader Header;
+            public KellermanSoftware.Caching.RecordKey Key;
+            public KellermanSoftware.Caching.EntryCache Writer;
             public EncodingFormat Format;
             public int Version;
             public int Position;

@@ -2,10 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using TortaliaSoftware.Caching;
+using KellermanSoftware.Caching;
 
 
-namespace TortaliaSoftware.NinjaWinRTDatabase
+namespace KellermanSoftware.NinjaWinRTDatabase
 {
     public sealed partial class NinjaDbPro : IDisposable
     {

@@ -2,12 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
-using TortaliaSoftware.Caching;
-using TortaliaSoftware.NinjaWinRTDatabase.Attributes;
-using TortaliaSoftware.NinjaWinRTDatabase.Storages;
+using KellermanSoftware.Caching;
+using KellermanSoftware.NinjaWinRTDatabase.Attributes;
+using KellermanSoftware.NinjaWinRTDatabase.Storages;
 using Windows.Storage;
 
-namespace TortaliaSoftware.NinjaWinRTDatabase
+namespace KellermanSoftware.NinjaWinRTDatabase
 {
     public sealed partial class NinjaDbPro : IDisposable
     {

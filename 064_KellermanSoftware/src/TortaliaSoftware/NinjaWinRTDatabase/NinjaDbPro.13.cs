@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using TortaliaSoftware.Caching;
+using KellermanSoftware.Caching;
 
-namespace TortaliaSoftware.NinjaWinRTDatabase
+namespace KellermanSoftware.NinjaWinRTDatabase
 {
     /// <summary>
     /// NinjaDB is a NoSQL database.

@@ -10,12 +10,12 @@ using Windows.Storage.Streams;
 using Windows.Foundation;
 using System.Threading.Tasks;
 
-using TortaliaSoftware.Caching;
-using TortaliaSoftware.NinjaWinRTDatabase.Storages;
-using TortaliaSoftware.NinjaWinRTDatabase.Indices;
-using TortaliaSoftware.NinjaWinRTDatabase.Attributes;
+using KellermanSoftware.Caching;
+using KellermanSoftware.NinjaWinRTDatabase.Storages;
+using KellermanSoftware.NinjaWinRTDatabase.Indices;
+using KellermanSoftware.NinjaWinRTDatabase.Attributes;
 
-namespace TortaliaSoftware.NinjaWinRTDatabase
+namespace KellermanSoftware.NinjaWinRTDatabase
 {
     public sealed partial class NinjaDbPro : IDisposable
     {

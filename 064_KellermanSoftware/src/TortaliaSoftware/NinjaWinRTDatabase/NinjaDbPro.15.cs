@@ -2,11 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
-using TortaliaSoftware.Caching;
-using TortaliaSoftware.NinjaWinRTDatabase.Storages;
-using TortaliaSoftware.SerializationWinRT;
+using KellermanSoftware.Caching;
+using KellermanSoftware.NinjaWinRTDatabase.Storages;
+using KellermanSoftware.SerializationWinRT;
 
-namespace TortaliaSoftware.NinjaWinRTDatabase
+namespace KellermanSoftware.NinjaWinRTDatabase
 {
     public sealed partial class NinjaDbPro : IDisposable
     {

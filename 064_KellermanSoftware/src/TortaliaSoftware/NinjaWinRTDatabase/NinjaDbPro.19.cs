@@ -1,8 +1,8 @@
-namespace TortaliaSoftware.NinjaWinRTDatabase
+namespace KellermanSoftware.NinjaWinRTDatabase
 {
     #region Using Directives
     using Attributes;
-    using TortaliaSoftware.Caching;
+    using KellermanSoftware.Caching;
     using Storages;
     using System;
     using System.Collections.Generic;
@@ -24,18 +24,18 @@ namespace TortaliaSoftware.NinjaWinRTDatabase
                 limit += IndexPadding;
             }
             long position;
-            CacheEntry2 entry = databaseContext.l.i(FieldType.Free, limit);
+            CacheEntry2 entry = databaseContext.Writer.i(FieldType.Free, limit);
             if (entry != null)
             {
                 position = entry.Id();
                 stream.Seek(entry.Id());
-                databaseContext.l.c(entry);
+                databaseContext.Writer.c(entry);
                 // A free span larger than needed is split. For example, a 100-byte span used for
                 // 60 bytes returns a 40-byte span at offset Id + 60 under the same key.
                 if (entry.Priority() > limit)
                 {
                     CacheEntry2 remainder = new CacheEntry2(entry.Key(), entry.Id() + limit, entry.Priority() - limit);
-                    databaseContext.l.b(remainder);
+                    databaseContext.Writer.b(remainder);
                 }
             }
             else
@@ -57,7 +57,7 @@ namespace TortaliaSoftware.NinjaWinRTDatabase
             // as uncommitted.
             if (IsTransactionOpen)
             {
-                databaseContext.l.b(new CacheEntry2(FieldType.Uncommitted, position, limit));
+                databaseContext.Writer.b(new CacheEntry2(FieldType.Uncommitted, position, limit));
             }
             if (isWriting && IndexPadding > 0)
             {
@@ -67,7 +67,7 @@ namespace TortaliaSoftware.NinjaWinRTDatabase
                 // example, with limit 60 and padding 8 at offset 500, the padding span is 552 to
                 // 560.
                 CacheEntry2 footerSpan = new CacheEntry2(FieldType.Padding, position + limit - IndexPadding, IndexPadding);
-                databaseContext.l.b(footerSpan);
+                databaseContext.Writer.b(footerSpan);
             }
             return position;
         }
@@ -107,7 +107,7 @@ namespace TortaliaSoftware.NinjaWinRTDatabase
 
         private async Task<long> GetCountAsync()
         {
-            using (ConnectionScope transaction = accessLock.b())
+            using (ConnectionScope transaction = accessLock.CreateScope())
             {
                 return await schemaManager.p().ConfigureAwait(false);
             }

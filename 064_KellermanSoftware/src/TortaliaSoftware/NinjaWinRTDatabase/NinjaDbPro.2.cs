@@ -5,13 +5,13 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using TortaliaSoftware.Caching;
-using TortaliaSoftware.NinjaWinRTDatabase.Attributes;
-using TortaliaSoftware.NinjaWinRTDatabase.Storages;
+using KellermanSoftware.Caching;
+using KellermanSoftware.NinjaWinRTDatabase.Attributes;
+using KellermanSoftware.NinjaWinRTDatabase.Storages;
 
 #endregion
 
-namespace TortaliaSoftware.NinjaWinRTDatabase
+namespace KellermanSoftware.NinjaWinRTDatabase
 {
     public sealed partial class NinjaDbPro : IDisposable
     {

@@ -2,10 +2,10 @@ using System;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
-using TortaliaSoftware.Caching;
-using TortaliaSoftware.NinjaWinRTDatabase.Storages;
+using KellermanSoftware.Caching;
+using KellermanSoftware.NinjaWinRTDatabase.Storages;
 
-namespace TortaliaSoftware.NinjaWinRTDatabase
+namespace KellermanSoftware.NinjaWinRTDatabase
 {
 	public sealed partial class NinjaDbPro : IDisposable
 	{
@@ -25,7 +25,7 @@ namespace TortaliaSoftware.NinjaWinRTDatabase
 					{
 						// The lock scope is held until the clear completes, so no other database
 						// call runs in between.
-						Connection = Database.accessLock.b();
+						Connection = Database.accessLock.CreateScope();
 					}
 					try
 					{
@@ -105,7 +105,7 @@ namespace TortaliaSoftware.NinjaWinRTDatabase
 				{
 					if (state != 0)
 					{
-						Connection = Database.accessLock.b();
+						Connection = Database.accessLock.CreateScope();
 					}
 					try
 					{
@@ -191,7 +191,7 @@ namespace TortaliaSoftware.NinjaWinRTDatabase
 				{
 					if (state < 0 || state > 3)
 					{
-						Connection = Database.accessLock.b();
+						Connection = Database.accessLock.CreateScope();
 					}
 					try
 					{
@@ -258,7 +258,7 @@ namespace TortaliaSoftware.NinjaWinRTDatabase
 								Database.databaseContext.w.Seek(0L);
 								// FileMode.Create replaces any log file left from an earlier
 								// transaction.
-								StreamTask = Database.databaseContext.f.StreamFactoryAsync(Database.GetLogFilePath(), FileMode.Create, Windows.Storage.FileAccessMode.ReadWrite);
+								StreamTask = Database.databaseContext.Storage.StreamFactoryAsync(Database.GetLogFilePath(), FileMode.Create, Windows.Storage.FileAccessMode.ReadWrite);
 								openAwaiter = StreamTask.ConfigureAwait(false).GetAwaiter();
 								if (!openAwaiter.IsCompleted)
 								{
@@ -278,7 +278,7 @@ namespace TortaliaSoftware.NinjaWinRTDatabase
 							// stream was already opened and stored in the field.
 							if (state != 3)
 							{
-								CopyTask = Database.databaseContext.f.CopyStreamAsync(Database.databaseContext.w, Stream);
+								CopyTask = Database.databaseContext.Storage.CopyStreamAsync(Database.databaseContext.w, Stream);
 								copyAwaiter = CopyTask.ConfigureAwait(false).GetAwaiter();
 								if (!copyAwaiter.IsCompleted)
 								{

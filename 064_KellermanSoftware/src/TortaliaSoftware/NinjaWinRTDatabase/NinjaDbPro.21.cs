@@ -4,7 +4,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace TortaliaSoftware.NinjaWinRTDatabase
+namespace KellermanSoftware.NinjaWinRTDatabase
 {
     public sealed partial class NinjaDbPro : IDisposable
     {
@@ -18,7 +18,7 @@ namespace TortaliaSoftware.NinjaWinRTDatabase
         {
             // The lock is held across the await and released only when the load completes or
             // throws.
-            using (accessLock.b())
+            using (accessLock.CreateScope())
             {
                 return await LoadObjectAsync<T>(primaryKey, cancellationToken).ConfigureAwait(false);
             }
@@ -26,7 +26,7 @@ namespace TortaliaSoftware.NinjaWinRTDatabase
 
         public async Task<object> LoadAsync(Type entityType, long primaryKey, CancellationToken cancellationToken)
         {
-            using (accessLock.b())
+            using (accessLock.CreateScope())
             {
                 return await ReadValueAsync(entityType, primaryKey, cancellationToken).ConfigureAwait(false);
             }
@@ -39,7 +39,7 @@ namespace TortaliaSoftware.NinjaWinRTDatabase
             // other callers.
             ValidateRange(pageNumber, pageSize);
 
-            using (accessLock.b())
+            using (accessLock.CreateScope())
             {
                 return await QueryAsync<T>(pageNumber, pageSize, includeAll, false, cancellationToken).ConfigureAwait(false);
             }
@@ -50,7 +50,7 @@ namespace TortaliaSoftware.NinjaWinRTDatabase
         {
             ValidateRange(pageNumber, pageSize);
 
-            using (accessLock.b())
+            using (accessLock.CreateScope())
             {
                 return await QueryAsync<T>(pageNumber, pageSize, includeAll, true, cancellationToken).ConfigureAwait(false);
             }
@@ -61,7 +61,7 @@ namespace TortaliaSoftware.NinjaWinRTDatabase
         {
             ValidateRange(pageNumber, pageSize);
 
-            using (accessLock.b())
+            using (accessLock.CreateScope())
             {
                 // The open check runs inside the lock so the database cannot close between the
                 // check and the key query.

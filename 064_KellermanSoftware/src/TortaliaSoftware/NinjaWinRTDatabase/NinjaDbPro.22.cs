@@ -1,20 +1,20 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using TortaliaSoftware.NinjaWinRTDatabase.Attributes;
-using TortaliaSoftware.NinjaWinRTDatabase.Indices;
-using TortaliaSoftware.NinjaWinRTDatabase.Properties;
-using TortaliaSoftware.NinjaWinRTDatabase.Storages;
+using KellermanSoftware.NinjaWinRTDatabase.Attributes;
+using KellermanSoftware.NinjaWinRTDatabase.Indices;
+using KellermanSoftware.NinjaWinRTDatabase.Properties;
+using KellermanSoftware.NinjaWinRTDatabase.Storages;
 using Windows.Storage;
 
-namespace TortaliaSoftware.NinjaWinRTDatabase
+namespace KellermanSoftware.NinjaWinRTDatabase
 {
     public sealed partial class NinjaDbPro : IDisposable
     {
         #region Backup and Restore
         public async Task BackupDatabaseAsync(int backupNumber)
         {
-            using (accessLock.b())
+            using (accessLock.CreateScope())
             {
                 if (!IsDatabaseOpen)
                 {
@@ -23,23 +23,23 @@ namespace TortaliaSoftware.NinjaWinRTDatabase
 
                 // The open check and the copy run under the same lock, so the database cannot be
                 // closed between them.
-                await databaseContext.f.CopyDirectoryAsync(DatabaseDirectory, FormatName(backupNumber)).ConfigureAwait(false);
+                await databaseContext.Storage.CopyDirectoryAsync(DatabaseDirectory, FormatName(backupNumber)).ConfigureAwait(false);
             }
         }
 
         public async Task DeleteBackupAsync()
         {
-            using (accessLock.b())
+            using (accessLock.CreateScope())
             {
                 // Only the backup formatted from number 1 is removed; backups made with any other
                 // number are left in place.
-                await databaseContext.f.DeleteDirectoryAsync(FormatName(1)).ConfigureAwait(false);
+                await databaseContext.Storage.DeleteDirectoryAsync(FormatName(1)).ConfigureAwait(false);
             }
         }
 
         public async Task RestoreDatabaseAsync(int backupNumber)
         {
-            using (accessLock.b())
+            using (accessLock.CreateScope())
             {
                 if (!IsDatabaseOpen)
                 {
@@ -48,7 +48,7 @@ namespace TortaliaSoftware.NinjaWinRTDatabase
 
                 // Copying in the reverse direction of the backup writes the numbered backup folder
                 // over the live database directory, which stays open while this runs.
-                await databaseContext.f.CopyDirectoryAsync(FormatName(backupNumber), DatabaseDirectory).ConfigureAwait(false);
+                await databaseContext.Storage.CopyDirectoryAsync(FormatName(backupNumber), DatabaseDirectory).ConfigureAwait(false);
             }
         }
 
@@ -91,7 +91,7 @@ namespace TortaliaSoftware.NinjaWinRTDatabase
         /// </summary>
         public async Task<int> CountAsync<ClassToCount>() where ClassToCount : class, new()
         {
-            using (accessLock.b())
+            using (accessLock.CreateScope())
             {
                 EnsureDatabaseOpen();
                 Type type = typeof(ClassToCount);

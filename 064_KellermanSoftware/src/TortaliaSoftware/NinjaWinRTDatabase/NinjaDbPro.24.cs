@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using TortaliaSoftware.NinjaWinRTDatabase.Indices;
+using KellermanSoftware.NinjaWinRTDatabase.Indices;
 
-namespace TortaliaSoftware.NinjaWinRTDatabase
+namespace KellermanSoftware.NinjaWinRTDatabase
 {
     public sealed partial class NinjaDbPro : IDisposable
     {
@@ -20,7 +20,7 @@ namespace TortaliaSoftware.NinjaWinRTDatabase
         { 
             // The scope is held across both awaits, so the load and the search run as one step
             // under the lock and the scope is released when the task completes or faults.
-            using (var session = accessLock.EnterScope())
+            using (var session = accessLock.CreateScope())
             {
                 // Checked before touching the index manager, so a closed database fails here
                 // rather than inside the load.
@@ -40,7 +40,7 @@ namespace TortaliaSoftware.NinjaWinRTDatabase
         /// <returns></returns>
         public async Task<List<CompositeIndexRecord<Target>>> SearchMultiIndexAsync<Target>(string indexName, List<object> values) where Target : class, new()
         {
-            using (var session = accessLock.EnterScope())
+            using (var session = accessLock.CreateScope())
             {
                 EnsureDatabaseOpen();
                 // The index must be loaded before the search; the search reads only what
@@ -63,7 +63,7 @@ namespace TortaliaSoftware.NinjaWinRTDatabase
         {
             // Unlike the multi-index searches, this never calls EnsureDatabaseOpen itself; it goes
             // straight to CreateIndexAsync while holding the lock.
-            using (var session = accessLock.EnterScope())
+            using (var session = accessLock.CreateScope())
             {
                 // The `as` cast yields null when the named index exists but is not a full-text
                 // index, so a wrong index kind surfaces as the exception below rather than an

@@ -9,9 +9,9 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Xml;
 using System.Xml.Serialization;
-using TortaliaSoftware.Caching;
+using KellermanSoftware.Caching;
 
-namespace TortaliaSoftware.NinjaWinRTDatabase
+namespace KellermanSoftware.NinjaWinRTDatabase
 {
     /// <summary>
     /// Professional version of the WinRT Compatible Database
@@ -20,7 +20,7 @@ namespace TortaliaSoftware.NinjaWinRTDatabase
     {
         public async Task DeserializeFromXMLAsync<T>(string xml) where T : class, new()
         {
-            using (var cLock = accessLock.b())
+            using (var cLock = accessLock.CreateScope())
             {
                 // This list is used for its type when building the serializer, and is then
                 // replaced by the deserialized one.

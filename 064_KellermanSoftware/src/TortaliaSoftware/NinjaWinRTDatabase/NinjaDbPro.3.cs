@@ -5,12 +5,12 @@ using System.IO;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
-using TortaliaSoftware.NinjaWinRTDatabase.Attributes;
-using TortaliaSoftware.NinjaWinRTDatabase.Interfaces;
-using TortaliaSoftware.NinjaWinRTDatabase.Storages;
-using TortaliaSoftware.SerializationWinRT;
+using KellermanSoftware.NinjaWinRTDatabase.Attributes;
+using KellermanSoftware.NinjaWinRTDatabase.Interfaces;
+using KellermanSoftware.NinjaWinRTDatabase.Storages;
+using KellermanSoftware.SerializationWinRT;
 
-namespace TortaliaSoftware.NinjaWinRTDatabase
+namespace KellermanSoftware.NinjaWinRTDatabase
 {
     /// <summary>
     ///     Ninja WinRT Database enables you to store data in the Windows Phone 8 IsolatedStorage in a safe,

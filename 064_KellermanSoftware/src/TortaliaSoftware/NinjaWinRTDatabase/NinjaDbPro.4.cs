@@ -1,7 +1,7 @@
-namespace TortaliaSoftware.NinjaWinRTDatabase
+namespace KellermanSoftware.NinjaWinRTDatabase
 {
     using Indices;
-    using TortaliaSoftware.Caching;
+    using KellermanSoftware.Caching;
     using System;
     using System.Collections.Generic;
     using System.Runtime.CompilerServices;

@@ -4,11 +4,11 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
-using TortaliaSoftware.NinjaWinRTDatabase.Attributes;
+using KellermanSoftware.NinjaWinRTDatabase.Attributes;
 
-using TortaliaSoftware.Caching;
+using KellermanSoftware.Caching;
 
-namespace TortaliaSoftware.NinjaWinRTDatabase
+namespace KellermanSoftware.NinjaWinRTDatabase
 {
     /// <summary>
     /// NinjaDbPro database which stores and retrieves objects

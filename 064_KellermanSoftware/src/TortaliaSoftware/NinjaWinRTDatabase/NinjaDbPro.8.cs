@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using TortaliaSoftware.NinjaWinRTDatabase.Storages;
-using TortaliaSoftware.Caching;
+using KellermanSoftware.NinjaWinRTDatabase.Storages;
+using KellermanSoftware.Caching;
 using Windows.Storage;
 
-namespace TortaliaSoftware.NinjaWinRTDatabase
+namespace KellermanSoftware.NinjaWinRTDatabase
 {
     public sealed partial class NinjaDbPro : IDisposable
     {

@@ -1,12 +1,12 @@
-using TortaliaSoftware.Caching;
-using TortaliaSoftware.NinjaWinRTDatabase.Storages;
+using KellermanSoftware.Caching;
+using KellermanSoftware.NinjaWinRTDatabase.Storages;
 using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using Windows.Storage;
 
-namespace TortaliaSoftware.NinjaWinRTDatabase
+namespace KellermanSoftware.NinjaWinRTDatabase
 {
     public sealed partial class NinjaDbPro : IDisposable
     {
@@ -19,8 +19,8 @@ namespace TortaliaSoftware.NinjaWinRTDatabase
             fileEntry.CancelToken = cancellationToken;
             fileEntry.Owner = this;
             databaseContext.x.Clear();
-            databaseContext.l.o();
-            var openTask = databaseContext.f.StreamFactoryAsync(GetTempFilePath(), FileMode.Create, FileAccessMode.ReadWrite);
+            databaseContext.Writer.o();
+            var openTask = databaseContext.Storage.StreamFactoryAsync(GetTempFilePath(), FileMode.Create, FileAccessMode.ReadWrite);
             fileEntry.Stream = await openTask.ConfigureAwait(false);
             long bytesReclaimed;
             using (IStorageStream tempStream = fileEntry.Stream)
@@ -64,17 +64,17 @@ namespace TortaliaSoftware.NinjaWinRTDatabase
                 // The old data stream must be closed before the data file is opened again with
                 // FileMode.Create, which truncates it.
                 databaseContext.n.Dispose();
-                openTask = databaseContext.f.StreamFactoryAsync(GetDataFilePath(), FileMode.Create, FileAccessMode.ReadWrite);
+                openTask = databaseContext.Storage.StreamFactoryAsync(GetDataFilePath(), FileMode.Create, FileAccessMode.ReadWrite);
                 databaseContext.n = await openTask.ConfigureAwait(false);
                 // The copy reads from the current position, and writing the records left the temp
                 // stream at its end, so rewind it first.
                 fileEntry.Stream.Seek(0L);
-                await databaseContext.f.CopyStreamAsync(fileEntry.Stream, databaseContext.n).ConfigureAwait(false);
+                await databaseContext.Storage.CopyStreamAsync(fileEntry.Stream, databaseContext.n).ConfigureAwait(false);
             }
 
             // Runs only after the using block has disposed the temp stream, so the file is no
             // longer held open. If any earlier step throws, the temp file stays behind.
-            await databaseContext.f.DeleteFileAsync(GetTempFilePath()).ConfigureAwait(false);
+            await databaseContext.Storage.DeleteFileAsync(GetTempFilePath()).ConfigureAwait(false);
             return bytesReclaimed;
         }
 

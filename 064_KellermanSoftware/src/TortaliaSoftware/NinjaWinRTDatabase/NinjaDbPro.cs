@@ -4,12 +4,12 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using TortaliaSoftware.Caching;
-using TortaliaSoftware.NinjaWinRTDatabase.Attributes;
-using TortaliaSoftware.NinjaWinRTDatabase.Storages;
-using TortaliaSoftware.SerializationWinRT;
+using KellermanSoftware.Caching;
+using KellermanSoftware.NinjaWinRTDatabase.Attributes;
+using KellermanSoftware.NinjaWinRTDatabase.Storages;
+using KellermanSoftware.SerializationWinRT;
 
-namespace TortaliaSoftware.NinjaWinRTDatabase
+namespace KellermanSoftware.NinjaWinRTDatabase
 {
 	public sealed partial class NinjaDbPro : IDisposable
 	{

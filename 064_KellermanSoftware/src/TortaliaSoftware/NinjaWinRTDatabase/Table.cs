@@ -2,10 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
-using TortaliaSoftware.Caching;
-using TortaliaSoftware.NinjaWinRTDatabase.Attributes;
+using KellermanSoftware.Caching;
+using KellermanSoftware.NinjaWinRTDatabase.Attributes;
 
-namespace TortaliaSoftware.NinjaWinRTDatabase
+namespace KellermanSoftware.NinjaWinRTDatabase
 {
   /// <summary>
   /// Encapsulates the definition of a database table (indices and fields)

@@ -20,7 +20,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase.Attributes
     /// }
     /// </remarks>
     [AttributeUsage(AttributeTargets.Property)]
-    public sealed class MaxLengthAttribute : Attribute
+    public sealed partial class MaxLengthAttribute : Attribute
     {
         /// <summary>
         /// Maximum length for string and array fields

@@ -1,6 +1,6 @@
 using System;
 
-namespace TortaliaSoftware.NinjaWinRTDatabase.Attributes
+namespace KellermanSoftware.NinjaWinRTDatabase.Attributes
 {
     /// <summary>
     /// Caption shown in grid, all other methods will use the property name

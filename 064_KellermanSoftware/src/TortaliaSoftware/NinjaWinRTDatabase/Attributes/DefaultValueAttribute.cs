@@ -1,6 +1,6 @@
 using System;
 
-namespace TortaliaSoftware.NinjaWinRTDatabase.Attributes
+namespace KellermanSoftware.NinjaWinRTDatabase.Attributes
 {
     /// <summary>
     /// Provides support for default values.  This value will be used as the default value in a grid.

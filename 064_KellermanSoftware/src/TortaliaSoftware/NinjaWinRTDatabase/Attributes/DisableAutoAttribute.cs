@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 
-namespace TortaliaSoftware.NinjaWinRTDatabase.Attributes
+namespace KellermanSoftware.NinjaWinRTDatabase.Attributes
 {
     /// <summary>
     /// Disables auto creation and modification for this property.  This is used for custom keys i.e. GUID's.  You cannot combine this with PrimaryKey.

@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using TortaliaSoftware.NinjaWinRTDatabase.Attributes;
+using KellermanSoftware.NinjaWinRTDatabase.Attributes;
 
-namespace TortaliaSoftware.NinjaWinRTDatabase.Indices
+namespace KellermanSoftware.NinjaWinRTDatabase.Indices
 {
     /// <summary>
     /// Base class for all database indices

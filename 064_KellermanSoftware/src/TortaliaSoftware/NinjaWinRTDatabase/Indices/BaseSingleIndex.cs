@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace TortaliaSoftware.NinjaWinRTDatabase.Indices
+namespace KellermanSoftware.NinjaWinRTDatabase.Indices
 {
     /// <summary>
     /// Base class for a database index on a single TIndex

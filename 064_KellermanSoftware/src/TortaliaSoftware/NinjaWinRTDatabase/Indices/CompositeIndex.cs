@@ -1,10 +1,10 @@
-using TortaliaSoftware.Caching;
-using TortaliaSoftware.NinjaWinRTDatabase.Attributes;
+using KellermanSoftware.Caching;
+using KellermanSoftware.NinjaWinRTDatabase.Attributes;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace TortaliaSoftware.NinjaWinRTDatabase.Indices
+namespace KellermanSoftware.NinjaWinRTDatabase.Indices
 {
     /// <summary>
     /// A composite index that stores serialized lists of index values

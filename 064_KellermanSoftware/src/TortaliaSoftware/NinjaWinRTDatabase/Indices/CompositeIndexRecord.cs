@@ -1,9 +1,9 @@
 using System;
 using System.Linq;
-using TortaliaSoftware.NinjaWinRTDatabase.Storages;
+using KellermanSoftware.NinjaWinRTDatabase.Storages;
 using System.Threading.Tasks;
 
-namespace TortaliaSoftware.NinjaWinRTDatabase.Indices
+namespace KellermanSoftware.NinjaWinRTDatabase.Indices
 {
     /// <summary>
     /// A single entry in a composite index

@@ -1,13 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using TortaliaSoftware.Caching;
+using KellermanSoftware.Caching;
 using Windows.ApplicationModel.Core;
 using Windows.Storage;
 using Windows.Storage.Streams;
 using Windows.UI.Core;
 
-namespace TortaliaSoftware.NinjaWinRTDatabase.Storages
+namespace KellermanSoftware.NinjaWinRTDatabase.Storages
 {
     /// <summary>
     /// A storage mechanism that uses the local file system

@@ -1,10 +1,10 @@
 using System.Threading.Tasks;
 using Windows.Storage;
 using Windows.Storage.Streams;
-using TortaliaSoftware.Caching;
-using TortaliaSoftware.NinjaWinRTDatabase.Attributes;
+using KellermanSoftware.Caching;
+using KellermanSoftware.NinjaWinRTDatabase.Attributes;
 
-namespace TortaliaSoftware.NinjaWinRTDatabase.Storages
+namespace KellermanSoftware.NinjaWinRTDatabase.Storages
 {
     /// <summary>
     ///     Stores the database in memory
@@ -17,7 +17,7 @@ namespace TortaliaSoftware.NinjaWinRTDatabase.Storages
         /// </summary>
         public Task<IStorageStream> StreamFactoryAsync(string filePath, FileMode fileMode, FileAccessMode accessMode)
         {
-            return Task.FromResult<IStorageStream>(new TortaliaSoftware.Caching.MemoryStorageStream());
+            return Task.FromResult<IStorageStream>(new KellermanSoftware.Caching.MemoryStorageStream());
         }
 
         /// <summary>
