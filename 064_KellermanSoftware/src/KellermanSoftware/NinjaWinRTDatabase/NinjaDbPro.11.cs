@@ -42,7 +42,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                     databaseContext.CurrentHeader = header;
                     // Each entry is removed from the cache before its record is saved, so the
                     // cache ends up holding only the items that the delete loop handles.
-                    databaseHeader.Remove2(header.Ordinal(), header.Offset());
+                    databaseHeader.Remove2(header.Ordinal, header.Offset);
 
                     await saveRecords(null).ConfigureAwait(false);
                 }

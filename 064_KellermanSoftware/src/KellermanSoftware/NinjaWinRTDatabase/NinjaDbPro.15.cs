@@ -56,7 +56,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
             databaseContext.State = DatabaseState.Normal;
 
-            await databaseContext.IndexManager.SaveAllDirtyTables().ConfigureAwait(false);
+            await databaseContext.Mapper.SaveAllDirtyTables().ConfigureAwait(false);
 
             await TruncateAsync2().ConfigureAwait(false);
         }

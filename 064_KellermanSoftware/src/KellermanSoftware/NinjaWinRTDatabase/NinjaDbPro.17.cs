@@ -30,7 +30,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             // against an existing table.
             await this.CreateTableAsync(entityType).ConfigureAwait(false);
             int typeIndex = this.GetTypeIndex(entityType);
-            return await this.databaseContext.gd.f(typeIndex, indexName).ConfigureAwait(false);
+            return await this.databaseContext.Mapper.f(typeIndex, indexName).ConfigureAwait(false);
         }
 
         async Task RemoveInvalidOffsetsAsync()
@@ -46,30 +46,30 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             foreach (RecordHeader current in orderedHeaders)
             {
                 header = current;
-                recordType = this.FindTypeById(header.Ordinal());
+                recordType = this.FindTypeById(header.Ordinal);
                 if (recordType == null)
                 {
                     // A header with an unknown type id is passed to AddOffset without reading the
                     // stream.
-                    this.AddOffset(header.Ordinal(), header.Offset());
+                    this.AddOffset(header.Ordinal, header.Offset);
                     continue;
                 }
                 // The size plus 5 bytes (1 + 4) must fit the stream before seeking; for example, a
                 // size of 100 needs a length of at least 105.
-                long requiredLength = header.Size() + 1L + 4L;
+                long requiredLength = header.Size + 1L + 4L;
 
                 if (requiredLength > this.databaseContext.n.Length)
                 {
-                    this.AddOffset(header.Ordinal(), header.Offset());
+                    this.AddOffset(header.Ordinal, header.Offset);
                     continue;
                 }
-                this.databaseContext.n.Seek(header.Size());
+                this.databaseContext.n.Seek(header.Size);
                 int recordLength = await CountRecordsAsync(this.databaseContext.n).ConfigureAwait(false);
-                if (header.Size() + recordLength <= this.databaseContext.n.Length)
+                if (header.Size + recordLength <= this.databaseContext.n.Length)
                 {
                     break;
                 }
-                this.AddOffset(header.Ordinal(), header.Offset());
+                this.AddOffset(header.Ordinal, header.Offset);
             }
         }
 
@@ -86,13 +86,13 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 current = entry;
                 // A type whose index query returns nothing is skipped, and its queued offsets are
                 // dropped because the queue was already cleared.
-                if (!(await this.databaseContext.gd.u(current.Key).ConfigureAwait(false)).Any())
+                if (!(await this.databaseContext.Mapper.u(current.Key).ConfigureAwait(false)).Any())
                 {
                     continue;
                 }
                 foreach (long value in entry.Value)
                 {
-                    await this.databaseContext.gd.z(current.Key, value).ConfigureAwait(false);
+                    await this.databaseContext.Mapper.z(current.Key, value).ConfigureAwait(false);
                 }
                 // While a transaction is open the deletions are applied but the table is not
                 // rebuilt; the rebuild runs only on a flush made outside a transaction.
@@ -100,7 +100,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 {
                     continue;
                 }
-                await this.databaseContext.gd.hv(current.Key).ConfigureAwait(false);
+                await this.databaseContext.Mapper.hv(current.Key).ConfigureAwait(false);
             }
         }
     }

@@ -29,20 +29,20 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 {
                     // A gap exists only when the next block starts beyond the current end;
                     // adjacent or overlapping blocks add nothing.
-                    if (position < header.Size())
+                    if (position < header.Size)
                     {
                         // A gap directly after a TableIndex block is tagged IndexFree rather than
                         // Free.
-                        CacheEntry2 gap = new CacheEntry2(afterTableIndex ? FieldType.IndexFree : FieldType.Free, position, header.Size() - position);
+                        CacheEntry2 gap = new CacheEntry2(afterTableIndex ? FieldType.IndexFree : FieldType.Free, position, header.Size - position);
                         databaseContext.Writer.Add2(gap);
                     }
-                    Task<int> readTask = ReadPageAsync(databaseContext.n, header.Size());
+                    Task<int> readTask = ReadPageAsync(databaseContext.n, header.Size);
                     long length = await readTask.ConfigureAwait(false);
                     // Example: a block starting at 100 with a page length of 40 moves the scan end
                     // to 140.
-                    position = header.Size() + length;
+                    position = header.Size + length;
                     int tableIndexId = GetTypeIndex(typeof(TableIndex));
-                    afterTableIndex = header.Ordinal() == tableIndexId;
+                    afterTableIndex = header.Ordinal == tableIndexId;
                 }
                 // Any space between the last block and the file size becomes one trailing free
                 // gap.

@@ -224,8 +224,8 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             // A free region ends exactly where this interval starts, and the next one starts
             // exactly at Id + Priority. For example, interval 100 with length 20 looks for a free
             // region ending at 100 and one starting at 120.
-            var previous = databaseContext.Writer.FindByIdPriority(FieldType.Free, interval.Id());
-            var next = databaseContext.Writer.Find(FieldType.Free, interval.Id() + interval.Priority());
+            var previous = databaseContext.Writer.FindByIdPriority(FieldType.Free, interval.Id);
+            var next = databaseContext.Writer.Find(FieldType.Free, interval.Id + interval.Priority);
 
             // With free regions 80 (length 20) and 120 (length 10) on either side, this makes a
             // single free region at 80 with length 50.
@@ -233,21 +233,21 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             {
                 databaseContext.Writer.Remove(previous);
                 databaseContext.Writer.Remove(next);
-                databaseContext.Writer.Add2(new CacheEntry2(FieldType.Free, previous.Id(), previous.Priority() + interval.Priority() + next.Priority()));
+                databaseContext.Writer.Add2(new CacheEntry2(FieldType.Free, previous.Id, previous.Priority + interval.Priority + next.Priority));
             }
             else if (previous != null)
             {
                 databaseContext.Writer.Remove(previous);
-                databaseContext.Writer.Add2(new CacheEntry2(FieldType.Free, previous.Id(), previous.Priority() + interval.Priority()));
+                databaseContext.Writer.Add2(new CacheEntry2(FieldType.Free, previous.Id, previous.Priority + interval.Priority));
             }
             else if (next != null)
             {
                 databaseContext.Writer.Remove(next);
-                databaseContext.Writer.Add2(new CacheEntry2(FieldType.Free, interval.Id(), interval.Priority() + next.Priority()));
+                databaseContext.Writer.Add2(new CacheEntry2(FieldType.Free, interval.Id, interval.Priority + next.Priority));
             }
             else
             {
-                databaseContext.Writer.Add2(new CacheEntry2(FieldType.Free, interval.Id(), interval.Priority()));
+                databaseContext.Writer.Add2(new CacheEntry2(FieldType.Free, interval.Id, interval.Priority));
             }
 
             // The interval is removed only after the merged free region has been added. When
@@ -289,7 +289,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         {
             // The cast keeps only the low 8 bits of Index, so values above 255 wrap. Byte 8 is a
             // fixed header position.
-            return StreamWriter.SeekAndWriteByteAsync(stream, 8, (byte)databaseContext.Index);
+            return StreamWriter.SeekAndWriteByteAsync(stream, 8, (byte)databaseContext.State);
         }
 
         /// <summary>

@@ -13,7 +13,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         /// reset before any file work, so a failure partway leaves no open transaction. The log is
         /// deleted and the state reset before reopening, so the reopened store does not see them.
         /// </summary>
-        private async Task CommitBulkOperationAsync() { using (var scope = accessLock.CreateScope()) { EnsureDatabaseOpen(); if (!IsTransactionOpen) throw new NinjaDbProException(cp.TransactionOpenOnOpen); IsTransactionOpen = false; nestedOffsets.Clear(); await databaseContext.Storage.DeleteFileAsync(GetLogFilePath()).ConfigureAwait(false); databaseContext.y = default(DatabaseState); await databaseContext.gd.hh().ConfigureAwait(false); await OpenAsync().ConfigureAwait(false); databaseContext.Writer.o(); if (IsEmpty()) { await WriteRecordCountAsync(databaseContext.w).ConfigureAwait(false); } else { await SetJournalingAsync(false).ConfigureAwait(false); } } }
+        private async Task CommitBulkOperationAsync() { using (var scope = accessLock.CreateScope()) { EnsureDatabaseOpen(); if (!IsTransactionOpen) throw new NinjaDbProException(cp.TransactionOpenOnOpen); IsTransactionOpen = false; nestedOffsets.Clear(); await databaseContext.Storage.DeleteFileAsync(GetLogFilePath()).ConfigureAwait(false); databaseContext.y = default(DatabaseState); await databaseContext.Mapper.hh().ConfigureAwait(false); await OpenAsync().ConfigureAwait(false); databaseContext.Writer.o(); if (IsEmpty()) { await WriteRecordCountAsync(databaseContext.w).ConfigureAwait(false); } else { await SetJournalingAsync(false).ConfigureAwait(false); } } }
         /// <summary>
         /// Both existence checks start before either is awaited; either file being present counts
         /// as an existing database.

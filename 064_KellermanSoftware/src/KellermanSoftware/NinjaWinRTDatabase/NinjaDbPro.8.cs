@@ -31,7 +31,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
             // Index records are updated before the position lookup, so if the record is missing
             // below, the index has already changed.
-            await databaseContext.IndexManager.UpdateIndexRecords(packId, item.DataType, item.Value, id).ConfigureAwait(false);
+            await databaseContext.Mapper.UpdateIndexRecords(packId, item.DataType, item.Value, id).ConfigureAwait(false);
 
             CacheStore store = await LoadDatabaseAsync().ConfigureAwait(false);
             long? position = store.FindValue(packId, id);
@@ -102,7 +102,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             // Indexes are saved only outside a transaction.
             if (!IsTransactionOpen)
             {
-                await databaseContext.IndexManager.SaveIfDirty(packId).ConfigureAwait(false);
+                await databaseContext.Mapper.SaveIfDirty(packId).ConfigureAwait(false);
             }
 
             // Now check for triggers

@@ -150,7 +150,7 @@ namespace KellermanSoftware.Caching
             }
 
             //Now sort them
-            return retVal.OrderBy(x => x.Size()).ToList();
+            return retVal.OrderBy(x => x.Size).ToList();
         }
 
         /// <summary>

@@ -64,7 +64,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             public System.Collections.Generic.Dictionary<int, System.Collections.Generic.List<int>> IndexMap;
             public System.Collections.Generic.Dictionary<int, System.Collections.Generic.List<long>> RowOffsets;
             public System.Collections.Generic.Dictionary<long, int> FreeSpace;
-            public KellermanSoftware.NinjaWinRTDatabase.DatabaseState Index;
+            public KellermanSoftware.NinjaWinRTDatabase.DatabaseState State;
             public KellermanSoftware.Caching.SqlScriptBuilder Definition;
             public KellermanSoftware.Caching.IndexManager Mapper;
             public KellermanSoftware.Caching.RecordHeader Header;

@@ -19,7 +19,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         {
             // The caches are emptied before the open checks, so they end up cleared even when this
             // method throws.
-            databaseContext.IndexManager.ClearTableCache();
+            databaseContext.Mapper.ClearTableCache();
             databaseContext.Cache.Clear();
             EnsureDatabaseOpen();
             if (!IsTransactionOpen)

@@ -44,9 +44,9 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 databaseContext.Writer.c(storageInformation);
                 // The neighbour is moved back by p - v and grown by the same amount, which joins
                 // the freed tail to it.
-                long num = storageInformation.Id() - (long)(p - v);
-                long num2 = storageInformation.Priority() + p - v;
-                CacheEntry2 mergedEntry = new CacheEntry2(storageInformation.Key(), num, num2);
+                long num = storageInformation.Id - (long)(p - v);
+                long num2 = storageInformation.Priority + p - v;
+                CacheEntry2 mergedEntry = new CacheEntry2(storageInformation.Key, num, num2);
                 databaseContext.Writer.b(mergedEntry);
             }
             if (IsTransactionOpen)
@@ -57,7 +57,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                     databaseContext.Writer.c(storageInformation2);
 
                     // The transaction entry keeps its key and offset, and its length becomes v.
-                    CacheEntry2 storageInformation3 = new CacheEntry2(storageInformation2.Key(), storageInformation2.Id(), v);
+                    CacheEntry2 storageInformation3 = new CacheEntry2(storageInformation2.Key, storageInformation2.Id, v);
                     databaseContext.Writer.b(storageInformation3);
                 }
             }
@@ -106,7 +106,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             }
             // The used entry after the record, together with the record's v bytes, is too small to
             // hold s bytes.
-            if (storageInformation.Priority() + v < s)
+            if (storageInformation.Priority + v < s)
             {
                 MergeInterval(storageInformation);
                 return Tuple.Create<bool, long>(false, num);
@@ -120,17 +120,17 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             databaseContext.Writer.c(storageInformation);
             // Any space left beyond s bytes is put back with its start moved forward and its
             // length cut by s - v.
-            if (storageInformation.Priority() + v > s)
+            if (storageInformation.Priority + v > s)
             {
-                long num2 = storageInformation.Id() + s - v;
-                long num3 = storageInformation.Priority() - (s - v);
-                CacheEntry2 remainder = new CacheEntry2(storageInformation.Key(), num2, num3);
+                long num2 = storageInformation.Id + s - v;
+                long num3 = storageInformation.Priority - (s - v);
+                CacheEntry2 remainder = new CacheEntry2(storageInformation.Key, num2, num3);
                 databaseContext.Writer.b(remainder);
             }
             if (stg != null)
             {
                 databaseContext.Writer.c(stg);
-                CacheEntry2 storageInformation2 = new CacheEntry2(stg.Key(), num, s);
+                CacheEntry2 storageInformation2 = new CacheEntry2(stg.Key, num, s);
                 databaseContext.Writer.b(storageInformation2);
             }
             return Tuple.Create<bool, long>(true, num);

@@ -29,7 +29,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             long position = 0L;
             // Priority() serves as the free block's length here; the record fits only if that
             // block plus its own old bytes cover newLength.
-            if (previousBlock == null || previousBlock.Priority() + oldLength < newLength)
+            if (previousBlock == null || previousBlock.Priority + oldLength < newLength)
             {
                 // Position 0 with false means nothing was written or changed, so callers must
                 // check the flag before using the position.
@@ -45,12 +45,12 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
             // The whole previous block is handled first; only the unused part is added back below.
             databaseContext.Writer.c(previousBlock);
-            if (previousBlock.Priority() + oldLength > newLength)
+            if (previousBlock.Priority + oldLength > newLength)
             {
                 // The leftover keeps the block's original start, e.g. a 40-byte block with 30
                 // bytes of growth leaves 10 bytes at previousBlock.Id().
-                long remainingLength = previousBlock.Priority() - (newLength - oldLength);
-                CacheEntry2 remainingBlock = new CacheEntry2(previousBlock.Key(), previousBlock.Id(), remainingLength);
+                long remainingLength = previousBlock.Priority - (newLength - oldLength);
+                CacheEntry2 remainingBlock = new CacheEntry2(previousBlock.Key, previousBlock.Id, remainingLength);
                 databaseContext.Writer.b(remainingBlock);
             }
 
@@ -61,7 +61,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 databaseContext.Writer.c(recordEntry);
                 // The location entry is rebuilt because both its start and its length have
                 // changed.
-                CacheEntry2 movedEntry = new CacheEntry2(recordEntry.Key(), position, newLength);
+                CacheEntry2 movedEntry = new CacheEntry2(recordEntry.Key, position, newLength);
                 databaseContext.Writer.b(movedEntry);
             }
 
@@ -88,7 +88,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
           CacheEntry2 recordEntry)
         {
             long position = 0L;
-            if (nextBlock == null || nextBlock.Priority() + oldLength < newLength)
+            if (nextBlock == null || nextBlock.Priority + oldLength < newLength)
             {
                 return Tuple.Create<bool, long>(false, position);
             }
@@ -101,20 +101,20 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
             databaseContext.Writer.c(nextBlock);
             // An exact fit leaves no remainder, so no free block is put back.
-            if (nextBlock.Priority() + oldLength > newLength)
+            if (nextBlock.Priority + oldLength > newLength)
             {
                 // The leftover starts after the growth, e.g. a block at 500 with length 40 and 30
                 // bytes of growth leaves 10 bytes at 530.
-                long remainingStart = nextBlock.Id() + newLength - oldLength;
-                long remainingLength = nextBlock.Priority() - (newLength - oldLength);
-                CacheEntry2 remainingBlock = new CacheEntry2(nextBlock.Key(), remainingStart, remainingLength);
+                long remainingStart = nextBlock.Id + newLength - oldLength;
+                long remainingLength = nextBlock.Priority - (newLength - oldLength);
+                CacheEntry2 remainingBlock = new CacheEntry2(nextBlock.Key, remainingStart, remainingLength);
                 databaseContext.Writer.b(remainingBlock);
             }
 
             if (recordEntry != null)
             {
                 databaseContext.Writer.c(recordEntry);
-                CacheEntry2 movedEntry = new CacheEntry2(recordEntry.Key(), position, newLength);
+                CacheEntry2 movedEntry = new CacheEntry2(recordEntry.Key, position, newLength);
                 databaseContext.Writer.b(movedEntry);
             }
 
@@ -143,13 +143,13 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             long position = 0L;
             if (previousBlock == null
                 || nextBlock == null
-                || previousBlock.Priority() + nextBlock.Priority() + oldLength < newLength)
+                || previousBlock.Priority + nextBlock.Priority + oldLength < newLength)
             {
                 return Tuple.Create<bool, long>(false, position);
             }
 
             // The record starts where the previous block started, so that whole block is used.
-            position = previousBlock.Id();
+            position = previousBlock.Id;
             stream.Seek(position);
             await stream.WriteByteAsync((byte)DataFormat).ConfigureAwait(false);
             await StreamWriter.WriteBytesAsync(stream, data).ConfigureAwait(false);
@@ -157,21 +157,21 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             databaseContext.Writer.c(previousBlock);
             databaseContext.Writer.c(nextBlock);
             // Any slack is taken only from the far end of the next block.
-            if (previousBlock.Priority() + nextBlock.Priority() + oldLength > newLength)
+            if (previousBlock.Priority + nextBlock.Priority + oldLength > newLength)
             {
                 // The next block gives only the growth the previous block could not cover. For
                 // example, with a previous block of 20, a next block at 500 of 40, old 100 and new
                 // 140, it gives 20 and leaves 20 bytes at 520.
-                long remainingStart = nextBlock.Id() + newLength - oldLength - previousBlock.Priority();
-                long remainingLength = nextBlock.Priority() - (newLength - oldLength - previousBlock.Priority());
-                CacheEntry2 remainingBlock = new CacheEntry2(nextBlock.Key(), remainingStart, remainingLength);
+                long remainingStart = nextBlock.Id + newLength - oldLength - previousBlock.Priority;
+                long remainingLength = nextBlock.Priority - (newLength - oldLength - previousBlock.Priority);
+                CacheEntry2 remainingBlock = new CacheEntry2(nextBlock.Key, remainingStart, remainingLength);
                 databaseContext.Writer.b(remainingBlock);
             }
 
             if (recordEntry != null)
             {
                 databaseContext.Writer.c(recordEntry);
-                CacheEntry2 movedEntry = new CacheEntry2(recordEntry.Key(), position, newLength);
+                CacheEntry2 movedEntry = new CacheEntry2(recordEntry.Key, position, newLength);
                 databaseContext.Writer.b(movedEntry);
             }
 

@@ -27,14 +27,14 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             CacheEntry2 entry = databaseContext.Writer.i(FieldType.Free, limit);
             if (entry != null)
             {
-                position = entry.Id();
-                stream.Seek(entry.Id());
+                position = entry.Id;
+                stream.Seek(entry.Id);
                 databaseContext.Writer.c(entry);
                 // A free span larger than needed is split. For example, a 100-byte span used for
                 // 60 bytes returns a 40-byte span at offset Id + 60 under the same key.
-                if (entry.Priority() > limit)
+                if (entry.Priority > limit)
                 {
-                    CacheEntry2 remainder = new CacheEntry2(entry.Key(), entry.Id() + limit, entry.Priority() - limit);
+                    CacheEntry2 remainder = new CacheEntry2(entry.Key, entry.Id + limit, entry.Priority - limit);
                     databaseContext.Writer.b(remainder);
                 }
             }
@@ -91,7 +91,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             // The primary key member name always comes first, ahead of the other column names.
             list.Add(RequiredAttribute.GetMemberName<MemberInfo>(MetadataCache.GetPrimaryKeyProperty(t), 823, 'ͅ'));
             int columnIndex = GetTypeIndex(t);
-            IEnumerable<string> items = await databaseContext.gd.u(columnIndex).ConfigureAwait(false);
+            IEnumerable<string> items = await databaseContext.Mapper.u(columnIndex).ConfigureAwait(false);
             list.AddRange(items);
             return list;
         }

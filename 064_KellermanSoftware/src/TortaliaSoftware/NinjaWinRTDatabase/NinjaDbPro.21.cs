@@ -69,8 +69,8 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 // The useCache flag picks the key order here: true reads keys ascending, false
                 // reads them descending.
                 var idsTask = useCache
-                    ? databaseContext.gd.GetPrimaryKeys<T>(queryText)
-                    : databaseContext.gd.GetPrimaryKeysDescending<T>(queryText);
+                    ? databaseContext.Mapper.GetPrimaryKeys<T>(queryText)
+                    : databaseContext.Mapper.GetPrimaryKeysDescending<T>(queryText);
                 IEnumerable<long> ids = await idsTask.ConfigureAwait(false);
                 // Pages are one-based, so page 1 skips nothing; page 3 with a page size of 20
                 // skips 40 keys and takes the next 20. The whole key list is fetched before

@@ -52,7 +52,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             {
                 // The lambda defers the IndexManager call so it runs inside the transaction. The
                 // propertyNames list is handed over as given.
-                await RunInTransactionAsync<T>(() => databaseContext.IndexManager.CreateIndexAsync<T>(indexName, propertyNames, style), indexName).ConfigureAwait(false);
+                await RunInTransactionAsync<T>(() => databaseContext.Mapper.CreateIndexAsync<T>(indexName, propertyNames, style), indexName).ConfigureAwait(false);
             }
         }
 
@@ -69,7 +69,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             {
                 // The transaction takes its name from the definition's IndexName, so that name
                 // must be set before this call.
-                await RunInTransactionAsync<T>(() => databaseContext.IndexManager.AddSingleIndexAsync<T, TKey>(index), index.IndexName).ConfigureAwait(false);
+                await RunInTransactionAsync<T>(() => databaseContext.Mapper.AddSingleIndexAsync<T, TKey>(index), index.IndexName).ConfigureAwait(false);
             }
         }
 
@@ -83,7 +83,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         {
             using (accessLock.CreateScope())
             {
-                await RunInTransactionAsync<T>(() => databaseContext.IndexManager.AddCompositeIndexAsync<T>(index), index.IndexName).ConfigureAwait(false);
+                await RunInTransactionAsync<T>(() => databaseContext.Mapper.AddCompositeIndexAsync<T>(index), index.IndexName).ConfigureAwait(false);
             }
         }
 
@@ -109,7 +109,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
                 // The full-text index is registered through the single-property path with a string
                 // key, so the indexed property is treated as a string.
-                await RunInTransactionAsync<T>(() => databaseContext.IndexManager.AddSingleIndexAsync<T, string>(index), index.IndexName).ConfigureAwait(false);
+                await RunInTransactionAsync<T>(() => databaseContext.Mapper.AddSingleIndexAsync<T, string>(index), index.IndexName).ConfigureAwait(false);
             }
         }
 

@@ -25,9 +25,9 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 // Checked before touching the index manager, so a closed database fails here
                 // rather than inside the load.
                 EnsureDatabaseOpen();
-                await databaseContext.IndexManager.LoadIndexAsync<Target>(indexName).ConfigureAwait(false);
+                await databaseContext.Mapper.LoadIndexAsync<Target>(indexName).ConfigureAwait(false);
 
-                return await databaseContext.IndexManager.SearchCompositeIndexAsync<Target>(indexName).ConfigureAwait(false);
+                return await databaseContext.Mapper.SearchCompositeIndexAsync<Target>(indexName).ConfigureAwait(false);
             }
         }
 
@@ -45,9 +45,9 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 EnsureDatabaseOpen();
                 // The index must be loaded before the search; the search reads only what
                 // LoadIndexAsync brought in.
-                await databaseContext.IndexManager.LoadIndexAsync<Target>(indexName).ConfigureAwait(false);
+                await databaseContext.Mapper.LoadIndexAsync<Target>(indexName).ConfigureAwait(false);
 
-                return await databaseContext.IndexManager.SearchCompositeIndexAsync<Target>(indexName, values).ConfigureAwait(false);
+                return await databaseContext.Mapper.SearchCompositeIndexAsync<Target>(indexName, values).ConfigureAwait(false);
             }
         }
 
@@ -77,7 +77,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
                 // Loading happens after the type check, so a non-full-text index is never loaded
                 // here; SearchPhrase then reads the loaded data.
-                await databaseContext.IndexManager.LoadIndexAsync<Target>(indexName).ConfigureAwait(false);
+                await databaseContext.Mapper.LoadIndexAsync<Target>(indexName).ConfigureAwait(false);
 
                 return a.SearchPhrase(phrase, exactMatch);
             }

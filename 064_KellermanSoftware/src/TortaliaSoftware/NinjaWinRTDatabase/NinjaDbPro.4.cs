@@ -705,7 +705,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         /// </summary>
         private static long CountRows<T>(RecordHeader header) where T : class, new()
         {
-            return header.Offset();
+            return header.Offset;
         }
 
         /// <summary>
@@ -713,7 +713,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         /// </summary>
         private static long GetSize(RecordHeader header)
         {
-            return header.Size();
+            return header.Size;
         }
 
         /// <summary>
