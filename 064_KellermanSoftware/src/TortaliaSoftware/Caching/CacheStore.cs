@@ -1,4 +1,4 @@
-namespace TortaliaSoftware.Caching
+namespace KellermanSoftware.Caching
 {
     using System.Collections.Generic;
     using System.Linq;
@@ -150,7 +150,7 @@ namespace TortaliaSoftware.Caching
             }
 
             //Now sort them
-            return retVal.OrderBy(x => x.Size()).ToList();
+            return retVal.OrderBy(x => x.Size).ToList();
         }
 
         /// <summary>

@@ -2,12 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
-using TortaliaSoftware.Caching;
-using TortaliaSoftware.NinjaWinRTDatabase.Attributes;
-using TortaliaSoftware.NinjaWinRTDatabase.Storages;
+using KellermanSoftware.Caching;
+using KellermanSoftware.NinjaWinRTDatabase.Attributes;
+using KellermanSoftware.NinjaWinRTDatabase.Storages;
 using Windows.Storage;
 
-namespace TortaliaSoftware.NinjaWinRTDatabase
+namespace KellermanSoftware.NinjaWinRTDatabase
 {
     public sealed partial class NinjaDbPro : IDisposable
     {
@@ -19,7 +19,7 @@ namespace TortaliaSoftware.NinjaWinRTDatabase
         {
             // The caches are emptied before the open checks, so they end up cleared even when this
             // method throws.
-            databaseContext.IndexManager.ClearTableCache();
+            databaseContext.Mapper.ClearTableCache();
             databaseContext.Cache.Clear();
             EnsureDatabaseOpen();
             if (!IsTransactionOpen)

@@ -1,7 +1,7 @@
-namespace TortaliaSoftware.NinjaWinRTDatabase
+namespace KellermanSoftware.NinjaWinRTDatabase
 {
     using Indices;
-    using TortaliaSoftware.Caching;
+    using KellermanSoftware.Caching;
     using System;
     using System.Collections.Generic;
     using System.Runtime.CompilerServices;
@@ -705,7 +705,7 @@ namespace TortaliaSoftware.NinjaWinRTDatabase
         /// </summary>
         private static long CountRows<T>(RecordHeader header) where T : class, new()
         {
-            return header.Offset();
+            return header.Offset;
         }
 
         /// <summary>
@@ -713,7 +713,7 @@ namespace TortaliaSoftware.NinjaWinRTDatabase
         /// </summary>
         private static long GetSize(RecordHeader header)
         {
-            return header.Size();
+            return header.Size;
         }
 
         /// <summary>
