@@ -181,8 +181,8 @@ namespace KellermanSoftware.NUnitTestGenerator_Library
 
             name = StringUtil.RemoveNonAlphaNumeric(name);
 
-            _pascalName = StringUtil.ToPascalCase(name);
-            _camelName = StringUtil.ToCamelCase(name);
+            _pascalName = StringUtil.PascalCase(name);
+            _camelName = StringUtil.CamelCase(name);
             _englishName = AbbreviationExpander.ExpandAbbreviation(name);
 
             string assemblyWords = StringUtil.InsertSpaces(_assemblyName);
