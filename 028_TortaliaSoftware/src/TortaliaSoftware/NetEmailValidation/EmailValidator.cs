@@ -134,6 +134,7 @@ namespace TortaliaSoftware.NetEmailValidation
         FailedCatchAllDomainCheck
     }
 
+#if CATCH_ALL_DOMAIN_CHECK // built once: 031's ValidationOptions (ValidationOptions.cs), whose validation has no catch-all check
     /// <summary>
     /// Selectable checks for an address. Members have no explicit values, so they number from zero
     /// in declaration order: NotBlank is 0 and also the default of an unset field. The enum is not
@@ -240,4 +241,5 @@ namespace TortaliaSoftware.NetEmailValidation
         /// </summary>
         CatchAllDomainCheck
     }
+#endif
 }

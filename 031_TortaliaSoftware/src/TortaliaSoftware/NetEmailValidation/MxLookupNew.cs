@@ -30,7 +30,10 @@ namespace TortaliaSoftware.NetEmailValidation
                 }
                 else
                 {
-                    _dnsServer = Common.Util.ResolveHostName(dnsServer).ToString();
+                    // A port may follow the server ("127.0.0.1:5353"); it goes to the resolver with the address
+                    int colon = dnsServer.LastIndexOf(':');
+                    string port = colon > 0 && dnsServer.IndexOf(':') == colon ? dnsServer.Substring(colon) : string.Empty;
+                    _dnsServer = Util.ResolveHostName(dnsServer.Substring(0, dnsServer.Length - port.Length)).ToString() + port;
                 }
             }
 
