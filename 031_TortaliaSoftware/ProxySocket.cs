@@ -171,16 +171,33 @@ namespace TortaliaSoftware.NetEmailValidation.Proxy
                     _socket.Bind(localEndPoint);
                 }
 
-                if (!_socket.ConnectAsync(endPoint).Wait(_sendTimeout))
+                // A non-blocking connect, waited for by polling: the validation runs on thread pool threads,
+                // which a task-based connect would need to complete on
+                _socket.Blocking = false;
+
+                try
+                {
+                    _socket.Connect(endPoint);
+                }
+                catch (SocketException e) when (e.SocketErrorCode == SocketError.WouldBlock || e.SocketErrorCode == SocketError.InProgress)
+                {
+                }
+
+                bool ready = _socket.Poll(_sendTimeout * 1000, SelectMode.SelectWrite);
+                int error = (int)_socket.GetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Error);
+
+                if (error != 0)
+                {
+                    throw new SocketException(error);
+                }
+
+                if (!ready)
                 {
                     Close();
                     throw new ConnectionException(ConnectionStatus.CannotConnect, endPoint);
                 }
-            }
-            catch (AggregateException e) when (e.InnerException is SocketException)
-            {
-                Close();
-                throw new ConnectionException(ConnectionStatus.CannotConnect, e.InnerException, endPoint);
+
+                _socket.Blocking = true;
             }
             catch (SocketException e)
             {

@@ -1,4 +1,4 @@
-namespace KellermanSoftware.NetEmailValidation
+namespace TortaliaSoftware.NetEmailValidation
 {
 	using System;
 	using System.Collections.Generic;
@@ -6,7 +6,7 @@ namespace KellermanSoftware.NetEmailValidation
 	/// <summary>
 	/// Controls the messages returned from a failed validation
 	/// </summary>
-	internal static class UserMessageLogic
+	public static class UserMessageLogic
 	{
 		#region Constructor
 

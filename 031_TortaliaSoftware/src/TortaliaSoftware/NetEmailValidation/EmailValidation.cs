@@ -2855,7 +2855,7 @@ namespace TortaliaSoftware.NetEmailValidation
 
                     if (ContainsNoMxRecords(myResult.Domain))
                     {
-                        myResult.StatusMessage = "No Mx Records Found";
+                        myResult.StatusMessage = UserMessageLogic.UserMessages[UserMessageType.NoMxRecordsFound];
                         myResult.Status = ValidationStatus.FailedMailServerExists;
                         LogStatus(myResult, PassStatus.Fail, ValidationStatus.FailedMailServerExists);
                         myResult.SbLog.Append("No Mx Records Found");
@@ -2906,7 +2906,7 @@ namespace TortaliaSoftware.NetEmailValidation
                     // instance's life.
                     if (records.Count == 0 || records.Contains(_fakeIpResponse))
                     {
-                        myResult.StatusMessage = "No Mx Records Found";
+                        myResult.StatusMessage = UserMessageLogic.UserMessages[UserMessageType.NoMxRecordsFound];
                         myResult.Status = ValidationStatus.FailedMailServerExists;
                         AddNoMxRecords(myResult.Domain);
                         LogStatus(myResult, PassStatus.Fail, ValidationStatus.FailedMailServerExists);

@@ -74,49 +74,52 @@ namespace TortaliaSoftware.NetEmailValidation
         {
             get
             {
+                // The texts are the custom user messages (UserMessageLogic.UserMessages), the defaults unless replaced
+                var messages = UserMessageLogic.UserMessages;
+
                 switch (_status)
                 {
                     case ValidationStatus.BlackListed:
-                        return $"Please enter a different email address. The domain \"{Domain}\" or email is on our black list.";
+                        return string.Format(messages[UserMessageType.BlackListed], Domain);
                     case ValidationStatus.EmailAddressBlank:
-                        return "Email address blank.  Please enter an email address.";
+                        return messages[UserMessageType.EmailAddressBlank];
                     case ValidationStatus.ExceptionOccurred:
-                        return $"An exception occurred while validating the email address \"{EmailAddress}\" please notify the system administrator.";
+                        return string.Format(messages[UserMessageType.ExceptionOccurred], EmailAddress);
                     case ValidationStatus.FailedBasicSyntax:
-                        return "The format of the email address is invalid. Please check @ and periods.";
+                        return messages[UserMessageType.FailedBasicSyntax];
                     case ValidationStatus.FailedPublicWebsite:
-                        return $"The domain \"{Domain}\" does not have an associated public website. Please enter a different email address.";
+                        return string.Format(messages[UserMessageType.FailedPublicWebsite], Domain);
                     case ValidationStatus.FailedCurseWords:
-                        return "Curse words have been detected in your email address. This is not allowed on our system.";
+                        return messages[UserMessageType.FailedCurseWords];
                     case ValidationStatus.FailedDisposableEmail:
-                        return "Disposable email addresses are not allowed on this system. Please enter a different email address.";
+                        return messages[UserMessageType.FailedDisposableEmail];
                     case ValidationStatus.FailedFreeEmail:
-                        return "Our security policies prohibit the use of free email addresses. Please enter a different email address.";
+                        return messages[UserMessageType.FailedFreeEmail];
                     case ValidationStatus.FailedTypo:
-                        return $"The domain \"{Domain}\" is invalid.  Please check for typos.";
+                        return string.Format(messages[UserMessageType.FailedTypo], Domain);
                     case ValidationStatus.FailedFakeEmailPatternMatcher:
-                        return "Fake email detected. Please enter a real email address. Fake Email Pattern Checker Rev 1.23.";
+                        return messages[UserMessageType.FailedFakeEmailPatternMatcher];
                     case ValidationStatus.FailedKnownDomainEnding:
-                        return $"The domain \"{Domain}\" is not a known domain. Please enter a valid email address.";
+                        return string.Format(messages[UserMessageType.FailedKnownDomainEnding], Domain);
                     case ValidationStatus.FailedMailboxCheck:
-                        return $"The user \"{User}\" does not have a valid mailbox on \"{Domain}\". Please enter a valid email address.";
+                        return string.Format(messages[UserMessageType.FailedMailboxCheck], User, Domain);
                     case ValidationStatus.FailedMailServerExists:
-                        return $"Could not find an email server for the domain \"{Domain}\". Please enter a valid email address.";
+                        return string.Format(messages[UserMessageType.FailedMailServerExists], Domain);
                     case ValidationStatus.FailedSmtpConnect:
-                        return $"Could not connect to the mail server for the domain \"{Domain}\". Please enter a different email address.";
+                        return string.Format(messages[UserMessageType.FailedSmtpConnect], Domain);
                     case ValidationStatus.Blocked:
-                        return IsValid ? "Thank you for entering a valid email address." :
-                                $"The domain \"{Domain}\" is actively blocking email from our server. Please enter a different email address.";
+                        return IsValid ? messages[UserMessageType.ThankYou] :
+                                string.Format(messages[UserMessageType.Blocked], Domain);
                     case ValidationStatus.MailboxQuotaExceeded:
-                        return IsValid ? "Thank you for entering a valid email address." :
-                                $"The email address \"{Domain}\" currently cannot receive email.  Please enter a different email address.";
+                        return IsValid ? messages[UserMessageType.ThankYou] :
+                                string.Format(messages[UserMessageType.MailboxQuotaExceeded], Domain);
                     case ValidationStatus.TimeoutExceeded:
-                        return $"The mail server \"{Domain}\" did not respond in a timely manner.";
+                        return string.Format(messages[UserMessageType.TimeoutExceeded], Domain);
                     case ValidationStatus.PassedAllRequestedValidation:
                     case ValidationStatus.WhiteListed:
                     case ValidationStatus.Greylisted:
                     case ValidationStatus.ForcibleDisconnection:
-                        return "Thank you for entering a valid email address.";
+                        return messages[UserMessageType.ThankYou];
 
                     default:
                         return StatusDescription;

@@ -20,14 +20,13 @@ namespace TortaliaSoftware.NetEmailValidation
         private int _port;
         private const int _maxRetries = 1;
 
-        private const string _restrictedMessage =
-            "Restricted or busy server, cannot determine if email is valid. Assuming valid.";
+        // The custom user messages (UserMessageLogic.UserMessages), the defaults unless replaced
+        private static string _restrictedMessage => UserMessageLogic.UserMessages[UserMessageType.Restricted];
 
-        private const string _unresponsiveServer =
-            "Unresponsive server, cannot determine if email is valid. Assuming valid.";
+        private static string _unresponsiveServer => UserMessageLogic.UserMessages[UserMessageType.Unresponsive];
 
-        private const string _greyListedMessage = "Grey Listed server, cannot determine if email is valid.  Assuming valid.";
-        private const string _quotaMessage = "Mailbox over quota, assuming valid.";
+        private static string _greyListedMessage => UserMessageLogic.UserMessages[UserMessageType.Greylisted];
+        private static string _quotaMessage => UserMessageLogic.UserMessages[UserMessageType.OverQuota];
 
 
         /// <summary>

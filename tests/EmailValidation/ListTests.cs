@@ -1,0 +1,72 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using TortaliaSoftware.NetEmailValidation;
+using Xunit;
+
+namespace Tests.EmailValidation
+{
+    public class ListTests
+    {
+        private static readonly ValidationOptions[] Levels = { ValidationOptions.BasicSyntax, ValidationOptions.MailServerExists, ValidationOptions.MailboxExists };
+
+        [Fact]
+        public void ValidateListReturnsEveryResultAndReportsProgress()
+        {
+            var validation = MailServers.Create();
+            var progress = new List<int>();
+            var received = new List<string>();
+            validation.ProgressEvent += (s, e) => { lock (progress) progress.Add(e.ProgressPercentage); };
+            validation.ResponseReceivedEvent += (s, r) => { lock (received) received.Add(r.EmailAddress); };
+
+            var ids = new Dictionary<string, string> { { "1", "valid@emailcheck.net" }, { "2", "nobody@emailcheck.net" }, { "3", "not an address" } };
+            List<Result> results = validation.ValidateList(ids, MailServers.Options(Levels));
+
+            Assert.Equal(3, results.Count);
+            Assert.True(results.Single(r => r.ContactId == "1").IsValid);
+            Assert.Equal(ValidationStatus.FailedMailboxCheck, results.Single(r => r.ContactId == "2").Status);
+            Assert.Equal(ValidationStatus.FailedBasicSyntax, results.Single(r => r.ContactId == "3").Status);
+            Assert.Equal(3, received.Count);
+            Assert.Equal(3, validation.EmailsProcessed);
+            Assert.False(validation.IsBusy);
+            Assert.Contains(100, progress);
+        }
+
+        [Fact]
+        public void ValidateListAsyncDeliversResultsThroughEventsAndStopsOnCancel()
+        {
+            var validation = MailServers.Create();
+            var received = new List<Result>();
+            validation.ResponseReceivedEvent += (s, r) => { lock (received) received.Add(r); };
+
+            validation.ValidateListAsync(new List<string> { "valid@emailcheck.net", "nobody@emailcheck.net" }, MailServers.Options(Levels));
+
+            for (int i = 0; i < 100 && validation.IsBusy; i++)
+                Thread.Sleep(100);
+
+            Assert.False(validation.IsBusy);
+            Assert.Equal(new[] { "nobody@emailcheck.net", "valid@emailcheck.net" }, received.Select(r => r.EmailAddress).OrderBy(a => a));
+
+            // one address on its own, asynchronously
+            received.Clear();
+            validation.ValidEmailAsync("7", "valid@emailcheck.net", MailServers.Options(Levels));
+
+            for (int i = 0; i < 100 && validation.IsBusy; i++)
+                Thread.Sleep(100);
+
+            Assert.Equal("7", Assert.Single(received).ContactId);
+
+            // a cancelled run stops handing out results and ends
+            received.Clear();
+            var addresses = Enumerable.Range(0, 40).Select(i => "user" + i + "@emailcheck.net").ToList();
+            validation.ResponseReceivedEvent += (s, r) => validation.Cancel = true;
+            validation.ValidateListAsync(addresses, MailServers.Options(Levels));
+
+            for (int i = 0; i < 100 && validation.IsBusy; i++)
+                Thread.Sleep(100);
+
+            Assert.False(validation.IsBusy);
+            Assert.True(received.Count < addresses.Count);
+        }
+    }
+}
