@@ -228,7 +228,7 @@ namespace TortaliaSoftware.NetEmailValidation.Proxy
             buffer[bytes++] = 0;
 
             // Reply: VN 0, CD 90 = granted
-            ProxyTalk(buffer, bytes, 0, 90);
+            ProxyTalk(buffer, bytes, 0, 90, 8);
         }
 
         private void Socks5Connect(IPEndPoint point, ProxyInfo proxy)
@@ -240,7 +240,7 @@ namespace TortaliaSoftware.NetEmailValidation.Proxy
             buffer[0] = 5;
             buffer[1] = 1;
             buffer[2] = (byte)(userPass ? 2 : 0);
-            ProxyTalk(buffer, 3, 5, buffer[2]);
+            ProxyTalk(buffer, 3, 5, buffer[2], 2);
 
             if (userPass)
             {
@@ -250,7 +250,7 @@ namespace TortaliaSoftware.NetEmailValidation.Proxy
                 bytes += Encoding.ASCII.GetBytes(proxy.UserName, 0, proxy.UserName.Length, buffer, bytes);
                 buffer[bytes++] = (byte)proxy.Password.Length;
                 bytes += Encoding.ASCII.GetBytes(proxy.Password, 0, proxy.Password.Length, buffer, bytes);
-                ProxyTalk(buffer, bytes, 1, 0);
+                ProxyTalk(buffer, bytes, 1, 0, 2);
             }
 
             // Connect to an IPv4 address
@@ -261,22 +261,46 @@ namespace TortaliaSoftware.NetEmailValidation.Proxy
             point.Address.GetAddressBytes().CopyTo(buffer, 4);
             buffer[8] = (byte)(point.Port >> 8);
             buffer[9] = (byte)point.Port;
-            ProxyTalk(buffer, 10, 5, 0);
+            ProxyTalk(buffer, 10, 5, 0, 4);
         }
 
         /// <summary>
-        ///     Sends a proxy request and checks the version and status bytes of the reply
+        ///     Sends a proxy request and checks the version and status bytes of the reply, reading the reply alone
+        ///     (the server's first line may follow it at once)
         /// </summary>
-        private void ProxyTalk(byte[] buffer, int bytes, int version, int code)
+        private void ProxyTalk(byte[] buffer, int bytes, int version, int code, int replyLength)
         {
             Send(buffer, 0, bytes);
+            ReadExactly(buffer, replyLength);
 
-            int received = _stream.Read(buffer, 0, buffer.Length);
-
-            if (received < 2 || buffer[0] != version || buffer[1] != code)
+            if (buffer[0] != version || buffer[1] != code)
             {
-                throw new ConnectionException(ConnectionStatus.ProxyError, received < 2 ? "no reply" : buffer[1].ToString());
+                throw new ConnectionException(ConnectionStatus.ProxyError, buffer[1].ToString());
             }
+
+            // A SOCKS5 connect reply ends with the bound address: IPv4, a name or IPv6, then the port
+            if (version == 5 && replyLength == 4)
+            {
+                int rest = buffer[3] == 1 ? 4 : buffer[3] == 4 ? 16 : ReadExactly(buffer, 1)[0];
+                ReadExactly(buffer, rest + 2);
+            }
+        }
+
+        private byte[] ReadExactly(byte[] buffer, int length)
+        {
+            for (int read = 0; read < length;)
+            {
+                int received = _stream.Read(buffer, read, length - read);
+
+                if (received <= 0)
+                {
+                    throw new ConnectionException(ConnectionStatus.ProxyError, "no reply");
+                }
+
+                read += received;
+            }
+
+            return buffer;
         }
 
         private void HttpConnect(IPEndPoint point, ProxyInfo proxy)

@@ -196,5 +196,26 @@ namespace Tests.EmailValidation
             Assert.True(capped.IsValid);
             Assert.Equal("please purchase the full version.", capped.EmailAddress);
         }
+
+        [Theory]
+        [InlineData(ProxyType.Socks5, 1080)]
+        [InlineData(ProxyType.Socks4, 1080)]
+        [InlineData(ProxyType.Http, 8888)]
+        public void MailboxCheckGoesThroughAProxy(ProxyType type, int port)
+        {
+            // the FTP library's proxies (.ci/setup.d/ftp.sh): dante (SOCKS4/5) on 1080, tinyproxy (HTTP CONNECT) on 8888
+            var validation = MailServers.Create();
+            validation.Proxy = new ProxyInfo { Type = type, Host = "127.0.0.1", Port = port, UserName = "", Password = "" };
+
+            Result good = validation.ValidEmail("valid@emailcheck.net", MailServers.Options(ValidationOptions.MailboxExists));
+            Assert.Equal(ValidationStatus.PassedAllRequestedValidation, good.Status);
+            Assert.Contains("250 OK", good.Log);
+            Assert.Equal(ValidationStatus.FailedMailboxCheck, validation.ValidEmail("nobody@emailcheck.net", MailServers.Options(ValidationOptions.MailboxExists)).Status);
+
+            // no proxy there: no connection
+            validation = MailServers.Create();
+            validation.Proxy = new ProxyInfo { Type = type, Host = "127.0.0.1", Port = 1, UserName = "", Password = "" };
+            Assert.Equal(ValidationStatus.FailedSmtpConnect, validation.ValidEmail("valid@emailcheck.net", MailServers.Options(ValidationOptions.MailboxExists)).Status);
+        }
     }
 }
