@@ -18,7 +18,7 @@ fi
 
 up() { (exec 3<>"/dev/tcp/127.0.0.1/$1") 2>/dev/null; }
 
-if ! pgrep -f "dnsmasq.*--port=5353" >/dev/null; then
+if ! { [ -f /var/tmp/email-dnsmasq.pid ] && kill -0 "$(cat /var/tmp/email-dnsmasq.pid)" 2>/dev/null; }; then
   /usr/sbin/dnsmasq --port=5353 --listen-address=127.0.0.1 --bind-interfaces --no-resolv --no-hosts \
     --user=root --pid-file=/var/tmp/email-dnsmasq.pid --local=/net/com/ \
     --mx-host=emailcheck.net,localhost,10 --address=/emailcheck.net/127.0.0.1 --address=/aonly.net/127.0.0.1

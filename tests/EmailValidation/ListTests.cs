@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using TortaliaSoftware.NetEmailValidation;
 using Xunit;
@@ -56,17 +58,33 @@ namespace Tests.EmailValidation
 
             Assert.Equal("7", Assert.Single(received).ContactId);
 
-            // a cancelled run stops handing out results and ends
-            received.Clear();
-            var addresses = Enumerable.Range(0, 40).Select(i => "user" + i + "@emailcheck.net").ToList();
-            validation.ResponseReceivedEvent += (s, r) => validation.Cancel = true;
-            validation.ValidateListAsync(addresses, MailServers.Options(Levels));
+            // a cancelled run ends without handing out the rest (a silent server keeps the addresses in progress)
+            TcpListener silent = new TcpListener(IPAddress.Loopback, 0);
+            silent.Start();
 
-            for (int i = 0; i < 100 && validation.IsBusy; i++)
-                Thread.Sleep(100);
+            try
+            {
+                validation = MailServers.Create();
+                validation.SmtpPort = ((IPEndPoint)silent.LocalEndpoint).Port;
+                validation.SmtpTimeout = 1000;
+                received.Clear();
+                validation.ResponseReceivedEvent += (s, r) => { lock (received) received.Add(r); };
+                var addresses = Enumerable.Range(0, 40).Select(i => "user" + i + "@emailcheck.net").ToList();
 
-            Assert.False(validation.IsBusy);
-            Assert.True(received.Count < addresses.Count);
+                validation.ValidateListAsync(addresses, MailServers.Options(Levels));
+                Thread.Sleep(200);
+                validation.Cancel = true;
+
+                for (int i = 0; i < 100 && validation.IsBusy; i++)
+                    Thread.Sleep(100);
+
+                Assert.False(validation.IsBusy);
+                Assert.True(received.Count < addresses.Count);
+            }
+            finally
+            {
+                silent.Stop();
+            }
         }
     }
 }
