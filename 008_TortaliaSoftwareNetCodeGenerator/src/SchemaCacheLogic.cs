@@ -22,9 +22,16 @@ namespace TortaliaSoftware.NetCodeGenerator.Logic
 		Dictionary<string, List<Table>> _memoryCache = new Dictionary<string, List<Table>>();
 		private readonly string _directory;
 
-		public SchemaCacheLogic()
+		public SchemaCacheLogic() : this(Util.GetAppDataDirectory())
 		{
-			_directory = Util.GetAppDataDirectory();
+		}
+
+		/// <summary>
+		/// Keeps the cache files in the given folder (the Database Searcher, 037, uses its own).
+		/// </summary>
+		public SchemaCacheLogic(string directory)
+		{
+			_directory = directory;
 		}
 
 		public void SaveCache(string connectionName, BaseDatabaseProvider provider, List<Table> tables)

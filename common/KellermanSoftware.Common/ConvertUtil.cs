@@ -8,6 +8,11 @@ namespace KellermanSoftware.Common
 	/// </summary>
 	public static class ConvertUtil
 	{
+		public static object ChangeType(object value, Type conversionType)
+		{
+			return Convert.ChangeType(value, conversionType);
+		}
+
 		public static DateTime cDate(object value)
 		{
 			if (value is DateTime)

@@ -258,50 +258,50 @@ namespace TortaliaSoftware.NetCodeGenerator.Logic.Presenters
         /// </summary>
         private void SetProvider(string providerName)
         {
+            View.Provider = ProviderFactory(providerName);
+        }
+
+        /// <summary>
+        /// The provider for a name of the list or a provider class name; the Database Searcher (037)
+        /// makes its providers here too.
+        /// </summary>
+        public static BaseDatabaseProvider ProviderFactory(string providerName)
+        {
             switch (providerName)
             {
                 case "Firebird":
                 case "FirebirdProvider":
-                    View.Provider = new FirebirdProvider();
-                    break;
+                    return new FirebirdProvider();
                 case "MS Access":
                 case "MsAccessProvider":
                 case "Microsoft Access":
-                    View.Provider = new MsAccessProvider();
-                    break;
+                    return new MsAccessProvider();
                 case "MySql":
                 case "MySQL":
                 case "MySqlProvider":
-                    View.Provider = new MySqlProvider();
-                    break;
+                    return new MySqlProvider();
                 case "Oracle":
                 case "OracleProvider":
                 case "OracleManagedDataAccessProvider":
-                    View.Provider = new OracleManagedDataAccessProvider();
-                    break;
+                    return new OracleManagedDataAccessProvider();
                 case "PostgreSQL":
                 case "PostgreSql":
                 case "PostgreSqlProvider":
-                    View.Provider = new PostgreSqlProvider();
-                    break;
+                    return new PostgreSqlProvider();
                 case "SqLite":
                 case "SqLiteProvider":
-                    View.Provider = new SqLiteProvider();
-                    break;
+                    return new SqLiteProvider();
                 case "SQL Server":
                 case "SqlServerProvider":
-                    View.Provider = new SqlServerProvider();
-                    break;
+                    return new SqlServerProvider();
                 case "VistaDB":
                 case "VistaDb":
                 case "VistaDb5Net40Provider":
                 case "VistaDB Version 5":
-                    View.Provider = new VistaDb5Net40Provider();
-                    break;
+                    return new VistaDb5Net40Provider();
                     case "VistaDb6Provider":
                         case "VistaDB Version 6":
-                        View.Provider = new VistaDb6Provider();
-                    break;
+                        return new VistaDb6Provider();
                 default:
                     // Any name without a case here, including a spelling from the pick list not
                     // matched above, throws.
@@ -313,7 +313,7 @@ namespace TortaliaSoftware.NetCodeGenerator.Logic.Presenters
         /// Each entry must match a case in SetProvider, or selecting it throws
         /// NotSupportedException.
         /// </summary>
-        public List<string> GetListOfProviders()
+        public static List<string> GetListOfProviders()
         {
 
             return new List<string>

@@ -17,5 +17,13 @@ namespace KellermanSoftware.Common.Gui
 		{
 			MessageBox.Show(ex.Message, ProgramName ?? Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Error);
 		}
+
+		/// <summary>
+		/// The message with the SQL that failed.
+		/// </summary>
+		public static void HandleException(Exception ex, string sql)
+		{
+			MessageBox.Show(ex.Message + Environment.NewLine + Environment.NewLine + sql, ProgramName ?? Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Error);
+		}
 	}
 }

@@ -974,7 +974,7 @@ namespace TortaliaSoftware.DatabaseSearcher
 
     private void aboutToolStripMenuItem_Click(object sender, EventArgs e)
     {
-      LicensingLibrary li = new TortaliaSoftware.Licensing.LicensingLibrary(_productCode, _productName, _webSite, string.Empty, string.Empty);
+      LicensingLibrary li = new LicensingLibrary(_productCode, _productName, _webSite, string.Empty, string.Empty);
       li.TrialDays = _trialDays;
       li.CheckLicense();
       TortaliaSoftware.Common.Gui.frmAbout form = new TortaliaSoftware.Common.Gui.frmAbout(_productName, _formCaption, _companyName, _webSite, "sales@altavik.example", "support@altavik.example", li.AdditionalInfo);
@@ -983,7 +983,7 @@ namespace TortaliaSoftware.DatabaseSearcher
 
     private void enterRegistrationCodeToolStripMenuItem_Click(object sender, EventArgs e)
     {
-      LicensingLibrary li = new TortaliaSoftware.Licensing.LicensingLibrary(_productCode, _productName, _webSite, string.Empty, string.Empty);
+      LicensingLibrary li = new LicensingLibrary(_productCode, _productName, _webSite, string.Empty, string.Empty);
       li.TrialDays = _trialDays;
       frmRegistration reg = new TortaliaSoftware.Common.Gui.frmRegistration((ILicenseInterface)li);
       reg.ShowDialog(this);
@@ -1043,7 +1043,7 @@ namespace TortaliaSoftware.DatabaseSearcher
           return;
         }
 
-        LicensingLibrary lib = new TortaliaSoftware.Licensing.LicensingLibrary(_productCode, _productName, _webSite, string.Empty, string.Empty);
+        LicensingLibrary lib = new LicensingLibrary(_productCode, _productName, _webSite, string.Empty, string.Empty);
         lib.TrialDays = _trialDays;
         lib.CheckLicense();
 

@@ -26,7 +26,7 @@ namespace KellermanSoftware.DatabaseSearcher.Logic
                 tableName = selectedTabText;
             }
 
-            Table[] cache = _cacheLogic.LoadCache(parms.ConnectionName + databaseName, parms.Db.Provider);
+            var cache = _cacheLogic.LoadCache(parms.ConnectionName + databaseName, parms.Db.Provider);
             var table = cache.FirstOrDefault(o => o.TableName.ToLower() == tableName.ToLower());
             return table;
         }

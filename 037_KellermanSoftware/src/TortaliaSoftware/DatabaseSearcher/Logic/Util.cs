@@ -14,7 +14,7 @@ namespace TortaliaSoftware.DatabaseSearcher.Logic
         /// </summary>
         public static string GetAppDataDirectory()
         {
-            string dir = Common.FileUtil.GetCurrentDirectory();
+            string dir = FileUtil.GetCurrentDirectory();
             int index = dir.IndexOf("Portable\\App", System.StringComparison.Ordinal);
             // The match must start after position zero, so a current directory that begins with
             // "Portable\App" falls through to the per-user folder.
