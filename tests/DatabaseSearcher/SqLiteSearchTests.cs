@@ -12,6 +12,7 @@ namespace Tests.DatabaseSearcher
     /// <summary>
     /// Data and schema search over a SQLite file the test fills.
     /// </summary>
+    [Collection("DatabaseSearcher")]
     public class SqLiteSearchTests : SearcherTestBase
     {
         private static readonly string Folder = Path.Combine(Path.GetTempPath(), "dbsearch" + Guid.NewGuid().ToString("N"));
@@ -43,6 +44,129 @@ namespace Tests.DatabaseSearcher
             SearchResult customer = parms.Results.Single(o => o.TableName == "Customer");
             Assert.Equal(1, customer.Matches);
             Assert.Equal("Ann", customer.TableResult.Rows[0]["Name"]);
+        }
+
+        // Job 3: an integer with "primary keys only" matches the key columns alone
+        [Fact]
+        public void IntegerSearchWithPrimaryKeysOnlyMatchesKeysOnly()
+        {
+            SearchParms parms = NewParms("2");
+            new SearchLogic().SearchDatabases(parms);
+            Assert.Equal(new[] { "Customer", "Orders" }, parms.Results.Select(o => o.TableName).OrderBy(o => o));
+
+            parms = NewParms("2");
+            parms.PrimaryKeysOnly = true;
+            new SearchLogic().SearchDatabases(parms);
+            SearchResult customer = parms.Results.Single();
+            Assert.Equal("Customer", customer.TableName);
+            Assert.Equal("Bob", customer.TableResult.Rows[0]["Name"]);
+        }
+
+        // Job 3: a range of real numbers
+        [Fact]
+        public void RealRangeSearchFindsValuesInside()
+        {
+            SearchParms parms = NewParms("20.0");
+            parms.ToSearchTerm = "21.0";
+            new SearchLogic().SearchDatabases(parms);
+            Assert.Equal("Bob", parms.Results.Single().TableResult.Rows[0]["Name"]);
+        }
+
+        // Job 3: a date range
+        [Fact]
+        public void DateRangeSearchFindsDatesInside()
+        {
+            SearchParms parms = NewParms("2020-01-01");
+            parms.ToSearchTerm = "2020-12-31";
+            new SearchLogic().SearchDatabases(parms);
+            Assert.Equal("Ann", parms.Results.Single().TableResult.Rows[0]["Name"]);
+        }
+
+        // Job 3: table exclude, table include and column filters, top N
+        [Fact]
+        public void FiltersLimitTablesColumnsAndRows()
+        {
+            SearchParms parms = NewParms("%hotmail.com%");
+            parms.TableExcludeFilter.Add("Cust%");
+            new SearchLogic().SearchDatabases(parms);
+            Assert.Equal("Orders", parms.Results.Single().TableName);
+
+            parms = NewParms("%hotmail.com%");
+            parms.TableIncludeFilter.Add("Customer");
+            new SearchLogic().SearchDatabases(parms);
+            Assert.Equal("Customer", parms.Results.Single().TableName);
+
+            parms = NewParms("%hotmail.com%");
+            parms.ColumnIncludeFilter.Add("Note");
+            new SearchLogic().SearchDatabases(parms);
+            Assert.Equal("Orders", parms.Results.Single().TableName);
+
+            parms = NewParms("%o%");
+            parms.TopRows = 1;
+            new SearchLogic().SearchDatabases(parms);
+            Assert.All(parms.Results, o => Assert.Equal(1, o.TableResult.Rows.Count));
+        }
+
+        // Job 4: schema search matches table and column names
+        [Fact]
+        public void SchemaSearchMatchesTableAndColumnNames()
+        {
+            SearchParms parms = NewParms("%mail%");
+            parms.SchemaSearch = true;
+            new SearchLogic().SearchDatabases(parms);
+            Assert.Equal("Customer", parms.Results.Single().TableName);
+        }
+
+        // Job 5: parent rows of the matched child rows
+        [Fact]
+        public void LoadParentsFindsTheParentRows()
+        {
+            SearchParms search = NewParms("paid");
+            new SearchLogic().SearchDatabases(search);
+            SearchResult orders = search.Results.Single();
+
+            SearchParms parms = NewParms(string.Empty);
+            parms.SelectedDatabase = orders.DatabaseName;
+            parms.SelectedTable = orders.Table;
+            parms.SelectedSearchResult = orders;
+            parms.SelectedRows = new List<int> { 0 };
+            new SearchLogic().LoadParents(parms);
+
+            SearchResult customer = parms.Results.Single();
+            Assert.Equal("Customer", customer.TableName);
+            Assert.Equal("Bob", customer.TableResult.Rows[0]["Name"]);
+        }
+
+        // Job 5: child rows of the matched parent rows
+        [Fact]
+        public void LoadChildrenFindsTheChildRows()
+        {
+            SearchParms search = NewParms("Ann");
+            new SearchLogic().SearchDatabases(search);
+            SearchResult customer = search.Results.Single();
+
+            SearchParms parms = NewParms(string.Empty);
+            parms.SelectedDatabase = customer.DatabaseName;
+            parms.SelectedTable = customer.Table;
+            parms.SelectedSearchResult = customer;
+            parms.SelectedRows = new List<int> { 0 };
+            new SearchLogic().LoadChildrenByParents(parms);
+
+            SearchResult orders = parms.Results.Single();
+            Assert.Equal("Orders", orders.TableName);
+            Assert.Equal(10L, Convert.ToInt64(orders.TableResult.Rows[0]["OrderId"]));
+        }
+
+        // Job 7: the schema read by a search is cached until the cache is cleared
+        [Fact]
+        public void SchemaIsCachedUntilCleared()
+        {
+            new SearchLogic().SearchDatabases(NewParms("Ann"));
+            CacheLogic cache = new CacheLogic();
+            Assert.NotNull(cache.LoadCache(Connection.ConnectionName + Database, Db.Provider));
+
+            cache.ClearCache();
+            Assert.Null(new CacheLogic().LoadCache(Connection.ConnectionName + Database, Db.Provider));
         }
     }
 }

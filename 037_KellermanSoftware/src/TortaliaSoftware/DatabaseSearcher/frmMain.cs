@@ -1767,6 +1767,7 @@ namespace TortaliaSoftware.DatabaseSearcher
       menuBar.Name = "menuBar";
       menuBar.Padding = new Padding(4, 2, 0, 16);
       menuBar.Size = new Size(955, 37);
+      menuBar.AutoSize = false; // Mono grows an auto-sized strip by its padding on every layout pass
       menuBar.TabIndex = 1;
       menuBar.Text = "menuStrip1";
       //
