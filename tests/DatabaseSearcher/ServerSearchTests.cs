@@ -88,3 +88,39 @@ namespace Tests.DatabaseSearcher
         }
     }
 }
+
+namespace Tests.DatabaseSearcher
+{
+    using System.Reflection;
+    using TortaliaSoftware.DatabaseSearcher;
+    using TortaliaSoftware.ManagedConnectionDialog;
+    using TortaliaSoftware.ManagedConnectionDialog.ConnectionStringProviders;
+
+    /// <summary>
+    /// Job 1: the connection dialog the main window opens for a database type builds a connection
+    /// string that the program's data helper connects with.
+    /// </summary>
+    [Collection("DatabaseSearcher")]
+    public class ConnectionDialogTests
+    {
+        [Theory]
+        [InlineData("MySQL")]
+        [InlineData("PostgreSql")]
+        public void DialogConnectionStringConnects(string databaseType)
+        {
+            using (frmMain form = new frmMain())
+            {
+                BaseConnectionStringProvider csp = (BaseConnectionStringProvider)typeof(frmMain)
+                    .GetMethod("GetConnectionDialog", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(form, new object[] { databaseType });
+                csp.SetValue(DataKey.ServerName, "127.0.0.1");
+                csp.SetValue(DataKey.DatabaseName, "daltest");
+                csp.SetValue(DataKey.UserName, "dal");
+                csp.SetValue(DataKey.Password, "dal");
+
+                ConnectionEntity entity = new ConnectionEntity { ConnectionName = "dialog", ProviderType = databaseType, ConnectionString = csp.BuildConnectionString() };
+                Assert.Equal(string.Empty, KellermanSoftware.DatabaseSearcher.Logic.DatabaseCommon.ConnectTest(entity));
+            }
+        }
+    }
+}
