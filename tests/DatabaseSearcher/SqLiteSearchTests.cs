@@ -82,7 +82,22 @@ namespace Tests.DatabaseSearcher
             Assert.Equal("Ann", parms.Results.Single().TableResult.Rows[0]["Name"]);
         }
 
-        // Job 3: table exclude, table include and column filters, top N
+        // Job 3: a GUID (braces allowed) is matched in text columns outside SQL Server
+        [Fact]
+        public void GuidSearchMatchesTextColumns()
+        {
+            Db.ExecuteNonQuery("CREATE TABLE Token (TokenId INTEGER PRIMARY KEY, Value VARCHAR(36))");
+            Db.ExecuteNonQuery("INSERT INTO Token VALUES (1, '6f9619ff-8b86-d011-b42d-00c04fc964ff')");
+            Db.ExecuteNonQuery("INSERT INTO Token VALUES (2, '00000000-0000-0000-0000-000000000001')");
+
+            SearchParms parms = NewParms("{6f9619ff-8b86-d011-b42d-00c04fc964ff}");
+            new SearchLogic().SearchDatabases(parms);
+            SearchResult token = parms.Results.Single();
+            Assert.Equal("Token", token.TableName);
+            Assert.Equal(1L, Convert.ToInt64(token.TableResult.Rows[0]["TokenId"]));
+        }
+
+        // Job 3: table exclude, table include, column, max column length and big-table filters, top N
         [Fact]
         public void FiltersLimitTablesColumnsAndRows()
         {
@@ -100,6 +115,16 @@ namespace Tests.DatabaseSearcher
             parms.ColumnIncludeFilter.Add("Note");
             new SearchLogic().SearchDatabases(parms);
             Assert.Equal("Orders", parms.Results.Single().TableName);
+
+            parms = NewParms("%hotmail.com%");
+            parms.MaxColumnLength = 50;
+            new SearchLogic().SearchDatabases(parms);
+            Assert.Empty(parms.Results);
+
+            parms = NewParms("%hotmail.com%");
+            parms.IgnoreMaxRows = 1;
+            new SearchLogic().SearchDatabases(parms);
+            Assert.Empty(parms.Results);
 
             parms = NewParms("%o%");
             parms.TopRows = 1;
