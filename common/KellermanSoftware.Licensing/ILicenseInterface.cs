@@ -6,6 +6,8 @@ namespace KellermanSoftware.Common
     public interface ILicenseInterface
     {
         string AdditionalInfo { get; }
+        string UserName { get; set; }
+        string LicenseKey { get; set; }
         bool CheckLicense();
     }
 }

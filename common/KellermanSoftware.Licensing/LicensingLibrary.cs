@@ -13,21 +13,25 @@ namespace KellermanSoftware.Licensing
     {
         private readonly string _productCode;
         private readonly string _productName;
-        private readonly string _userName;
-        private readonly string _licenseKey;
 
         public LicensingLibrary(string productCode, string productName, string productUrl, string userName, string licenseKey)
         {
             _productCode = productCode;
             _productName = productName;
             ProductUrl = productUrl;
-            _userName = userName ?? string.Empty;
-            _licenseKey = licenseKey ?? string.Empty;
+            UserName = userName;
+            LicenseKey = licenseKey;
             TrialDays = 31;
             AdditionalInfo = string.Empty;
         }
 
         public string ProductUrl { get; private set; }
+
+        /// <summary>The registered user name; empty for the trial.</summary>
+        public string UserName { get; set; }
+
+        /// <summary>The licence key; empty for the trial.</summary>
+        public string LicenseKey { get; set; }
 
         /// <summary>Length of a new trial in days.</summary>
         public int TrialDays { get; set; }
@@ -40,24 +44,28 @@ namespace KellermanSoftware.Licensing
 
         public string License
         {
-            get { return _licenseKey; }
+            get { return LicenseKey; }
         }
 
         public bool CheckLicense()
         {
             LicensedUser = false;
-            FraudLogic fraud = new FraudLogic(_productCode, _productName, ProductUrl, _userName, _licenseKey);
+            string userName = UserName ?? string.Empty;
+            string licenseKey = LicenseKey ?? string.Empty;
+            FraudLogic fraud = new FraudLogic(_productCode, _productName, ProductUrl, userName, licenseKey);
             if (!fraud.ValidLicense)
             {
                 AdditionalInfo = fraud.AdditionalInfo;
                 return false;
             }
 
-            if (_userName.Length == 0 && _licenseKey.Length == 0)
+            if (userName.Length == 0 && licenseKey.Length == 0)
                 return TrialValid();
 
+            // A key is only taken where the licence store can be reached.
             SilverlightLicensing licensing = new SilverlightLicensing();
-            LicensedUser = licensing.CheckLicense(_productCode, _productName, _userName, _licenseKey);
+            LicensedUser = licensing.CheckLicense(_productCode, _productName, userName, licenseKey)
+                && licensing.AdditionalInfo != LicensingStrings.StorageUnavailableMessage;
             AdditionalInfo = licensing.AdditionalInfo;
             return LicensedUser;
         }
@@ -104,7 +112,7 @@ namespace KellermanSoftware.Licensing
                 int days;
                 if (parts.Length == 2
                     && string.Equals(parts[0], _productCode, StringComparison.OrdinalIgnoreCase)
-                    && int.TryParse(parts[1], out days) && days > 0)
+                    && int.TryParse(parts[1], out days) && days > 0 && days <= 62)
                 {
                     IsolatedStorageFile store = licensing.GetIsolatedStorage();
                     string matchingFile = licensing.GetMatchingFile(ShortName, MajorVersion);

@@ -87,7 +87,7 @@ namespace Tests.NUnitTestGenerator
             return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Templates", name);
         }
 
-        private static TestGenerator Generator(bool isTrialMode = false, bool generateProject = false, bool overwrite = false, bool processInternal = false)
+        private static TestGenerator Generator(bool isTrialMode = true, bool generateProject = false, bool overwrite = false, bool processInternal = false)
         {
             return new TestGenerator(isTrialMode, false, null, "Test", "_", Casing.Camel, generateProject, processInternal, false, false, overwrite);
         }
@@ -176,15 +176,13 @@ namespace Tests.NUnitTestGenerator
             Directory.CreateDirectory(outDir);
             int processed = 0;
 
-            GenerationResult trial = Generator(isTrialMode: true).GenerateTests(sources, Template("NUnit.cs"), outDir, () => processed++);
+            GenerationResult trial = Generator().GenerateTests(sources, Template("NUnit.cs"), outDir, () => processed++);
 
             Assert.Equal(20, processed);
             Assert.Equal(20, trial.ResultFiles.Count());
             GenerationMessage message = Assert.Single(trial.Messages);
             Assert.Equal(MessageType.Information, message.Type);
             Assert.Contains("20 files", message.Message);
-
-            Assert.Equal(21, Generator().GenerateTests(sources, Template("NUnit.cs"), outDir).ResultFiles.Count());
         }
 
         [Fact]

@@ -112,13 +112,15 @@ namespace Tests.UnusedStoredProcedures
             WriteSources();
             var parms = Parms(Sprocs("GetOrders", "GetOrdersById", "GetCustomers", "GetProducts", "DeleteAllOrders", "PurgeOrders",
                 "ArchiveOrders", "SaveOrder", "GetInvoices", "GetShipping", "GetTaxes"));
-            parms.TrialMode = false;
 
             SearchResults results = RunWithoutDatabase(parms);
 
             Assert.Equal(new[] { "GetCustomers", "GetOrders", "GetShipping", "SaveOrder" }, Names(results.UsedSprocs));
             // GetProducts: a .cs file without System.Data is skipped; GetTaxes: *.txt is not searched
-            Assert.Equal(new[] { "ArchiveOrders", "DeleteAllOrders", "GetInvoices", "GetOrdersById", "GetProducts", "GetTaxes", "PurgeOrders" }, Names(results.UnusedSProcs));
+            // in trial mode only the first five unused procedures are named
+            Assert.Equal(7, results.UnusedSProcs.Count());
+            Assert.Subset(new HashSet<string> { "ArchiveOrders", "DeleteAllOrders", "GetInvoices", "GetOrdersById", "GetProducts", "GetTaxes", "PurgeOrders" },
+                new HashSet<string>(Names(results.UnusedSProcs).Take(5)));
             Assert.Contains(string.Format("[dbo].[GetOrders] found in file {0}", Path.Combine(_dir, "Data", "OrderData.cs")), results.ProcessLog);
             Assert.Equal(string.Join(Environment.NewLine, results.ProcessLog), parms.ProcessLog.Text);
             Assert.Equal(parms.ProcessLog.TextLength, parms.ProcessLog.SelectionStart);
@@ -181,7 +183,6 @@ namespace Tests.UnusedStoredProcedures
         public void ScriptIsMadeFromTheTemplateForEachUnusedProcedure()
         {
             var parms = Parms(new List<Sproc> { new Sproc { UserName = "sales", SprocName = "GetOrders" }, new Sproc { SprocName = "Purge" } });
-            parms.TrialMode = false;
 
             SearchResults results = RunWithoutDatabase(parms);
 

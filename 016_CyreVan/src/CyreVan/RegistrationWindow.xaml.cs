@@ -27,6 +27,8 @@ namespace CyreVan
             if (!_registrationInfo.IsValid)
                 return;
 
+            _licensingLibrary.UserName = _registrationInfo.UserName;
+            _licensingLibrary.LicenseKey = _registrationInfo.LicenseKey;
             if (!_licensingLibrary.CheckLicense())
             {
                 MessageBoxManager.ShowError(_licensingLibrary.AdditionalInfo, "Registration");
