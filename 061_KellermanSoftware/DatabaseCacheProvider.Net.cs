@@ -136,5 +136,119 @@ namespace KellermanSoftware.Caching.CacheProviders
                 ExecuteNonQuery(sql, parms);
             }
         }
+        /// <summary>
+        ///     The key of a cached object by its guid, from the cache list (the given MySQL and
+        ///     SQLite tables key their rows by CacheKey and have no guid column)
+        /// </summary>
+        protected string KeyOfGuid(string cacheGuid)
+        {
+            foreach (var info in CacheInfoList.Values)
+            {
+                if (info.CacheGuid == cacheGuid)
+                    return info.CacheKey;
+            }
+
+            return null;
+        }
+
+        /// <summary>
+        ///     The number of header lines PackCacheObject writes before the serialized object
+        /// </summary>
+        private const int HeaderLines = 14;
+
+        private static string HeaderValue(object value)
+        {
+            return value == null ? "" : "=" + Uri.EscapeDataString(Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture));
+        }
+
+        private static string HeaderString(string line)
+        {
+            return line.Length == 0 ? null : Uri.UnescapeDataString(line.Substring(1));
+        }
+
+        /// <summary>
+        ///     The stored object of a table without a column for each cache value: the cache
+        ///     information as escaped header lines, then the serialized object
+        /// </summary>
+        protected static string PackCacheObject(CacheInfo info, string serialized)
+        {
+            var sb = new System.Text.StringBuilder(serialized.Length + 512);
+            sb.Append(HeaderValue(info.CacheGuid)).Append('\n');
+            sb.Append(HeaderValue(info.CacheKey)).Append('\n');
+            sb.Append(HeaderValue(info.AssemblyName)).Append('\n');
+            sb.Append(HeaderValue(info.AssemblyVersion)).Append('\n');
+            sb.Append(HeaderValue(info.ClassName)).Append('\n');
+            sb.Append(HeaderValue(info.ObjectType)).Append('\n');
+            sb.Append(HeaderValue(info.BytesUsed)).Append('\n');
+            sb.Append(HeaderValue(info.TimesUsed)).Append('\n');
+            sb.Append(HeaderValue(info.CreateDate.Ticks)).Append('\n');
+            sb.Append(HeaderValue(info.LastUsed.Ticks)).Append('\n');
+            sb.Append(HeaderValue(info.Expiration)).Append('\n');
+            sb.Append(HeaderValue(info.ExpirationDate.HasValue ? (object)info.ExpirationDate.Value.Ticks : null)).Append('\n');
+            sb.Append(HeaderValue(info.ExpirationMinutes)).Append('\n');
+            sb.Append(HeaderValue(Util.ListToPipeString(info.Dependencies ?? new List<string>()))).Append('\n');
+            sb.Append(serialized);
+            return sb.ToString();
+        }
+
+        /// <summary>
+        ///     The text of a stored object column (text or bytes), or null
+        /// </summary>
+        protected static string StoredText(object value)
+        {
+            if (value == null || value == DBNull.Value)
+                return null;
+
+            var bytes = value as byte[];
+            return bytes != null ? System.Text.Encoding.UTF8.GetString(bytes) : value.ToString();
+        }
+
+        /// <summary>
+        ///     Fill the cache information from the header of a stored object and return the
+        ///     serialized object; null when the stored object is missing or has no header
+        /// </summary>
+        protected static string UnpackCacheObject(string stored, CacheInfo info)
+        {
+            if (stored == null)
+                return null;
+
+            string[] lines = stored.Split(new[] { '\n' }, HeaderLines + 1);
+            if (lines.Length < HeaderLines + 1)
+                return null;
+
+            if (info != null)
+            {
+                var inv = System.Globalization.CultureInfo.InvariantCulture;
+                info.CacheGuid = HeaderString(lines[0]);
+                info.CacheKey = HeaderString(lines[1]);
+                info.AssemblyName = HeaderString(lines[2]);
+                string version = HeaderString(lines[3]);
+                info.AssemblyVersion = version == null ? null : new Version(version);
+                info.ClassName = HeaderString(lines[4]);
+                info.ObjectType = HeaderString(lines[5]);
+                info.BytesUsed = Convert.ToInt64(HeaderString(lines[6]) ?? "0", inv);
+                info.TimesUsed = Convert.ToInt64(HeaderString(lines[7]) ?? "0", inv);
+                info.CreateDate = new DateTime(Convert.ToInt64(HeaderString(lines[8]) ?? "0", inv));
+                info.LastUsed = new DateTime(Convert.ToInt64(HeaderString(lines[9]) ?? "0", inv));
+                string expiration = HeaderString(lines[10]);
+                if (expiration != null)
+                    info.Expiration = (ExpirationType)Enum.Parse(typeof(ExpirationType), expiration, true);
+                string expirationDate = HeaderString(lines[11]);
+                info.ExpirationDate = expirationDate == null ? (DateTime?)null : new DateTime(Convert.ToInt64(expirationDate, inv));
+                string minutes = HeaderString(lines[12]);
+                info.ExpirationMinutes = minutes == null ? (int?)null : Convert.ToInt32(minutes, inv);
+                info.Dependencies = Util.PipeStringToList(HeaderString(lines[13]));
+            }
+
+            return lines[HeaderLines];
+        }
+
+        /// <summary>
+        ///     The serialized object of a stored object, without its header
+        /// </summary>
+        protected static string UnpackCacheObject(string stored)
+        {
+            return UnpackCacheObject(stored, null);
+        }
     }
 }

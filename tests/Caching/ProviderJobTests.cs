@@ -100,7 +100,7 @@ namespace Tests.Caching
             using (var conn = new SQLiteConnection(cs))
             {
                 conn.Open();
-                new SQLiteCommand("UPDATE CacheTable SET BytesUsed = 0", conn).ExecuteNonQuery();
+                new SQLiteCommand("UPDATE CacheTable SET CacheValue = NULL", conn).ExecuteNonQuery();
             }
 
             using (var cache = new SqLiteCacheProvider { ConnectionString = cs })

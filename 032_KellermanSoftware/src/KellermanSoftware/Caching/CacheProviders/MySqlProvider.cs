@@ -5,7 +5,7 @@ using MySql.Data.MySqlClient;
 
 namespace KellermanSoftware.Caching.CacheProviders
 {
-    public class MySqlProvider : DatabaseCacheProvider
+    public partial class MySqlProvider : DatabaseCacheProvider
     {
         private MySqlConnection _conn;
         private MySqlTransaction _tran;
@@ -392,22 +392,18 @@ namespace KellermanSoftware.Caching.CacheProviders
             // procedure relies on that column.
             string createTablesSql = "" +
 "CREATE TABLE IF NOT EXISTS " + CacheTableName + " (" +
-" CacheGuid varchar (36), " +
 " CacheKey varchar (255), " +
-" CacheObject LONGTEXT, " +
-" AssemblyName varchar (255), " +
-" AssemblyVersion varchar (50), " +
-" BytesUsed BIGINT NOT NULL DEFAULT 0, " +
-" ClassName varchar (255), " +
-" CreateDate DATETIME(6), " +
-" Dependencies TEXT, " +
-" Expiration varchar (50), " +
-" ExpirationDate DATETIME(6), " +
-" ExpirationMinutes INT, " +
-" LastUsed DATETIME(6), " +
-" ObjectType varchar (255), " +
-" TimesUsed BIGINT NOT NULL DEFAULT 0, " +
-" PRIMARY KEY (CacheGuid)" +
+" CacheObject MEDIUMBLOB, " +
+" UseSlidingExpiration TINYINT, " +
+" DateAdded TIMESTAMP NOT NULL DEFAULT CURRENT_TIMESTAMP, " +
+" DateLastAccessed TIMESTAMP NOT NULL ON UPDATE CURRENT_TIMESTAMP, " +
+" ExpirationInMinutes INT, " +
+" ItemType int, " +
+" ExpirationDate DATETIME, " +
+" ExpirationType int, " +
+" CacheDependency TEXT, " +
+" Version BIGINT NOT NULL DEFAULT 0, " +
+" PRIMARY KEY (CacheKey)" +
 ") ENGINE=InnoDB DEFAULT CHARSET=utf8;" ;
 
             ExecuteNonQuery(createTablesSql);
@@ -419,9 +415,11 @@ namespace KellermanSoftware.Caching.CacheProviders
             // EXISTS leaves an existing table untouched.
             string createTablesSql = "" +
 "CREATE TABLE IF NOT EXISTS " + SyncTableName + " (" +
-" SyncGuid varchar (36), " +
-" ChangeDate DATETIME(6), " +
-" PRIMARY KEY (SyncGuid)" +
+" FolderPath varchar (255), " +
+" WatcherType TINYTEXT, " +
+" FilterName varchar (255), " +
+" SyncWithServerDate DATETIME, " +
+" PRIMARY KEY (FolderPath)" +
 ") ENGINE=InnoDB DEFAULT CHARSET=utf8;" ;
 
             ExecuteNonQuery(createTablesSql);
@@ -503,7 +501,7 @@ CacheTableName + @") THEN 0 ELSE 1 END AS Result FROM " + SyncTableName + " WHER
         {
             string sql = "CREATE PROCEDURE " + SprocNameUpdateSync + "(isChanged varchar(36)) BEGIN " +
                 "DELETE FROM " + SyncTableName + "; " +
-                "INSERT INTO " + SyncTableName + " (SyncGuid, ChangeDate) VALUES (isChanged, UTC_TIMESTAMP(6)); END;";
+                "INSERT INTO " + SyncTableName + " (FolderPath, SyncWithServerDate) VALUES (isChanged, UTC_TIMESTAMP()); END;";
             ExecuteNonQuery(sql);
         }
     }

@@ -5,7 +5,7 @@ using System.Data.SQLite;
 
 namespace KellermanSoftware.Caching.CacheProviders
 {
-    public class SqLiteCacheProvider : DatabaseCacheProvider
+    public partial class SqLiteCacheProvider : DatabaseCacheProvider
     {
         /// <summary>
         /// Passes empty user name and license key to the licensed constructor.
@@ -362,21 +362,18 @@ namespace KellermanSoftware.Caching.CacheProviders
             // SQLite identifier.
             string sql = "create table " + CacheTableName + @" 
 (
-   CacheGuid          nvarchar(36)                   not null primary key,
-   CacheKey           nvarchar(450)                  not null,
-   CacheObject        text,
-   AssemblyName       nvarchar(450)        		 null,
-   AssemblyVersion    nvarchar(50)         		 null,
-   BytesUsed          integer              		 not null,
-   ClassName          nvarchar(450)        		 null,
-   CreateDate         datetime             		 not null,
-   Dependencies       text                 		 null,
-   Expiration         nvarchar(50)         		 not null,
-   ExpirationDate     datetime             		 null,
-   ExpirationMinutes  int                  		 null,
-   LastUsed           datetime             		 not null,
-   ObjectType         nvarchar(450)        		 null,
-   TimesUsed          integer              		 not null
+   CacheKey           nvarchar(450)                  not null primary key,
+   CacheValue         blob,
+   CacheType          nvarchar(255)                  not null,
+   ExpirationType     int                  		 not null,
+   TimeOut            datetime             		 null,
+   Method             nvarchar(1000)       		 null,
+   ChecksumKey        nvarchar(450)        		 null,
+   Interval           numeric(6,2)         		 null,
+   MaxCacheSize       int                  		 null,
+   MaxItemsInCache    int                  		 null, 
+   FileName           nvarchar(200)        		 null, 
+   FilePath           nvarchar(400)  				 null
 );";
 
             // Running this when the table already exists throws, so callers are expected to check
@@ -385,7 +382,7 @@ namespace KellermanSoftware.Caching.CacheProviders
 
             // The index is created only after the table statement succeeds; if the table already
             // exists the first statement throws and the index is never attempted.
-            sql = "create index " + CacheTableName + "_ExpirationDate ON " + CacheTableName + "(ExpirationDate);";
+            sql = "create index " + CacheTableName + "_TimeOut ON " + CacheTableName + "(TimeOut);";
     
             ExecuteNonQuery(sql);
         }
@@ -418,14 +415,14 @@ namespace KellermanSoftware.Caching.CacheProviders
             // Use collate nocase here so it is not case sensitive
             string sql = "create table " + SyncTableName + @" 
 (
-   SyncGuid          nvarchar(36)  collate nocase       		not null primary key,
-   ChangeDate        datetime
+   Synctype          nvarchar(255)  collate nocase       		not null primary key,
+   UpdatedDate       datetime
 );";
             ExecuteNonQuery(sql); 
 
-            // Indexing ChangeDate supports lookups by change time; as with the cache table, this
+            // Indexing UpdatedDate supports lookups by update time; as with the cache table, this
             // runs only after the table is created.
-            sql = "create index " + SyncTableName + "_ChangeDate ON " + SyncTableName + "(ChangeDate);";
+            sql = "create index " + SyncTableName + "_UpdatedDate ON " + SyncTableName + "(UpdatedDate);";
 
             ExecuteNonQuery(sql);
         }

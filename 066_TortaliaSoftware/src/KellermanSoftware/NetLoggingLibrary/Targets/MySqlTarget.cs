@@ -111,6 +111,15 @@ namespace KellermanSoftware.NetLoggingLibrary.Targets
             // A MaxEntries of zero or less makes the procedure skip its trimming block and only
             // insert.
             myCommand.Parameters.Add("pMaxEntries", OdbcType.Int).Value = MaxEntries;
+
+            // The procedure's DELETE reads the session variable @MaxEntries, so it is set on this
+            // connection before the call.
+            using (OdbcCommand setMaxEntries = new("SET @MaxEntries = ?", _conn) { CommandType = CommandType.Text })
+            {
+                setMaxEntries.Parameters.Add("MaxEntries", OdbcType.Int).Value = MaxEntries;
+                setMaxEntries.ExecuteNonQuery();
+            }
+
             myCommand.ExecuteNonQuery();
 
             // LAST_INSERT_ID is per connection, so this must run on the same connection straight
@@ -171,7 +180,7 @@ namespace KellermanSoftware.NetLoggingLibrary.Targets
             // Trimming uses the highest LogID before this insert, so the window assumes LogID
             // values have no large gaps.
             aSql += " SET @maxVal = (SELECT MAX(LogID) FROM " + tableName + ");";
-            aSql += " DELETE FROM " + tableName + " where LogID <= @maxVal - @val + 1 and @val > 0;";
+            aSql += " DELETE FROM " + tableName + " where LogID <= @maxVal - @MaxEntries + 1 and @MaxEntries > 0;";
             aSql += " DROP TABLE TempTable;";
             aSql += " END;";
             aSql += " END IF;";

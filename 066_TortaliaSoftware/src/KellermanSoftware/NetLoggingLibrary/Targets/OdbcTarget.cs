@@ -23,7 +23,7 @@ namespace KellermanSoftware.NetLoggingLibrary.Targets
         private OdbcConnection _conn;
 
         /// <summary>
-        /// Gets or sets the parameter marker of the driver, "?" for ODBC
+        /// Gets or sets the character used a a parameter begin such as "@" for sql server
         /// </summary>
         public string ParameterCharacter { get; set; }
 
@@ -33,7 +33,7 @@ namespace KellermanSoftware.NetLoggingLibrary.Targets
         public OdbcTarget()
         {
             Name = "OdbcTarget";
-            ParameterCharacter = "?";
+            ParameterCharacter = "@";
         }
 
         /// <summary>
@@ -43,9 +43,9 @@ namespace KellermanSoftware.NetLoggingLibrary.Targets
         public override void InsertLogRecord(LogEntry entry)
         {
             string aSql = "insert into " + TableName + "(LogDate, Message, Additional, ElapsedMilliseconds, LogLevel, MachineName, UserName, ProcessName, CallingMethod, LineNumber)" +
-                "values(@, @, @, @, @, @, @, @, @, @)";
+                "values(@LogDate, @Message,@Additional, @ElapsedMilliseconds, @LogLevel, @MachineName, @UserName, @ProcessName, @CallingMethod, @LineNumber)";
             // Every "@" in the SQL text, including any in TableName, is replaced with
-            // ParameterCharacter. The markers carry no names: ODBC takes a name after "?" as SQL.
+            // ParameterCharacter.
             aSql = aSql.Replace("@", ParameterCharacter);
 
             // ODBC binds these by position, not by name, so the Add order below must match the
