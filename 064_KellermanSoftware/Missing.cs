@@ -85,3 +85,43 @@ namespace KellermanSoftware.NinjaWinRTDatabase.Attributes
         }
     }
 }
+
+// Hidden strings (PLAN.md): these decoders exist nowhere; each returns a stable token from its call's arguments.
+namespace KellermanSoftware.NinjaWinRTDatabase.Attributes
+{
+    public sealed partial class DefaultValueAttribute
+    {
+        internal static string DecodeString(int a, char marker, int id, object b) { return "~" + id + "." + (int)marker + "." + a; }
+    }
+
+    public sealed partial class NotNullAttribute
+    {
+        internal static string DecodeText(int a, int id, object b) { return "~" + id + "." + a; }
+    }
+
+    public sealed partial class RequiredAttribute
+    {
+        internal static string DecodeValue(int a, int id, object b) { return "~" + id + "." + a; }
+    }
+
+    public sealed partial class MaxLengthAttribute
+    {
+        internal static string DecodeString(object b, int a, int id) { return "~" + id + "." + a; }
+    }
+}
+
+namespace KellermanSoftware.NinjaWinRTDatabase.Storages
+{
+    public sealed partial class MemoryStorage
+    {
+        internal static string DecodeString(int a, int b, int id) { return "~" + id + "." + a + "." + b; }
+    }
+}
+
+namespace KellermanSoftware.Caching
+{
+    internal sealed partial class CacheStore
+    {
+        internal static string DecodeString(int a, int id, object b, object c) { return "~" + id + "." + a; }
+    }
+}

@@ -54,7 +54,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             // reopened.
             await databaseContext.Storage.DeleteFileAsync(GetLogFilePath()).ConfigureAwait(false);
 
-            databaseContext.State = DatabaseState.Normal;
+            databaseContext.State = DatabaseState.Open;
 
             await databaseContext.Mapper.SaveAllDirtyTables().ConfigureAwait(false);
 
@@ -71,7 +71,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 throw new NinjaDbProException("You already called StartTransaction()");
 
             nestedOffsets.Clear();
-            databaseContext.State = DatabaseState.InTransaction;
+            databaseContext.State = DatabaseState.Transaction;
 
             // Journaling is turned off before the copy so the backup taken here is the only save
             // point for this transaction.

@@ -4,7 +4,7 @@ namespace KellermanSoftware.Caching
     using System.Linq;
     using System.Runtime.InteropServices;
 
-    internal sealed class CacheStore
+    internal sealed partial class CacheStore
     {
         readonly Dictionary<int, Dictionary<long, CacheEntry>> tables;
         

@@ -85,7 +85,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 await CloseAsync2().ConfigureAwait(false);
                 await DisposeAsync().ConfigureAwait(false);
 
-                if (databaseContext.State != DatabaseState.TransactionOpen)
+                if (databaseContext.State != DatabaseState.Transaction)
                     await CommitAsync2().ConfigureAwait(false);
             }
 
@@ -96,12 +96,12 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
             // A dirty state is reset to clean and written back, so the next open does not see it
             // again.
-            if (databaseContext.State == DatabaseState.Dirty)
+            if (databaseContext.State == DatabaseState.Closed)
             {
-                databaseContext.State = DatabaseState.Clean;
+                databaseContext.State = DatabaseState.Open;
                 await WriteRecordCountAsync(databaseContext.IndexStream).ConfigureAwait(false);
             }
-            else if (databaseContext.State == DatabaseState.TransactionOpen)
+            else if (databaseContext.State == DatabaseState.Transaction)
             {
                 // An interrupted transaction is marked open so that CommitAsync can finish it.
                 IsTransactionOpen = true;

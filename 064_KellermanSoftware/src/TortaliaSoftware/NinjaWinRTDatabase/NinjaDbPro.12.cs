@@ -57,7 +57,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
             // The journal is deleted only after its contents have been handed to the data stream.
             await databaseContext.Storage.DeleteFileAsync(GetLogFilePath()).ConfigureAwait(false);
-            databaseContext.State = DatabaseState.None;
+            databaseContext.State = DatabaseState.Open;
 
             await WriteRecordCountAsync(databaseContext.DataStream).ConfigureAwait(false);
 

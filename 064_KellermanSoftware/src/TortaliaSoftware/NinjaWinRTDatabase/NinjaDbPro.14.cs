@@ -111,7 +111,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             return items;
         }
 
-        private async Task<int> DeleteAsync<T>(T item) where T : class, new()
+        private async Task<int> DeleteItemAsync<T>(T item) where T : class, new()
         {
             PropertyInfo primaryKeyValue = MetadataCache.GetPrimaryKeyProperty(typeof(T));
             // A type with no primary key property deletes nothing and reports 0.

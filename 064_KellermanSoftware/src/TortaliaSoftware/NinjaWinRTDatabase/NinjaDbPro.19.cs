@@ -72,7 +72,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             return position;
         }
 
-        public async Task<object> LoadAsync(Type t, long position)
+        public async Task<object> LoadByKeyAsync(Type t, long position)
         {
             string filename = BuildKeyText(t, position);
             // A null buffer means nothing is stored under this key, and the method returns null

@@ -101,17 +101,17 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
 		private string GetDataFilePath()
 		{
-			return Path.Combine(DatabaseDirectory, string.Concat(DatabaseName, RecordKey.DecodeName(1332216188, '\\', 3)));
+			return Path.Combine(DatabaseDirectory, string.Concat(DatabaseName, ".Database.dll"));
 		}
 
 		private string GetIndexFilePath()
 		{
-			return Path.Combine(DatabaseDirectory, string.Concat(DatabaseName, BaseStorage.ResolveCachedName(586853131, 'í', 6, 5)));
+			return Path.Combine(DatabaseDirectory, string.Concat(DatabaseName, ".Database.ninja"));
 		}
 
 		private string GetLogFilePath()
 		{
-			return Path.Combine(DatabaseDirectory, string.Concat(DatabaseName, NotNullAttribute.DecodeText(5, 1104382088, null)));
+			return Path.Combine(DatabaseDirectory, string.Concat(DatabaseName, ".Database.nindex"));
 		}
 
 		private int ComputeFileLength()
@@ -123,7 +123,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
 		private string GetTempFilePath()
 		{
-			return Path.Combine(DatabaseDirectory, string.Concat(DatabaseName, DefaultValueAttribute.DecodeString(7, 'r', 2103422530, null)));
+			return Path.Combine(DatabaseDirectory, string.Concat(DatabaseName, ".Database.nmemory"));
 		}
 
 		#endregion

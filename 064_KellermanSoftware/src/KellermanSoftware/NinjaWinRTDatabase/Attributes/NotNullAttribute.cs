@@ -5,7 +5,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase.Attributes
     /// Property-only marker with no members; applying it to a class or field fails to compile.
     /// </summary>
     [System.AttributeUsageAttribute(System.AttributeTargets.Property)]
-    public sealed class NotNullAttribute : System.Attribute
+    public sealed partial class NotNullAttribute : System.Attribute
     {
         public NotNullAttribute()
         {

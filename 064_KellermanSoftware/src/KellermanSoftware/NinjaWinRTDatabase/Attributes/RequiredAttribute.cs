@@ -5,7 +5,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase.Attributes
     /// Property-only marker with no state; its presence alone carries the meaning.
     /// </summary>
     [System.AttributeUsageAttribute(System.AttributeTargets.Property)]
-    public sealed class RequiredAttribute : System.Attribute
+    public sealed partial class RequiredAttribute : System.Attribute
     {
         public RequiredAttribute()
         {

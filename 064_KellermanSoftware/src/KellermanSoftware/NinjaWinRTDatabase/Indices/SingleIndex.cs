@@ -29,7 +29,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase.Indices
             {
                 _indexList.Clear();
 
-                if (Style == IndexStyle.Speed_Uses_More_Memory)
+                if (Style == IndexStyle.Unique)
                 {
                     _valueLookup.Clear();
                 }
@@ -41,7 +41,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase.Indices
                 foreach (var item in items)
                 {
                     _indexList.Add(item); 
-                    if (Style == IndexStyle.Speed_Uses_More_Memory)
+                    if (Style == IndexStyle.Unique)
                     {
                         // In speed mode, a repeated index value makes Dictionary.Add throw. By
                         // then _indexList already holds the entries added before it.
@@ -74,7 +74,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase.Indices
 
         public override void Delete(long primaryKey)
         {
-            if (Style == IndexStyle.Speed_Uses_More_Memory)
+            if (Style == IndexStyle.Unique)
             {
                 // The lookup is keyed by index value, so finding a primary key here is a linear
                 // scan.
@@ -153,7 +153,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase.Indices
             IsDirty = true;
             NeedsSorted = true;
 
-            if (Style == IndexStyle.Speed_Uses_More_Memory)
+            if (Style == IndexStyle.Unique)
             {
                 // The lookup is checked before the list is touched, so a duplicate value throws
                 // with _indexList unchanged.
@@ -173,7 +173,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase.Indices
 
         public override void Update(long primaryKey, object indexValue)
         {
-            if (Style == IndexStyle.Speed_Uses_More_Memory)
+            if (Style == IndexStyle.Unique)
             {
                 // The dictionary goes first so that a uniqueness violation throws before the list
                 // is modified.
@@ -192,7 +192,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase.Indices
         {
             var recsToReturn = new List<SingleIndexRecord<T, TIndex>>();
 
-            if (Style == IndexStyle.Speed_Uses_More_Memory)
+            if (Style == IndexStyle.Unique)
             {
                 // Speed mode keeps one record per value, so at most one record is returned.
                 if (_valueLookup.ContainsKey(indexValue))

@@ -6,7 +6,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase.Attributes
     /// Provides support for default values.  This value will be used as the default value in a grid.
     /// </summary>
     [AttributeUsage(AttributeTargets.Property, AllowMultiple = false)]
-    public sealed class DefaultValueAttribute : Attribute
+    public sealed partial class DefaultValueAttribute : Attribute
     {
         /// <summary>
         /// A default value for a property

@@ -54,7 +54,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase.Indices
             {
                 _nonUniqueItems.Clear();
 
-                if (Style == DefaultIndexStyle.Unique)
+                if (Style == IndexStyle.Unique)
                 {
                     _uniqueItems.Clear();
                 }
@@ -67,7 +67,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase.Indices
                 {
                     _nonUniqueItems.Add(indexRecord);
 
-                    if (Style == DefaultIndexStyle.Unique)
+                    if (Style == IndexStyle.Unique)
                     {
                         // Dictionary.Add throws on a repeated serialized value, leaving the index
                         // partly restored.
@@ -112,7 +112,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase.Indices
         /// <param name="primaryKey">The PrimaryKey</param>
         public override void Delete(long primaryKey)
         {
-            if (Style == DefaultIndexStyle.Unique)
+            if (Style == IndexStyle.Unique)
             {
                 // The lookup is keyed by value, so finding a primary key means scanning all
                 // entries; only the first match is removed.
@@ -195,7 +195,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase.Indices
 
             // Duplicate values are rejected only for unique indices; a non-unique index accepts
             // them.
-            if (Style == DefaultIndexStyle.Unique && _uniqueItems.ContainsKey(serializedValue))
+            if (Style == IndexStyle.Unique && _uniqueItems.ContainsKey(serializedValue))
             {
                 throw new NinjaDbProException(BuildUniqueIndexViolationMessage(indexValues, primaryKey, ClassName, IndexName));
             }
@@ -234,7 +234,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase.Indices
             var results = new List<CompositeIndexRecord<T>>();
             string serializedValue = ObjectArrayStringSerializer.Serialize(indexValues);
 
-            if (Style == DefaultIndexStyle.Unique)
+            if (Style == IndexStyle.Unique)
             {
                 if (_uniqueItems.ContainsKey(serializedValue))
                 {
@@ -266,7 +266,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase.Indices
             IsDirty = true;
             NeedsSorted = true;
 
-            if (Style == DefaultIndexStyle.Unique)
+            if (Style == IndexStyle.Unique)
             {
                 _uniqueItems.Add(serializedValue, indexRecord);
             }
@@ -281,7 +281,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase.Indices
         /// <param name="serializedValues">The serialized index values</param>
         private void InternalUpdate(long primaryKey, string serializedValues)
         {
-            if (Style == DefaultIndexStyle.Unique)
+            if (Style == IndexStyle.Unique)
             {
                 UpdateForUnique(primaryKey, serializedValues);
             }

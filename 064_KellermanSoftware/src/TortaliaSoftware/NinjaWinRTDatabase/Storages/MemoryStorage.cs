@@ -9,7 +9,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase.Storages
     /// <summary>
     ///     Stores the database in memory
     /// </summary>
-    public sealed class MemoryStorage : BaseStorage, IStorage
+    public sealed partial class MemoryStorage : BaseStorage, IStorage
     {
         /// <summary>
         /// Every call returns a new empty stream, so data written through one stream is never seen
