@@ -50,9 +50,9 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 				// The target stream's current position is where the copied entry will start, so it
 				// is captured before the write moves it.
 				long newPosition = Context.Stream.Position;
-				Context.Owner.databaseContext.n.Seek(position);
+				Context.Owner.databaseContext.DataStream.Seek(position);
 
-				byte[] data = await Context.Owner.ReadBytesAsync(Context.Owner.databaseContext.n, Context.CancelToken).ConfigureAwait(false);
+				byte[] data = await Context.Owner.ReadBytesAsync(Context.Owner.databaseContext.DataStream, Context.CancelToken).ConfigureAwait(false);
 				await Context.Owner.WriteBytesAsync(Context.Stream, data, true, false, Context.CancelToken).ConfigureAwait(false);
 
 				// An unchanged location means neither the index nor the header needs updating.

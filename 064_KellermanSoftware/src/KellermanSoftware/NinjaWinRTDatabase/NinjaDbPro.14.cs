@@ -10,8 +10,8 @@ namespace KellermanSoftware.NinjaWinRTDatabase
     {
         internal async Task Setup(decimal version)
         {
-            decimal num = await ReadDecimalAsync(databaseContext.Read).ConfigureAwait(false), 
-                    num2 = await ReadDecimalAsync(databaseContext.Write).ConfigureAwait(false);
+            decimal num = await ReadDecimalAsync(databaseContext.DataStream).ConfigureAwait(false), 
+                    num2 = await ReadDecimalAsync(databaseContext.DataStream).ConfigureAwait(false);
 
             // Files stored with a version below 1.0 get an index row count before any version is
             // rewritten; only the read file's version decides this.
@@ -23,12 +23,12 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             {
                 // The value written is DatabaseAssemblyVersion, not the version argument, so the
                 // two may differ.
-                await StreamWriter.WriteDecimalAsync(databaseContext.Read, DatabaseAssemblyVersion).ConfigureAwait(false);
+                await StreamWriter.WriteDecimalAsync(databaseContext.DataStream, DatabaseAssemblyVersion).ConfigureAwait(false);
             }
             // Each file is checked and rewritten on its own.
             if (num2 != version)
             {
-                await StreamWriter.WriteDecimalAsync(databaseContext.Write, DatabaseAssemblyVersion).ConfigureAwait(false);
+                await StreamWriter.WriteDecimalAsync(databaseContext.DataStream, DatabaseAssemblyVersion).ConfigureAwait(false);
             }
             DatabaseFileVersion = version;
         }

@@ -27,9 +27,9 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 // the stream before that stream is flushed to the file.
                 await databaseContext.Writer.FlushAsync().ConfigureAwait(false);
             }
-            if (databaseContext.DbStream != null)
+            if (databaseContext.DataStream != null)
             {
-                await databaseContext.DbStream.FlushAsync().ConfigureAwait(false);
+                await databaseContext.DataStream.FlushAsync().ConfigureAwait(false);
             }
         }
 

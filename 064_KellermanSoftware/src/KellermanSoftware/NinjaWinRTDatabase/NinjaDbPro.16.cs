@@ -68,12 +68,12 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
             // A type with no entry in the map has nothing to remove; zero is returned and no pages
             // are touched.
-            if (!databaseContext.m.ContainsKey(entityType))
+            if (!databaseContext.ColumnOffsets.ContainsKey(entityType))
             {
                 return pendingOperations;
             }
 
-            int typeId = databaseContext.m[entityType];
+            int typeId = databaseContext.ColumnOffsets[entityType];
             pendingPages.Add(typeId);
             IEnumerable<int> childIds = EnumerateLinkedKeys(typeId);
             pendingPages.AddRange(childIds);
@@ -89,7 +89,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
                 // Only the first type mapped to each id is collected, because the loop breaks on
                 // the first match.
-                foreach (var pair in databaseContext.m)
+                foreach (var pair in databaseContext.ColumnOffsets)
                 {
                     if (pair.Value == id)
                     {
@@ -104,7 +104,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             foreach (var type in types)
             {
                 await databaseContext.Mapper.l(type).ConfigureAwait(false);
-                databaseContext.m.Remove(type);
+                databaseContext.ColumnOffsets.Remove(type);
 
                 typeIds.Remove(type);
             }
@@ -122,7 +122,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         /// <returns></returns>
         private async Task CommitChangesAsync()
         {
-            await LoadAsync2(databaseContext.w).ConfigureAwait(false);
+            await LoadAsync2(databaseContext.DataStream).ConfigureAwait(false);
 
             await SetJournalingAsync(false).ConfigureAwait(false);
         }

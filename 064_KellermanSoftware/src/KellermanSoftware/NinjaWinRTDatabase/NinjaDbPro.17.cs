@@ -58,14 +58,14 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 // size of 100 needs a length of at least 105.
                 long requiredLength = header.Size + 1L + 4L;
 
-                if (requiredLength > this.databaseContext.n.Length)
+                if (requiredLength > this.databaseContext.DataStream.Length)
                 {
                     this.AddOffset(header.Ordinal, header.Offset);
                     continue;
                 }
-                this.databaseContext.n.Seek(header.Size);
-                int recordLength = await CountRecordsAsync(this.databaseContext.n).ConfigureAwait(false);
-                if (header.Size + recordLength <= this.databaseContext.n.Length)
+                this.databaseContext.DataStream.Seek(header.Size);
+                int recordLength = await CountRecordsAsync(this.databaseContext.DataStream).ConfigureAwait(false);
+                if (header.Size + recordLength <= this.databaseContext.DataStream.Length)
                 {
                     break;
                 }
@@ -78,8 +78,8 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             // Work from a copy and clear the shared queue first, so deletions queued while this
             // loop awaits go into a fresh queue instead of changing the dictionary being
             // enumerated.
-            Dictionary<int, List<long>> pending = new Dictionary<int, List<long>>(this.databaseContext.h);
-            this.databaseContext.h.Clear();
+            Dictionary<int, List<long>> pending = new Dictionary<int, List<long>>(this.databaseContext.DeletedRecords);
+            this.databaseContext.DeletedRecords.Clear();
             foreach (KeyValuePair<int, List<long>> entry in pending)
             {
                 KeyValuePair<int, List<long>> current;

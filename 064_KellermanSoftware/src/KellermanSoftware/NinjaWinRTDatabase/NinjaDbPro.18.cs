@@ -36,7 +36,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                         CacheEntry2 gap = new CacheEntry2(afterTableIndex ? FieldType.IndexFree : FieldType.Free, position, header.Size - position);
                         databaseContext.Writer.Add2(gap);
                     }
-                    Task<int> readTask = ReadPageAsync(databaseContext.n, header.Size);
+                    Task<int> readTask = ReadPageAsync(databaseContext.DataStream, header.Size);
                     long length = await readTask.ConfigureAwait(false);
                     // Example: a block starting at 100 with a page length of 40 moves the scan end
                     // to 140.
@@ -59,11 +59,11 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         {
             // Page lengths are cached by file position, so each position is read from the stream
             // only once.
-            if (databaseContext.x.ContainsKey(position))
-                return databaseContext.x[position];
+            if (databaseContext.FreeSpace.ContainsKey(position))
+                return databaseContext.FreeSpace[position];
             stream.Seek(position);
             int count = await CountRecordsAsync(stream).ConfigureAwait(false);
-            databaseContext.x.Add(position, count);
+            databaseContext.FreeSpace.Add(position, count);
             return count;
         }
 
@@ -78,21 +78,21 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
         private async Task<DatabaseState> ReadDatabaseStateAsync()
         {
-            databaseContext.w.Seek(8);
-            byte value = await databaseContext.w.ReadByteAsync();
+            databaseContext.DataStream.Seek(8);
+            byte value = await databaseContext.DataStream.ReadByteAsync();
             return (DatabaseState)value;
         }
 
         private async Task<ColumnCache> ReadColumnCacheAsync()
         {
-            databaseContext.w.Seek(9);
-            byte value = await databaseContext.w.ReadByteAsync();
+            databaseContext.DataStream.Seek(9);
+            byte value = await databaseContext.DataStream.ReadByteAsync();
             return (ColumnCache)value;
         }
 
         private async Task WriteTypeMapAsync(IStorageStream stream)
         {
-            Task<int> writeTask = StreamWriter.WriteTypeMapAsync(stream, databaseContext.m, serializer);
+            Task<int> writeTask = StreamWriter.WriteTypeMapAsync(stream, databaseContext.ColumnOffsets, serializer);
             databaseContext.c = await writeTask.ConfigureAwait(false);
         }
     }

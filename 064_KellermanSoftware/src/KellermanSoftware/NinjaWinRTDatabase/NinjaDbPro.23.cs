@@ -50,7 +50,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
                 // One Table is built per key, so if nothing is registered the result is an empty
                 // list.
-                foreach (Type tableType in databaseContext.m.Keys)
+                foreach (Type tableType in databaseContext.ColumnOffsets.Keys)
                 {
                     List<string> indexNames = await GetColumnNamesAsync(tableType).ConfigureAwait(false);
 

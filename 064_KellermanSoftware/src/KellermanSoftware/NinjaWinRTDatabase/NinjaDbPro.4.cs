@@ -131,8 +131,8 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                             relationContext.Comparer = entityContext;
                             relationContext.ParentKey = isParent ? entityContext.Key : visited;
                             relationContext.ChildKey = isChild ? entityContext.Key : visited;
-                            relationContext.LeftIndex = databaseContext.TableIds[relationContext.ParentKey.DataType];
-                            relationContext.RightIndex = databaseContext.TableIds[relationContext.ChildKey.DataType];
+                            relationContext.LeftIndex = databaseContext.ColumnOffsets[relationContext.ParentKey.DataType];
+                            relationContext.RightIndex = databaseContext.ColumnOffsets[relationContext.ChildKey.DataType];
 
                             // The page calls run only when the visited node is not nullable, and
                             // only when no catalog entry exists yet for that key.
@@ -165,15 +165,15 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
                             // Each table is recorded at most once in a parent's child list, so
                             // repeated saves do not add duplicates.
-                            if (databaseContext.Relations.ContainsKey(relationContext.LeftIndex))
+                            if (databaseContext.IndexMap.ContainsKey(relationContext.LeftIndex))
                             {
-                                List<int> children = databaseContext.Relations[relationContext.LeftIndex];
+                                List<int> children = databaseContext.IndexMap[relationContext.LeftIndex];
                                 if (!children.Contains(relationContext.RightIndex))
                                     children.Add(relationContext.RightIndex);
                             }
                             else
                             {
-                                databaseContext.Relations.Add(relationContext.LeftIndex, new List<int> { relationContext.RightIndex });
+                                databaseContext.IndexMap.Add(relationContext.LeftIndex, new List<int> { relationContext.RightIndex });
                                 databaseContext.IsDirty = true;
                             }
                         }
@@ -190,7 +190,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
                 foreach (RecordKey relation in newRelations)
                 {
-                    await StreamWriter.WriteRecordAsync(databaseContext.Stream, relation.GetKeyId(), relation.GetRank(),
+                    await StreamWriter.WriteRecordAsync(databaseContext.DataStream, relation.GetKeyId(), relation.GetRank(),
                         relation.GetKeyValue(), relation.GetOffset(), relation.GetKeyLimit(), relation.GetRevision(),
                         cacheStore).ConfigureAwait(false);
                 }

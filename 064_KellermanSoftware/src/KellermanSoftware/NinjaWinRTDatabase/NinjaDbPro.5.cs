@@ -25,14 +25,14 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 type = MetadataCache.GetGenericElementType(queueItem.DataType);
             }
 
-            if (!databaseContext.m.ContainsKey(type))
+            if (!databaseContext.ColumnOffsets.ContainsKey(type))
             {
                 return false;
             }
 
-            // Both the parent's and the child's type must be in databaseContext.m; a missing
+            // Both the parent's and the child's type must be in databaseContext.ColumnOffsets; a missing
             // parent type throws, a missing child type returns false just above.
-            List<RecordKey> foundRows = await ReadRecordsAsync(databaseContext.m[queueItem.DeclaringType], databaseContext.m[type], queueItem.Offset).ConfigureAwait(false);
+            List<RecordKey> foundRows = await ReadRecordsAsync(databaseContext.ColumnOffsets[queueItem.DeclaringType], databaseContext.ColumnOffsets[type], queueItem.Offset).ConfigureAwait(false);
 
             if (queueItem.DataType.IsArray)
             {

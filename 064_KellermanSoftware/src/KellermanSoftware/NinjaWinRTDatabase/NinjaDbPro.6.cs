@@ -93,12 +93,12 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         private async Task CreateTableAsync(Type objectType)
         {
             //Only create the table name if it does not exist
-            if (!databaseContext.TypeDictionary.ContainsKey(objectType))
+            if (!databaseContext.ColumnOffsets.ContainsKey(objectType))
             {
                 // New indexes continue after the highest one in use, starting at 1 for an empty
                 // catalogue; with indexes 1, 2 and 5 taken the next is 6.
-                int index = databaseContext.TypeDictionary.Values.Any() ? databaseContext.TypeDictionary.Values.Max() : 0;
-                databaseContext.TypeDictionary.Add(objectType, index + 1);
+                int index = databaseContext.ColumnOffsets.Values.Any() ? databaseContext.ColumnOffsets.Values.Max() : 0;
+                databaseContext.ColumnOffsets.Add(objectType, index + 1);
 
                 // A new catalogue entry is saved right away rather than waiting for a later write.
                 await SetJournalingAsync(false).ConfigureAwait(false);

@@ -22,12 +22,12 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         {
             // The pack id comes from the type, so an unregistered type fails here before any index
             // or stream work.
-            if (!databaseContext.TypeIdLookup.ContainsKey(item.DataType))
+            if (!databaseContext.ColumnOffsets.ContainsKey(item.DataType))
             {
                 throw new NinjaDbProException("Cannot insert value, pack {0} not found", new object[] { item.DataType.Name, id });
             }
 
-            int packId = databaseContext.TypeIdLookup[item.DataType];
+            int packId = databaseContext.ColumnOffsets[item.DataType];
 
             // Index records are updated before the position lookup, so if the record is missing
             // below, the index has already changed.

@@ -63,6 +63,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             public System.Collections.Generic.Dictionary<System.Type, int> ColumnOffsets;
             public System.Collections.Generic.Dictionary<int, System.Collections.Generic.List<int>> IndexMap;
             public System.Collections.Generic.Dictionary<int, System.Collections.Generic.List<long>> RowOffsets;
+            public System.Collections.Generic.Dictionary<int, System.Collections.Generic.List<long>> DeletedRecords;
             public System.Collections.Generic.Dictionary<long, int> FreeSpace;
             public KellermanSoftware.NinjaWinRTDatabase.DatabaseState State;
             public KellermanSoftware.Caching.SqlScriptBuilder Definition;

@@ -54,8 +54,8 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
             // Both files are requested before either is awaited, so the two opens can run at the
             // same time. OpenOrCreate makes a missing file appear as an empty stream.
-            Task<IStorageStream> dataStreamTask = databaseContext.StorageProvider.StreamFactoryAsync(GetDataFilePath(), Storages.FileMode.OpenOrCreate, FileAccessMode.ReadWrite);
-            Task<IStorageStream> indexStreamTask = databaseContext.StorageProvider.StreamFactoryAsync(GetIndexFilePath(), Storages.FileMode.OpenOrCreate, FileAccessMode.ReadWrite);
+            Task<IStorageStream> dataStreamTask = databaseContext.Storage.StreamFactoryAsync(GetDataFilePath(), Storages.FileMode.OpenOrCreate, FileAccessMode.ReadWrite);
+            Task<IStorageStream> indexStreamTask = databaseContext.Storage.StreamFactoryAsync(GetIndexFilePath(), Storages.FileMode.OpenOrCreate, FileAccessMode.ReadWrite);
 
             databaseContext.DataStream = await dataStreamTask.ConfigureAwait(false);
             databaseContext.IndexStream = await indexStreamTask.ConfigureAwait(false);

@@ -104,7 +104,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             EnsureDatabaseOpen();
             int tableId;
             // A type with no registered table yields null rather than an error.
-            if (!databaseContext.TableIds.TryGetValue(type, out tableId))
+            if (!databaseContext.ColumnOffsets.TryGetValue(type, out tableId))
             {
                 return null;
             }

@@ -14,7 +14,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
         private async Task LoadTypeMapAsync()
         {
-            this.databaseContext.TypeCount = await StreamHelpers.ReadTypeMapAsync(this.databaseContext.IndexStream, this.databaseContext.TypeMap, this.serializer).ConfigureAwait(false);
+            this.databaseContext.TypeCount = await StreamHelpers.ReadTypeMapAsync(this.databaseContext.IndexStream, this.databaseContext.ColumnOffsets, this.serializer).ConfigureAwait(false);
         }
 
         private async Task SaveIndexMapAsync(IStorageStream stream)

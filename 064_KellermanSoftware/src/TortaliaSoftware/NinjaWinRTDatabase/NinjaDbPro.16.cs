@@ -46,9 +46,9 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             {
                 // Salt and key size are set on the shared encryptor before each decrypt, so the
                 // key derived from the password uses this database's settings.
-                DefaultValueAttribute.SetSalt(databaseContext.Encryptor, EncryptionSalt, 999, 904);
-                SchemaClass.SetKeySize(databaseContext.Encryptor, EncryptionKeySize, 771, '\u0329');
-                bytes = CaptionAttribute.DecryptBytesWithKey(databaseContext.Encryptor, bytes, EncryptionPassword, 423, 426);
+                DefaultValueAttribute.SetSalt(databaseContext.EncryptionProvider, EncryptionSalt, 999, 904);
+                SchemaClass.SetKeySize(databaseContext.EncryptionProvider, EncryptionKeySize, 771, '\u0329');
+                bytes = CaptionAttribute.DecryptBytesWithKey(databaseContext.EncryptionProvider, bytes, EncryptionPassword, 423, 426);
             }
 
             return bytes;

@@ -75,7 +75,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
             // A class that has never been stored has no entry here and reports false without
             // reading the column names.
-            if (!databaseContext.m.ContainsKey(type))
+            if (!databaseContext.ColumnOffsets.ContainsKey(type))
             {
                 return false;
             }
@@ -98,13 +98,13 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
                 // An unknown class counts as zero instead of throwing, and the database is not
                 // loaded for it.
-                if (!databaseContext.m.ContainsKey(type))
+                if (!databaseContext.ColumnOffsets.ContainsKey(type))
                 {
                     return 0;
                 }
 
                 var cache = await LoadDatabaseAsync().ConfigureAwait(false);
-                return cache.GetAllEntries(databaseContext.m[type]).Count;
+                return cache.GetAllEntries(databaseContext.ColumnOffsets[type]).Count;
             }
         }
     }

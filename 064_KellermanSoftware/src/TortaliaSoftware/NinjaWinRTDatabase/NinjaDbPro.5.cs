@@ -113,10 +113,10 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 return typeIds[entityType] = typeIds[entityType] + 1L;
             }
 
-            if (databaseContext.TableIds.ContainsKey(entityType))
+            if (databaseContext.ColumnOffsets.ContainsKey(entityType))
             {
                 CacheStore tableMetadata = await LoadDatabaseAsync().ConfigureAwait(false);
-                List<long> identifiers = tableMetadata.GetKeys(databaseContext.TableIds[entityType]);
+                List<long> identifiers = tableMetadata.GetKeys(databaseContext.ColumnOffsets[entityType]);
 
                 // An existing table continues after its highest key, so keys 1, 4 and 9 give 10;
                 // an empty table restarts at 1. Gaps left by removed records are never reused.

@@ -52,9 +52,9 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 if (string.IsNullOrEmpty(EncryptionPassword))
                     throw new NinjaDbProException("Password is NullOrEmpty");
 
-                DefaultValueAttribute.SetSalt(databaseContext.o, EncryptionSalt, 64, 47);
-                SchemaClass.SetKeySize(databaseContext.o, EncryptionKeySize, 419, 'Ɖ');
-                data = BaseIndex.EncryptWithKey(databaseContext.o, data, EncryptionPassword, 'Ⱥ', 585);
+                DefaultValueAttribute.SetSalt(databaseContext.EncryptionProvider, EncryptionSalt, 64, 47);
+                SchemaClass.SetKeySize(databaseContext.EncryptionProvider, EncryptionKeySize, 419, 'Ɖ');
+                data = BaseIndex.EncryptWithKey(databaseContext.EncryptionProvider, data, EncryptionPassword, 'Ⱥ', 585);
             }
 
             result = data;
@@ -72,7 +72,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         private async Task EnsureReadyAsync()
         {
             // Either flag being set takes the journaling path, and the open check is skipped then.
-            if (databaseContext.d || databaseContext.h.Count > 0)
+            if (databaseContext.IsDirty || databaseContext.DeletedRecords.Count > 0)
                 await SetJournalingAsync(false).ConfigureAwait(false);
             else if (!IsTransactionOpen)
                 await OpenAsync().ConfigureAwait(false);

@@ -20,10 +20,10 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             bool found = false;
 
             // Move to the end of the data that has already been written
-            databaseContext.StreamMemory.Seek(ComputeFileLength());
+            databaseContext.IndexStream.Seek(ComputeFileLength());
 
             // Create a working file
-            using (IStorageStream tempStream = await databaseContext.Factory.StreamFactoryAsync(GetTempFilePath(),
+            using (IStorageStream tempStream = await databaseContext.Storage.StreamFactoryAsync(GetTempFilePath(),
                                   FileMode.Create, FileAccessMode.ReadWrite).ConfigureAwait(false))
             {
                 await WriteHeaderAsync(tempStream).ConfigureAwait(false);
@@ -37,7 +37,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 {
                     // Only copy when bytes remain past the current position, so nothing is
                     // appended for a stream already at its end.
-                    if (databaseContext.StreamMemory.Length > databaseContext.StreamMemory.Position)
+                    if (databaseContext.IndexStream.Length > databaseContext.IndexStream.Position)
                     {
                         // The header may be null, in which case the data is copied without
                         // shifting offsets.
@@ -45,21 +45,21 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                         {
                             // Stored offsets move by the distance between where the data sat and
                             // where it now lands, e.g. temp at 120 and memory at 200 gives -80.
-                            long offset = tempStream.Position - databaseContext.StreamMemory.Position;
+                            long offset = tempStream.Position - databaseContext.IndexStream.Position;
                             databaseHeader.ShiftOffsets(offset);
                         }
 
-                        await databaseContext.Factory.CopyStreamAsync(databaseContext.StreamMemory, tempStream).ConfigureAwait(false);
+                        await databaseContext.Storage.CopyStreamAsync(databaseContext.IndexStream, tempStream).ConfigureAwait(false);
                     }
                 }
                 else
                 {
                     found = true;
-                    await CopyStreamAsync(databaseContext.StreamMemory, tempStream).ConfigureAwait(false);
+                    await CopyStreamAsync(databaseContext.IndexStream, tempStream).ConfigureAwait(false);
 
                     if (IsTransactionOpen)
                     {
-                        foreach (KeyValuePair<int, List<long>> indexRow in databaseContext.Blocks)
+                        foreach (KeyValuePair<int, List<long>> indexRow in databaseContext.DeletedRecords)
                         {
                             foreach (long address in indexRow.Value)
                             {
@@ -88,20 +88,20 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                     indexEntries.Clear();
                 }
 
-                databaseContext.StreamMemory.Dispose();
+                databaseContext.IndexStream.Dispose();
                 // FileMode.Create replaces the old data file, so the previous stream is disposed
                 // before it is reopened.
-                databaseContext.StreamMemory = await databaseContext.Factory.StreamFactoryAsync(GetIndexFilePath(),
+                databaseContext.IndexStream = await databaseContext.Storage.StreamFactoryAsync(GetIndexFilePath(),
                                   FileMode.Create, FileAccessMode.ReadWrite).ConfigureAwait(false);
 
                 // Go to the beginning of the file
                 tempStream.Seek(0L);
                 // The whole temporary file, from offset 0, becomes the new data file.
-                await databaseContext.Factory.CopyStreamAsync(tempStream, databaseContext.StreamMemory).ConfigureAwait(false);
+                await databaseContext.Storage.CopyStreamAsync(tempStream, databaseContext.IndexStream).ConfigureAwait(false);
             }
 
             // The temporary file is deleted only after the using block has closed its stream.
-            await databaseContext.Factory.DeleteFileAsync(GetTempFilePath()).ConfigureAwait(false);
+            await databaseContext.Storage.DeleteFileAsync(GetTempFilePath()).ConfigureAwait(false);
             databaseContext.IsDirty = false;
 
             if (found)

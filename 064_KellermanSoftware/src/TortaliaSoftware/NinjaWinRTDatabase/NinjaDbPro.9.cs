@@ -18,7 +18,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             var fileEntry = new FileEntry();
             fileEntry.CancelToken = cancellationToken;
             fileEntry.Owner = this;
-            databaseContext.x.Clear();
+            databaseContext.FreeSpace.Clear();
             databaseContext.Writer.o();
             var openTask = databaseContext.Storage.StreamFactoryAsync(GetTempFilePath(), FileMode.Create, FileAccessMode.ReadWrite);
             fileEntry.Stream = await openTask.ConfigureAwait(false);
@@ -53,23 +53,23 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 {
                     databaseContext.i = null;
                     databaseContext.s = null;
-                    databaseContext.w.Seek(ComputeFileLength());
-                    await StreamHelpers.ReadConditionalAsync(databaseContext.w, copyPredicate, checker).ConfigureAwait(false);
+                    databaseContext.DataStream.Seek(ComputeFileLength());
+                    await StreamHelpers.ReadConditionalAsync(databaseContext.DataStream, copyPredicate, checker).ConfigureAwait(false);
                 }
 
                 // Computed before the old data stream is disposed and replaced; afterwards
-                // databaseContext.n is the new file and its length no longer measures the old
+                // databaseContext.DataStream is the new file and its length no longer measures the old
                 // size. Example: 10,000 bytes old, 6,500 copied, gives 3,500.
-                bytesReclaimed = databaseContext.n.Length - fileEntry.Stream.Length;
+                bytesReclaimed = databaseContext.DataStream.Length - fileEntry.Stream.Length;
                 // The old data stream must be closed before the data file is opened again with
                 // FileMode.Create, which truncates it.
-                databaseContext.n.Dispose();
+                databaseContext.DataStream.Dispose();
                 openTask = databaseContext.Storage.StreamFactoryAsync(GetDataFilePath(), FileMode.Create, FileAccessMode.ReadWrite);
-                databaseContext.n = await openTask.ConfigureAwait(false);
+                databaseContext.DataStream = await openTask.ConfigureAwait(false);
                 // The copy reads from the current position, and writing the records left the temp
                 // stream at its end, so rewind it first.
                 fileEntry.Stream.Seek(0L);
-                await databaseContext.Storage.CopyStreamAsync(fileEntry.Stream, databaseContext.n).ConfigureAwait(false);
+                await databaseContext.Storage.CopyStreamAsync(fileEntry.Stream, databaseContext.DataStream).ConfigureAwait(false);
             }
 
             // Runs only after the using block has disposed the temp stream, so the file is no
