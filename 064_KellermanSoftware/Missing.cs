@@ -125,3 +125,20 @@ namespace KellermanSoftware.Caching
         internal static string DecodeString(int a, int id, object b, object c) { return "~" + id + "." + a; }
     }
 }
+
+namespace KellermanSoftware.NinjaWinRTDatabase
+{
+    /// <summary>The library's messages; callers name it also Resources, ErrorLibrary, NinjaExceptions and Constants.</summary>
+    internal static class ExceptionLibrary
+    {
+        internal const string ArgumentCanNotBeNull = "Argument can not be null";
+        internal const string CannotChangeStorageBecauseDatabaseOpen = "The storage can not be changed while the database is open";
+        internal const string DatabaseMustBeOpenFirst = "The database must be opened first";
+        internal const string IndexNotEnabled = "Index {0} is not a full text index";
+        internal const string IndexPaddingParameter = "IndexPadding";
+        internal const string KeyValueChanged = "The primary key value changed";
+        internal const string NoNegativeValue = "{0} can not be negative: {1}";
+        internal const string PackOperationDataLengthZero = "Pack found a record with no data";
+        internal const string RollbackBulkOperationalFailed = "Rollback of the bulk operation failed: {0}";
+    }
+}

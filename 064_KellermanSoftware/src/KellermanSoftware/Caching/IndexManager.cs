@@ -624,7 +624,7 @@ namespace KellermanSoftware.Caching
         /// <typeparam name="T"></typeparam>
         /// <param name="indexName"></param>
         /// <returns></returns>
-        private async Task<IIndex> GetIndexByNameAsync<T>(string indexName) where T : class, new()
+        internal async Task<IIndex> GetIndexByNameAsync<T>(string indexName) where T : class, new()
         {
             Type type = typeof(T);
             int tableId = storage.Database.GetTypeIndex(type);

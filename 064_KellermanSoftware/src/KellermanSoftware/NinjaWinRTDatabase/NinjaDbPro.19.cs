@@ -84,7 +84,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 // Caches and indexes are cleared so a later open starts fresh instead of reusing
                 // entries from this session.
                 databaseContext.Cache.Clear();
-                databaseContext.Indexes.Reset();
+                databaseContext.Mapper.Reset();
 
                 IsDatabaseOpen = false;
             }

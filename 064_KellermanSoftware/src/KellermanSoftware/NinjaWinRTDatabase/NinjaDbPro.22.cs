@@ -41,7 +41,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 // The table must exist before the index layer initializes it under the given name,
                 // so these two awaits cannot be reordered.
                 await CreateTableAsync(recordType).ConfigureAwait(false);
-                await databaseContext.Index.InitializeTableAsync(recordType, tableName).ConfigureAwait(false);
+                await databaseContext.Mapper.InitializeTableAsync(recordType, tableName).ConfigureAwait(false);
             }
         }
 
@@ -60,9 +60,9 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
                 // The index is loaded before it is read, because the lookup on the next line reads
                 // only the loaded index for this property.
-                await databaseContext.Index.LoadIndexAsync<T>(indexPropertyName).ConfigureAwait(false);
+                await databaseContext.Mapper.GetIndexByNameAsync<T>(indexPropertyName).ConfigureAwait(false);
 
-                var list = databaseContext.Index.GetRecordsFromStringIndexAsync<T, TKey>(indexPropertyName);
+                var list = databaseContext.Mapper.GetRecordsFromStringIndexAsync<T, TKey>(indexPropertyName);
 
                 // The lookup task is awaited here, inside the lock scope, so the lock is held
                 // until the records are materialized.
@@ -86,11 +86,11 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             {
                 EnsureDatabaseOpen();
 
-                await databaseContext.Index.LoadIndexAsync<T>(indexPropertyName).ConfigureAwait(false);
+                await databaseContext.Mapper.GetIndexByNameAsync<T>(indexPropertyName).ConfigureAwait(false);
 
                 // Only records whose indexed value equals indexValue are returned; with no match
                 // the result is whatever the index lookup yields for that value.
-                var list = databaseContext.Index.GetRecordsFromStringIndexAsync<T, TKey>(indexPropertyName, indexValue);
+                var list = databaseContext.Mapper.GetRecordsFromStringIndexAsync<T, TKey>(indexPropertyName, indexValue);
 
                 var returnValue = await list.ConfigureAwait(false);
                 return returnValue;
@@ -114,11 +114,11 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             {
                 EnsureDatabaseOpen();
 
-                await databaseContext.Index.LoadIndexAsync<T>(columnName).ConfigureAwait(false);
+                await databaseContext.Mapper.GetIndexByNameAsync<T>(columnName).ConfigureAwait(false);
 
                 // A null filter value with false selects the whole composite column rather than a
                 // filtered subset.
-                var list = databaseContext.Index.GetCompositeColumn<T>(columnName, null, false);
+                var list = databaseContext.Mapper.GetCompositeColumn<T>(columnName, null, false);
 
                 var returnValue = await list.ConfigureAwait(false);
                 return returnValue;

@@ -18,7 +18,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             {
                 if (!IsDatabaseOpen)
                 {
-                    throw new NinjaDbProException(Resources.DatabaseMustBeOpenFirst);
+                    throw new NinjaDbProException(ExceptionLibrary.DatabaseMustBeOpenFirst);
                 }
 
                 // The open check and the copy run under the same lock, so the database cannot be
@@ -43,7 +43,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             {
                 if (!IsDatabaseOpen)
                 {
-                    throw new NinjaDbProException(Resources.DatabaseMustBeOpenFirst);
+                    throw new NinjaDbProException(ExceptionLibrary.DatabaseMustBeOpenFirst);
                 }
 
                 // Copying in the reverse direction of the backup writes the numbered backup folder
@@ -65,12 +65,12 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             // A null type or a null or empty column name fails before any lookup.
             if (type == null)
             {
-                throw new ArgumentNullException(Resources.ArgumentCanNotBeNull);
+                throw new ArgumentNullException(ExceptionLibrary.ArgumentCanNotBeNull);
             }
 
             if (string.IsNullOrEmpty(columnName))
             {
-                throw new ArgumentNullException(Resources.ArgumentCanNotBeNull);
+                throw new ArgumentNullException(ExceptionLibrary.ArgumentCanNotBeNull);
             }
 
             // A class that has never been stored has no entry here and reports false without

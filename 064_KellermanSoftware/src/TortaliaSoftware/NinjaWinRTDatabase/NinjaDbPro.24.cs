@@ -25,9 +25,9 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 // Checked before touching the index manager, so a closed database fails here
                 // rather than inside the load.
                 EnsureDatabaseOpen();
-                await databaseContext.Mapper.LoadIndexAsync<Target>(indexName).ConfigureAwait(false);
+                await databaseContext.Mapper.GetIndexByNameAsync<Target>(indexName).ConfigureAwait(false);
 
-                return await databaseContext.Mapper.SearchCompositeIndexAsync<Target>(indexName).ConfigureAwait(false);
+                return await databaseContext.Mapper.QueryCompositeIndex<Target>(indexName).ConfigureAwait(false);
             }
         }
 
@@ -45,9 +45,9 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 EnsureDatabaseOpen();
                 // The index must be loaded before the search; the search reads only what
                 // LoadIndexAsync brought in.
-                await databaseContext.Mapper.LoadIndexAsync<Target>(indexName).ConfigureAwait(false);
+                await databaseContext.Mapper.GetIndexByNameAsync<Target>(indexName).ConfigureAwait(false);
 
-                return await databaseContext.Mapper.SearchCompositeIndexAsync<Target>(indexName, values).ConfigureAwait(false);
+                return await databaseContext.Mapper.QueryCompositeIndexExactMatch<Target>(indexName, values).ConfigureAwait(false);
             }
         }
 
@@ -68,16 +68,16 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 // The `as` cast yields null when the named index exists but is not a full-text
                 // index, so a wrong index kind surfaces as the exception below rather than an
                 // InvalidCastException.
-                var a = await CreateIndexAsync<Target>(indexName).ConfigureAwait(false) as FullTextIndex<Target>;
+                var a = await databaseContext.Mapper.GetIndexByNameAsync<Target>(indexName).ConfigureAwait(false) as FullTextIndex<Target>;
 
                 if (a == null)
                 {
-                    throw new NinjaDbProException(Constants.PK, indexName);
+                    throw new NinjaDbProException(ExceptionLibrary.IndexNotEnabled, indexName);
                 }
 
                 // Loading happens after the type check, so a non-full-text index is never loaded
                 // here; SearchPhrase then reads the loaded data.
-                await databaseContext.Mapper.LoadIndexAsync<Target>(indexName).ConfigureAwait(false);
+                await databaseContext.Mapper.GetIndexByNameAsync<Target>(indexName).ConfigureAwait(false);
 
                 return a.SearchPhrase(phrase, exactMatch);
             }

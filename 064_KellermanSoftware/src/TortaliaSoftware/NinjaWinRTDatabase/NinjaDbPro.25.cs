@@ -19,18 +19,18 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             // The lock is held across both awaits and is released only when the returned list is
             // built or an exception leaves the block, so another operation cannot change the index
             // mid-search.
-            using (accessLock.Acquire()) {
-                FullTextIndex<T> Index = await CreateIndexAsync<T>(indexName).ConfigureAwait(false) as FullTextIndex<T>;
+            using (accessLock.CreateScope()) {
+                FullTextIndex<T> Index = await databaseContext.Mapper.GetIndexByNameAsync<T>(indexName).ConfigureAwait(false) as FullTextIndex<T>;
 
                 // The as-cast yields null both when no index exists and when the named index is
                 // not a full-text index, so either case is reported as IndexNotEnabled.
                 if (Index == null) {
-                    throw new NinjaDbProException(NinjaExceptions.IndexNotEnabled, indexName);
+                    throw new NinjaDbProException(ExceptionLibrary.IndexNotEnabled, indexName);
                 }
 
                 // Loading must happen after the type check and before the search; searching an
                 // index that has not been loaded would not see the stored entries.
-                await databaseContext.IndexLoader.LoadIndexAsync<T>(indexName).ConfigureAwait(false);
+                await databaseContext.Mapper.GetIndexByNameAsync<T>(indexName).ConfigureAwait(false);
 
                 return Index.SearchAllKeywords(keywords, caseSensitive);
             }
@@ -45,14 +45,14 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         /// <param name="caseSensitive">True if the keyword is case sensitive</param>
         /// <returns>A list of SingleIndexRecords that match the keywords</returns>
         public async Task<List<SingleIndexRecord<T, String>>> SearchAnyKeywordsAsync<T>(String indexName, String keywords, Boolean caseSensitive) where T : class, new() {
-            using (accessLock.Acquire()) {
-                FullTextIndex<T> Index = await CreateIndexAsync<T>(indexName).ConfigureAwait(false) as FullTextIndex<T>;
+            using (accessLock.CreateScope()) {
+                FullTextIndex<T> Index = await databaseContext.Mapper.GetIndexByNameAsync<T>(indexName).ConfigureAwait(false) as FullTextIndex<T>;
 
                 if (Index == null) {
-                    throw new NinjaDbProException(NinjaExceptions.IndexNotEnabled, indexName);
+                    throw new NinjaDbProException(ExceptionLibrary.IndexNotEnabled, indexName);
                 }
 
-                await databaseContext.IndexLoader.LoadIndexAsync<T>(indexName).ConfigureAwait(false);
+                await databaseContext.Mapper.GetIndexByNameAsync<T>(indexName).ConfigureAwait(false);
 
                 return Index.SearchAnyKeywords(keywords, caseSensitive);
             }
@@ -66,16 +66,16 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         /// <param name="regex">Search by regular expression</param>
         /// <returns>A list of SingleIndexRecords that match the regular expression</returns>
         public async Task<List<SingleIndexRecord<T, String>>> SearchByRegExAsync<T>(String indexName, Regex regex) where T : class, new() {
-            using (accessLock.Acquire()) {
+            using (accessLock.CreateScope()) {
                 // Same steps as the keyword searches: resolve the index, reject it unless it is
                 // full-text, load it, then search.
-                FullTextIndex<T> Index = await CreateIndexAsync<T>(indexName).ConfigureAwait(false) as FullTextIndex<T>;
+                FullTextIndex<T> Index = await databaseContext.Mapper.GetIndexByNameAsync<T>(indexName).ConfigureAwait(false) as FullTextIndex<T>;
 
                 if (Index == null) {
-                    throw new NinjaDbProException(NinjaExceptions.IndexNotEnabled, indexName);
+                    throw new NinjaDbProException(ExceptionLibrary.IndexNotEnabled, indexName);
                 }
 
-                await databaseContext.IndexLoader.LoadIndexAsync<T>(indexName).ConfigureAwait(false);
+                await databaseContext.Mapper.GetIndexByNameAsync<T>(indexName).ConfigureAwait(false);
 
                 // The regex is passed as given, so a null regex reaches the index search only
                 // after the index has been loaded.
@@ -89,7 +89,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         public async Task TruncateAsync() {
             // TruncateAsync2 runs entirely inside the lock; calling it directly would empty the
             // data without excluding concurrent searches.
-            using (accessLock.Acquire()) {
+            using (accessLock.CreateScope()) {
                 await TruncateAsync2().ConfigureAwait(false);
             }
         }

@@ -643,7 +643,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                     // Only failures outside the per-record catch reach this point. The order is:
                     // roll back, save the index, release the file access, then close the database.
                     // The caller then has to reopen it.
-                    AddToError(ErrorLibrary.RollbackBulkOperationalFailed, ex, this.DatabaseName);
+                    AddToError(ExceptionLibrary.RollbackBulkOperationalFailed, ex, this.DatabaseName);
                     await this.RollbackBulkOperationAsync();
                     await SaveIndexFile();
 
@@ -760,7 +760,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 }
                 catch (Exception ex)
                 {
-                    AddToError(ErrorLibrary.RollbackBulkOperationalFailed, ex, this.DatabaseName);
+                    AddToError(ExceptionLibrary.RollbackBulkOperationalFailed, ex, this.DatabaseName);
                     await this.RollbackBulkOperationAsync();
                     throw;
                 }
