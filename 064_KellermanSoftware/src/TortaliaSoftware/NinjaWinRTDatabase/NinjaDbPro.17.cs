@@ -27,38 +27,38 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             // With b set, a used entry that starts right after the old end is looked up first; a
             // reusable entry at that offset is the fallback.
             if (b)
-                storageInformation = databaseContext.Writer.e(FieldType.UsedStorage, w + (long)p);
+                storageInformation = databaseContext.Writer.FindByIdPriority(FieldType.UsedStorage, w + (long)p);
             if (storageInformation == null)
-                storageInformation = databaseContext.Writer.e(FieldType.ResuableStorage, w + (long)p);
+                storageInformation = databaseContext.Writer.FindByIdPriority(FieldType.ResuableStorage, w + (long)p);
             // No neighbour starts at the old end, so the tail becomes a free entry of its own at w
             // + v. Example: w = 100, v = 30, p = 50 gives an entry at 130 of length 20.
             if (storageInformation == null)
             {
                 CacheEntry2 freeEntry = new CacheEntry2(FieldType.ResuableStorage, w + (long)v, p - v);
-                databaseContext.Writer.b(freeEntry);
+                databaseContext.Writer.Add2(freeEntry);
             }
             else
             {
                 // The neighbour is removed before the grown entry is added, so the same space is
                 // never listed twice.
-                databaseContext.Writer.c(storageInformation);
+                databaseContext.Writer.Remove(storageInformation);
                 // The neighbour is moved back by p - v and grown by the same amount, which joins
                 // the freed tail to it.
                 long num = storageInformation.Id - (long)(p - v);
                 long num2 = storageInformation.Priority + p - v;
                 CacheEntry2 mergedEntry = new CacheEntry2(storageInformation.Key, num, num2);
-                databaseContext.Writer.b(mergedEntry);
+                databaseContext.Writer.Add2(mergedEntry);
             }
             if (IsTransactionOpen)
             {
-                CacheEntry2 storageInformation2 = databaseContext.Writer.e(FieldType.UsedStorageInTransaction, w);
+                CacheEntry2 storageInformation2 = databaseContext.Writer.FindByIdPriority(FieldType.UsedStorageInTransaction, w);
                 if (storageInformation2 != null)
                 {
-                    databaseContext.Writer.c(storageInformation2);
+                    databaseContext.Writer.Remove(storageInformation2);
 
                     // The transaction entry keeps its key and offset, and its length becomes v.
                     CacheEntry2 storageInformation3 = new CacheEntry2(storageInformation2.Key, storageInformation2.Id, v);
-                    databaseContext.Writer.b(storageInformation3);
+                    databaseContext.Writer.Add2(storageInformation3);
                 }
             }
         }
@@ -73,20 +73,20 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             CacheEntry2 k = null;
             if (IsTransactionOpen)
             {
-                k = databaseContext.Writer.e(FieldType.UsedStorageInTransaction, p);
+                k = databaseContext.Writer.FindByIdPriority(FieldType.UsedStorageInTransaction, p);
             }
             Tuple<bool, long> TDSO = await TryReadBlockAsync(L, p, w, s, v, k).ConfigureAwait(false);
             if (b && TDSO.Item1)
             {
                 return Tuple.Create<bool, long>(true, TDSO.Item2);
             }
-            CacheEntry2 tdS = databaseContext.Writer.k(FieldType.ResuableStorage, p);
+            CacheEntry2 tdS = databaseContext.Writer.Find(FieldType.ResuableStorage, p);
             TDSO = await ReadPagesAsync(L, tdS, p, w, s, v, k).ConfigureAwait(false);
             if (TDSO.Item1)
             {
                 return Tuple.Create<bool, long>(true, TDSO.Item2);
             }
-            CacheEntry2 storageInformation = databaseContext.Writer.e(FieldType.ResuableStorage, p + (long)v);
+            CacheEntry2 storageInformation = databaseContext.Writer.FindByIdPriority(FieldType.ResuableStorage, p + (long)v);
             TDSO = await ScanIndexAsync(L, storageInformation, p, w, s, v, k).ConfigureAwait(false);
             if (TDSO.Item1)
             {
@@ -99,7 +99,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         private async Task<Tuple<bool, long>> TryReadBlockAsync(IStorageStream L, long K, byte[] w, int s, int v, CacheEntry2 stg)
         {
             long num = 0L;
-            CacheEntry2 storageInformation = databaseContext.Writer.e(FieldType.UsedStorage, K + (long)v);
+            CacheEntry2 storageInformation = databaseContext.Writer.FindByIdPriority(FieldType.UsedStorage, K + (long)v);
             if (storageInformation == null)
             {
                 return Tuple.Create<bool, long>(false, num);
@@ -117,7 +117,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             await ByteAsync.ConfigureAwait(false);
             Task task = StreamWriter.WriteBytesAsync(L, w);
             await task.ConfigureAwait(false);
-            databaseContext.Writer.c(storageInformation);
+            databaseContext.Writer.Remove(storageInformation);
             // Any space left beyond s bytes is put back with its start moved forward and its
             // length cut by s - v.
             if (storageInformation.Priority + v > s)
@@ -125,13 +125,13 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 long num2 = storageInformation.Id + s - v;
                 long num3 = storageInformation.Priority - (s - v);
                 CacheEntry2 remainder = new CacheEntry2(storageInformation.Key, num2, num3);
-                databaseContext.Writer.b(remainder);
+                databaseContext.Writer.Add2(remainder);
             }
             if (stg != null)
             {
-                databaseContext.Writer.c(stg);
+                databaseContext.Writer.Remove(stg);
                 CacheEntry2 storageInformation2 = new CacheEntry2(stg.Key, num, s);
-                databaseContext.Writer.b(storageInformation2);
+                databaseContext.Writer.Add2(storageInformation2);
             }
             return Tuple.Create<bool, long>(true, num);
         }

@@ -44,25 +44,25 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             await StreamWriter.WriteBytesAsync(stream, data).ConfigureAwait(false);
 
             // The whole previous block is handled first; only the unused part is added back below.
-            databaseContext.Writer.c(previousBlock);
+            databaseContext.Writer.Remove(previousBlock);
             if (previousBlock.Priority + oldLength > newLength)
             {
                 // The leftover keeps the block's original start, e.g. a 40-byte block with 30
                 // bytes of growth leaves 10 bytes at previousBlock.Id().
                 long remainingLength = previousBlock.Priority - (newLength - oldLength);
                 CacheEntry2 remainingBlock = new CacheEntry2(previousBlock.Key, previousBlock.Id, remainingLength);
-                databaseContext.Writer.b(remainingBlock);
+                databaseContext.Writer.Add2(remainingBlock);
             }
 
             // A null entry skips only the location update; the data and the free blocks have
             // already been changed.
             if (recordEntry != null)
             {
-                databaseContext.Writer.c(recordEntry);
+                databaseContext.Writer.Remove(recordEntry);
                 // The location entry is rebuilt because both its start and its length have
                 // changed.
                 CacheEntry2 movedEntry = new CacheEntry2(recordEntry.Key, position, newLength);
-                databaseContext.Writer.b(movedEntry);
+                databaseContext.Writer.Add2(movedEntry);
             }
 
             return Tuple.Create<bool, long>(true, position);
@@ -99,7 +99,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             await stream.WriteByteAsync((byte)DataFormat).ConfigureAwait(false);
             await StreamWriter.WriteBytesAsync(stream, data).ConfigureAwait(false);
 
-            databaseContext.Writer.c(nextBlock);
+            databaseContext.Writer.Remove(nextBlock);
             // An exact fit leaves no remainder, so no free block is put back.
             if (nextBlock.Priority + oldLength > newLength)
             {
@@ -108,14 +108,14 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 long remainingStart = nextBlock.Id + newLength - oldLength;
                 long remainingLength = nextBlock.Priority - (newLength - oldLength);
                 CacheEntry2 remainingBlock = new CacheEntry2(nextBlock.Key, remainingStart, remainingLength);
-                databaseContext.Writer.b(remainingBlock);
+                databaseContext.Writer.Add2(remainingBlock);
             }
 
             if (recordEntry != null)
             {
-                databaseContext.Writer.c(recordEntry);
+                databaseContext.Writer.Remove(recordEntry);
                 CacheEntry2 movedEntry = new CacheEntry2(recordEntry.Key, position, newLength);
-                databaseContext.Writer.b(movedEntry);
+                databaseContext.Writer.Add2(movedEntry);
             }
 
             return Tuple.Create<bool, long>(true, position);
@@ -154,8 +154,8 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             await stream.WriteByteAsync((byte)DataFormat).ConfigureAwait(false);
             await StreamWriter.WriteBytesAsync(stream, data).ConfigureAwait(false);
 
-            databaseContext.Writer.c(previousBlock);
-            databaseContext.Writer.c(nextBlock);
+            databaseContext.Writer.Remove(previousBlock);
+            databaseContext.Writer.Remove(nextBlock);
             // Any slack is taken only from the far end of the next block.
             if (previousBlock.Priority + nextBlock.Priority + oldLength > newLength)
             {
@@ -165,14 +165,14 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 long remainingStart = nextBlock.Id + newLength - oldLength - previousBlock.Priority;
                 long remainingLength = nextBlock.Priority - (newLength - oldLength - previousBlock.Priority);
                 CacheEntry2 remainingBlock = new CacheEntry2(nextBlock.Key, remainingStart, remainingLength);
-                databaseContext.Writer.b(remainingBlock);
+                databaseContext.Writer.Add2(remainingBlock);
             }
 
             if (recordEntry != null)
             {
-                databaseContext.Writer.c(recordEntry);
+                databaseContext.Writer.Remove(recordEntry);
                 CacheEntry2 movedEntry = new CacheEntry2(recordEntry.Key, position, newLength);
-                databaseContext.Writer.b(movedEntry);
+                databaseContext.Writer.Add2(movedEntry);
             }
 
             return Tuple.Create<bool, long>(true, position);

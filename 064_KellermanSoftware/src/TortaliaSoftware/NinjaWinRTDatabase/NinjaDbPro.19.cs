@@ -24,18 +24,18 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 limit += IndexPadding;
             }
             long position;
-            CacheEntry2 entry = databaseContext.Writer.i(FieldType.Free, limit);
+            CacheEntry2 entry = databaseContext.Writer.FindNearest(FieldType.Free, limit);
             if (entry != null)
             {
                 position = entry.Id;
                 stream.Seek(entry.Id);
-                databaseContext.Writer.c(entry);
+                databaseContext.Writer.Remove(entry);
                 // A free span larger than needed is split. For example, a 100-byte span used for
                 // 60 bytes returns a 40-byte span at offset Id + 60 under the same key.
                 if (entry.Priority > limit)
                 {
                     CacheEntry2 remainder = new CacheEntry2(entry.Key, entry.Id + limit, entry.Priority - limit);
-                    databaseContext.Writer.b(remainder);
+                    databaseContext.Writer.Add2(remainder);
                 }
             }
             else
@@ -57,7 +57,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             // as uncommitted.
             if (IsTransactionOpen)
             {
-                databaseContext.Writer.b(new CacheEntry2(FieldType.Uncommitted, position, limit));
+                databaseContext.Writer.Add2(new CacheEntry2(FieldType.Uncommitted, position, limit));
             }
             if (isWriting && IndexPadding > 0)
             {
@@ -67,7 +67,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 // example, with limit 60 and padding 8 at offset 500, the padding span is 552 to
                 // 560.
                 CacheEntry2 footerSpan = new CacheEntry2(FieldType.Padding, position + limit - IndexPadding, IndexPadding);
-                databaseContext.Writer.b(footerSpan);
+                databaseContext.Writer.Add2(footerSpan);
             }
             return position;
         }

@@ -19,7 +19,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             fileEntry.CancelToken = cancellationToken;
             fileEntry.Owner = this;
             databaseContext.FreeSpace.Clear();
-            databaseContext.Writer.o();
+            databaseContext.Writer.Clear();
             var openTask = databaseContext.Storage.StreamFactoryAsync(GetTempFilePath(), FileMode.Create, FileAccessMode.ReadWrite);
             fileEntry.Stream = await openTask.ConfigureAwait(false);
             long bytesReclaimed;
