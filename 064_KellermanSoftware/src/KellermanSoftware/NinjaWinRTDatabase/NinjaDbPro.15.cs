@@ -46,7 +46,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             // open and Rollback cannot be repeated.
             IsTransactionOpen = false;
 
-            await OpenAsync().ConfigureAwait(false);
+            await OpenStorageAsync().ConfigureAwait(false);
 
             nestedOffsets.Clear();
 

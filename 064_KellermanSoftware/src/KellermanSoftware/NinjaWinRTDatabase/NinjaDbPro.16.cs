@@ -39,7 +39,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
             try
             {
-                await databaseContext.Mapper.g<T>(indexName).ConfigureAwait(false);
+                await databaseContext.Mapper.RebuildIndex<T>(indexName).ConfigureAwait(false);
             }
             catch (Exception ex)
             {
@@ -50,7 +50,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             {
                 // Undo the index step for this type and name before rethrowing, so a failed step
                 // is not left half applied.
-                await databaseContext.Mapper.c(type, indexName).ConfigureAwait(false);
+                await databaseContext.Mapper.DropIndex(type, indexName).ConfigureAwait(false);
                 throw failure;
             }
         }
@@ -103,7 +103,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             // map while enumerating it would throw.
             foreach (var type in types)
             {
-                await databaseContext.Mapper.l(type).ConfigureAwait(false);
+                await databaseContext.Mapper.DropTableIndexes(type).ConfigureAwait(false);
                 databaseContext.ColumnOffsets.Remove(type);
 
                 typeIds.Remove(type);

@@ -30,7 +30,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             // against an existing table.
             await this.CreateTableAsync(entityType).ConfigureAwait(false);
             int typeIndex = this.GetTypeIndex(entityType);
-            return await this.databaseContext.Mapper.f(typeIndex, indexName).ConfigureAwait(false);
+            return await this.databaseContext.Mapper.FindIndex(typeIndex, indexName).ConfigureAwait(false);
         }
 
         async Task RemoveInvalidOffsetsAsync()
@@ -86,13 +86,13 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 current = entry;
                 // A type whose index query returns nothing is skipped, and its queued offsets are
                 // dropped because the queue was already cleared.
-                if (!(await this.databaseContext.Mapper.u(current.Key).ConfigureAwait(false)).Any())
+                if (!(await this.databaseContext.Mapper.GetIndexNames(current.Key).ConfigureAwait(false)).Any())
                 {
                     continue;
                 }
                 foreach (long value in entry.Value)
                 {
-                    await this.databaseContext.Mapper.z(current.Key, value).ConfigureAwait(false);
+                    await this.databaseContext.Mapper.DeleteIndexRecords(current.Key, value).ConfigureAwait(false);
                 }
                 // While a transaction is open the deletions are applied but the table is not
                 // rebuilt; the rebuild runs only on a flush made outside a transaction.
@@ -100,7 +100,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 {
                     continue;
                 }
-                await this.databaseContext.Mapper.hv(current.Key).ConfigureAwait(false);
+                await this.databaseContext.Mapper.SaveIfDirty(current.Key).ConfigureAwait(false);
             }
         }
     }

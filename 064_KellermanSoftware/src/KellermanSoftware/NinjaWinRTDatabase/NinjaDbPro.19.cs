@@ -51,7 +51,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 		{
 			using (accessLock.CreateScope())
 			{
-				await OpenAsync().ConfigureAwait(false);
+				await OpenStorageAsync().ConfigureAwait(false);
 			}
 		}
 
@@ -84,7 +84,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 // Caches and indexes are cleared so a later open starts fresh instead of reusing
                 // entries from this session.
                 databaseContext.Cache.Clear();
-                databaseContext.Mapper.Reset();
+                databaseContext.Mapper.ClearTableCache();
 
                 IsDatabaseOpen = false;
             }

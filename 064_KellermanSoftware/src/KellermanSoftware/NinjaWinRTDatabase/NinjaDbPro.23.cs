@@ -52,7 +52,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 // list.
                 foreach (Type tableType in databaseContext.ColumnOffsets.Keys)
                 {
-                    List<string> indexNames = await GetColumnNamesAsync(tableType).ConfigureAwait(false);
+                    List<string> indexNames = await GetColumnsAsync(tableType).ConfigureAwait(false);
 
                     var table = new Table();
                     table.TableType = tableType;

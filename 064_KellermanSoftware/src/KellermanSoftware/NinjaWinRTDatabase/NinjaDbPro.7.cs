@@ -14,7 +14,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         /// </summary>
         private async Task InsertRecordAsync(ColumnMapping item, long id, CancellationToken cancellationToken = default(CancellationToken))
         {
-            await databaseContext.Mapper.UpdateAsync(item.DataType, item.Value, id).ConfigureAwait(false);
+            await databaseContext.Mapper.InsertIndexRecords(item.DataType, item.Value, id).ConfigureAwait(false);
             byte[] bytes = await serializer.SerializeAsync(item.Value, item.DataType, cancellationToken).ConfigureAwait(false);
             // The returned position is where the bytes were written. The header below records it,
             // and the item keeps it as its offset.
@@ -31,7 +31,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             if (IsTransactionOpen)
                 AddValue(typeId, id, position);
             else
-                await databaseContext.Mapper.FlushAsync(typeId).ConfigureAwait(false);
+                await databaseContext.Mapper.SaveIfDirty(typeId).ConfigureAwait(false);
             // After-insert triggers run only after storage and indexes are updated.
             ExecuteTriggers(item.DataType, item.Value, TriggerAction.AfterInsert);
         }

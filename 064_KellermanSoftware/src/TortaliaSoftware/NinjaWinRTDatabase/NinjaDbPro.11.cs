@@ -80,8 +80,8 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             }
             else
             {
-                databaseContext.State = await ReadFooterAsync().ConfigureAwait(false);
-                dataWriter = await ReadFileVersionAsync().ConfigureAwait(false);
+                databaseContext.State = await ReadDatabaseStateAsync().ConfigureAwait(false);
+                dataWriter = await ReadColumnCacheAsync().ConfigureAwait(false);
                 await CloseAsync2().ConfigureAwait(false);
                 await DisposeAsync().ConfigureAwait(false);
 

@@ -91,7 +91,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             // The primary key member name always comes first, ahead of the other column names.
             list.Add(RequiredAttribute.GetMemberName<MemberInfo>(MetadataCache.GetPrimaryKeyProperty(t), 823, 'ͅ'));
             int columnIndex = GetTypeIndex(t);
-            IEnumerable<string> items = await databaseContext.Mapper.u(columnIndex).ConfigureAwait(false);
+            IEnumerable<string> items = await databaseContext.Mapper.GetIndexNames(columnIndex).ConfigureAwait(false);
             list.AddRange(items);
             return list;
         }

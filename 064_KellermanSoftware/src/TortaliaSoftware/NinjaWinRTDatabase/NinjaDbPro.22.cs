@@ -80,7 +80,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 return false;
             }
 
-            var columnNames = await GetColumnNamesAsync(type).ConfigureAwait(false);
+            var columnNames = await GetColumnsAsync(type).ConfigureAwait(false);
 
             return columnNames.Contains(columnName);
         }

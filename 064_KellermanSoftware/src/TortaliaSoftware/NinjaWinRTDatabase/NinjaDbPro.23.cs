@@ -20,21 +20,12 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         /// <returns>Task</returns>
         public async Task CreateIndexAsync<T, TKey>(string indexName, string propertyName, IndexStyle style) where T : class, new()
         {
-            var indexBuilder = new IndexBuilder<T, TKey>();
-            indexBuilder.Key = indexName;
-            indexBuilder.IndexName = propertyName;
-            indexBuilder.Style = style;
-            indexBuilder.Database = this;
-
             // The scope is disposed only after the awaited transaction finishes. The lock
             // therefore covers the whole creation, and the using block releases it even when
             // creation throws.
             using (accessLock.CreateScope())
             {
-                // The transaction is named by indexBuilder.Key, which holds indexName, so it
-                // matches the transaction names used by the other overloads. The method group is
-                // passed rather than invoked so that index creation runs inside the transaction.
-                await RunInTransactionAsync<T>(indexBuilder.CreateIndexAsync, indexBuilder.Key).ConfigureAwait(false);
+                await RunIndexOperationAsync<T>(() => databaseContext.Mapper.CreateSingleIndex<T, TKey>(indexName, propertyName, style), indexName).ConfigureAwait(false);
             }
         }
 
@@ -52,7 +43,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             {
                 // The lambda defers the IndexManager call so it runs inside the transaction. The
                 // propertyNames list is handed over as given.
-                await RunInTransactionAsync<T>(() => databaseContext.Mapper.CreateIndexAsync<T>(indexName, propertyNames, style), indexName).ConfigureAwait(false);
+                await RunIndexOperationAsync<T>(() => databaseContext.Mapper.CreateCompositeIndex<T>(indexName, propertyNames, style), indexName).ConfigureAwait(false);
             }
         }
 
@@ -69,7 +60,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             {
                 // The transaction takes its name from the definition's IndexName, so that name
                 // must be set before this call.
-                await RunInTransactionAsync<T>(() => databaseContext.Mapper.AddSingleIndexAsync<T, TKey>(index), index.IndexName).ConfigureAwait(false);
+                await RunIndexOperationAsync<T>(() => databaseContext.Mapper.AddSingleIndex<T, TKey>(index), index.IndexName).ConfigureAwait(false);
             }
         }
 
@@ -83,7 +74,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         {
             using (accessLock.CreateScope())
             {
-                await RunInTransactionAsync<T>(() => databaseContext.Mapper.AddCompositeIndexAsync<T>(index), index.IndexName).ConfigureAwait(false);
+                await RunIndexOperationAsync<T>(() => databaseContext.Mapper.AddCompositeIndex<T>(index), index.IndexName).ConfigureAwait(false);
             }
         }
 
@@ -109,7 +100,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
                 // The full-text index is registered through the single-property path with a string
                 // key, so the indexed property is treated as a string.
-                await RunInTransactionAsync<T>(() => databaseContext.Mapper.AddSingleIndexAsync<T, string>(index), index.IndexName).ConfigureAwait(false);
+                await RunIndexOperationAsync<T>(() => databaseContext.Mapper.AddSingleIndex<T, string>(index), index.IndexName).ConfigureAwait(false);
             }
         }
 

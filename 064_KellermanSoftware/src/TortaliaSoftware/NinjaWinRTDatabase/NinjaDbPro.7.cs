@@ -75,7 +75,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             if (databaseContext.IsDirty || databaseContext.DeletedRecords.Count > 0)
                 await SetJournalingAsync(false).ConfigureAwait(false);
             else if (!IsTransactionOpen)
-                await OpenAsync().ConfigureAwait(false);
+                await OpenStorageAsync().ConfigureAwait(false);
         }
     }
 }

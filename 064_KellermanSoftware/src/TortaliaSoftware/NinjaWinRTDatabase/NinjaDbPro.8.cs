@@ -108,7 +108,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 await FlushAsync3().ConfigureAwait(false);
 
             // Reopening rebuilds the in-memory state from the file just written.
-            await OpenAsync().ConfigureAwait(false);
+            await OpenStorageAsync().ConfigureAwait(false);
         }
         #endregion
     }
