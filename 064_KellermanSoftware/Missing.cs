@@ -142,3 +142,180 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         internal const string RollbackBulkOperationalFailed = "Rollback of the bulk operation failed: {0}";
     }
 }
+
+// Call proxies the files call and that exist nowhere, written like the ones that do (SchemaClass.SetKeySize,
+// RecordKey.IsAssignableType): each makes its call when key1 XOR key2 gives the value its callers pass. Where two
+// proxies stand under one name, the value tells them apart.
+namespace KellermanSoftware.NinjaWinRTDatabase.Attributes
+{
+    public sealed partial class CaptionAttribute
+    {
+        internal static byte[] DecryptBytesWithKey(KellermanSoftware.SerializationWinRT.Encryptor encryptor, byte[] data, string password, int key1, int key2)
+        {
+            return ((key1 ^ key2) - 13) == 0 ? encryptor.DecryptBytes(data, password) : data;
+        }
+    }
+
+    public sealed partial class DefaultValueAttribute
+    {
+        internal static void SetSalt(KellermanSoftware.SerializationWinRT.Encryptor encryptor, string salt, int key1, int key2)
+        {
+            if (((key1 ^ key2) - 111) == 0)
+                encryptor.Salt = salt;
+        }
+
+        internal static bool StringMatches(string value, string other, int key1, int key2)
+        {
+            if (((key1 ^ key2) - 74) == 0)
+                return value == other;
+            if (((key1 ^ key2) - 75) == 0)
+                return value.EndsWith(other, System.StringComparison.Ordinal);
+            return false;
+        }
+
+        internal static void DisposeStream<T0>(T0 stream, int key1, int key2) where T0 : System.IO.Stream
+        {
+            if (((key1 ^ key2) - 117) == 0)
+                stream.Dispose();
+        }
+    }
+
+    public sealed partial class IgnoreColumnAttribute
+    {
+        internal static long ReadInt64(byte[] bytes, int index, int key1, int key2)
+        {
+            return ((key1 ^ key2) - 53) == 0 ? System.BitConverter.ToInt64(bytes, index) : 0L;
+        }
+
+        internal static System.Reflection.TypeInfo ToTypeInfo<T0>(T0 type, int key1, int key2) where T0 : System.Type
+        {
+            return ((key1 ^ key2) - 125) == 0 ? System.Reflection.IntrospectionExtensions.GetTypeInfo(type) : null;
+        }
+    }
+
+    public sealed partial class NotNullAttribute
+    {
+        internal static Task FlushStreamAsync<T0>(T0 stream, int key1, int key2) where T0 : System.IO.Stream
+        {
+            return ((key1 ^ key2) - 96) == 0 ? stream.FlushAsync() : Task.FromResult(0);
+        }
+    }
+
+    public sealed partial class RequiredAttribute
+    {
+        internal static string GetMemberName<T0>(T0 member, int key1, int key2) where T0 : System.Reflection.MemberInfo
+        {
+            return ((key1 ^ key2) - 114) == 0 ? member.Name : null;
+        }
+    }
+}
+
+namespace KellermanSoftware.NinjaWinRTDatabase.Indices
+{
+    public abstract partial class BaseIndex
+    {
+        internal static byte[] EncryptWithKey(KellermanSoftware.SerializationWinRT.Encryptor encryptor, byte[] data, string password, int key1, int key2)
+        {
+            return ((key1 ^ key2) - 115) == 0 ? encryptor.EncryptBytes(data, password) : data;
+        }
+    }
+}
+
+namespace KellermanSoftware.NinjaWinRTDatabase.Storages
+{
+    public sealed partial class LocalFileStorage
+    {
+        internal static string FlushWriter(System.Type type, int key1, int key2)
+        {
+            return ((key1 ^ key2) - 44) == 0 ? type.Name : null;
+        }
+    }
+
+    public sealed partial class MemoryStorage
+    {
+        internal static double GetDurationMilliseconds(ref System.TimeSpan span, int key1, int key2)
+        {
+            return ((key1 ^ key2) - 124) == 0 ? span.TotalMilliseconds : 0d;
+        }
+    }
+}
+
+namespace KellermanSoftware.Caching
+{
+    internal sealed partial class CacheStore
+    {
+        /// <summary>Adds the span its caller hands in, which GetDurationMilliseconds gives in milliseconds.</summary>
+        internal static System.DateTime AddMinutesTo(ref System.DateTime time, double milliseconds, int key1, int key2)
+        {
+            return ((key1 ^ key2) - 124) == 0 ? time.AddMilliseconds(milliseconds) : time;
+        }
+    }
+
+    internal sealed partial class EntryCache
+    {
+        internal static long StreamLength<T0>(T0 stream, int key1, int key2) where T0 : System.IO.Stream
+        {
+            if (((key1 ^ key2) - 85) == 0)
+                return stream.Position;
+            return ((key1 ^ key2) - 86) == 0 ? stream.Length : 0L;
+        }
+    }
+
+    internal sealed partial class IndexManager
+    {
+        internal static void ReleaseResources(object lockObject, int key1, int key2)
+        {
+            if (((key1 ^ key2) - 114) == 0)
+                System.Threading.Monitor.Exit(lockObject);
+        }
+
+        internal static void ReleaseResources<T0>(T0 owner, int key1, int key2)
+        {
+            if (((key1 ^ key2) - 115) == 0)
+                System.GC.SuppressFinalize(owner);
+        }
+    }
+
+    internal sealed partial class LockedSession
+    {
+        internal static int ReadInt32(byte[] bytes, int index, int key1, int key2)
+        {
+            return ((key1 ^ key2) - 88) == 0 ? System.BitConverter.ToInt32(bytes, index) : 0;
+        }
+
+        internal static byte[] ToByteArray<T0>(T0 stream, int key1, int key2) where T0 : System.IO.MemoryStream
+        {
+            return ((key1 ^ key2) - 110) == 0 ? stream.ToArray() : null;
+        }
+    }
+
+    internal sealed partial class RandomAccessStreamAdapter
+    {
+        internal static System.TimeSpan SubtractTimes(System.DateTime time, System.DateTime other, int key1, int key2)
+        {
+            return ((key1 ^ key2) - 30) == 0 ? time - other : System.TimeSpan.Zero;
+        }
+    }
+
+    internal sealed partial class SqlScriptBuilder
+    {
+        internal static string FormatText<T0, T1, T2, T3>(T0 format, T1 arg0, T2 arg1, T3 arg2, int key1, int key2)
+        {
+            return ((key1 ^ key2) - 117) == 0 ? string.Format(format.ToString(), arg0, arg1, arg2) : null;
+        }
+    }
+
+    internal static partial class StreamHelpers
+    {
+        internal static void WaitMonitor(object lockObject, int key1, int key2)
+        {
+            if (((key1 ^ key2) - 80) == 0)
+                System.Threading.Monitor.Enter(lockObject);
+        }
+
+        internal static Task WriteBytesAsync<T0>(T0 stream, byte[] buffer, int offset, int count, int key1, int key2) where T0 : System.IO.Stream
+        {
+            return ((key1 ^ key2) - 80) == 0 ? stream.WriteAsync(buffer, offset, count) : Task.FromResult(0);
+        }
+    }
+}

@@ -7,7 +7,7 @@ namespace KellermanSoftware.Caching
 	/// Keeps every entry in one list plus three per-key lookups: by id, by sorted priority buckets,
 	/// and by id plus priority.
 	/// </summary>
-	internal sealed class EntryCache
+	internal sealed partial class EntryCache
 	{
 		private readonly Dictionary<FieldType, Dictionary<long, CacheEntry2>> byId;
 

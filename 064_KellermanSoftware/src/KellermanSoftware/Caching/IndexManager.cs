@@ -12,7 +12,7 @@ namespace KellermanSoftware.Caching
     /// <summary>
     /// Maintains the secondary indices of the stored types
     /// </summary>
-    internal sealed class IndexManager
+    internal sealed partial class IndexManager
     {
         //Among other things, this is the index table
         private BaseStorage.TableIndexContext storage;

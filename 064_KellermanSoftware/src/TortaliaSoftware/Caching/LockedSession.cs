@@ -6,7 +6,7 @@ namespace KellermanSoftware.Caching
     /// <summary>
     /// Lock shared by database sessions
     /// </summary>
-    internal sealed class LockedSession
+    internal sealed partial class LockedSession
     {
         /// <summary>
         /// True while the lock is held

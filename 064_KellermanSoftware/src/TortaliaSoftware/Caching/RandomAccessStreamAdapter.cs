@@ -11,7 +11,7 @@ namespace KellermanSoftware.Caching
     /// <summary>
     /// Wraps a random access stream as a storage stream, holding appended data in memory
     /// </summary>
-    internal sealed class RandomAccessStreamAdapter : IStorageStream, IDisposable
+    internal sealed partial class RandomAccessStreamAdapter : IStorageStream, IDisposable
     {
         private readonly Windows.Storage.Streams.IRandomAccessStream _storageStream;
         

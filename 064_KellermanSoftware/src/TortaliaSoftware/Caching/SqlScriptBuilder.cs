@@ -8,7 +8,7 @@ using KellermanSoftware.NinjaWinRTDatabase.Attributes;
 
 namespace KellermanSoftware.Caching
 {
-   internal sealed class SqlScriptBuilder {
+   internal sealed partial class SqlScriptBuilder {
 
       public SqlScriptBuilder() {
          cache =new StreamWriter.PropertyCache();

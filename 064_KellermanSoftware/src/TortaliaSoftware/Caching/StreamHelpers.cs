@@ -10,7 +10,7 @@ namespace KellermanSoftware.Caching
     /// <summary>
     /// Helper methods for asynchronous reads from storage
     /// </summary>
-  internal static class StreamHelpers
+  internal static partial class StreamHelpers
   {
     /// <summary>
     /// Read a four byte int from storage asynchronously

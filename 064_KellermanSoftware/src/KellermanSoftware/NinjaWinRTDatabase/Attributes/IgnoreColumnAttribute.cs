@@ -8,7 +8,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase.Attributes
     /// that are not serializable
     /// </summary>
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
-    public sealed class IgnoreColumnAttribute : Attribute
+    public sealed partial class IgnoreColumnAttribute : Attribute
     {
     }
 }

@@ -6,7 +6,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase.Attributes
     /// Caption shown in grid, all other methods will use the property name
     /// </summary>
     [AttributeUsage(AttributeTargets.Property, AllowMultiple = false)]
-    public sealed class CaptionAttribute : Attribute
+    public sealed partial class CaptionAttribute : Attribute
     {
         /// <summary>
         /// Caption shown in grid

@@ -8,7 +8,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase.Indices
     /// <summary>
     /// Base class for all database indices
     /// </summary>
-    public abstract class BaseIndex : IIndex
+    public abstract partial class BaseIndex : IIndex
     {
         #region Constructor
         /// <summary>

@@ -12,7 +12,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase.Storages
     /// <summary>
     /// A storage mechanism that uses the local file system
     /// </summary>
-    public sealed class LocalFileStorage : BaseStorage, IStorage
+    public sealed partial class LocalFileStorage : BaseStorage, IStorage
     {
         #region Public Methods
 
