@@ -21,7 +21,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 			{
 				EnsureDatabaseOpen();
 
-				long schemaSize = await schemaManager.GetSizeAsync().ConfigureAwait(false);
+				long schemaSize = await schemaManager.GetSchemaFileSizeAsync().ConfigureAwait(false);
 
 				// The total adds the data size, the in-memory context buffer length and the schema
 				// size.

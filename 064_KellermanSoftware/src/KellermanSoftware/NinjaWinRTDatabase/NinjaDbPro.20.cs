@@ -22,6 +22,6 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         /// <summary>
         /// Runs only on a closed database. The schema file is deleted after the lock is released.
         /// </summary>
-        private async Task DeleteEntireDatabaseAsync() { using (var scope = accessLock.CreateScope()) { if (IsDatabaseOpen) throw new NinjaDbProException(cp.NotOpen); await databaseContext.Storage.DeleteFileAsync(GetDataFilePath()).ConfigureAwait(false); await databaseContext.Storage.DeleteFileAsync(GetIndexFilePath()).ConfigureAwait(false); } await databaseContext.Storage.DeleteFileAsync(schemaManager.d()).ConfigureAwait(false); databaseHeader = null; }
+        private async Task DeleteEntireDatabaseAsync() { using (var scope = accessLock.CreateScope()) { if (IsDatabaseOpen) throw new NinjaDbProException(ExceptionLibrary.NotOpen); await databaseContext.Storage.DeleteFileAsync(GetDataFilePath()).ConfigureAwait(false); await databaseContext.Storage.DeleteFileAsync(GetIndexFilePath()).ConfigureAwait(false); } await databaseContext.Storage.DeleteFileAsync(schemaManager.SchemaFilePath).ConfigureAwait(false); databaseHeader = null; }
     }
 }

@@ -22,7 +22,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 // The await stays inside the using block so the scope is disposed only after the
                 // stored schema has been read; returning the task without awaiting would dispose
                 // it first.
-                return await schemaManager.y().ConfigureAwait(false);
+                return await schemaManager.GetSchemaAsync().ConfigureAwait(false);
             }
         }
 
@@ -35,7 +35,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             {
                 // Awaited inside the scope for the same reason: the save must finish before the
                 // scope is disposed.
-                await schemaManager.l(schemas).ConfigureAwait(false);
+                await schemaManager.WriteSchemaAsync(schemas).ConfigureAwait(false);
             }
         }
 

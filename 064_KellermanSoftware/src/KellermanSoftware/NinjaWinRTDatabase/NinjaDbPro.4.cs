@@ -27,9 +27,9 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             // The root is marked nullable, so the page calls at line 123 are never made with the
             // root as the visited node.
             ColumnMapping root = new ColumnMapping();
-            root.SetValue(objectToSave);
+            root.Value = objectToSave;
             root.DataType = entityType;
-            root.SetIsNullable(true);
+            root.IsNullable = true;
 
             //Put first node in the queue
             Queue<ColumnMapping> queue = new Queue<ColumnMapping>();

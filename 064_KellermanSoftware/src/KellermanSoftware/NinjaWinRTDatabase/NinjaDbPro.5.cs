@@ -56,7 +56,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             // Only the single-reference case reaches here; index is not range-checked, so it must
             // be below foundRows.Count or this throws.
             object result = await ReadValueAsync(foundRows[index].GetRevision(), type, foundRows[index].GetOffset(), token).ConfigureAwait(false);
-            queueItem.SetValue(result);
+            queueItem.Value = result;
             // Expiry takes the record offset here, while array and list children take their
             // primary key value.
             queueItem.Expiry = foundRows[index].GetOffset();
@@ -81,7 +81,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 long primarykey = Convert.ToInt64(restAttribute.GetValue(result, null));
 
                 PropertyMapping child = new PropertyMapping();
-                child.SetValue(result);
+                child.Value = result;
                 child.DataType = type;
                 child.Expiry = primarykey;
                 // Each child is queued so its own relations are loaded after this parent's, in row
@@ -117,7 +117,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 long primarykey = Convert.ToInt64(restAttribute.GetValue(result, null));
 
                 PropertyMapping child = new PropertyMapping();
-                child.SetValue(result);
+                child.Value = result;
                 child.DataType = type;
                 child.Expiry = primarykey;
                 queue.Enqueue(child);

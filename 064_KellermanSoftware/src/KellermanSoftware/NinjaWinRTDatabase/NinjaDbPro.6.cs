@@ -38,12 +38,12 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 foreach (object item in childArray)
                 {
                     ColumnMapping mapping = new ColumnMapping();
-                    mapping.SetValue(item);
+                    mapping.Value = item;
                     mapping.DataType = childType;
-                    mapping.SetRelation(relationship);
-                    mapping.SetTargetType(propertyType);
-                    mapping.SetDefault(parentId);
-                    mapping.SetIsNullable(true);
+                    mapping.Relation = relationship;
+                    mapping.TargetType = propertyType;
+                    mapping.Default = parentId;
+                    mapping.IsNullable = true;
                     queue.Enqueue(mapping);
                 }
             }
@@ -62,12 +62,12 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 foreach (object item in childList)
                 {
                     ColumnMapping mapping = new ColumnMapping();
-                    mapping.SetValue(item);
+                    mapping.Value = item;
                     mapping.DataType = childType;
-                    mapping.SetRelation(relationship);
-                    mapping.SetTargetType(propertyType);
-                    mapping.SetDefault(parentId);
-                    mapping.SetIsNullable(true);
+                    mapping.Relation = relationship;
+                    mapping.TargetType = propertyType;
+                    mapping.Default = parentId;
+                    mapping.IsNullable = true;
                     queue.Enqueue(mapping);
                 }                
             }
@@ -76,12 +76,12 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 // A single reference keeps the type passed by the caller instead of one read from
                 // the value.
                 ColumnMapping mapping = new ColumnMapping();
-                mapping.SetValue(objectToLoad);
+                mapping.Value = objectToLoad;
                 mapping.DataType = objectType;
-                mapping.SetRelation(relationship);
-                mapping.SetTargetType(propertyType);
-                mapping.SetDefault(parentId);
-                mapping.SetIsNullable(true);
+                mapping.Relation = relationship;
+                mapping.TargetType = propertyType;
+                mapping.Default = parentId;
+                mapping.IsNullable = true;
                 queue.Enqueue(mapping);
             }
         }

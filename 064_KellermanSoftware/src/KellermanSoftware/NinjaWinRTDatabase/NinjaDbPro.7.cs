@@ -23,7 +23,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             CacheStore cache = await LoadDatabaseAsync().ConfigureAwait(false);
             await StreamWriter.WriteRecordHeaderAsync(databaseContext.IndexStream, typeId, id, position, cache).ConfigureAwait(false);
             item.Data = bytes;
-            item.SetOffset(position);
+            item.Offset = position;
             item.Expiry = id;
             LogEntry(item);
             // Inside a transaction the change is only tracked; otherwise the type's indexes are

@@ -95,7 +95,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             // The cached item is refreshed with the new bytes and offset even when the record did
             // not move.
             item.Data = newBytes;
-            item.SetOffset(newPosition);
+            item.Offset = newPosition;
             item.Expiry = id;
             LogEntry(item);
 

@@ -11,7 +11,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
         private void InsertRecord(Type type, long offset)
         {
-            databaseContext.Schema.AddKey(BuildKeyText(type, offset));
+            databaseContext.Schema.RemovePage(BuildKeyText(type, offset));
             EnsureDatabaseOpen();
 
             // Types without an entry in ColumnOffsets only get the schema key, so their offsets

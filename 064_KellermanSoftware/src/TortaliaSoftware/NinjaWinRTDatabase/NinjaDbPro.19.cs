@@ -109,7 +109,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         {
             using (ConnectionScope transaction = accessLock.CreateScope())
             {
-                return await schemaManager.p().ConfigureAwait(false);
+                return await schemaManager.GetSchemaFileSizeAsync().ConfigureAwait(false);
             }
         }
 

@@ -104,7 +104,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             string key = BuildKeyText(item.DataType, item.Expiry);
             var entry = new CacheEntry(item.Data);
 
-            databaseContext.Schema.Add(key, entry);
+            databaseContext.Schema.StorePage(key, entry);
         }
 
         /// <summary>

@@ -265,11 +265,11 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         {
             get
             {
-                return databaseContext.Schema.GetMaxCacheSize();
+                return databaseContext.Schema.GetMaxSize();
             }
             set
             {
-                databaseContext.Schema.SetMaxCacheSize(value);
+                databaseContext.Schema.SetMaxSize(value);
             }
         }
 
@@ -281,11 +281,11 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         {
             get
             {
-                return databaseContext.Schema.GetCacheExpirationTime();
+                return databaseContext.Schema.GetMaxAge();
             }
             set
             {
-                databaseContext.Schema.SetCacheExpirationTime(value);
+                databaseContext.Schema.SetMaxAge(value);
             }
         }
 

@@ -90,13 +90,13 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                     await RemoveRecordAsync(entry, count, cancellation).ConfigureAwait(false);
                 }
 
-                entry.SetIsNullable(false);
+                entry.IsNullable = false;
             }
 
             // Expiry receives the identifier the record was stored under, which for a new object
             // is the freshly allocated one.
             entry.Expiry = count;
-            Task saveTask = schemaManager.SaveTableAsync(entry.DataType);
+            Task saveTask = schemaManager.RegisterTypeAsync(entry.DataType);
             await saveTask.ConfigureAwait(false);
         }
 

@@ -210,9 +210,9 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 				{
 					DataType = context.Relation.Item1.FieldType,
 					Relationship = context.Relation.Item2,
-					ParentType = parent.DataType,
-					ParentValue = parent.Value,
-					ParentExpiry = parent.Expiry,
+					DeclaringType = parent.DataType,
+					DefaultValue = parent.Value,
+					Offset = parent.Expiry,
 					Field = context.Relation.Item1
 				});
 			}
@@ -262,9 +262,9 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 				{
 					DataType = context.Relation.Item1.PropertyType,
 					Relationship = context.Relation.Item2,
-					ParentType = parent.DataType,
-					ParentValue = parent.Value,
-					ParentExpiry = parent.Expiry,
+					DeclaringType = parent.DataType,
+					DefaultValue = parent.Value,
+					Offset = parent.Expiry,
 					Property = context.Relation.Item1
 				});
 			}
