@@ -21,9 +21,9 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
                 // When a session is open, each field comes from it. Otherwise it is read from the
                 // stream, so the reads must stay in this order to match the stream layout.
-                if (Owner.databaseContext.s != null)
+                if (Owner.databaseContext.CurrentKey != null)
                 {
-                    pageKey = Owner.databaseContext.s.u();
+                    pageKey = Owner.databaseContext.CurrentKey.GetKeyId();
                 }
 
                 else
@@ -40,9 +40,9 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
                 int headerKey;
 
-                if (Owner.databaseContext.s != null)
+                if (Owner.databaseContext.CurrentKey != null)
                 {
-                    headerKey = Owner.databaseContext.s.f();
+                    headerKey = Owner.databaseContext.CurrentKey.GetRank();
                 }
 
                 else
@@ -52,9 +52,9 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
                 long innerKey;
 
-                if (Owner.databaseContext.s != null)
+                if (Owner.databaseContext.CurrentKey != null)
                 {
-                    innerKey = Owner.databaseContext.s.y();
+                    innerKey = Owner.databaseContext.CurrentKey.GetKeyValue();
                 }
 
                 else
@@ -64,9 +64,9 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
                 long columnKey;
 
-                if (Owner.databaseContext.s != null)
+                if (Owner.databaseContext.CurrentKey != null)
                 {
-                    columnKey = Owner.databaseContext.s.l();
+                    columnKey = Owner.databaseContext.CurrentKey.GetOffset();
                 }
 
                 else
@@ -86,9 +86,9 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
                 long value;
 
-                if (Owner.databaseContext.s != null)
+                if (Owner.databaseContext.CurrentKey != null)
                 {
-                    value = Owner.databaseContext.s.m();
+                    value = Owner.databaseContext.CurrentKey.GetKeyLimit();
                 }
 
                 else
@@ -98,9 +98,9 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
                 long count;
 
-                if (Owner.databaseContext.s != null)
+                if (Owner.databaseContext.CurrentKey != null)
                 {
-                    count = Owner.databaseContext.s.s();
+                    count = Owner.databaseContext.CurrentKey.GetRevision();
                 }
 
                 else

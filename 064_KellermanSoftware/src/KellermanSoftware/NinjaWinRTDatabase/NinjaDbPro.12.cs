@@ -18,9 +18,9 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 			public async Task<bool> ReadChunkAsync(IStorageStream stream)
 			{
 				int index;
-				if (Context.Owner.databaseContext.i != null)
+				if (Context.Owner.databaseContext.CurrentHeader != null)
 				{
-					index = Context.Owner.databaseContext.i.o();
+					index = Context.Owner.databaseContext.CurrentHeader.Ordinal;
 				}
 				else
 				{
@@ -28,9 +28,9 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 				}
 
 				long key;
-				if (Context.Owner.databaseContext.i != null)
+				if (Context.Owner.databaseContext.CurrentHeader != null)
 				{
-					key = Context.Owner.databaseContext.i.d();
+					key = Context.Owner.databaseContext.CurrentHeader.Offset;
 				}
 				else
 				{
@@ -38,9 +38,9 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 				}
 
 				long position;
-				if (Context.Owner.databaseContext.i != null)
+				if (Context.Owner.databaseContext.CurrentHeader != null)
 				{
-					position = Context.Owner.databaseContext.i.h();
+					position = Context.Owner.databaseContext.CurrentHeader.Size;
 				}
 				else
 				{
@@ -63,7 +63,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
 				// With an in-memory index the new spot goes there; otherwise the header on disk is
 				// patched in place.
-				if (Context.Owner.databaseContext.i != null)
+				if (Context.Owner.databaseContext.CurrentHeader != null)
 				{
 					long? existing = Store.cq(index, key);
 

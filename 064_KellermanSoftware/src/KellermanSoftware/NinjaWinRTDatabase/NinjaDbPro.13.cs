@@ -21,20 +21,20 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 // read. Otherwise the four reads run in this order, two Int32 type ids and then
                 // two Int64 offsets, so these statements must keep the order of the stored link
                 // layout.
-                int firstTypeId = Context.Owner.databaseContext.CurrentRecord != null
-                    ? Context.Owner.databaseContext.CurrentRecord.GetFirstTypeId()
+                int firstTypeId = Context.Owner.databaseContext.CurrentKey != null
+                    ? Context.Owner.databaseContext.CurrentKey.GetKeyId()
                     : await StreamHelpers.ReadInt32Async(stream).ConfigureAwait(false);
 
-                int secondTypeId = Context.Owner.databaseContext.CurrentRecord != null
-                    ? Context.Owner.databaseContext.CurrentRecord.GetSecondTypeId()
+                int secondTypeId = Context.Owner.databaseContext.CurrentKey != null
+                    ? Context.Owner.databaseContext.CurrentKey.GetRank()
                     : await StreamHelpers.ReadInt32Async(stream).ConfigureAwait(false);
 
-                long firstOffset = Context.Owner.databaseContext.CurrentRecord != null
-                    ? Context.Owner.databaseContext.CurrentRecord.GetFirstOffset()
+                long firstOffset = Context.Owner.databaseContext.CurrentKey != null
+                    ? Context.Owner.databaseContext.CurrentKey.GetKeyLimit()
                     : await StreamHelpers.ReadInt64Async(stream).ConfigureAwait(false);
 
-                long secondOffset = Context.Owner.databaseContext.CurrentRecord != null
-                    ? Context.Owner.databaseContext.CurrentRecord.GetSecondOffset()
+                long secondOffset = Context.Owner.databaseContext.CurrentKey != null
+                    ? Context.Owner.databaseContext.CurrentKey.GetRevision()
                     : await StreamHelpers.ReadInt64Async(stream).ConfigureAwait(false);
 
                 // OffsetMap is keyed by type id and then maps an old offset to a new one. A link
@@ -46,7 +46,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                     if (firstOffsets.ContainsKey(firstOffset))
                     {
                         long newFirstOffset = firstOffsets[firstOffset];
-                        if (Context.Owner.databaseContext.CurrentRecord == null)
+                        if (Context.Owner.databaseContext.CurrentKey == null)
                         {
                             await StreamWriter.WriteLongAsync(stream, newFirstOffset).ConfigureAwait(false);
                         }
@@ -56,13 +56,13 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                             // before the cached record is changed, and only when GetOwnerValue
                             // returns a value. The flag is true for the first link and false for
                             // the second.
-                            long? ownerValue = Store.GetOwnerValue(Context.Owner.databaseContext.CurrentRecord);
+                            long? ownerValue = Store.GetOwnerValue(Context.Owner.databaseContext.CurrentKey);
                             if (ownerValue.HasValue)
                             {
                                 await Context.Owner.ReadFromOffsetAsync(ownerValue.Value, newFirstOffset, true).ConfigureAwait(false);
                             }
 
-                            Context.Owner.databaseContext.CurrentRecord.SetFirstOffset(newFirstOffset);
+                            Context.Owner.databaseContext.CurrentKey.SetKeyLimit(newFirstOffset);
                         }
                     }
                 }
@@ -75,19 +75,19 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                     if (secondOffsets.ContainsKey(secondOffset))
                     {
                         long newSecondOffset = secondOffsets[secondOffset];
-                        if (Context.Owner.databaseContext.CurrentRecord == null)
+                        if (Context.Owner.databaseContext.CurrentKey == null)
                         {
                             await StreamWriter.WriteLongAsync(stream, newSecondOffset).ConfigureAwait(false);
                         }
                         else
                         {
-                            long? ownerValue = Store.GetOwnerValue(Context.Owner.databaseContext.CurrentRecord);
+                            long? ownerValue = Store.GetOwnerValue(Context.Owner.databaseContext.CurrentKey);
                             if (ownerValue.HasValue)
                             {
                                 await Context.Owner.ReadFromOffsetAsync(ownerValue.Value, newSecondOffset, false).ConfigureAwait(false);
                             }
 
-                            Context.Owner.databaseContext.CurrentRecord.SetSecondOffset(newSecondOffset);
+                            Context.Owner.databaseContext.CurrentKey.SetRevision(newSecondOffset);
                         }
                     }
                 }

@@ -31,9 +31,9 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             public async Task<bool> SaveRecordsAsync(IStorageStream stream)
             {
                 int ordinal;
-                if (Owner.databaseContext.ReplayCursor != null)
+                if (Owner.databaseContext.CurrentHeader != null)
                 {
-                    ordinal = Owner.databaseContext.ReplayCursor.ReadTypeId();
+                    ordinal = Owner.databaseContext.CurrentHeader.Ordinal;
                 }
                 else
                 {
@@ -56,9 +56,9 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 }
 
                 long id;
-                if (Owner.databaseContext.ReplayCursor != null)
+                if (Owner.databaseContext.CurrentHeader != null)
                 {
-                    id = Owner.databaseContext.ReplayCursor.ReadRecordId();
+                    id = Owner.databaseContext.CurrentHeader.Offset;
                 }
                 else
                 {
@@ -78,9 +78,9 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
                 if (i == null)
                 {
-                    if (Owner.databaseContext.ReplayCursor != null)
+                    if (Owner.databaseContext.CurrentHeader != null)
                     {
-                        i = Owner.databaseContext.ReplayCursor.ReadRecordPosition();
+                        i = Owner.databaseContext.CurrentHeader.Size;
                     }
                     else
                     {

@@ -64,6 +64,8 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             public System.Collections.Generic.Dictionary<int, System.Collections.Generic.List<int>> IndexMap;
             public System.Collections.Generic.Dictionary<int, System.Collections.Generic.List<long>> RowOffsets;
             public System.Collections.Generic.Dictionary<int, System.Collections.Generic.List<long>> DeletedRecords;
+            public KellermanSoftware.Caching.RecordHeader CurrentHeader;
+            public KellermanSoftware.Caching.RecordKey CurrentKey;
             public System.Collections.Generic.Dictionary<long, int> FreeSpace;
             public KellermanSoftware.NinjaWinRTDatabase.DatabaseState State;
             public KellermanSoftware.Caching.SqlScriptBuilder Definition;

@@ -39,20 +39,20 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 {
                     foreach (RecordHeader node in processor.Store.GetAllEntries(null))
                     {
-                        databaseContext.i = node;
+                        databaseContext.CurrentHeader = node;
                         await copyPredicate(null).ConfigureAwait(false);
                     }
 
                     foreach (AwaitToken cursor in processor.Store.GetItems())
                     {
-                        databaseContext.s = cursor.GetOwner();
+                        databaseContext.CurrentKey = cursor.GetOwner();
                         await checker(null).ConfigureAwait(false);
                     }
                 }
                 else
                 {
-                    databaseContext.i = null;
-                    databaseContext.s = null;
+                    databaseContext.CurrentHeader = null;
+                    databaseContext.CurrentKey = null;
                     databaseContext.DataStream.Seek(ComputeFileLength());
                     await StreamHelpers.ReadConditionalAsync(databaseContext.DataStream, copyPredicate, checker).ConfigureAwait(false);
                 }
