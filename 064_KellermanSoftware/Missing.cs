@@ -17,7 +17,8 @@ namespace KellermanSoftware.Caching
         Row,
         Uncommitted,
         UsedStorage,
-        UsedStorageInTransaction
+        UsedStorageInTransaction,
+        Value
     }
 }
 

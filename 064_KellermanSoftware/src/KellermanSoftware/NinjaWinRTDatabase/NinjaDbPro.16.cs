@@ -82,9 +82,9 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
             foreach (int id in pendingPages)
             {
-                if (databaseContext.e.ContainsKey(id))
+                if (databaseContext.IndexMap.ContainsKey(id))
                 {
-                    databaseContext.e.Remove(id);
+                    databaseContext.IndexMap.Remove(id);
                 }
 
                 // Only the first type mapped to each id is collected, because the loop breaks on

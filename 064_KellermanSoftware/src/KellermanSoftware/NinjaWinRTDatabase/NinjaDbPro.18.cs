@@ -93,7 +93,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         private async Task WriteTypeMapAsync(IStorageStream stream)
         {
             Task<int> writeTask = StreamWriter.WriteTypeMapAsync(stream, databaseContext.ColumnOffsets, serializer);
-            databaseContext.c = await writeTask.ConfigureAwait(false);
+            databaseContext.Version = await writeTask.ConfigureAwait(false);
         }
     }
 }

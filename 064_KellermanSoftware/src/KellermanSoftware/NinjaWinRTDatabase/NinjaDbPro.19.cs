@@ -25,7 +25,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
 				// The total adds the data size, the in-memory context buffer length and the schema
 				// size.
-				return GetSizeBytes() + databaseContext.Buffer.Length + schemaSize;
+				return GetSizeBytes() + databaseContext.IndexStream.Length + schemaSize;
 			}
 		}
 		#endregion
@@ -83,7 +83,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
                 // Caches and indexes are cleared so a later open starts fresh instead of reusing
                 // entries from this session.
-                databaseContext.Cache.Clear();
+                databaseContext.Writer.Clear();
                 databaseContext.Mapper.ClearTableCache();
 
                 IsDatabaseOpen = false;

@@ -74,7 +74,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 // keeping bookkeeping until the transaction ends.
                 if (IsTransactionOpen)
                 {
-                    object entry = databaseContext.EntryCache.GetEntry(FieldType.Value, position.Value);
+                    object entry = databaseContext.Writer.Find(FieldType.Value, position.Value);
                     if (entry is CacheEntry2)
                     {
                         MergeInterval((CacheEntry2)entry);

@@ -34,7 +34,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         /// </summary>
         private async Task OpenStorageAsync()
         {
-            if (databaseContext.IsDisposed)
+            if (isDisposed)
                 throw new ObjectDisposedException(RecordKey.DecodeText(1752048726, 24, null, 7));
 
             if (IsDatabaseOpen)
@@ -46,10 +46,10 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
             // All per-open state is reset so that nothing read from a previous open survives into
             // this one.
-            databaseContext.TableCache.Clear();
+            databaseContext.Mapper.ClearTableCache();
             typeIds.Clear();
             indexEntries.Clear();
-            databaseContext.PageCache.Reset();
+            databaseContext.Schema.Reset();
             databaseHeader = null;
 
             // Both files are requested before either is awaited, so the two opens can run at the
@@ -89,10 +89,9 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                     await CommitAsync2().ConfigureAwait(false);
             }
 
-            // The open flag and the Opened event come before the recovery steps below, which run
-            // against the open database.
+            // The open flag comes before the recovery steps below, which run against the open
+            // database.
             IsDatabaseOpen = true;
-            databaseContext.Events.RaiseOpened();
 
             // A dirty state is reset to clean and written back, so the next open does not see it
             // again.
@@ -110,7 +109,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             else if (!isNewDatabase && !isEncrypted && dataWriter == ColumnCache.None)
             {
                 await RebuildAsync().ConfigureAwait(false);
-                databaseContext.PageCache.Reset();
+                databaseContext.Schema.Reset();
                 await SetJournalingAsync(true).ConfigureAwait(false);
             }
 

@@ -20,7 +20,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             // The caches are emptied before the open checks, so they end up cleared even when this
             // method throws.
             databaseContext.Mapper.ClearTableCache();
-            databaseContext.Cache.Clear();
+            databaseContext.Writer.Clear();
             EnsureDatabaseOpen();
             if (!IsTransactionOpen)
             {

@@ -83,7 +83,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             finally
             {
                 //clear index tracking
-                databaseContext.KeyTracker.Clear();
+                pendingPages.Clear();
             }
 
             if (ex != null)
@@ -135,7 +135,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             await FlushAsync4().ConfigureAwait(false);
 
             //clear index tracking
-            databaseContext.KeyTracker.Clear();
+            pendingPages.Clear();
 
             return pendingOperations;
         }

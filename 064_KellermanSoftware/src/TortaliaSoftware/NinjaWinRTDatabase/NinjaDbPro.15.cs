@@ -14,7 +14,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
         private async Task LoadTypeMapAsync()
         {
-            this.databaseContext.TypeCount = await StreamHelpers.ReadTypeMapAsync(this.databaseContext.IndexStream, this.databaseContext.ColumnOffsets, this.serializer).ConfigureAwait(false);
+            this.databaseContext.Version = await StreamHelpers.ReadTypeMapAsync(this.databaseContext.IndexStream, this.databaseContext.ColumnOffsets, this.serializer).ConfigureAwait(false);
         }
 
         private async Task SaveIndexMapAsync(IStorageStream stream)
@@ -35,7 +35,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         {
             // The value returned by the write replaces backupCounter, so it always matches what
             // was last saved.
-            this.backupCounter = await StreamWriter.WriteEntriesAsync(stream, this.databaseContext.Cache.GetEntries()).ConfigureAwait(false);
+            this.backupCounter = await StreamWriter.WriteEntriesAsync(stream, this.databaseContext.Writer.Entries).ConfigureAwait(false);
         }
 
         private async Task LoadCacheEntriesAsync()
@@ -45,7 +45,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
             foreach (CacheEntry2 entry in result.Item2)
             {
-                this.databaseContext.Cache.Add(entry);
+                this.databaseContext.Writer.Add2(entry);
             }
         }
 

@@ -79,8 +79,8 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
                 // Any cached container for this position is dropped before the slot is rewritten,
                 // so a later read cannot return the old value.
-                if (databaseContext.Containers.ContainsKey(recordKey))
-                    databaseContext.Containers.Remove(recordKey);
+                if (databaseContext.FreeSpace.ContainsKey(recordKey))
+                    databaseContext.FreeSpace.Remove(recordKey);
 
                 // While a transaction is open, only records it already holds are changed in place;
                 // other records are appended so the committed data stays intact.

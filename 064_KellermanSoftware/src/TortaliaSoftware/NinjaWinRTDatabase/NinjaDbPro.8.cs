@@ -68,7 +68,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                                 {
                                     // A missing cache entry is skipped, but the index value is
                                     // still removed.
-                                    CacheEntry2 cacheEntry = (CacheEntry2)databaseContext.Cache.GetItem(FieldType.Row, value.Value);
+                                    CacheEntry2 cacheEntry = (CacheEntry2)databaseContext.Writer.Find(FieldType.Row, value.Value);
                                     if (cacheEntry != null)
                                         MergeInterval(cacheEntry);
 
