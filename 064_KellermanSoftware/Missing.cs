@@ -139,6 +139,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         internal const string IndexPaddingParameter = "IndexPadding";
         internal const string KeyValueChanged = "The primary key value changed";
         internal const string NotOpen = "The database is open; close it first";
+        internal const string TransactionOpenOnOpen = "No bulk operation is open";
         internal const string NoNegativeValue = "{0} can not be negative: {1}";
         internal const string PackOperationDataLengthZero = "Pack found a record with no data";
         internal const string RollbackBulkOperationalFailed = "Rollback of the bulk operation failed: {0}";

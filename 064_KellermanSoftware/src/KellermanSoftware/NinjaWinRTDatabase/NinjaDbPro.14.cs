@@ -10,8 +10,8 @@ namespace KellermanSoftware.NinjaWinRTDatabase
     {
         internal async Task Setup(decimal version)
         {
-            decimal num = await ReadDecimalAsync(databaseContext.DataStream).ConfigureAwait(false), 
-                    num2 = await ReadDecimalAsync(databaseContext.DataStream).ConfigureAwait(false);
+            decimal num = await ReadVersionAsync(databaseContext.DataStream).ConfigureAwait(false), 
+                    num2 = await ReadVersionAsync(databaseContext.IndexStream).ConfigureAwait(false);
 
             // Files stored with a version below 1.0 get an index row count before any version is
             // rewritten; only the read file's version decides this.
@@ -28,7 +28,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             // Each file is checked and rewritten on its own.
             if (num2 != version)
             {
-                await StreamWriter.WriteDecimalAsync(databaseContext.DataStream, DatabaseAssemblyVersion).ConfigureAwait(false);
+                await StreamWriter.WriteDecimalAsync(databaseContext.IndexStream, DatabaseAssemblyVersion).ConfigureAwait(false);
             }
             DatabaseFileVersion = version;
         }

@@ -17,15 +17,13 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         /// </summary>
         public async Task SaveChanges()
         {
-            // Throws before touching the writer or stream when the database is not open, so the
-            // null checks below only cover a context that is open but lacks one of them.
+            // Throws before touching the streams when the database is not open, so the null checks
+            // below only cover a context that is open but lacks one of them.
             EnsureDatabaseOpen();
 
-            if (databaseContext.Writer != null)
+            if (databaseContext.IndexStream != null)
             {
-                // The writer is flushed before the underlying stream so its buffered bytes reach
-                // the stream before that stream is flushed to the file.
-                await databaseContext.Writer.FlushAsync().ConfigureAwait(false);
+                await databaseContext.IndexStream.FlushAsync().ConfigureAwait(false);
             }
             if (databaseContext.DataStream != null)
             {
@@ -46,7 +44,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             // open and Rollback cannot be repeated.
             IsTransactionOpen = false;
 
-            await OpenStorageAsync().ConfigureAwait(false);
+            await OpenAsync().ConfigureAwait(false);
 
             nestedOffsets.Clear();
 
@@ -75,14 +73,14 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
             // Journaling is turned off before the copy so the backup taken here is the only save
             // point for this transaction.
-            await SetJournalingAsync(false).ConfigureAwait(false);
-            // Rewinds the writer so the copy starts at offset 0 and the backup holds the whole
-            // data file.
-            databaseContext.Writer.Seek(0);
+            await SaveAsync(false).ConfigureAwait(false);
+            // Rewinds the data stream so the copy starts at offset 0 and the backup holds the
+            // whole data file.
+            databaseContext.DataStream.Seek(0);
 
             using (var ninjaBackupStream = (IStorageStream)await databaseContext.Storage.StreamFactoryAsync(GetLogFilePath(), FileMode.Create, FileAccessMode.ReadWrite).ConfigureAwait(false))
             {
-                await databaseContext.Storage.CopyStreamAsync(databaseContext.Writer, ninjaBackupStream).ConfigureAwait(false);
+                await databaseContext.Storage.CopyStreamAsync(databaseContext.DataStream, ninjaBackupStream).ConfigureAwait(false);
             }
 
             // Set only after the backup stream is closed, so a failed copy leaves no transaction

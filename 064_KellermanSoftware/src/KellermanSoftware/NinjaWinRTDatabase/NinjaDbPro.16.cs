@@ -109,7 +109,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 typeIds.Remove(type);
             }
 
-            await SetJournalingAsync(false).ConfigureAwait(false);
+            await SaveAsync(false).ConfigureAwait(false);
             // The page list is cleared so the next cleanup starts empty.
             pendingPages.Clear();
 
@@ -122,9 +122,9 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         /// <returns></returns>
         private async Task CommitChangesAsync()
         {
-            await LoadAsync2(databaseContext.DataStream).ConfigureAwait(false);
+            await LoadAsync2(databaseContext.IndexStream).ConfigureAwait(false);
 
-            await SetJournalingAsync(false).ConfigureAwait(false);
+            await SaveAsync(false).ConfigureAwait(false);
         }
         #endregion
     }

@@ -78,15 +78,15 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
         private async Task<DatabaseState> ReadDatabaseStateAsync()
         {
-            databaseContext.DataStream.Seek(8);
-            byte value = await databaseContext.DataStream.ReadByteAsync();
+            databaseContext.IndexStream.Seek(8);
+            byte value = await databaseContext.IndexStream.ReadByteAsync();
             return (DatabaseState)value;
         }
 
         private async Task<ColumnCache> ReadColumnCacheAsync()
         {
-            databaseContext.DataStream.Seek(9);
-            byte value = await databaseContext.DataStream.ReadByteAsync();
+            databaseContext.IndexStream.Seek(9);
+            byte value = await databaseContext.IndexStream.ReadByteAsync();
             return (ColumnCache)value;
         }
 

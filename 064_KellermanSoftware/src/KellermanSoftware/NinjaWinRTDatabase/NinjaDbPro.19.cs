@@ -39,7 +39,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 		{
 			using (accessLock.CreateScope())
 			{
-				await CompactAsync().ConfigureAwait(false);
+				await CompactDataFileAsync(System.Threading.CancellationToken.None).ConfigureAwait(false);
 			}
 		}
 
@@ -76,7 +76,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
                 // Journaling is switched off before DisposeStreams, while the streams it uses are
                 // still open.
-                await SetJournalingAsync(false).ConfigureAwait(false);
+                await SaveAsync(false).ConfigureAwait(false);
 
                 DisposeStreams();
                 databaseHeader = null;

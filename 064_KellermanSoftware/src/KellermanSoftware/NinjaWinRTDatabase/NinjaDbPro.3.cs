@@ -25,7 +25,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         /// <returns></returns>
         private async Task<CacheStore> LoadDatabaseAsync()
         {
-            return await ReadStreamAsync(this.databaseContext.DataStream);
+            return await ReadStreamAsync(this.databaseContext.IndexStream);
         }
 
         /// <summary>

@@ -190,7 +190,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
                 foreach (RecordKey relation in newRelations)
                 {
-                    await StreamWriter.WriteRecordAsync(databaseContext.DataStream, relation.GetKeyId(), relation.GetRank(),
+                    await StreamWriter.WriteRecordAsync(databaseContext.IndexStream, relation.GetKeyId(), relation.GetRank(),
                         relation.GetKeyValue(), relation.GetOffset(), relation.GetKeyLimit(), relation.GetRevision(),
                         cacheStore).ConfigureAwait(false);
                 }

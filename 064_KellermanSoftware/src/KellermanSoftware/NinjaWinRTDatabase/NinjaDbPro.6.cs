@@ -101,7 +101,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 databaseContext.ColumnOffsets.Add(objectType, index + 1);
 
                 // A new catalogue entry is saved right away rather than waiting for a later write.
-                await SetJournalingAsync(false).ConfigureAwait(false);
+                await SaveAsync(false).ConfigureAwait(false);
             }
         }
     }

@@ -42,7 +42,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
             // Pending writes are flushed before the caches below are cleared, so nothing buffered
             // from an earlier session is dropped.
-            await FlushAsync2().ConfigureAwait(false);
+            await FlushPendingDeletesAsync().ConfigureAwait(false);
 
             // All per-open state is reset so that nothing read from a previous open survives into
             // this one.
@@ -74,19 +74,19 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 await WriteRecordCountAsync(databaseContext.IndexStream).ConfigureAwait(false);
                 dataWriter = ColumnCache.None;
                 await WriteFlagsAsync(databaseContext.IndexStream).ConfigureAwait(false);
-                await ReadSignatureAsync(databaseContext.IndexStream).ConfigureAwait(false);
-                await WriteFooterAsync(databaseContext.IndexStream).ConfigureAwait(false);
-                await ReadIndexAsync(databaseContext.IndexStream).ConfigureAwait(false);
+                await WriteTypeMapAsync(databaseContext.IndexStream).ConfigureAwait(false);
+                await SaveIndexMapAsync(databaseContext.IndexStream).ConfigureAwait(false);
+                await SaveCacheEntriesAsync(databaseContext.IndexStream).ConfigureAwait(false);
             }
             else
             {
                 databaseContext.State = await ReadDatabaseStateAsync().ConfigureAwait(false);
                 dataWriter = await ReadColumnCacheAsync().ConfigureAwait(false);
-                await CloseAsync2().ConfigureAwait(false);
-                await DisposeAsync().ConfigureAwait(false);
+                await LoadTypeMapAsync().ConfigureAwait(false);
+                await LoadIndexMapAsync().ConfigureAwait(false);
 
                 if (databaseContext.State != DatabaseState.Transaction)
-                    await CommitAsync2().ConfigureAwait(false);
+                    await LoadCacheEntriesAsync().ConfigureAwait(false);
             }
 
             // The open flag comes before the recovery steps below, which run against the open
@@ -102,15 +102,16 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             }
             else if (databaseContext.State == DatabaseState.Transaction)
             {
-                // An interrupted transaction is marked open so that CommitAsync can finish it.
+                // An interrupted transaction is marked open so that InsertRemainingRecordsAsync can
+                // restore the data saved when it started.
                 IsTransactionOpen = true;
-                await CommitAsync().ConfigureAwait(false);
+                await InsertRemainingRecordsAsync().ConfigureAwait(false);
             }
             else if (!isNewDatabase && !isEncrypted && dataWriter == ColumnCache.None)
             {
-                await RebuildAsync().ConfigureAwait(false);
+                await RebuildFreeSpaceAsync(databaseContext.IndexStream).ConfigureAwait(false);
                 databaseContext.Schema.Reset();
-                await SetJournalingAsync(true).ConfigureAwait(false);
+                await SaveAsync(true).ConfigureAwait(false);
             }
 
             // The flags are rewritten on every open, whichever branch ran.
@@ -120,7 +121,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             // A new database was already stamped at creation, so only existing files get the
             // current version here.
             if (!isNewDatabase)
-                await SetScaleAsync(DatabaseAssemblyVersion).ConfigureAwait(false);
+                await Setup(DatabaseAssemblyVersion).ConfigureAwait(false);
         }
     }
 }

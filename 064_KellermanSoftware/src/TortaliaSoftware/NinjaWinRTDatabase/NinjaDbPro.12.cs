@@ -71,7 +71,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             IsDatabaseOpen = false;
 
             isEncrypted = true;
-            await CompactAsync().ConfigureAwait(false);
+            await OpenStorageAsync().ConfigureAwait(false);
             isEncrypted = false;
 
             // Journaling is switched off only when at least one interval was merged back.
@@ -82,7 +82,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                     MergeInterval(interval);
                 }
 
-                await SetJournalingAsync(false).ConfigureAwait(false);
+                await SaveAsync(false).ConfigureAwait(false);
             }
         }
 

@@ -318,7 +318,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             using (accessLock.CreateScope())
             {
                 EnsureDatabaseOpen();
-                await RebuildAsync().ConfigureAwait(false);
+                await RebuildFreeSpaceAsync(databaseContext.IndexStream).ConfigureAwait(false);
             }
         }
 

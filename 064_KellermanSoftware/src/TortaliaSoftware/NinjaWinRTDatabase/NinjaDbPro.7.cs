@@ -73,9 +73,9 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         {
             // Either flag being set takes the journaling path, and the open check is skipped then.
             if (databaseContext.IsDirty || databaseContext.DeletedRecords.Count > 0)
-                await SetJournalingAsync(false).ConfigureAwait(false);
+                await SaveAsync(false).ConfigureAwait(false);
             else if (!IsTransactionOpen)
-                await OpenStorageAsync().ConfigureAwait(false);
+                await OpenAsync().ConfigureAwait(false);
         }
     }
 }

@@ -29,9 +29,9 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 await WriteHeaderAsync(tempStream).ConfigureAwait(false);
                 await WriteRecordCountAsync(tempStream).ConfigureAwait(false);
                 await WriteFlagsAsync(tempStream).ConfigureAwait(false);
-                await ReadSignatureAsync(tempStream).ConfigureAwait(false);
-                await WriteFooterAsync(tempStream).ConfigureAwait(false);
-                await ReadIndexAsync(tempStream).ConfigureAwait(false);
+                await WriteTypeMapAsync(tempStream).ConfigureAwait(false);
+                await SaveIndexMapAsync(tempStream).ConfigureAwait(false);
+                await SaveCacheEntriesAsync(tempStream).ConfigureAwait(false);
 
                 if (IsEmpty() && !isRetry)
                 {
@@ -46,7 +46,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                             // Stored offsets move by the distance between where the data sat and
                             // where it now lands, e.g. temp at 120 and memory at 200 gives -80.
                             long offset = tempStream.Position - databaseContext.IndexStream.Position;
-                            databaseHeader.ShiftOffsets(offset);
+                            databaseHeader.AddToAll(offset);
                         }
 
                         await databaseContext.Storage.CopyStreamAsync(databaseContext.IndexStream, tempStream).ConfigureAwait(false);
@@ -108,7 +108,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 await FlushAsync3().ConfigureAwait(false);
 
             // Reopening rebuilds the in-memory state from the file just written.
-            await OpenStorageAsync().ConfigureAwait(false);
+            await OpenAsync().ConfigureAwait(false);
         }
         #endregion
     }

@@ -53,8 +53,8 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 {
                     databaseContext.CurrentHeader = null;
                     databaseContext.CurrentKey = null;
-                    databaseContext.DataStream.Seek(ComputeFileLength());
-                    await StreamHelpers.ReadConditionalAsync(databaseContext.DataStream, copyPredicate, checker).ConfigureAwait(false);
+                    databaseContext.IndexStream.Seek(ComputeFileLength());
+                    await StreamHelpers.ReadConditionalAsync(databaseContext.IndexStream, copyPredicate, checker).ConfigureAwait(false);
                 }
 
                 // Computed before the old data stream is disposed and replaced; afterwards
