@@ -52,8 +52,8 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 				long newPosition = Context.Stream.Position;
 				Context.Owner.databaseContext.DataStream.Seek(position);
 
-				byte[] data = await Context.Owner.ReadBytesAsync(Context.Owner.databaseContext.DataStream, Context.CancelToken).ConfigureAwait(false);
-				await Context.Owner.WriteBytesAsync(Context.Stream, data, true, false, Context.CancelToken).ConfigureAwait(false);
+				byte[] data = await Context.Owner.DeserializeBytesAsync(Context.Owner.databaseContext.DataStream, Context.CancelToken).ConfigureAwait(false);
+				await Context.Owner.AppendDataToDatabase(Context.Stream, data, true, false, Context.CancelToken).ConfigureAwait(false);
 
 				// An unchanged location means neither the index nor the header needs updating.
 				if (newPosition == position)

@@ -18,7 +18,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             byte[] bytes = await serializer.SerializeAsync(item.Value, item.DataType, cancellationToken).ConfigureAwait(false);
             // The returned position is where the bytes were written. The header below records it,
             // and the item keeps it as its offset.
-            long position = await WriteBytesAsync(databaseContext.DataStream, bytes, true, (item.DataType == typeof(TableIndex)), cancellationToken).ConfigureAwait(false);
+            long position = await AppendDataToDatabase(databaseContext.DataStream, bytes, true, (item.DataType == typeof(TableIndex)), cancellationToken).ConfigureAwait(false);
             int typeId = databaseContext.ColumnOffsets[item.DataType];
             CacheStore cache = await LoadDatabaseAsync().ConfigureAwait(false);
             await StreamWriter.WriteRecordHeaderAsync(databaseContext.IndexStream, typeId, id, position, cache).ConfigureAwait(false);

@@ -48,7 +48,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             databaseContext.DataStream.Seek(position.Value);
             // TableIndex records are flagged separately so index objects are written on their own
             // path; the seek above sets where the write starts.
-            long newPosition = await WriteBytesAsync(databaseContext.DataStream, newBytes, false, item.DataType == typeof(TableIndex), cancellationToken).ConfigureAwait(false);
+            long newPosition = await AppendDataToDatabase(databaseContext.DataStream, newBytes, false, item.DataType == typeof(TableIndex), cancellationToken).ConfigureAwait(false);
 
             // WriteBytesAsync can return an offset other than the seek target, so the record may
             // have moved; the index entry, page and store mapping are only touched when it did.

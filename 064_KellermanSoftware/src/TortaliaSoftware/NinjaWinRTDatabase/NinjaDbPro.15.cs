@@ -68,7 +68,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             // Rewinds the shared data stream to the record's start, so a read depends on no
             // earlier reads on the same stream.
             this.databaseContext.DataStream.Seek(position);
-            byte[] bytes = await this.ReadBytesAsync(this.databaseContext.DataStream, cancellationToken).ConfigureAwait(false);
+            byte[] bytes = await this.DeserializeBytesAsync(this.databaseContext.DataStream, cancellationToken).ConfigureAwait(false);
 
             try
             {

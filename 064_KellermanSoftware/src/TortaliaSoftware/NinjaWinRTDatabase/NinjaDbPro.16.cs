@@ -69,7 +69,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         /// <returns>Position of the stored record</returns>
         private async Task<long> AppendDataToDatabase(IStorageStream stream, byte[] data, bool overwrite, bool keepExisting, CancellationToken cancelToken)
         {
-            data = await CompressBytesAsync(data, cancelToken).ConfigureAwait(false);
+            data = await EncodeBytesAsync(data, cancelToken).ConfigureAwait(false);
             int length = GetSizeWithHeader(data);
 
             if (!overwrite)
@@ -90,13 +90,13 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                     // be written over it.
                     if (length <= capacity)
                     {
-                        await WriteStreamAsync(stream, recordKey, data, length, capacity, keepExisting).ConfigureAwait(false);
+                        await SaveRecordAsync(stream, recordKey, data, length, capacity, keepExisting).ConfigureAwait(false);
                         return recordKey;
                     }
 
                     // When the data does not fit, this call may still place it and reports success
                     // in the first item and the position in the second.
-                    var result = await ReadRecordAsync(stream, recordKey, data, length, capacity, keepExisting).ConfigureAwait(false);
+                    var result = await FindSegmentAsync(stream, recordKey, data, length, capacity, keepExisting).ConfigureAwait(false);
                     if (result.Item1)
                         return result.Item2;
                 }
@@ -104,7 +104,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
             // Overwrite requests and every failed in-place attempt end here, appending a new
             // record.
-            return await ReadLongAsync(stream, data, length, keepExisting).ConfigureAwait(false);
+            return await WriteRecordAsync(stream, data, length, keepExisting).ConfigureAwait(false);
         }
 
         #endregion

@@ -81,18 +81,18 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 return Tuple.Create<bool, long>(true, TDSO.Item2);
             }
             CacheEntry2 tdS = databaseContext.Writer.Find(FieldType.ResuableStorage, p);
-            TDSO = await ReadPagesAsync(L, tdS, p, w, s, v, k).ConfigureAwait(false);
+            TDSO = await GrowIntoPreviousBlockAsync(L, tdS, p, w, s, v, k).ConfigureAwait(false);
             if (TDSO.Item1)
             {
                 return Tuple.Create<bool, long>(true, TDSO.Item2);
             }
             CacheEntry2 storageInformation = databaseContext.Writer.FindByIdPriority(FieldType.ResuableStorage, p + (long)v);
-            TDSO = await ScanIndexAsync(L, storageInformation, p, w, s, v, k).ConfigureAwait(false);
+            TDSO = await GrowIntoNextBlockAsync(L, storageInformation, p, w, s, v, k).ConfigureAwait(false);
             if (TDSO.Item1)
             {
                 return Tuple.Create<bool, long>(true, TDSO.Item2);
             }
-            Tuple<bool, long> result = await LookupKeyAsync(L, tdS, storageInformation, w, s, v, k).ConfigureAwait(false);
+            Tuple<bool, long> result = await GrowIntoSurroundingBlocksAsync(L, tdS, storageInformation, w, s, v, k).ConfigureAwait(false);
             return result;
         }
 
