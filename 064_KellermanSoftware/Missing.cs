@@ -269,7 +269,7 @@ namespace KellermanSoftware.Caching
         internal static void ReleaseResources(object lockObject, int key1, int key2)
         {
             if (((key1 ^ key2) - 114) == 0)
-                System.Threading.Monitor.Exit(lockObject);
+                System.Threading.Monitor.PulseAll(lockObject);
         }
 
         internal static void ReleaseResources<T0>(T0 owner, int key1, int key2)
@@ -313,7 +313,7 @@ namespace KellermanSoftware.Caching
         internal static void WaitMonitor(object lockObject, int key1, int key2)
         {
             if (((key1 ^ key2) - 80) == 0)
-                System.Threading.Monitor.Enter(lockObject);
+                System.Threading.Monitor.Wait(lockObject);
         }
 
         internal static Task WriteBytesAsync<T0>(T0 stream, byte[] buffer, int offset, int count, int key1, int key2) where T0 : System.IO.Stream

@@ -65,14 +65,14 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 				// patched in place.
 				if (Context.Owner.databaseContext.CurrentHeader != null)
 				{
-					long? existing = Store.cq(index, key);
+					long? existing = Store.FindCounter(index, key);
 
 					if (existing.HasValue)
 					{
 						await Context.Owner.ReadAtAsync(existing.Value, newPosition).ConfigureAwait(false);
 					}
 
-					Store.t(index, key, newPosition);
+					Store.SetEntryValue(index, key, newPosition);
 				}
 				else
 				{

@@ -74,13 +74,13 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             // Journaling is turned off before the copy so the backup taken here is the only save
             // point for this transaction.
             await SaveAsync(false).ConfigureAwait(false);
-            // Rewinds the data stream so the copy starts at offset 0 and the backup holds the
-            // whole data file.
-            databaseContext.DataStream.Seek(0);
+            // Rewinds the index stream so the copy starts at offset 0 and the backup holds the
+            // whole index file.
+            databaseContext.IndexStream.Seek(0);
 
             using (var ninjaBackupStream = (IStorageStream)await databaseContext.Storage.StreamFactoryAsync(GetLogFilePath(), FileMode.Create, FileAccessMode.ReadWrite).ConfigureAwait(false))
             {
-                await databaseContext.Storage.CopyStreamAsync(databaseContext.DataStream, ninjaBackupStream).ConfigureAwait(false);
+                await databaseContext.Storage.CopyStreamAsync(databaseContext.IndexStream, ninjaBackupStream).ConfigureAwait(false);
             }
 
             // Set only after the backup stream is closed, so a failed copy leaves no transaction

@@ -122,7 +122,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         /// <returns></returns>
         private async Task CommitChangesAsync()
         {
-            await LoadAsync2(databaseContext.IndexStream).ConfigureAwait(false);
+            await RebuildFreeSpaceAsync(databaseContext.IndexStream).ConfigureAwait(false);
 
             await SaveAsync(false).ConfigureAwait(false);
         }

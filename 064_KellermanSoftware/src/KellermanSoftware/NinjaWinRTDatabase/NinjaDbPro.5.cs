@@ -55,7 +55,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
             // Only the single-reference case reaches here; index is not range-checked, so it must
             // be below foundRows.Count or this throws.
-            object result = await ReadValueAsync(foundRows[index].GetRevision(), type, foundRows[index].GetOffset(), token).ConfigureAwait(false);
+            object result = await ReadObjectAsync(foundRows[index].GetRevision(), type, foundRows[index].GetOffset(), token).ConfigureAwait(false);
             queueItem.Value = result;
             // Expiry takes the record offset here, while array and list children take their
             // primary key value.
@@ -72,7 +72,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             for (int i = 0; i < foundRows.Count; i++)
             {
                 token.ThrowIfCancellationRequested();
-                object result = await ReadValueAsync(foundRows[i].GetRevision(), type, foundRows[i].GetOffset(), token).ConfigureAwait(false);
+                object result = await ReadObjectAsync(foundRows[i].GetRevision(), type, foundRows[i].GetOffset(), token).ConfigureAwait(false);
                 array.SetValue(result, i);
 
                 // The key property is looked up for each row; its value must convert to Int64 or
@@ -110,7 +110,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 // Cancellation is checked once per row, so a cancel can leave earlier children
                 // already queued but the member unassigned.
                 token.ThrowIfCancellationRequested();
-                object result = await ReadValueAsync(metaData.GetRevision(), type, metaData.GetOffset(), token).ConfigureAwait(false);
+                object result = await ReadObjectAsync(metaData.GetRevision(), type, metaData.GetOffset(), token).ConfigureAwait(false);
                 list.Add(result);
 
                 PropertyInfo restAttribute = MetadataCache.GetPrimaryKeyProperty(type);

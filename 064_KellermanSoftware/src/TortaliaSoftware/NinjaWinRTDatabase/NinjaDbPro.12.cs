@@ -119,7 +119,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 return null;
             }
 
-            var result = await ReadValueAsync(offset.Value, type, keyValue, token).ConfigureAwait(false);
+            var result = await ReadObjectAsync(offset.Value, type, keyValue, token).ConfigureAwait(false);
 
             // Every successful read is written back through the store before it is returned.
             await WriteRecordAsync(result, type, keyValue, token).ConfigureAwait(false);

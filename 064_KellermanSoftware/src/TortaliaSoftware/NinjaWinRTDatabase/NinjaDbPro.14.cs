@@ -72,7 +72,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                     items.RemoveAt(indexes[i]);
                 }
 
-                await FlushAsync4().ConfigureAwait(false);
+                await SaveAsync(false).ConfigureAwait(false);
             }
             catch (Exception e)
             {
@@ -121,7 +121,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             }
 
             long keyValue = Convert.ToInt64(primaryKeyValue.GetValue(item, null));
-            Task<int> countTask = DeleteByIdAsync<T>(keyValue);
+            Task<int> countTask = InsertByIdAsync<T>(keyValue);
             return await countTask.ConfigureAwait(false);
         }
 
@@ -132,7 +132,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             pendingOperations = 0;
             InsertRecord(typeof(T), id);
 
-            await FlushAsync4().ConfigureAwait(false);
+            await SaveAsync(false).ConfigureAwait(false);
 
             //clear index tracking
             pendingPages.Clear();

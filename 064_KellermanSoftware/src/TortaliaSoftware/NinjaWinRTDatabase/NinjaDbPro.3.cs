@@ -52,7 +52,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
         internal Task<int> DeleteByPrimaryKeyAsync<T>(long primaryKey) where T : class, new()
         {
-            return DeleteByIdAsync<T>(primaryKey);
+            return InsertByIdAsync<T>(primaryKey);
         }
 
         /// <summary>

@@ -59,7 +59,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             using (accessLock.CreateScope())
             {
                 EnsureDatabaseOpen();
-                return await DeleteByIdAsync<T>(primaryKey).ConfigureAwait(false);
+                return await InsertByIdAsync<T>(primaryKey).ConfigureAwait(false);
             }
         }
 
@@ -76,7 +76,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 EnsureDatabaseOpen();
                 int deleted = 0;
                 foreach (long primaryKey in primaryKeys)
-                    deleted += await DeleteByIdAsync<T>(primaryKey).ConfigureAwait(false);
+                    deleted += await InsertByIdAsync<T>(primaryKey).ConfigureAwait(false);
                 return deleted;
             }
         }
@@ -91,10 +91,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             using (accessLock.CreateScope())
             {
                 EnsureDatabaseOpen();
-                List<T> all = await LoadAllListAsync<T>().ConfigureAwait(false);
-                foreach (T item in all)
-                    await DeleteItemAsync(item).ConfigureAwait(false);
-                return all.Count;
+                return await CleanUpReferencesAsync<T>().ConfigureAwait(false);
             }
         }
 

@@ -38,7 +38,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 if (keyProperty != null)
                     keyProperty.SetValue(entry.Value, false, null);
 
-                await UpdateRecordAsync(entry, count, cancellation).ConfigureAwait(false);
+                await InsertRecordAsync(entry, count, cancellation).ConfigureAwait(false);
             }
             else if (count == 0)
             {
@@ -65,7 +65,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 if (keyProperty != null)
                     keyProperty.SetValue(entry.Value, false, null);
 
-                await UpdateRecordAsync(entry, count, cancellation).ConfigureAwait(false);
+                await InsertRecordAsync(entry, count, cancellation).ConfigureAwait(false);
             }
             else
             {
@@ -87,7 +87,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                     if (keyProperty != null)
                         keyProperty.SetValue(entry.Value, false, null);
 
-                    await RemoveRecordAsync(entry, count, cancellation).ConfigureAwait(false);
+                    await UpdateAndIndex(entry, count, cancellation).ConfigureAwait(false);
                 }
 
                 entry.IsNullable = false;

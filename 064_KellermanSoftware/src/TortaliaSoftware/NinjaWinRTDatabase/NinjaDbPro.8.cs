@@ -81,7 +81,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                     {
                         // Without an open transaction, the data is loaded back through the
                         // temporary stream.
-                        await LoadAsync2(tempStream).ConfigureAwait(false);
+                        await RebuildFreeSpaceAsync(tempStream).ConfigureAwait(false);
                     }
 
                     // Pending index entries are cleared once they are merged or loaded.
@@ -105,7 +105,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             databaseContext.IsDirty = false;
 
             if (found)
-                await FlushAsync3().ConfigureAwait(false);
+                await FlushPendingDeletesAsync().ConfigureAwait(false);
 
             // Reopening rebuilds the in-memory state from the file just written.
             await OpenAsync().ConfigureAwait(false);
