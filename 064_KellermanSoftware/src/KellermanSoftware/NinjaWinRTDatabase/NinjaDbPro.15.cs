@@ -71,8 +71,8 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             nestedOffsets.Clear();
             databaseContext.State = DatabaseState.Transaction;
 
-            // Journaling is turned off before the copy so the backup taken here is the only save
-            // point for this transaction.
+            // The index file is rewritten before the copy so the backup taken here is the only
+            // save point for this transaction.
             await SaveAsync(false).ConfigureAwait(false);
             // Rewinds the index stream so the copy starts at offset 0 and the backup holds the
             // whole index file.

@@ -63,18 +63,27 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 		{
             using (accessLock.CreateScope())
             {
+                await CloseAsync().ConfigureAwait(false);
+            }
+		}
+
+		/// <summary>
+		/// Closes the database; the caller holds the access lock
+		/// </summary>
+		private async Task CloseAsync()
+		{
                 // Closing an already closed database throws, so a second close call fails instead
                 // of doing nothing.
                 if (!IsDatabaseOpen) throw new NinjaDbProException(CacheStore.DecodeString(1, 593056167, null, null), new object[0]);
 
                 // The open transaction is committed while the streams still exist, so its changes
                 // are written before they are released.
-                if (IsTransactionOpen) await CommitAsync().ConfigureAwait(false);
+                if (IsTransactionOpen) await ClearAsync().ConfigureAwait(false);
 
                 databaseContext.State = DatabaseState.Closed;
                 dataWriter = ColumnCache.Disabled;
 
-                // Journaling is switched off before DisposeStreams, while the streams it uses are
+                // The index file is rewritten before DisposeStreams, while the streams it uses are
                 // still open.
                 await SaveAsync(false).ConfigureAwait(false);
 
@@ -87,7 +96,6 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 databaseContext.Mapper.ClearTableCache();
 
                 IsDatabaseOpen = false;
-            }
 		}
 
 		/// <summary>

@@ -53,54 +53,50 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 //Process the queue until it is exhausted
                 while (queue.Count > 0)
                 {
-                    EntityContext<T> entityContext = new EntityContext<T>();
+                    ColumnMapping current;
                     // Cancellation is checked once per dequeued node, so an entry that is already
                     // being saved completes before cancellation takes effect.
                     cancellationToken.ThrowIfCancellationRequested();
-                    entityContext.Key = queue.Dequeue();
+                    current = queue.Dequeue();
 
                     //Enqueue all children objects
-                    foreach (var field in MetadataCache.GetForeignKeyFields(entityContext.Key.DataType))
+                    foreach (var field in MetadataCache.GetForeignKeyFields(current.DataType))
                     {
-                        FieldContext<T> fieldContext = new FieldContext<T>();
-                        fieldContext.KeyMatcher = entityContext;
-                        fieldContext.ComparisonValue = field.Item1.GetValue(entityContext.Key.Value);
+                        object comparisonValue = field.Item1.GetValue(current.Value);
 
                         //If this node exists in the visited queue
-                        if (visitedNodes.Count(fieldContext.Matches) > 0)
+                        if (visitedNodes.Count(v => ReferenceEquals(v.Value, comparisonValue)) > 0)
                             continue;
 
-                        await SaveRelationshipAsync(queue, fieldContext.ComparisonValue, field.Item1.FieldType, field.Item2,
-                            entityContext.Key.DataType, entityContext.Key.Value).ConfigureAwait(false);
+                        await BeginLoadingController(queue, comparisonValue, field.Item1.FieldType, field.Item2,
+                            current.DataType, current.Value).ConfigureAwait(false);
                     }
 
-                    foreach (var property in MetadataCache.GetForeignKeyProperties(entityContext.Key.DataType))
+                    foreach (var property in MetadataCache.GetForeignKeyProperties(current.DataType))
                     {
-                        ExpectedValueFilter<T> valueFilter = new ExpectedValueFilter<T>();
-                        valueFilter.Comparer = entityContext;
-                        valueFilter.ExpectedValue = property.Item1.GetValue(entityContext.Key.Value, null);
+                        object expectedValue = property.Item1.GetValue(current.Value, null);
 
                         // A null reference throws when Item2 is zero, unless the property's type
                         // name matches the owning type, so self-references by name are exempt.
-                        if (property.Item2 == 0 && valueFilter.ExpectedValue == null
-                            && entityContext.Key.DataType.Name != property.Item1.PropertyType.Name)
+                        if (property.Item2 == 0 && expectedValue == null
+                            && current.DataType.Name != property.Item1.PropertyType.Name)
                         {
                             string message = string.Format(MemoryStorage.DecodeString(27, 4, 1902417833),
-                                property.Item1.Name, entityContext.Key.DataType.Name);
+                                property.Item1.Name, current.DataType.Name);
                             throw new NinjaDbProException(message, new object[0]);
                         }
 
                         //If this node exists in the visited queue
-                        if (visitedNodes.Count(valueFilter.MatchesValue) > 0)
+                        if (visitedNodes.Count(v => ReferenceEquals(v.Value, expectedValue)) > 0)
                             continue;
 
-                        await SaveRelationshipAsync(queue, valueFilter.ExpectedValue, property.Item1.PropertyType, property.Item2,
-                            entityContext.Key.DataType, entityContext.Key.Value).ConfigureAwait(false);
+                        await BeginLoadingController(queue, expectedValue, property.Item1.PropertyType, property.Item2,
+                            current.DataType, current.Value).ConfigureAwait(false);
                     }
 
-                    isZeroKey = MetadataCache.IsZeroValue(entityContext.Key.Value);
+                    isZeroKey = MetadataCache.IsZeroValue(current.Value);
                     if (isZeroKey)
-                        CheckConversion(entityContext.Key.DataType, entityContext.Key.Value);
+                        CheckConversion(current.DataType, current.Value);
 
                     // The transaction decision is made once, on the first node with a zero key,
                     // and only when further nodes are still queued and no transaction is open yet.
@@ -108,7 +104,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                     {
                         if (!IsTransactionOpen && queue.Count > 0)
                         {
-                            await CloseAsync().ConfigureAwait(false);
+                            await StartTransaction().ConfigureAwait(false);
                             transactionStarted = true;
                         }
 
@@ -116,64 +112,58 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                     }
 
                     //Save information about node to the database
-                    await SaveEntryAsync(entityContext.Key, cancellationToken).ConfigureAwait(false);
+                    await SaveEntryAsync(current, cancellationToken).ConfigureAwait(false);
 
-                    if (entityContext.Key.Relation.HasValue)
+                    if (current.Relation.HasValue)
                     {
-                        bool isParent = entityContext.Key.Relation.Value == Relationship.Parent;
-                        bool isChild = entityContext.Key.Relation.Value == Relationship.Child;
+                        bool isParent = current.Relation.Value == Relationship.Parent;
+                        bool isChild = current.Relation.Value == Relationship.Child;
 
                         // Each earlier node that matches the current one gets a link, with parent
                         // and child taken from the current node's Relation.
-                        foreach (ColumnMapping visited in visitedNodes.Where(entityContext.Matches))
+                        foreach (ColumnMapping visited in visitedNodes.Where(v => ReferenceEquals(v.Value, current.Default) && v.DataType == current.TargetType))
                         {
-                            RelationContext<T> relationContext = new RelationContext<T>();
-                            relationContext.Comparer = entityContext;
-                            relationContext.ParentKey = isParent ? entityContext.Key : visited;
-                            relationContext.ChildKey = isChild ? entityContext.Key : visited;
-                            relationContext.LeftIndex = databaseContext.ColumnOffsets[relationContext.ParentKey.DataType];
-                            relationContext.RightIndex = databaseContext.ColumnOffsets[relationContext.ChildKey.DataType];
+                            ColumnMapping parentKey = isParent ? current : visited;
+                            ColumnMapping childKey = isChild ? current : visited;
+                            int leftIndex = databaseContext.ColumnOffsets[parentKey.DataType];
+                            int rightIndex = databaseContext.ColumnOffsets[childKey.DataType];
 
                             // The page calls run only when the visited node is not nullable, and
                             // only when no catalog entry exists yet for that key.
                             if (!visited.IsNullable)
                             {
-                                IEnumerable<RecordKey> existing = messageCatalogs.Where(relationContext.MatchesChildKey);
+                                IEnumerable<RecordKey> existing = messageCatalogs.Where(k => k.GetKeyId() == leftIndex && k.GetRank() == rightIndex && k.GetOffset() == childKey.Expiry);
                                 if (isParent && !existing.Any())
                                 {
-                                    await MovePageAsync(relationContext.LeftIndex, relationContext.RightIndex,
-                                        relationContext.ChildKey.Expiry).ConfigureAwait(false);
+                                    await CollectRecordKeysAsync(leftIndex, rightIndex, childKey.Expiry).ConfigureAwait(false);
                                 }
 
-                                existing = messageCatalogs.Where(relationContext.MatchesParentKey);
+                                existing = messageCatalogs.Where(k => k.GetKeyId() == leftIndex && k.GetRank() == rightIndex && k.GetKeyValue() == parentKey.Expiry);
                                 if (isChild && !existing.Any())
                                 {
-                                    await UpdatePageAsync(relationContext.LeftIndex, relationContext.RightIndex,
-                                        relationContext.ParentKey.Expiry).ConfigureAwait(false);
+                                    await CollectMatchingRecordsAsync(leftIndex, rightIndex, parentKey.Expiry).ConfigureAwait(false);
                                 }
                             }
 
-                            bool updated = await TryUpdateAsync(relationContext.LeftIndex, relationContext.RightIndex,
-                                relationContext.ParentKey.Expiry, relationContext.ChildKey.Expiry).ConfigureAwait(false);
+                            bool updated = await TryUpdateAsync(leftIndex, rightIndex, parentKey.Expiry, childKey.Expiry).ConfigureAwait(false);
 
                             if (!updated)
                             {
-                                newRelations.Add(new RecordKey(relationContext.LeftIndex, relationContext.RightIndex,
-                                    relationContext.ParentKey.Expiry, relationContext.ChildKey.Expiry,
-                                    relationContext.ParentKey.Offset, relationContext.ChildKey.Offset));
+                                newRelations.Add(new RecordKey(leftIndex, rightIndex, parentKey.Expiry, childKey.Expiry,
+                                    parentKey.Offset, childKey.Offset));
                             }
 
                             // Each table is recorded at most once in a parent's child list, so
                             // repeated saves do not add duplicates.
-                            if (databaseContext.IndexMap.ContainsKey(relationContext.LeftIndex))
+                            if (databaseContext.IndexMap.ContainsKey(leftIndex))
                             {
-                                List<int> children = databaseContext.IndexMap[relationContext.LeftIndex];
-                                if (!children.Contains(relationContext.RightIndex))
-                                    children.Add(relationContext.RightIndex);
+                                List<int> children = databaseContext.IndexMap[leftIndex];
+                                if (!children.Contains(rightIndex))
+                                    children.Add(rightIndex);
                             }
                             else
                             {
-                                databaseContext.IndexMap.Add(relationContext.LeftIndex, new List<int> { relationContext.RightIndex });
+                                databaseContext.IndexMap.Add(leftIndex, new List<int> { rightIndex });
                                 databaseContext.IsDirty = true;
                             }
                         }
@@ -181,7 +171,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
                     // A node is added to the visited list only after its links are written, so it
                     // never matches itself.
-                    visitedNodes.Add(entityContext.Key);
+                    visitedNodes.Add(current);
                 }
 
                 // The buffered links are written after LoadDatabaseAsync so that every record is
@@ -208,7 +198,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 // is left for the caller to finish.
                 if (IsTransactionOpen && transactionStarted)
                 {
-                    await CommitAsync().ConfigureAwait(false);
+                    await InsertRemainingRecordsAsync().ConfigureAwait(false);
                 }
 
                 throw savedException;

@@ -38,7 +38,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             // or clear calls below then run only for the transaction this call owns.
             if (IsTransactionOpen == false)
             {
-                await CloseAsync().ConfigureAwait(false);
+                await StartTransaction().ConfigureAwait(false);
                 userTransactionFlag = true;
             }
 
@@ -92,7 +92,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 {
                     if (userTransactionFlag)
                     {
-                        Task pendingTask = CommitAsync();
+                        Task pendingTask = InsertRemainingRecordsAsync();
                         await pendingTask.ConfigureAwait(false);
                     }
                 }

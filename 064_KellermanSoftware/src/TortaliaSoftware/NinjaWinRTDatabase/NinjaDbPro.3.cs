@@ -349,7 +349,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         /// </summary>
         public Task RollbackBulkOperationAsync()
         {
-            return RollbackTransactionAsync();
+            return InsertRemainingRecordsAsync();
         }
 
         /// <summary>
@@ -379,7 +379,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                     // The whole pack runs inside one bulk operation. Each exit path must either
                     // commit it (cancellation, normal end, or an empty byte[] result) or roll it
                     // back (the outer catch), so the operation is never left open.
-                    await this.BeginBulkOperationAsync();
+                    await this.StartTransaction();
 
                     fileAccess = this.Storage.GetFileAccess();
                     // This first open only records the starting data file size. Each per-key step
@@ -753,7 +753,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
                 try
                 {
-                    await this.BeginBulkOperationAsync();
+                    await this.StartTransaction();
 
                     savedItems = await Internal_SaveAsync(list);
                     await this.CommitBulkOperationAsync();
