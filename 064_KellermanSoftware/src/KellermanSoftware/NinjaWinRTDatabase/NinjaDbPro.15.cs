@@ -56,7 +56,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
             await databaseContext.Mapper.SaveAllDirtyTables().ConfigureAwait(false);
 
-            await TruncateAsync2().ConfigureAwait(false);
+            await CompactDataFileAsync(System.Threading.CancellationToken.None).ConfigureAwait(false);
         }
 
         /// <summary>

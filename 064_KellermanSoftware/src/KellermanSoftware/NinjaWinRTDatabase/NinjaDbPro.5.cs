@@ -32,7 +32,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
             // Both the parent's and the child's type must be in databaseContext.ColumnOffsets; a missing
             // parent type throws, a missing child type returns false just above.
-            List<RecordKey> foundRows = await ReadRecordsAsync(databaseContext.ColumnOffsets[queueItem.DeclaringType], databaseContext.ColumnOffsets[type], queueItem.Offset).ConfigureAwait(false);
+            List<RecordKey> foundRows = await GetRowsByIndex(databaseContext.ColumnOffsets[queueItem.DeclaringType], databaseContext.ColumnOffsets[type], queueItem.Offset).ConfigureAwait(false);
 
             if (queueItem.DataType.IsArray)
             {

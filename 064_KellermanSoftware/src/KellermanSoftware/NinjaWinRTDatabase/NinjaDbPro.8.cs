@@ -68,7 +68,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                     indexEntries[packId].Add(id, newPosition);
                 }
 
-                await WritePageAsync(packId, id, newPosition).ConfigureAwait(false);
+                await UpdateRecordKeysAsync(packId, id, newPosition).ConfigureAwait(false);
 
                 // Inside a transaction the old cache entry is merged rather than rewritten,
                 // keeping bookkeeping until the transaction ends.

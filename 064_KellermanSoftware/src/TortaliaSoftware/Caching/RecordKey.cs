@@ -190,7 +190,7 @@ namespace KellermanSoftware.Caching
             if (((keyB ^ keyA) - 68) == 0)
                 return KellermanSoftware.SerializationWinRT.Serializer.GetCustomType((string)(object)first, (string)(object)second);
 
-            return typeof(KellermanSoftware.NinjaWinRTDatabase.NinjaDbPro.GetExportSchemaStateMachine);
+            return null;
         }
 
         internal static string DecodeName(int id, char marker, int salt)

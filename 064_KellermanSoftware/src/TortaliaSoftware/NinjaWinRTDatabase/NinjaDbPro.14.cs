@@ -62,7 +62,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                     }
                     else
                     {
-                        await ReadRecordsAsync<T>(items[i], cancellationToken).ConfigureAwait(false);
+                        await SaveObjectAsync<T>(items[i], cancellationToken).ConfigureAwait(false);
                     }
                 }
 

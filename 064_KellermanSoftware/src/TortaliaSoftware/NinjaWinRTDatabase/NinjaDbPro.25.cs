@@ -90,7 +90,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             // TruncateAsync2 runs entirely inside the lock; calling it directly would empty the
             // data without excluding concurrent searches.
             using (accessLock.CreateScope()) {
-                await TruncateAsync2().ConfigureAwait(false);
+                await CompactDataFileAsync(System.Threading.CancellationToken.None).ConfigureAwait(false);
             }
         }
     }

@@ -31,7 +31,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
         internal Task<T> LoadRecordAsync<T>(long primaryKey) where T : class, new()
         {
-            return LoadObjectAsync<T>(primaryKey, CancellationToken.None);
+            return LoadRecordAsync<T>(primaryKey, CancellationToken.None);
         }
 
         internal Task<List<T>> LoadAllListAsync<T>() where T : class, new()
@@ -42,12 +42,12 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
         internal Task<T> SaveRecordAsync<T>(T value) where T : class, new()
         {
-            return InsertAsync<T>(value, CancellationToken.None);
+            return SaveObjectAsync<T>(value, CancellationToken.None);
         }
 
         internal Task<int> DeleteRecordAsync<T>(T value) where T : class, new()
         {
-            return SaveObjectAsync<T>(value);
+            return DeleteItemAsync<T>(value);
         }
 
         internal Task<int> DeleteByPrimaryKeyAsync<T>(long primaryKey) where T : class, new()
@@ -812,7 +812,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             // fail.
             var data = LoadAsync<T>(GetPrimaryKeyValueFromEntireObject(value));
 
-            data.Result.CopyProperties(value, fieldsOrPropertiesToSave);
+            CopyMatchingMembers(value, data.Result, typeof(T), fieldsOrPropertiesToSave);
 
             // Saves the stored copy with the selected members overwritten, not the instance passed
             // in.
@@ -872,7 +872,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 if (token.IsCancellationRequested)
                     return null;
 
-                return Internal_LoadAsync<T>(primaryKey);
+                return LoadInternal<T>(primaryKey, true);
             });
         }
 

@@ -29,7 +29,12 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             using (accessLock.CreateScope())
             {
                 EnsureDatabaseOpen();
-                return await LoadObjectAsync<T>(primaryKey, propertiesOrFieldsToLoad).ConfigureAwait(false);
+                T loaded = await LoadRecordAsync<T>(primaryKey, token).ConfigureAwait(false);
+                if (loaded == null)
+                    return null;
+                T partial = new T();
+                CopyMatchingMembers(loaded, partial, typeof(T), propertiesOrFieldsToLoad);
+                return partial;
             }
         }
 

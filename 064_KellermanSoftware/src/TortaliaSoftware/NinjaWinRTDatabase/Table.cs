@@ -87,14 +87,14 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
         /// <summary>
         /// Returns the open generic definition only when key XOR check equals 62. Any other pair
-        /// yields typeof(NinjaDbPro.SecondaryKeyFilter).
+        /// yields null.
         /// </summary>
         internal static Type GetGenericDefinition<T0>(T0 type, int key, char check) where T0 : Type
         {
             // GetGenericTypeDefinition throws InvalidOperationException when type is not generic.
             return (key ^ check) == 62
                 ? ((Type)type).GetGenericTypeDefinition()
-                : typeof(NinjaDbPro.SecondaryKeyFilter);
+                : null;
         }
 
         /// <summary>

@@ -52,7 +52,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase.Indices
             {
                 // ConfigureAwait(false) lets the load resume off the caller's context, so no UI
                 // thread has to be free for it to finish.
-                _lazyValue = await _singleIndex.DatabaseReference.LoadRowAsync<T>(PrimaryKey).ConfigureAwait(false);
+                _lazyValue = await _singleIndex.DatabaseReference.LoadAsync<T>(PrimaryKey).ConfigureAwait(false);
             }
 
             return _lazyValue;

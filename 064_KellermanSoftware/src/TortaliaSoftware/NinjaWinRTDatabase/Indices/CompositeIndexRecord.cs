@@ -87,7 +87,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase.Indices
             // Null means not loaded. If the database returns null, the load is tried again on
             // every call.
             if (_lazyLoadedValue == null)
-                _lazyLoadedValue = await _compositeIndex.DatabaseReference.LoadItemAsync<T>(PrimaryKey).ConfigureAwait(false);
+                _lazyLoadedValue = await _compositeIndex.DatabaseReference.LoadAsync<T>(PrimaryKey).ConfigureAwait(false);
 
             return _lazyLoadedValue;
         }
