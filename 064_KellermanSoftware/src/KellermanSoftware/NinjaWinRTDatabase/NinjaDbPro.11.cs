@@ -62,59 +62,50 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
             foreach (KeyValuePair<int, Dictionary<long, long>> page in loader.ValueMap)
             {
-                BucketSlot slot = new BucketSlot();
-                slot.CurrentPage = page;
 
-                foreach (long key in slot.CurrentPage.Value.Keys)
+                foreach (long key in page.Value.Keys)
                 {
-                    ItemScope scope = new ItemScope();
-                    scope.PageState = slot;
-                    scope.Loader = loader;
-                    scope.Limit = key;
 
                     // A header is dropped only when HasCoveringPath finds it covered by the loaded
                     // keys. Its keys are then collected so the key pass leaves them out.
-                    if (HasCoveringPath(slot.CurrentPage.Key, scope.Limit, loader.Keys))
+                    if (HasCoveringPath(page.Key, key, loader.Keys))
                     {
-                        removedKeys.AddRange(loader.Keys.Where(scope.Matches));
+                        removedKeys.AddRange(loader.Keys.Where(k => (k.GetKeyId() == page.Key && k.GetKeyValue() == key) || (k.GetRank() == page.Key && k.GetOffset() == key)));
                         pendingOperations++;
 
-                        Type recordType = FindTypeById(slot.CurrentPage.Key);
+                        Type recordType = FindTypeById(page.Key);
 
                         // The AfterDelete triggers run once for each dropped header, keyed by its
                         // type id and key.
-                        ExecuteTriggers(recordType, scope.Limit, TriggerAction.AfterDelete);
-                        AddOffset(slot.CurrentPage.Key, scope.Limit);
+                        ExecuteTriggers(recordType, key, TriggerAction.AfterDelete);
+                        AddOffset(page.Key, key);
                     }
                     else
                     {
                         // A surviving header keeps the offset the loader recorded for it under the
                         // same type id and key.
-                        long offset = loader.ValueMap[slot.CurrentPage.Key][scope.Limit];
+                        long offset = loader.ValueMap[page.Key][key];
 
-                        await StreamWriter.WriteRecordHeaderAsync(loader.Stream, slot.CurrentPage.Key, scope.Limit, offset, databaseHeader).ConfigureAwait(false);
+                        await StreamWriter.WriteRecordHeaderAsync(loader.Stream, page.Key, key, offset, databaseHeader).ConfigureAwait(false);
                     }
                 }
             }
 
             foreach (RecordKey key in loader.Keys)
             {
-                RecordComparer comparer = new RecordComparer();
-                comparer.Loader = loader;
-                comparer.Target = key;
 
                 // Keys already written out as part of a deleted record's header are skipped, so no
                 // key is copied twice.
-                if (removedKeys.Contains(comparer.Target))
+                if (removedKeys.Contains(key))
                     continue;
 
-                if (messageCatalogs.Any(comparer.SameAs))
+                if (messageCatalogs.Any(m => m.GetKeyId() == key.GetKeyId() && m.GetRank() == key.GetRank() && m.GetKeyValue() == key.GetKeyValue() && m.GetOffset() == key.GetOffset()))
                     continue;
 
-                long keyValue = comparer.Target.GetKeyValue();
-                long offset = comparer.Target.GetOffset();
+                long keyValue = key.GetKeyValue();
+                long offset = key.GetOffset();
 
-                await StreamWriter.WriteRecordAsync(loader.Stream, comparer.Target.GetKeyId(), comparer.Target.GetRank(), keyValue, offset, comparer.Target.GetKeyLimit(), comparer.Target.GetRevision(), databaseHeader).ConfigureAwait(false);
+                await StreamWriter.WriteRecordAsync(loader.Stream, key.GetKeyId(), key.GetRank(), keyValue, offset, key.GetKeyLimit(), key.GetRevision(), databaseHeader).ConfigureAwait(false);
             }
 
             // messageCatalogs is cleared only after the key pass, because that pass uses it to

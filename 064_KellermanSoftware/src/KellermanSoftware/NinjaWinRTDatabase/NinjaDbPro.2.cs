@@ -142,25 +142,25 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         /// <param name="records">The record keys to walk</param>
         private bool HasCoveringPath(int offset, long key, IEnumerable<RecordKey> records)
         {
-            var filter = new PageRangeFilter { Offset = offset, Key = key };
+
             // Only records accepted by the offset/key filter start the walk. Later records are
             // reached through the matcher built from the header just dequeued.
-            var queue = new Queue<RecordKey>(records.Where(filter.Matches));
+            var queue = new Queue<RecordKey>(records.Where(r => r.GetRank() == offset && r.GetOffset() == key));
 
             while (queue.Count != 0)
             {
-                var matcher = new CompositeRecordMatcher { KeyMatcher = filter, Header = queue.Dequeue() };
+                RecordKey header = queue.Dequeue();
 
                 // The walk succeeds as soon as one header's key value is listed under its key id
                 // in the row offsets.
-                if (databaseContext.RowOffsets.ContainsKey(matcher.Header.GetKeyId()))
+                if (databaseContext.RowOffsets.ContainsKey(header.GetKeyId()))
                 {
-                    var values = databaseContext.RowOffsets[matcher.Header.GetKeyId()];
-                    if (values.Contains(matcher.Header.GetKeyValue()))
+                    var values = databaseContext.RowOffsets[header.GetKeyId()];
+                    if (values.Contains(header.GetKeyValue()))
                         return true;
                 }
 
-                foreach (RecordKey next in records.Where(matcher.Matches))
+                foreach (RecordKey next in records.Where(r => r.GetRank() == header.GetKeyId() && r.GetOffset() == header.GetKeyValue()))
                     queue.Enqueue(next);
             }
 
@@ -198,10 +198,10 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         /// </summary>
         private bool ContainsValue(long value)
         {
-            var filter = new KeyFilter { Value = value };
+
             // The result is true as soon as one group passes the filter, and false when there are
             // no groups.
-            return nestedOffsets.Values.Any(filter.Matches);
+            return nestedOffsets.Values.Any(group => group.ContainsValue(value));
         }
 
         /// <summary>

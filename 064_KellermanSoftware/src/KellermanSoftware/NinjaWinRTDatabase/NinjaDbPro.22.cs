@@ -41,7 +41,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 // The table must exist before the index layer initializes it under the given name,
                 // so these two awaits cannot be reordered.
                 await CreateTableAsync(recordType).ConfigureAwait(false);
-                await databaseContext.Mapper.InitializeTableAsync(recordType, tableName).ConfigureAwait(false);
+                await databaseContext.Mapper.FindIndex(GetTypeIndex(recordType), tableName).ConfigureAwait(false);
             }
         }
 
@@ -62,7 +62,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 // only the loaded index for this property.
                 await databaseContext.Mapper.GetIndexByNameAsync<T>(indexPropertyName).ConfigureAwait(false);
 
-                var list = databaseContext.Mapper.GetRecordsFromStringIndexAsync<T, TKey>(indexPropertyName);
+                var list = databaseContext.Mapper.QuerySingleIndex<T, TKey>(indexPropertyName);
 
                 // The lookup task is awaited here, inside the lock scope, so the lock is held
                 // until the records are materialized.
@@ -90,7 +90,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
                 // Only records whose indexed value equals indexValue are returned; with no match
                 // the result is whatever the index lookup yields for that value.
-                var list = databaseContext.Mapper.GetRecordsFromStringIndexAsync<T, TKey>(indexPropertyName, indexValue);
+                var list = databaseContext.Mapper.QuerySingleIndexExactMatch<T, TKey>(indexPropertyName, indexValue);
 
                 var returnValue = await list.ConfigureAwait(false);
                 return returnValue;
@@ -118,7 +118,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
                 // A null filter value with false selects the whole composite column rather than a
                 // filtered subset.
-                var list = databaseContext.Mapper.GetCompositeColumn<T>(columnName, null, false);
+                var list = databaseContext.Mapper.QueryCompositeIndex<T>(columnName);
 
                 var returnValue = await list.ConfigureAwait(false);
                 return returnValue;

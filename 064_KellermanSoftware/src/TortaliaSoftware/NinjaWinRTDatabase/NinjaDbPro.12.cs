@@ -52,7 +52,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
             using (var logStream = storageStream)
             {
-                databaseContext.Storage.CopyStreamAsync(logStream, databaseContext.DataStream);
+                await databaseContext.Storage.CopyStreamAsync(logStream, databaseContext.DataStream).ConfigureAwait(false);
             }
 
             // The journal is deleted only after its contents have been handed to the data stream.

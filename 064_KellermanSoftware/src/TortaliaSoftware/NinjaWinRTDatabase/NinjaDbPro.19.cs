@@ -72,19 +72,6 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             return position;
         }
 
-        public async Task<object> LoadByKeyAsync(Type t, long position)
-        {
-            string filename = BuildKeyText(t, position);
-            // A null buffer means nothing is stored under this key, and the method returns null
-            // instead of deserializing.
-            byte[] buffer = databaseContext.a.cs(filename);
-            if (buffer == null)
-            {
-                return null;
-            }
-            return await serializer.DeserializeAsync(buffer, t).ConfigureAwait(false);
-        }
-
         public async Task<List<string>> GetColumnsAsync(Type t)
         {
             List<string> list = new List<string>();

@@ -17,18 +17,15 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         /// <param name="newValue">The value the cached keys are set to</param>
         private async Task UpdateRecordKeysAsync(int kind, long oldValue, long newValue)
         {
-            var matcher = new RecordMatcher2();
-            matcher.ExpectedKind = kind;
-            matcher.ExpectedValue = oldValue;
 
             // Nothing is loaded when no cached record refers to this kind, so unreferenced kinds
             // cost no database read.
-            if (!IsReferenced(matcher.ExpectedKind))
+            if (!IsReferenced(kind))
                 return;
 
             var cacheStore = await LoadDatabaseAsync().ConfigureAwait(false);
 
-            var kindMatches = cacheStore.GetItems().Where(matcher.MatchesKind);
+            var kindMatches = cacheStore.GetItems().Where(t => t.GetOwner().GetKeyId() == kind && t.GetOwner().GetKeyValue() == oldValue);
             foreach (var token in kindMatches)
             {
                 // Stored data is read only outside a transaction; inside one, only the cached keys
@@ -45,7 +42,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
             // A record can match both by kind and by value, so it may take both a key limit and a
             // revision update in one call.
-            var valueMatches = cacheStore.GetItems().Where(matcher.MatchesValue);
+            var valueMatches = cacheStore.GetItems().Where(t => t.GetOwner().GetRank() == kind && t.GetOwner().GetOffset() == oldValue);
             foreach (var token in valueMatches)
             {
                 if (!IsTransactionOpen)

@@ -77,7 +77,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
 			DataFormat = EncodingFormat.Plain;
 			EncryptionPassword = string.Empty;
-			EncryptionSalt = RecordKey.DecodeName(1332216175, '»', 1);
+			EncryptionSalt = "NinjaDb";
 			IsDatabaseOpen = false;
 
 			databaseContext.Definition = new SqlScriptBuilder();
@@ -145,19 +145,15 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 			string afterEquals = assemblyName.Split(new char[] { '=' })[1];
 			SetDatabaseFilePath(afterEquals.Split(new char[] { ',' })[0]);
 
-			// LastIndexOf returns -1 when the separator is absent, and Substring(0, -1) then
-			// throws, so the name must contain it.
-			int index = GetDatabaseFilePath().LastIndexOf(BaseStorage.ResolveCachedName(586852887, '~', 5, 6));
-			SetDatabaseFilePath(GetDatabaseFilePath().Substring(0, index));
+			// The version is cut after its third part (major.minor.build).
+			SetDatabaseFilePath(new Version(GetDatabaseFilePath()).ToString(3));
 		}
 
 		private void ReadAssemblyVersion()
 		{
-			// Whatever precedes the last separator in the stored name is parsed as a decimal with
-			// the invariant culture, so a comma decimal separator on the device cannot change the
-			// result; non-numeric text throws FormatException.
-			int index = GetDatabaseFilePath().LastIndexOf(BaseStorage.ResolveCachedName(586852883, 'É', 1, 6));
-			DatabaseAssemblyVersion = Convert.ToDecimal(GetDatabaseFilePath().Substring(0, index), CultureInfo.InvariantCulture);
+			// Major.minor of the stored version is parsed as a decimal with the invariant culture,
+			// so a comma decimal separator on the device cannot change the result.
+			DatabaseAssemblyVersion = Convert.ToDecimal(new Version(GetDatabaseFilePath()).ToString(2), CultureInfo.InvariantCulture);
 		}
 
 		private void DisposeStreams()
