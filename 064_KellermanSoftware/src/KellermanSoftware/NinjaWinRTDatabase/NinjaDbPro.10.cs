@@ -76,9 +76,9 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
                 // A column key already listed under this header is skipped. The value and count
                 // fields are then left unread.
-                if (Owner.databaseContext.DeletedRecords.ContainsKey(headerKey))
+                if (Owner.databaseContext.RowOffsets.ContainsKey(headerKey))
                 {
-                    if (Owner.databaseContext.DeletedRecords[headerKey].Contains(columnKey))
+                    if (Owner.databaseContext.RowOffsets[headerKey].Contains(columnKey))
                     {
                         return true;
                     }

@@ -78,8 +78,8 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             // Work from a copy and clear the shared queue first, so deletions queued while this
             // loop awaits go into a fresh queue instead of changing the dictionary being
             // enumerated.
-            Dictionary<int, List<long>> pending = new Dictionary<int, List<long>>(this.databaseContext.DeletedRecords);
-            this.databaseContext.DeletedRecords.Clear();
+            Dictionary<int, List<long>> pending = new Dictionary<int, List<long>>(this.databaseContext.RowOffsets);
+            this.databaseContext.RowOffsets.Clear();
             foreach (KeyValuePair<int, List<long>> entry in pending)
             {
                 KeyValuePair<int, List<long>> current;

@@ -90,11 +90,11 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
                 // A record whose own id was deleted fires its after-delete trigger and is neither
                 // set aside nor written.
-                if (Owner.databaseContext.DeletedRecords.Count > 0)
+                if (Owner.databaseContext.RowOffsets.Count > 0)
                 {
-                    if (Owner.databaseContext.DeletedRecords.ContainsKey(ordinal))
+                    if (Owner.databaseContext.RowOffsets.ContainsKey(ordinal))
                     {
-                        if (Owner.databaseContext.DeletedRecords[ordinal].Contains(id))
+                        if (Owner.databaseContext.RowOffsets[ordinal].Contains(id))
                         {
                             Owner.pendingOperations++;
                             Owner.ExecuteTriggers(t, id, TriggerAction.AfterDelete);
@@ -107,7 +107,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                     // present.
                     foreach (int current in Owner.CollectReachableKeys(ordinal))
                     {
-                        if (!Owner.databaseContext.DeletedRecords.ContainsKey(current))
+                        if (!Owner.databaseContext.RowOffsets.ContainsKey(current))
                         {
                             continue;
                         }

@@ -63,7 +63,6 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             public System.Collections.Generic.Dictionary<System.Type, int> ColumnOffsets;
             public System.Collections.Generic.Dictionary<int, System.Collections.Generic.List<int>> IndexMap;
             public System.Collections.Generic.Dictionary<int, System.Collections.Generic.List<long>> RowOffsets;
-            public System.Collections.Generic.Dictionary<int, System.Collections.Generic.List<long>> DeletedRecords;
             public KellermanSoftware.Caching.RecordHeader CurrentHeader;
             public KellermanSoftware.Caching.RecordKey CurrentKey;
             public System.Collections.Generic.Dictionary<long, int> FreeSpace;

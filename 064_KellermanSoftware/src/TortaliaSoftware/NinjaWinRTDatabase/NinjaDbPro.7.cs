@@ -72,7 +72,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         private async Task EnsureReadyAsync()
         {
             // Either flag being set takes the journaling path, and the open check is skipped then.
-            if (databaseContext.IsDirty || databaseContext.DeletedRecords.Count > 0)
+            if (databaseContext.IsDirty || databaseContext.RowOffsets.Count > 0)
                 await SaveAsync(false).ConfigureAwait(false);
             else if (!IsTransactionOpen)
                 await OpenAsync().ConfigureAwait(false);

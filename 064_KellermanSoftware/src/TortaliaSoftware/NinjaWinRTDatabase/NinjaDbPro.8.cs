@@ -59,7 +59,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
                     if (IsTransactionOpen)
                     {
-                        foreach (KeyValuePair<int, List<long>> indexRow in databaseContext.DeletedRecords)
+                        foreach (KeyValuePair<int, List<long>> indexRow in databaseContext.RowOffsets)
                         {
                             foreach (long address in indexRow.Value)
                             {

@@ -61,7 +61,6 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 			indexEntries = new Dictionary<int, Dictionary<long, long>>();
 			pendingPages = new List<int>();
 			databaseContext.RowOffsets = new Dictionary<int, List<long>>();
-			databaseContext.DeletedRecords = new Dictionary<int, List<long>>();
 			messageCatalogs = new List<RecordKey>();
 			databaseContext.Writer = new EntryCache();
 			nestedOffsets = new Dictionary<int, Dictionary<long, long>>();
