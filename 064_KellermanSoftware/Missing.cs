@@ -123,7 +123,9 @@ namespace KellermanSoftware.Caching
 {
     internal sealed partial class CacheStore
     {
-        internal static string DecodeString(int a, int id, object b, object c) { return "~" + id + "." + a; }
+        // One caller formats a cache key with this value (BuildKeyText), so the token keeps the two
+        // format items of that call; the keys of different records then stay distinct.
+        internal static string DecodeString(int a, int id, object b, object c) { return "~" + id + "." + a + "/{0}/{1}"; }
     }
 }
 
