@@ -4,6 +4,8 @@ using System.IO;
 using System.Threading.Tasks;
 using KellermanSoftware.NinjaWinRTDatabase;
 using KellermanSoftware.NinjaWinRTDatabase.Attributes;
+using KellermanSoftware.NinjaWinRTDatabase.Indices;
+using System.Linq;
 using Xunit;
 
 namespace Tests.NinjaWinRT
@@ -87,6 +89,55 @@ namespace Tests.NinjaWinRT
 
             Assert.Equal(3, await db.TruncateAsync<Goal>());
             Assert.Empty(await db.LoadAllAsync<Goal>());
+            await db.CloseDatabaseAsync();
+        }
+    
+        private static async Task<NinjaDbPro> OpenWithThreeGoalsAsync()
+        {
+            var db = NewDatabase("Goals");
+            await db.OpenDatabaseAsync();
+            await db.SaveAsync(new List<Goal> { new Goal { Name = "apple pie", Cost = 3m },
+                new Goal { Name = "banana split", Cost = 5m }, new Goal { Name = "cherry pie", Cost = 5m } });
+            return db;
+        }
+
+        [Fact]
+        public async Task IndexesAnswerQueriesAndCanBeRemoved()
+        {
+            var db = await OpenWithThreeGoalsAsync();
+            await db.AddIndexAsync<Goal, decimal>("ByCost", "Cost", IndexStyle.NonUnique);
+            Assert.True(await db.IndexExistsAsync<Goal>("ByCost"));
+
+            var fives = await db.CreateIndexQueryAsync<Goal, decimal>("ByCost", 5m);
+            Assert.Equal(new long[] { 2, 3 }, fives.Select(r => r.PrimaryKey).OrderBy(k => k));
+            List<Goal> byCost = await db.LoadPageByIndexAsync<Goal>("ByCost", 1, 1, true);
+            Assert.Equal("apple pie", Assert.Single(byCost).Name);
+
+            await db.RemoveIndexAsync<Goal>("ByCost");
+            Assert.False(await db.IndexExistsAsync<Goal>("ByCost"));
+            await db.CloseDatabaseAsync();
+        }
+
+        [Fact]
+        public async Task FullTextIndexFindsAllOrAnyKeywords()
+        {
+            var db = await OpenWithThreeGoalsAsync();
+            await db.AddFullTextIndexAsync<Goal>("Words", "Name");
+
+            var pies = await db.SearchAllKeywordsAsync<Goal>("Words", "pie", true);
+            Assert.Equal(new long[] { 1, 3 }, pies.Select(r => r.PrimaryKey).OrderBy(k => k));
+            var any = await db.SearchAnyKeywordsAsync<Goal>("Words", "split cherry", true);
+            Assert.Equal(new long[] { 2, 3 }, any.Select(r => r.PrimaryKey).OrderBy(k => k));
+            await db.CloseDatabaseAsync();
+        }
+
+        [Fact]
+        public async Task TableExportsAsXml()
+        {
+            var db = await OpenWithThreeGoalsAsync();
+            string xml = await db.ExportTableToXmlAsync<Goal>();
+            Assert.Contains("banana split", xml);
+            Assert.Equal(3, System.Xml.Linq.XDocument.Parse(xml).Root.Elements().Count());
             await db.CloseDatabaseAsync();
         }
     }

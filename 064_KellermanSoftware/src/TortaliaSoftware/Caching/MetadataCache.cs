@@ -487,10 +487,10 @@ namespace KellermanSoftware.Caching
         private static bool IsIdProperty(Type ownerType, PropertyInfo pi)
         {
             bool nameMatches =
-                string.Equals(pi.Name, MemoryStorage.DecodeString(10, 6, 1902417611)) ||
-                string.Equals(pi.Name, DefaultValueAttribute.DecodeString(8, '\u009F', 2103422151, null)) ||
-                string.Equals(pi.Name, ownerType.Name + MemoryStorage.DecodeString(29, 4, 1902417609)) ||
-                pi.Name == ownerType.Name + DefaultValueAttribute.DecodeString(0, '\u00EC', 2103422159, null);
+                string.Equals(pi.Name, "ID") ||
+                string.Equals(pi.Name, "Id") ||
+                string.Equals(pi.Name, ownerType.Name + "ID") ||
+                pi.Name == ownerType.Name + "Id";
 
             if (!nameMatches)
                 return false;
