@@ -121,12 +121,34 @@ namespace Windows.Security.Cryptography.Core
             }
         }
 
+        // PBKDF2-SHA1 (RFC 2898) over HMACSHA1; unlike Rfc2898DeriveBytes, WinRT takes salts shorter than 8 bytes.
         public static IBuffer DeriveKeyMaterial(CryptographicKey key, KeyDerivationParameters parameters, uint desiredKeySize)
         {
-            using (var pbkdf2 = new Rfc2898DeriveBytes(key.Material, parameters.Salt, (int)parameters.IterationCount))
+            byte[] result = new byte[desiredKeySize];
+            using (var hmac = new HMACSHA1(key.Material))
             {
-                return pbkdf2.GetBytes((int)desiredKeySize).AsBuffer();
+                for (int block = 1, done = 0; done < result.Length; block++)
+                {
+                    byte[] input = new byte[parameters.Salt.Length + 4];
+                    System.Buffer.BlockCopy(parameters.Salt, 0, input, 0, parameters.Salt.Length);
+                    input[input.Length - 4] = (byte)(block >> 24);
+                    input[input.Length - 3] = (byte)(block >> 16);
+                    input[input.Length - 2] = (byte)(block >> 8);
+                    input[input.Length - 1] = (byte)block;
+                    byte[] u = hmac.ComputeHash(input);
+                    byte[] t = (byte[])u.Clone();
+                    for (uint i = 1; i < parameters.IterationCount; i++)
+                    {
+                        u = hmac.ComputeHash(u);
+                        for (int j = 0; j < t.Length; j++)
+                            t[j] ^= u[j];
+                    }
+                    int count = Math.Min(t.Length, result.Length - done);
+                    System.Buffer.BlockCopy(t, 0, result, done, count);
+                    done += count;
+                }
             }
+            return result.AsBuffer();
         }
 
         private static Aes CreateAes(CryptographicKey key, IBuffer iv)

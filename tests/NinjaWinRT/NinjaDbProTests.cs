@@ -140,5 +140,21 @@ namespace Tests.NinjaWinRT
             Assert.Equal(3, System.Xml.Linq.XDocument.Parse(xml).Root.Elements().Count());
             await db.CloseDatabaseAsync();
         }
+    
+        [Fact]
+        public async Task EncryptedDataHidesTextAndLoadsAfterReopen()
+        {
+            string dir = NewFolder();
+            var db = new NinjaDbPro(dir, "Goals") { DataFormat = EncodingFormat.Encrypted, EncryptionPassword = "pw" };
+            await db.OpenDatabaseAsync();
+            Goal saved = await db.SaveAsync(new Goal { Name = "secret goal", Cost = 7m });
+            await db.CloseDatabaseAsync();
+            Assert.DoesNotContain("secret goal", File.ReadAllText(Path.Combine(dir, "Goals.Database.dll")));
+
+            var again = new NinjaDbPro(dir, "Goals") { DataFormat = EncodingFormat.Encrypted, EncryptionPassword = "pw" };
+            await again.OpenDatabaseAsync();
+            Assert.Equal("secret goal", (await again.LoadAsync<Goal>(saved.Id)).Name);
+            await again.CloseDatabaseAsync();
+        }
     }
 }
