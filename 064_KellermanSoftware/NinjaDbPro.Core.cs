@@ -82,13 +82,18 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             while (queue.Count > 0)
             {
                 PropertyMapping next = queue.Dequeue();
-                if (!await BuildObjectFromQueue(queue, next, 0, token).ConfigureAwait(false))
-                    continue;
+                // A mapping without a value is a relation still to load; the children of a loaded
+                // list come with their values and only need their own relations.
+                if (next.Value == null)
+                {
+                    if (!await BuildObjectFromQueue(queue, next, 0, token).ConfigureAwait(false))
+                        continue;
 
-                if (next.Field != null)
-                    next.Field.SetValue(next.DefaultValue, next.Value);
-                else if (next.Property != null)
-                    next.Property.SetValue(next.DefaultValue, next.Value, null);
+                    if (next.Field != null)
+                        next.Field.SetValue(next.DefaultValue, next.Value);
+                    else if (next.Property != null)
+                        next.Property.SetValue(next.DefaultValue, next.Value, null);
+                }
 
                 loaded.Add(next);
                 AddFieldRelations(queue, next, loaded);

@@ -18,6 +18,22 @@ namespace Tests.NinjaWinRT
         public decimal Cost { get; set; }
     }
 
+    public class Owner
+    {
+        [PrimaryKey]
+        public long Id { get; set; }
+        public string Name { get; set; }
+        [ForeignKey(Relationship.Child)]
+        public List<Pet> Pets { get; set; }
+    }
+
+    public class Pet
+    {
+        [PrimaryKey]
+        public long Id { get; set; }
+        public string Name { get; set; }
+    }
+
     public class NinjaDbProTests
     {
         private static NinjaDbPro NewDatabase(string name)
@@ -155,6 +171,20 @@ namespace Tests.NinjaWinRT
             await again.OpenDatabaseAsync();
             Assert.Equal("secret goal", (await again.LoadAsync<Goal>(saved.Id)).Name);
             await again.CloseDatabaseAsync();
+        }
+    
+        [Fact]
+        public async Task ChildrenThroughForeignKeysAreRowsOfTheirOwnAndLoadBack()
+        {
+            var db = NewDatabase("Pets");
+            await db.OpenDatabaseAsync();
+            Owner ann = await db.SaveAsync(new Owner { Name = "Ann", Pets = new List<Pet> { new Pet { Name = "Rex" }, new Pet { Name = "Tom" } } });
+
+            Assert.Equal(2, await db.RowCountAsync<Pet>());
+            List<Owner> owners = await db.LoadAllWithChildrenAsync<Owner>();
+            Assert.Equal(new[] { "Rex", "Tom" }, Assert.Single(owners).Pets.Select(p => p.Name));
+            Assert.Equal(ann.Id, owners[0].Id);
+            await db.CloseDatabaseAsync();
         }
     }
 }
