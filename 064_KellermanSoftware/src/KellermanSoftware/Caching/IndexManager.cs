@@ -12,7 +12,7 @@ namespace KellermanSoftware.Caching
     /// <summary>
     /// Maintains the secondary indices of the stored types
     /// </summary>
-    internal sealed class IndexManager
+    internal sealed partial class IndexManager
     {
         //Among other things, this is the index table
         private BaseStorage.TableIndexContext storage;
@@ -624,7 +624,7 @@ namespace KellermanSoftware.Caching
         /// <typeparam name="T"></typeparam>
         /// <param name="indexName"></param>
         /// <returns></returns>
-        private async Task<IIndex> GetIndexByNameAsync<T>(string indexName) where T : class, new()
+        internal async Task<IIndex> GetIndexByNameAsync<T>(string indexName) where T : class, new()
         {
             Type type = typeof(T);
             int tableId = storage.Database.GetTypeIndex(type);

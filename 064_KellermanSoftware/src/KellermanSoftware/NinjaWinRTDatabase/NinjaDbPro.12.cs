@@ -18,9 +18,9 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 			public async Task<bool> ReadChunkAsync(IStorageStream stream)
 			{
 				int index;
-				if (Context.Owner.databaseContext.i != null)
+				if (Context.Owner.databaseContext.CurrentHeader != null)
 				{
-					index = Context.Owner.databaseContext.i.o();
+					index = Context.Owner.databaseContext.CurrentHeader.Ordinal;
 				}
 				else
 				{
@@ -28,9 +28,9 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 				}
 
 				long key;
-				if (Context.Owner.databaseContext.i != null)
+				if (Context.Owner.databaseContext.CurrentHeader != null)
 				{
-					key = Context.Owner.databaseContext.i.d();
+					key = Context.Owner.databaseContext.CurrentHeader.Offset;
 				}
 				else
 				{
@@ -38,9 +38,9 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 				}
 
 				long position;
-				if (Context.Owner.databaseContext.i != null)
+				if (Context.Owner.databaseContext.CurrentHeader != null)
 				{
-					position = Context.Owner.databaseContext.i.h();
+					position = Context.Owner.databaseContext.CurrentHeader.Size;
 				}
 				else
 				{
@@ -50,10 +50,10 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 				// The target stream's current position is where the copied entry will start, so it
 				// is captured before the write moves it.
 				long newPosition = Context.Stream.Position;
-				Context.Owner.databaseContext.n.Seek(position);
+				Context.Owner.databaseContext.DataStream.Seek(position);
 
-				byte[] data = await Context.Owner.ReadBytesAsync(Context.Owner.databaseContext.n, Context.CancelToken).ConfigureAwait(false);
-				await Context.Owner.WriteBytesAsync(Context.Stream, data, true, false, Context.CancelToken).ConfigureAwait(false);
+				byte[] data = await Context.Owner.DeserializeBytesAsync(Context.Owner.databaseContext.DataStream, Context.CancelToken).ConfigureAwait(false);
+				await Context.Owner.AppendDataToDatabase(Context.Stream, data, true, false, Context.CancelToken).ConfigureAwait(false);
 
 				// An unchanged location means neither the index nor the header needs updating.
 				if (newPosition == position)
@@ -63,16 +63,16 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
 				// With an in-memory index the new spot goes there; otherwise the header on disk is
 				// patched in place.
-				if (Context.Owner.databaseContext.i != null)
+				if (Context.Owner.databaseContext.CurrentHeader != null)
 				{
-					long? existing = Store.cq(index, key);
+					long? existing = Store.FindCounter(index, key);
 
 					if (existing.HasValue)
 					{
 						await Context.Owner.ReadAtAsync(existing.Value, newPosition).ConfigureAwait(false);
 					}
 
-					Store.t(index, key, newPosition);
+					Store.SetEntryValue(index, key, newPosition);
 				}
 				else
 				{

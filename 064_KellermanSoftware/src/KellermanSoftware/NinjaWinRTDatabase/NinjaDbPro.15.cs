@@ -17,19 +17,17 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         /// </summary>
         public async Task SaveChanges()
         {
-            // Throws before touching the writer or stream when the database is not open, so the
-            // null checks below only cover a context that is open but lacks one of them.
+            // Throws before touching the streams when the database is not open, so the null checks
+            // below only cover a context that is open but lacks one of them.
             EnsureDatabaseOpen();
 
-            if (databaseContext.Writer != null)
+            if (databaseContext.IndexStream != null)
             {
-                // The writer is flushed before the underlying stream so its buffered bytes reach
-                // the stream before that stream is flushed to the file.
-                await databaseContext.Writer.FlushAsync().ConfigureAwait(false);
+                await databaseContext.IndexStream.FlushAsync().ConfigureAwait(false);
             }
-            if (databaseContext.DbStream != null)
+            if (databaseContext.DataStream != null)
             {
-                await databaseContext.DbStream.FlushAsync().ConfigureAwait(false);
+                await databaseContext.DataStream.FlushAsync().ConfigureAwait(false);
             }
         }
 
@@ -54,11 +52,11 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             // reopened.
             await databaseContext.Storage.DeleteFileAsync(GetLogFilePath()).ConfigureAwait(false);
 
-            databaseContext.State = DatabaseState.Normal;
+            databaseContext.State = DatabaseState.Open;
 
             await databaseContext.Mapper.SaveAllDirtyTables().ConfigureAwait(false);
 
-            await TruncateAsync2().ConfigureAwait(false);
+            await CompactDataFileAsync(System.Threading.CancellationToken.None).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -71,18 +69,18 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 throw new NinjaDbProException("You already called StartTransaction()");
 
             nestedOffsets.Clear();
-            databaseContext.State = DatabaseState.InTransaction;
+            databaseContext.State = DatabaseState.Transaction;
 
-            // Journaling is turned off before the copy so the backup taken here is the only save
-            // point for this transaction.
-            await SetJournalingAsync(false).ConfigureAwait(false);
-            // Rewinds the writer so the copy starts at offset 0 and the backup holds the whole
-            // data file.
-            databaseContext.Writer.Seek(0);
+            // The index file is rewritten before the copy so the backup taken here is the only
+            // save point for this transaction.
+            await SaveAsync(false).ConfigureAwait(false);
+            // Rewinds the index stream so the copy starts at offset 0 and the backup holds the
+            // whole index file.
+            databaseContext.IndexStream.Seek(0);
 
             using (var ninjaBackupStream = (IStorageStream)await databaseContext.Storage.StreamFactoryAsync(GetLogFilePath(), FileMode.Create, FileAccessMode.ReadWrite).ConfigureAwait(false))
             {
-                await databaseContext.Storage.CopyStreamAsync(databaseContext.Writer, ninjaBackupStream).ConfigureAwait(false);
+                await databaseContext.Storage.CopyStreamAsync(databaseContext.IndexStream, ninjaBackupStream).ConfigureAwait(false);
             }
 
             // Set only after the backup stream is closed, so a failed copy leaves no transaction

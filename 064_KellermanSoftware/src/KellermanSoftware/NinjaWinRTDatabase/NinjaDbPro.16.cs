@@ -39,7 +39,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
             try
             {
-                await databaseContext.Mapper.g<T>(indexName).ConfigureAwait(false);
+                await databaseContext.Mapper.RebuildIndex<T>(indexName).ConfigureAwait(false);
             }
             catch (Exception ex)
             {
@@ -50,7 +50,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             {
                 // Undo the index step for this type and name before rethrowing, so a failed step
                 // is not left half applied.
-                await databaseContext.Mapper.c(type, indexName).ConfigureAwait(false);
+                await databaseContext.Mapper.DropIndex(type, indexName).ConfigureAwait(false);
                 throw failure;
             }
         }
@@ -68,12 +68,12 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
             // A type with no entry in the map has nothing to remove; zero is returned and no pages
             // are touched.
-            if (!databaseContext.m.ContainsKey(entityType))
+            if (!databaseContext.ColumnOffsets.ContainsKey(entityType))
             {
                 return pendingOperations;
             }
 
-            int typeId = databaseContext.m[entityType];
+            int typeId = databaseContext.ColumnOffsets[entityType];
             pendingPages.Add(typeId);
             IEnumerable<int> childIds = EnumerateLinkedKeys(typeId);
             pendingPages.AddRange(childIds);
@@ -82,14 +82,14 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
             foreach (int id in pendingPages)
             {
-                if (databaseContext.e.ContainsKey(id))
+                if (databaseContext.IndexMap.ContainsKey(id))
                 {
-                    databaseContext.e.Remove(id);
+                    databaseContext.IndexMap.Remove(id);
                 }
 
                 // Only the first type mapped to each id is collected, because the loop breaks on
                 // the first match.
-                foreach (var pair in databaseContext.m)
+                foreach (var pair in databaseContext.ColumnOffsets)
                 {
                     if (pair.Value == id)
                     {
@@ -103,13 +103,13 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             // map while enumerating it would throw.
             foreach (var type in types)
             {
-                await databaseContext.Mapper.l(type).ConfigureAwait(false);
-                databaseContext.m.Remove(type);
+                await databaseContext.Mapper.DropTableIndexes(type).ConfigureAwait(false);
+                databaseContext.ColumnOffsets.Remove(type);
 
                 typeIds.Remove(type);
             }
 
-            await SetJournalingAsync(false).ConfigureAwait(false);
+            await SaveAsync(false).ConfigureAwait(false);
             // The page list is cleared so the next cleanup starts empty.
             pendingPages.Clear();
 
@@ -122,9 +122,9 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         /// <returns></returns>
         private async Task CommitChangesAsync()
         {
-            await LoadAsync2(databaseContext.w).ConfigureAwait(false);
+            await RebuildFreeSpaceAsync(databaseContext.IndexStream).ConfigureAwait(false);
 
-            await SetJournalingAsync(false).ConfigureAwait(false);
+            await SaveAsync(false).ConfigureAwait(false);
         }
         #endregion
     }

@@ -30,7 +30,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             // against an existing table.
             await this.CreateTableAsync(entityType).ConfigureAwait(false);
             int typeIndex = this.GetTypeIndex(entityType);
-            return await this.databaseContext.Mapper.f(typeIndex, indexName).ConfigureAwait(false);
+            return await this.databaseContext.Mapper.FindIndex(typeIndex, indexName).ConfigureAwait(false);
         }
 
         async Task RemoveInvalidOffsetsAsync()
@@ -58,14 +58,14 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 // size of 100 needs a length of at least 105.
                 long requiredLength = header.Size + 1L + 4L;
 
-                if (requiredLength > this.databaseContext.n.Length)
+                if (requiredLength > this.databaseContext.DataStream.Length)
                 {
                     this.AddOffset(header.Ordinal, header.Offset);
                     continue;
                 }
-                this.databaseContext.n.Seek(header.Size);
-                int recordLength = await CountRecordsAsync(this.databaseContext.n).ConfigureAwait(false);
-                if (header.Size + recordLength <= this.databaseContext.n.Length)
+                this.databaseContext.DataStream.Seek(header.Size);
+                int recordLength = await CountRecordsAsync(this.databaseContext.DataStream).ConfigureAwait(false);
+                if (header.Size + recordLength <= this.databaseContext.DataStream.Length)
                 {
                     break;
                 }
@@ -78,21 +78,21 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             // Work from a copy and clear the shared queue first, so deletions queued while this
             // loop awaits go into a fresh queue instead of changing the dictionary being
             // enumerated.
-            Dictionary<int, List<long>> pending = new Dictionary<int, List<long>>(this.databaseContext.h);
-            this.databaseContext.h.Clear();
+            Dictionary<int, List<long>> pending = new Dictionary<int, List<long>>(this.databaseContext.RowOffsets);
+            this.databaseContext.RowOffsets.Clear();
             foreach (KeyValuePair<int, List<long>> entry in pending)
             {
                 KeyValuePair<int, List<long>> current;
                 current = entry;
                 // A type whose index query returns nothing is skipped, and its queued offsets are
                 // dropped because the queue was already cleared.
-                if (!(await this.databaseContext.Mapper.u(current.Key).ConfigureAwait(false)).Any())
+                if (!(await this.databaseContext.Mapper.GetIndexNames(current.Key).ConfigureAwait(false)).Any())
                 {
                     continue;
                 }
                 foreach (long value in entry.Value)
                 {
-                    await this.databaseContext.Mapper.z(current.Key, value).ConfigureAwait(false);
+                    await this.databaseContext.Mapper.DeleteIndexRecords(current.Key, value).ConfigureAwait(false);
                 }
                 // While a transaction is open the deletions are applied but the table is not
                 // rebuilt; the rebuild runs only on a flush made outside a transaction.
@@ -100,7 +100,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 {
                     continue;
                 }
-                await this.databaseContext.Mapper.hv(current.Key).ConfigureAwait(false);
+                await this.databaseContext.Mapper.SaveIfDirty(current.Key).ConfigureAwait(false);
             }
         }
     }

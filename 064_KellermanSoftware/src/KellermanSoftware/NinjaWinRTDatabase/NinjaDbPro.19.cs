@@ -21,11 +21,11 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 			{
 				EnsureDatabaseOpen();
 
-				long schemaSize = await schemaManager.GetSizeAsync().ConfigureAwait(false);
+				long schemaSize = await schemaManager.GetSchemaFileSizeAsync().ConfigureAwait(false);
 
 				// The total adds the data size, the in-memory context buffer length and the schema
 				// size.
-				return GetSizeBytes() + databaseContext.Buffer.Length + schemaSize;
+				return GetSizeBytes() + databaseContext.IndexStream.Length + schemaSize;
 			}
 		}
 		#endregion
@@ -39,7 +39,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 		{
 			using (accessLock.CreateScope())
 			{
-				await CompactAsync().ConfigureAwait(false);
+				await CompactDataFileAsync(System.Threading.CancellationToken.None).ConfigureAwait(false);
 			}
 		}
 
@@ -51,7 +51,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 		{
 			using (accessLock.CreateScope())
 			{
-				await OpenAsync().ConfigureAwait(false);
+				await OpenStorageAsync().ConfigureAwait(false);
 			}
 		}
 
@@ -63,31 +63,39 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 		{
             using (accessLock.CreateScope())
             {
+                await CloseAsync().ConfigureAwait(false);
+            }
+		}
+
+		/// <summary>
+		/// Closes the database; the caller holds the access lock
+		/// </summary>
+		private async Task CloseAsync()
+		{
                 // Closing an already closed database throws, so a second close call fails instead
                 // of doing nothing.
                 if (!IsDatabaseOpen) throw new NinjaDbProException(CacheStore.DecodeString(1, 593056167, null, null), new object[0]);
 
                 // The open transaction is committed while the streams still exist, so its changes
                 // are written before they are released.
-                if (IsTransactionOpen) await CommitAsync().ConfigureAwait(false);
+                if (IsTransactionOpen) await ClearAsync().ConfigureAwait(false);
 
                 databaseContext.State = DatabaseState.Closed;
                 dataWriter = ColumnCache.Disabled;
 
-                // Journaling is switched off before DisposeStreams, while the streams it uses are
+                // The index file is rewritten before DisposeStreams, while the streams it uses are
                 // still open.
-                await SetJournalingAsync(false).ConfigureAwait(false);
+                await SaveAsync(false).ConfigureAwait(false);
 
                 DisposeStreams();
                 databaseHeader = null;
 
                 // Caches and indexes are cleared so a later open starts fresh instead of reusing
                 // entries from this session.
-                databaseContext.Cache.Clear();
-                databaseContext.Indexes.Reset();
+                databaseContext.Writer.Clear();
+                databaseContext.Mapper.ClearTableCache();
 
                 IsDatabaseOpen = false;
-            }
 		}
 
 		/// <summary>

@@ -13,7 +13,8 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         /// reset before any file work, so a failure partway leaves no open transaction. The log is
         /// deleted and the state reset before reopening, so the reopened store does not see them.
         /// </summary>
-        private async Task CommitBulkOperationAsync() { using (var scope = accessLock.CreateScope()) { EnsureDatabaseOpen(); if (!IsTransactionOpen) throw new NinjaDbProException(cp.TransactionOpenOnOpen); IsTransactionOpen = false; nestedOffsets.Clear(); await databaseContext.Storage.DeleteFileAsync(GetLogFilePath()).ConfigureAwait(false); databaseContext.y = default(DatabaseState); await databaseContext.Mapper.hh().ConfigureAwait(false); await OpenAsync().ConfigureAwait(false); databaseContext.Writer.o(); if (IsEmpty()) { await WriteRecordCountAsync(databaseContext.w).ConfigureAwait(false); } else { await SetJournalingAsync(false).ConfigureAwait(false); } } }
+        private async Task CommitBulkOperationAsync() { using (var scope = accessLock.CreateScope()) { await ClearAsync().ConfigureAwait(false); } }
+        private async Task ClearAsync() { { EnsureDatabaseOpen(); if (!IsTransactionOpen) throw new NinjaDbProException(ExceptionLibrary.TransactionOpenOnOpen); IsTransactionOpen = false; nestedOffsets.Clear(); await databaseContext.Storage.DeleteFileAsync(GetLogFilePath()).ConfigureAwait(false); databaseContext.State = default(DatabaseState); await databaseContext.Mapper.SaveAllDirtyTables().ConfigureAwait(false); await OpenAsync().ConfigureAwait(false); databaseContext.Writer.Clear(); if (IsEmpty()) { await WriteRecordCountAsync(databaseContext.IndexStream).ConfigureAwait(false); } else { await SaveAsync(false).ConfigureAwait(false); } } }
         /// <summary>
         /// Both existence checks start before either is awaited; either file being present counts
         /// as an existing database.
@@ -22,6 +23,6 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         /// <summary>
         /// Runs only on a closed database. The schema file is deleted after the lock is released.
         /// </summary>
-        private async Task DeleteEntireDatabaseAsync() { using (var scope = accessLock.CreateScope()) { if (IsDatabaseOpen) throw new NinjaDbProException(cp.NotOpen); await databaseContext.Storage.DeleteFileAsync(GetDataFilePath()).ConfigureAwait(false); await databaseContext.Storage.DeleteFileAsync(GetIndexFilePath()).ConfigureAwait(false); } await databaseContext.Storage.DeleteFileAsync(schemaManager.d()).ConfigureAwait(false); databaseHeader = null; }
+        private async Task DeleteEntireDatabaseAsync() { using (var scope = accessLock.CreateScope()) { if (IsDatabaseOpen) throw new NinjaDbProException(ExceptionLibrary.NotOpen); await databaseContext.Storage.DeleteFileAsync(GetDataFilePath()).ConfigureAwait(false); await databaseContext.Storage.DeleteFileAsync(GetIndexFilePath()).ConfigureAwait(false); } await databaseContext.Storage.DeleteFileAsync(schemaManager.SchemaFilePath).ConfigureAwait(false); databaseHeader = null; }
     }
 }

@@ -22,7 +22,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 // The await stays inside the using block so the scope is disposed only after the
                 // stored schema has been read; returning the task without awaiting would dispose
                 // it first.
-                return await schemaManager.y().ConfigureAwait(false);
+                return await schemaManager.GetSchemaAsync().ConfigureAwait(false);
             }
         }
 
@@ -35,7 +35,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             {
                 // Awaited inside the scope for the same reason: the save must finish before the
                 // scope is disposed.
-                await schemaManager.l(schemas).ConfigureAwait(false);
+                await schemaManager.WriteSchemaAsync(schemas).ConfigureAwait(false);
             }
         }
 
@@ -50,9 +50,9 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
                 // One Table is built per key, so if nothing is registered the result is an empty
                 // list.
-                foreach (Type tableType in databaseContext.m.Keys)
+                foreach (Type tableType in databaseContext.ColumnOffsets.Keys)
                 {
-                    List<string> indexNames = await GetColumnNamesAsync(tableType).ConfigureAwait(false);
+                    List<string> indexNames = await GetColumnsAsync(tableType).ConfigureAwait(false);
 
                     var table = new Table();
                     table.TableType = tableType;

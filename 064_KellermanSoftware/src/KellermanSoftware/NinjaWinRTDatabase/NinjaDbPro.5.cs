@@ -25,14 +25,14 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 type = MetadataCache.GetGenericElementType(queueItem.DataType);
             }
 
-            if (!databaseContext.m.ContainsKey(type))
+            if (!databaseContext.ColumnOffsets.ContainsKey(type))
             {
                 return false;
             }
 
-            // Both the parent's and the child's type must be in databaseContext.m; a missing
+            // Both the parent's and the child's type must be in databaseContext.ColumnOffsets; a missing
             // parent type throws, a missing child type returns false just above.
-            List<RecordKey> foundRows = await ReadRecordsAsync(databaseContext.m[queueItem.DeclaringType], databaseContext.m[type], queueItem.Offset).ConfigureAwait(false);
+            List<RecordKey> foundRows = await GetRowsByIndex(databaseContext.ColumnOffsets[queueItem.DeclaringType], databaseContext.ColumnOffsets[type], queueItem.Offset).ConfigureAwait(false);
 
             if (queueItem.DataType.IsArray)
             {
@@ -55,8 +55,8 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
             // Only the single-reference case reaches here; index is not range-checked, so it must
             // be below foundRows.Count or this throws.
-            object result = await ReadValueAsync(foundRows[index].GetRevision(), type, foundRows[index].GetOffset(), token).ConfigureAwait(false);
-            queueItem.SetValue(result);
+            object result = await ReadObjectAsync(foundRows[index].GetRevision(), type, foundRows[index].GetOffset(), token).ConfigureAwait(false);
+            queueItem.Value = result;
             // Expiry takes the record offset here, while array and list children take their
             // primary key value.
             queueItem.Expiry = foundRows[index].GetOffset();
@@ -72,7 +72,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             for (int i = 0; i < foundRows.Count; i++)
             {
                 token.ThrowIfCancellationRequested();
-                object result = await ReadValueAsync(foundRows[i].GetRevision(), type, foundRows[i].GetOffset(), token).ConfigureAwait(false);
+                object result = await ReadObjectAsync(foundRows[i].GetRevision(), type, foundRows[i].GetOffset(), token).ConfigureAwait(false);
                 array.SetValue(result, i);
 
                 // The key property is looked up for each row; its value must convert to Int64 or
@@ -81,7 +81,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 long primarykey = Convert.ToInt64(restAttribute.GetValue(result, null));
 
                 PropertyMapping child = new PropertyMapping();
-                child.SetValue(result);
+                child.Value = result;
                 child.DataType = type;
                 child.Expiry = primarykey;
                 // Each child is queued so its own relations are loaded after this parent's, in row
@@ -110,14 +110,14 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 // Cancellation is checked once per row, so a cancel can leave earlier children
                 // already queued but the member unassigned.
                 token.ThrowIfCancellationRequested();
-                object result = await ReadValueAsync(metaData.GetRevision(), type, metaData.GetOffset(), token).ConfigureAwait(false);
+                object result = await ReadObjectAsync(metaData.GetRevision(), type, metaData.GetOffset(), token).ConfigureAwait(false);
                 list.Add(result);
 
                 PropertyInfo restAttribute = MetadataCache.GetPrimaryKeyProperty(type);
                 long primarykey = Convert.ToInt64(restAttribute.GetValue(result, null));
 
                 PropertyMapping child = new PropertyMapping();
-                child.SetValue(result);
+                child.Value = result;
                 child.DataType = type;
                 child.Expiry = primarykey;
                 queue.Enqueue(child);

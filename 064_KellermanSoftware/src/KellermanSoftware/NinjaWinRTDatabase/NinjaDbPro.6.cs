@@ -38,12 +38,12 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 foreach (object item in childArray)
                 {
                     ColumnMapping mapping = new ColumnMapping();
-                    mapping.SetValue(item);
+                    mapping.Value = item;
                     mapping.DataType = childType;
-                    mapping.SetRelation(relationship);
-                    mapping.SetTargetType(propertyType);
-                    mapping.SetDefault(parentId);
-                    mapping.SetIsNullable(true);
+                    mapping.Relation = relationship;
+                    mapping.TargetType = propertyType;
+                    mapping.Default = parentId;
+                    mapping.IsNullable = true;
                     queue.Enqueue(mapping);
                 }
             }
@@ -62,12 +62,12 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 foreach (object item in childList)
                 {
                     ColumnMapping mapping = new ColumnMapping();
-                    mapping.SetValue(item);
+                    mapping.Value = item;
                     mapping.DataType = childType;
-                    mapping.SetRelation(relationship);
-                    mapping.SetTargetType(propertyType);
-                    mapping.SetDefault(parentId);
-                    mapping.SetIsNullable(true);
+                    mapping.Relation = relationship;
+                    mapping.TargetType = propertyType;
+                    mapping.Default = parentId;
+                    mapping.IsNullable = true;
                     queue.Enqueue(mapping);
                 }                
             }
@@ -76,12 +76,12 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 // A single reference keeps the type passed by the caller instead of one read from
                 // the value.
                 ColumnMapping mapping = new ColumnMapping();
-                mapping.SetValue(objectToLoad);
+                mapping.Value = objectToLoad;
                 mapping.DataType = objectType;
-                mapping.SetRelation(relationship);
-                mapping.SetTargetType(propertyType);
-                mapping.SetDefault(parentId);
-                mapping.SetIsNullable(true);
+                mapping.Relation = relationship;
+                mapping.TargetType = propertyType;
+                mapping.Default = parentId;
+                mapping.IsNullable = true;
                 queue.Enqueue(mapping);
             }
         }
@@ -93,15 +93,15 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         private async Task CreateTableAsync(Type objectType)
         {
             //Only create the table name if it does not exist
-            if (!databaseContext.TypeDictionary.ContainsKey(objectType))
+            if (!databaseContext.ColumnOffsets.ContainsKey(objectType))
             {
                 // New indexes continue after the highest one in use, starting at 1 for an empty
                 // catalogue; with indexes 1, 2 and 5 taken the next is 6.
-                int index = databaseContext.TypeDictionary.Values.Any() ? databaseContext.TypeDictionary.Values.Max() : 0;
-                databaseContext.TypeDictionary.Add(objectType, index + 1);
+                int index = databaseContext.ColumnOffsets.Values.Any() ? databaseContext.ColumnOffsets.Values.Max() : 0;
+                databaseContext.ColumnOffsets.Add(objectType, index + 1);
 
                 // A new catalogue entry is saved right away rather than waiting for a later write.
-                await SetJournalingAsync(false).ConfigureAwait(false);
+                await SaveAsync(false).ConfigureAwait(false);
             }
         }
     }

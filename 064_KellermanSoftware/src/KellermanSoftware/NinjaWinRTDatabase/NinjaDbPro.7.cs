@@ -14,16 +14,16 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         /// </summary>
         private async Task InsertRecordAsync(ColumnMapping item, long id, CancellationToken cancellationToken = default(CancellationToken))
         {
-            await databaseContext.Indexes.UpdateAsync(item.DataType, item.Value, id).ConfigureAwait(false);
+            await databaseContext.Mapper.InsertIndexRecords(item.DataType, item.Value, id).ConfigureAwait(false);
             byte[] bytes = await serializer.SerializeAsync(item.Value, item.DataType, cancellationToken).ConfigureAwait(false);
             // The returned position is where the bytes were written. The header below records it,
             // and the item keeps it as its offset.
-            long position = await WriteBytesAsync(databaseContext.DataStream, bytes, true, (item.DataType == typeof(TableIndex)), cancellationToken).ConfigureAwait(false);
-            int typeId = databaseContext.TypeIds[item.DataType];
+            long position = await AppendDataToDatabase(databaseContext.DataStream, bytes, true, (item.DataType == typeof(TableIndex)), cancellationToken).ConfigureAwait(false);
+            int typeId = databaseContext.ColumnOffsets[item.DataType];
             CacheStore cache = await LoadDatabaseAsync().ConfigureAwait(false);
             await StreamWriter.WriteRecordHeaderAsync(databaseContext.IndexStream, typeId, id, position, cache).ConfigureAwait(false);
             item.Data = bytes;
-            item.SetOffset(position);
+            item.Offset = position;
             item.Expiry = id;
             LogEntry(item);
             // Inside a transaction the change is only tracked; otherwise the type's indexes are
@@ -31,7 +31,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             if (IsTransactionOpen)
                 AddValue(typeId, id, position);
             else
-                await databaseContext.Indexes.FlushAsync(typeId).ConfigureAwait(false);
+                await databaseContext.Mapper.SaveIfDirty(typeId).ConfigureAwait(false);
             // After-insert triggers run only after storage and indexes are updated.
             ExecuteTriggers(item.DataType, item.Value, TriggerAction.AfterInsert);
         }

@@ -22,12 +22,12 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         {
             // The pack id comes from the type, so an unregistered type fails here before any index
             // or stream work.
-            if (!databaseContext.TypeIdLookup.ContainsKey(item.DataType))
+            if (!databaseContext.ColumnOffsets.ContainsKey(item.DataType))
             {
                 throw new NinjaDbProException("Cannot insert value, pack {0} not found", new object[] { item.DataType.Name, id });
             }
 
-            int packId = databaseContext.TypeIdLookup[item.DataType];
+            int packId = databaseContext.ColumnOffsets[item.DataType];
 
             // Index records are updated before the position lookup, so if the record is missing
             // below, the index has already changed.
@@ -48,7 +48,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             databaseContext.DataStream.Seek(position.Value);
             // TableIndex records are flagged separately so index objects are written on their own
             // path; the seek above sets where the write starts.
-            long newPosition = await WriteBytesAsync(databaseContext.DataStream, newBytes, false, item.DataType == typeof(TableIndex), cancellationToken).ConfigureAwait(false);
+            long newPosition = await AppendDataToDatabase(databaseContext.DataStream, newBytes, false, item.DataType == typeof(TableIndex), cancellationToken).ConfigureAwait(false);
 
             // WriteBytesAsync can return an offset other than the seek target, so the record may
             // have moved; the index entry, page and store mapping are only touched when it did.
@@ -68,13 +68,13 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                     indexEntries[packId].Add(id, newPosition);
                 }
 
-                await WritePageAsync(packId, id, newPosition).ConfigureAwait(false);
+                await UpdateRecordKeysAsync(packId, id, newPosition).ConfigureAwait(false);
 
                 // Inside a transaction the old cache entry is merged rather than rewritten,
                 // keeping bookkeeping until the transaction ends.
                 if (IsTransactionOpen)
                 {
-                    object entry = databaseContext.EntryCache.GetEntry(FieldType.Value, position.Value);
+                    object entry = databaseContext.Writer.Find(FieldType.Value, position.Value);
                     if (entry is CacheEntry2)
                     {
                         MergeInterval((CacheEntry2)entry);
@@ -95,7 +95,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             // The cached item is refreshed with the new bytes and offset even when the record did
             // not move.
             item.Data = newBytes;
-            item.SetOffset(newPosition);
+            item.Offset = newPosition;
             item.Expiry = id;
             LogEntry(item);
 

@@ -31,9 +31,9 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             public async Task<bool> SaveRecordsAsync(IStorageStream stream)
             {
                 int ordinal;
-                if (Owner.databaseContext.ReplayCursor != null)
+                if (Owner.databaseContext.CurrentHeader != null)
                 {
-                    ordinal = Owner.databaseContext.ReplayCursor.ReadTypeId();
+                    ordinal = Owner.databaseContext.CurrentHeader.Ordinal;
                 }
                 else
                 {
@@ -56,9 +56,9 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 }
 
                 long id;
-                if (Owner.databaseContext.ReplayCursor != null)
+                if (Owner.databaseContext.CurrentHeader != null)
                 {
-                    id = Owner.databaseContext.ReplayCursor.ReadRecordId();
+                    id = Owner.databaseContext.CurrentHeader.Offset;
                 }
                 else
                 {
@@ -78,9 +78,9 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
                 if (i == null)
                 {
-                    if (Owner.databaseContext.ReplayCursor != null)
+                    if (Owner.databaseContext.CurrentHeader != null)
                     {
-                        i = Owner.databaseContext.ReplayCursor.ReadRecordPosition();
+                        i = Owner.databaseContext.CurrentHeader.Size;
                     }
                     else
                     {
@@ -90,11 +90,11 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
                 // A record whose own id was deleted fires its after-delete trigger and is neither
                 // set aside nor written.
-                if (Owner.databaseContext.DeletedRecords.Count > 0)
+                if (Owner.databaseContext.RowOffsets.Count > 0)
                 {
-                    if (Owner.databaseContext.DeletedRecords.ContainsKey(ordinal))
+                    if (Owner.databaseContext.RowOffsets.ContainsKey(ordinal))
                     {
-                        if (Owner.databaseContext.DeletedRecords[ordinal].Contains(id))
+                        if (Owner.databaseContext.RowOffsets[ordinal].Contains(id))
                         {
                             Owner.pendingOperations++;
                             Owner.ExecuteTriggers(t, id, TriggerAction.AfterDelete);
@@ -107,7 +107,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                     // present.
                     foreach (int current in Owner.CollectReachableKeys(ordinal))
                     {
-                        if (!Owner.databaseContext.DeletedRecords.ContainsKey(current))
+                        if (!Owner.databaseContext.RowOffsets.ContainsKey(current))
                         {
                             continue;
                         }

@@ -34,7 +34,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         /// </summary>
         private async Task OpenStorageAsync()
         {
-            if (databaseContext.IsDisposed)
+            if (isDisposed)
                 throw new ObjectDisposedException(RecordKey.DecodeText(1752048726, 24, null, 7));
 
             if (IsDatabaseOpen)
@@ -42,20 +42,20 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
             // Pending writes are flushed before the caches below are cleared, so nothing buffered
             // from an earlier session is dropped.
-            await FlushAsync2().ConfigureAwait(false);
+            await FlushPendingDeletesAsync().ConfigureAwait(false);
 
             // All per-open state is reset so that nothing read from a previous open survives into
             // this one.
-            databaseContext.TableCache.Clear();
+            databaseContext.Mapper.ClearTableCache();
             typeIds.Clear();
             indexEntries.Clear();
-            databaseContext.PageCache.Reset();
+            databaseContext.Schema.Reset();
             databaseHeader = null;
 
             // Both files are requested before either is awaited, so the two opens can run at the
             // same time. OpenOrCreate makes a missing file appear as an empty stream.
-            Task<IStorageStream> dataStreamTask = databaseContext.StorageProvider.StreamFactoryAsync(GetDataFilePath(), Storages.FileMode.OpenOrCreate, FileAccessMode.ReadWrite);
-            Task<IStorageStream> indexStreamTask = databaseContext.StorageProvider.StreamFactoryAsync(GetIndexFilePath(), Storages.FileMode.OpenOrCreate, FileAccessMode.ReadWrite);
+            Task<IStorageStream> dataStreamTask = databaseContext.Storage.StreamFactoryAsync(GetDataFilePath(), Storages.FileMode.OpenOrCreate, FileAccessMode.ReadWrite);
+            Task<IStorageStream> indexStreamTask = databaseContext.Storage.StreamFactoryAsync(GetIndexFilePath(), Storages.FileMode.OpenOrCreate, FileAccessMode.ReadWrite);
 
             databaseContext.DataStream = await dataStreamTask.ConfigureAwait(false);
             databaseContext.IndexStream = await indexStreamTask.ConfigureAwait(false);
@@ -74,44 +74,44 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 await WriteRecordCountAsync(databaseContext.IndexStream).ConfigureAwait(false);
                 dataWriter = ColumnCache.None;
                 await WriteFlagsAsync(databaseContext.IndexStream).ConfigureAwait(false);
-                await ReadSignatureAsync(databaseContext.IndexStream).ConfigureAwait(false);
-                await WriteFooterAsync(databaseContext.IndexStream).ConfigureAwait(false);
-                await ReadIndexAsync(databaseContext.IndexStream).ConfigureAwait(false);
+                await WriteTypeMapAsync(databaseContext.IndexStream).ConfigureAwait(false);
+                await SaveIndexMapAsync(databaseContext.IndexStream).ConfigureAwait(false);
+                await SaveCacheEntriesAsync(databaseContext.IndexStream).ConfigureAwait(false);
             }
             else
             {
-                databaseContext.State = await ReadFooterAsync().ConfigureAwait(false);
-                dataWriter = await ReadFileVersionAsync().ConfigureAwait(false);
-                await CloseAsync2().ConfigureAwait(false);
-                await DisposeAsync().ConfigureAwait(false);
+                databaseContext.State = await ReadDatabaseStateAsync().ConfigureAwait(false);
+                dataWriter = await ReadColumnCacheAsync().ConfigureAwait(false);
+                await LoadTypeMapAsync().ConfigureAwait(false);
+                await LoadIndexMapAsync().ConfigureAwait(false);
 
-                if (databaseContext.State != DatabaseState.TransactionOpen)
-                    await CommitAsync2().ConfigureAwait(false);
+                if (databaseContext.State != DatabaseState.Transaction)
+                    await LoadCacheEntriesAsync().ConfigureAwait(false);
             }
 
-            // The open flag and the Opened event come before the recovery steps below, which run
-            // against the open database.
+            // The open flag comes before the recovery steps below, which run against the open
+            // database.
             IsDatabaseOpen = true;
-            databaseContext.Events.RaiseOpened();
 
             // A dirty state is reset to clean and written back, so the next open does not see it
             // again.
-            if (databaseContext.State == DatabaseState.Dirty)
+            if (databaseContext.State == DatabaseState.Closed)
             {
-                databaseContext.State = DatabaseState.Clean;
+                databaseContext.State = DatabaseState.Open;
                 await WriteRecordCountAsync(databaseContext.IndexStream).ConfigureAwait(false);
             }
-            else if (databaseContext.State == DatabaseState.TransactionOpen)
+            else if (databaseContext.State == DatabaseState.Transaction)
             {
-                // An interrupted transaction is marked open so that CommitAsync can finish it.
+                // An interrupted transaction is marked open so that InsertRemainingRecordsAsync can
+                // restore the data saved when it started.
                 IsTransactionOpen = true;
-                await CommitAsync().ConfigureAwait(false);
+                await InsertRemainingRecordsAsync().ConfigureAwait(false);
             }
             else if (!isNewDatabase && !isEncrypted && dataWriter == ColumnCache.None)
             {
-                await RebuildAsync().ConfigureAwait(false);
-                databaseContext.PageCache.Reset();
-                await SetJournalingAsync(true).ConfigureAwait(false);
+                await RebuildFreeSpaceAsync(databaseContext.IndexStream).ConfigureAwait(false);
+                databaseContext.Schema.Reset();
+                await SaveAsync(true).ConfigureAwait(false);
             }
 
             // The flags are rewritten on every open, whichever branch ran.
@@ -121,7 +121,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             // A new database was already stamped at creation, so only existing files get the
             // current version here.
             if (!isNewDatabase)
-                await SetScaleAsync(DatabaseAssemblyVersion).ConfigureAwait(false);
+                await Setup(DatabaseAssemblyVersion).ConfigureAwait(false);
         }
     }
 }

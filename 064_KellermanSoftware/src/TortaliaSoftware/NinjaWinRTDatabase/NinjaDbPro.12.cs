@@ -20,7 +20,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             // The caches are emptied before the open checks, so they end up cleared even when this
             // method throws.
             databaseContext.Mapper.ClearTableCache();
-            databaseContext.Cache.Clear();
+            databaseContext.Writer.Clear();
             EnsureDatabaseOpen();
             if (!IsTransactionOpen)
             {
@@ -52,12 +52,12 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
             using (var logStream = storageStream)
             {
-                databaseContext.Storage.CopyStreamAsync(logStream, databaseContext.DataStream);
+                await databaseContext.Storage.CopyStreamAsync(logStream, databaseContext.DataStream).ConfigureAwait(false);
             }
 
             // The journal is deleted only after its contents have been handed to the data stream.
             await databaseContext.Storage.DeleteFileAsync(GetLogFilePath()).ConfigureAwait(false);
-            databaseContext.State = DatabaseState.None;
+            databaseContext.State = DatabaseState.Open;
 
             await WriteRecordCountAsync(databaseContext.DataStream).ConfigureAwait(false);
 
@@ -71,7 +71,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             IsDatabaseOpen = false;
 
             isEncrypted = true;
-            await CompactAsync().ConfigureAwait(false);
+            await OpenStorageAsync().ConfigureAwait(false);
             isEncrypted = false;
 
             // Journaling is switched off only when at least one interval was merged back.
@@ -82,7 +82,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                     MergeInterval(interval);
                 }
 
-                await SetJournalingAsync(false).ConfigureAwait(false);
+                await SaveAsync(false).ConfigureAwait(false);
             }
         }
 
@@ -104,7 +104,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             EnsureDatabaseOpen();
             int tableId;
             // A type with no registered table yields null rather than an error.
-            if (!databaseContext.TableIds.TryGetValue(type, out tableId))
+            if (!databaseContext.ColumnOffsets.TryGetValue(type, out tableId))
             {
                 return null;
             }
@@ -119,7 +119,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 return null;
             }
 
-            var result = await ReadValueAsync(offset.Value, type, keyValue, token).ConfigureAwait(false);
+            var result = await ReadObjectAsync(offset.Value, type, keyValue, token).ConfigureAwait(false);
 
             // Every successful read is written back through the store before it is returned.
             await WriteRecordAsync(result, type, keyValue, token).ConfigureAwait(false);

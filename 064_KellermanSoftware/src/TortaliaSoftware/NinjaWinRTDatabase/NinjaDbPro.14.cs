@@ -38,7 +38,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             // or clear calls below then run only for the transaction this call owns.
             if (IsTransactionOpen == false)
             {
-                await CloseAsync().ConfigureAwait(false);
+                await StartTransaction().ConfigureAwait(false);
                 userTransactionFlag = true;
             }
 
@@ -62,7 +62,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                     }
                     else
                     {
-                        await ReadRecordsAsync<T>(items[i], cancellationToken).ConfigureAwait(false);
+                        await SaveObjectAsync<T>(items[i], cancellationToken).ConfigureAwait(false);
                     }
                 }
 
@@ -72,7 +72,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                     items.RemoveAt(indexes[i]);
                 }
 
-                await FlushAsync4().ConfigureAwait(false);
+                await SaveAsync(false).ConfigureAwait(false);
             }
             catch (Exception e)
             {
@@ -83,7 +83,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             finally
             {
                 //clear index tracking
-                databaseContext.KeyTracker.Clear();
+                pendingPages.Clear();
             }
 
             if (ex != null)
@@ -92,7 +92,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 {
                     if (userTransactionFlag)
                     {
-                        Task pendingTask = CommitAsync();
+                        Task pendingTask = InsertRemainingRecordsAsync();
                         await pendingTask.ConfigureAwait(false);
                     }
                 }
@@ -111,7 +111,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             return items;
         }
 
-        private async Task<int> DeleteAsync<T>(T item) where T : class, new()
+        private async Task<int> DeleteItemAsync<T>(T item) where T : class, new()
         {
             PropertyInfo primaryKeyValue = MetadataCache.GetPrimaryKeyProperty(typeof(T));
             // A type with no primary key property deletes nothing and reports 0.
@@ -121,7 +121,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             }
 
             long keyValue = Convert.ToInt64(primaryKeyValue.GetValue(item, null));
-            Task<int> countTask = DeleteByIdAsync<T>(keyValue);
+            Task<int> countTask = InsertByIdAsync<T>(keyValue);
             return await countTask.ConfigureAwait(false);
         }
 
@@ -132,10 +132,10 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             pendingOperations = 0;
             InsertRecord(typeof(T), id);
 
-            await FlushAsync4().ConfigureAwait(false);
+            await SaveAsync(false).ConfigureAwait(false);
 
             //clear index tracking
-            databaseContext.KeyTracker.Clear();
+            pendingPages.Clear();
 
             return pendingOperations;
         }

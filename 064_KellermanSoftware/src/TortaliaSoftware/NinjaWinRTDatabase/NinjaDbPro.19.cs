@@ -24,18 +24,18 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 limit += IndexPadding;
             }
             long position;
-            CacheEntry2 entry = databaseContext.Writer.i(FieldType.Free, limit);
+            CacheEntry2 entry = databaseContext.Writer.FindNearest(FieldType.Free, limit);
             if (entry != null)
             {
                 position = entry.Id;
                 stream.Seek(entry.Id);
-                databaseContext.Writer.c(entry);
+                databaseContext.Writer.Remove(entry);
                 // A free span larger than needed is split. For example, a 100-byte span used for
                 // 60 bytes returns a 40-byte span at offset Id + 60 under the same key.
                 if (entry.Priority > limit)
                 {
                     CacheEntry2 remainder = new CacheEntry2(entry.Key, entry.Id + limit, entry.Priority - limit);
-                    databaseContext.Writer.b(remainder);
+                    databaseContext.Writer.Add2(remainder);
                 }
             }
             else
@@ -57,7 +57,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             // as uncommitted.
             if (IsTransactionOpen)
             {
-                databaseContext.Writer.b(new CacheEntry2(FieldType.Uncommitted, position, limit));
+                databaseContext.Writer.Add2(new CacheEntry2(FieldType.Uncommitted, position, limit));
             }
             if (isWriting && IndexPadding > 0)
             {
@@ -67,22 +67,9 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 // example, with limit 60 and padding 8 at offset 500, the padding span is 552 to
                 // 560.
                 CacheEntry2 footerSpan = new CacheEntry2(FieldType.Padding, position + limit - IndexPadding, IndexPadding);
-                databaseContext.Writer.b(footerSpan);
+                databaseContext.Writer.Add2(footerSpan);
             }
             return position;
-        }
-
-        public async Task<object> LoadAsync(Type t, long position)
-        {
-            string filename = BuildKeyText(t, position);
-            // A null buffer means nothing is stored under this key, and the method returns null
-            // instead of deserializing.
-            byte[] buffer = databaseContext.a.cs(filename);
-            if (buffer == null)
-            {
-                return null;
-            }
-            return await serializer.DeserializeAsync(buffer, t).ConfigureAwait(false);
         }
 
         public async Task<List<string>> GetColumnsAsync(Type t)
@@ -91,7 +78,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             // The primary key member name always comes first, ahead of the other column names.
             list.Add(RequiredAttribute.GetMemberName<MemberInfo>(MetadataCache.GetPrimaryKeyProperty(t), 823, 'ͅ'));
             int columnIndex = GetTypeIndex(t);
-            IEnumerable<string> items = await databaseContext.Mapper.u(columnIndex).ConfigureAwait(false);
+            IEnumerable<string> items = await databaseContext.Mapper.GetIndexNames(columnIndex).ConfigureAwait(false);
             list.AddRange(items);
             return list;
         }
@@ -109,7 +96,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         {
             using (ConnectionScope transaction = accessLock.CreateScope())
             {
-                return await schemaManager.p().ConfigureAwait(false);
+                return await schemaManager.GetSchemaFileSizeAsync().ConfigureAwait(false);
             }
         }
 

@@ -31,7 +31,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
         internal Task<T> LoadRecordAsync<T>(long primaryKey) where T : class, new()
         {
-            return LoadObjectAsync<T>(primaryKey, CancellationToken.None);
+            return LoadRecordAsync<T>(primaryKey, CancellationToken.None);
         }
 
         internal Task<List<T>> LoadAllListAsync<T>() where T : class, new()
@@ -42,17 +42,17 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
         internal Task<T> SaveRecordAsync<T>(T value) where T : class, new()
         {
-            return InsertAsync<T>(value, CancellationToken.None);
+            return SaveObjectAsync<T>(value, CancellationToken.None);
         }
 
         internal Task<int> DeleteRecordAsync<T>(T value) where T : class, new()
         {
-            return SaveObjectAsync<T>(value);
+            return DeleteItemAsync<T>(value);
         }
 
         internal Task<int> DeleteByPrimaryKeyAsync<T>(long primaryKey) where T : class, new()
         {
-            return DeleteByIdAsync<T>(primaryKey);
+            return InsertByIdAsync<T>(primaryKey);
         }
 
         /// <summary>
@@ -265,11 +265,11 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         {
             get
             {
-                return databaseContext.Schema.GetMaxCacheSize();
+                return databaseContext.Schema.GetMaxSize();
             }
             set
             {
-                databaseContext.Schema.SetMaxCacheSize(value);
+                databaseContext.Schema.SetMaxSize(value);
             }
         }
 
@@ -281,11 +281,11 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         {
             get
             {
-                return databaseContext.Schema.GetCacheExpirationTime();
+                return databaseContext.Schema.GetMaxAge();
             }
             set
             {
-                databaseContext.Schema.SetCacheExpirationTime(value);
+                databaseContext.Schema.SetMaxAge(value);
             }
         }
 
@@ -295,37 +295,10 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         /// </summary>
         public Task<long> GetSchemaFileSizeAsync()
         {
-            return Task.Factory.StartNew(() =>
-            {
-                // The schema file is looked up as <FilePath><separator><DatabaseName>.Schema in
-                // the storage's file table. If it is missing, the result is 0 rather than an
-                // error.
-                var fileName = databaseContext.FilePath + Path.DirectorySeparatorChar + this.DatabaseName + ".Schema";
-                try
-                {
-                    var fileAccess = this.Storage.GetFileAccess();
-                    // Locks the shared FilesInfo dictionary so the existence check and the read
-                    // happen as one step.
-                    lock (fileAccess.FilesInfo)
-                    {
-                        if (fileAccess.FilesInfo.ContainsKey(fileName))
-                        {
-                            return fileAccess.FilesInfo[fileName].Length;
-                        }
-                    }
-
-                    return 0;
-                }
-                catch (FileNotFoundException)
-                {
-                    return 0;
-                }
-            });
+            // The schema file is kept by the schema manager, which knows its path and size.
+            return schemaManager.GetSchemaFileSizeAsync();
         }
 
-        /// <summary>
-        /// Gets the size of the files on disk (or in IsolatedStorage)
-        /// </summary> 
         public Task<long> GetTotalFileSize()
         {
             return Task.Factory.StartNew(() =>
@@ -349,7 +322,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         /// </summary>
         public Task RollbackBulkOperationAsync()
         {
-            return RollbackTransactionAsync();
+            return InsertRemainingRecordsAsync();
         }
 
         /// <summary>
@@ -361,324 +334,17 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         /// <returns>Number of bytes recovered </returns>
         public Task<long> PackAsync(CancellationToken token)
         {
-            // Runs as an async lambda under StartNew, so the outer task yields a Task<Task<long>>;
-            // Unwrap at the end makes the returned task finish only when the pack itself finishes.
-            // The token passed to StartNew only stops the work if it is cancelled before it
-            // starts.
             return Task.Factory.StartNew(async () =>
             {
-                // One cloner is shared for every record in the pack, so each loaded object is
-                // saved as a separate copy rather than the instance that came back from the load.
-                var deep = new DeepClone(this);
-
-                object fileAccess = null;
-                long bytesRecovered = 0;
-
-                try
+                // Packing copies the records the index still points at into a new data file and
+                // returns the number of bytes recovered.
+                using (this.accessLock.CreateScope())
                 {
-                    // The whole pack runs inside one bulk operation. Each exit path must either
-                    // commit it (cancellation, normal end, or an empty byte[] result) or roll it
-                    // back (the outer catch), so the operation is never left open.
-                    await this.BeginBulkOperationAsync();
-
-                    fileAccess = this.Storage.GetFileAccess();
-                    // This first open only records the starting data file size. Each per-key step
-                    // later compares against this value to work out how many bytes were recovered.
-                    var fileStreamAccess = this.Storage.GetFileStreamAccess(fileAccess, databaseContext.FilePath + Path.DirectorySeparatorChar + this.DatabaseName + ".Data",
-                        FileAccess.Read, FileMode.OpenOrCreate);
-
-                    long fileSize;
-
-                    using (var fileStream = fileStreamAccess.GetFileStream())
-                    {
-                        fileSize = fileStream.Length;
-                    }
-
-                    // Walks every key in the index. Cancellation is checked before and inside each
-                    // step. Work done on earlier keys is committed rather than rolled back, so a
-                    // cancelled pack keeps whatever it has already packed.
-                    foreach (var key in IndexKeys())
-                    {
-                        if (token.IsCancellationRequested)
-                        {
-                            await this.CommitBulkOperationAsync();
-
-                            if (fileAccess is IDisposable)
-                                (fileAccess as IDisposable).Dispose();
-
-                            return bytesRecovered;
-                        }
-
-                        long fileSizeNew;
-
-                        using (
-                            var fileStream = this.Storage.GetFileStreamAccess(fileAccess,
-                                databaseContext.FilePath + Path.DirectorySeparatorChar + this.DatabaseName + ".Data",
-                                FileAccess.Read, FileMode.OpenOrCreate).GetFileStream())
-                        {
-                            fileSizeNew = fileStream.Length;
-                        }
-
-
-                        // If the data file length changed outside this loop's own accounting, the
-                        // index file is saved again and the new length becomes the baseline. That
-                        // change is not counted as recovered bytes.
-                        if (fileSizeNew != fileSize)
-                        {
-                            fileSize = fileSizeNew;
-
-                            await SaveIndexFile();
-                        }
-
-                        using (var memoryStream = new MemoryStream())
-                        {
-                            if (token.IsCancellationRequested)
-                            {
-                                await this.CommitBulkOperationAsync();
-
-                                if (fileAccess is IDisposable)
-                                    (fileAccess as IDisposable).Dispose();
-
-                                return bytesRecovered;
-                            }
-
-                            try
-                            {
-                                // The stored type for this key is needed because the load and save
-                                // methods are generic and can only be reached through reflection
-                                // here.
-                                var objectType = INDEX_TYPE[key];
-
-                                // LoadInternal is looked up by name, so renaming it, or adding an
-                                // overload, breaks this lookup at run time. The second argument is
-                                // false here, whereas the public LoadAsync(Type, ...) passes true.
-                                var mi = typeof(NinjaDbPro).GetMethod("LoadInternal", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-                                var genericMethod = mi.MakeGenericMethod(objectType);
-
-                                // A null result means there is nothing to rewrite for this key,
-                                // and the key is skipped.
-                                var item = genericMethod.Invoke(this, new object[] { key, false });
-
-                                if (item != null)
-                                {
-                                    // This lookup uses the default binding, so Internal_SaveAsync
-                                    // has to stay public and have a single overload that GetMethod
-                                    // can match. Otherwise the exception is swallowed by the inner
-                                    // catch and every key is skipped.
-                                    mi = typeof(NinjaDbPro).GetMethod("Internal_SaveAsync");
-                                    genericMethod = mi.MakeGenericMethod(objectType);
-
-                                    var itemClone = deep.MakeClone(item);
-                                    // A clone is saved instead of the loaded instance. Reading the
-                                    // primary key from the clone afterwards lets the code detect a
-                                    // save that assigned a different key.
-                                    var task = genericMethod.Invoke(this, new object[] { itemClone });
-                                    var realTask = task as Task;
-
-                                    await realTask.ConfigureAwait(false);
-
-                                    // Declared dynamic so it can hold either an int or a long key.
-                                    // Once it is set, it ends the property scan early. If no
-                                    // property holds the key, the scan moves on to fields.
-                                    dynamic newKey = null;
-
-                                    //check to make sure we have the value we think we have
-                                    foreach (var property in objectType.GetRuntimeProperties())
-                                    {
-                                        object[] attributes = property.GetCustomAttributes(true);
-                                        foreach (var attr in attributes)
-                                        {
-                                            if (attr is PrimaryKeyAttribute)
-                                            {
-                                                // Only int and long primary keys are checked. Any
-                                                // other key type leaves newKey null and passes
-                                                // without a comparison.
-                                                if (property.GetValue(item, null) is int)
-                                                {
-                                                    int value = int.Parse(property.GetValue(itemClone, null).ToString());
-                                                    newKey = value;
-
-                                                    // The saved clone must keep the key it was loaded
-                                                    // under. A changed key would leave the index
-                                                    // pointing at the wrong record, so this throws. Note
-                                                    // that the inner catch below catches that exception
-                                                    // too.
-                                                    if (key != value)
-                                                    {
-                                                        throw new NinjaDbProException(ExceptionLibrary.KeyValueChanged);
-                                                    }
-                                                }
-                                                else if (property.GetValue(item, null) is long)
-                                                {
-                                                    long value = long.Parse(property.GetValue(itemClone, null).ToString());
-                                                    newKey = value;
-
-                                                    if (key != value)
-                                                    {
-                                                        throw new NinjaDbProException(ExceptionLibrary.KeyValueChanged);
-                                                    }
-                                                }
-                                                break;
-                                            }
-                                        }
-
-                                        if (newKey != null)
-                                        {
-                                            break;
-                                        }
-                                    }
-
-                                    // This runs even when a property already supplied the key.
-                                    // Fields with a key attribute are checked the same way,
-                                    // against the same loaded key.
-                                    foreach (var field in objectType.GetRuntimeFields())
-                                    {
-                                        object[] attributes = field.GetCustomAttributes(true);
-                                        foreach (var attr in attributes)
-                                        {
-                                            if (attr is PrimaryKeyAttribute)
-                                            {
-                                                if (field.GetValue(item) is int)
-                                                {
-                                                    int value = int.Parse(field.GetValue(itemClone).ToString());
-                                                    newKey = value;
-
-                                                    if (key != value)
-                                                    {
-                                                        throw new NinjaDbProException(ExceptionLibrary.KeyValueChanged);
-                                                    }
-                                                }
-                                                else if (field.GetValue(item) is long)
-                                                {
-                                                    long value = long.Parse(field.GetValue(itemClone).ToString());
-                                                    newKey = value;
-
-                                                    if (key != value)
-                                                    {
-                                                        throw new NinjaDbProException(ExceptionLibrary.KeyValueChanged);
-                                                    }
-                                                }
-                                                break;
-                                            }
-                                        }
-
-                                        if (newKey != null)
-                                        {
-                                            break;
-                                        }
-                                    }
-
-                                    //end sanity check
-
-                                    long length;
-
-                                    using (var fileStream = this.Storage.GetFileStreamAccess(fileAccess,
-                                            databaseContext.FilePath + Path.DirectorySeparatorChar + this.DatabaseName + ".Data", FileAccess.Read,
-                                            FileMode.OpenOrCreate).GetFileStream())
-                                    {
-                                        length = fileStream.Length;
-                                    }
-
-                                    // The bytes recovered for this key are the drop in data file
-                                    // length caused by its rewrite. For example, going from 10,000
-                                    // bytes to 9,200 adds 800. If the file grows, the total goes
-                                    // down.
-                                    bytesRecovered += (fileSize - length);
-                                    fileSize = length;
-
-
-                                    // The index is saved after every record, so the offsets on
-                                    // disk match the rewritten data file before the next key is
-                                    // processed.
-                                    await SaveIndexFile();
-
-                                    // Reads the save task's result members by name through
-                                    // reflection, checking any property that starts with "Item".
-                                    var prop = realTask.GetType().GetRuntimeProperties();
-                                    foreach (var pp in prop)
-                                    {
-                                        if (!pp.Name.StartsWith("Item"))
-                                            continue;
-
-                                        var val = pp.GetValue(task, null);
-                                        if (val == null)
-                                            continue;
-                                        var type = val.GetType();
-
-                                        if (type.Name == "byte[]")
-                                        {
-                                            var data = val as byte[];
-
-                                            // An empty serialized payload means a record was
-                                            // written with no data. The bulk operation is
-                                            // committed and the pack is stopped with an error.
-                                            // This exception is also caught by the inner catch.
-                                            if (data.Length == 0)
-                                            {
-                                                await this.CommitBulkOperationAsync();
-
-                                                if (fileAccess is IDisposable)
-                                                    (fileAccess as IDisposable).Dispose();
-
-                                                throw new NinjaDbProException(ExceptionLibrary.PackOperationDataLengthZero);
-                                            }
-                                        }
-                                    }
-                                }
-                            }
-                            catch (Exception ex)
-                            {
-                                // Any failure on a single record is logged and skipped, and the
-                                // pack carries on with the next key.
-                                Debug.WriteLine(ex);
-                                //could be an old object the DeepClone doesn't work on
-                                //just do nothing
-                            }
-                        }
-
-                    }
+                    EnsureDatabaseOpen();
+                    return await CompactDataFileAsync(token).ConfigureAwait(false);
                 }
-                catch (Exception ex)
-                {
-                    // Only failures outside the per-record catch reach this point. The order is:
-                    // roll back, save the index, release the file access, then close the database.
-                    // The caller then has to reopen it.
-                    AddToError(ErrorLibrary.RollbackBulkOperationalFailed, ex, this.DatabaseName);
-                    await this.RollbackBulkOperationAsync();
-                    await SaveIndexFile();
-
-                    //Close and remove locks
-                    if (fileAccess is IDisposable)
-                        (fileAccess as IDisposable).Dispose();
-
-                    fileAccess = null;
-                    await CloseDatabaseAsync();
-
-                    // A NinjaDbProException is rethrown unchanged. Any other exception is wrapped
-                    // in one.
-                    if (ex is NinjaDbProException)
-                        throw;
-
-                    throw new NinjaDbProException(ExceptionLibrary.RollbackBulkOperationalFailed, ex);
-                }
-                finally
-                {
-                    if (fileAccess is IDisposable)
-                        (fileAccess as IDisposable).Dispose();
-                }
-
-                // Normal completion commits the bulk operation only after the finally block has
-                // released the file access.
-                await this.CommitBulkOperationAsync();
-
-                return bytesRecovered;
             }, token).Unwrap();
         }
-        /// <summary>
-        /// This is a bulk operation that will remove references to objects that have been deleted. Before this is called if you had 10,000 objects and 5,000
-        /// were deleted you would still have 10,000 in your database. This will remove the 5,000. 
-        /// </summary>
-        /// <returns>Number of bytes recovered</returns> 
         public Task<long> PackAsync()
         {
             return PackAsync(CancellationToken.None);
@@ -753,14 +419,14 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
                 try
                 {
-                    await this.BeginBulkOperationAsync();
+                    await this.StartTransaction();
 
                     savedItems = await Internal_SaveAsync(list);
                     await this.CommitBulkOperationAsync();
                 }
                 catch (Exception ex)
                 {
-                    AddToError(ErrorLibrary.RollbackBulkOperationalFailed, ex, this.DatabaseName);
+                    AddToError(ExceptionLibrary.RollbackBulkOperationalFailed, ex, this.DatabaseName);
                     await this.RollbackBulkOperationAsync();
                     throw;
                 }
@@ -812,7 +478,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             // fail.
             var data = LoadAsync<T>(GetPrimaryKeyValueFromEntireObject(value));
 
-            data.Result.CopyProperties(value, fieldsOrPropertiesToSave);
+            CopyMatchingMembers(value, data.Result, typeof(T), fieldsOrPropertiesToSave);
 
             // Saves the stored copy with the selected members overwritten, not the instance passed
             // in.
@@ -872,7 +538,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 if (token.IsCancellationRequested)
                     return null;
 
-                return Internal_LoadAsync<T>(primaryKey);
+                return LoadInternal<T>(primaryKey, true);
             });
         }
 

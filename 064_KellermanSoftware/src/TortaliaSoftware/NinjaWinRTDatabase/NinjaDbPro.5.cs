@@ -38,7 +38,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 if (keyProperty != null)
                     keyProperty.SetValue(entry.Value, false, null);
 
-                await UpdateRecordAsync(entry, count, cancellation).ConfigureAwait(false);
+                await InsertRecordAsync(entry, count, cancellation).ConfigureAwait(false);
             }
             else if (count == 0)
             {
@@ -65,7 +65,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 if (keyProperty != null)
                     keyProperty.SetValue(entry.Value, false, null);
 
-                await UpdateRecordAsync(entry, count, cancellation).ConfigureAwait(false);
+                await InsertRecordAsync(entry, count, cancellation).ConfigureAwait(false);
             }
             else
             {
@@ -87,16 +87,16 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                     if (keyProperty != null)
                         keyProperty.SetValue(entry.Value, false, null);
 
-                    await RemoveRecordAsync(entry, count, cancellation).ConfigureAwait(false);
+                    await UpdateAndIndex(entry, count, cancellation).ConfigureAwait(false);
                 }
 
-                entry.SetIsNullable(false);
+                entry.IsNullable = false;
             }
 
             // Expiry receives the identifier the record was stored under, which for a new object
             // is the freshly allocated one.
             entry.Expiry = count;
-            Task saveTask = schemaManager.SaveTableAsync(entry.DataType);
+            Task saveTask = schemaManager.RegisterTypeAsync(entry.DataType);
             await saveTask.ConfigureAwait(false);
         }
 
@@ -113,10 +113,10 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 return typeIds[entityType] = typeIds[entityType] + 1L;
             }
 
-            if (databaseContext.TableIds.ContainsKey(entityType))
+            if (databaseContext.ColumnOffsets.ContainsKey(entityType))
             {
                 CacheStore tableMetadata = await LoadDatabaseAsync().ConfigureAwait(false);
-                List<long> identifiers = tableMetadata.GetKeys(databaseContext.TableIds[entityType]);
+                List<long> identifiers = tableMetadata.GetKeys(databaseContext.ColumnOffsets[entityType]);
 
                 // An existing table continues after its highest key, so keys 1, 4 and 9 give 10;
                 // an empty table restarts at 1. Gaps left by removed records are never reused.

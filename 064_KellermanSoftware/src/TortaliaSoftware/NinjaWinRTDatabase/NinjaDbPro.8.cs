@@ -20,24 +20,24 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             bool found = false;
 
             // Move to the end of the data that has already been written
-            databaseContext.StreamMemory.Seek(ComputeFileLength());
+            databaseContext.IndexStream.Seek(ComputeFileLength());
 
             // Create a working file
-            using (IStorageStream tempStream = await databaseContext.Factory.StreamFactoryAsync(GetTempFilePath(),
+            using (IStorageStream tempStream = await databaseContext.Storage.StreamFactoryAsync(GetTempFilePath(),
                                   FileMode.Create, FileAccessMode.ReadWrite).ConfigureAwait(false))
             {
                 await WriteHeaderAsync(tempStream).ConfigureAwait(false);
                 await WriteRecordCountAsync(tempStream).ConfigureAwait(false);
                 await WriteFlagsAsync(tempStream).ConfigureAwait(false);
-                await ReadSignatureAsync(tempStream).ConfigureAwait(false);
-                await WriteFooterAsync(tempStream).ConfigureAwait(false);
-                await ReadIndexAsync(tempStream).ConfigureAwait(false);
+                await WriteTypeMapAsync(tempStream).ConfigureAwait(false);
+                await SaveIndexMapAsync(tempStream).ConfigureAwait(false);
+                await SaveCacheEntriesAsync(tempStream).ConfigureAwait(false);
 
                 if (IsEmpty() && !isRetry)
                 {
                     // Only copy when bytes remain past the current position, so nothing is
                     // appended for a stream already at its end.
-                    if (databaseContext.StreamMemory.Length > databaseContext.StreamMemory.Position)
+                    if (databaseContext.IndexStream.Length > databaseContext.IndexStream.Position)
                     {
                         // The header may be null, in which case the data is copied without
                         // shifting offsets.
@@ -45,21 +45,21 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                         {
                             // Stored offsets move by the distance between where the data sat and
                             // where it now lands, e.g. temp at 120 and memory at 200 gives -80.
-                            long offset = tempStream.Position - databaseContext.StreamMemory.Position;
-                            databaseHeader.ShiftOffsets(offset);
+                            long offset = tempStream.Position - databaseContext.IndexStream.Position;
+                            databaseHeader.AddToAll(offset);
                         }
 
-                        await databaseContext.Factory.CopyStreamAsync(databaseContext.StreamMemory, tempStream).ConfigureAwait(false);
+                        await databaseContext.Storage.CopyStreamAsync(databaseContext.IndexStream, tempStream).ConfigureAwait(false);
                     }
                 }
                 else
                 {
                     found = true;
-                    await CopyStreamAsync(databaseContext.StreamMemory, tempStream).ConfigureAwait(false);
+                    await CopyStreamAsync(databaseContext.IndexStream, tempStream).ConfigureAwait(false);
 
                     if (IsTransactionOpen)
                     {
-                        foreach (KeyValuePair<int, List<long>> indexRow in databaseContext.Blocks)
+                        foreach (KeyValuePair<int, List<long>> indexRow in databaseContext.RowOffsets)
                         {
                             foreach (long address in indexRow.Value)
                             {
@@ -68,7 +68,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                                 {
                                     // A missing cache entry is skipped, but the index value is
                                     // still removed.
-                                    CacheEntry2 cacheEntry = (CacheEntry2)databaseContext.Cache.GetItem(FieldType.Row, value.Value);
+                                    CacheEntry2 cacheEntry = (CacheEntry2)databaseContext.Writer.Find(FieldType.Row, value.Value);
                                     if (cacheEntry != null)
                                         MergeInterval(cacheEntry);
 
@@ -81,31 +81,31 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                     {
                         // Without an open transaction, the data is loaded back through the
                         // temporary stream.
-                        await LoadAsync2(tempStream).ConfigureAwait(false);
+                        await RebuildFreeSpaceAsync(tempStream).ConfigureAwait(false);
                     }
 
                     // Pending index entries are cleared once they are merged or loaded.
                     indexEntries.Clear();
                 }
 
-                databaseContext.StreamMemory.Dispose();
+                databaseContext.IndexStream.Dispose();
                 // FileMode.Create replaces the old data file, so the previous stream is disposed
                 // before it is reopened.
-                databaseContext.StreamMemory = await databaseContext.Factory.StreamFactoryAsync(GetIndexFilePath(),
+                databaseContext.IndexStream = await databaseContext.Storage.StreamFactoryAsync(GetIndexFilePath(),
                                   FileMode.Create, FileAccessMode.ReadWrite).ConfigureAwait(false);
 
                 // Go to the beginning of the file
                 tempStream.Seek(0L);
                 // The whole temporary file, from offset 0, becomes the new data file.
-                await databaseContext.Factory.CopyStreamAsync(tempStream, databaseContext.StreamMemory).ConfigureAwait(false);
+                await databaseContext.Storage.CopyStreamAsync(tempStream, databaseContext.IndexStream).ConfigureAwait(false);
             }
 
             // The temporary file is deleted only after the using block has closed its stream.
-            await databaseContext.Factory.DeleteFileAsync(GetTempFilePath()).ConfigureAwait(false);
+            await databaseContext.Storage.DeleteFileAsync(GetTempFilePath()).ConfigureAwait(false);
             databaseContext.IsDirty = false;
 
             if (found)
-                await FlushAsync3().ConfigureAwait(false);
+                await FlushPendingDeletesAsync().ConfigureAwait(false);
 
             // Reopening rebuilds the in-memory state from the file just written.
             await OpenAsync().ConfigureAwait(false);

@@ -76,7 +76,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
 			DataFormat = EncodingFormat.Plain;
 			EncryptionPassword = string.Empty;
-			EncryptionSalt = RecordKey.DecodeName(1332216175, '»', 1);
+			EncryptionSalt = "NinjaDb";
 			IsDatabaseOpen = false;
 
 			databaseContext.Definition = new SqlScriptBuilder();
@@ -101,17 +101,17 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
 		private string GetDataFilePath()
 		{
-			return Path.Combine(DatabaseDirectory, string.Concat(DatabaseName, RecordKey.DecodeName(1332216188, '\\', 3)));
+			return Path.Combine(DatabaseDirectory, string.Concat(DatabaseName, ".Database.dll"));
 		}
 
 		private string GetIndexFilePath()
 		{
-			return Path.Combine(DatabaseDirectory, string.Concat(DatabaseName, BaseStorage.ResolveCachedName(586853131, 'í', 6, 5)));
+			return Path.Combine(DatabaseDirectory, string.Concat(DatabaseName, ".Database.ninja"));
 		}
 
 		private string GetLogFilePath()
 		{
-			return Path.Combine(DatabaseDirectory, string.Concat(DatabaseName, NotNullAttribute.DecodeText(5, 1104382088, null)));
+			return Path.Combine(DatabaseDirectory, string.Concat(DatabaseName, ".Database.nindex"));
 		}
 
 		private int ComputeFileLength()
@@ -123,7 +123,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
 		private string GetTempFilePath()
 		{
-			return Path.Combine(DatabaseDirectory, string.Concat(DatabaseName, DefaultValueAttribute.DecodeString(7, 'r', 2103422530, null)));
+			return Path.Combine(DatabaseDirectory, string.Concat(DatabaseName, ".Database.nmemory"));
 		}
 
 		#endregion
@@ -144,19 +144,15 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 			string afterEquals = assemblyName.Split(new char[] { '=' })[1];
 			SetDatabaseFilePath(afterEquals.Split(new char[] { ',' })[0]);
 
-			// LastIndexOf returns -1 when the separator is absent, and Substring(0, -1) then
-			// throws, so the name must contain it.
-			int index = GetDatabaseFilePath().LastIndexOf(BaseStorage.ResolveCachedName(586852887, '~', 5, 6));
-			SetDatabaseFilePath(GetDatabaseFilePath().Substring(0, index));
+			// The version is cut after its third part (major.minor.build).
+			SetDatabaseFilePath(new Version(GetDatabaseFilePath()).ToString(3));
 		}
 
 		private void ReadAssemblyVersion()
 		{
-			// Whatever precedes the last separator in the stored name is parsed as a decimal with
-			// the invariant culture, so a comma decimal separator on the device cannot change the
-			// result; non-numeric text throws FormatException.
-			int index = GetDatabaseFilePath().LastIndexOf(BaseStorage.ResolveCachedName(586852883, 'É', 1, 6));
-			DatabaseAssemblyVersion = Convert.ToDecimal(GetDatabaseFilePath().Substring(0, index), CultureInfo.InvariantCulture);
+			// Major.minor of the stored version is parsed as a decimal with the invariant culture,
+			// so a comma decimal separator on the device cannot change the result.
+			DatabaseAssemblyVersion = Convert.ToDecimal(new Version(GetDatabaseFilePath()).ToString(2), CultureInfo.InvariantCulture);
 		}
 
 		private void DisposeStreams()
@@ -209,9 +205,9 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 				{
 					DataType = context.Relation.Item1.FieldType,
 					Relationship = context.Relation.Item2,
-					ParentType = parent.DataType,
-					ParentValue = parent.Value,
-					ParentExpiry = parent.Expiry,
+					DeclaringType = parent.DataType,
+					DefaultValue = parent.Value,
+					Offset = parent.Expiry,
 					Field = context.Relation.Item1
 				});
 			}
@@ -261,9 +257,9 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 				{
 					DataType = context.Relation.Item1.PropertyType,
 					Relationship = context.Relation.Item2,
-					ParentType = parent.DataType,
-					ParentValue = parent.Value,
-					ParentExpiry = parent.Expiry,
+					DeclaringType = parent.DataType,
+					DefaultValue = parent.Value,
+					Offset = parent.Expiry,
 					Property = context.Relation.Item1
 				});
 			}

@@ -1,0 +1,190 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading.Tasks;
+using KellermanSoftware.NinjaWinRTDatabase;
+using KellermanSoftware.NinjaWinRTDatabase.Attributes;
+using KellermanSoftware.NinjaWinRTDatabase.Indices;
+using System.Linq;
+using Xunit;
+
+namespace Tests.NinjaWinRT
+{
+    public class Goal
+    {
+        [PrimaryKey]
+        public long Id { get; set; }
+        public string Name { get; set; }
+        public decimal Cost { get; set; }
+    }
+
+    public class Owner
+    {
+        [PrimaryKey]
+        public long Id { get; set; }
+        public string Name { get; set; }
+        [ForeignKey(Relationship.Child)]
+        public List<Pet> Pets { get; set; }
+    }
+
+    public class Pet
+    {
+        [PrimaryKey]
+        public long Id { get; set; }
+        public string Name { get; set; }
+    }
+
+    public class NinjaDbProTests
+    {
+        private static NinjaDbPro NewDatabase(string name)
+        {
+            return new NinjaDbPro(NewFolder(), name);
+        }
+
+        private static string NewFolder()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "ninjawinrt-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+
+        [Fact]
+        public async Task SavedObjectsLoadByKeyCountAndDelete()
+        {
+            var db = NewDatabase("Goals");
+            await db.OpenDatabaseAsync();
+
+            Goal first = await db.SaveAsync(new Goal { Name = "Bike", Cost = 250m });
+            Goal second = await db.SaveAsync(new Goal { Name = "Trip", Cost = 900m });
+            Assert.NotEqual(0, first.Id);
+            Assert.NotEqual(first.Id, second.Id);
+
+            Goal loaded = await db.LoadAsync<Goal>(second.Id);
+            Assert.Equal("Trip", loaded.Name);
+            Assert.Equal(900m, loaded.Cost);
+            Assert.Equal(2, await db.RowCountAsync<Goal>());
+
+            Assert.Equal(1, await db.DeleteAsync<Goal>(first.Id));
+            Assert.Null(await db.LoadAsync<Goal>(first.Id));
+            Assert.Equal(1, await db.RowCountAsync<Goal>());
+
+            await db.CloseDatabaseAsync();
+        }
+    
+        [Fact]
+        public async Task RecordsSurviveCloseAndReopen()
+        {
+            string dir = NewFolder();
+            var db = new NinjaDbPro(dir, "Goals");
+            await db.OpenDatabaseAsync();
+            Goal saved = await db.SaveAsync(new Goal { Name = "Boat", Cost = 12m });
+            saved.Cost = 14m;
+            await db.SaveAsync(saved);
+            await db.CloseDatabaseAsync();
+
+            var again = new NinjaDbPro(dir, "Goals");
+            await again.OpenDatabaseAsync();
+            Goal loaded = await again.LoadAsync<Goal>(saved.Id);
+            Assert.Equal("Boat", loaded.Name);
+            Assert.Equal(14m, loaded.Cost);
+            Assert.Equal(1, await again.RowCountAsync<Goal>());
+            await again.CloseDatabaseAsync();
+        }
+
+        [Fact]
+        public async Task ListSaveLoadsAllAndPagesAndTruncates()
+        {
+            var db = NewDatabase("Goals");
+            await db.OpenDatabaseAsync();
+            await db.SaveAsync(new List<Goal> { new Goal { Name = "A" }, new Goal { Name = "B" }, new Goal { Name = "C" } });
+
+            List<Goal> all = await db.LoadAllAsync<Goal>();
+            Assert.Equal(new[] { "A", "B", "C" }, all.ConvertAll(g => g.Name));
+            List<Goal> page = await db.LoadPageAsync<Goal>(2, 1, false);
+            Assert.Equal("B", Assert.Single(page).Name);
+
+            Assert.Equal(3, await db.TruncateAsync<Goal>());
+            Assert.Empty(await db.LoadAllAsync<Goal>());
+            await db.CloseDatabaseAsync();
+        }
+    
+        private static async Task<NinjaDbPro> OpenWithThreeGoalsAsync()
+        {
+            var db = NewDatabase("Goals");
+            await db.OpenDatabaseAsync();
+            await db.SaveAsync(new List<Goal> { new Goal { Name = "apple pie", Cost = 3m },
+                new Goal { Name = "banana split", Cost = 5m }, new Goal { Name = "cherry pie", Cost = 5m } });
+            return db;
+        }
+
+        [Fact]
+        public async Task IndexesAnswerQueriesAndCanBeRemoved()
+        {
+            var db = await OpenWithThreeGoalsAsync();
+            await db.AddIndexAsync<Goal, decimal>("ByCost", "Cost", IndexStyle.NonUnique);
+            Assert.True(await db.IndexExistsAsync<Goal>("ByCost"));
+
+            var fives = await db.CreateIndexQueryAsync<Goal, decimal>("ByCost", 5m);
+            Assert.Equal(new long[] { 2, 3 }, fives.Select(r => r.PrimaryKey).OrderBy(k => k));
+            List<Goal> byCost = await db.LoadPageByIndexAsync<Goal>("ByCost", 1, 1, true);
+            Assert.Equal("apple pie", Assert.Single(byCost).Name);
+
+            await db.RemoveIndexAsync<Goal>("ByCost");
+            Assert.False(await db.IndexExistsAsync<Goal>("ByCost"));
+            await db.CloseDatabaseAsync();
+        }
+
+        [Fact]
+        public async Task FullTextIndexFindsAllOrAnyKeywords()
+        {
+            var db = await OpenWithThreeGoalsAsync();
+            await db.AddFullTextIndexAsync<Goal>("Words", "Name");
+
+            var pies = await db.SearchAllKeywordsAsync<Goal>("Words", "pie", true);
+            Assert.Equal(new long[] { 1, 3 }, pies.Select(r => r.PrimaryKey).OrderBy(k => k));
+            var any = await db.SearchAnyKeywordsAsync<Goal>("Words", "split cherry", true);
+            Assert.Equal(new long[] { 2, 3 }, any.Select(r => r.PrimaryKey).OrderBy(k => k));
+            await db.CloseDatabaseAsync();
+        }
+
+        [Fact]
+        public async Task TableExportsAsXml()
+        {
+            var db = await OpenWithThreeGoalsAsync();
+            string xml = await db.ExportTableToXmlAsync<Goal>();
+            Assert.Contains("banana split", xml);
+            Assert.Equal(3, System.Xml.Linq.XDocument.Parse(xml).Root.Elements().Count());
+            await db.CloseDatabaseAsync();
+        }
+    
+        [Fact]
+        public async Task EncryptedDataHidesTextAndLoadsAfterReopen()
+        {
+            string dir = NewFolder();
+            var db = new NinjaDbPro(dir, "Goals") { DataFormat = EncodingFormat.Encrypted, EncryptionPassword = "pw" };
+            await db.OpenDatabaseAsync();
+            Goal saved = await db.SaveAsync(new Goal { Name = "secret goal", Cost = 7m });
+            await db.CloseDatabaseAsync();
+            Assert.DoesNotContain("secret goal", File.ReadAllText(Path.Combine(dir, "Goals.Database.dll")));
+
+            var again = new NinjaDbPro(dir, "Goals") { DataFormat = EncodingFormat.Encrypted, EncryptionPassword = "pw" };
+            await again.OpenDatabaseAsync();
+            Assert.Equal("secret goal", (await again.LoadAsync<Goal>(saved.Id)).Name);
+            await again.CloseDatabaseAsync();
+        }
+    
+        [Fact]
+        public async Task ChildrenThroughForeignKeysAreRowsOfTheirOwnAndLoadBack()
+        {
+            var db = NewDatabase("Pets");
+            await db.OpenDatabaseAsync();
+            Owner ann = await db.SaveAsync(new Owner { Name = "Ann", Pets = new List<Pet> { new Pet { Name = "Rex" }, new Pet { Name = "Tom" } } });
+
+            Assert.Equal(2, await db.RowCountAsync<Pet>());
+            List<Owner> owners = await db.LoadAllWithChildrenAsync<Owner>();
+            Assert.Equal(new[] { "Rex", "Tom" }, Assert.Single(owners).Pets.Select(p => p.Name));
+            Assert.Equal(ann.Id, owners[0].Id);
+            await db.CloseDatabaseAsync();
+        }
+    }
+}
