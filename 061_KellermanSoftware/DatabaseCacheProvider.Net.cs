@@ -152,6 +152,36 @@ namespace KellermanSoftware.Caching.CacheProviders
         }
 
         /// <summary>
+        ///     Load the object stored in objectColumn of the row keyed by CacheKey (given MySQL and SQLite tables)
+        /// </summary>
+        protected T LoadCacheObjectByKey<T>(string cacheGuid, string objectColumn) where T : class, new()
+        {
+            string key = KeyOfGuid(cacheGuid);
+            if (key == null)
+                return null;
+
+            CommitTransaction();
+            var parms = new Dictionary<string, object>();
+            parms.Add(ParameterPrefix + "CacheKey", key);
+            string serialized = UnpackCacheObject(StoredText(ExecuteScalar("SELECT " + objectColumn + " FROM " + CacheTableName + " WHERE CacheKey = " + ParameterPrefix + "CacheKey", parms)));
+            return serialized == null ? null : DeserializeFromString<T>(serialized);
+        }
+
+        /// <summary>
+        ///     Delete the row keyed by CacheKey (given MySQL and SQLite tables)
+        /// </summary>
+        protected void DeleteCacheObjectByKey(string cacheGuid)
+        {
+            string key = KeyOfGuid(cacheGuid);
+            if (key == null)
+                return;
+
+            var parms = new Dictionary<string, object>();
+            parms.Add(ParameterPrefix + "CacheKey", key);
+            ExecuteNonQuery("DELETE FROM " + CacheTableName + " WHERE CacheKey = " + ParameterPrefix + "CacheKey", parms);
+        }
+
+        /// <summary>
         ///     The number of header lines PackCacheObject writes before the serialized object
         /// </summary>
         private const int HeaderLines = 14;

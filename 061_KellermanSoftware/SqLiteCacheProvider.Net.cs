@@ -35,26 +35,12 @@ namespace KellermanSoftware.Caching.CacheProviders
 
         protected override T LoadCacheObjectBySql<T>(string cacheGuid)
         {
-            string key = KeyOfGuid(cacheGuid);
-            if (key == null)
-                return null;
-
-            CommitTransaction();
-            var parms = new Dictionary<string, object>();
-            parms.Add(ParameterPrefix + "CacheKey", key);
-            string serialized = UnpackCacheObject(StoredText(ExecuteScalar("SELECT CacheValue FROM " + CacheTableName + " WHERE CacheKey = " + ParameterPrefix + "CacheKey", parms)));
-            return serialized == null ? null : DeserializeFromString<T>(serialized);
+            return LoadCacheObjectByKey<T>(cacheGuid, "CacheValue");
         }
 
         protected override void DeleteCacheObjectBySql(string cacheGuid)
         {
-            string key = KeyOfGuid(cacheGuid);
-            if (key == null)
-                return;
-
-            var parms = new Dictionary<string, object>();
-            parms.Add(ParameterPrefix + "CacheKey", key);
-            ExecuteNonQuery("DELETE FROM " + CacheTableName + " WHERE CacheKey = " + ParameterPrefix + "CacheKey", parms);
+            DeleteCacheObjectByKey(cacheGuid);
         }
 
         protected override void SaveListBySql(Dictionary<string, CacheInfo> cacheInfoList)
