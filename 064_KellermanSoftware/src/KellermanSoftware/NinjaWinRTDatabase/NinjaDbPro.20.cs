@@ -19,10 +19,10 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         /// Both existence checks start before either is awaited; either file being present counts
         /// as an existing database.
         /// </summary>
-        private async Task<bool> DoesDatabaseExistAsync() { var indexExists = databaseContext.Storage.FileExistsAsync(GetIndexFilePath()); var dataExists = databaseContext.Storage.FileExistsAsync(GetDataFilePath()); if (await indexExists.ConfigureAwait(false)) return true; return await dataExists.ConfigureAwait(false); }
+        public async Task<bool> DoesDatabaseExistAsync() { var indexExists = databaseContext.Storage.FileExistsAsync(GetIndexFilePath()); var dataExists = databaseContext.Storage.FileExistsAsync(GetDataFilePath()); if (await indexExists.ConfigureAwait(false)) return true; return await dataExists.ConfigureAwait(false); }
         /// <summary>
         /// Runs only on a closed database. The schema file is deleted after the lock is released.
         /// </summary>
-        private async Task DeleteEntireDatabaseAsync() { using (var scope = accessLock.CreateScope()) { if (IsDatabaseOpen) throw new NinjaDbProException(ExceptionLibrary.NotOpen); await databaseContext.Storage.DeleteFileAsync(GetDataFilePath()).ConfigureAwait(false); await databaseContext.Storage.DeleteFileAsync(GetIndexFilePath()).ConfigureAwait(false); } await databaseContext.Storage.DeleteFileAsync(schemaManager.SchemaFilePath).ConfigureAwait(false); databaseHeader = null; }
+        public async Task DeleteEntireDatabaseAsync() { using (var scope = accessLock.CreateScope()) { if (IsDatabaseOpen) throw new NinjaDbProException(ExceptionLibrary.NotOpen); await databaseContext.Storage.DeleteFileAsync(GetDataFilePath()).ConfigureAwait(false); await databaseContext.Storage.DeleteFileAsync(GetIndexFilePath()).ConfigureAwait(false); } await databaseContext.Storage.DeleteFileAsync(schemaManager.SchemaFilePath).ConfigureAwait(false); databaseHeader = null; }
     }
 }

@@ -367,10 +367,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         /// <param name="xmlString">The XML String to import</param>
         public async Task ImportTableFromXmlAsync<T>(string xmlString) where T : class, new()
         {
-            List<T> items;
-            using (var reader = new System.IO.StringReader(xmlString))
-                items = (List<T>)new System.Xml.Serialization.XmlSerializer(typeof(List<T>)).Deserialize(reader);
-            await SaveAsync(items).ConfigureAwait(false);
+            await DeserializeFromXMLAsync<T>(xmlString).ConfigureAwait(false);
         }
 
 
