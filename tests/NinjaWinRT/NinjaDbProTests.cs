@@ -144,6 +144,8 @@ namespace Tests.NinjaWinRT
             Assert.Equal(new long[] { 1, 3 }, pies.Select(r => r.PrimaryKey).OrderBy(k => k));
             var any = await db.SearchAnyKeywordsAsync<Goal>("Words", "split cherry", true);
             Assert.Equal(new long[] { 2, 3 }, any.Select(r => r.PrimaryKey).OrderBy(k => k));
+            Assert.Empty(await db.SearchAllKeywordsAsync<Goal>("Words", "PIE", true));
+            Assert.Equal(2, (await db.SearchAnyKeywordsAsync<Goal>("Words", "PIE Nothing", false)).Count);
             await db.CloseDatabaseAsync();
         }
 

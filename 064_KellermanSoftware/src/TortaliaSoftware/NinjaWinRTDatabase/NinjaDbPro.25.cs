@@ -32,7 +32,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 // index that has not been loaded would not see the stored entries.
                 await databaseContext.Mapper.GetIndexByNameAsync<T>(indexName).ConfigureAwait(false);
 
-                return Index.SearchAllKeywords(keywords, caseSensitive);
+                return Index.SearchAllKeywords(keywords, !caseSensitive);
             }
         }
 
@@ -54,7 +54,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
                 await databaseContext.Mapper.GetIndexByNameAsync<T>(indexName).ConfigureAwait(false);
 
-                return Index.SearchAnyKeywords(keywords, caseSensitive);
+                return Index.SearchAnyKeywords(keywords, !caseSensitive);
             }
         }
 
