@@ -14,11 +14,14 @@ namespace KellermanSoftware.Caching
         IndexFree,
         Padding,
         ResuableStorage,
-        Row,
-        Uncommitted,
         UsedStorage,
-        UsedStorageInTransaction,
-        Value
+        // A span written inside a transaction: one kind under the names its writer (Uncommitted), its
+        // resizers (UsedStorageInTransaction), the frees of rows rewritten or deleted in it (Value, Row)
+        // and the rollback (Allocated) use.
+        Uncommitted = Allocated,
+        UsedStorageInTransaction = Allocated,
+        Row = Allocated,
+        Value = Allocated
     }
 }
 

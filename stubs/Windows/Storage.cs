@@ -204,7 +204,11 @@ namespace Windows.Storage
             return AsyncInfo.From(() =>
             {
                 string target = StoragePath.Combine(destinationFolder.Path, desiredNewName);
-                File.Copy(Path, target, option == NameCollisionOption.ReplaceExisting);
+                // As WinRT, the source is read with others' readers and writers allowed (a file the
+                // app holds open for ReadWrite can be copied).
+                using (var source = new FileStream(Path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete))
+                using (var copy = new FileStream(target, option == NameCollisionOption.ReplaceExisting ? FileMode.Create : FileMode.CreateNew))
+                    source.CopyTo(copy);
                 return new StorageFile(target);
             });
         }

@@ -156,6 +156,7 @@ namespace KellermanSoftware.SerializationWinRT
             using (BinaryWriter writer = new BinaryWriter(stream))
             {
                 _serializationContext.objects.Clear();
+                _serializationContext.pending.Clear();
                 _serializationContext.pending.Enqueue(new TypedValue(objectToSerialize, typeOfTheObject));
                 await Task.Run(() => Serialize(writer, token)).ConfigureAwait(false);
 

@@ -40,11 +40,9 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             if (!IsTransactionOpen)
                 throw new NinjaDbProException("You must call StartTransaction() first");
 
-            // Cleared before reopening, so a failure in a later step still leaves no transaction
-            // open and Rollback cannot be repeated.
-            IsTransactionOpen = false;
-
-            await OpenAsync().ConfigureAwait(false);
+            // The index saved by StartTransaction is copied back and the database reopened; this
+            // clears the open transaction, so Rollback cannot be repeated.
+            await InsertRemainingRecordsAsync().ConfigureAwait(false);
 
             nestedOffsets.Clear();
 

@@ -178,8 +178,8 @@ namespace KellermanSoftware.Caching
         /// <returns></returns>
         public async Task FlushAsync()
         {
-            // Only the device file is flushed. Buffered appended bytes stay in memory until they
-            // pass 1 MB or the stream is disposed.
+            // The appended bytes held in memory are written to the device file before it is flushed.
+            await WriteStreamAsync().ConfigureAwait(false);
             await _storageStream.FlushAsync().AsTask().ConfigureAwait(false);
         }
 

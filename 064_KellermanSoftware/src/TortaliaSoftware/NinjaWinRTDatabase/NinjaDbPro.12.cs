@@ -12,8 +12,9 @@ namespace KellermanSoftware.NinjaWinRTDatabase
     public sealed partial class NinjaDbPro : IDisposable
     {
         /// <summary>
-        /// Commits the open transaction: the journal is copied into a freshly created data file,
-        /// then the store is closed, compacted and the pending intervals are merged back.
+        /// Rolls back the open transaction: the journal (the index file as StartTransaction saved it)
+        /// is copied into a freshly created index file, then the store is reopened and the spans
+        /// written in the transaction are merged back into free space.
         /// </summary>
         public async Task InsertRemainingRecordsAsync()
         {
@@ -27,13 +28,13 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 throw new NinjaDbProException(DefaultValueAttribute.DecodeString(0, 'A', 2103422652, null), new object[0]);
             }
 
-            databaseContext.DataStream.Seek(0L);
+            databaseContext.IndexStream.Seek(0L);
             // The flag is cleared before the streams are swapped, so the store no longer counts as
             // in a transaction during the copy.
             IsTransactionOpen = false;
 
-            databaseContext.DataStream.Dispose();
-            // FileMode.Create truncates any existing file, so the data stream starts empty before
+            databaseContext.IndexStream.Dispose();
+            // FileMode.Create truncates any existing file, so the index stream starts empty before
             // the journal is copied in.
             var storageStream =
                 await
@@ -42,7 +43,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                         FileAccessMode.ReadWrite)
                     .ConfigureAwait(false);
 
-            databaseContext.DataStream = storageStream;
+            databaseContext.IndexStream = storageStream;
             storageStream =
                 await
                 databaseContext.Storage.StreamFactoryAsync(GetLogFilePath(),
@@ -52,14 +53,14 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
             using (var logStream = storageStream)
             {
-                await databaseContext.Storage.CopyStreamAsync(logStream, databaseContext.DataStream).ConfigureAwait(false);
+                await databaseContext.Storage.CopyStreamAsync(logStream, databaseContext.IndexStream).ConfigureAwait(false);
             }
 
-            // The journal is deleted only after its contents have been handed to the data stream.
+            // The journal is deleted only after its contents have been handed to the index stream.
             await databaseContext.Storage.DeleteFileAsync(GetLogFilePath()).ConfigureAwait(false);
             databaseContext.State = DatabaseState.Open;
 
-            await WriteRecordCountAsync(databaseContext.DataStream).ConfigureAwait(false);
+            await WriteRecordCountAsync(databaseContext.IndexStream).ConfigureAwait(false);
 
             // The intervals are captured while the header, offsets and streams are still live,
             // because all of them are reset below.

@@ -22,7 +22,9 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 }
 
                 // The open check and the copy run under the same lock, so the database cannot be
-                // closed between them.
+                // closed between them. The streams are flushed first, so the files copied hold
+                // every change.
+                await SaveChanges().ConfigureAwait(false);
                 await databaseContext.Storage.CopyDirectoryAsync(DatabaseDirectory, FormatName(backupNumber)).ConfigureAwait(false);
             }
         }
@@ -47,8 +49,17 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 }
 
                 // Copying in the reverse direction of the backup writes the numbered backup folder
-                // over the live database directory, which stays open while this runs.
-                await databaseContext.Storage.CopyDirectoryAsync(FormatName(backupNumber), DatabaseDirectory).ConfigureAwait(false);
+                // over the database directory; the database is closed for the copy and opened again
+                // on the restored files.
+                await CloseAsync().ConfigureAwait(false);
+                try
+                {
+                    await databaseContext.Storage.CopyDirectoryAsync(FormatName(backupNumber), DatabaseDirectory).ConfigureAwait(false);
+                }
+                finally
+                {
+                    await OpenStorageAsync().ConfigureAwait(false);
+                }
             }
         }
 
