@@ -111,6 +111,20 @@ namespace KellermanSoftware.NinjaWinRTDatabase.Attributes
     }
 }
 
+namespace KellermanSoftware.NinjaWinRTDatabase
+{
+    public sealed partial class Field
+    {
+        internal static string DecodeString(object b, int a, int id) { return "~" + id + "." + a; }
+    }
+
+    /// <summary>050's decoder host of this name (the product names of the licence check)</summary>
+    internal static class ExpiringCache
+    {
+        internal static string ReadTableString(int a, object b, int id, object c) { return "~" + id + "." + a; }
+    }
+}
+
 namespace KellermanSoftware.NinjaWinRTDatabase.Storages
 {
     public sealed partial class MemoryStorage

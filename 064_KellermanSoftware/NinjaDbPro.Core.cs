@@ -8,11 +8,31 @@ using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using KellermanSoftware.NinjaWinRTDatabase.Storages;
+using TortaliaSoftware.NinjaWinRTDatabase.Licensing;
 
 namespace KellermanSoftware.NinjaWinRTDatabase
 {
     public sealed partial class NinjaDbPro
     {
+        private bool isLicensed;
+
+        /// <summary>
+        /// Validate the license once (050's CheckLicenseAsync, called on open: UserName and LicenseKey are "passed in on
+        /// open database"; its FileOperations.UpdateCacheAsync/CachedText are the plain LicenseManager's members)
+        /// </summary>
+        private async Task CheckLicenseAsync()
+        {
+            if (isLicensed)
+                return;
+
+            bool isValid = await LicenseManager.CheckLicenseAsync(Field.DecodeString(null, 5, 111254999), ExpiringCache.ReadTableString(7, null, 100415883, null), 1, UserName, LicenseKey).ConfigureAwait(false);
+
+            if (!isValid)
+                throw new NinjaDbProException(LicenseManager.AdditionalInfo, new object[0]);
+
+            isLicensed = true;
+        }
+
         /// <summary>Reports a failure the caller goes on to handle.</summary>
         private void AddToError(string message, Exception exception, string databaseName)
         {

@@ -49,6 +49,22 @@ namespace Tests.NinjaWinRT
         }
 
         [Fact]
+        public async Task OpenChecksTheLicenceAndRefusesAWrongKey()
+        {
+            var db = NewDatabase("Goals");
+            db.UserName = "Someone";
+            db.LicenseKey = "bm90IGEga2V5";
+            await Assert.ThrowsAsync<NinjaDbProException>(() => db.OpenDatabaseAsync());
+            Assert.False(db.IsDatabaseOpen);
+
+            // no user and key: the trial, started by the first open and kept in LocalFolder
+            db.UserName = db.LicenseKey = null;
+            await db.OpenDatabaseAsync();
+            Assert.True(db.IsDatabaseOpen);
+            await db.CloseDatabaseAsync();
+        }
+
+        [Fact]
         public async Task SavedObjectsLoadByKeyCountAndDelete()
         {
             var db = NewDatabase("Goals");

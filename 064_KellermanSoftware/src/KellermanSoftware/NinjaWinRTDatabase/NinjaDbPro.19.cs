@@ -51,6 +51,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 		{
 			using (accessLock.CreateScope())
 			{
+				await CheckLicenseAsync().ConfigureAwait(false);
 				await OpenStorageAsync().ConfigureAwait(false);
 			}
 		}

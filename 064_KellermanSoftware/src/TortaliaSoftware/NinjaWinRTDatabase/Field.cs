@@ -5,7 +5,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
     /// <summary>
     /// Indicates type information for a table
     /// </summary>
-    public sealed class Field
+    public sealed partial class Field
     {
         //Field Name
         private KellermanSoftware.Caching.SqlScriptBuilder.CaptionHolder nameHolder;
