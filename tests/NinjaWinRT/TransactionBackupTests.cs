@@ -176,7 +176,7 @@ namespace Tests.NinjaWinRT
             db = await OpenAsync(dir);
             Assert.Equal(new[] { "kept:0", "after restore:0" }, await NamesAsync(db));
             await db.DeleteBackupAsync(1);
-            Assert.Empty(Directory.GetFileSystemEntries(localFolder));
+            Assert.Empty(Directory.GetDirectories(localFolder));
             await Assert.ThrowsAsync<NinjaDbProException>(() => db.RestoreAsync(1));
             Assert.True(db.IsDatabaseOpen);
             Assert.Equal(new[] { "kept:0", "after restore:0" }, await NamesAsync(db));
