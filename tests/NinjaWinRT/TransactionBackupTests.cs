@@ -118,6 +118,12 @@ namespace Tests.NinjaWinRT
             await Assert.ThrowsAsync<NinjaDbProException>(() => db.Rollback());
             await db.StartTransaction();
             await Assert.ThrowsAsync<NinjaDbProException>(() => db.StartTransaction());
+            Goal saved = await db.SaveAsync(new Goal { Name = "committed" });
+            await db.CommitBulkOperationAsync();
+            Assert.False(db.IsTransactionOpen);
+            await Assert.ThrowsAsync<NinjaDbProException>(() => db.CommitBulkOperationAsync());
+            await Assert.ThrowsAsync<NinjaDbProException>(() => db.Rollback());
+            Assert.Equal("committed", (await db.LoadAsync<Goal>(saved.Id)).Name);
             await db.CloseDatabaseAsync();
             await Assert.ThrowsAsync<NinjaDbProException>(() => db.StartTransaction());
         }
