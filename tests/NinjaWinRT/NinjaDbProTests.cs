@@ -166,6 +166,31 @@ namespace Tests.NinjaWinRT
         }
 
         [Fact]
+        public async Task IndexesOfEachKindSurviveCloseAndReopen()
+        {
+            var db = await OpenWithThreeGoalsAsync();
+            await db.AddIndexAsync<Goal, decimal>("ByCost", "Cost", IndexStyle.NonUnique);
+            await db.AddCompositeIndexAsync<Goal>("CostName", new List<string> { "Cost", "Name" }, IndexStyle.NonUnique);
+            await db.AddFullTextIndexAsync<Goal>("Words", "Name");
+            await db.CloseDatabaseAsync();
+
+            // reopened twice: once as added, once after a save that rewrote the loaded indexes
+            for (int open = 0; open < 2; open++)
+            {
+                db = new NinjaDbPro(db.DatabaseDirectory, "Goals");
+                await db.OpenDatabaseAsync();
+                Assert.True(await db.IndexExistsAsync<Goal>("Words"));
+                Assert.Equal(new long[] { 2, 3 }, (await db.CreateIndexQueryAsync<Goal, decimal>("ByCost", 5m)).Select(r => r.PrimaryKey).OrderBy(k => k));
+                Assert.Equal(3, Assert.Single(await db.CreateCompositeIndexQueryAsync<Goal>("CostName", new List<object> { 5m, "cherry pie" })).PrimaryKey);
+                long[] pies = open == 0 ? new long[] { 1, 3 } : new long[] { 1, 3, 4 };
+                Assert.Equal(pies, (await db.SearchAllKeywordsAsync<Goal>("Words", "pie", true)).Select(r => r.PrimaryKey).OrderBy(k => k));
+                if (open == 0)
+                    await db.SaveAsync(new Goal { Name = "plum pie", Cost = 7m });
+                await db.CloseDatabaseAsync();
+            }
+        }
+
+        [Fact]
         public async Task TableExportsAsXml()
         {
             var db = await OpenWithThreeGoalsAsync();

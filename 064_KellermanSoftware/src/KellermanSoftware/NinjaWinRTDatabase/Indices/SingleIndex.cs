@@ -43,9 +43,10 @@ namespace KellermanSoftware.NinjaWinRTDatabase.Indices
                     _indexList.Add(item); 
                     if (Style == IndexStyle.Unique)
                     {
-                        // In speed mode, a repeated index value makes Dictionary.Add throw. By
-                        // then _indexList already holds the entries added before it.
-                        _valueLookup.Add(item.Index, item);
+                        // A stored index may set this before its Style (still the default
+                        // Unique then), so a repeated value of a non-unique index replaces the
+                        // entry; the lookup is read in Unique style only.
+                        _valueLookup[item.Index] = item;
                     }
                 }
             }

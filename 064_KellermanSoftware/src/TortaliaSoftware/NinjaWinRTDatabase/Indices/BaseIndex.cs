@@ -24,6 +24,8 @@ namespace KellermanSoftware.NinjaWinRTDatabase.Indices
             // A fresh index holds no changes, so it starts clean until an insert, update or delete
             // marks it dirty.
             IsDirty = false;
+            // The stored index leaves out the live database reference (set again on load).
+            KellermanSoftware.SerializationWinRT.Serializer.SetIgnoreProperties(GetType(), new[] { nameof(DatabaseReference) });
         }
         #endregion
 
@@ -95,8 +97,8 @@ namespace KellermanSoftware.NinjaWinRTDatabase.Indices
 
 
         /// <summary>
-        /// IgnoreColumn keeps the live database reference out of what gets stored for the index, so
-        /// only the index's own state is persisted.
+        /// The live database reference is kept out of what gets stored for the index (the
+        /// constructor registers it with the serializer), so only the index's own state is persisted.
         /// </summary>
         [IgnoreColumn]
         public virtual NinjaDbPro DatabaseReference { get; set; }

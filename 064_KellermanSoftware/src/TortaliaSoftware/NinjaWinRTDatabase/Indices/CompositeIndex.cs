@@ -59,8 +59,9 @@ namespace KellermanSoftware.NinjaWinRTDatabase.Indices
                     _uniqueItems.Clear();
                 }
 
-                // Records are built lazily as the loop runs. Style must already be set, because it
-                // decides whether the unique lookup is filled.
+                // Records are built lazily as the loop runs. A stored index may set this before its
+                // Style (still the default Unique then), so the unique lookup may be filled for a
+                // non-unique index; it is read in Unique style only.
                 IEnumerable<CompositeIndexRecord<T>> results = value.Select(x => new CompositeIndexRecord<T>(this, x.Key, x.Value));
 
                 foreach (var indexRecord in results)
@@ -69,9 +70,8 @@ namespace KellermanSoftware.NinjaWinRTDatabase.Indices
 
                     if (Style == IndexStyle.Unique)
                     {
-                        // Dictionary.Add throws on a repeated serialized value, leaving the index
-                        // partly restored.
-                        _uniqueItems.Add(indexRecord.GetIndexString(), indexRecord);
+                        // A repeated serialized value replaces the entry.
+                        _uniqueItems[indexRecord.GetIndexString()] = indexRecord;
                     }
                 }
             }
