@@ -41,7 +41,7 @@ namespace Tests.NinjaWinRT
             return new NinjaDbPro(NewFolder(), name);
         }
 
-        private static string NewFolder()
+        internal static string NewFolder()
         {
             string dir = Path.Combine(Path.GetTempPath(), "ninjawinrt-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
@@ -124,10 +124,16 @@ namespace Tests.NinjaWinRT
             await db.CloseDatabaseAsync();
         }
     
-        private static async Task<NinjaDbPro> OpenWithThreeGoalsAsync()
+        internal static async Task<NinjaDbPro> OpenAsync(string dir, string name = "Goals")
         {
-            var db = NewDatabase("Goals");
+            var db = new NinjaDbPro(dir, name);
             await db.OpenDatabaseAsync();
+            return db;
+        }
+
+        internal static async Task<NinjaDbPro> OpenWithThreeGoalsAsync(string dir = null)
+        {
+            var db = await OpenAsync(dir ?? NewFolder());
             await db.SaveAsync(new List<Goal> { new Goal { Name = "apple pie", Cost = 3m },
                 new Goal { Name = "banana split", Cost = 5m }, new Goal { Name = "cherry pie", Cost = 5m } });
             return db;

@@ -8,6 +8,7 @@ using KellermanSoftware.NinjaWinRTDatabase;
 using KellermanSoftware.NinjaWinRTDatabase.Attributes;
 using KellermanSoftware.NinjaWinRTDatabase.Indices;
 using Xunit;
+using static Tests.NinjaWinRT.NinjaDbProTests;
 
 namespace Tests.NinjaWinRT
 {
@@ -65,28 +66,6 @@ namespace Tests.NinjaWinRT
 
     public class RulesAndXmlTests
     {
-        private static string NewFolder()
-        {
-            string dir = Path.Combine(Path.GetTempPath(), "ninjawinrt-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            return dir;
-        }
-
-        private static async Task<NinjaDbPro> OpenAsync(string dir, string name = "Goals")
-        {
-            var db = new NinjaDbPro(dir, name);
-            await db.OpenDatabaseAsync();
-            return db;
-        }
-
-        private static async Task<NinjaDbPro> OpenWithGoalsAsync(string dir = null)
-        {
-            var db = await OpenAsync(dir ?? NewFolder());
-            await db.SaveAsync(new List<Goal> { new Goal { Name = "apple pie", Cost = 3m },
-                new Goal { Name = "banana split", Cost = 5m }, new Goal { Name = "cherry pie", Cost = 5m } });
-            return db;
-        }
-
         // Job 1: exists / delete a database.
         [Fact]
         public async Task DatabaseExistsUntilDeletedAndIsDeletedOnlyWhenClosed()
@@ -110,7 +89,7 @@ namespace Tests.NinjaWinRT
         [Fact]
         public async Task LoadPartialFillsOnlyTheMembersNamedTypeDotMember()
         {
-            var db = await OpenWithGoalsAsync();
+            var db = await OpenWithThreeGoalsAsync();
 
             Goal partial = await db.LoadPartialAsync<Goal>(2, new List<string> { "Goal.Name", "Cost", "Pet.Cost" });
             Assert.Equal("banana split", partial.Name);
@@ -124,7 +103,7 @@ namespace Tests.NinjaWinRT
         [Fact]
         public async Task DeleteByObjectRemovesTheRecordOfItsKey()
         {
-            var db = await OpenWithGoalsAsync();
+            var db = await OpenWithThreeGoalsAsync();
             Goal cherry = await db.LoadAsync<Goal>(3);
 
             Assert.Equal(1, await db.DeleteAsync(cherry));
@@ -138,7 +117,7 @@ namespace Tests.NinjaWinRT
         [Fact]
         public async Task CompositeIndexAnswersWholeAndExactQueries()
         {
-            var db = await OpenWithGoalsAsync();
+            var db = await OpenWithThreeGoalsAsync();
             await db.AddCompositeIndexAsync<Goal>("CostName", new List<string> { "Cost", "Name" }, IndexStyle.NonUnique);
             Assert.True(await db.IndexExistsAsync<Goal>("CostName"));
 
@@ -158,7 +137,7 @@ namespace Tests.NinjaWinRT
         [Fact]
         public async Task FullTextPhraseMatchesInsideWordsAndRegexAsGiven()
         {
-            var db = await OpenWithGoalsAsync();
+            var db = await OpenWithThreeGoalsAsync();
             await db.AddFullTextIndexAsync<Goal>("Words", "Name");
 
             Assert.Equal(2, Assert.Single(await db.SearchPhraseAsync<Goal>("Words", "NANA SP", true)).PrimaryKey);
@@ -173,7 +152,7 @@ namespace Tests.NinjaWinRT
         [Fact]
         public async Task TextSearchesRefuseAnIndexThatIsNotFullText()
         {
-            var db = await OpenWithGoalsAsync();
+            var db = await OpenWithThreeGoalsAsync();
             await db.AddIndexAsync<Goal, decimal>("ByCost", "Cost", IndexStyle.NonUnique);
 
             await Assert.ThrowsAsync<NinjaDbProException>(() => db.SearchPhraseAsync<Goal>("ByCost", "pie", true));
@@ -187,7 +166,7 @@ namespace Tests.NinjaWinRT
         public async Task ExportedSchemaListsEachStoredTypeAndIsKeptInItsFile()
         {
             string dir = NewFolder();
-            var db = await OpenWithGoalsAsync(dir);
+            var db = await OpenWithThreeGoalsAsync(dir);
             await db.SaveAsync(new Pet { Name = "Rex" });
 
             List<SchemaClass> schema = await db.GetExportSchemaAsync();
@@ -224,7 +203,7 @@ namespace Tests.NinjaWinRT
         [Fact]
         public async Task ImportedXmlKeepsTheKeysAndNewRecordsFollowThem()
         {
-            var source = await OpenWithGoalsAsync();
+            var source = await OpenWithThreeGoalsAsync();
             string xml = await source.ExportTableToXmlAsync<Goal>();
             await source.CloseDatabaseAsync();
 

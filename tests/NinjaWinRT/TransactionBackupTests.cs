@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using KellermanSoftware.NinjaWinRTDatabase;
 using KellermanSoftware.NinjaWinRTDatabase.Attributes;
 using Xunit;
+using static Tests.NinjaWinRT.NinjaDbProTests;
 
 namespace Tests.NinjaWinRT
 {
@@ -39,20 +40,6 @@ namespace Tests.NinjaWinRT
         public void Dispose()
         {
             Environment.SetEnvironmentVariable("WINRT_LOCALFOLDER", null);
-        }
-
-        private static string NewFolder()
-        {
-            string dir = Path.Combine(Path.GetTempPath(), "ninjawinrt-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            return dir;
-        }
-
-        private static async Task<NinjaDbPro> OpenAsync(string dir)
-        {
-            var db = new NinjaDbPro(dir, "Goals");
-            await db.OpenDatabaseAsync();
-            return db;
         }
 
         private static async Task<string[]> NamesAsync(NinjaDbPro db)
