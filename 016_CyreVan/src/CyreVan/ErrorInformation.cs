@@ -91,7 +91,7 @@ namespace CyreVan
         /// </summary>
         internal static string WriteErrorLog(Exception ex)
         {
-            string path = Path.GetTempPath() + Guid.NewGuid().ToString() + ".txt";
+            string path = FileUtil.GetTempFileName(".txt");
             File.WriteAllText(path, ex.ToString(), Encoding.UTF8);
             return path;
         }
