@@ -60,8 +60,8 @@ namespace KellermanSoftware.CheapReportsForShopify.Reports
                     outputTable.Rows.Add(row);
                 }
 
-                string year = kvp.Key.Item2.ToString();
-                row[year] = (row[year] == DBNull.Value ? 0m : (decimal)row[year]) + (decimal)kvp.Value;
+                // Each month and year is one entry of the dictionary, so its cell is set once.
+                row[kvp.Key.Item2.ToString()] = (decimal)kvp.Value;
                 row["Total"] = (decimal)row["Total"] + (decimal)kvp.Value;
             }
 
