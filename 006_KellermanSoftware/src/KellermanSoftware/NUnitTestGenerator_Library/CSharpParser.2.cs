@@ -113,8 +113,6 @@ namespace KellermanSoftware.NUnitTestGenerator_Library
                     return "new System.Xml.XmlQualifiedName()";
                 default:
                     //User Defined Type
-                    if (type == null || type.IndexOf(".", StringComparison.Ordinal) < 2)
-                        return GetNewStatement(type);
                     return GetNewStatement(type);
             }
         }
