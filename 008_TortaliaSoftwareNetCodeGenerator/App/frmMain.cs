@@ -266,7 +266,7 @@ namespace TortaliaSoftware.NetCodeGenerator
 
         private void AddEntity()
         {
-            string name = Prompt("Add Entity", "Entity name", string.Empty);
+            string name = GuiUtility.InputBox("Entity name", "Add Entity", string.Empty).Trim();
             if (!string.IsNullOrEmpty(name))
                 Presenter.AddEntity(name, true);
         }
@@ -276,7 +276,7 @@ namespace TortaliaSoftware.NetCodeGenerator
             if (SelectedEntity == null)
                 return;
 
-            string name = Prompt("Rename Entity", "Entity name", SelectedEntity.Name);
+            string name = GuiUtility.InputBox("Entity name", "Rename Entity", SelectedEntity.Name).Trim();
             if (!string.IsNullOrEmpty(name) && name != SelectedEntity.Name)
                 Presenter.RenameEntity(SelectedEntity.Name, name);
         }
@@ -313,20 +313,6 @@ namespace TortaliaSoftware.NetCodeGenerator
                     box.Text = dialog.SelectedPath;
                     IsDirty = true;
                 }
-            }
-        }
-
-        private string Prompt(string title, string label, string value)
-        {
-            using (var form = new KryptonForm { Text = title, ClientSize = new Size(360, 90), StartPosition = FormStartPosition.CenterParent, MinimizeBox = false, MaximizeBox = false })
-            {
-                var text = new KryptonTextBox { Text = value, Location = new Point(12, 28), Width = 336 };
-                var ok = new KryptonButton { Text = "OK", DialogResult = DialogResult.OK, Location = new Point(192, 58) };
-                var cancel = new KryptonButton { Text = "Cancel", DialogResult = DialogResult.Cancel, Location = new Point(276, 58) };
-                form.Controls.AddRange(new Control[] { new KryptonLabel { Text = label, Location = new Point(12, 8), AutoSize = true }, text, ok, cancel });
-                form.AcceptButton = ok;
-                form.CancelButton = cancel;
-                return form.ShowDialog(this) == DialogResult.OK ? text.Text.Trim() : null;
             }
         }
 
