@@ -477,7 +477,7 @@ namespace KellermanSoftware.NetDataAccessLayer
 
         public virtual List<Dictionary<string, object>> LoadTop(string tableName, string whereClause, Dictionary<string, object> parameters, string orderBy, int maxRecords)
         {
-            string sql = BuildTopRecordsSql(WrapTableName(tableName), whereClause, OrderByClause(orderBy), maxRecords);
+            string sql = BuildTopRecordsSql(WrapTableName(tableName), whereClause, Common.OrderByClause(orderBy), maxRecords);
             return Load(sql, parameters);
         }
 
@@ -487,20 +487,6 @@ namespace KellermanSoftware.NetDataAccessLayer
             if (string.IsNullOrEmpty(tableName) || tableName.Contains(".") || tableName != tableName.Trim('[', ']', '"', '`'))
                 return tableName;
             return Wrap(tableName);
-        }
-
-        protected static string WhereClause(string whereClause)
-        {
-            if (string.IsNullOrEmpty(whereClause))
-                return string.Empty;
-            return whereClause.TrimStart().StartsWith("WHERE", StringComparison.OrdinalIgnoreCase) ? whereClause : "WHERE " + whereClause;
-        }
-
-        protected static string OrderByClause(string orderBy)
-        {
-            if (string.IsNullOrEmpty(orderBy))
-                return string.Empty;
-            return orderBy.TrimStart().StartsWith("ORDER BY", StringComparison.OrdinalIgnoreCase) ? orderBy : "ORDER BY " + orderBy;
         }
 
         /// <summary>
@@ -514,7 +500,7 @@ namespace KellermanSoftware.NetDataAccessLayer
                 sql.Append(((ITopProvider)this).GetTopClause(maxRecords)).Append(" ");
             sql.Append("*");
             sql.AppendFormat("\r\nFROM {0}", tableName);
-            string where = WhereClause(whereClause);
+            string where = Common.WhereClause(whereClause);
             if (this is IRowNumberProvider)
             {
                 string rowNumber = ((IRowNumberProvider)this).GetRowNumberClause(maxRecords);

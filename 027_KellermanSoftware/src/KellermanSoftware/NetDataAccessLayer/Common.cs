@@ -44,6 +44,22 @@ namespace KellermanSoftware.NetDataAccessLayer
             return sb.ToString();
         }
 
+        /// <summary>The where clause with WHERE in front unless it has it; empty for none.</summary>
+        public static string WhereClause(string whereClause)
+        {
+            if (string.IsNullOrEmpty(whereClause))
+                return string.Empty;
+            return whereClause.TrimStart().StartsWith("WHERE", StringComparison.OrdinalIgnoreCase) ? whereClause : "WHERE " + whereClause;
+        }
+
+        /// <summary>The order with ORDER BY in front unless it has it; empty for none.</summary>
+        public static string OrderByClause(string orderBy)
+        {
+            if (string.IsNullOrEmpty(orderBy))
+                return string.Empty;
+            return orderBy.TrimStart().StartsWith("ORDER BY", StringComparison.OrdinalIgnoreCase) ? orderBy : "ORDER BY " + orderBy;
+        }
+
         /// <summary>Converts a database value to a property type (nullables, enums, Guid, bool, TimeSpan).</summary>
         public static object ChangeType(object value, Type fromType, Type toType)
         {

@@ -344,9 +344,9 @@ namespace KellermanSoftware.NetDataAccessLayer
         {
             var sb = new StringBuilder("SELECT * FROM " + FullName(table));
             if (!string.IsNullOrEmpty(whereClause))
-                sb.Append("\r\n").Append(whereClause.TrimStart().StartsWith("WHERE", StringComparison.OrdinalIgnoreCase) ? whereClause : "WHERE " + whereClause);
+                sb.Append("\r\n").Append(Common.WhereClause(whereClause));
             if (!string.IsNullOrEmpty(orderBy))
-                sb.Append("\r\n").Append(orderBy.TrimStart().StartsWith("ORDER BY", StringComparison.OrdinalIgnoreCase) ? orderBy : "ORDER BY " + orderBy);
+                sb.Append("\r\n").Append(Common.OrderByClause(orderBy));
             return sb.ToString();
         }
 
@@ -474,9 +474,9 @@ namespace KellermanSoftware.NetDataAccessLayer
             {
                 TableName = FullName(table),
                 PrimaryKeyName = table.PrimaryKey == null ? null : _provider.Wrap(table.PrimaryKey.ColumnName),
-                WhereClause = string.IsNullOrEmpty(whereClause) || whereClause.TrimStart().StartsWith("WHERE", StringComparison.OrdinalIgnoreCase) ? whereClause : "WHERE " + whereClause,
+                WhereClause = Common.WhereClause(whereClause),
                 Parameters = parameters ?? new Dictionary<string, object>(),
-                OrderByClause = orderBy.TrimStart().StartsWith("ORDER BY", StringComparison.OrdinalIgnoreCase) ? orderBy : "ORDER BY " + orderBy,
+                OrderByClause = Common.OrderByClause(orderBy),
                 PageNumber = page,
                 PageSize = pageSize
             };
@@ -518,8 +518,8 @@ namespace KellermanSoftware.NetDataAccessLayer
 
         public List<T> LoadLookup<T>() where T : class, new()
         {
-            Table table = Map(typeof(T));
-            return LoadAll<T>(_mapper.GetFirstStringColumn(table) == null ? null : _provider.Wrap(_mapper.GetFirstStringColumn(table)));
+            string textColumn = _mapper.GetFirstStringColumn(Map(typeof(T)));
+            return LoadAll<T>(textColumn == null ? null : _provider.Wrap(textColumn));
         }
 
         #endregion
