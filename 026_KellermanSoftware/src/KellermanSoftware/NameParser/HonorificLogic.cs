@@ -1,7 +1,5 @@
 namespace KellermanSoftware.NameParser
 {
-    using System.Linq;
-
     /// <summary>
     /// Honorifics like Mr, Mrs and Dr
     /// </summary>
@@ -15,18 +13,16 @@ namespace KellermanSoftware.NameParser
         /// <returns>True if the part is an honorific</returns>
         public bool CheckHonorific(ParserParameters parms, ParsedNamePart parsedNamePart)
         {
-            string name = parsedNamePart.ToString();
+            string name = parsedNamePart.ToString().Trim('.').ToUpper();
 
             //Check for honorific names like Dr for neutral gender
-            parsedNamePart.IsHonorific =
-                NameLists.NeutralHonorifics.Any(x => name.Trim('.').ToUpper().Equals(x));
+            parsedNamePart.IsHonorific = NameLists.NeutralHonorifics.Contains(name);
 
             if (parsedNamePart.IsHonorific)
                 return true;
 
             //Check for female honorific names
-            parsedNamePart.IsHonorific =
-                NameLists.FemaleHonorifics.Any(x => name.Trim('.').ToUpper().Equals(x));
+            parsedNamePart.IsHonorific = NameLists.FemaleHonorifics.Contains(name);
 
             if (parsedNamePart.IsHonorific)
             {
@@ -39,8 +35,7 @@ namespace KellermanSoftware.NameParser
             }
 
             //Check for male honorific names
-            parsedNamePart.IsHonorific =
-                NameLists.MaleHonorifics.Any(x => name.Trim('.').ToUpper().Equals(x));
+            parsedNamePart.IsHonorific = NameLists.MaleHonorifics.Contains(name);
 
             if (parsedNamePart.IsHonorific)
             {
