@@ -67,16 +67,24 @@ namespace Heijden.DNS
     {
         public const int DefaultPort = 53;
 
+        private IPEndPoint[] _dnsServers;
+
         public Resolver()
         {
-            DnsServers = new LookupClient().NameServers.Select(n => new IPEndPoint(IPAddress.Parse(n.Address), n.Port)).ToArray();
             Recursion = true;
             TimeOut = 1;
             Retries = 3;
             TransportType = TransportType.Udp;
         }
 
-        public IPEndPoint[] DnsServers { get; set; }
+        /// <summary>
+        /// The servers to ask; the system's own unless set (read from the system only when nothing set them)
+        /// </summary>
+        public IPEndPoint[] DnsServers
+        {
+            get => _dnsServers ?? (_dnsServers = new LookupClient().NameServers.Select(n => new IPEndPoint(IPAddress.Parse(n.Address), n.Port)).ToArray());
+            set => _dnsServers = value;
+        }
 
         /// <summary>
         /// The server to ask: an IP address or host name, with an optional ":port" after an IPv4 address or name
