@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 
 namespace TortaliaSoftware.NetEmailValidation
 {
@@ -13,7 +12,7 @@ namespace TortaliaSoftware.NetEmailValidation
         /// </summary>
         public static string ToLongTimeString(DateTime value)
         {
-            return value.ToString(CultureInfo.CurrentCulture.DateTimeFormat.LongTimePattern, CultureInfo.CurrentCulture);
+            return value.ToLongTimeString();
         }
     }
 }
