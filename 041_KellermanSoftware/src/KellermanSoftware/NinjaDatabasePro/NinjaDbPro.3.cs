@@ -329,7 +329,7 @@ namespace KellermanSoftware.NinjaDatabasePro
             EncryptionSalt = IndexManager.DecodeString(null, 2L, 1332918104, 4);
             IsDatabaseOpen = false;
             context.Serializer = new Serializer();
-            journal = new ConstraintReporter();
+            journal = new App.IndexManagement.ValidationMessageBuilder();
             encryption = new Encryption();
             compression = new Compression();
             context.TypeIds = new Dictionary<Type, int>();

@@ -19,7 +19,7 @@ namespace KellermanSoftware.NinjaDatabasePro
         private readonly string databaseDirectory;
         private IStorageStream storageStream;
         private readonly Dictionary<Type, long> identityCounters;
-        private readonly ConstraintReporter journal;
+        private readonly App.IndexManagement.ValidationMessageBuilder journal;
         private IEncryption encryption;
         private readonly Compression compression;
         private readonly List<int> freeSlots;
@@ -186,7 +186,7 @@ namespace KellermanSoftware.NinjaDatabasePro
         private void ValidateValue(Type type, object value)
         {
             // The report is cast with "as". Anything that is not a string counts as no errors.
-            var msg = journal.BuildReport(type, value) as string;
+            var msg = journal.GetValidationMessage(type, value) as string;
 
             // A null or empty report means the value passed validation.
             if (!string.IsNullOrEmpty(msg))

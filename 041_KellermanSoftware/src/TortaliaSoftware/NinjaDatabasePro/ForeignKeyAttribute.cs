@@ -21,5 +21,16 @@ namespace KellermanSoftware.NinjaDatabasePro
 			internal PageHeader details;
 			internal long rawValue;
 		}
+
+		/// <summary>
+		/// The per-type attribute caches of the validation message builder: default values,
+		/// NotNull properties and Required properties.
+		/// </summary>
+		internal sealed class PropertyCache
+		{
+			internal System.Collections.Generic.Dictionary<Type, System.Collections.Generic.Dictionary<System.Reflection.PropertyInfo, object>> ValueCache;
+			internal System.Collections.Generic.Dictionary<Type, System.Collections.Generic.List<System.Reflection.PropertyInfo>> PropertyList;
+			internal System.Collections.Generic.Dictionary<Type, System.Collections.Generic.List<System.Reflection.PropertyInfo>> AttributeProperties;
+		}
 	}
 }

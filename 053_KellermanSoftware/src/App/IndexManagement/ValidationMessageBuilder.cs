@@ -55,9 +55,9 @@ namespace App.IndexManagement
             {
                 foreach (KeyValuePair<PropertyInfo, object> pair in propertyCache.ValueCache[sourceClass])
                 {
-                    // Exact type match only; a value of a derived or boxed numeric type such as
-                    // int for a long property goes through the conversion branch instead.
-                    if (pair.Value.GetType() == pair.Key.PropertyType)
+                    // Exact type match (or a null default) only; a value of a derived or boxed numeric
+                    // type such as int for a long property goes through the conversion branch instead.
+                    if (pair.Value == null || pair.Value.GetType() == pair.Key.PropertyType)
                     {
                         pair.Key.SetValue(currentValue, pair.Value, null);
                     }
@@ -277,11 +277,11 @@ namespace App.IndexManagement
                     // 11 fails.
                     if (value.ToString().Length > pair.Value)
                     {
-                        // Arguments are ordered so the limit fills slot 1 and the class name slot
-                        // 2, e.g. "Name (20) is longer than allowed Person, the value was ...".
+                        // The class name fills slot 1 and the limit slot 2, e.g.
+                        // "Name (Person) is longer than allowed 20, the value was ...".
                         sb.AppendFormat("{0} ({1}) is longer than allowed {2}, the value was {3}{4}",
                             GetCaption(sourceClass, pair.Key),
-                            pair.Value, GetClassName(sourceClass), value, Environment.NewLine);
+                            GetClassName(sourceClass), pair.Value, value, Environment.NewLine);
                     }
                 }
             }
