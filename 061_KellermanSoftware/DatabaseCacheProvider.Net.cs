@@ -161,10 +161,19 @@ namespace KellermanSoftware.Caching.CacheProviders
                 return null;
 
             CommitTransaction();
+            string serialized = LoadSerializedByKey(key, objectColumn);
+            return serialized == null ? null : DeserializeFromString<T>(serialized);
+        }
+
+        /// <summary>
+        ///     The serialized object, without its header, stored in objectColumn of the row keyed by
+        ///     CacheKey (given MySQL and SQLite tables); null when there is none
+        /// </summary>
+        protected string LoadSerializedByKey(string key, string objectColumn)
+        {
             var parms = new Dictionary<string, object>();
             parms.Add(ParameterPrefix + "CacheKey", key);
-            string serialized = UnpackCacheObject(StoredText(ExecuteScalar("SELECT " + objectColumn + " FROM " + CacheTableName + " WHERE CacheKey = " + ParameterPrefix + "CacheKey", parms)));
-            return serialized == null ? null : DeserializeFromString<T>(serialized);
+            return UnpackCacheObject(StoredText(ExecuteScalar("SELECT " + objectColumn + " FROM " + CacheTableName + " WHERE CacheKey = " + ParameterPrefix + "CacheKey", parms)));
         }
 
         /// <summary>

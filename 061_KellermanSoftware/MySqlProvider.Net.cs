@@ -66,9 +66,7 @@ namespace KellermanSoftware.Caching.CacheProviders
                     continue;
 
                 // The use count lives in the header, so the stored object is rewritten with it.
-                var keyParms = new Dictionary<string, object>();
-                keyParms.Add(p + "CacheKey", item.Value.CacheKey);
-                string serialized = UnpackCacheObject(StoredText(ExecuteScalar("SELECT CacheObject FROM " + CacheTableName + " WHERE CacheKey = " + p + "CacheKey", keyParms)));
+                string serialized = LoadSerializedByKey(item.Value.CacheKey, "CacheObject");
 
                 if (serialized != null)
                 {

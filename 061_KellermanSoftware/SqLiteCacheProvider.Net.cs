@@ -53,9 +53,7 @@ namespace KellermanSoftware.Caching.CacheProviders
 
                 // The last use and the use count live in the header, so the stored object is
                 // rewritten with them.
-                var keyParms = new Dictionary<string, object>();
-                keyParms.Add(p + "CacheKey", item.Value.CacheKey);
-                string serialized = UnpackCacheObject(StoredText(ExecuteScalar("SELECT CacheValue FROM " + CacheTableName + " WHERE CacheKey = " + p + "CacheKey", keyParms)));
+                string serialized = LoadSerializedByKey(item.Value.CacheKey, "CacheValue");
 
                 if (serialized != null)
                 {
