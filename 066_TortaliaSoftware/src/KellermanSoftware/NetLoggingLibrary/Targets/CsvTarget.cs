@@ -23,8 +23,8 @@ namespace KellermanSoftware.NetLoggingLibrary.Targets
 
         private void Setup()
         {
-            Header = "LogTime,Message,Additional,TotalMilliseconds,LogLevel,MachineName,UserName,ProcessName,CallingMethod,LineNumber" + Environment.NewLine;
-            MessageFormat = "%LogTime%,%Message%,%Additional%,%TotalMilliseconds%,%LogLevel%,%MachineName%,%UserName%,%ProcessName%,%CallingMethod%,%LineNumber%%NewLine%";
+            Header = CsvHeader + Environment.NewLine;
+            MessageFormat = CsvMessageFormat;
         }
 
         override protected string Extension => ".csv";

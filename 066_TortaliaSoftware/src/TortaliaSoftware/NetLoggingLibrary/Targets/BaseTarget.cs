@@ -59,6 +59,16 @@ namespace KellermanSoftware.NetLoggingLibrary.Targets
     [XmlInclude(typeof(MsmqTarget))]
     public abstract class BaseTarget : ITarget, IDisposable
     {
+        /// <summary>
+        /// The layout of the CSV targets, under CsvHeader; ProcessField escapes the fields as CSV for it alone
+        /// </summary>
+        internal const string CsvMessageFormat = "%LogTime%,%Message%,%Additional%,%TotalMilliseconds%,%LogLevel%,%MachineName%,%UserName%,%ProcessName%,%CallingMethod%,%LineNumber%%NewLine%";
+
+        /// <summary>
+        /// The header row of the CSV targets
+        /// </summary>
+        internal const string CsvHeader = "LogTime,Message,Additional,TotalMilliseconds,LogLevel,MachineName,UserName,ProcessName,CallingMethod,LineNumber";
+
         #region Private Variables
 
         // Epoch used for %MillisecondsSince1970%. Its Kind is Unspecified, and DateTime
@@ -640,7 +650,7 @@ namespace KellermanSoftware.NetLoggingLibrary.Targets
 
             // CSV escaping likewise applies only when MessageFormat exactly matches this default
             // CSV layout. Reordering or adding a column disables it.
-            if (MessageFormat == "%LogTime%,%Message%,%Additional%,%TotalMilliseconds%,%LogLevel%,%MachineName%,%UserName%,%ProcessName%,%CallingMethod%,%LineNumber%%NewLine%")
+            if (MessageFormat == CsvMessageFormat)
             {
                 return Util.EscapeCsvCharacters(field);
             }
