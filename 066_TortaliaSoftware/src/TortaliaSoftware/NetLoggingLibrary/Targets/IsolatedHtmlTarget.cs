@@ -12,6 +12,13 @@ namespace KellermanSoftware.NetLoggingLibrary.Targets
     [Serializable]
     public sealed class IsolatedHtmlTarget : BaseIsolatedFileTarget
     {
+        /// <summary>
+        /// The page of the HTML targets: header, footer and one table row an entry
+        /// </summary>
+        internal const string HtmlHeader = "<!DOCTYPE html PUBLIC \"-//W3C//DTD XHTML 1.0 Transitional//EN\" \"http://www.w3.org/TR/xhtml1/DTD/xhtml1-transitional.dtd\"><html xmlns=\"http://www.w3.org/1999/xhtml\"><head><title>Tortalia Logger</title><link href=\"log.css\" rel=\"stylesheet\" type=\"text/css\" /></head><body><table><thead><tr id=\"headerrow\"><th>Log Time</th><th>Message</th><th>Additional</th><th>Total Milliseconds</th><th>Log Level</th><th>Machine Name</th><th>User Name</th><th>Process Name</th><th>Calling Method</th><th>Line Number</th></tr></thead><tbody>";
+        internal const string HtmlFooter = "</tbody></table></body></html>";
+        internal const string HtmlMessageFormat = "<tr class=\"%LogLevel%\"><td>%LogTime%</td><td>%Message%</td><td>%Additional%</td><td>%TotalMilliseconds%</td><td>%LogLevel%</td><td>%MachineName%</td><td>%UserName%</td><td>%ProcessName%</td><td>%CallingMethod%</td><td>%LineNumber%</td></tr>%NewLine%";
+
         public IsolatedHtmlTarget()
         {
             Name = "IsolatedHtmlTarget";
@@ -32,9 +39,9 @@ namespace KellermanSoftware.NetLoggingLibrary.Targets
 
             // The header links "log.css" by a relative path, so the page is only styled when the
             // stylesheet sits beside it.
-            Header = "<!DOCTYPE html PUBLIC \"-//W3C//DTD XHTML 1.0 Transitional//EN\" \"http://www.w3.org/TR/xhtml1/DTD/xhtml1-transitional.dtd\"><html xmlns=\"http://www.w3.org/1999/xhtml\"><head><title>Tortalia Logger</title><link href=\"log.css\" rel=\"stylesheet\" type=\"text/css\" /></head><body><table><thead><tr id=\"headerrow\"><th>Log Time</th><th>Message</th><th>Additional</th><th>Total Milliseconds</th><th>Log Level</th><th>Machine Name</th><th>User Name</th><th>Process Name</th><th>Calling Method</th><th>Line Number</th></tr></thead><tbody>" + Environment.NewLine;
-            Footer = "</tbody></table></body></html>" + Environment.NewLine;
-            MessageFormat = "<tr class=\"%LogLevel%\"><td>%LogTime%</td><td>%Message%</td><td>%Additional%</td><td>%TotalMilliseconds%</td><td>%LogLevel%</td><td>%MachineName%</td><td>%UserName%</td><td>%ProcessName%</td><td>%CallingMethod%</td><td>%LineNumber%</td></tr>%NewLine%";
+            Header = HtmlHeader + Environment.NewLine;
+            Footer = HtmlFooter + Environment.NewLine;
+            MessageFormat = HtmlMessageFormat;
         }
 
         override protected string Extension => ".htm";
