@@ -23,7 +23,7 @@ namespace KellermanSoftware.NetFtpLibrary
 
     internal sealed class DefaultFileSystemStorage : IFileSystemStorage
     {
-        private static string LocalApplicationDataPath => Environment.GetEnvironmentVariable(RuntimeInformation.IsOSPlatform(OSPlatform.Windows) ? "LocalAppData" : "HOME");
+        internal static string LocalApplicationDataPath => Environment.GetEnvironmentVariable(RuntimeInformation.IsOSPlatform(OSPlatform.Windows) ? "LocalAppData" : "HOME");
 
         public string WriteTempTextFile(string fileName, string text)
         {

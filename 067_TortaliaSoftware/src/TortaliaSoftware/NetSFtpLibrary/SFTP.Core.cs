@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net.Sockets;
 using System.Reflection;
-using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 using KellermanSoftware.Common;
 using Renci.SshNet;
@@ -235,7 +234,7 @@ namespace TortaliaSoftware.NetSFtpLibrary
 
         internal static string AssemblyVersion => typeof(SFTP).Assembly.GetName().Version.ToString();
 
-        internal static string LocalApplicationDataPath => Environment.GetEnvironmentVariable(RuntimeInformation.IsOSPlatform(OSPlatform.Windows) ? "LocalAppData" : "HOME");
+        internal static string LocalApplicationDataPath => DefaultFileSystemStorage.LocalApplicationDataPath;
         #endregion
 
         #region Connection
