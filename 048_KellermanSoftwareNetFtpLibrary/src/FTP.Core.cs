@@ -1014,24 +1014,7 @@ namespace KellermanSoftware.NetFtpLibrary
                     CurrentFileNumber++;
                 }
 
-                InternalPath = oldPath;
-                ImplicitConnection = previousImplicit;
-                DisconnectImplicit();
                 AsyncInProgress = false;
-                IsBusy = false;
-
-                TransferCompleteEventHandler copy = TransferCompleteEvent;
-                if (copy != null)
-                {
-                    TransferCompletedEventArgs e = new TransferCompletedEventArgs(this);
-                    e.SessionGuid = SessionGuid;
-                    e.CustomObject = CustomObject;
-                    e.RetryInfo = RetryInfo;
-                    e.FilesTransfered = FilesToTransfer;
-                    copy(this, e);
-                }
-
-                return FilesToTransfer;
             }
             catch (Exception ex)
             {
@@ -1051,6 +1034,20 @@ namespace KellermanSoftware.NetFtpLibrary
                 DisconnectImplicit();
                 IsBusy = false;
             }
+
+            // raised when all is put back, so that the handlers may use this instance at once
+            TransferCompleteEventHandler copy = TransferCompleteEvent;
+            if (copy != null)
+            {
+                TransferCompletedEventArgs e = new TransferCompletedEventArgs(this);
+                e.SessionGuid = SessionGuid;
+                e.CustomObject = CustomObject;
+                e.RetryInfo = RetryInfo;
+                e.FilesTransfered = FilesToTransfer;
+                copy(this, e);
+            }
+
+            return FilesToTransfer;
         }
 
         private void RaiseFileComplete(string ftpDirectory, string ftpFileName, string localFilePath)
