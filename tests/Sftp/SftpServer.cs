@@ -22,14 +22,9 @@ namespace Tests.Sftp
         public static string FreshDirectory(SFTP sftp, string name)
         {
             string dir = name + "-" + Guid.NewGuid().ToString("N").Substring(0, 8);
-            Assert(sftp.CreateDirectory(dir));
+            Xunit.Assert.True(sftp.CreateDirectory(dir));
             sftp.CurrentDirectory = dir;
             return dir;
-        }
-
-        private static void Assert(bool condition)
-        {
-            Xunit.Assert.True(condition);
         }
     }
 }
