@@ -5,7 +5,8 @@ using System.Text;
 namespace KellermanSoftware.Common
 {
 	/// <summary>
-	/// File helpers (base: 003's and 012's FileUtil; ExtractPath is 040's Util.ExtractPath).
+	/// File helpers (base: 003's and 012's FileUtil; ExtractPath, GetCurrentDirectory and PathSlash are 040's Util,
+	/// ExtractFileName is 048's Util.ExtractFileName).
 	/// </summary>
 	public static partial class FileUtil
 	{
@@ -22,7 +23,7 @@ namespace KellermanSoftware.Common
 		/// </summary>
 		public static string ExtractFileName(string sFullPath)
 		{
-			return Path.GetFileName(sFullPath);
+			return Util.ExtractFileName(sFullPath);
 		}
 
 		/// <summary>
@@ -30,7 +31,7 @@ namespace KellermanSoftware.Common
 		/// </summary>
 		public static string GetCurrentDirectory()
 		{
-			return PathSlash(AppDomain.CurrentDomain.BaseDirectory);
+			return Util.GetCurrentDirectory();
 		}
 
 		/// <summary>
@@ -38,10 +39,7 @@ namespace KellermanSoftware.Common
 		/// </summary>
 		public static string PathSlash(string path)
 		{
-			string slash = Convert.ToString(Path.DirectorySeparatorChar);
-			if (path.Length == 0) return path;
-			if (path.EndsWith(slash)) return path;
-			return path + slash;
+			return Util.PathSlash(path);
 		}
 
 		/// <summary>
