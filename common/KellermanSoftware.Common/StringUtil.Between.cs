@@ -1,20 +1,16 @@
-using System.Text.RegularExpressions;
-
 namespace KellermanSoftware.Common
 {
 	/// <summary>
-	/// Parsing helpers of StringUtil (IsNumeric: 031's; StringBetween is 048's Util.StringBetween).
+	/// Parsing helpers of StringUtil (IsNumeric is 031's Util.IsNumeric; StringBetween is 048's Util.StringBetween).
 	/// </summary>
 	public static partial class StringUtil
 	{
-		private static readonly Regex _numericRegex = new Regex(@"^\d+$", RegexOptions.Compiled);
-
 		/// <summary>
 		/// True when the text holds digits only
 		/// </summary>
 		public static bool IsNumeric(string input)
 		{
-			return input != null && _numericRegex.IsMatch(input);
+			return input != null && Util.IsNumeric(input);
 		}
 
 		/// <summary>

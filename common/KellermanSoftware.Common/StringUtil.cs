@@ -3,7 +3,7 @@ using System;
 namespace KellermanSoftware.Common
 {
 	/// <summary>
-	/// String helpers (base: 003's StringUtil).
+	/// String helpers (base: 003's StringUtil; TakeOffEnd is 048's Util.TakeOffEnd).
 	/// </summary>
 	public static partial class StringUtil
 	{
@@ -12,10 +12,7 @@ namespace KellermanSoftware.Common
 		/// </summary>
 		public static string TakeOffEnd(this string sIn, string sTakeOff)
 		{
-			string sOut = sIn;
-			if ((sIn.Length > 0) && sIn.EndsWith(sTakeOff))
-				sOut = sIn.Substring(0, sIn.Length - sTakeOff.Length);
-			return sOut;
+			return Util.TakeOffEnd(sIn, sTakeOff);
 		}
 
 		/// <summary>
