@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.IO;
 using System.Text;
+using KellermanSoftware.Common;
 using KellermanSoftware.CsvReports;
 using Xunit;
 
@@ -17,7 +18,7 @@ namespace Tests.CsvReports
         [Fact]
         public void FileIsReadThroughTypedGettersAndSchema()
         {
-            string path = CsvWriterTests.TempFile();
+            string path = FileUtil.GetTempFileName(".csv");
             File.WriteAllText(path, "Id,Full Name,Active,Price,Key,Born\r\n7,\"Doe, J\",True,2,d3b07384-d9a0-4c9b-8f3e-2b1a5c6d7e8f,2020-05-06\r\n");
 
             using (IDataReader reader = new CsvDataReader(new CsvReader(), path))
@@ -104,7 +105,7 @@ namespace Tests.CsvReports
         {
             var ex = Assert.Throws<DataException>(() => new CsvDataReader(new CsvReader(), ToStream("\r\n")));
             Assert.Equal("No data", ex.Message);
-            Assert.Throws<FileNotFoundException>(() => new CsvDataReader(new CsvReader(), CsvWriterTests.TempFile()));
+            Assert.Throws<FileNotFoundException>(() => new CsvDataReader(new CsvReader(), FileUtil.GetTempFileName(".csv")));
         }
     }
 }

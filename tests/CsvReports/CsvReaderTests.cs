@@ -5,6 +5,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
+using KellermanSoftware.Common;
 using KellermanSoftware.CsvReports;
 using TortaliaSoftware.CsvReports;
 using Xunit;
@@ -34,7 +35,7 @@ namespace Tests.CsvReports
         public void ShopifyExportFileAndStreamGiveTablesWithSpacelessColumns()
         {
             string csv = "Name,Financial Status,Created at,Notes\r\n#1001,paid,2020-01-02 10:00:00 -0500,\"Leave at door, \"\"back\"\"\r\nthanks\"\r\n#1002,pending,2020-01-03 11:00:00 -0500\r\n";
-            string path = CsvWriterTests.TempFile();
+            string path = FileUtil.GetTempFileName(".csv");
             File.WriteAllText(path, csv, new UTF8Encoding(true));
             var reader = new CsvReader();
 

@@ -4,6 +4,7 @@ using System.Data;
 using System.Globalization;
 using System.IO;
 using System.Text;
+using KellermanSoftware.Common;
 using KellermanSoftware.CsvReports;
 using TortaliaSoftware.CsvReports;
 using Xunit;
@@ -30,11 +31,6 @@ namespace Tests.CsvReports
             return new CsvWriter { DefaultCultureInfo = CultureInfo.InvariantCulture, DateTimeFormat = "yyyy-MM-dd" };
         }
 
-        internal static string TempFile()
-        {
-            return Path.Combine(Path.GetTempPath(), "csvreports-" + Guid.NewGuid().ToString("N") + ".csv");
-        }
-
         [Fact]
         public void ClassListIsWrittenToStringFileAndWriterAlike()
         {
@@ -45,7 +41,7 @@ namespace Tests.CsvReports
 
             Assert.Equal(expected, writer.ClassListToCsvString(People));
 
-            string path = TempFile();
+            string path = FileUtil.GetTempFileName(".csv");
             writer.ClassListToCsvFile(People, path);
             Assert.Equal(expected, File.ReadAllText(path, writer.DefaultEncoding));
             File.Delete(path);
@@ -70,7 +66,7 @@ namespace Tests.CsvReports
             };
             var list = new[] { new Person { FirstName = "O'Neil", Amount = 1.5m, Created = new DateTime(2020, 1, 2) } };
 
-            string path = TempFile();
+            string path = FileUtil.GetTempFileName(".csv");
             writer.ClassListToCsvFile(list, path, new List<string> { "Amount", "FirstName", "Created" });
             byte[] bytes = File.ReadAllBytes(path);
             File.Delete(path);
@@ -128,7 +124,7 @@ namespace Tests.CsvReports
 
             Assert.Equal(expected, writer.DataTableToCsvString(table));
 
-            string path = TempFile();
+            string path = FileUtil.GetTempFileName(".csv");
             writer.DataTableToCsvFile(table, path, new List<string> { "Qty", "Name" });
             Assert.Equal("Qty,Name" + Environment.NewLine + "3,\"a,b\"" + Environment.NewLine + ",c" + Environment.NewLine, File.ReadAllText(path));
             File.Delete(path);
@@ -142,7 +138,7 @@ namespace Tests.CsvReports
         public void AppendWritesTheHeaderOnlyWhereAsked()
         {
             var writer = NewWriter();
-            string path = TempFile();
+            string path = FileUtil.GetTempFileName(".csv");
             writer.AppendToCsvFile(People[0], path);
             writer.AppendToCsvFile(People[0], path, new List<string> { "FirstName" });
             Assert.Equal(new[] { "First Name,Amount,Created", "Ann,1.5,2020-01-02", "Ann" }, File.ReadAllLines(path));

@@ -4,6 +4,7 @@ using System.Data;
 using System.Drawing;
 using System.IO;
 using System.Text;
+using KellermanSoftware.Common;
 using KellermanSoftware.ExcelReports;
 using OfficeOpenXml;
 using OfficeOpenXml.Style;
@@ -36,11 +37,6 @@ namespace Tests.ExcelReports
             };
         }
 
-        internal static string TempFile(string extension)
-        {
-            return Path.Combine(Path.GetTempPath(), "excel-" + Guid.NewGuid().ToString("N") + extension);
-        }
-
         private static ExcelPackage Open(string path)
         {
             return new ExcelPackage(new FileInfo(path));
@@ -66,7 +62,7 @@ namespace Tests.ExcelReports
         {
             var generator = new ExcelReportsGenerator();
 
-            string classListPath = TempFile(".xlsx");
+            string classListPath = FileUtil.GetTempFileName(".xlsx");
             generator.GenerateFromClassList(People(), "People", classListPath);
             using (var package = Open(classListPath))
             {
@@ -94,7 +90,7 @@ namespace Tests.ExcelReports
                 Assert.Equal(3, Convert.ToInt32(sheet.Cells["B2"].Value));
             }
 
-            string csvPath = TempFile(".xlsx");
+            string csvPath = FileUtil.GetTempFileName(".xlsx");
             generator.GenerateFromCsvString("First,Second\r\n\"a, b\",2\r\n", "Csv", csvPath);
             using (var package = Open(csvPath))
             {
@@ -119,8 +115,8 @@ namespace Tests.ExcelReports
         public void MultiSheetWorkbookIsFilledFromEverySourceAndSaved()
         {
             var generator = new ExcelReportsGenerator();
-            string path = TempFile(".xlsx");
-            string csvFile = TempFile(".csv");
+            string path = FileUtil.GetTempFileName(".xlsx");
+            string csvFile = FileUtil.GetTempFileName(".csv");
             File.WriteAllText(csvFile, "Code,Label\nA1,Alpha\n");
 
             Workbook workbook = generator.WorkbookFactory(path);
@@ -165,7 +161,7 @@ namespace Tests.ExcelReports
             using (var package = Open(stream))
                 Assert.Equal(5, package.Workbook.Worksheets.Count);
 
-            string otherPath = TempFile(".xlsx");
+            string otherPath = FileUtil.GetTempFileName(".xlsx");
             generator.SaveWorkbook(workbook, otherPath);
             Assert.True(new FileInfo(otherPath).Length > 0);
 
@@ -296,8 +292,8 @@ namespace Tests.ExcelReports
         [Fact]
         public void ReplaceValuesChangesWholeCellMatchesAndMergedCells()
         {
-            string source = TempFile(".xlsx");
-            string dest = TempFile(".xlsx");
+            string source = FileUtil.GetTempFileName(".xlsx");
+            string dest = FileUtil.GetTempFileName(".xlsx");
             using (var package = new ExcelPackage(new FileInfo(source)))
             {
                 var sheet = package.Workbook.Worksheets.Add("Letter");
