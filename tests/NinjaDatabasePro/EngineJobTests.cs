@@ -188,6 +188,8 @@ namespace Tests.NinjaDatabasePro
 
             Assert.Equal(new[] { "Ann" }, before.Seen);
             Assert.Equal(new[] { "Anna" }, afterUpdate.Seen);
+            db.Delete<Person>(ann.PersonId);
+            Assert.Equal(new[] { ann.PersonId.ToString() }, afterDelete.Seen);
             db.CloseDatabase();
         }
 

@@ -34,10 +34,12 @@ namespace KellermanSoftware.NinjaDatabasePro
             Func<IStorageStream, bool> collectRecord = stream =>
             {
                 var block = context.CurrentBlock;
-                // Records queued for deletion are not gathered, so they never reach the new file.
+                // Records queued for deletion are not gathered, so they never reach the new file;
+                // their after-delete triggers fire.
                 if (lazyValueCache.ContainsKey(block.GetTypeId()) && lazyValueCache[block.GetTypeId()].Contains(block.GetRecordId()))
                 {
                     context.RowsDeleted++;
+                    FireTriggers(GetTypeById(block.GetTypeId()), block.GetRecordId(), TriggerAction.AfterDelete);
                     return true;
                 }
 
