@@ -168,6 +168,10 @@ namespace Tests.Sftp
                 Assert.Equal("deep", File.ReadAllText(Path.Combine(target, "copy", "sub", "deep", "deep.log")));
                 Assert.Equal(3, down.Count(t => !t.FileInfo.IsDirectory));
                 Assert.Equal(current, sftp.CurrentDirectory);
+
+                Assert.True(sftp.DirectoriesEqual(tree, Path.Combine(target, "copy")));
+                File.WriteAllText(Path.Combine(target, "copy", "sub", "inner.txt"), "changed");
+                Assert.False(sftp.DirectoriesEqual(tree, Path.Combine(target, "copy")));
             }
         }
 

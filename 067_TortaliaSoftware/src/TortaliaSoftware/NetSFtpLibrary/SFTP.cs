@@ -1279,10 +1279,12 @@ namespace TortaliaSoftware.NetSFtpLibrary
                 if (!Directory.Exists(localPath2))
                     return false;
 
-                // Subfolders are compared pairwise by index, so equality relies on both
-                // GetDirectories calls returning names in the same order.
+                // Subfolders are compared pairwise by index, so both listings are sorted (Linux
+                // lists in no particular order).
                 var directories1 = Directory.GetDirectories(localPath1, "*.*", SearchOption.TopDirectoryOnly);
                 var directories2 = Directory.GetDirectories(localPath2, "*.*", SearchOption.TopDirectoryOnly);
+                Array.Sort(directories1, StringComparer.Ordinal);
+                Array.Sort(directories2, StringComparer.Ordinal);
 
                 if (directories1.Length != directories2.Length)
                     return false;
@@ -1291,8 +1293,7 @@ namespace TortaliaSoftware.NetSFtpLibrary
                 {
                     // Only the last path segment is compared, so folders with the same name at
                     // different roots are treated as equal when their contents match.
-                    if (Util.GetLastWords(directories1[i], @"\", Util.NumberOfWords(directories1[i], @"\")) !=
-                        Util.GetLastWords(directories2[i], @"\", Util.NumberOfWords(directories2[i], @"\")))
+                    if (Path.GetFileName(directories1[i]) != Path.GetFileName(directories2[i]))
                     {
                         return false;
                     }
@@ -1305,6 +1306,8 @@ namespace TortaliaSoftware.NetSFtpLibrary
 
                 var files1 = Directory.GetFiles(localPath1, "*.*", SearchOption.TopDirectoryOnly);
                 var files2 = Directory.GetFiles(localPath2, "*.*", SearchOption.TopDirectoryOnly);
+                Array.Sort(files1, StringComparer.Ordinal);
+                Array.Sort(files2, StringComparer.Ordinal);
 
                 if (files1.Length != files2.Length)
                     return false;
