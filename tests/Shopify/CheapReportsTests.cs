@@ -26,12 +26,12 @@ namespace Tests.Shopify
         // Shopify's orders export: one row per line item; later line items of an order leave the
         // order columns empty.
         internal const string OrdersCsv =
-            "Name,Email,Financial Status,Fulfillment Status,Created at,Subtotal,Taxes,Total,Discount Code,Discount Amount,Shipping Method,Payment Method,Lineitem name,Lineitem price,Lineitem sku,Billing Zip,Billing Province,Billing Country,Shipping Province\n" +
-            "#1001,ann@example.com,paid,fulfilled,2022-03-10 12:00:00 -0500,100.00,7.00,107.00,SAVE10,10.00,Ground,Stripe,NET Mug - Large,60.00,MUG-L,90210,CA,US,CA\n" +
-            "#1001,,,,,,,,,,,,Poster,40.00,POS-1,,,,\n" +
-            "#1002,bob@example.com,pending,unfulfilled,2022-07-04 12:00:00 -0500,50.00,0.00,50.00,,0.00,Express,PayPal,Poster,50.00,POS-1,10001,NY,US,NY\n" +
-            "#1003,ann@example.com,paid,fulfilled,2023-03-20 12:00:00 -0500,80.00,5.60,85.60,,0.00,Ground,Stripe,NET Mug - Small,80.00,MUG-S,90210,CA,US,CA\n" +
-            "#1004,test@example.com,paid,fulfilled,2023-05-02 12:00:00 -0500,20.00,0.00,20.00,,0.00,Ground,Stripe,Poster,20.00,POS-1,M5V,ON,CA,ON\n";
+            "Name,Email,Financial Status,Paid at,Fulfillment Status,Created at,Subtotal,Taxes,Total,Discount Code,Discount Amount,Shipping Method,Payment Method,Lineitem name,Lineitem price,Lineitem sku,Billing Zip,Billing Province,Billing Country,Shipping Province\n" +
+            "#1001,ann@example.com,paid,2023-01-05 12:00:00 -0500,fulfilled,2022-03-10 12:00:00 -0500,100.00,7.00,107.00,SAVE10,10.00,Ground,Stripe,NET Mug - Large,60.00,MUG-L,90210,CA,US,CA\n" +
+            "#1001,,,,,,,,,,,,,Poster,40.00,POS-1,,,,\n" +
+            "#1002,bob@example.com,pending,,unfulfilled,2022-07-04 12:00:00 -0500,50.00,0.00,50.00,,0.00,Express,PayPal,Poster,50.00,POS-1,10001,NY,US,NY\n" +
+            "#1003,ann@example.com,paid,2023-03-20 12:00:00 -0500,fulfilled,2023-03-20 12:00:00 -0500,80.00,5.60,85.60,,0.00,Ground,Stripe,NET Mug - Small,80.00,MUG-S,90210,CA,US,CA\n" +
+            "#1004,test@example.com,paid,2023-05-02 12:00:00 -0500,fulfilled,2023-05-02 12:00:00 -0500,20.00,0.00,20.00,,0.00,Ground,Stripe,Poster,20.00,POS-1,M5V,ON,CA,ON\n";
 
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "shopify-" + Guid.NewGuid().ToString("N"));
 
@@ -61,7 +61,7 @@ namespace Tests.Shopify
         {
             return new OrderFilters
             {
-                StartDate = new DateTime(2000, 1, 1), EndDate = new DateTime(2100, 1, 1),
+                DateType = "Created at", StartDate = new DateTime(2000, 1, 1), EndDate = new DateTime(2100, 1, 1),
                 FinancialStatus = "All", FulfillmentStatus = "All", DiscountCode = "All", ShippingMethod = "All",
                 Product = "All", Sku = "All", PaymentMethod = "All", ShipmentState = "All"
             };
@@ -114,6 +114,8 @@ namespace Tests.Shopify
             OrderFilters dates = AllFilters();
             dates.StartDate = new DateTime(2023, 1, 1);
             Assert.Equal(new object[] { "#1003", "#1004" }, manager.GetFilteredData(dates).Rows.Cast<DataRow>().Select(r => r["Name"]).ToArray());
+            dates.DateType = "Paid at";   // #1001 was paid in 2023, #1002 not at all
+            Assert.Equal(new object[] { "#1001", "#1001", "#1003", "#1004" }, manager.GetFilteredData(dates).Rows.Cast<DataRow>().Select(r => r["Name"]).ToArray());
 
             OrderFilters product = AllFilters();
             product.Product = ".NET Mug";

@@ -121,7 +121,7 @@ namespace KellermanSoftware.CheapReportsForShopify
 
                 // Each filter returns true to exclude the row. The && chain stops at the first
                 // exclusion, so later filters are skipped for that row.
-                if (!FilterByCreatedAt(row, filters)
+                if (!FilterByDate(row, filters)
                     && !FilterByFinancialStatus(row, filters)
                     && !FilterByFulfillmentStatus(row, filters)
                     && !FilterByDiscountCode(row, filters)
@@ -303,13 +303,13 @@ namespace KellermanSoftware.CheapReportsForShopify
 
 
         /// <summary>
-        /// An unparseable or missing Createdat excludes the row. Only dates are compared, so the
-        /// whole end day is included.
+        /// Compares the date column that DateType names ("Paid at" is column Paidat). An unparseable
+        /// or missing date excludes the row. Only dates are compared, so the whole end day is included.
         /// </summary>
-        private static bool FilterByCreatedAt(DataRow row, OrderFilters filters)
+        private static bool FilterByDate(DataRow row, OrderFilters filters)
         {
             DateTime orderDate;
-            if (!DateTime.TryParse(row["Createdat"] as string, out orderDate))
+            if (!DateTime.TryParse(row[filters.DateType.Replace(" ", "")] as string, out orderDate))
             {
                 return true;
             }
