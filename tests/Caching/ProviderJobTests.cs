@@ -69,6 +69,14 @@ namespace Tests.Caching
         }
 
         [Fact]
+        public void NinjaProviderHandsItsLicenceToTheDatabase()
+        {
+            string dir = CacheJobTests.TempDir();
+            var cache = new NinjaDbProCacheProvider { DatabaseDirectory = dir, DatabaseName = "Cache", DatabaseStorageLocation = new FileDatabase(), NinjaDbProUserName = "Someone", NinjaDbProLicenseKey = "not-a-key" };
+            Assert.ThrowsAny<Exception>(() => cache.Save("k", Person.Make("X")));
+        }
+
+        [Fact]
         public void SqLiteProviderCreatesItsTablesAndKeepsItems()
         {
             string file = Path.Combine(CacheJobTests.TempDir(), "cache.db");

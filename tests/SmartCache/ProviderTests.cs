@@ -130,10 +130,11 @@ namespace Tests.SmartCacheJobs
             Assert.Null(cache.Get<byte[]>("item0", "r"));
         }
 
-        [Fact]
-        public void ScavengingRemovesExpiredItems()
+        [Theory]
+        [MemberData(nameof(Stored))]
+        public void ScavengingRemovesExpiredItems(string kind)
         {
-            var cache = Provider("sqlite");
+            var cache = Provider(kind);
             cache.Set("old", "x", DateTimeOffset.Now.AddSeconds(1), "r");
             cache.Set("new", "y", DateTimeOffset.Now.AddMinutes(5), "r");
             System.Threading.Thread.Sleep(1500);

@@ -977,7 +977,7 @@ namespace KellermanSoftware.Serialization
             Type t = IsNullable(type)
                 ? Nullable.GetUnderlyingType(type)
                 : type;
-            return ((t).IsPrimitive || t == typeof(decimal) || t == typeof(DateTime)
+            return ((t).IsPrimitive || t == typeof(decimal) || t == typeof(DateTime) || t == typeof(DateTimeOffset)
                 || t == typeof(TimeSpan) || t == typeof(string) || t.IsEnum ||
                         t == typeof(Guid) || t == typeof(Uri));
         }
@@ -1420,6 +1420,11 @@ namespace KellermanSoftware.Serialization
             {
                 w.Write(((DateTime)value).Ticks);
             }
+            else if (type == typeof(DateTimeOffset))
+            {
+                w.Write(((DateTimeOffset)value).Ticks);
+                w.Write(((DateTimeOffset)value).Offset.Ticks);
+            }
             else if (type == typeof(TimeSpan))
             {
                 w.Write(((TimeSpan)value).Ticks);
@@ -1529,6 +1534,11 @@ namespace KellermanSoftware.Serialization
             if (type == typeof(DateTime))
             {
                 return new DateTime(w.ReadInt64());
+            }
+
+            if (type == typeof(DateTimeOffset))
+            {
+                return new DateTimeOffset(w.ReadInt64(), new TimeSpan(w.ReadInt64()));
             }
 
             if (type == typeof(TimeSpan))

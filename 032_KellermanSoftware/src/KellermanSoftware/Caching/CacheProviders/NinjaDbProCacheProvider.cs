@@ -77,7 +77,9 @@ namespace KellermanSoftware.Caching.CacheProviders
 
                     _ninjaDb = new NinjaDbPro(DatabaseDirectory, DatabaseName)
                     {
-                        Storage = DatabaseStorageLocation
+                        Storage = DatabaseStorageLocation,
+                        UserName = NinjaDbProUserName,
+                        LicenseKey = NinjaDbProLicenseKey
                     };
                 }
             }
