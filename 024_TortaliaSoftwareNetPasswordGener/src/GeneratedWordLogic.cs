@@ -1,11 +1,11 @@
 namespace TortaliaSoftware.NetPasswordGenerator
 {
     /// <summary>
-    /// What ReadableNonsenseLogic and UnreadableLogic share: made up lower case words of 3 to 8 letters
+    /// What ReadableNonsenseLogic and UnreadableLogic share: made up lower case words of 1 to 8 letters
     /// </summary>
     abstract class GeneratedWordLogic
     {
-        private const int MinWordLength = 3;
+        private const int MinWordLength = 1;
         private const int MaxWordLength = 8;
         protected readonly RandomGenerator _randomGenerator = new RandomGenerator();
 

@@ -36,6 +36,26 @@ namespace Tests.PasswordGenerator
             }
         }
 
+        [Theory]
+        [InlineData(WordStyle.PopularWords)]
+        [InlineData(WordStyle.ReadableNonsense)]
+        [InlineData(WordStyle.Unreadable)]
+        public void GeneratesValidPasswordsUnderTightRules(WordStyle style)
+        {
+            foreach (int[] lengths in new[] { new[] { 16, 16 }, new[] { 8, 10 } })
+            {
+                _generator.ResetConfiguration();
+                _generator.Config.WordStyle = style;
+                _generator.Config.MinLength = lengths[0];
+                _generator.Config.MaxLength = lengths[1];
+                for (int i = 0; i < 300; i++)
+                {
+                    string password = _generator.Generate();
+                    Assert.True(_generator.ValidPassword(password), password);
+                }
+            }
+        }
+
         [Fact]
         public void PlacesNumbersAndSpecialCharactersWhereAsked()
         {
