@@ -169,6 +169,27 @@ namespace Tests.NUnitTestGenerator
         }
 
         [Fact]
+        public void GenerateTests_WritesOneTestClassPerPublicClassOfAFile()
+        {
+            string source = Write("Billing.cs", "namespace Acme.Billing\r\n{\r\n    public class Calculator\r\n    {\r\n" +
+                "        public int Total { get; set; }\r\n\r\n        public int Add(int a, int b)\r\n        {\r\n            return a + b;\r\n        }\r\n\r\n" +
+                "        internal void Hidden()\r\n        {\r\n        }\r\n    }\r\n\r\n    public class Printer\r\n    {\r\n" +
+                "        public void PrintLine(string text)\r\n        {\r\n        }\r\n    }\r\n}\r\n");
+
+            GenerationResult result = Generator().GenerateTests(new[] { source }, Template("NUnit.cs"), _dir);
+
+            Assert.Equal(new[] { "CalculatorTest.cs", "PrinterTest.cs" }, result.ResultFiles.Select(Path.GetFileName));
+            string calculator = File.ReadAllText(Path.Combine(_dir, "CalculatorTest.cs"));
+            string printer = File.ReadAllText(Path.Combine(_dir, "PrinterTest.cs"));
+            Assert.Contains("namespace Acme.Billing.Tests", calculator);
+            Assert.Contains("Tests of Calculator:", calculator);
+            Assert.Contains("int results = _calculator.Add(a, b);", calculator);
+            Assert.Contains("namespace Acme.Billing.Tests", printer);
+            Assert.Contains("public class PrinterTest", printer);
+            Assert.Contains("_printer.PrintLine(text);", printer);
+        }
+
+        [Fact]
         public void GenerateTests_TrialModeStopsAfterTwentyFiles()
         {
             var sources = Enumerable.Range(1, 21).Select(i => Write("C" + i + ".cs", CSharpSource.Replace("CustMgr", "Calc" + i))).ToList();

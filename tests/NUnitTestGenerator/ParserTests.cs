@@ -92,6 +92,7 @@ namespace Tests.NUnitTestGenerator
         {
             Assert.Equal("CustomerMgr", AbbreviationExpander.ExpandAbbreviation("CustMgr"));
             Assert.Equal("Ledger", AbbreviationExpander.ExpandAbbreviation("Ledger"));
+            Assert.Equal("Calculator", AbbreviationExpander.ExpandAbbreviation("Calculator"));
         }
     }
 }

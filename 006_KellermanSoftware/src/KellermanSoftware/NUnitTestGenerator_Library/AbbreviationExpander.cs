@@ -25,7 +25,7 @@ namespace KellermanSoftware.NUnitTestGenerator_Library
             }
 
             //Use the longest first.
-            foreach (var abbreviation in _translations.Keys.Where(abbreviation => text.StartsWith(abbreviation, StringComparison.Ordinal)).OrderByDescending(abbreviation => abbreviation.Length))
+            foreach (var abbreviation in _translations.Keys.Where(abbreviation => text.StartsWith(abbreviation, StringComparison.Ordinal) && (text.Length == abbreviation.Length || !Char.IsLower(text, abbreviation.Length))).OrderByDescending(abbreviation => abbreviation.Length))
             {
                 if (text.StartsWith(abbreviation, StringComparison.Ordinal))
                 {

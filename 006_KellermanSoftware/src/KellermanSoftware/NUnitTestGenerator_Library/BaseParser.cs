@@ -1022,7 +1022,6 @@ namespace KellermanSoftware.NUnitTestGenerator_Library
             if (_openedClasses.Count > 0)
             {
                 _openedClasses.Peek().OpenNestedBlock();
-                return;
             }
 
             if (_openedNamespaces.Count > 0)
