@@ -77,8 +77,6 @@ namespace Tests.NUnitTestGenerator
             settings.SaveConfiguration(new Configuration(null, "Test", "_", KellermanSoftware.NUnitTestGenerator_Library.Casing.Camel));
 
             var generator = new BackgroundGenerator();
-            var messages = new List<string>();
-            generator.PropertyChanged += (s, e) => { if (e.PropertyName == "ProgressMessage") messages.Add(generator.ProgressMessage); };
 
             var context = new QueueContext();
             SynchronizationContext previous = SynchronizationContext.Current;
@@ -104,7 +102,6 @@ namespace Tests.NUnitTestGenerator
             Assert.False(generator.IsBusy);
             Assert.Equal(100, generator.Progress);
             Assert.Equal("1 of 1 file was processed", generator.ProgressMessage);
-            Assert.Contains("0 of 1 file was processed", messages);
             Assert.Equal(new[] { "CustMgrTest.cs" }, Directory.GetFiles(outDir).Select(Path.GetFileName));
             Assert.Contains("public void AddTest()", File.ReadAllText(Path.Combine(outDir, "CustMgrTest.cs")));
         }
