@@ -24,11 +24,14 @@ namespace KellermanSoftware.WordReports
         /// <returns>An enumerable of PropertyInfo objects</returns>
         public static IEnumerable<PropertyInfo> GetPublicProperties(Type type)
         {
-            // This cache is a plain static Dictionary with no locking, so calls for new types from
-            // several threads at once can corrupt it or throw on the Add.
-            if (_properties.ContainsKey(type))
+            // This cache is a plain static Dictionary, so every access to it is made under a lock
+            // to allow calls for new types from several threads at once.
+            lock (_properties)
             {
-                return _properties[type];
+                if (_properties.ContainsKey(type))
+                {
+                    return _properties[type];
+                }
             }
 
             // Indexers are left out because reading them needs index arguments.
@@ -38,7 +41,10 @@ namespace KellermanSoftware.WordReports
 
             // The cached array and the returned query hold the same properties, but the query
             // returned on this first call runs the reflection again each time it is enumerated.
-            _properties.Add(type, result.ToArray());
+            lock (_properties)
+            {
+                _properties[type] = result.ToArray();
+            }
 
             return result;
         }
