@@ -589,7 +589,7 @@ namespace KellermanSoftware.WordReports
             }
             // When column definitions are given, they pick and order the output columns. Otherwise
             // every header becomes a column.
-            int table_columns = columnDefinitions == null ? headers.Length : columnDefinitions.Count;
+            int table_columns = columnDefinitions == null || columnDefinitions.Count == 0 ? headers.Length : columnDefinitions.Count;
 
             Table table = CurrentParagraph.Document.AddTable(table_rows, table_columns);
 
