@@ -202,11 +202,12 @@ namespace KellermanSoftware.Serialization
         private void SerializeObject(BinaryWriter writer, QueuedValue s)
         {
             bool isNullable = ValueIsNullableType(s.Type());
-            Type type = isNullable ? Nullable.GetUnderlyingType(s.Type()) : s.Type();
+            Type valueType = (s.Value() != null && !isNullable) ? s.Value().GetType() : s.Type();
+            Type type = isNullable ? Nullable.GetUnderlyingType(s.Type()) : valueType;
 
-            SerializeValueType(writer, isNullable, s.Type());
+            SerializeValueType(writer, isNullable, valueType);
 
-            if (ObjectIsDefault(s.Value(), s.Type()))
+            if (ObjectIsDefault(s.Value(), valueType))
             {
                 writer.Write((byte)0);
                 return;
@@ -233,19 +234,19 @@ namespace KellermanSoftware.Serialization
                 return;
             }
 
-            if (typeof(Array).IsAssignableFrom(s.Type()))
+            if (typeof(Array).IsAssignableFrom(type))
             {
                 SerializeArray(writer, (Array)s.Value());
                 return;
             }
 
-            if (typeof(IList).IsAssignableFrom(s.Type()))
+            if (typeof(IList).IsAssignableFrom(type))
             {
                 SerializeGenericList(writer, (IList)s.Value());
                 return;
             }
 
-            if (typeof(IDictionary).IsAssignableFrom(s.Type()))
+            if (typeof(IDictionary).IsAssignableFrom(type))
             {
                 SerializeDictionary(writer, (IDictionary)s.Value());
                 return;
@@ -262,7 +263,7 @@ namespace KellermanSoftware.Serialization
         {
             MemberInfo typeInternal = DeserializeValueType(reader);
 
-            if (deserializationInfo.GetTargetType() == typeof(object) || deserializationInfo.GetTargetType().IsInterface)
+            if (deserializationInfo != null && (deserializationInfo.GetTargetType() == typeof(object) || deserializationInfo.GetTargetType().IsInterface || deserializationInfo.GetTargetType().IsAssignableFrom((Type)typeInternal)))
                 deserializationInfo.SetTargetType((Type)typeInternal);
 
             ValueKind code = (ValueKind)reader.ReadByte();
@@ -1093,7 +1094,7 @@ namespace KellermanSoftware.Serialization
         /// </summary>
         private static string FixTypeName(string typeName)
         {
-            if (typeName.Contains(", Version=") || typeName.Contains(", PublicKeyToken="))
+            if (!typeName.Contains(", Version=") && !typeName.Contains(", PublicKeyToken="))
             {
                 return typeName;
             }
