@@ -247,10 +247,11 @@ namespace TortaliaSoftware.Serialization
         private void SerializeObject(BinaryWriter writer, PendingValue currentItem)
         {
             bool isNullable = IsNullable(currentItem.GetObjectType());
-            Type objectType = (isNullable) ? Nullable.GetUnderlyingType(currentItem.GetObjectType()) : currentItem.GetObjectType();
+            Type runtimeType = (!isNullable && currentItem.GetObject() != null) ? currentItem.GetObject().GetType() : currentItem.GetObjectType();
+            Type objectType = (isNullable) ? Nullable.GetUnderlyingType(currentItem.GetObjectType()) : runtimeType;
 
             //The object is null or object is of a different type
-            WriteObjectHeader(writer, isNullable, currentItem.GetObjectType());
+            WriteObjectHeader(writer, isNullable, runtimeType);
 
             if (IsDefaultValue(currentItem.GetObject(), currentItem.GetObjectType()))
             {
@@ -272,15 +273,15 @@ namespace TortaliaSoftware.Serialization
             {
                 SerializeBitArray(writer, (BitArray)currentItem.GetObject());
             }
-            else if (typeof(Array).IsAssignableFrom(currentItem.GetObjectType()))
+            else if (typeof(Array).IsAssignableFrom(runtimeType))
             {
                 SerializeArray(writer, (Array)currentItem.GetObject());
             }
-            else if (typeof(IList).IsAssignableFrom(currentItem.GetObjectType()))
+            else if (typeof(IList).IsAssignableFrom(runtimeType))
             {
                 SerializeList(writer, (IList)currentItem.GetObject());
             }
-            else if (typeof(IDictionary).IsAssignableFrom(currentItem.GetObjectType()))
+            else if (typeof(IDictionary).IsAssignableFrom(runtimeType))
             {
                 SerializeDictionary(writer, (IDictionary)currentItem.GetObject());
             }
@@ -445,7 +446,7 @@ namespace TortaliaSoftware.Serialization
         {
             Type type = ReadObjectHeader(reader);
 
-            if (currentItem.GetElementType() == typeof(object) || currentItem.GetElementType().IsInterface)
+            if (currentItem != null && (currentItem.GetElementType() == typeof(object) || currentItem.GetElementType().IsInterface || currentItem.GetElementType().IsAssignableFrom(type)))
             {
                 currentItem.SetElementType(type);
             }
@@ -1522,7 +1523,7 @@ namespace TortaliaSoftware.Serialization
 
             if (type == typeof(Uri))
             {
-                return new Uri(reader.ReadString());
+                return new Uri(reader.ReadString(), UriKind.RelativeOrAbsolute);
             }
 
             throw new SerializerException(string.Format(CultureInfo.InvariantCulture, CollectionBuilder.ResolveString(typeof(SerializerException), 1378652464, 11, 5), type));
