@@ -373,7 +373,7 @@ namespace KellermanSoftware.NetCachingLibrary
         /// </summary>
         protected override void SaveListBySql(Dictionary<String, CacheInfo> cacheInfoList)
         {
-            var sql = UpdateSyncBySql;
+            var sql = SqlSaveList;
             // The table name is bracketed here, unlike in the create and save statements. The
             // template's placeholder must therefore not add its own brackets.
             sql = sql.Replace("{cachetablename}", string.Format("[{0}]", CacheTableName));
