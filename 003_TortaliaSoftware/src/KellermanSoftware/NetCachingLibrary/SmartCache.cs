@@ -422,18 +422,18 @@ namespace KellermanSoftware.NetCachingLibrary
 
 			try
 			{
-				// A null result from the primary means the key was absent and the value was added;
-				// only then is the secondary written.
-				var result = this.Primary.AddOrGetExisting<T>(key, value, absoluteExpiration, regionName);
+				// The primary reports whether the key was absent and the value was added; only then
+				// is the secondary written.
+				var added = this.Primary.Add<T>(key, value, absoluteExpiration, regionName);
 
 				// The secondary uses Set rather than AddOrGetExisting, so an existing secondary
 				// entry for the key is overwritten.
-				if (result == null && this.Secondary != null)
+				if (added && this.Secondary != null)
 					this.Secondary.Set<T>(key, value, absoluteExpiration, regionName);
 
 				// True means the value was newly added; false means the key already existed in the
 				// primary, or an error was swallowed.
-				return result == null;
+				return added;
 			}
 			catch (Exception ex)
 			{
@@ -489,12 +489,12 @@ namespace KellermanSoftware.NetCachingLibrary
 			CheckDisposed();
 			try
 			{
-				var result = this.Primary.AddOrGetExisting<T>(key, value, policy, regionName);
+				var added = this.Primary.Add<T>(key, value, policy, regionName);
 
-				if (result == null && this.Secondary != null)
+				if (added && this.Secondary != null)
 					this.Secondary.Set<T>(key, value, policy, regionName);
 
-				return result == null;
+				return added;
 			}
 			catch (Exception ex)
 			{
@@ -525,9 +525,9 @@ namespace KellermanSoftware.NetCachingLibrary
 			// separate calls, so two concurrent callers can both see a miss and both write.
 			var item = Get<T>(key, regionName);
 
-			// For value types a stored zero or default compares as non-null, so it is returned as
-			// if found.
-			if (item != null)
+			// For value types a default compares as non-null, so presence is confirmed with
+			// Contains before it is returned as found.
+			if (item != null && Contains(key, regionName))
 				return item;
 			else
 				Set<T>(key, value, absoluteExpiration, regionName);
@@ -551,7 +551,7 @@ namespace KellermanSoftware.NetCachingLibrary
 			//Check if item is in cache
 			var result = Get<T>(item.Key, item.RegionName);
 
-			if (result != null)
+			if (result != null && Contains(item.Key, item.RegionName))
 				return new CacheItem(item.Key, result, item.RegionName);
 			else
 				Set<T>(item, policy);
@@ -574,7 +574,7 @@ namespace KellermanSoftware.NetCachingLibrary
 			CheckDisposed();
 
 			var item = Get<T>(key, regionName);
-			if (item != null)
+			if (item != null && Contains(key, regionName))
 				return item;
 			else
 				Set<T>(key, value, policy, regionName);
@@ -750,9 +750,9 @@ namespace KellermanSoftware.NetCachingLibrary
 			{
 				//Get from Primary
 				var result = Primary.Get<T>(parms.Key, parms.Region);
-				// For a value type T a default value counts as a hit, so the service function is
-				// not called again for it.
-				if (result != null)
+				// For a value type T a default compares as non-null, so presence is confirmed with
+				// Contains before it counts as a hit.
+				if (result != null && Primary.Contains(parms.Key, parms.Region))
 					return result;
 
 				//Get from secondary cache if it exists
@@ -760,7 +760,7 @@ namespace KellermanSoftware.NetCachingLibrary
 				{
 					var secResult = this.Secondary.Get<T>(parms.Key, parms.Region);
 
-					if (secResult != null)
+					if (secResult != null && this.Secondary.Contains(parms.Key, parms.Region))
 					{
 						// A secondary hit is copied back into the primary so the next read is
 						// served from memory.
@@ -814,24 +814,21 @@ namespace KellermanSoftware.NetCachingLibrary
 			{
 				// Unlike Get, this tries to add to the primary first and returns an existing
 				// primary value without touching the secondary.
-				var priResult = Primary.AddOrGetExisting(parms.Key, value, parms.PrimaryExpiration, parms.Region);
-
-				if (priResult != null)
-					return priResult;
+				if (!Primary.Add(parms.Key, value, parms.PrimaryExpiration, parms.Region))
+					return Primary.Get<T>(parms.Key, parms.Region);
 
 				//Get from secondary cache if it exists
 				if (this.Secondary != null)
 				{
 					// Reached only after the primary add succeeded, so the value is already in the
 					// primary when the secondary is checked.
-					var secResult = this.Secondary.AddOrGetExisting(parms.Key, value, parms.SecondaryExpiration, parms.Region);
-
-					if (secResult != null)
+					if (!this.Secondary.Add(parms.Key, value, parms.SecondaryExpiration, parms.Region))
 					{
+						var secResult = this.Secondary.Get<T>(parms.Key, parms.Region);
+
 						// When the secondary already held a value, the primary is overwritten with
-						// the caller's value, not with secResult, so the two levels can then hold
-						// different values.
-						this.Primary.Set(parms.Key, value, parms.PrimaryExpiration, parms.Region);
+						// that existing value so both levels hold the same data.
+						this.Primary.Set(parms.Key, secResult, parms.PrimaryExpiration, parms.Region);
 
 						return secResult;
 					}
@@ -869,14 +866,14 @@ namespace KellermanSoftware.NetCachingLibrary
 			{
 				//Get from Primary
 				var result = Primary.Get<T>(key, regionName);
-				if (result != null)
+				if (result != null && Primary.Contains(key, regionName))
 					return result;
 
 				//Get from secondary cache if it exists
 				if (this.Secondary != null)
 				{
 					var secResult = this.Secondary.Get<T>(key, regionName);
-					if (secResult != null)
+					if (secResult != null && this.Secondary.Contains(key, regionName))
 					{
 						// A value promoted from the secondary gets a fresh primary lifetime from
 						// the config default, not the remaining lifetime it had in the secondary.
@@ -923,14 +920,14 @@ namespace KellermanSoftware.NetCachingLibrary
 			{
 				//Get from Primary
 				T result = Primary.Get<T>(key, regionName);
-				if (result != null)
+				if (result != null && Primary.Contains(key, regionName))
 					return new CacheItem(key, result, regionName);
 
 				//Get from secondary cache if it exists
 				if (this.Secondary != null)
 				{
 					T secResult = Secondary.Get<T>(key, regionName);
-					if (secResult != null)
+					if (secResult != null && Secondary.Contains(key, regionName))
 					{
 						CacheItemPolicy policy = new CacheItemPolicy()
 						{
