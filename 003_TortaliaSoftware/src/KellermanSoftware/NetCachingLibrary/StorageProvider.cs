@@ -35,7 +35,7 @@ namespace KellermanSoftware.NetCachingLibrary
 
         private readonly Dictionary<string, Version> _assemblyVersionList = new Dictionary<string, Version>();
 
-        private Regex _cacheKeyRegex = new Regex("(?<AssemblyName>.*),\\s+Version=(?<Version>.*),\\s+\\w*=\\w*,\\s+\\w*=\\w*\\.(?<Class>.*)\\.\\w*", RegexOptions.Compiled);
+        private Regex _cacheKeyRegex = new Regex("^ASSEMBLY=(?<AssemblyName>[^,]*),\\s+(?<Version>\\d+(\\.\\d+){1,3}),\\s+CLASS=(?<Class>[^,]*),", RegexOptions.Compiled);
 
         private bool _disposed = false;
 
@@ -1507,10 +1507,8 @@ namespace KellermanSoftware.NetCachingLibrary
 
             if (myThread == null) return true;
 
-            if (myThread.ThreadState == ThreadState.Aborted ||
-                myThread.ThreadState == ThreadState.AbortRequested ||
-                myThread.ThreadState == ThreadState.Stopped ||
-                myThread.ThreadState == ThreadState.StopRequested)
+            if ((myThread.ThreadState & (ThreadState.Aborted | ThreadState.AbortRequested |
+                ThreadState.Stopped | ThreadState.StopRequested)) != 0)
             {
                 return true;
             }
@@ -1840,7 +1838,7 @@ namespace KellermanSoftware.NetCachingLibrary
             StackTrace t = new StackTrace(true);
             StackFrame f = t.GetFrame(_stackLevel);
 
-            MethodBase m2 = t.GetFrame(_stackLevel).GetMethod();
+            MethodBase m2 = t.GetFrame(_stackLevel + 1).GetMethod();
 
             if (m2.ReflectedType == null)
             {
