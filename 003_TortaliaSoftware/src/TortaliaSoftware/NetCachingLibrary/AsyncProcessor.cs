@@ -184,7 +184,7 @@ namespace KellermanSoftware.NetCachingLibrary
             {
                 try
                 {
-                    if (IsThreadStopped(_parentThread))
+                    if (_cacheProvider.IsDisposed || (IsThreadStopped(_parentThread) && QueuedItems == 0))
                     {
                         break;
                     }
@@ -201,7 +201,7 @@ namespace KellermanSoftware.NetCachingLibrary
                         continue;
                     }
 
-                    while (!IsThreadStopped(_parentThread) && (!PauseAsyncProcessor || lastProcess.AddSeconds(MIN_PROCESS_SECONDS) <= DateTime.Now) && QueuedItems > 0)
+                    while (!_cacheProvider.IsDisposed && (!PauseAsyncProcessor || lastProcess.AddSeconds(MIN_PROCESS_SECONDS) <= DateTime.Now) && QueuedItems > 0)
                     {
                         lastProcess = DateTime.Now;
 
@@ -211,18 +211,21 @@ namespace KellermanSoftware.NetCachingLibrary
                             if (_cacheQueue.Count == 0) break;
 
                             firstItem = _cacheQueue[0];
+                        }
 
-                            switch (firstItem.Action)
-                            {
-                                case ActionType.Save:
-                                    PerformSave(firstItem);
-                                    break;
-                                case ActionType.Delete:
-                                    PerformDelete(firstItem);
-                                    break;
-                            }
+                        switch (firstItem.Action)
+                        {
+                            case ActionType.Save:
+                                PerformSave(firstItem);
+                                break;
+                            case ActionType.Delete:
+                                PerformDelete(firstItem);
+                                break;
+                        }
 
-                            _cacheQueue.RemoveAt(0);
+                        using (new CustomWriterLock(_processLocker))
+                        {
+                            _cacheQueue.Remove(firstItem);
                         }
                     }
 
