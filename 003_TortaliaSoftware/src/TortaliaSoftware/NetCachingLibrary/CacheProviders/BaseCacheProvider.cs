@@ -288,7 +288,7 @@ namespace KellermanSoftware.NetCachingLibrary.CacheProviders
 
         #region Protected Instance Vars
 
-        private int _defaultExpirationInMinutes;
+        private int _defaultExpirationInMinutes = 1440;
 
         private Serializer _serializer = new Serializer();
 
@@ -319,6 +319,17 @@ namespace KellermanSoftware.NetCachingLibrary.CacheProviders
         {
             // This returns true only when AddOrGetExisting found no existing value and so
             // performed the Set.
+            if (typeof(T).IsValueType)
+            {
+                if (Contains(key, regionName))
+                {
+                    return false;
+                }
+
+                Set(key, value, absoluteExpiration, regionName);
+                return true;
+            }
+
             return AddOrGetExisting(key, value, absoluteExpiration, regionName) == null;
         }
 
@@ -344,7 +355,7 @@ namespace KellermanSoftware.NetCachingLibrary.CacheProviders
         /// <returns>True if the insertion try succeeds, or false if there is an already an entry in the cache with the same key as key</returns>
         public bool Add<T>(String key, T value, CacheItemPolicy policy, String regionName = "Default")
         {
-            return AddOrGetExisting(key, value, policy, regionName) == null;
+            return Add<T>(new CacheItem(key, value, regionName), policy);
         }
         
         /// <summary>
@@ -361,10 +372,10 @@ namespace KellermanSoftware.NetCachingLibrary.CacheProviders
         /// </returns>
         public T AddOrGetExisting<T>(string key, T value, DateTimeOffset absoluteExpiration, string regionName = "Default")
         {
-            // Any non-null value that is found is returned as it is, and no write happens. A value
-            // is stored only when Get returns null.
+            // Any existing value that is found is returned as it is, and no write happens. A value
+            // is stored only when no entry is found.
             T existing =  Get<T>(key, regionName);
-            if (existing != null)
+            if (typeof(T).IsValueType ? Contains(key, regionName) : existing != null)
             {
                 return existing;
             }
@@ -383,7 +394,7 @@ namespace KellermanSoftware.NetCachingLibrary.CacheProviders
         public CacheItem AddOrGetExisting<T>(CacheItem value, CacheItemPolicy policy)
         {
             T existing = Get<T>(value.Key, value.RegionName);
-            if (existing != null)
+            if (typeof(T).IsValueType ? Contains(value.Key, value.RegionName) : existing != null)
             {
                 // The region is normalized so that the returned CacheItem reports "Default"
                 // instead of null.
@@ -408,7 +419,7 @@ namespace KellermanSoftware.NetCachingLibrary.CacheProviders
         public T AddOrGetExisting<T>(string key, T value, CacheItemPolicy policy, string regionName = "Default")
         {
             var existing = Get<T>(key, regionName);
-            if (existing != null)
+            if (typeof(T).IsValueType ? Contains(key, regionName) : existing != null)
             {
                 return existing;
             }
@@ -428,7 +439,7 @@ namespace KellermanSoftware.NetCachingLibrary.CacheProviders
         {
             var value = Get<T>(key, regionName);
 
-            if (value == null)
+            if (typeof(T).IsValueType ? !Contains(key, regionName) : value == null)
             {
                 return null;
             }
