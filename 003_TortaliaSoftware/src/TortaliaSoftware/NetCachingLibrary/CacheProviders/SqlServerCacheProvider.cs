@@ -39,7 +39,7 @@ namespace KellermanSoftware.NetCachingLibrary.CacheProviders
             // The table name here is fixed as SmartCache, so it matches CacheTableName only while
             // that property keeps its default value. Id is the clustered primary key and holds the
             // hash from GetId.
-            get { return "CREATE TABLE SmartCache (\r\n\tId BigInt NOT NULL, \r\n\tCacheKey Text NOT NULL, \r\n\tCacheRegion nvarchar(254) NOT NULL, \r\n\tCacheValue Image NOT NULL, \r\n\tLastAccess DateTime NOT NULL, \r\n\tCreateDate DateTime NOT NULL, \r\n\tSlidingExpirationTimeInSeconds BigInt, \r\n\tAbsoluteExpirationTime DateTime,\r\n    CONSTRAINT [PK_Id] PRIMARY KEY CLUSTERED([Id] ASC) WITH (PAD_INDEX  = OFF,\r\n    STATISTICS_NORECOMPUTE  = OFF,\r\n    IGNORE_DUP_KEY = OFF,\r\n    ALLOW_ROW_LOCKS = ON,\r\n    ALLOW_PAGE_LOCKS = ON)\r\n    ON [PRIMARY]) ON [PRIMARY];\r\n)"; }
+            get { return "CREATE TABLE SmartCache (\r\n\tId BigInt NOT NULL, \r\n\tCacheKey Text NOT NULL, \r\n\tCacheRegion nvarchar(254) NOT NULL, \r\n\tCacheValue Image NOT NULL, \r\n\tLastAccess DateTime NOT NULL, \r\n\tCreateDate DateTime NOT NULL, \r\n\tSlidingExpirationTimeInSeconds BigInt, \r\n\tAbsoluteExpirationTime DateTime,\r\n    CONSTRAINT [PK_Id] PRIMARY KEY CLUSTERED([Id] ASC) WITH (PAD_INDEX  = OFF,\r\n    STATISTICS_NORECOMPUTE  = OFF,\r\n    IGNORE_DUP_KEY = OFF,\r\n    ALLOW_ROW_LOCKS = ON,\r\n    ALLOW_PAGE_LOCKS = ON)\r\n    ON [PRIMARY]) ON [PRIMARY];\r\n"; }
         }
 
         /// <summary>
