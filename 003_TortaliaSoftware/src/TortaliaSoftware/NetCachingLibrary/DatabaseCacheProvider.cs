@@ -495,14 +495,14 @@ namespace TortaliaSoftware.NetCachingLibrary
                 Dictionary<string, object> parms;
 
                 PerformBeginTransaction();
-                sql = "SELECT * FROM SyncTable where MachineName = '{0}machineName' FOR UPDATE";
+                sql = "SELECT * FROM SyncTable where MachineName = {0}machineName FOR UPDATE";
                 sql = sql.Replace("SyncTable", SyncTableName);
                 sql = sql.Replace("{0}", ParameterPrefix);
 
                 parms = new Dictionary<string, object>();
                 parms.Add(string.Format("{0}machineName", ParameterPrefix), Environment.MachineName);
 
-                object results = ExecuteNonQuery(sql, parms);
+                List<Dictionary<string, object>> results = GetRecords(sql, parms);
 
                 // The timestamp comes from the database server, so every machine writes times on
                 // one shared clock.
@@ -516,7 +516,7 @@ namespace TortaliaSoftware.NetCachingLibrary
 
                 // There is one sync row per machine name. An existing row is updated; otherwise a
                 // new row is inserted.
-                if (CString(results).Length > 0)
+                if (results.Count > 0)
                 {
                     sql = "UPDATE SyncTable SET  LastUpdated = {0}updated WHERE MachineName = {0}machineName";
                     sql = sql.Replace("SyncTable", SyncTableName);
@@ -561,7 +561,7 @@ namespace TortaliaSoftware.NetCachingLibrary
         /// </summary>
         protected virtual void DeleteCacheObjectBySql(string cacheGuid)
         {
-            string sql = "DELETE FROM CacheTable WHERE CacheGuid = '{0}cache'";
+            string sql = "DELETE FROM CacheTable WHERE CacheGuid = {0}cache";
             sql = sql.Replace("CacheTable", CacheTableName);
             sql = sql.Replace("{0}", ParameterPrefix);
 
@@ -576,7 +576,7 @@ namespace TortaliaSoftware.NetCachingLibrary
         /// </summary>
         protected virtual T LoadCacheObjectBySql<T>(string cacheGuid) where T : class
         {
-            string sql = "SELECT CacheObject FROM CacheTable WHERE CacheGuid = '{0}cache'";
+            string sql = "SELECT CacheObject FROM CacheTable WHERE CacheGuid = {0}cache";
             sql = sql.Replace("CacheTable", CacheTableName);
             sql = sql.Replace("{0}", ParameterPrefix);
 
@@ -587,8 +587,8 @@ namespace TortaliaSoftware.NetCachingLibrary
             parms.Add(string.Format("{0}cache", ParameterPrefix), cacheGuid);
             object theBinary = ExecuteScalar(sql, parms);
 
-            // A DBNull column returns default(T), which is null because T is a class.
-            if (theBinary == DBNull.Value)
+            // A missing row or a DBNull column returns default(T), which is null because T is a class.
+            if (theBinary == null || theBinary == DBNull.Value)
             {
                 return default(T);
             }
@@ -606,12 +606,13 @@ namespace TortaliaSoftware.NetCachingLibrary
             Dictionary<string, object> parms;
             string theBinary;
 
-            sql = "SELECT * FROM CacheTable where CacheGuid = '{0}cache' FOR UPDATE";
+            sql = "SELECT * FROM CacheTable where CacheGuid = {0}cache FOR UPDATE";
             sql = sql.Replace("CacheTable", CacheTableName);
             sql = sql.Replace("{0}", ParameterPrefix);
 
             parms = new Dictionary<string, object>();
             parms.Add(string.Format("{0}cache", ParameterPrefix), info.CacheGuid);
+            List<Dictionary<string, object>> existing = GetRecords(sql, parms);
             parms.Add(string.Format("{0}key", ParameterPrefix), info.CacheKey);
             // CDbNull is applied to the optional text columns, so absent values are written as
             // database nulls.
@@ -652,6 +653,17 @@ namespace TortaliaSoftware.NetCachingLibrary
             // Dependencies are stored as one pipe-separated string and split again by
             // PipeStringToList on load.
             parms.Add(string.Format("{0}dependencies", ParameterPrefix), ListToPipeString(info.Dependencies));
+
+            if (existing.Count > 0)
+            {
+                sql = "UPDATE CacheTable SET CacheKey = {0}key, AssemblyName = {0}assemblyName, AssemblyVersion = {0}assemblyVersion, ClassName = {0}className, ObjectType = {0}ObjectType, CacheObject = {0}cacheObject, Expiration = {0}expiration, ExpirationMinutes = {0}expirationMinutes, ExpirationDate = {0}expirationDate, CreateDate = {0}createDate, LastUsed = {0}lastUsed, TimesUsed = {0}timesUsed, BytesUsed = {0}bytesUsed, Dependencies = {0}dependencies WHERE CacheGuid = {0}cache";
+            }
+            else
+            {
+                sql = "INSERT INTO CacheTable (CacheGuid, CacheKey, AssemblyName, AssemblyVersion, ClassName, ObjectType, CacheObject, Expiration, ExpirationMinutes, ExpirationDate, CreateDate, LastUsed, TimesUsed, BytesUsed, Dependencies) VALUES({0}cache, {0}key, {0}assemblyName, {0}assemblyVersion, {0}className, {0}ObjectType, {0}cacheObject, {0}expiration, {0}expirationMinutes, {0}expirationDate, {0}createDate, {0}lastUsed, {0}timesUsed, {0}bytesUsed, {0}dependencies)";
+            }
+            sql = sql.Replace("CacheTable", CacheTableName);
+            sql = sql.Replace("{0}", ParameterPrefix);
 
             ExecuteNonQuery(sql, parms);
 
@@ -748,7 +760,7 @@ namespace TortaliaSoftware.NetCachingLibrary
         /// </summary>
         protected virtual bool IsCacheChangedBySql()
         {
-            string sql = "SELECT LastUpdated FROM SyncTable where MachineName = '{0}machineName'";
+            string sql = "SELECT MAX(LastUpdated) FROM SyncTable where MachineName <> {0}machineName";
             sql = sql.Replace("SyncTable", SyncTableName);
             sql = sql.Replace("{0}", ParameterPrefix);
 
