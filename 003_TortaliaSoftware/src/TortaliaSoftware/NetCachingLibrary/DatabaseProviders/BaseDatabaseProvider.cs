@@ -580,10 +580,9 @@ namespace KellermanSoftware.NetCachingLibrary.DatabaseProviders
             columns.AppendFormat("{3}WHERE {0} = {1}{2}{3}", primaryKey, ParameterPrefix, primaryKey.Replace(" ", String.Empty), Environment.NewLine);
 
 
-            // Added with the bare name; ExecuteNonQuery runs CleanParameters again and adds the
-            // prefix. If the key also appears in parameters, both become "@ID" and that second
-            // pass throws on the duplicate key.
-            parameters.Add(primaryKey, primaryKeyValue);
+            // Stored under the prefixed name, so if the key also appears in parameters the entry
+            // is replaced rather than duplicated when ExecuteNonQuery runs CleanParameters again.
+            parameters[String.Format("{0}{1}", ParameterPrefix, primaryKey)] = primaryKeyValue;
 
             sql = columns.ToString();
 
