@@ -419,7 +419,7 @@ namespace KellermanSoftware.Internal
         {
             // Declared constructors include non-public ones, so a private constructor can be
             // invoked.
-            IEnumerable<ConstructorInfo> constructors = type.GetTypeInfo().DeclaredConstructors;
+            IEnumerable<ConstructorInfo> constructors = type.GetTypeInfo().DeclaredConstructors.Where(c => !c.IsStatic);
 
             // A constructor taking a single int is preferred, so collections can be pre-sized with
             // count. For example, List<T>(int) receives capacity 5.
