@@ -210,7 +210,7 @@ namespace ReflectionHelpers
             else if (propertyType == typeof(Uri))
             {
                 string location = binaryReader.ReadString();
-                return new Uri(location);
+                return new Uri(location, UriKind.RelativeOrAbsolute);
             }
             else if (propertyType.GetTypeInfo().IsEnum)
             {                
