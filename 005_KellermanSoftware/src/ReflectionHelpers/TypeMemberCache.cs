@@ -293,7 +293,7 @@ namespace ReflectionHelpers
                 return constructor.Invoke(new object[] { capacity });
             }
 
-            constructor = constructors.Where(c => c.GetParameters().Length == 0).SingleOrDefault();
+            constructor = constructors.Where(c => c.GetParameters().Length == 0 && !c.IsStatic).SingleOrDefault();
             if (constructor != null)
             {
                 return constructor.Invoke(null);
@@ -499,7 +499,7 @@ namespace ReflectionHelpers
         /// <returns>A simple type name</returns>
         private static string ToCLRTypeString(string original)
         {
-            if (original.Contains(", ") || original.Contains("["))
+            if (!original.Contains(", ") && !original.Contains("["))
             {
                 return original;
             }
