@@ -295,6 +295,10 @@ namespace TortaliaSoftware.SerializationWinRT
 
                         backrefOffset = backrefOffset - 0x4000u;
                     }
+                    else if (firstLiteralRun)
+                    {
+                        matchLiteralRun = true;
+                    }
                     else
                     {
                         backrefOffset = outPos - 1 - (UInt32)(t >> 2);
@@ -358,6 +362,7 @@ namespace TortaliaSoftware.SerializationWinRT
                     if (!decompressDone)
                     {
                         firstLiteralRun = false;
+                        matchLiteralRun = false;
                         outputBytes[outPos++] = input[inPos];
                         inPos++;
 
