@@ -84,7 +84,7 @@ namespace KellermanSoftware.NUnitTestGenerator_Library
 
             if (next != null && next.ToString() == "where")
             {
-                while (next != null && next.ToString() != "{")
+                while (next != null && next.ToString() != "{" && next.ToString() != ";")
                 {
                     string word = next.ToString();
                     signature += word == "," || word == "<" || word == ">" ? word : " " + word;
