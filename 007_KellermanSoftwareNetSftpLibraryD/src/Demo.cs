@@ -50,6 +50,13 @@ namespace KellermanSoftware.NetSftpLibraryDemo
                 _loading = false;
                 return;
             }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+                this.Cursor = Cursors.Default;
+                _loading = false;
+                return;
+            }
 
             listRemote.Items.Clear();
             ListViewItem item = new ListViewItem("..");
@@ -132,7 +139,23 @@ namespace KellermanSoftware.NetSftpLibraryDemo
                 }
             }
             else
+            {
+                try
+                {
+                    Directory.GetFileSystemEntries(CurrentLocalDirectory + dirName);
+                }
+                catch (UnauthorizedAccessException ex)
+                {
+                    MessageBox.Show(ex.Message);
+                    return;
+                }
+                catch (IOException ex)
+                {
+                    MessageBox.Show(ex.Message);
+                    return;
+                }
                 CurrentLocalDirectory = CurrentLocalDirectory + dirName;
+            }
 
             listLocal.Items.Clear();
             ListViewItem item = new ListViewItem("..");
@@ -542,6 +565,16 @@ namespace KellermanSoftware.NetSftpLibraryDemo
             catch (WebException ex)
             {
                 MessageBox.Show("Web error:" + ex.Message);
+                return;
+            }
+            catch (IOException ex)
+            {
+                MessageBox.Show(ex.Message);
+                return;
+            }
+            catch (UnauthorizedAccessException ex)
+            {
+                MessageBox.Show(ex.Message);
                 return;
             }
 
