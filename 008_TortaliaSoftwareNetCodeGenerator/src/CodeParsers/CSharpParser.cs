@@ -21,7 +21,7 @@ namespace TortaliaSoftware.NetCodeGenerator.Logic.CodeParsers
 
         private readonly EnhancePropertiesLogic _enhancePropertiesLogic = new EnhancePropertiesLogic();
 
-        private readonly Regex _classRegex = new Regex(@"^\s*(public|internal|protected)*\s*(internal\s+)*(abstract\s+)*class\s+(?<ClassName>[A-Za-z0-9_]+)[^\s]*\s+[\:\{]", RegexOptions.Multiline | RegexOptions.Compiled);
+        private readonly Regex _classRegex = new Regex(@"^\s*(public|internal|protected)*\s*(internal\s+)*((abstract|sealed|static|partial)\s+)*class\s+(?<ClassName>[A-Za-z0-9_]+)[^\s]*\s+[\:\{]", RegexOptions.Multiline | RegexOptions.Compiled);
 
         private readonly Regex _interfaceRegex = new Regex(@"^\s*(public|internal)*\s*interface\s+(?<InterfaceName>[A-Za-z0-9_]+)[^\s]*\s+{", RegexOptions.Multiline | RegexOptions.Compiled);
 
@@ -29,7 +29,7 @@ namespace TortaliaSoftware.NetCodeGenerator.Logic.CodeParsers
         private readonly Regex _fieldRegex = new Regex(@"^\s*(public|internal|protected)\s+(internal\s+)*(?<Type>[^\s]+)\s+(?<Name>[^\s]+)\s*[;=]", RegexOptions.Multiline | RegexOptions.Compiled);
 
         private readonly Regex _interfaceProperty = new Regex(@"^\s*(?<Type>[^\s]+)\s+(?<Name>[^\s]+)\s+{\s+get", RegexOptions.Multiline | RegexOptions.Compiled);
-        private readonly Regex _interfaceField = new Regex(@"^\s*(?<Type>[^\s]+)\s+(?<Name>[^\s]+)\s*;", RegexOptions.Multiline | RegexOptions.Compiled);
+        private readonly Regex _interfaceField = new Regex(@"^\s*(?!using\s|namespace\s)(?<Type>[^\s]+)\s+(?<Name>[^\s\(\)]+)\s*;", RegexOptions.Multiline | RegexOptions.Compiled);
 
         public override bool CanParse()
         {
