@@ -185,6 +185,7 @@ namespace TortaliaSoftware.NetCodeGenerator.Logic.CodeParsers
 
         private CodeGenEntity AddClass(EntityParm parm)
         {
+            bool closesObject = false;
             if (parm.Value == "{")
             {
                 _classNames.Push(_currentName);
@@ -200,7 +201,7 @@ namespace TortaliaSoftware.NetCodeGenerator.Logic.CodeParsers
                 {
                     if (parm.Code[i] == '}')
                     {
-                        _currentName = _classNames.Pop();
+                        closesObject = true;
                         break;
                     }
                     if (parm.Code[i] == '"')
@@ -216,7 +217,13 @@ namespace TortaliaSoftware.NetCodeGenerator.Logic.CodeParsers
                 parm.Project.Entities.Add(new CodeGenEntity() { Name = _currentName });
             }
 
-            return parm.Project.Entities.First(o => o.Name == _currentName);
+            var entity = parm.Project.Entities.First(o => o.Name == _currentName);
+            if (closesObject)
+            {
+                _currentName = _classNames.Pop();
+            }
+
+            return entity;
         }
     }
 }
