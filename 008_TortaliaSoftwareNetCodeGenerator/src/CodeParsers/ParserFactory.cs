@@ -102,18 +102,17 @@ namespace TortaliaSoftware.NetCodeGenerator.Logic.CodeParsers
             mapTypeToPropName.Add("UInteger", new CodeGenProp {DataType = DataType.UInt32});
             mapTypeToPropName.Add("ULong", new CodeGenProp {DataType = DataType.UInt64});
 
-            // Unlike the C# nullable entries above, these VB.NET nullable names do not set
-            // AllowNull, so "Integer?" gives the same result as "Integer".
-            mapTypeToPropName.Add("Integer?", new CodeGenProp { DataType = DataType.Int32 });
-            mapTypeToPropName.Add("Long?", new CodeGenProp { DataType = DataType.Int64 });
-            mapTypeToPropName.Add("Date?", new CodeGenProp { DataType = DataType.DateTime });
-            mapTypeToPropName.Add("Boolean?", new CodeGenProp { DataType = DataType.Boolean });
-            mapTypeToPropName.Add("Char?", new CodeGenProp { DataType = DataType.Char });
-            mapTypeToPropName.Add("SByte?", new CodeGenProp { DataType = DataType.Byte });
-            mapTypeToPropName.Add("Short?", new CodeGenProp { DataType = DataType.Int16 });
-            mapTypeToPropName.Add("UShort?", new CodeGenProp { DataType = DataType.UInt16 });
-            mapTypeToPropName.Add("UInteger?", new CodeGenProp { DataType = DataType.UInt32 });
-            mapTypeToPropName.Add("ULong?", new CodeGenProp { DataType = DataType.UInt64 });
+            // Like the C# nullable entries above, these VB.NET nullable names set AllowNull.
+            mapTypeToPropName.Add("Integer?", new CodeGenProp { DataType = DataType.Int32, AllowNull = true });
+            mapTypeToPropName.Add("Long?", new CodeGenProp { DataType = DataType.Int64, AllowNull = true });
+            mapTypeToPropName.Add("Date?", new CodeGenProp { DataType = DataType.DateTime, AllowNull = true });
+            mapTypeToPropName.Add("Boolean?", new CodeGenProp { DataType = DataType.Boolean, AllowNull = true });
+            mapTypeToPropName.Add("Char?", new CodeGenProp { DataType = DataType.Char, AllowNull = true });
+            mapTypeToPropName.Add("SByte?", new CodeGenProp { DataType = DataType.Byte, AllowNull = true });
+            mapTypeToPropName.Add("Short?", new CodeGenProp { DataType = DataType.Int16, AllowNull = true });
+            mapTypeToPropName.Add("UShort?", new CodeGenProp { DataType = DataType.UInt16, AllowNull = true });
+            mapTypeToPropName.Add("UInteger?", new CodeGenProp { DataType = DataType.UInt32, AllowNull = true });
+            mapTypeToPropName.Add("ULong?", new CodeGenProp { DataType = DataType.UInt64, AllowNull = true });
 
 
             // TypeScript names. "number" maps to Decimal, while "number[]" maps to ArrayInt.
