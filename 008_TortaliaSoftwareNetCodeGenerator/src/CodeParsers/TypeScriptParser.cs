@@ -15,7 +15,7 @@ public class TypeScriptParser : BaseCodeParser
         new(@"^\s*export\s+class\s+(?<ClassName>[A-Za-z0-9_]+)", RegexOptions.Multiline | RegexOptions.Compiled);
 
     private readonly Regex _interfaceRegex =
-        new(@"^\s*interface\s+(?<InterfaceName>[A-Za-z0-9_]+)", RegexOptions.Multiline | RegexOptions.Compiled);
+        new(@"^\s*(export\s+)?interface\s+(?<InterfaceName>[A-Za-z0-9_]+)", RegexOptions.Multiline | RegexOptions.Compiled);
 
     /// <summary>
     /// Matches "name: type;" lines only; union, generic, array or optional types are not matched.
