@@ -17,10 +17,10 @@ namespace KellermanSoftware.HtmlReports
         /// </summary>
         private const string _colspanPattern = @"(colspan|COLSPAN)\s*=\s*['""]*\d+['""]*";
         /// <summary>
-        /// [^\&gt;]+ needs at least one more character after the id's closing quote. So &lt;div
-        /// id="tableHeading"&gt; with nothing before "&gt;" does not match.
+        /// [^\&gt;]* allows any characters, or none, after the id's closing quote. So &lt;div
+        /// id="tableHeading"&gt; with nothing before "&gt;" also matches.
         /// </summary>
-        private const string _tableHeaderDivPattern = @"<div\s+id=[""']{1}tableHeading['""]{1}[^\>]+>";
+        private const string _tableHeaderDivPattern = @"<div\s+id=[""']{1}tableHeading['""]{1}[^\>]*>";
         #endregion
 
         #region Published Properties
@@ -234,7 +234,8 @@ namespace KellermanSoftware.HtmlReports
             }
             
             // One header cell tag from the template is reused for every column.
-            HeaderColumnBeginTag = StringUtil.GetTag(TableBlock, "<th", ">");
+            string headerRowBlock = StringUtil.GetTag(TableBlock, "<tr id=\"tableHeaderRow\"", "</tr>");
+            HeaderColumnBeginTag = StringUtil.GetTag(headerRowBlock, "<th", ">");
             HeaderColumnIndent = StringUtil.GetIndentionForTag(TableBlock, HeaderColumnBeginTag);
 
             //Required tag
