@@ -138,11 +138,16 @@ namespace TortaliaSoftware.CodeSearcher.Logic.Presenters
             // or LoadSettings.
             _loadingSettings = true;
 
-            LoadCurrentIndex(indexName);
+            try
+            {
+                LoadCurrentIndex(indexName);
 
-            _dal.SaveSetting(Setting.Indexes, indexName);
-
-            _loadingSettings = false;
+                _dal.SaveSetting(Setting.Indexes, indexName);
+            }
+            finally
+            {
+                _loadingSettings = false;
+            }
         }
 
         /// <summary>
@@ -197,6 +202,7 @@ namespace TortaliaSoftware.CodeSearcher.Logic.Presenters
             // Rebuilds over the parms loaded for the current index, so _searchParms must already
             // hold that index; an empty search string again marks this as an index build.
             _searchParms.SearchString = string.Empty;
+            _searchParms.IsCancelled = false;
             this._indexName = View.SelectedIndex; 
 
             this._searchParms.ProgressEvent += this.ProgressEvent;
@@ -408,6 +414,11 @@ namespace TortaliaSoftware.CodeSearcher.Logic.Presenters
             _searchParms.CaseSensitive = View.CaseSensitive;
 
             var result = logic.SearchIndex(_searchParms, _currentIndex);
+
+            this._searchParms.ProgressEvent -= this.ProgressEvent;
+            this._searchParms.ExceptionEvent -= this.ExceptionEvent;
+            this._searchParms.CompleteEvent -= this.CompleteEvent;
+            this._searchParms.FileFoundEvent -= this.FileFoundEvent;
 
             View.LoadSearchIndexResult(result);
         }
