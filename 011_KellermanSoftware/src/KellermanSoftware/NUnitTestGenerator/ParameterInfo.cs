@@ -80,7 +80,7 @@ namespace KellermanSoftware.NUnitTestGenerator
             set
             {
                 //Take generic type <T> and remove
-                var nonGenericType = value.Replace("<","");
+                var nonGenericType = value.IndexOf('<') >= 0 ? value.Substring(0, value.IndexOf('<')) : value;
 
                 // The stripped type must be stored before the lookups below, which all read this
                 // field rather than the raw value.
