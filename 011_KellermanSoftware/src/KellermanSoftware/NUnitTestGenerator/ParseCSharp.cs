@@ -45,7 +45,7 @@ namespace KellermanSoftware.NUnitTestGenerator
             string[] lines = File.ReadAllText(path, Encoding.Default).Split('\n');
 
             string methodDeclaration = string.Empty;
-            string[] wordsToExclude = new string[] { "public", "static", "virtual", "override", "new", "sealed" };
+            string[] wordsToExclude = new string[] { "public", "static", "virtual", "override", "new", "sealed", "abstract" };
 
             bool inSummary = false;
             string currentSummaryTag = string.Empty;
@@ -205,9 +205,9 @@ namespace KellermanSoftware.NUnitTestGenerator
                         property.PropertyType = GetFirstWord(finalLine, wordsToExclude);
                     }
 
-                    if (finalLine.IndexOf('[') <= 0)
+                    if (finalLine.IndexOf("this[") < 0 && finalLine.IndexOf("this [") < 0)
                     {
-                        // A '[' index of -1 means a plain property. Example: "public int Count {
+                        // A line without "this[" is a plain property. Example: "public int Count {
                         // get; }" gives " Count { get; }" after the type and "Count" before the
                         // "{".
                         property.PropertyName = StringUtil.StringBefore(StringUtil.StringAfter(finalLine, property.PropertyType), "{").Trim();
@@ -321,7 +321,7 @@ namespace KellermanSoftware.NUnitTestGenerator
             // Cut at "(" so a constructor yields just its name: "public Foo(int a)" gives "Foo".
             string firstWord = GetFirstWord(line, new string[] { "public", "static", "virtual", "override" }).Split('(')[0].Trim();
 
-            if (firstWord.Contains(myClass.ClassName))
+            if (firstWord == myClass.ClassName && line.Contains(" " + myClass.ClassName + "("))
             {
                 //Constructor
                 method.IsConstructor = true;
@@ -505,7 +505,7 @@ namespace KellermanSoftware.NUnitTestGenerator
         {
             //Handle condensed accessor
             //Example public int MyProperty { set; }
-            return line.Contains("set;") || line.Contains("set") && line.Contains("{") || line.Contains("set =>");
+            return line.Contains("set;") || line.Contains("set {") || line.Contains("set{") || line.Contains("set =>");
         }
 
         /// <summary>
