@@ -87,9 +87,9 @@ namespace TortaliaSoftware.Common
             // Only this one sortOrder value compares in natural order. Any other value, including
             // null, swaps the operands and reverses the order.
             if (sortOrder != null && PropertyInfo.Ⴃ<string>(sortOrder, 695, 736) == ParseVbDotNet.Ⴐ(7, 648709580, null))
-                result = valueOne.CompareTo(valueTwo);
+                result = System.Collections.Comparer.Default.Compare(valueOne, valueTwo);
             else
-                result = valueTwo.CompareTo(valueOne);
+                result = System.Collections.Comparer.Default.Compare(valueTwo, valueOne);
 
             return result;
         }
