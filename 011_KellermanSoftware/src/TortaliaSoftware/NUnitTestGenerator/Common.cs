@@ -121,7 +121,7 @@ namespace TortaliaSoftware.NUnitTestGenerator
                     result = "false";
                     break;
                 case "Char":
-                    result = "null";
+                    result = "default(System.Char)";
                     break;
                 case "DateTime":
                     result = "DateTime.MinValue";
