@@ -139,7 +139,7 @@ namespace TortaliaSoftware.ManagedConnectionDialog.ConnectionStringProviders
 
             var isTrusted = GetPropertyByKey(DataKey.IsTrustedConnection);
 
-            if (isTrusted == null || isTrusted.Value == "False")
+            if (isTrusted == null || !IsTrustedConnection)
             {
                 AppendProperty(DataKey.UserId, result);
                 AppendProperty(DataKey.Password, result);
@@ -155,7 +155,7 @@ namespace TortaliaSoftware.ManagedConnectionDialog.ConnectionStringProviders
         {
             var isTrusted = GetPropertyByKey(DataKey.IsTrustedConnection);
 
-            if (isTrusted != null && isTrusted.Value == "True")
+            if (isTrusted != null && ConvertUtil.cBool(isTrusted.Value))
                 sb.AppendFormat("{0}={1}; ", isTrusted.Description, isTrusted.Value);
         }
 
