@@ -57,13 +57,13 @@ namespace TortaliaSoftware.ManagedConnectionDialog.ConnectionStringProviders
             if (prop == null)
                 return;
 
-            if (prop.Description == "Integrated Security" && (prop.Value == "True" || prop.Value == "SSPI"))
+            if (prop.Description == "Integrated Security" && (ConvertUtil.cBool(prop.Value) || prop.Value == "SSPI"))
             {
                 sb.AppendFormat("{0}=SSPI; ", prop.Description);
                 return;
             }
 
-            if (prop.Value == "True")
+            if (ConvertUtil.cBool(prop.Value))
                 sb.AppendFormat("{0}={1}; ", prop.Description, prop.Value);
         }
 
