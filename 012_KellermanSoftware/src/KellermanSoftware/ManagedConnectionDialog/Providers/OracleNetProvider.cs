@@ -39,15 +39,14 @@ namespace KellermanSoftware.ManagedConnectionDialog.Providers
             // Each field ends the segment after its own key, so the output has the same key order
             // that ParseConnectionString reads back. The Database value goes in after "Integrated
             // Security=", so Database carries the security mode, not a database name.
-            var connectionString = @"Data Source={Server};Integrated Security={Database};User ID={UserId};Password={Password};Persist Security Info={PreserveSecurityInfo};Unicode={OtherOptions};";
+            var connectionString = @"Data Source={Server};Integrated Security={Database};User ID={UserId};Password={Password};Persist Security Info={PreserveSecurityInfo};{OtherOptions}";
             connectionString = connectionString.Replace(@"{Database}", GetValue(DataKey.Database));
             connectionString = connectionString.Replace(@"{Server}", GetValue(DataKey.Server));
             connectionString = connectionString.Replace(@"{UserId}", GetValue(DataKey.UserId));
             connectionString = connectionString.Replace(@"{Password}", GetValue(DataKey.Password));
             connectionString = connectionString.Replace(@"{PreserveSecurityInfo}", Advanced[@"Preserve Security Info"].Data);
-            // Other Options goes only into the Unicode slot. With the default "Pooling=true;Min
-            // Pool Size=1;Max Pool Size=10;" the result is "Unicode=Pooling=true;Min Pool
-            // Size=1;Max Pool Size=10;;".
+            // Other Options is appended as its own keys after Persist Security Info, e.g.
+            // "Pooling=true;Min Pool Size=1;Max Pool Size=10;".
             connectionString = connectionString.Replace(@"{OtherOptions}", Advanced[@"Other Options"].Data);
 
             return connectionString;
@@ -61,16 +60,18 @@ namespace KellermanSoftware.ManagedConnectionDialog.Providers
         /// <param name="connectionString"></param>
         public override void ParseConnectionString(string connectionString)
         {			
-			// Each field takes only the text between its key and the next ";". A value that itself
+			// Each field but Other Options takes only the text between its key and the next ";". A value that itself
 			// contains ";" comes back cut short.
 			SetValue(DataKey.Server, connectionString.StringBetween(@"Data Source=", @";"));
             SetValue(DataKey.Database, connectionString.StringBetween(@"Integrated Security=", @";"));
 			SetValue(DataKey.UserId, connectionString.StringBetween(@"User ID=", @";"));
 			SetValue(DataKey.Password, connectionString.StringBetween(@"Password=", @";"));
 			Advanced[@"Preserve Security Info"].Data = connectionString.StringBetween(@"Persist Security Info=", @";");
-			// From "Unicode=Pooling=true;Min Pool Size=1;" only "Pooling=true" is read back, so a
-			// multi-option value built above does not come back whole.
-			Advanced[@"Other Options"].Data = connectionString.StringBetween(@"Unicode=", @";");
+			// Other Options is everything after the Persist Security Info segment, so a
+			// multi-option value built above comes back whole.
+			var securityStart = connectionString.IndexOf(@"Persist Security Info=");
+			var optionsStart = securityStart < 0 ? -1 : connectionString.IndexOf(';', securityStart);
+			Advanced[@"Other Options"].Data = optionsStart < 0 ? string.Empty : connectionString.Substring(optionsStart + 1);
         }
 
         /// <summary>
