@@ -35,10 +35,13 @@ namespace TortaliaSoftware.ManagedConnectionDialog.Providers
             this.AddAdvanced("User Id", "UID");
             this.AddAdvanced("Password", "pwd");
             this.AddAdvanced("Net", "Network Library");
-            // Each call pairs two setting names as written; the grouping is not checked here.
-            this.AddAdvanced("Max Pool Size", "Min Pool Size");
-            this.AddAdvanced("Packet Size", "Connect Timeout");
-            this.AddAdvanced("Connection Reset", "Pooling");
+            // Each call pairs a setting name with its alias as written; the grouping is not checked here.
+            this.AddAdvanced("Max Pool Size", string.Empty);
+            this.AddAdvanced("Min Pool Size", string.Empty);
+            this.AddAdvanced("Packet Size", string.Empty);
+            this.AddAdvanced("Connect Timeout", string.Empty);
+            this.AddAdvanced("Connection Reset", string.Empty);
+            this.AddAdvanced("Pooling", string.Empty);
             this.AddAdvanced("Attach DBFilename", "Attachdb FileName");
             this.AddAdvanced("Current Language", "Language");
             this.AddAdvanced("User Instance", "Extended Properties");
