@@ -42,7 +42,7 @@ namespace TortaliaSoftware.ManagedConnectionDialog.Providers
             AddAdvanced("Addr", "Addr");
             // The array lists alternative keywords accepted for the setting, and the last argument
             // is the keyword used.
-            AddAdvanced("User ID", new[] { "UID", "PWD" }, "UID");
+            AddAdvanced("User ID", new[] { "UID" }, "UID");
             AddAdvanced("Data Source", "ServerName");
             AddAdvanced("ConnectionTimeout", new[] { "CT", "Connection Timeout" }, "ConnectionTimeout");
             AddAdvanced("Hostname", String.Empty);
@@ -52,7 +52,7 @@ namespace TortaliaSoftware.ManagedConnectionDialog.Providers
             AddAdvanced("Data Source", "Server Name");
             AddAdvanced("Application Name", "Application Name");
             AddAdvanced("Data Source", "Source");
-            AddAdvanced("Password", new[] { "UID", "PWD", "Password", "User Password" }, "Password");
+            AddAdvanced("Password", new[] { "PWD", "Password", "User Password" }, "Password");
             AddAdvanced("Data Source", "Data Source");
             AddAdvanced("Data Source", new[] { "Data Provider", "DATA SOURCE" }, "Data Provider");
             AddAdvanced("Location", "Location");
@@ -61,7 +61,7 @@ namespace TortaliaSoftware.ManagedConnectionDialog.Providers
             AddAdvanced("DSN", "DSN");
             AddAdvanced("Data Source", "DataSource");
             AddAdvanced("Data Source", new[] { "Network URL", "Address" }, "Data Source");
-            AddAdvanced("User ID", new[] { "UID", "PWD" }, "User ID");
+            AddAdvanced("User ID", new[] { "UID" }, "User ID");
         }
 
         /// <summary>
