@@ -15,7 +15,7 @@ namespace TortaliaSoftware.ManagedConnectionDialog.Providers
         {
             HelpList.Add("NOTE : Mono is not currently supported");
             DataProperties.Add(new DataProperty(DataKey.Server, "Data Source"));
-            DataProperties.Add(new DataProperty(DataKey.Database, "Integrated Security"));
+            DataProperties.Add(new DataProperty(DataKey.Database, "Initial Catalog"));
             DataProperties.Add(new DataProperty(DataKey.UserId, "User ID"));
             DataProperties.Add(new DataProperty(DataKey.Password, "Password"));
 
