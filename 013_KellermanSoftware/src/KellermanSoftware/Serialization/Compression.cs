@@ -456,7 +456,12 @@ namespace KellermanSoftware.Serialization
 
                 do
                 {
-                    if (t >= 64)
+                    if (continueOuterWhileLoop2)
+                    {
+                        tempOutputIndex = outputIndex;
+                        continueOuterWhileLoop4 = true;
+                    }
+                    else if (t >= 64)
                     {
                         tempOutputIndex = outputIndex - 1;
                         tempOutputIndex -= (t >> 2) & 7;
@@ -636,6 +641,7 @@ namespace KellermanSoftware.Serialization
                     if (!breakOuterWhileLoop)
                     {
                         continueOuterWhileLoop2 = false;
+                        continueOuterWhileLoop4 = false;
                         if (outputLength - outputIndex < t)
                         {
                             throw new OverflowException(MemberCache.DecodeString(13L, 1327809223, 8));
