@@ -1281,7 +1281,7 @@ namespace TortaliaSoftware.Serialization
             }
             if (type == typeof(Uri))
             {
-                return new Uri(reader.ReadString());
+                return new Uri(reader.ReadString(), UriKind.RelativeOrAbsolute);
             }
             throw new SerializerException(string.Format("Could not read binary type {0}", type));
         }
