@@ -3,12 +3,14 @@ using System.Collections.Generic;
 namespace TortaliaSoftware.UserAgentParser
 {
     /// <summary>
-    /// A process-wide cache of parsed results keyed by the lower-cased user agent; the Dictionary
-    /// has no locking.
+    /// A process-wide cache of parsed results keyed by the lower-cased user agent; access to the
+    /// Dictionary is guarded by a lock.
     /// </summary>
     internal static class Cache
     {
         private static readonly Dictionary<string, DeviceInformation> _devices;
+
+        private static readonly object _lock = new object();
 
         public static int MaxCacheItems { get; set; }
 
@@ -29,12 +31,15 @@ namespace TortaliaSoftware.UserAgentParser
             // The key is lower-cased, so user agents that differ only in case share one entry.
             string key = userAgent.ToLower();
 
-            if (!_devices.ContainsKey(key))
+            lock (_lock)
             {
-                return null;
-            }
+                if (!_devices.ContainsKey(key))
+                {
+                    return null;
+                }
 
-            return _devices[key];
+                return _devices[key];
+            }
         }
 
         internal static void Set(DeviceInformation device)
@@ -44,20 +49,23 @@ namespace TortaliaSoftware.UserAgentParser
                 return;
             }
 
-            // Once full, the cache admits no new entries and evicts nothing, so the first 100
-            // distinct agents stay for the life of the process.
-            if (_devices.Count >= MaxCacheItems)
+            lock (_lock)
             {
-                return;
-            }
+                // Once full, the cache admits no new entries and evicts nothing, so the first 100
+                // distinct agents stay for the life of the process.
+                if (_devices.Count >= MaxCacheItems)
+                {
+                    return;
+                }
 
-            // A duplicate key is skipped, which avoids the exception Add would throw.
-            if (_devices.ContainsKey(device.UserAgentLower))
-            {
-                return;
-            }
+                // A duplicate key is skipped, which avoids the exception Add would throw.
+                if (_devices.ContainsKey(device.UserAgentLower))
+                {
+                    return;
+                }
 
-            _devices.Add(device.UserAgentLower, device);
+                _devices.Add(device.UserAgentLower, device);
+            }
         }
 
     }
