@@ -148,6 +148,10 @@ namespace TortaliaSoftware.UserAgentParser
 
                 Config.OnFileUpdated();
             }
+            catch (Exception ex)
+            {
+                Config.AutoUpdateException = ex.Message;
+            }
             finally
             {
                 Config.IsFileUpdateActive = false;
@@ -201,7 +205,7 @@ namespace TortaliaSoftware.UserAgentParser
         /// <returns>The deserialized object</returns>
         public Resource DeserializeFromFile(string filePath)
         {
-            using (var fs = new FileStream(filePath, FileMode.Open))
+            using (var fs = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
                 using (var ms = new MemoryStream())
                 {
