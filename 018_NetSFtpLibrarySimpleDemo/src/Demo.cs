@@ -187,6 +187,7 @@ namespace NetSFtpLibrarySimpleDemo
             {
                 _sftp.Disconnect();
                 _sftp.Dispose();
+                Demo_Load(this, EventArgs.Empty);
                 treeDir.Nodes.Clear();
                 treeFiles.Nodes.Clear();               
                 btnConnect.Text = "Go";
