@@ -35,7 +35,7 @@ namespace KellermanSoftware.CsvReports
             _csvStreamReader = new CsvStreamReader(csvReader);
 
             _textReader = _csvStreamReader.BuildTextReader(
-                new FileStream(filePath, FileMode.Open));
+                new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
 
             // The first line is consumed during construction, so an empty source throws
             // DataException here.
