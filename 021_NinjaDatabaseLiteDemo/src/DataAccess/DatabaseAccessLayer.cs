@@ -82,7 +82,7 @@ namespace NinjaDatabaseLite.Demo.DataAccess
                 GoalViewModel instance = table.Where(i => i.Id.Equals(item.Id)).FirstOrDefault();
 
                 if (instance == null)
-                    return;
+                    continue;
 
                 table.Remove(instance);
                 table.Add(item);
