@@ -668,7 +668,14 @@ namespace KellermanSoftware.LogViewer
 
         private void OnHyperlinkClick(object sender, RoutedEventArgs e)
         {
-            DownloadFile();
+            try
+            {
+                DownloadFile();
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message, "Northwind Log Viewer", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
         }
 
         private void RegisterMenuItem_Click(object sender, RoutedEventArgs e)
