@@ -195,7 +195,7 @@ namespace KellermanSoftware.UnusedStoredProcedures
                     UpdateProgress();
                     continue;
                 }
-                text = RemoveFileComments(text.ToLower());
+                text = RemoveFileComments(text.ToLower(), file.EndsWith(".vb"));
                 ProcessTerms(file, text);
                 UpdateProgress();
             }
@@ -284,8 +284,9 @@ namespace KellermanSoftware.UnusedStoredProcedures
         /// Remove remarks from the file text
         /// </summary>
         /// <param name="fileText">Raw text</param>
+        /// <param name="vbComments">Whether an apostrophe starts a comment (VB); in C#, SQL and the like it quotes a literal</param>
         /// <returns>Text with comments removed</returns>
-        public string RemoveFileComments(string fileText)
+        public string RemoveFileComments(string fileText, bool vbComments = true)
         {
             const string C_STYLE_PATTERN = @"/\*[^\*]+\*/";
             const string HTML_PATTERN = @"<!--[^-]+-->";
@@ -303,7 +304,8 @@ namespace KellermanSoftware.UnusedStoredProcedures
             fileText = regex.Replace(fileText, string.Empty);
             fileText = regex2.Replace(fileText, string.Empty);
             fileText = regex3.Replace(fileText, Environment.NewLine);
-            fileText = regex4.Replace(fileText, Environment.NewLine);
+            if (vbComments)
+                fileText = regex4.Replace(fileText, Environment.NewLine);
             fileText = regex5.Replace(fileText, Environment.NewLine);
 
             return fileText;
