@@ -91,15 +91,15 @@ namespace TortaliaSoftware.NetPasswordGenerator
             int index;
 
             // The branches key on toLength, so at minLength the range is just the shortest words
-            // whatever fromLength is, and at maxLength it starts at toLength rather than
-            // fromLength.
+            // whatever fromLength is, and at maxLength it runs from fromLength to the longest
+            // words.
             if (toLength == minLength)
             {
                 index = _randomGenerator.Next(0, _lengthIndex[toLength + 1]);
             }
             else if (toLength == maxLength)
             {
-                index = _randomGenerator.Next(_lengthIndex[toLength], _totalLength);
+                index = _randomGenerator.Next(_lengthIndex[fromLength], _totalLength);
             }
             else
             {
