@@ -105,6 +105,7 @@ namespace KellermanSoftware.NinjaDatabasePro
 
             // First throws if the list has no entry with this FullName.
             SchemaClasses.Remove(SchemaClasses.First(o => o.FullName == type.FullName));
+            _registeredTypes.Remove(type);
             SaveSchema(_schemaClasses);
         }
 
@@ -128,7 +129,7 @@ namespace KellermanSoftware.NinjaDatabasePro
                 return 0;
 
             byte[] data = LoadBytesFromAFile(FilePath);
-            return data.Length;
+            return data == null ? 0 : data.Length;
         }
 
         /// <summary>
