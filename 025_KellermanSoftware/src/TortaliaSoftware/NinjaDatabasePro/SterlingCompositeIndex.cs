@@ -129,6 +129,11 @@ namespace TortaliaSoftware.NinjaDatabasePro
         {
             var serializedValue = ObjectArrayStringSerializer.Serialize(indexValues);
 
+            if (Style == IndexStyle.SingleIndex && Records.Any(o => o.PrimaryKey != primaryKey && o.Index == serializedValue))
+            {
+                throw new NinjaDbProException(Common.BuildUniqueIndexViolationMessage(indexValues, primaryKey, ClassName, IndexName));
+            }
+
             var indexRecord = Records.FirstOrDefault(o => o.PrimaryKey == primaryKey);
 
             if (indexRecord == null)
