@@ -322,6 +322,12 @@ namespace KellermanSoftware.NameParser
                 }
             }
 
+            // A nickname never closed is no nickname: its words go back as they were.
+            if (!string.IsNullOrEmpty(currentNickName))
+            {
+                strippedParts.AddRange(currentNickName.Split(' '));
+            }
+
             return strippedParts;
         }
 
