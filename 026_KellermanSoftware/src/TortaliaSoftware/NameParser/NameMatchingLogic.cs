@@ -162,7 +162,8 @@ namespace TortaliaSoftware.NameParser
             }
 
             //Check the SOUND of the name
-            if (Soundex(nameParts1.FirstName) == Soundex(nameParts2.FirstName))
+            string sound1 = Soundex(nameParts1.FirstName);
+            if (sound1.Length > 0 && sound1 == Soundex(nameParts2.FirstName))
             {
                 return true;
             }
@@ -245,7 +246,7 @@ namespace TortaliaSoftware.NameParser
         private static string Soundex(string word)
         {
             string retVal = string.Empty;
-            int wordLen = word.Length;
+            int wordLen = word == null ? 0 : word.Length;
 
             // Words shorter than two letters return an empty string, not a four character code.
             if (wordLen > 1)
