@@ -348,11 +348,13 @@ namespace KellermanSoftware.NetDataAccessLayer.Providers
         public override string GetColumnDefinitionSql(Field column, bool outputNullClause)
         {
             StringBuilder builder = new StringBuilder();
-            builder.AppendFormat("{0} {1}", column.ColumnName, this.GetDatabaseTypeForDbType(column.DatabaseType, column.IsLongText));
+            string typeName = this.GetDatabaseTypeForDbType(column.DatabaseType, column.IsLongText);
+            builder.AppendFormat("{0} {1}", column.ColumnName, typeName);
 
-            // The length is appended only when one is set, for example VARCHAR2(100). Without a
-            // length, the bare type name is used.
-            if (column.Length != null)
+            // The length is appended only when one is set and the type takes one, for example
+            // VARCHAR2(100). Otherwise, the bare type name is used.
+            if (column.Length != null && typeName != "CLOB" && typeName != "BLOB" && typeName != "INTEGER"
+                && typeName != "DATE" && typeName != "INTERVAL DAY TO SECOND")
             {
                 builder.AppendFormat("({0})", column.Length);
             }
@@ -672,7 +674,7 @@ WHERE c.constraint_type = 'R'";
             switch (typeString)
             {
                 case "long":
-                case "rawid":
+                case "rowid":
                 case "varchar2":
                     return DbType.AnsiString;
                 case "char":
@@ -680,6 +682,7 @@ WHERE c.constraint_type = 'R'";
                 case "nchar":
                     return DbType.StringFixedLength;
                 case "nvarchar2":
+                case "nclob":
                     return DbType.String;
                 case "date":
                     return DbType.Date;
