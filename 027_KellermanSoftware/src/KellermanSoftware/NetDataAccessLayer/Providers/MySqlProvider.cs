@@ -79,7 +79,7 @@ namespace KellermanSoftware.NetDataAccessLayer.Providers
         public override long CountRecordsInTable(String tableName)
         {
             // http://stackoverflow.com/a/11926584
-            var sql = "SELECT table_rows AS TableRows FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME = @TableName;";
+            var sql = "SELECT table_rows AS TableRows FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_SCHEMA = schema() AND TABLE_NAME = @TableName;";
 
             var parameters = new Dictionary<string, object>();
             parameters.Add("TableName", tableName);
@@ -89,8 +89,10 @@ namespace KellermanSoftware.NetDataAccessLayer.Providers
             if (records.Count == 0)
                 return 0;
 
-            // TABLE_ROWS can be NULL, for example for a view, and Convert.ToInt64 throws on
-            // DBNull.
+            // TABLE_ROWS can be NULL, for example for a view, so the rows are counted directly.
+            if (records[0]["TableRows"] == null || records[0]["TableRows"] is DBNull)
+                return Convert.ToInt64(ExecuteScalar(string.Format("SELECT COUNT(*) FROM {0};", Wrap(tableName))));
+
             return Convert.ToInt64(records[0]["TableRows"]);
         }
 
@@ -182,6 +184,12 @@ namespace KellermanSoftware.NetDataAccessLayer.Providers
                     case DbType.DateTime:
                         return "DATETIME";
 
+                    case DbType.Time:
+                        return "TIME";
+
+                    case DbType.Guid:
+                        return "CHAR(36)";
+
                     case DbType.Boolean:
                         return "Boolean";
                 }
@@ -213,8 +221,8 @@ namespace KellermanSoftware.NetDataAccessLayer.Providers
                 case "String": return DbType.AnsiString;
                 case "Char[]": return DbType.AnsiString;
                 case "DateTime": return DbType.DateTime;
-                // TimeSpan is stored as DATETIME, because there is no time-span mapping here.
-                case "TimeSpan": return DbType.DateTime;
+                // TimeSpan is stored as TIME.
+                case "TimeSpan": return DbType.Time;
                 case "Decimal": return DbType.Decimal;
                 case "Double": return DbType.Double;
                 case "Single": return DbType.Single;
@@ -223,8 +231,7 @@ namespace KellermanSoftware.NetDataAccessLayer.Providers
                 case "Byte[]": return DbType.Binary;
                 case "Byte": return DbType.Byte;
                 case "Boolean": return DbType.Boolean;
-                // Guid maps to DbType.Guid, which GetDatabaseTypeForDbType has no case for, so
-                // creating a column from it throws.
+                // Guid maps to DbType.Guid, which GetDatabaseTypeForDbType turns into CHAR(36).
                 case "Guid": return DbType.Guid;
                 default:
                     throw new NotSupportedException(string.Format("ClrType {0} is not supported by this provider.", type));
@@ -727,9 +734,7 @@ AND    table_name = @TABLENAME";
                 case "smallint": return DbType.Int16;
                 case "mediumint":
                 case "int": return DbType.Int32;
-                // timestamp is read as Int64 here, not as a date.
-                case "bigint":
-                case "timestamp": return DbType.Int64;
+                case "bigint": return DbType.Int64;
                 case "float": return DbType.Single;
                 case "double": return DbType.Double;
                 case "decimal": return DbType.Decimal;
@@ -751,8 +756,9 @@ AND    table_name = @TABLENAME";
                 case "tinyblob":
                 case "varbinary": return DbType.Binary;
 
-                // date, datetime, time and year all map to DateTime.
+                // date, datetime, timestamp, time and year all map to DateTime.
                 case "date":
+                case "timestamp":
                 case "datetime":
                 case "time":
                 case "year": return DbType.DateTime;
@@ -792,8 +798,7 @@ AND    table_name = @TABLENAME";
                 case "smallint": return nullable ? typeof(Nullable<Int16>) : typeof(Int16);
                 case "mediumint":
                 case "int": return nullable ? typeof(Nullable<Int32>) : typeof(Int32);
-                case "bigint":
-                case "timestamp": return nullable ? typeof(Nullable<Int64>) : typeof(Int64);
+                case "bigint": return nullable ? typeof(Nullable<Int64>) : typeof(Int64);
                 case "float": return nullable ? typeof(Nullable<Single>) : typeof(Single);
                 case "double": return nullable ? typeof(Nullable<Double>) : typeof(Double);
                 case "decimal": return nullable ? typeof(Nullable<Decimal>) : typeof(Decimal);
@@ -807,6 +812,7 @@ AND    table_name = @TABLENAME";
                 // Strings are reference types, so nullable is ignored for them.
                 case "set": return typeof(string);
                 case "date":
+                case "timestamp":
                 case "datetime":
                 case "time":
                 case "year": return nullable ? typeof(Nullable<DateTime>) : typeof(DateTime);
@@ -821,8 +827,7 @@ AND    table_name = @TABLENAME";
         /// <returns>List of constraints</returns>
         public override List<ForeignKeyConstraint> GetAllForeignKeyConstraints()
         {
-            // The join uses only the constraint name, with no schema. Constraints with the same
-            // name in different databases can pair up with each other's rules.
+            // The join uses the constraint schema and name, and only the current database is read.
             var sql = @"SELECT tb1.CONSTRAINT_NAME, 
 tb1.TABLE_NAME, 
 tb1.COLUMN_NAME,
@@ -832,7 +837,8 @@ tb2.MATCH_OPTION,
 tb2.UPDATE_RULE, 
 tb2.DELETE_RULE
 FROM information_schema.KEY_COLUMN_USAGE AS tb1
-INNER JOIN information_schema.REFERENTIAL_CONSTRAINTS AS tb2 ON tb1.CONSTRAINT_NAME = tb2.CONSTRAINT_NAME";
+INNER JOIN information_schema.REFERENTIAL_CONSTRAINTS AS tb2 ON tb1.CONSTRAINT_SCHEMA = tb2.CONSTRAINT_SCHEMA AND tb1.CONSTRAINT_NAME = tb2.CONSTRAINT_NAME
+WHERE tb1.TABLE_SCHEMA = schema()";
 
             var responses = Load(sql);
             var returnValue = new List<ForeignKeyConstraint>();
@@ -1103,11 +1109,20 @@ INNER JOIN information_schema.REFERENTIAL_CONSTRAINTS AS tb2 ON tb1.CONSTRAINT_N
             var database = GetDatabaseNameFromConnectionString();
             if (!string.IsNullOrEmpty(database))
             {
-                // Plain text replacement swaps every occurrence of the database name in the
-                // string, not only the value after Database=. Example: database "my" in
-                // "Server=my-host;Database=my" also rewrites the host to "mysql-host". The caller
-                // must restore ConnectionString afterwards.
-                ConnectionString = connectionString.Replace(database, "mysql");
+                // Only the value after Database= (or Initial Catalog=) is swapped for "mysql". The
+                // caller must restore ConnectionString afterwards.
+                var upper = connectionString.ToUpper();
+                var key = "DATABASE=";
+                var idx = upper.IndexOf(key + database.ToUpper());
+                if (idx == -1)
+                {
+                    key = "INITIAL CATALOG=";
+                    idx = upper.IndexOf(key + database.ToUpper());
+                }
+
+                ConnectionString = idx == -1
+                    ? connectionString
+                    : connectionString.Substring(0, idx + key.Length) + "mysql" + connectionString.Substring(idx + key.Length + database.Length);
             }
         }
 
@@ -1139,10 +1154,9 @@ AND      table_name   = @TableName";
 
             foreach(var row in values)
             {
-                // Rows for the primary key column are skipped, so the primary key is not listed as
-                // an index. Only the first primary key column is known here, so on a composite key
-                // the other key columns still appear.
-                if (row["ColumnName"].ToString() == primaryKeyName)
+                // Rows of the PRIMARY index are skipped, so the primary key is not listed as an
+                // index.
+                if (row["IndexName"].ToString() == "PRIMARY")
                     continue;
 
                 var indexName = row["IndexName"].ToString();
