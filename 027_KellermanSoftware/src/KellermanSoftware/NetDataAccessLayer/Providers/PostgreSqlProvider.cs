@@ -81,6 +81,11 @@ namespace KellermanSoftware.NetDataAccessLayer.Providers
             // reltuples is the planner's estimate, so the count may be off until the table is
             // analyzed. A table name that appears in more than one schema returns several rows,
             // and only the first is read.
+            if (!MixedCase)
+            {
+                tableName = tableName.ToLower();
+            }
+
             string sql =
                 @"SELECT reltuples::bigint AS estimate FROM pg_class where relname='" + EscapeLiteral(tableName)
                 + "';";
