@@ -495,12 +495,17 @@ namespace KellermanSoftware.NetDataAccessLayer.Providers
             //This will only work if you connect to the master database
             SwitchToMaster(connectionString);
 
-            // Any ']' in the name is doubled so the name stays inside the bracketed identifier.
-            ExecuteNonQuery(string.Format("CREATE DATABASE [{0}]", databaseName == null ? null : databaseName.Replace("]", "]]")));
-
-            // After creation, the original connection string is restored, so the provider is back
-            // on the caller's database.
-            ConnectionString = connectionString;
+            try
+            {
+                // Any ']' in the name is doubled so the name stays inside the bracketed identifier.
+                ExecuteNonQuery(string.Format("CREATE DATABASE [{0}]", databaseName == null ? null : databaseName.Replace("]", "]]")));
+            }
+            finally
+            {
+                // The original connection string is restored, also when the create fails, so the
+                // provider is back on the caller's database.
+                ConnectionString = connectionString;
+            }
         }
 
         /// <summary>
@@ -1062,7 +1067,7 @@ WHERE idx.[is_primary_key] = 0 AND tab.[name] = @TableName";
                 {
                     cIndex = new Index();
                     cIndex.IndexName = indexName;
-                    cIndex.IsUnique = row["is_unique"].ToString() == "1";
+                    cIndex.IsUnique = Util.cBool(row["is_unique"]);
                     // For an unfiltered index, filter_definition is NULL, and DBNull.ToString()
                     // gives an empty string.
                     cIndex.WhereClause = row["filter_definition"].ToString();
@@ -1072,7 +1077,7 @@ WHERE idx.[is_primary_key] = 0 AND tab.[name] = @TableName";
 
                 IndexColumn column = new IndexColumn();
                 column.ColumnName = row["column_name"].ToString();
-                column.IsAscending = row["is_descending_key"].ToString() != "1";
+                column.IsAscending = !Util.cBool(row["is_descending_key"]);
                 
                 cIndex.IndexColumns.Add(column);
             }
