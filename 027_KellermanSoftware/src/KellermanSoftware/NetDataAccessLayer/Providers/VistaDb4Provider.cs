@@ -583,9 +583,8 @@ namespace KellermanSoftware.NetDataAccessLayer.Providers
                 case "bit":
                     return DbType.Boolean;
 
-                // Both nvarchar and varchar read back as AnsiString, while ntext reads back as
+                // varchar and text read back as AnsiString, while nvarchar and ntext read back as
                 // String.
-                case "nvarchar":
                 case "varchar":
                 case "text":
                     return DbType.AnsiString;
@@ -593,6 +592,7 @@ namespace KellermanSoftware.NetDataAccessLayer.Providers
                 case "char":
                     return DbType.AnsiStringFixedLength;
 
+                case "nvarchar":
                 case "ntext":
                     return DbType.String;
 
@@ -665,7 +665,6 @@ namespace KellermanSoftware.NetDataAccessLayer.Providers
             switch (typeString)
             {
                 case "smallint":
-                case "smalldatetime":
                     return nullable ? typeof(Int16?) : typeof(Int16);
 
                 case "int":
@@ -681,7 +680,7 @@ namespace KellermanSoftware.NetDataAccessLayer.Providers
                     return nullable ? typeof(byte?) : typeof(byte);
 
                 case "bit":
-                    return nullable ? typeof(Byte?) : typeof(Byte);
+                    return nullable ? typeof(bool?) : typeof(bool);
 
                 case "char":
                 case "nvarchar":
@@ -689,11 +688,11 @@ namespace KellermanSoftware.NetDataAccessLayer.Providers
                 case "text":
                 case "ntext":
                 case "nchar":
-                case "real":
                     // These types are loaded as string, so GetDatabaseTables gives them a Length.
                     return typeof(string);
 
                 case "datetime":
+                case "smalldatetime":
                     return nullable ? typeof(DateTime?) : typeof(DateTime);
 
 
@@ -704,6 +703,7 @@ namespace KellermanSoftware.NetDataAccessLayer.Providers
 
 
                 case "float":
+                case "real":
                     return nullable ? typeof(double?) : typeof(double);
 
                 case "timestamp":
