@@ -455,12 +455,12 @@ namespace KellermanSoftware.NetDataAccessLayer.Providers {
 				case "bit":
 					return DbType.Boolean;
 				case "varchar":
-				case "nvarchar":
 				case "text":
 					return DbType.AnsiString;
 				case "char":
 					return DbType.AnsiStringFixedLength;
 				case "ntext":
+				case "nvarchar":
 					return DbType.String;
 				case "nchar":
 					return DbType.StringFixedLength;
@@ -508,7 +508,6 @@ namespace KellermanSoftware.NetDataAccessLayer.Providers {
 			typeString = typeString.ToLower();
 
 			switch (typeString) {
-				case "smalldatetime":
 				case "smallint":
 					return nullable ? typeof(short?) : typeof(short);
 				case "int":
@@ -517,22 +516,23 @@ namespace KellermanSoftware.NetDataAccessLayer.Providers {
 				case "timestamp":
 					return nullable ? typeof(long?) : typeof(long);
 				case "bit":
-					return nullable ? typeof(byte?) : typeof(byte);
+					return nullable ? typeof(bool?) : typeof(bool);
 				case "char":
 				case "nchar":
 				case "ntext":
 				case "nvarchar":
-				case "real":
 				case "text":
 				case "varchar":
 					return typeof(string);
 				case "datetime":
+				case "smalldatetime":
 					return nullable ? typeof(DateTime?) : typeof(DateTime);
 				case "decimal":
 				case "money":
 				case "smallmoney":
 					return nullable ? typeof(decimal?) : typeof(decimal);
 				case "float":
+				case "real":
 					return nullable ? typeof(double?) : typeof(double);
 				case "tinyint":
 					return nullable ? typeof(byte?) : typeof(byte);
