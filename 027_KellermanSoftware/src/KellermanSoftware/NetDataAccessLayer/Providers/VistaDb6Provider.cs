@@ -556,13 +556,13 @@ namespace KellermanSoftware.NetDataAccessLayer.Providers
                     return DbType.Boolean;
 
                 case "varchar":
-                case "nvarchar":
                 case "text":
                     return DbType.AnsiString;
 
                 case "char":
                     return DbType.AnsiStringFixedLength;
 
+                case "nvarchar":
                 case "ntext":
                     return DbType.String;
 
@@ -625,7 +625,6 @@ namespace KellermanSoftware.NetDataAccessLayer.Providers
 
             switch (typeString)
             {
-                case "smalldatetime":
                 case "smallint":
                     return nullable ? typeof(short?) : typeof(short);
 
@@ -637,18 +636,18 @@ namespace KellermanSoftware.NetDataAccessLayer.Providers
                     return nullable ? typeof(long?) : typeof(long);
 
                 case "bit":
-                    return nullable ? typeof(byte?) : typeof(byte);
+                    return nullable ? typeof(bool?) : typeof(bool);
 
                 case "char":
                 case "nchar":
                 case "ntext":
                 case "nvarchar":
-                case "real":
                 case "text":
                 case "varchar":
                     return typeof(string);
 
                 case "datetime":
+                case "smalldatetime":
                     return nullable ? typeof(DateTime?) : typeof(DateTime);
 
                 case "decimal":
@@ -657,6 +656,7 @@ namespace KellermanSoftware.NetDataAccessLayer.Providers
                     return nullable ? typeof(decimal?) : typeof(decimal);
 
                 case "float":
+                case "real":
                     return nullable ? typeof(double?) : typeof(double);
 
                 case "tinyint":
@@ -712,11 +712,11 @@ namespace KellermanSoftware.NetDataAccessLayer.Providers
             foreignKeyConstraint.UpdateAction = ForeignKeyAction.NoAction;
             foreignKeyConstraint.DeleteAction = ForeignKeyAction.NoAction;
             //On Update Cascade determines UpdateAction
-            if ((actions & 1) == 1)
+            if ((actions & 3) == 1)
             {
                 foreignKeyConstraint.UpdateAction = ForeignKeyAction.Cascade;
             }
-            else if ((actions & 2) == 2)
+            else if ((actions & 3) == 2)
             {
                 foreignKeyConstraint.UpdateAction = ForeignKeyAction.SetNull;
             }
@@ -726,7 +726,7 @@ namespace KellermanSoftware.NetDataAccessLayer.Providers
             }
 
             //On Delete Cascade determines DeleteAction
-            if ((actions & 256) == 256)
+            if ((actions & 768) == 256)
             {
                 foreignKeyConstraint.DeleteAction = ForeignKeyAction.Cascade;
                 // Each delete action returns as soon as it is set, so only one delete action is
@@ -734,7 +734,7 @@ namespace KellermanSoftware.NetDataAccessLayer.Providers
                 return;
             }
 
-            if ((actions & 512) == 512)
+            if ((actions & 768) == 512)
             {
                 foreignKeyConstraint.DeleteAction = ForeignKeyAction.SetNull;
                 return;
