@@ -474,7 +474,7 @@ namespace KellermanSoftware.NetDataAccessLayer
             if (pk == KellermanSoftware.NetDataAccessLayer.Attributes.PrimaryKeyType.Guid)
             {
                 //If the user implemented the GUID, we don't want to override it
-                if (parameters[pkField].cGuid() == Guid.Empty)
+                if (!parameters.ContainsKey(pkField) || parameters[pkField].cGuid() == Guid.Empty)
                 {
                     parameters[pkField] = Guid.NewGuid();
                 }
