@@ -107,6 +107,8 @@ namespace TortaliaSoftware.NetDataAccessLayer
             output.Append(USING_SYSTEM + Environment.NewLine);
             output.AppendLine("using System.ComponentModel.DataAnnotations;");
             output.AppendLine("using System.ComponentModel.DataAnnotations.Schema;");
+            output.AppendLine("using System.Collections.Generic;");
+            output.AppendLine("using Microsoft.EntityFrameworkCore;");
 
             output.Append(Environment.NewLine);
             output.Append(NAMESPACE + namespaceName + Environment.NewLine);
@@ -130,7 +132,7 @@ namespace TortaliaSoftware.NetDataAccessLayer
 
                 for (int i = 0; i < index.IndexColumns.Count; i++)
                 {
-                    output.Append("nameof(" + index.IndexColumns[i].ColumnName + ")");
+                    output.Append("nameof(" + index.IndexColumns[i].ColumnName.Replace(" ", "_") + ")");
                     if (i < index.IndexColumns.Count - 1)
                     {
                         output.Append(", ");
