@@ -146,7 +146,9 @@ namespace TortaliaSoftware.NetDataAccessLayer
 
                 if (field.ForeignKeyTable != null)
                 {
-                    output.AppendLine("\t\tPublic Property " + TortaliaSoftware.NetDataAccessLayer.Pluralization.MakeSingular(field.ForeignKeyTable.TableName) + "() As " + TortaliaSoftware.NetDataAccessLayer.Pluralization.MakeSingular(field.ForeignKeyTable.TableName));
+                    var parentClass = field.ForeignKeyTable.Singular.Replace(" ", "_");
+                    var parentProperty = table.Fields.Count(o => o.ForeignKeyTable != null && o.ForeignKeyTable.TableName == field.ForeignKeyTable.TableName) > 1 ? field.ColumnName.Replace(" ", "_") : parentClass;
+                    output.AppendLine("\t\tPublic Property " + parentProperty + "() As " + parentClass);
                 }
                 else
                 {
@@ -358,7 +360,7 @@ namespace TortaliaSoftware.NetDataAccessLayer
                 // becoming Integer.
                 result = type.UnderlyingSystemType.Name;                
 
-                if (field.AllowDbNull)
+                if (field.AllowDbNull && type.IsValueType)
                 {
                     result += "?";
                 }
@@ -386,8 +388,8 @@ namespace TortaliaSoftware.NetDataAccessLayer
         /// <returns></returns>
         private string GetVbTypeForType(string name)
         {
-            // Only these three names are translated; any other CLR name is emitted as is, which
-            // works for names VB also accepts.
+            // Only these three names are translated and array brackets become VB parentheses; any
+            // other CLR name is emitted as is, which works for names VB also accepts.
             switch (name)
             {
                 case "Int32":
@@ -397,7 +399,7 @@ namespace TortaliaSoftware.NetDataAccessLayer
                 case "DateTime":
                     return "Date";                    
                 default:
-                    return name;
+                    return name.EndsWith("[]") ? name.Substring(0, name.Length - 2) + "()" : name;
             }
         }
 
