@@ -70,10 +70,16 @@ namespace TortaliaSoftware.NetDataAccessLayer
                     continue;
                 }
 
-                // Columns are fetched by index name alone, so same-named indexes on other tables
-                // also add their columns.
+                // Columns are fetched by schema, table and index name, so same-named indexes on
+                // other tables do not add their columns.
+                string tableSchema = indexRow.Table.Columns.Contains("TABLE_SCHEMA")
+                    ? indexRow["TABLE_SCHEMA"].ToString() : null;
+                if (string.IsNullOrEmpty(tableSchema))
+                {
+                    tableSchema = null;
+                }
                 var indexColumns = ((DbConnection)connection).GetSchema("IndexColumns",
-                        new string[] { null, null, null, indexName });
+                        new string[] { null, tableSchema, tableName, indexName });
 
                 foreach (DataRow indexColumnRow in indexColumns.Rows)
                 {
