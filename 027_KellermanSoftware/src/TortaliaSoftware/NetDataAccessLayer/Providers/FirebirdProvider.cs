@@ -82,7 +82,7 @@ namespace TortaliaSoftware.NetDataAccessLayer.Providers
                         // Long text gets a different type name from VARCHAR, and no length is
                         // needed for it.
                         if (isLongText)
-                            return "NTEXT";
+                            return "BLOB SUB_TYPE TEXT";
                         else
                             return "VARCHAR";
                     case DbType.Double:
@@ -450,7 +450,6 @@ AND TRIM(RDB$RELATION_NAME) = upper(@TableName)";
                 case "integer":
                     return (nullable ? typeof(int?) : typeof(int));
                 case "bigint":
-                case "timestamp":
                 case "int64":
                     return (nullable ? typeof(long?) : typeof(long));
                 case "blob":
@@ -461,6 +460,7 @@ AND TRIM(RDB$RELATION_NAME) = upper(@TableName)";
                     return (typeof(string));
                 case "date":
                 case "time":
+                case "timestamp":
                     return (nullable ? typeof(DateTime?) : typeof(DateTime));
                 case "decimal":
                 case "numeric":
@@ -649,7 +649,12 @@ where
             List<string> columns = new List<string>();
 
             // Unlike the single-key form, this uses the schema-qualified name from
-            // GetFullTableName. It is never wrapped in EXECUTE STATEMENT, even in batch mode.
+            // GetFullTableName. In batch mode it is wrapped in EXECUTE STATEMENT like the other DDL.
+            if (IsBatchMode)
+            {
+                sb.Append("EXECUTE STATEMENT '");
+            }
+
             sb.AppendFormat("CREATE TABLE {0} (", table.GetFullTableName(this));
 
             for (int i = 0; i < table.Fields.Count; i++)
@@ -688,6 +693,11 @@ where
 
             AddConstraints(sb, table);
             sb.AppendLine(");");
+
+            if (IsBatchMode)
+            {
+                sb.Append("';");
+            }
 
             statements.Add(sb.ToString());
 
@@ -1020,7 +1030,7 @@ where
 
             if (IsBatchMode)
             {
-                sb.Append("'");
+                sb.Append("';");
             }
 
             return sb.ToString();
