@@ -266,17 +266,17 @@ namespace TortaliaSoftware.NetDataAccessLayer.Providers
                         column.AllowDbNull = Util.cBool(row["IS_NULLABLE"]);
                         // GetDbType and GetFieldType throw on any type string they do not list, so
                         // one unknown column type aborts the whole schema read.
-                        column.DatabaseType = GetDbType(table.TableName, column.ColumnName, Util.cStr(row["DATA_TYPE"]));
+                        column.DatabaseType = GetDbType(table.TableName, column.ColumnName, Util.cStr(row["TYPE_NAME"]));
 
                         column.FieldType = GetFieldType(table.TableName, column.ColumnName,
-                                                        Util.cStr(row["DATA_TYPE"]),
+                                                        Util.cStr(row["TYPE_NAME"]),
                                                         column.AllowDbNull);
 
                         column.ProviderDataType = Util.cStr(row["DATA_TYPE"]);
 
                         // An empty default is treated the same as no default, so DefaultValue
                         // keeps whatever the Field constructor set.
-                        string defaultValue = Util.cStr(row["COLUMN_DEFAULT"]);
+                        string defaultValue = Util.cStr(row["COLUMN_DEF"]);
                         if (!String.IsNullOrEmpty(defaultValue))
                             column.DefaultValue = defaultValue;
 
@@ -284,7 +284,7 @@ namespace TortaliaSoftware.NetDataAccessLayer.Providers
 
                         if (column.FieldType == typeof(string))
                         {
-                            column.Length = Util.cInt(row["CHARACTER_MAXIMUM_LENGTH"]);
+                            column.Length = Util.cInt(row["COLUMN_SIZE"]);
 
                             // A zero or negative maximum length is read as an unbounded text
                             // column. For example, a long varchar reporting 0 or -1 gets
@@ -429,8 +429,11 @@ namespace TortaliaSoftware.NetDataAccessLayer.Providers
                     return DbType.DateTime;
 
                 case "nchar":
+                case "wchar":
                     return DbType.StringFixedLength;
                 case "ntext":
+                case "wvarchar":
+                case "wlongvarchar":
                     return DbType.String;
 
                 case "uniqueidentifier":
