@@ -262,7 +262,7 @@ namespace TortaliaSoftware.NetDataAccessLayer.Providers
                         column.AllowDbNull = Util.cBool(row["IS_NULLABLE"]);
                         
                         // The same DATA_TYPE string feeds both mappings. The two switches list
-                        // different names, so a type known to one only still throws in the other.
+                        // the same names, so a type known to one is also known to the other.
                         column.DatabaseType = GetDbType(table.TableName, column.ColumnName, Util.cStr(row["DATA_TYPE"]));
                         
                         column.FieldType = GetFieldType(table.TableName, column.ColumnName,
@@ -377,11 +377,17 @@ namespace TortaliaSoftware.NetDataAccessLayer.Providers
                 // but byte there.
                 case "smallint":
                 case "tinyint":
+                case "i2":
+                case "i1":
                     return DbType.Int16;
                 case "unsignedsmallint":
                 case "unsignedtinyint":
+                case "ui2":
                     return DbType.UInt16;
+                case "i4":
+                    return DbType.Int32;
                 case "unsignedint":
+                case "ui4":
                     return DbType.UInt32;
                 case "bigint":
                 // integer maps to Int64 here, while GetFieldType maps it to int, so the DbType is
@@ -390,27 +396,50 @@ namespace TortaliaSoftware.NetDataAccessLayer.Providers
                 case "i8":
                     return DbType.Int64;
                 case "unsignedbigint":
+                case "ui8":
                     return DbType.UInt64;
                 case "binary":
                 case "varbinary":
+                case "longvarbinary":
+                case "bytes":
                     return DbType.Binary;
                 case "boolean":
                 case "bool":
 
                     return DbType.Boolean;
                 case "varchar":
+                case "longvarchar":
+                case "str":
                     return DbType.AnsiString;
                 case "char":
                     return DbType.AnsiStringFixedLength;
+                case "varwchar":
+                case "longvarwchar":
+                case "bstr":
+                case "wstr":
+                    return DbType.String;
+                case "wchar":
+                    return DbType.StringFixedLength;
 
                 case "currency":
                 case "decimal":
                 case "numeric":
+                case "varnumeric":
+                case "cy":
                     return DbType.Decimal;
                 case "date":
+                case "dbdate":
+                case "dbtimestamp":
+                case "filetime":
                     return DbType.DateTime;
+                case "dbtime":
+                    return DbType.Time;
                 case "double":
+                case "r8":
                     return DbType.Double;
+                case "single":
+                case "r4":
+                    return DbType.Single;
                 case "guid":
                     return DbType.Guid;
 
@@ -457,8 +486,6 @@ namespace TortaliaSoftware.NetDataAccessLayer.Providers
                 case "unsignedbigint":
                 case "ui8":
                     return nullable ? typeof(UInt64?) : typeof(UInt64);
-                case "binary":
-                // binary gives a single byte here, while GetDbType gives Binary for the same name.
                 case "unsignedtinyint":
                 case "i1":
                     return nullable ? typeof(byte?) : typeof(byte);
@@ -466,6 +493,8 @@ namespace TortaliaSoftware.NetDataAccessLayer.Providers
                 // maps to sbyte.
                 case "tinyint":
                     return nullable ? typeof(sbyte?) : typeof(sbyte);
+                // binary gives a byte array here, matching Binary in GetDbType for the same name.
+                case "binary":
                 case "longvarbinary":
                 case "varbinary":
                 case "bytes":
