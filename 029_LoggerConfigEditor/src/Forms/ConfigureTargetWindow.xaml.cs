@@ -193,7 +193,7 @@ namespace LoggerConfigEditor.Forms
         private void InitializeTargetSpecificControls()
         {
      
-            string targetType = SelectedTarget.Name;
+            string targetType = SelectedTarget.GetType().Name;
 
             //Make FileTarget-99789098 return FileTarget, the suffix keeps the name unique
             if (SelectedTarget.Name.Contains("-"))
@@ -397,7 +397,7 @@ namespace LoggerConfigEditor.Forms
         /// </summary>
         private void SaveTargetSpecificProperties()
         {
-            string targetType = SelectedTarget.Name;
+            string targetType = SelectedTarget.GetType().Name;
             if (targetType.Contains("-"))
                 targetType = targetType.Substring(0, targetType.IndexOf("-", StringComparison.CurrentCulture));
             switch (targetType)
