@@ -171,6 +171,7 @@ namespace LoggerConfigEditor
         private void NewConfiguration()
         {
             lstLoggers.Items.Clear();
+            xmlFileTextBox.Text = string.Empty;
             // Discard the current configuration and list before the defaults are shown.
             // InitializeScreen then reassigns Log.Config to the same reset object.
             Log.ResetConfiguration();
@@ -287,7 +288,11 @@ namespace LoggerConfigEditor
                 var newTarget = Log.Config.Targets.Last<BaseTarget>();
 
                 //Append a number to the target to identify it
-                newTarget.Name = newTarget.Name + "-" + Log.Config.Targets.Count.ToString();
+                string baseName = newTarget.Name;
+                int suffix = Log.Config.Targets.Count;
+                while (lstLoggers.Items.Contains(baseName + "-" + suffix.ToString()))
+                    suffix++;
+                newTarget.Name = baseName + "-" + suffix.ToString();
 
                 //Add the target to the listbox
                 lstLoggers.Items.Add(newTarget.Name);
@@ -608,11 +613,22 @@ namespace LoggerConfigEditor
             if (result == true)
             {
                 string fileName = dlg.FileName;
+                string previousFileName = xmlFileTextBox.Text;
+                bool previousXmlFile = _xmlFile;
                 xmlFileTextBox.Text = fileName;
                 // The path is placed in the text box before loading, because LoadData reads it
                 // from there. If loading throws, the controls stay in their previous enabled
                 // state.
-                LoadData();
+                try
+                {
+                    LoadData();
+                }
+                catch
+                {
+                    xmlFileTextBox.Text = previousFileName;
+                    _xmlFile = previousXmlFile;
+                    throw;
+                }
                 EnableDisableControls(true);
             }
         }
