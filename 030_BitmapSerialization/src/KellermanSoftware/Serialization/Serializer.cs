@@ -108,6 +108,8 @@ namespace KellermanSoftware.Serialization
         }
         private void Serialize(BinaryWriter binaryWriter, TypedValue serializationInfo)
         {
+            if (serializationInfo.GetValue() != null && serializationInfo.GetValueType() == typeof(Object))
+                serializationInfo = new TypedValue(serializationInfo.GetValue(), serializationInfo.GetValue().GetType());
             var isNullableType = IsNullableType(serializationInfo.GetValueType());
             var actualType = isNullableType ? Nullable.GetUnderlyingType(serializationInfo.GetValueType()) : serializationInfo
                                                                                                                  .GetValueType();
@@ -491,6 +493,7 @@ namespace KellermanSoftware.Serialization
                     binaryReader.ReadInt32();
                     return;
                 }
+                _serializerInternal.ObjectReferences.Add(null);
             }
             DeserializeCustomObjectFields(binaryReader, deserializationInfo);
         }
