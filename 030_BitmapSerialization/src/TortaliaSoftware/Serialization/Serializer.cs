@@ -281,7 +281,7 @@ namespace TortaliaSoftware.Serialization
             #region Read Type            
             var type = ReadType(reader);
 
-            if (par.GetMemberType() == typeof(object) || par.GetMemberType().IsInterface)
+            if (par != null && (par.GetMemberType() == typeof(object) || par.GetMemberType().IsInterface))
             {
                 par.SetMemberType(type);                
             }
@@ -435,7 +435,7 @@ namespace TortaliaSoftware.Serialization
             {
                 lengths[r] = reader.ReadInt32();
 
-                if (total == 0)
+                if (r == 0)
                 {
                     total = lengths[r];
                 }
@@ -1672,7 +1672,7 @@ namespace TortaliaSoftware.Serialization
                 }
 
                 var types = assembly.GetTypes();
-                var type = types.FirstOrDefault(o => o.Name == name);
+                var type = types.FirstOrDefault(o => o.Name == name || (o.FullName != null && name.StartsWith(o.FullName + ",", StringComparison.Ordinal)));
 
                 if (type != null)
                 {
