@@ -725,9 +725,9 @@ namespace TortaliaSoftware.NetEmailValidation
             QueueContactIdListDelegate myDelegate = QueueList;
             myDelegate.Invoke(contactIdAndEmail, options);
 
-            // If no worker ever clears IsBusy, for example after a cancel with nothing left to
-            // run, this loop never ends.
-            while (IsBusy)
+            // A cancel also ends this loop, because after a cancel no worker may be left to clear
+            // IsBusy.
+            while (IsBusy && !Cancel)
             {
                 System.Threading.Thread.Sleep(100);
             }
@@ -766,7 +766,7 @@ namespace TortaliaSoftware.NetEmailValidation
             QueueListDelegate myDelegate = QueueList;
             myDelegate.Invoke(emailAddresses, options);
 
-            while (IsBusy)
+            while (IsBusy && !Cancel)
             {
                 System.Threading.Thread.Sleep(100);
             }
@@ -898,7 +898,8 @@ namespace TortaliaSoftware.NetEmailValidation
             if (options == null)
                 throw new System.ArgumentNullException("options");
 
-            Setup();
+            if (Cancel || EmailsProcessed >= TotalEmailsToProcess)
+                Setup();
 
             string messages = TestConnection(options);
 
@@ -1742,6 +1743,7 @@ namespace TortaliaSoftware.NetEmailValidation
             result.StartTime = DateTime.Now;
 
             bool isValid = true;
+            bool reported = false;
 
             try
             {
@@ -1839,6 +1841,7 @@ namespace TortaliaSoftware.NetEmailValidation
 
                 // The event is skipped after Cancel, but the result is still added to _syncList
                 // below.
+                reported = true;
                 if (ResponseReceivedEvent != null)
                 {
                     if (!Cancel)
@@ -1869,6 +1872,26 @@ namespace TortaliaSoftware.NetEmailValidation
                 result.SbLog.Append(Environment.NewLine);
                 result.SbLog.Append("Exception occurred, assuming valid");
                 result.SbLog.Append(Environment.NewLine);
+
+                if (!reported)
+                {
+                    if (_syncList != null)
+                    {
+                        lock (_syncList)
+                        {
+                            _syncList.Add(result);
+                        }
+                    }
+
+                    try
+                    {
+                        if (ResponseReceivedEvent != null && !Cancel)
+                            ResponseReceivedEvent(this, result);
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
             }
        
             // The counters change on every path, success or exception. ThreadProc compares
@@ -2823,8 +2846,9 @@ namespace TortaliaSoftware.NetEmailValidation
         }
 
         /// <summary>
-        /// This resets the run state for each public call. Because it runs on every call, it also
-        /// resets counters for any run still in progress on this instance.
+        /// This resets the run state for each public call, except an async single call that joins
+        /// pending work. Because it runs on those calls, it also resets counters for any run still
+        /// in progress on this instance.
         /// </summary>
         private void Setup()
         {
@@ -2865,9 +2889,12 @@ namespace TortaliaSoftware.NetEmailValidation
 
                     if (ContainsMxCache(myResult.Domain))
                     {
-                        // The read happens outside the lock after the ContainsMxCache check.
+                        // The read takes the cache lock after the ContainsMxCache check.
                         // Entries are never removed, so the key is still present.
-                        record = _mxCache[myResult.Domain];
+                        lock (_mxCache)
+                        {
+                            record = _mxCache[myResult.Domain];
+                        }
                         myResult.MxRecords = record.MxRecords;
                         myResult.MailServer = record.PreferredMxRecord;
                         LogStatus(myResult, PassStatus.Pass, ValidationStatus.FailedMailServerExists);
