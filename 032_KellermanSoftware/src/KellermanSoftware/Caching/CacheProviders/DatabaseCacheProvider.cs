@@ -259,7 +259,7 @@ namespace KellermanSoftware.Caching.CacheProviders
                 OpenConnection();
                 // Commits any batched writes before the delete, so pending inserts are not left to
                 // be committed after the table is emptied.
-                CommitTransaction();
+                PerformCommitTransaction();
                 ExecuteNonQuery(sql);
                 CloseConnection();
                 // Resets the in-memory list after the table is emptied so it matches the database.
@@ -333,16 +333,15 @@ namespace KellermanSoftware.Caching.CacheProviders
                 string sql = "SELECT CacheObject FROM " + CacheTableName + " WHERE CacheGuid = " + ParameterPrefix + "CacheGuid";
                 // Pending batched writes are committed before reading, so rows saved earlier in
                 // the open transaction are visible to this query.
-                CommitTransaction();
+                PerformCommitTransaction();
 
                 var parms = new Dictionary<string, object>();
                 parms.Add(ParameterPrefix + "CacheGuid", cacheGuid);
-                // ExecuteScalar result is passed to DeserializeFromString as text; only
-                // DBNull.Value is treated as a missing row, so a null from the scalar call is not
-                // caught here.
+                // ExecuteScalar result is passed to DeserializeFromString as text; a null or
+                // DBNull.Value result is treated as a missing row.
                 var obj = ExecuteScalar(sql, parms);
 
-                if (obj == DBNull.Value)
+                if (obj == null || obj == DBNull.Value)
                     return null;
 
                 //Deserialize string
@@ -382,7 +381,7 @@ namespace KellermanSoftware.Caching.CacheProviders
 
                 // Commits any open batch before reading so the list reflects every save and delete
                 // made so far.
-                CommitTransaction();
+                PerformCommitTransaction();
                 var records = GetRecords(sql);
                 foreach (var row in records)
                 {
@@ -453,14 +452,14 @@ namespace KellermanSoftware.Caching.CacheProviders
             {
                 // Pending batched writes are committed first so the object just saved in the open
                 // transaction can be read back.
-                CommitTransaction();
+                PerformCommitTransaction();
 
                 var parms = new Dictionary<string, object>();
                 parms.Add(ParameterPrefix + "CacheGuid", cacheGuid);
 
                 var sqlResult = ExecuteScalarSproc(SprocNameLoadCacheObject, parms);
 
-                if (sqlResult == DBNull.Value)
+                if (sqlResult == null || sqlResult == DBNull.Value)
                     return null;
 
                 return DeserializeFromString<T>(sqlResult.ToString());
@@ -496,7 +495,7 @@ namespace KellermanSoftware.Caching.CacheProviders
 
                 // Commits any open batch before reading so the list reflects every save and delete
                 // made so far.
-                CommitTransaction();
+                PerformCommitTransaction();
                 var records = GetRecordsBySproc(SprocNameLoadList);
 
                 foreach (var row in records)
@@ -545,14 +544,13 @@ namespace KellermanSoftware.Caching.CacheProviders
 
         /// <summary>
         /// Commits after every 101 writes: the counter goes 0 through 100, and the call that finds
-        /// 100 commits and resets it to 0. The in-transaction flag is not cleared here.
+        /// 100 commits and resets it to 0. The in-transaction flag is cleared as well.
         /// </summary>
         private void CommitEveryMaxTransactionItems()
         {
             if (_transactionCount >= 100)
             {
-                _transactionCount = 0;
-                CommitTransaction();
+                PerformCommitTransaction();
             }
             else
             {
