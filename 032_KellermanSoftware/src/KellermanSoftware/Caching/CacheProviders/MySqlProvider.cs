@@ -427,42 +427,42 @@ namespace KellermanSoftware.Caching.CacheProviders
 
         protected override void CreateSaveCacheObjectSproc()
         {
-            var sql = "CREATE PROCEDURE " + SprocNameSaveCacheObject + "() BEGIN " +
-                @"INSERT " + CacheTableName + @"(Key1, Object1, UseSlidingExpiration1, ExpirationInMinutes1, ItemType1, ExpirationDate1, ExpirationType1, CacheDependency1, Version1) VALUES (@Key1, @Object1, @UseSlidingExpiration1, @ExpirationInMinutes1, @ItemType1, @ExpirationDate1, @ExpirationType1, @CacheDependency1, @Version1) ON DUPLICATE KEY UPDATE UseSlidingExpiration = UseSlidingExpiration1, ExpirationInMinutes = ExpirationInMinutes1, ItemType = ItemType1, ExpirationDate = ExpirationDate1, ExpirationType = ExpirationType1, CacheDependency= CacheDependency1, Version = Version1; END;";
+            var sql = "CREATE PROCEDURE " + SprocNameSaveCacheObject + "(Key1 varchar(255), Object1 MEDIUMBLOB, UseSlidingExpiration1 TINYINT, ExpirationInMinutes1 INT, ItemType1 INT, ExpirationDate1 DATETIME, ExpirationType1 INT, CacheDependency1 TEXT, Version1 BIGINT) BEGIN " +
+                @"INSERT " + CacheTableName + @"(CacheKey, CacheObject, UseSlidingExpiration, ExpirationInMinutes, ItemType, ExpirationDate, ExpirationType, CacheDependency, Version) VALUES (Key1, Object1, UseSlidingExpiration1, ExpirationInMinutes1, ItemType1, ExpirationDate1, ExpirationType1, CacheDependency1, Version1) ON DUPLICATE KEY UPDATE CacheObject = Object1, UseSlidingExpiration = UseSlidingExpiration1, ExpirationInMinutes = ExpirationInMinutes1, ItemType = ItemType1, ExpirationDate = ExpirationDate1, ExpirationType = ExpirationType1, CacheDependency= CacheDependency1, Version = Version1; END;";
 
             ExecuteNonQuery(sql);
         }
 
         protected override void CreateLoadCacheObjectSproc()
         {
-            string sql = "CREATE PROCEDURE " + SprocNameLoadCacheObject + "() BEGIN " +
-                @"SELECT Key1, Object1, UseSlidingExpiration1, ExpirationInMinutes1, ItemType1, ExpirationDate1, ExpirationType1, CacheDependency1, Version1 FROM " +
-                CacheTableName + " WHERE Key1 = Key; END;";
+            string sql = "CREATE PROCEDURE " + SprocNameLoadCacheObject + "(Key1 varchar(255)) BEGIN " +
+                @"SELECT CacheKey, CacheObject, UseSlidingExpiration, ExpirationInMinutes, ItemType, ExpirationDate, ExpirationType, CacheDependency, Version FROM " +
+                CacheTableName + " WHERE CacheKey = Key1; END;";
 
             ExecuteNonQuery(sql);
         }
 
         protected override void CreateDeleteCacheObjectSproc()
         {
-            string sql = "CREATE PROCEDURE " + SprocNameDeleteCacheObject + "() BEGIN " +
+            string sql = "CREATE PROCEDURE " + SprocNameDeleteCacheObject + "(Key1 varchar(255)) BEGIN " +
                 @"DELETE FROM " +
-                CacheTableName + " WHERE Key1 = Key; END;";
+                CacheTableName + " WHERE CacheKey = Key1; END;";
 
             ExecuteNonQuery(sql);
         }
 
         protected override void CreateSaveListSproc()
         {
-            var sql = "CREATE PROCEDURE " + SprocNameSaveList + "() BEGIN " +
+            var sql = "CREATE PROCEDURE " + SprocNameSaveList + "(Key1 varchar(255), Object1 MEDIUMBLOB, UseSlidingExpiration1 TINYINT, DateAdded1 DATETIME, ExpirationInMinutes1 INT, ItemType1 INT, ExpirationDate1 DATETIME, ExpirationType1 INT, CacheDependency1 TEXT, Version1 BIGINT) BEGIN " +
                 @"INSERT " +
-                CacheTableName + @"(Key1, Object1, UseSlidingExpiration1, DateAdded1, ExpirationInMinutes1, ItemType1, ExpirationDate1, ExpirationType1, CacheDependency1, Version1) VALUES (@Key1, @Object1, @UseSlidingExpiration1, @DateAdded1, @ExpirationInMinutes1, @ItemType1, @ExpirationDate1, @ExpirationType1, @CacheDependency1, @Version1) ON DUPLICATE KEY UPDATE UseSlidingExpiration = UseSlidingExpiration1, ExpirationInMinutes = ExpirationInMinutes1, ItemType = ItemType1, ExpirationDate = ExpirationDate1, ExpirationType = ExpirationType1, CacheDependency = CacheDependency1, Version = Version1; END;";
+                CacheTableName + @"(CacheKey, CacheObject, UseSlidingExpiration, DateAdded, ExpirationInMinutes, ItemType, ExpirationDate, ExpirationType, CacheDependency, Version) VALUES (Key1, Object1, UseSlidingExpiration1, DateAdded1, ExpirationInMinutes1, ItemType1, ExpirationDate1, ExpirationType1, CacheDependency1, Version1) ON DUPLICATE KEY UPDATE CacheObject = Object1, UseSlidingExpiration = UseSlidingExpiration1, ExpirationInMinutes = ExpirationInMinutes1, ItemType = ItemType1, ExpirationDate = ExpirationDate1, ExpirationType = ExpirationType1, CacheDependency = CacheDependency1, Version = Version1; END;";
             ExecuteNonQuery(sql);
         }
 
         protected override void CreateLoadListSproc()
         {
             string sql = "CREATE PROCEDURE " + SprocNameLoadList + "() BEGIN " +
-                @"SELECT Key1, Object1, UseSlidingExpiration1, DateAdded1, ExpirationInMinutes1, ItemType1, ExpirationDate1, ExpirationType1, CacheDependency1, Version1 FROM " +
+                @"SELECT CacheKey, CacheObject, UseSlidingExpiration, DateAdded, ExpirationInMinutes, ItemType, ExpirationDate, ExpirationType, CacheDependency, Version FROM " +
                 CacheTableName + "; END;";
 
             ExecuteNonQuery(sql);
@@ -478,7 +478,7 @@ namespace KellermanSoftware.Caching.CacheProviders
             // procedure is dropped first so CREATE can replace its definition.
             var sql =
 
-"DROP " + SprocNameIsCacheChanged + @";
+"DROP PROCEDURE IF EXISTS " + SprocNameIsCacheChanged + @";
 CREATE PROCEDURE " + SprocNameIsCacheChanged +
 "  ( " +
 @" ScriptName1 varbinary(255))
