@@ -102,6 +102,7 @@ namespace TortaliaSoftware.Caching.CacheProviders
 
                 //No need to check if folder exists because we always call setup first
                 String[] arrFiles = _store.GetFileNames(CachePath);
+                arrFiles = arrFiles.Select(f => CachePath + f).ToArray();
 
                 //Delete any object that doesn't not exist in our cache info list
                 for (int i = 0; i < arrFiles.Length; i++)
