@@ -315,14 +315,14 @@ namespace KellermanSoftware.CheapReportsForShopify
             else if (thisWeekRadioButton.IsChecked == true)
             {
                 minDate = DateTime.Now.StartOfWeek(DayOfWeek.Monday);
-                // The week range ends on the following Monday, seven days after the start. Month,
-                // quarter and year ranges instead end on their last day.
-                maxDate = minDate.AddDays(7);
+                // The week range ends on the Sunday, six days after the start. Month,
+                // quarter and year ranges likewise end on their last day.
+                maxDate = minDate.AddDays(6);
             }
             else if (lastWeekRadioButton.IsChecked == true)
             {
                 minDate = DateTime.Now.StartOfWeek(DayOfWeek.Monday).AddDays(-7);
-                maxDate = minDate.AddDays(7);
+                maxDate = minDate.AddDays(6);
             }
             else if (thisMonthRadioButton.IsChecked == true)
             {
