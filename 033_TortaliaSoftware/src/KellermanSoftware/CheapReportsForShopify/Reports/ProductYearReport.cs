@@ -60,14 +60,14 @@ namespace KellermanSoftware.CheapReportsForShopify.Reports
                     DataRow author = rows[0];
 
                     double dTotal;
-                    bool parseResultTotal = double.TryParse(author["Total"].ToString(), NumberStyles.Any, CultureInfo.InvariantCulture, out dTotal);
+                    bool parseResultTotal = double.TryParse(Convert.ToString(author["Total"], CultureInfo.InvariantCulture), NumberStyles.Any, CultureInfo.InvariantCulture, out dTotal);
 
                     if (parseResultTotal)
                     {
                         double dYear;
                         // A year cell that is still DBNull for this product parses as false, so it
                         // starts from zero.
-                        bool parseResult = double.TryParse(author[entry.Key.Item2.ToString()].ToString(), NumberStyles.Any, CultureInfo.InvariantCulture, out dYear);
+                        bool parseResult = double.TryParse(Convert.ToString(author[entry.Key.Item2.ToString()], CultureInfo.InvariantCulture), NumberStyles.Any, CultureInfo.InvariantCulture, out dYear);
 
                         if (!parseResult)
                         {
