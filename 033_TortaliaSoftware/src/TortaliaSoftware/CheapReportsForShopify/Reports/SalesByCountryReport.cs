@@ -104,10 +104,10 @@ namespace KellermanSoftware.CheapReportsForShopify.Reports
 
                     double rowTotal;
 
-                    if (double.TryParse(row["Total"].ToString(), NumberStyles.Any, CultureInfo.InvariantCulture, out rowTotal))
+                    if (double.TryParse(row["Total"].ToString(), NumberStyles.Any, CultureInfo.CurrentCulture, out rowTotal))
                     {
                         double rowYearTotal;
-                        if (!double.TryParse(row[kvp.Key.Item2.ToString()].ToString(), NumberStyles.Any, CultureInfo.InvariantCulture, out rowYearTotal))
+                        if (!double.TryParse(row[kvp.Key.Item2.ToString()].ToString(), NumberStyles.Any, CultureInfo.CurrentCulture, out rowYearTotal))
                         {
                             // A year cell that is still DBNull parses as nothing, so it starts
                             // from 0.
