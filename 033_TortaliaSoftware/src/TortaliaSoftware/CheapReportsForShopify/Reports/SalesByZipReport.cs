@@ -17,6 +17,7 @@ namespace KellermanSoftware.CheapReportsForShopify.Reports
             var outputTable = new DataTable();
             var zipYearDictionary = new Dictionary<Tuple<string, int>, double>();
             string mostRecentOrderNumber = string.Empty;
+            Tuple<string, int> currentZipYearTuple = null;
 
             foreach (DataRow row in data.Rows)
             {
@@ -25,13 +26,20 @@ namespace KellermanSoftware.CheapReportsForShopify.Reports
                     continue;
                 }
 
-                // Counts one row per order. This relies on an order's rows being consecutive.
+                // Later line items of an order are added to the zip and year of its first row.
+                // This relies on an order's rows being consecutive.
                 if (row["Name"].ToString() == mostRecentOrderNumber)
                 {
+                    double extraLineItemPrice;
+                    if (currentZipYearTuple != null && double.TryParse(row["Lineitemprice"].ToString(), NumberStyles.Any, CultureInfo.InvariantCulture, out extraLineItemPrice))
+                    {
+                        zipYearDictionary[currentZipYearTuple] += extraLineItemPrice;
+                    }
                     continue;
                 }
                 
                 mostRecentOrderNumber = row["Name"].ToString();
+                currentZipYearTuple = null;
 
                 DateTime rowDate;
                 double orderTotal;
@@ -71,6 +79,7 @@ namespace KellermanSoftware.CheapReportsForShopify.Reports
                 {
                     zipYearDictionary.Add(zipYearTuple, (lineItemPrice - discountAmount));
                 }
+                currentZipYearTuple = zipYearTuple;
             }
             AddColumns("Zip", outputTable, zipYearDictionary);
 
