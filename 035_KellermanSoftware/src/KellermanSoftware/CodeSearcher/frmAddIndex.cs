@@ -71,24 +71,24 @@ namespace KellermanSoftware.CodeSearcher
         {
             get
             {
-                // DateTime.MinValue in ValueNullable marks "no lower limit"; when the picker still
-                // holds that same value, null is returned instead of a date.
-                if (dtMinDate.Value == ConvertUtil.cDate(dtMinDate.ValueNullable))
+                // The picker's MinDate marks "no lower limit"; when the picker still holds that
+                // value, null is returned instead of a date.
+                if (dtMinDate.Value == dtMinDate.MinDate)
                     return null;
 
                 return dtMinDate.Value;
             }
             set
             {
-                // ValueNullable is set before Value so the marker is in place for the getter's
-                // comparison, whether or not a real date follows.
-                dtMinDate.ValueNullable = DateTime.MinValue;
+                // ValueNullable is set before Value so the marker is in place whether or not a
+                // real date follows.
+                dtMinDate.ValueNullable = dtMinDate.MinDate;
 
                 if (!value.HasValue)
                 {
                     // A null limit puts the picker on the marker value, so reading it back yields
                     // null again.
-                    dtMinDate.Value = DateTime.MinValue;
+                    dtMinDate.Value = dtMinDate.MinDate;
                     return;
                 }
 
@@ -100,20 +100,20 @@ namespace KellermanSoftware.CodeSearcher
         {
             get
             {
-                // DateTime.MaxValue is the "no upper limit" marker here, mirroring MinValue on the
+                // The picker's MaxDate is the "no upper limit" marker here, mirroring MinDate on the
                 // minimum picker.
-                if (dtMaxDate.Value == ConvertUtil.cDate(dtMaxDate.ValueNullable)) return null;
+                if (dtMaxDate.Value == dtMaxDate.MaxDate) return null;
 
                 return dtMaxDate.Value;
             }
             set
             {
                 // Set before Value so that a null limit round-trips as null through the getter.
-                dtMaxDate.ValueNullable = DateTime.MaxValue;
+                dtMaxDate.ValueNullable = dtMaxDate.MaxDate;
 
                 if (!value.HasValue)
                 {
-                    dtMaxDate.Value = DateTime.MaxValue;
+                    dtMaxDate.Value = dtMaxDate.MaxDate;
                     return;
                 }
 
