@@ -52,7 +52,7 @@ namespace KellermanSoftware.ConfigHelper
                 }
                 else
                 {
-                    _path = dirName;
+                    _path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, dirName);
                     _fileName = Path.GetFileName(value);
                 }
 
