@@ -45,12 +45,12 @@ namespace KellermanSoftware.DatabaseSearcher.Logic
             {
                 if (result.TableResult == null)
                 {
-                    return;
+                    continue;
                 }
 
                 if (result.TableResult.Rows.Count == 0)
                 {
-                    return;
+                    continue;
                 }
 
                 string sheetName;
