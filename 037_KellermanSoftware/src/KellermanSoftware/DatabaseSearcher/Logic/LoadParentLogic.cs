@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-
+using System.Globalization;
 using System.Text;
 
 using KellermanSoftware.NetDataAccessLayer;
@@ -126,9 +126,18 @@ namespace KellermanSoftware.DatabaseSearcher.Logic
                 if (!keys.Contains(result))
                 {
                     keys.Add(result);
-                    if (parms.SelectedSearchResult.TableResult.Rows[selectedRow][columnIndex] is string)
+                    object value = parms.SelectedSearchResult.TableResult.Rows[selectedRow][columnIndex];
+                    if (value is string || value is Guid)
                     {
                         foreignKeys += "'" + result.Replace("'", "''") + "'";
+                    }
+                    else if (value is DateTime dateValue)
+                    {
+                        foreignKeys += "'" + dateValue.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture) + "'";
+                    }
+                    else if (value == null || value is DBNull)
+                    {
+                        foreignKeys += "null";
                     }
                     else
                     {
