@@ -828,9 +828,9 @@ namespace KellermanSoftware.DatabaseSearcher.Logic
                 //Look for a from and todate filter and only add columns that are dates, datetimes or datetime2
                 AddDateRangeFilter(parms, sbSqlText, table);
 
-                // Unlike the TOP clause this has no > 0 check, so a TopRows of 0 still adds a
-                // limit clause on ILimitProvider providers.
-                if (parms.TopRows != null)
+                // As with the TOP clause, a TopRows of 0 means no limit, so no limit clause is
+                // added on ILimitProvider providers.
+                if (parms.TopRows != null && parms.TopRows > 0)
                 {
                     if (parms.Db.Provider is ILimitProvider lp)
                     {
