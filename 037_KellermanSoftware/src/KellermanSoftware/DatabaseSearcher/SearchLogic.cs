@@ -58,6 +58,9 @@ namespace KellermanSoftware.DatabaseSearcher
 
             foreach (var database in parms.Databases)
             {
+                if (parms.Cancelled)
+                    break;
+
                 //Sometimes in our production environment we have 10% of databases not able to connect
                 if (parms.InvalidDatabases.Contains(database))
                     continue;
@@ -216,10 +219,12 @@ namespace KellermanSoftware.DatabaseSearcher
 
             if (!string.IsNullOrEmpty(dbNameInConnectString))
             {
-                // Replaces only the "=name;" form, so a database name that is last in the string
-                // without a trailing semicolon is left unchanged. It also replaces every other
-                // value that equals the old name.
-                return originalConnectionString.Replace("=" + dbNameInConnectString + ";", "=" + database + ";");
+                // Replaces the "=name;" form, treating a string without a trailing semicolon as if
+                // it had one. It also replaces every other value that equals the old name.
+                bool hasEnding = originalConnectionString.EndsWith(";");
+                string withEnding = hasEnding ? originalConnectionString : originalConnectionString + ";";
+                string replaced = withEnding.Replace("=" + dbNameInConnectString + ";", "=" + database + ";");
+                return hasEnding ? replaced : replaced.Substring(0, replaced.Length - 1);
             }
 
             //The connection string does not have database in it so we will append it - make sure the connection string ends with a semicolon
@@ -666,8 +671,8 @@ AND (index_id=0 or index_id=1);";
                 if (parms.DataType == SearchDataType.String && parms.MaxColumnLength != null && tableField.Length > parms.MaxColumnLength.Value)
                     continue;
 
-                // A string column shorter than the term can never equal it, so it is skipped.
-                if (parms.DataType == SearchDataType.String && tableField.Length < parms.FromSearchTerm.Length)
+                // A string column shorter than the term's text without % can never match it, so it is skipped.
+                if (parms.DataType == SearchDataType.String && tableField.Length < parms.FromSearchTerm.Replace("%", "").Length)
                     continue;
 
                 if (!hasMatch)
