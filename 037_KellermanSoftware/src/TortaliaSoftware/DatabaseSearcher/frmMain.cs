@@ -317,7 +317,8 @@ namespace TortaliaSoftware.DatabaseSearcher
           if (!string.IsNullOrEmpty(db2))
           {
             var i = lstDatabases.FindStringExact(db2);
-            lstDatabases.SetItemChecked(i, true);
+            if (i >= 0)
+              lstDatabases.SetItemChecked(i, true);
 
           }
         }
@@ -1170,7 +1171,7 @@ namespace TortaliaSoftware.DatabaseSearcher
     {
       string stringValue = (cell.Value ?? string.Empty).ToString().ToLower();
       string fromSearch = txtFrom.Text.ToLower();
-      string toSearch = txtTo.Text;
+      string toSearch = string.IsNullOrEmpty(txtTo.Text) ? fromSearch : txtTo.Text;
 
       if (string.IsNullOrEmpty(stringValue))
         return false;
