@@ -71,7 +71,7 @@ namespace TortaliaSoftware.EasyDatabaseCreator
             // The deleted row is still in IndexColumns when this event fires, so the count here is
             // taken before the removal.
             if (_selectedIndex != null)
-                _selectedIndex.IsColumnIndex = _selectedIndex.IndexColumns.Count == 1;
+                _selectedIndex.IsColumnIndex = _selectedIndex.IndexColumns.Count - 1 == 1;
         }
 
         private void grid_RowLeave(object sender, DataGridViewCellEventArgs e)
