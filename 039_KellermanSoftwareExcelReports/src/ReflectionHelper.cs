@@ -16,16 +16,19 @@ namespace KellermanSoftware.ExcelReports
 		/// </summary>
 		public static IEnumerable<PropertyInfo> GetPublicProperties(Type type)
 		{
-			if (_properties.ContainsKey(type))
+			lock (_properties)
 			{
-				return _properties[type];
+				if (_properties.ContainsKey(type))
+				{
+					return _properties[type];
+				}
+
+				IEnumerable<PropertyInfo> result = type.GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(property => !property.GetIndexParameters().Any());
+
+				_properties.Add(type, result.ToArray());
+
+				return result;
 			}
-
-			IEnumerable<PropertyInfo> result = type.GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(property => !property.GetIndexParameters().Any());
-
-			_properties.Add(type, result.ToArray());
-
-			return result;
 		}
 
 		/// <summary>
