@@ -23,7 +23,9 @@ namespace KellermanSoftware.FileSearchLibrary
                 {
                     // SearchString is passed as the file-system name pattern, not through the
                     // library's own matchers.
-                    results = Directory.GetDirectories(directory, searchParms.SearchString, SearchOption.AllDirectories);                
+                    List<string> found = new List<string>();
+                    AddMatchingSubdirectories(directory, searchParms.SearchString, found);
+                    results = found.ToArray();
                 }
                 else
                 {
@@ -37,7 +39,7 @@ namespace KellermanSoftware.FileSearchLibrary
                 {
                     // MatchedFilesCount is shared across roots, so once the limit is reached later
                     // roots add nothing.
-                    if (searchParms.MatchedFilesCount >= searchParms.MaxSearchResults)
+                    if (searchParms.MatchedFilesCount >= searchParms.MaxSearchResults || searchParms.IsCancelled)
                     {
                         break;
                     }
@@ -61,6 +63,7 @@ namespace KellermanSoftware.FileSearchLibrary
                 if (searchParms.IsCancelled)
                 {
                     searchParms.RaiseProgressEvent(new ProgressInfo(searchParms, OperationStatus.Canceled));
+                    break;
                 }
                 else
                 {
@@ -73,5 +76,26 @@ namespace KellermanSoftware.FileSearchLibrary
 
             return matchedDirectories;
         }        
+
+        private static void AddMatchingSubdirectories(string directory, string searchString, List<string> found)
+        {
+            string[] matches;
+            string[] subDirectories;
+            try
+            {
+                matches = Directory.GetDirectories(directory, searchString, SearchOption.TopDirectoryOnly);
+                subDirectories = Directory.GetDirectories(directory);
+            }
+            catch (UnauthorizedAccessException)
+            {
+                return;
+            }
+
+            found.AddRange(matches);
+            foreach (string subDirectory in subDirectories)
+            {
+                AddMatchingSubdirectories(subDirectory, searchString, found);
+            }
+        }
     }
 }
