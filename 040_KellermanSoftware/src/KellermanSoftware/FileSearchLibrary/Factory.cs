@@ -86,9 +86,10 @@ namespace KellermanSoftware.FileSearchLibrary
             // once.
             lock (_locker)
             {
-                // The key is the pattern alone, so the multiLine flag of the first request decides
-                // the options for every later caller of that pattern.
-                if (!_regexCache.ContainsKey(pattern))
+                // The key combines the multiLine flag and the pattern, so each option set is cached
+                // separately.
+                string key = (multiLine ? "M:" : "S:") + pattern;
+                if (!_regexCache.ContainsKey(key))
                 {
                     Regex regex;
 
@@ -106,10 +107,10 @@ namespace KellermanSoftware.FileSearchLibrary
 
                     // The cache is never trimmed, so each distinct pattern stays compiled for the
                     // process lifetime.
-                    _regexCache.Add(pattern, regex);
+                    _regexCache.Add(key, regex);
                 }
 
-                return _regexCache[pattern];
+                return _regexCache[key];
             }
         }
 
