@@ -143,6 +143,9 @@ namespace KellermanSoftware.FileSearchLibrary.Indexer
 
             var result = new List<string>();
 
+            if (validIndexes == null)
+                return result;
+
             foreach (var item in validIndexes)
             {
                 result.Add(index.FileIndex[item]);
