@@ -110,9 +110,9 @@ namespace KellermanSoftware.FileSearchLibrary.LocationMatching
                 }
 
                 // Offset turns a position in the line into a position in the whole text by adding
-                // each prior line plus Environment.NewLine.Length (2 on Windows, 1 elsewhere). For
-                // example, after a 10-character line on Windows, the next line starts at 12.
-                offset += line.Length + System.Environment.NewLine.Length;
+                // each prior line plus the one separator character that followed it. For example,
+                // after a 10-character line, the next line starts at 11.
+                offset += line.Length + 1;
             }
 
             return result;
@@ -157,8 +157,8 @@ namespace KellermanSoftware.FileSearchLibrary.LocationMatching
                 }
 
                 // Same offset rule as in MatchAll: each line adds its length plus
-                // Environment.NewLine.Length.
-                offset += line.Length + System.Environment.NewLine.Length;
+                // one for its separator character.
+                offset += line.Length + 1;
             }
 
             return result;
