@@ -693,6 +693,14 @@ namespace KellermanSoftware.FileSearchLibrary
 
             sb.AppendLine(DirectoryExcludeSearchType.ToString());
 
+            if (ValidExtensions != null)
+            {
+                foreach (var extension in ValidExtensions.OrderBy(e => e, StringComparer.Ordinal))
+                {
+                    sb.AppendLine(extension);
+                }
+            }
+
             if (MinKB.HasValue)
             {
                 sb.AppendFormat("MinKB{0}", MinKB.Value);
