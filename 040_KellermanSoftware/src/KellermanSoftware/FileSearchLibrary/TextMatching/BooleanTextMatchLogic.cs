@@ -13,8 +13,8 @@ namespace KellermanSoftware.FileSearchLibrary.TextMatching
         /// </summary>
         public bool MatchesText(SearchParms searchParms, FileInfo currentFile)
         {
-            // Lowering the string in the case-insensitive branch means only lowercase "or" marks
-            // an OR query there.
+            // The string is lowered in the case-insensitive branch; the "or" test below ignores
+            // case, so "OR" marks an OR query in both.
             var searchWords = searchParms.CaseSensitive
                     ? Common.GetWords(searchParms.SearchString)
                     : Common.GetWords(searchParms.SearchString.ToLower());
@@ -31,7 +31,7 @@ namespace KellermanSoftware.FileSearchLibrary.TextMatching
         private bool ContainsAll(SearchParms searchParms, List<string> searchWords, FileInfo currentFile)
         {
             //This is an "or" query
-            if (searchWords.Contains("or"))
+            if (searchWords.Contains("or", System.StringComparer.OrdinalIgnoreCase))
             {
                 return false;
             }
@@ -46,7 +46,9 @@ namespace KellermanSoftware.FileSearchLibrary.TextMatching
             foundWords.RemoveAll(o => o == "AND");
             foundWords.RemoveAll(o => o == "OR");
 
-            var lines = Factory.GetReadTextLogic().ReadLines(currentFile.FullName);
+            var lines = searchParms.IgnoreCommentedLines
+                    ? Factory.GetReadTextLogic().ReadUncommentedLines(currentFile.FullName)
+                    : Factory.GetReadTextLogic().ReadLines(currentFile.FullName);
 
             //Search through the text of the file
             foreach (var line in lines)
@@ -80,7 +82,7 @@ namespace KellermanSoftware.FileSearchLibrary.TextMatching
                 }
             }
 
-            // Only raw lines are read here; IgnoreCommentedLines does not affect AND queries.
+            // Commented lines are skipped here when IgnoreCommentedLines is set.
             return false;
         }
 
@@ -88,7 +90,7 @@ namespace KellermanSoftware.FileSearchLibrary.TextMatching
         private bool ContainsAny(SearchParms searchParms, List<string> searchWords, FileInfo currentFile)
         {
             //This is an "and" query
-            if (!searchWords.Contains("or"))
+            if (!searchWords.Contains("or", System.StringComparer.OrdinalIgnoreCase))
             {
                 return false;
             }
