@@ -53,6 +53,9 @@ namespace Indexing
         {
             int typeIndex = _dal.GetTableId(objectType);
 
+            // Pending changes of cached table indexes are written before the cache is dropped.
+            SaveDirtyTables();
+
             // The TableIndex record shares its id with the table id, so deleting by the table id
             // removes every index of that table in one step.
             _dal.Delete<TableIndex>(typeIndex);
