@@ -311,7 +311,7 @@ namespace KellermanSoftware.NinjaDatabasePro
             else
             {
                 // Non-unique indexes can return several records for the same serialized values.
-                matches.AddRange(NonUniqueItems.Where(x => x.GetIndexText() == serial));
+                matches.AddRange(NonUniqueItems.Where(x => x.GetIndexText() == (serial as string)));
             }
 
             return matches;
