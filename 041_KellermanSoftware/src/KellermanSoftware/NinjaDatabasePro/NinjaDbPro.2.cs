@@ -148,10 +148,14 @@ namespace KellermanSoftware.NinjaDatabasePro
         {
             //Also check indirect
             var q = new Queue<PageHeader>();
+            var visited = new HashSet<PageHeader>();
 
             foreach (var s in serializersToProcess.Where(s => s.GetRowCount() == destinationType && s.GetSize() == destinationNode))
             {
-                q.Enqueue(s);
+                if (visited.Add(s))
+                {
+                    q.Enqueue(s);
+                }
             }
 
             while (q.Count != 0)
@@ -169,11 +173,14 @@ namespace KellermanSoftware.NinjaDatabasePro
                 }
 
 
-                // Headers that point at the current related record are queued in turn. A cycle
-                // among headers with no pending deletion on it would keep this loop running.
+                // Headers that point at the current related record are queued in turn. Each
+                // header is queued at most once, so cycles among headers end the walk.
                 foreach (var subRelationship in serializersToProcess.Where(s => s.GetRowCount() == currentRelationship.GetSlot() && s.GetSize() == currentRelationship.GetOffset()))
                 {
-                    q.Enqueue(subRelationship);
+                    if (visited.Add(subRelationship))
+                    {
+                        q.Enqueue(subRelationship);
+                    }
                 }
 
             }
