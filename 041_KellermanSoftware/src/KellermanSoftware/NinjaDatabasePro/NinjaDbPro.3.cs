@@ -715,8 +715,7 @@ namespace KellermanSoftware.NinjaDatabasePro
                 bulkMode = BulkState.None;
 
                 indexManager.SaveDirtyTables();
-                // Runs outside the locked section of the method it calls, but it is still
-                // protected here because ReCalculateUnusedSpace is called inside syncLock.
+                // ReCalculateUnusedSpace takes syncLock as well; the lock is re-entrant.
                 ReCalculateUnusedSpace();
             }
         }
@@ -726,10 +725,12 @@ namespace KellermanSoftware.NinjaDatabasePro
         /// </summary>
         public void ReCalculateUnusedSpace()
         {
-            // ReCalculateUnusedSpace takes no lock itself, so callers from outside may race with
-            // other operations.
-            RebuildFreeBlocks(storageStream);
-            RewriteDatabaseFile(false);
+            // Takes syncLock, which is re-entrant for callers that already hold it.
+            lock (syncLock)
+            {
+                RebuildFreeBlocks(storageStream);
+                RewriteDatabaseFile(false);
+            }
         }
 
         /// <summary>
@@ -1011,9 +1012,8 @@ namespace KellermanSoftware.NinjaDatabasePro
 
             foreach (PropertyInfo property in GetCachedProperties(type))
             {
-                // Matches on the member name first and then checks the type name, so when several
-                // entries share a member name, only the first one is tested.
-                string[] match = paths.Where(p => p[1] == property.Name).FirstOrDefault();
+                // Matches on both the member name and the type name.
+                string[] match = paths.Where(p => p[1] == property.Name && p[0] == type.Name).FirstOrDefault();
 
                 if (match != null && match[0] == type.Name)
                 {
@@ -1044,7 +1044,7 @@ namespace KellermanSoftware.NinjaDatabasePro
 
             foreach (FieldInfo field in GetCachedFields(type))
             {
-                string[] match = paths.Where(p => p[1] == field.Name).FirstOrDefault();
+                string[] match = paths.Where(p => p[1] == field.Name && p[0] == type.Name).FirstOrDefault();
 
                 if (match != null && match[0] == type.Name)
                 {
