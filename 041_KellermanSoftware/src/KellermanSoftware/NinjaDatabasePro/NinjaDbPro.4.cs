@@ -770,7 +770,7 @@ namespace KellermanSoftware.NinjaDatabasePro
             object pk = GetPrimaryKeyProperty(type);
 
             //Have to load any previous data and update only the properties/fields passed in
-            long primaryKey = (long)(pk as PropertyInfo).GetValue(value, null);
+            long primaryKey = Convert.ToInt64((pk as PropertyInfo).GetValue(value, null));
 
             T loadedFromDisk;
             // A key of 0 marks an unsaved object, so the merge starts from a fresh default
