@@ -26,9 +26,10 @@ namespace KellermanSoftware.NinjaDatabasePro
         /// <param name="formatArguments"></param>
         public NinjaDbProException(string message, params object[] formatArguments)
         {
-            // The message is formatted once here; braces in a message without arguments still go
-            // through string.Format and must be valid format syntax.
-            _message = string.Format(message, formatArguments);
+            // The message is formatted once here; a message without arguments is used as given.
+            _message = formatArguments == null || formatArguments.Length == 0
+                ? message
+                : string.Format(message, formatArguments);
         }
 
         internal sealed class TypeMapping
