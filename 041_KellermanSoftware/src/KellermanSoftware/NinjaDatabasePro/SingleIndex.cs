@@ -158,9 +158,15 @@ namespace KellermanSoftware.NinjaDatabasePro
                 UniqueItems.Remove(existingIndex);
 
             //Now we can freely add it
-            var newRecord = new SingleIndexRecord<T, TIndex>(this, primaryKey, newIndex);
-            // A fresh record is created here, so after an update the dictionary and the list hold
-            // separate record objects for this key.
+            var newRecord = NonUniqueItems.FirstOrDefault(x => x.PrimaryKey == primaryKey);
+            // The list record for this key is reused, or created and added to the list, so the
+            // dictionary and the list hold the same record object for this key.
+            if (newRecord == null)
+            {
+                newRecord = new SingleIndexRecord<T, TIndex>(this, primaryKey, newIndex);
+                NonUniqueItems.Add(newRecord);
+                NeedsSorted = true;
+            }
             UniqueItems.Add(newIndex, newRecord);
             IsDirty = true;
         }
