@@ -283,6 +283,7 @@ namespace KellermanSoftware.NinjaDatabasePro
 
             var pending = new Queue<int>(); //used to iterate through tables
             pending.Enqueue(tableId); //now seed the starting point
+            var visited = new HashSet<int> { tableId };
 
             while (pending.Count > 0)
             {
@@ -293,7 +294,10 @@ namespace KellermanSoftware.NinjaDatabasePro
                     foreach (var childId in context.ႣႨ[current])
                     {
                         result.Add(childId);
-                        pending.Enqueue(childId);
+                        if (visited.Add(childId))
+                        {
+                            pending.Enqueue(childId);
+                        }
                     }
                 }
             }
@@ -302,8 +306,7 @@ namespace KellermanSoftware.NinjaDatabasePro
         }
 
         /// <summary>
-        /// Walks the child map upward collecting every ancestor, with the same repeat and cycle
-        /// behaviour as GetDescendantIds.
+        /// Walks the child map upward collecting every ancestor.
         /// </summary>
         private IEnumerable<int> GetAncestorIds(int tableId)
         {
@@ -311,6 +314,7 @@ namespace KellermanSoftware.NinjaDatabasePro
 
             var pending = new Queue<int>(); //used to iterate through tables
             pending.Enqueue(tableId); //now seed the starting point
+            var visited = new HashSet<int> { tableId };
 
             while (pending.Count > 0)
             {
@@ -320,7 +324,10 @@ namespace KellermanSoftware.NinjaDatabasePro
                     if (relation.Value.Contains(current))
                     {
                         result.Add(relation.Key);
-                        pending.Enqueue(relation.Key);
+                        if (visited.Add(relation.Key))
+                        {
+                            pending.Enqueue(relation.Key);
+                        }
                     }
                 }
             }
@@ -546,12 +553,12 @@ namespace KellermanSoftware.NinjaDatabasePro
                 return false;
             }
 
-            // With no stored record a single member is left as it was.
-            if (records.Count == 0)
+            // With no stored record for this member a single member is left as it was.
+            if (records.Count <= iteration)
                 return false;
 
-            // The iteration counter indexes records directly; if an owner has more same-typed
-            // members than stored records this index runs past the end and throws.
+            // The iteration counter indexes records directly, so repeated same-typed members bind
+            // to successive records.
             var value = ReadRecord(records[iteration].GetTimestamp(), elementType, records[iteration].GetSize());
             node.Ⴗ(value);
             // The record's size value is stored as the node's key, and that key is later passed to
