@@ -244,7 +244,7 @@ namespace KellermanSoftware.Serialization {
         /// </summary>
         private void DoDeserializations(BinaryReader reader, DeserializeItem state) {
             Type serializedType = DeserializeTheType(reader); // Deserialize the type so that we know what to expect later on
-            if (state.GetTargetType() == typeof(object) || state.GetTargetType().IsInterface) {
+            if (state != null && (state.GetTargetType() == typeof(object) || state.GetTargetType().IsInterface)) {
                 state.SetTargetType(serializedType);
             }
 
@@ -356,7 +356,7 @@ namespace KellermanSoftware.Serialization {
             int grandTotalLength = 0;
             for (int i = 0; i < dimensions; i++) {
                 dimensionLengths[i] = reader.ReadInt32();
-                if ((grandTotalLength == 0)) {
+                if ((i == 0)) {
                     grandTotalLength = dimensionLengths[i];
                 } else {
                     grandTotalLength *= dimensionLengths[i];
@@ -1102,8 +1102,10 @@ namespace KellermanSoftware.Serialization {
         /// <returns>The type that was found</returns>
         /// <exception cref="SerializerException"></exception> 
         public static Type GetCustomType(string typeName, string errorMessage) {
-            if (_serializerCache.ContainsKey(typeName))
-                return _serializerCache[typeName];
+            lock (_serializerCache) {
+                if (_serializerCache.ContainsKey(typeName))
+                    return _serializerCache[typeName];
+            }
 
             Type type = null;
             Exception ex = null;
@@ -1128,7 +1130,9 @@ namespace KellermanSoftware.Serialization {
             if (type == null)
                 throw new SerializerException(string.Format(errorMessage, typeName), ex);
 
-            _serializerCache.Add(typeName, type);
+            lock (_serializerCache) {
+                _serializerCache[typeName] = type;
+            }
             return type;
         }
 
