@@ -71,6 +71,8 @@ namespace App.Indexing
 
                     foreach (var pair in d)
                     {
+                        object current = pair.Key.GetValue(recordValue, null);
+                        if (current != null && !current.Equals(TypeDefaultFactory(pair.Key.PropertyType))) continue;
                         // When the types match, the default is stored as is; otherwise it is
                         // converted to the property type. A null default would throw here on
                         // GetType.
