@@ -7,9 +7,12 @@ namespace App.Indexing
     {
         private long _offset;
         private long _length;
+        private int _tableId;
+        private int _rowCount;
+        private long _capacity;
+        private long _checkpoint;
         /// <summary>
-        /// Table ID, row count, capacity and checkpoint are stored in this object; offset and
-        /// length are held in their own fields.
+        /// Table ID, row count, capacity, checkpoint, offset and length are held in their own fields.
         /// </summary>
         private EntryInfo.HeaderFields _fields = new EntryInfo.HeaderFields();
 
@@ -33,8 +36,8 @@ namespace App.Indexing
         /// </summary>
         public int TableId
         {
-            get { return _fields.TableId; }
-            private set { _fields.TableId = value; }
+            get { return _tableId; }
+            private set { _tableId = value; }
         }
 
         /// <summary>
@@ -42,8 +45,8 @@ namespace App.Indexing
         /// </summary>
         public int RowCount
         {
-            get { return _fields.RowCount; }
-            private set { _fields.RowCount = value; }
+            get { return _rowCount; }
+            private set { _rowCount = value; }
         }
 
         /// <summary>
@@ -70,8 +73,8 @@ namespace App.Indexing
         public long Capacity
         {
             // Capacity and Checkpoint have public setters, unlike the other header values.
-            get { return _fields.Capacity; }
-            set { _fields.Capacity = value; }
+            get { return _capacity; }
+            set { _capacity = value; }
         }
 
         /// <summary>
@@ -79,8 +82,8 @@ namespace App.Indexing
         /// </summary>
         public long Checkpoint
         {
-            get { return _fields.Checkpoint; }
-            set { _fields.Checkpoint = value; }
+            get { return _checkpoint; }
+            set { _checkpoint = value; }
         }
     }
 }
