@@ -104,7 +104,7 @@ internal sealed class SchemaCache
 			}
 			else
 			{
-				// If the read fails, ReadFile returns null and the deserializer receives null.
+				// If the read fails, the exception reaches the caller and the list stays unloaded.
 				context.schemas = context.serializer.Deserialize<List<SchemaClass>>(ReadFile(GetSchemaFilePath()));
 			}
 		}
@@ -142,8 +142,7 @@ internal sealed class SchemaCache
 	{
 		try
 		{
-            // Any failure while opening, reading or decrypting is swallowed, and the method
-            // returns null.
+            // Any failure while opening, reading or decrypting is passed on to the caller.
             IDisposable disposable = context.database.Storage.StreamFactory(path, FileMode.Open, FileAccess.Read);
 		    byte[] result;
 				try
@@ -181,6 +180,7 @@ internal sealed class SchemaCache
 		}
 		catch (Exception)
 		{
+			throw;
 		}
 
 		return null;
@@ -308,7 +308,7 @@ internal sealed class SchemaCache
 					startIndex = fullName.IndexOf("[[", startIndex);
 					if (startIndex > 0)
 					{
-						startIndex++;
+						startIndex += 2;
 						int num2 = fullName.IndexOf(", Version=", startIndex);
 						// An argument without version information ends the scan, so the arguments
 						// after it are dropped.
