@@ -235,9 +235,8 @@ namespace KellermanSoftware.NinjaDatabasePro
 
             PropertyInfo primaryKeyProp = GetPrimaryKeyProperty(type);
 
-            // The unboxing cast needs the key property to hold a long. Any other key type throws
-            // InvalidCastException.
-            long primaryKeyValue = (long)primaryKeyProp.GetValue(value, null);
+            // The key value is converted to a long, so any integral key type is accepted.
+            long primaryKeyValue = Convert.ToInt64(primaryKeyProp.GetValue(value, null));
 
             T fullRecord;
 
