@@ -651,6 +651,8 @@ namespace KellermanSoftware.NinjaDatabasePro
                     var newPosition = this.pageMap[parentId][parentRowId];
                     if (this.Context.Owner.currentRecord == null)
                     {
+                        if (!(this.pageMap.ContainsKey(tableId) && this.pageMap[tableId].ContainsKey(rowId)))
+                            input.Seek(8, SeekOrigin.Current);
                         WriteInt64(input, newPosition);
                     }
                     else
