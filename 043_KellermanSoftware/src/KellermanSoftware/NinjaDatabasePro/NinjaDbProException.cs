@@ -13,7 +13,9 @@ namespace KellermanSoftware.NinjaDatabasePro
 		{
 			// The message is built with string.Format, so literal braces in it must be doubled
 			// when arguments are passed.
-			Message = string.Format(message, formatArguments);
+			Message = formatArguments != null && formatArguments.Length > 0
+				? string.Format(message, formatArguments)
+				: message;
 		}
 	}
 }
