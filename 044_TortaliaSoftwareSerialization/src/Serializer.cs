@@ -347,12 +347,18 @@ namespace TortaliaSoftware.Serialization {
             {
                 lengths[i] = reader.ReadInt32();
 
-                if (totalLength == 0)
+                if (i == 0)
                     totalLength = lengths[i];
                 else
                     totalLength = totalLength*lengths[i];
             }
             Type elementType = itemType.GetElementType();
+
+            if (refObject == null && typeof(byte) == elementType && rank == 1)
+            {
+                reader.ReadBytes(totalLength);
+                return;
+            }
 
             if (refObject != null)
             {
@@ -984,9 +990,12 @@ namespace TortaliaSoftware.Serialization {
         /// </summary>
         public static Type GetCustomType(string typeName, string errorMessage)
         {
-            if (customTypeCache.ContainsKey(typeName))
+            lock (customTypeCache)
             {
-                return customTypeCache[typeName];
+                if (customTypeCache.ContainsKey(typeName))
+                {
+                    return customTypeCache[typeName];
+                }
             }
 
             Type type;
@@ -1023,7 +1032,10 @@ namespace TortaliaSoftware.Serialization {
                 throw new SerializerException(string.Format(errorMessage, typeName), firstAttempt);
             }
 
-            customTypeCache.Add(typeName, type as Type);
+            lock (customTypeCache)
+            {
+                customTypeCache[typeName] = type as Type;
+            }
 
             return type as Type;
         }
@@ -1313,7 +1325,7 @@ namespace TortaliaSoftware.Serialization {
             }
             if (itemType == typeof(Uri))
             {
-                return new Uri(reader.ReadString());
+                return new Uri(reader.ReadString(), UriKind.RelativeOrAbsolute);
             }
 
             throw new SerializerException(string.Format("Tortalia Serializer: Error reading value type from bytes, value: {0}", itemType));
