@@ -411,12 +411,13 @@ namespace Caching
             tableIndex.IsDirty = false;
 
             // A count of one means this is the first index on the table. Only then is the open
-            // flag set around the save, and it is always set back to false afterwards.
+            // flag set around the save, and it is set back to its previous value afterwards.
             if (tableIndex.Indexes.Count == 1)
             {
+                var wasOpen = dbRef.IsDatabaseOpen;
                 dbRef.IsDatabaseOpen = true;
                 dbRef.Save(tableIndex);
-                dbRef.IsDatabaseOpen = false;
+                dbRef.IsDatabaseOpen = wasOpen;
             }
             else
             {
@@ -458,12 +459,13 @@ namespace Caching
             var dbRef = _provider.DatabaseReference;
 
             // A count of one means this is the first index on the table. Only then is the open
-            // flag set around the save, and it is always set back to false afterwards.
+            // flag set around the save, and it is set back to its previous value afterwards.
             if (tableIndex.Indexes.Count == 1)
             {
+                var wasOpen = dbRef.IsDatabaseOpen;
                 dbRef.IsDatabaseOpen = true;
                 dbRef.Save(tableIndex);
-                dbRef.IsDatabaseOpen = false;
+                dbRef.IsDatabaseOpen = wasOpen;
             }
             else
             {
