@@ -96,8 +96,8 @@ stream.Write(bytes, 0, bytes.Length);
 }
 }
 /// <summary>
-/// Any read or decrypt failure yields null instead of throwing, so a wrong password or corrupt file
-/// shows up as a null buffer to the caller.
+/// Any read or decrypt failure is passed on to the caller, so a wrong password or corrupt file
+/// surfaces as an exception rather than an empty schema list.
 /// </summary>
 private byte[] ReadFile(string path) {
 try {
@@ -120,6 +120,7 @@ global::KellermanSoftware.Serialization.Encryption encryption = new global::Kell
 return encryption.DecryptBytes(bytes, context.Database.SchemaEncryptionPassword);
 }
 catch (Exception) {
+throw;
 }
 return null;
 }
