@@ -33,6 +33,8 @@ namespace Caching {
 						if (IsNewRecord(type, record)) {
 								var values = defaultValues.Values[type];
 								foreach (var pair in (Dictionary<System.Reflection.PropertyInfo, object>) values) {
+										object current = pair.Key.GetValue(record, null);
+										if (current != null && current.Equals(GetDefault(pair.Key.PropertyType)) == false && (pair.Key.PropertyType != typeof (string) || string.IsNullOrEmpty(current.ToString()) == false)) continue;
 										// Values whose runtime type already matches the property
 										// are set directly; others, such as an int literal on a
 										// long property, are converted first.
