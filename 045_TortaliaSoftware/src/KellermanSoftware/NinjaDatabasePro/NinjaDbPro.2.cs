@@ -411,8 +411,8 @@ namespace KellermanSoftware.NinjaDatabasePro
 		}
 		/// <summary>
 		/// Breadth-first search from the rows matching the table and record. It returns true once a
-		/// reached row is listed in PageOffsets. There is no visited set, so cyclic links between
-		/// rows would keep the queue from emptying.
+		/// reached row is listed in PageOffsets. Each row is enqueued at most once, so cyclic links
+		/// between rows do not keep the queue from emptying.
 		/// </summary>
 		private bool HasRelationPath(int tableId, long recordId, IEnumerable<ListElement> collection)
 		{
@@ -420,8 +420,10 @@ namespace KellermanSoftware.NinjaDatabasePro
 			matcher.tableId = tableId;
 			matcher.recordId = recordId;
 			var nodes = new Queue<ListElement>();
+			var visited = new HashSet<ListElement>();
 			foreach (var fItem in collection.Where(matcher.Matches))
 			{
+				visited.Add(fItem);
 				nodes.Enqueue(fItem);
 			}
 			while (nodes.Count != 0)
@@ -437,7 +439,10 @@ namespace KellermanSoftware.NinjaDatabasePro
 
 				foreach (var column in collection.Where(step.IsChild))
 				{
-					nodes.Enqueue(column);
+					if (visited.Add(column))
+					{
+						nodes.Enqueue(column);
+					}
 				}
 			}
 			return false;
