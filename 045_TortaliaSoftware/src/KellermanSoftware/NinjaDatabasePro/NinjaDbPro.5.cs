@@ -244,12 +244,12 @@ namespace KellermanSoftware.NinjaDatabasePro
         public T SavePartial<T>(T value, List<string> fieldsOrPropertiesToSave)
             where T : class, new()
         {
-            // The primary key is read as a PropertyInfo and unboxed to long. A key that is a
-            // field, or that is not a long, makes these casts throw.
+            // The primary key is read as a PropertyInfo and converted to long. A key that is a
+            // field makes these casts throw.
             IReflect t = typeof(T);
 
             MemberInfo primaryKeyOfInput = GetPrimaryKey(t as Type);
-            long primaryKeyValue = (long)((PropertyInfo)primaryKeyOfInput).GetValue(value, null);
+            long primaryKeyValue = Convert.ToInt64(((PropertyInfo)primaryKeyOfInput).GetValue(value, null));
             T tempObject;
 
             // A key of zero means the record is new, so the unspecified members start from a fresh
