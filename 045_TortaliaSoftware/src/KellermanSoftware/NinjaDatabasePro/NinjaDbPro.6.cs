@@ -802,6 +802,11 @@ namespace KellermanSoftware.NinjaDatabasePro
 
                     if (scan.owner.schema.Layout == null)
                     {
+                        if (!(movedOffsets.ContainsKey(parentTableId) && movedOffsets[parentTableId].ContainsKey(parentKey)))
+                        {
+                            source.Seek(8L, SeekOrigin.Current);
+                        }
+
                         WriteInt64(source, newOffset);
                     }
                     else
