@@ -597,7 +597,7 @@ namespace KellermanSoftware.NinjaDatabasePro
 
         private List<Caching.StorageEntry> GetFreeSpaces()
         {
-            return bulkBuffer.GetEntries(Caching.BlockKind.Free);
+            return bulkBuffer.GetEntries(Caching.BlockKind.Unused);
         }
 
         /// <summary>
