@@ -492,6 +492,7 @@ namespace TortaliaSoftware.NinjaDatabasePro
                     stringreader.Close();
                 }
 
+                bool wasOpen = IsDatabaseOpen;
                 try
                 {
                     // Save works only when the open flag is set, so the flag is raised just for
@@ -501,9 +502,9 @@ namespace TortaliaSoftware.NinjaDatabasePro
                 }
                 finally
                 {
-                    // The finally block clears the flag even if Save throws. The database is left
-                    // marked closed, whatever its state before the import.
-                    IsDatabaseOpen = false;
+                    // The finally block restores the flag even if Save throws. The database is left
+                    // in the open state it had before the import.
+                    IsDatabaseOpen = wasOpen;
                 }
 
             }
