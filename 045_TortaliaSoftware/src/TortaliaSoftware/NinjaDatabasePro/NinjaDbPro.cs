@@ -432,9 +432,9 @@ namespace TortaliaSoftware.NinjaDatabasePro
         {
             foreach (var foreignKey in GetForeignKeyFields(binding.ValueType))
             {
-                // Only root bindings reuse visited objects for fields; nested bindings always
-                // queue a new load.
-                if (!binding.Relationship.HasValue && foreignKey.Value == Relationship.Parent)
+                // Root and child bindings reuse visited objects for parent fields; other bindings
+                // always queue a new load.
+                if ((!binding.Relationship.HasValue || binding.Relationship == Relationship.Child) && foreignKey.Value == Relationship.Parent)
                 {
                     var matcher = new FieldPredicate { Field2 = foreignKey };
                     var found = visited.FirstOrDefault(matcher.Matches);
@@ -487,7 +487,7 @@ namespace TortaliaSoftware.NinjaDatabasePro
             }
 
             // A single reference with no stored record is left unset.
-            if (elements.Count == 0)
+            if (index >= elements.Count)
             {
                 return false;
             }
