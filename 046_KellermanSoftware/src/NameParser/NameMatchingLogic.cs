@@ -59,7 +59,7 @@ namespace KellermanSoftware.NameParser
             return true;
 
          // If the names have the same sounding first syllables, that is a very strong indicator
-         if (Soundex(nameParts1.FirstName) == Soundex(nameParts2.FirstName))
+         if (Soundex(nameParts1.FirstName) != string.Empty && Soundex(nameParts1.FirstName) == Soundex(nameParts2.FirstName))
             return true;
 
          return false;
