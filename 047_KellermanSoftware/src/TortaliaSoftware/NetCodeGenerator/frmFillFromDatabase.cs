@@ -674,7 +674,7 @@ namespace TortaliaSoftware.NetCodeGenerator
 
                 if (lstTables.SelectedIndex >= 0)
                 {
-                    SelectedTable = Tables[lstTables.SelectedIndex];
+                    SelectedTable = Tables.First(o => o.TableName == (string)lstTables.SelectedItem);
                 }
             }
             catch (Exception ex)
