@@ -539,7 +539,7 @@ namespace KellermanSoftware.NetFtpLibrary
                     while ((line = reader.ReadLine()) != null)
                     {
                         line = line + Environment.NewLine;
-                        _socketData.Send(Encoding.ASCII.GetBytes(line), 0, Encoding.ASCII.GetByteCount(line));
+                        _socketData.Send(reader.CurrentEncoding.GetBytes(line), 0, reader.CurrentEncoding.GetByteCount(line));
 
                         if (IsCancelled)
                         {
@@ -579,7 +579,9 @@ namespace KellermanSoftware.NetFtpLibrary
                 finally
                 {
                     _socketData.Close();
-                    WaitResponse(new int[] { 200, 226, 250 });
+                    //Only wait for completion if not an error
+                    if (!LastFtpResponse.Code.ToString().StartsWith("5"))
+                        WaitResponse(new int[] { 200, 226, 250 });
 
                     _socketListen.Close();
                 }
@@ -800,14 +802,14 @@ namespace KellermanSoftware.NetFtpLibrary
                         fileArgs.SessionGuid = this.SessionGuid;
                         fileArgs.CustomObject = this.CustomObject;
 
-                        this.FileProgressEvent.BeginInvoke(this, fileArgs, null, null);
+                        this.FileProgressEvent(this, fileArgs);
                     }
 
                     if (this.OverallProgressEvent != null)
                     {
                         ProgressArgs.SessionGuid = this.SessionGuid;
                         ProgressArgs.CustomObject = CustomObject;
-                        OverallProgressEvent.BeginInvoke(this, this.ProgressArgs, null, null);
+                        OverallProgressEvent(this, this.ProgressArgs);
                     }
                 }
 
@@ -1052,9 +1054,9 @@ namespace KellermanSoftware.NetFtpLibrary
                             {
                                 WriteCommand("CWD {0}", "..");
                                 this.WaitResponse();
-                                //We read until we get an OK or if we are at the root something like 250 CWD successful. "/Public" is current directory.
+                                //We keep going up while the server answers OK and stop once it refuses, for example at the root.
                                 //We have to read to [250 CWD successful.] or 250- to get to the OK messages
-                                if (ValidResponse())
+                                if (!ValidResponse())
                                     break;
                             }
                         }
