@@ -1115,6 +1115,7 @@ namespace KellermanSoftware.NetFtpLibrary
                 AsyncInProgress = true;
 
                 VerifyLocalDirectoryForDownload(localDirectory);
+                VerifyLocalDirectoryForDownloadWithDelete(localDirectory);
                 VerifyFtpDirectoryForDownload(ftpDirectory);
 
                 CustomObject = customObject;
@@ -1147,6 +1148,7 @@ namespace KellermanSoftware.NetFtpLibrary
                 AsyncInProgress = true;
 
                 VerifyLocalDirectoryForDownload(localDirectory);
+                VerifyLocalDirectoryForDownloadWithDelete(localDirectory);
                 VerifyFtpDirectoryForDownload(ftpDirectory);
 
                 CustomObject = customObject;
