@@ -269,9 +269,11 @@ namespace KellermanSoftware.NetFtpLibrary
         {
             try
             {
-                // The caller receives a fresh stream through the ref parameter. Logger.LogMemory
-                // keeps whatever stream it was given before.
+                // The caller receives a fresh stream through the ref parameter. When memory logging
+                // is on, Logger.LogMemory moves to the same fresh stream.
                 memStream = new MemoryStream();
+                if (Logger.LogMemory != null)
+                    Logger.LogMemory = memStream;
                 Logger.LogMemoryOffset = 0;
                 return true;
             }
@@ -600,10 +602,12 @@ namespace KellermanSoftware.NetFtpLibrary
 
                 if (IgnoreDirectoriesWithNoPermission)
                 {
-                    // Unreadable local directories are dropped before the delete pass. Their
-                    // remote counterparts are therefore not in the kept list and can be deleted
+                    // Unreadable local directories are dropped before the delete pass. They are
+                    // kept with the excluded ones, so their remote counterparts are not deleted
                     // under SyncWithDelete.
-                    includedSubs = RemoveDirectoriesWithNoPermission(includedSubs.ToArray());
+                    List<DirectoryInfo> readableSubs = RemoveDirectoriesWithNoPermission(includedSubs.ToArray());
+                    excludedSubs.AddRange(includedSubs.FindAll(dir => !readableSubs.Contains(dir)));
+                    includedSubs = readableSubs;
                 }
                 
                 if (mode == DirectoryTransferModes.SyncWithDelete)
@@ -762,6 +766,7 @@ namespace KellermanSoftware.NetFtpLibrary
         {
             long size = 0;
             string oldDirectory = CurrentDirectory;
+            string oldLocalPath = localPath;
 
             bool busy = IsBusy;
             IsBusy = true;
@@ -960,7 +965,10 @@ namespace KellermanSoftware.NetFtpLibrary
                 if (IsConnectionLostException(ex))
                 {
                     if (ReconnectRetryLoop())
-                        return GetRemoteDirectorySizeForDownload(ftpDirectory, localPath, subDirectories, mode, filter);
+                    {
+                        CurrentDirectory = oldDirectory;
+                        return GetRemoteDirectorySizeForDownload(ftpDirectory, oldLocalPath, subDirectories, mode, filter);
+                    }
                 }
                 ExceptionHandler(ex);
                 throw;
