@@ -42,7 +42,7 @@ namespace KellermanSoftware.NetFtpLibrary
                 // before the connection is used.
                 VerifyLocalDirectoryForDownload(localDirectory);
                 VerifyFtpDirectoryForDownload(ftpDirectory);
-                return DownloadDirectory(localDirectory, ftpDirectory, true, DirectoryTransferModes.DateRange, new DateRange(startDate, endDate));
+                return DownloadDirectory(localDirectory, ftpDirectory, subDirectories, DirectoryTransferModes.DateRange, new DateRange(startDate, endDate));
 
             }
             catch (Exception ex)
@@ -167,12 +167,12 @@ namespace KellermanSoftware.NetFtpLibrary
             try
             {
                 CheckAsyncTransfer(AsyncInProgress && !Util.InternalCall());
+                VerifyLocalDirectoryForUpload(localDirectory);
+                VerifyFtpDirectoryForUpload(ftpDirectory);
                 IsBusy = true;
                 // Set before the background work starts, so a caller polling AsyncInProgress sees
                 // true as soon as this method returns.
                 AsyncInProgress = true;
-                VerifyLocalDirectoryForUpload(localDirectory);
-                VerifyFtpDirectoryForUpload(ftpDirectory);
                 // Resets progress so AsyncTransferProgress does not show totals from an earlier
                 // transfer.
                 ClearProgress();
