@@ -1218,13 +1218,13 @@ namespace KellermanSoftware.NetFtpLibrary
                     // In active mode the server connects back to the listening socket, which is
                     // accepted and then closed. In passive mode the open data socket is only
                     // upgraded to TLS.
-                    if (!UsePassive)
+                    if (LastFtpResponse.Code != 550 && !UsePassive)
                     {
                         //Get ready for the response
                         this._socketData = _socketListen.Accept();
                         _socketListen.Close();
                     }
-                    else
+                    else if (LastFtpResponse.Code != 550)
                     {
                         //Upgrade
                         _socketData.AuthenticateStream();
@@ -1253,7 +1253,8 @@ namespace KellermanSoftware.NetFtpLibrary
                         _socketData.Close();
                         // The data socket has to be closed before the final transfer reply is
                         // read, because the server sends 226 only after the data connection ends.
-                        WaitResponse(new int[] { 200, 226, 250 });
+                        if (LastFtpResponse.Code != 550)
+                            WaitResponse(new int[] { 200, 226, 250 });
                     }
                 }
                 finally
