@@ -91,7 +91,7 @@ namespace KellermanSoftware.Common
         public static string GetSystemDrive()
         {
             return PathSlash(Path.GetPathRoot(typeof(Environment)
-                         .GetProperty("SystemDirectory", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
+                         .GetProperty("SystemDirectory", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static)
                          .GetValue(null, null) as string));
         }
 
@@ -174,9 +174,9 @@ namespace KellermanSoftware.Common
         public static bool InWinFormApplication()
         {
             string name = Process.GetCurrentProcess().ProcessName;
-            if (name.CompareTo("aspnet_wp.exe") == 0)
+            if (name.CompareTo("aspnet_wp") == 0)
                 return false;
-            if (name.CompareTo("w3wp.exe") == 0)
+            if (name.CompareTo("w3wp") == 0)
                 return false;
 
             return true;
