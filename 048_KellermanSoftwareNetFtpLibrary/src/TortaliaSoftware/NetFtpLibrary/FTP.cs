@@ -527,8 +527,8 @@ namespace KellermanSoftware.NetFtpLibrary
                     if (_bytesAverage != 0)
                     {
                         return
-                            new TimeSpan(
-                                (long)
+                            TimeSpan.FromSeconds(
+                                (double)
                                 ((_progressArgs.TotalBytesToTransfer - _progressArgs.BytesTransferred) / _bytesAverage));
                     }
                     return new TimeSpan();
@@ -1552,7 +1552,11 @@ namespace KellermanSoftware.NetFtpLibrary
                 {
                     //Directories are kept when they are requested
                     var child = list[i];
-                    if (!(child.IsDirectory && showDirectories))
+                    if (child.IsDirectory && !showDirectories)
+                    {
+                        list.Remove(child);
+                    }
+                    else if (!(child.IsDirectory && showDirectories))
                     {
                         if (child.Modified < startDate || child.Modified > endDate)
                         {
@@ -1589,7 +1593,11 @@ namespace KellermanSoftware.NetFtpLibrary
                 {
                     //Directories are kept when they are requested
                     var child = list[i];
-                    if (!(child.IsDirectory && showDirectories))
+                    if (child.IsDirectory && !showDirectories)
+                    {
+                        list.Remove(child);
+                    }
+                    else if (!(child.IsDirectory && showDirectories))
                     {
                         if (child.SizeInBytes < minSizeInBytes || child.SizeInBytes > maxSizeInBytes)
                         {
