@@ -151,12 +151,12 @@ namespace KellermanSoftware.Indexing
         {
             int tableId = _database.GetTypeIndex(type);
 
-            // Deletes the stored index table keyed by the type's table id; every cached table is
-            // then dropped, not only this one, so later lookups reload all of them from the
+            // Deletes the stored index table keyed by the type's table id; only this table is
+            // then dropped from the cache, so the next lookup for it reloads it from the
             // database.
             await _database.RemoveByKeyAsync<TableIndex>((long)tableId).ConfigureAwait(false);
 
-            ClearIndexes();
+            _tableIndexes.RemoveAll(item => item.Id == tableId);
         }
 
         /// <summary>
