@@ -131,16 +131,20 @@ namespace KellermanSoftware.Indexing
 
         public async Task<byte[]> ReadAllBytesAsync()
         {
-            // The array is sized to the combined length of the file and the buffer, but reading
-            // starts at the current position.
+            // The array is sized to the combined length of the file and the buffer, and reading
+            // starts at the beginning and continues through the file and then the buffer.
             byte[] buffer = new byte[Length];
-            if (checked((ulong)schema.position) >= schema.randomAccessStream.Size)
+            schema.position = 0;
+            int read = 0;
+            while (read < buffer.Length)
             {
-                await ReadFromMemoryAsync(buffer, 0, buffer.Length).ConfigureAwait(false);
-            }
-            else
-            {
-                await ReadFromFileAsync(buffer, 0, buffer.Length).ConfigureAwait(false);
+                int n = await ReadAsync(buffer, read, buffer.Length - read).ConfigureAwait(false);
+                if (n == 0)
+                {
+                    break;
+                }
+
+                read += n;
             }
 
             return buffer;
@@ -162,6 +166,13 @@ namespace KellermanSoftware.Indexing
 
         private async Task WriteToFileAsync(byte[] buffer, int offset, int count)
         {
+            // Buffered bytes are appended first when this write runs past the file end, so their
+            // logical offsets stay the same.
+            if (schema.position + count > checked((long)schema.randomAccessStream.Size))
+            {
+                await WriteToStreamAsync().ConfigureAwait(false);
+            }
+
             //seek to the writing position
             schema.randomAccessStream.Seek(checked((ulong)schema.position));
 
@@ -186,7 +197,7 @@ namespace KellermanSoftware.Indexing
 
             //load the buffer with data at position
             Task<IBuffer> readTask = schema.randomAccessStream.ReadAsync(bufferToRead, bytesToLoad, InputStreamOptions.None).AsTask();
-            await readTask.ConfigureAwait(false);
+            bufferToRead = await readTask.ConfigureAwait(false);
 
             int countOfReadBytes = checked((int)bufferToRead.Length);
             // A read at or past the end of the file returns zero bytes, and nothing is copied into
