@@ -434,8 +434,8 @@ namespace KellermanSoftware.Indexing
         }
 
         /// <summary>
-        /// Uses the base type only when its full name contains "Long"; otherwise the type itself is
-        /// inspected.
+        /// Uses the base type when it is generic or its full name contains "Long"; otherwise the
+        /// type itself is inspected.
         /// </summary>
         static Type GetListBaseType(Type Table)
         {
@@ -443,7 +443,7 @@ namespace KellermanSoftware.Indexing
 
             if (baseType != null)
             {
-                if (baseType.FullName.Contains("Long"))
+                if (baseType.GetTypeInfo().IsGenericType || baseType.FullName.Contains("Long"))
                 {
                     return baseType;
                 }
