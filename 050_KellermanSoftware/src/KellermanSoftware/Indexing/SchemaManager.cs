@@ -115,6 +115,9 @@ namespace KellermanSoftware.Indexing
             // bytes stored on disk.
             var bytes = await LoadSchemaAsync(DatabaseFilePath).ConfigureAwait(false);
 
+            if (bytes == null)
+                throw new IOException("The schema file could not be read.");
+
             return bytes.Length;
         }
 
@@ -144,8 +147,11 @@ namespace KellermanSoftware.Indexing
             {
                 var bytes = await LoadSchemaAsync(DatabaseFilePath).ConfigureAwait(false);
 
-                // If LoadSchemaAsync failed, it returned null, and that null is handed to the
-                // deserializer here.
+                // If LoadSchemaAsync failed, it returned null, and an exception is thrown here
+                // so nothing is cached.
+                if (bytes == null)
+                    throw new IOException("The schema file could not be read.");
+
                 _core.Schemas = await _core.ObjectSerializer.DeserializeAsync<List<SchemaClass>>(bytes).ConfigureAwait(false);
 
                 return _core.Schemas;
