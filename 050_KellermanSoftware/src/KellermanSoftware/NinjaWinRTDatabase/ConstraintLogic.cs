@@ -45,6 +45,13 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
                 foreach (var item in items)
                 {
+                    // A value the caller already set is kept; only unset (null or zero) values get the default.
+                    var current = item.Key.GetValue(value, null);
+                    if (current != null && !current.Equals(GetDefaultValue(item.Key.PropertyType)))
+                    {
+                        continue;
+                    }
+
                     // When the attribute value's type differs from the property type, it is
                     // converted first, for example an int default on a long property.
                     if (item.Value.GetType() == item.Key.PropertyType)
