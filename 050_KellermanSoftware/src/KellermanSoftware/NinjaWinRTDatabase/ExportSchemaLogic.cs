@@ -219,8 +219,8 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             }
             catch
             {
-                // Any failure while opening, reading or decrypting gives null instead of throwing.
-                return null;
+                // Any failure while opening, reading or decrypting is passed on to the caller.
+                throw;
             }
         }
 
