@@ -200,9 +200,14 @@ namespace KellermanSoftware.NinjaWinRTDatabase.Indices
                     _items.Remove(oldValue);
                 }
 
-                // This new record is a different object from the one kept in _orderedItems for the
-                // same key.
-                SingleIndexRecord<T, TIndex> newRecord = new SingleIndexRecord<T, TIndex>(this, primaryKey, convertedValue);
+                // The hash shares the record object kept in _orderedItems for the same key.
+                SingleIndexRecord<T, TIndex> newRecord = _orderedItems.FirstOrDefault(i => i.PrimaryKey == primaryKey);
+                if (newRecord == null)
+                {
+                    newRecord = new SingleIndexRecord<T, TIndex>(this, primaryKey, convertedValue);
+                    _orderedItems.Add(newRecord);
+                    NeedsSorted = true;
+                }
                 _items.Add(convertedValue, newRecord);
                 IsDirty = true;
             }
