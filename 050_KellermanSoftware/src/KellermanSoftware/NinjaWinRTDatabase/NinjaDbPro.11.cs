@@ -37,7 +37,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             {
                 // These sections are written in this order and ahead of the records; the later
                 // steps copy tempStream from position 0 as a single unit.
-                await ReadFileVersionAsync(tempStream).ConfigureAwait(false);
+                await WriteFileVersionAsync(tempStream).ConfigureAwait(false);
                 await WriteCountAsync(tempStream).ConfigureAwait(false);
                 await WriteIndexAsync(tempStream).ConfigureAwait(false);
                 await WriteTableAsync(tempStream).ConfigureAwait(false);
