@@ -40,9 +40,9 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             IStorageStream stream = await openTask.ConfigureAwait(false);
             try
             {
-                // Not awaited, so the copy may still be running when the journal stream is
+                // Awaited so the copy completes before the journal stream is
                 // disposed and the journal file deleted below.
-                core.StorageClass.CopyStreamAsync(stream, core.Stream);
+                await core.StorageClass.CopyStreamAsync(stream, core.Stream).ConfigureAwait(false);
             }
             finally
             {
