@@ -51,8 +51,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             if (recordSegment != null)
             {
                 core.FreeSpace.Remove(recordSegment);
-                new TimeWindow(recordSegment.Parent(), newPosition, requiredSize);
-                core.FreeSpace.Add(recordSegment);
+                core.FreeSpace.Add(new TimeWindow(recordSegment.Parent(), newPosition, requiredSize));
             }
 
             return Tuple.Create(true, newPosition);
