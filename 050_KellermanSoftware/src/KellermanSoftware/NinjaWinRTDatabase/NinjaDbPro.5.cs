@@ -105,9 +105,9 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
             //Set the array on the owning object
             if (descriptor.Field != null)
-                descriptor.Field.SetValue(descriptor.Value, values);
+                descriptor.Field.SetValue(descriptor.Instance, values);
             else if (descriptor.Property != null)
-                descriptor.Property.SetValue(descriptor.Value, values, null);
+                descriptor.Property.SetValue(descriptor.Instance, values, null);
         }
     }
 }
