@@ -1553,7 +1553,7 @@ namespace KellermanSoftware.Serialization
 
             if (type == typeof(Uri))
             {
-                return new Uri(w.ReadString());
+                return new Uri(w.ReadString(), UriKind.RelativeOrAbsolute);
             }
 
             throw new SerializerException(string.Format("Unknown type in deserialization - {0}", type));
