@@ -448,7 +448,7 @@ namespace KellermanSoftware.Serialization
             for (int i = 0; i < rank; i++)
             {
                 ((int[])lengthElement)[i] = w.ReadInt32();
-                if (allRank == 0)
+                if (i == 0)
                 {
                     allRank = ((int[])lengthElement)[i];
                 }
