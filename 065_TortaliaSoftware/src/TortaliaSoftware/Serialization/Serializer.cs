@@ -244,8 +244,8 @@ namespace KellermanSoftware.Serialization
         /// <exception cref="System.IO.EndOfStreamException">Thrown if there was a problem reading or writing the stream</exception>
         private void Serialize(BinaryWriter stream, SerializeItem value)
         {
-            // An object or interface member is written under its runtime type, as Deserialize reads it back
-            if (value.Value() != null && (value.ItemType() == typeof(object) || value.ItemType().IsInterface))
+            // An object, interface or base class member is written under its runtime type, as Deserialize reads it back
+            if (value.Value() != null && !value.ItemType().IsValueType)
                 value = new SerializeItem(value.Value(), value.Value().GetType());
 
             bool nullable = IsNullable(value.ItemType());
@@ -302,7 +302,8 @@ namespace KellermanSoftware.Serialization
         {
             Type type = DeserializeTypeHeader(stream);
 
-            if (value != null && (value.TargetType() == typeof(object) || value.TargetType().IsInterface))
+            if (value != null && (value.TargetType() == typeof(object) || value.TargetType().IsInterface
+                || (value.TargetType().IsClass && value.TargetType().IsAssignableFrom(type))))
             {
                 value.SetTargetType(type);
             }
