@@ -160,7 +160,7 @@ namespace TortaliaSoftware.Internal
             else if (objectType == typeof(Guid))
                 return new Guid(reader.ReadBytes(16));
             else if (objectType == typeof(Uri))
-                return new Uri(reader.ReadString());
+                return new Uri(reader.ReadString(), UriKind.RelativeOrAbsolute);
             else if (objectType.GetTypeInfo().IsEnum)
                 return Enum.ToObject(objectType, reader.ReadInt32());
             else
