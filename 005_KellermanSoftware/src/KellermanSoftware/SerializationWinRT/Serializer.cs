@@ -651,7 +651,7 @@ namespace KellermanSoftware.SerializationWinRT
             {
                 rank[i] = reader.ReadInt32();
 
-                if (flatSize == 0)
+                if (i == 0)
                     flatSize = rank[i];
                 else
                     flatSize *= rank[i];
