@@ -659,7 +659,8 @@ namespace KellermanSoftware.SerializationWinRT
 
             Type elementType = originalType.GetElementType();
 
-            if (info != null)
+            //Raw bytes and simple values are written inline: read them even when the member is gone
+            if (info != null || (rankLength == 1 && TypeHelper.IsSimpleType(elementType)))
             {
                 //Array types with known types (excluding objects) can be handled with array extensions and not need to be queued for deserializaiton
                 if (elementType == typeof(byte) && rankLength == 1)
@@ -987,6 +988,9 @@ namespace KellermanSoftware.SerializationWinRT
             else
             {
                 //This object wasn't read, but we still need to skip to the next part of the stream
+                if (type == ValueKind.SerializedNull)
+                    return;
+
                 var streamType = (ReferenceKind)reader.ReadByte();
 
                 if (streamType == ReferenceKind.Existing)  //An object was already serialized
@@ -994,6 +998,9 @@ namespace KellermanSoftware.SerializationWinRT
                     reader.ReadInt32(); //No need to process
                     return;
                 }
+
+                //Keeps the reference numbers in step with the writer's
+                _serializationContext.objects.Add(null);
             }
             DeserializePrivateFields(reader, info);
         }
