@@ -37,9 +37,9 @@ namespace KellermanSoftware.Internal
             }
             else
             {
-                if (objectToLoadType.GetTypeInfo().IsInterface)
+                if (!objectToLoadType.GetTypeInfo().IsValueType)
                 {
-                    //We got the wrong type, deserialize the one we serialized
+                    //An interface or base class: deserialize the one we serialized
                     SetDeclaredType(toDeserialize.GetType());
                 }
                 else

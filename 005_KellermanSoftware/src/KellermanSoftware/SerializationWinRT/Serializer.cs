@@ -576,7 +576,8 @@ namespace KellermanSoftware.SerializationWinRT
             //Objects that don't exist are enqueued as null
             if (info != null)
             {
-                if (info.GetTargetType() == typeof(object) || info.GetTargetType().GetTypeInfo().IsInterface)
+                if (info.GetTargetType() == typeof(object) || info.GetTargetType().GetTypeInfo().IsInterface
+                    || (info.GetTargetType().GetTypeInfo().IsClass && info.GetTargetType().GetTypeInfo().IsAssignableFrom(originalType.GetTypeInfo())))
                     info.SetTargetType(originalType);
             }
 
