@@ -419,7 +419,7 @@ namespace KellermanSoftware.Serialization
                 ((int[])sizeOfDimensensions)[i] = reader.ReadInt32();
 
                 //Total all the dimensions to get the full length of the array
-                if (totalSizeOfArray == 0)
+                if (i == 0)
                 {
                     totalSizeOfArray = ((int[])sizeOfDimensensions)[i];
                 }
@@ -430,6 +430,12 @@ namespace KellermanSoftware.Serialization
             }
 
             MemberInfo memberInfo = type.GetElementType();
+
+            if (deserializationInfo == null && memberInfo == typeof(byte) && rank == 1)
+            {
+                reader.ReadBytes(totalSizeOfArray);
+                return;
+            }
 
             if (deserializationInfo != null)
             {
@@ -1480,7 +1486,7 @@ namespace KellermanSoftware.Serialization
 
             if (type == typeof(Uri))
             {
-                return new Uri(reader.ReadString());
+                return new Uri(reader.ReadString(), UriKind.RelativeOrAbsolute);
             }
 
             throw new SerializerException(String.Format("Deserialization of type {0} is not possible", type));
