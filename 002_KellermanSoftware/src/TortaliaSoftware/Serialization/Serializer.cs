@@ -562,7 +562,7 @@ namespace TortaliaSoftware.Serialization
                 for (theRank = 0; theRank < rank; theRank++)
                 {
                     lengths[theRank] = reader.ReadInt32();
-                    if (arraySize == 0)
+                    if (theRank == 0)
                     {
                         arraySize = lengths[theRank];
                     }
@@ -573,6 +573,12 @@ namespace TortaliaSoftware.Serialization
                 }
 
                 Type elementType = type.GetElementType();
+
+                if (currentItem == null && elementType == typeof(byte) && rank == 1)
+                {
+                    reader.ReadBytes(arraySize);
+                    return;
+                }
 
                 if (currentItem != null)
                 {
