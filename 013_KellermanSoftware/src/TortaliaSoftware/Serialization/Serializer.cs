@@ -343,7 +343,7 @@ namespace TortaliaSoftware.Serialization
                 {
                     lengths[i] = reader.ReadInt32();
 
-                    if (arrayLength == 0)
+                    if (i == 0)
                     {
                         arrayLength = lengths[i];
                     }
