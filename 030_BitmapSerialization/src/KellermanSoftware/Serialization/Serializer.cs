@@ -226,7 +226,7 @@ namespace KellermanSoftware.Serialization
             for (q = 0; q < rank; q++)
             {
                 lengths[q] = binaryReader.ReadInt32();
-                if (lengthOfFlattenedArray == 0)
+                if (q == 0)
                     lengthOfFlattenedArray = lengths[q];
                 else
                     lengthOfFlattenedArray *= lengths[q];
@@ -918,7 +918,7 @@ namespace KellermanSoftware.Serialization
             }
             if (type == typeof(Uri))
             {
-                return new Uri(binaryReader.ReadString());
+                return new Uri(binaryReader.ReadString(), UriKind.RelativeOrAbsolute);
             }
             throw new SerializerException(string.Format("Error serializing unknown type {0} Contact support@vendor.example", type));
         }
