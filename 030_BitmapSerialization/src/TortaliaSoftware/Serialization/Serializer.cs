@@ -447,6 +447,12 @@ namespace TortaliaSoftware.Serialization
 
             Type typeOfList = t.GetElementType();
 
+            if (par == null && typeOfList == typeof(byte) && rank == 1)
+            {
+                reader.ReadBytes(total);
+                return;
+            }
+
             //Put in array            
             if (par != null)
             {
@@ -1450,7 +1456,7 @@ namespace TortaliaSoftware.Serialization
                         
             if (valueType == typeof(Uri))
             {
-                return new Uri(reader.ReadString());
+                return new Uri(reader.ReadString(), UriKind.RelativeOrAbsolute);
             }
 
             throw new SerializerException(string.Format(CultureInfo.CurrentCulture, "The type being deserialized was a primitive.  The deserializer doesn't know how to read primitive type {0}", valueType));
