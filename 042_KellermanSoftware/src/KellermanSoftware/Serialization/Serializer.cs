@@ -365,6 +365,10 @@ namespace KellermanSoftware.Serialization {
 
             // Get the type of the array and create it
             Type nestedType = serializedType.GetElementType();
+            if (state == null && nestedType == typeof(byte) && dimensions == 1) {
+                reader.ReadBytes(grandTotalLength);
+                return;
+            }
             if (state != null) {
                 if ((nestedType == typeof(byte) && dimensions == 1)) {
                     Array byteData = reader.ReadBytes(grandTotalLength);
@@ -916,7 +920,7 @@ namespace KellermanSoftware.Serialization {
             } else if (type == typeof(Guid)) {
                 return new Guid(reader.ReadBytes(16));
             } else if (type == typeof(Uri)) {
-                return new Uri(reader.ReadString());
+                return new Uri(reader.ReadString(), UriKind.RelativeOrAbsolute);
             }
             throw new SerializerException($"This type is invalid or not yet supported: {type}");
         }
