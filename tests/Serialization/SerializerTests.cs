@@ -20,6 +20,11 @@ namespace Tests.Serialization
         public int Number;
     }
 
+    public class PoBox : Address
+    {
+        public int Box { get; set; }
+    }
+
     public class Person
     {
         public string Name { get; set; }
@@ -39,18 +44,21 @@ namespace Tests.Serialization
         public TimeSpan Shift { get; set; }
         public Guid Id { get; set; }
         public Uri Home { get; set; }
+        public Uri Link { get; set; }
         public Colour Favourite { get; set; }
         public int? Rank { get; set; }
         public int? NoRank { get; set; }
         public BitArray Flags { get; set; }
         public int[] Scores { get; set; }
         public int[,] Grid { get; set; }
+        public int[,] NoRows { get; set; }
         public byte[] Blob { get; set; }
         public List<string> Tags { get; set; }
         public ArrayList Things { get; set; }
         public Dictionary<string, int> Counts { get; set; }
         public Address Work { get; set; }
         public Address Postal { get; set; }
+        public Address Billing { get; set; }
         public List<Address> Previous { get; set; }
         public Person Self;
     }
@@ -105,17 +113,20 @@ namespace Tests.Serialization
                 Shift = TimeSpan.FromMinutes(90),
                 Id = Guid.NewGuid(),
                 Home = new Uri("http://localhost/home"),
+                Link = new Uri("docs/a.html", UriKind.Relative),
                 Favourite = Colour.Blue,
                 Rank = 0,
                 Flags = new BitArray(new[] { true, false, true }),
                 Scores = new[] { 3, 1, 2 },
                 Grid = new[,] { { 1, 2, 3 }, { 4, 5, 6 } },
+                NoRows = new int[0, 3],
                 Blob = new byte[] { 9, 8, 7 },
                 Tags = new List<string> { "x", null, "z" },
                 Things = new ArrayList(),
                 Counts = new Dictionary<string, int> { { "one", 1 }, { "two", 2 } },
                 Work = shared,
                 Postal = shared,
+                Billing = new PoBox { Street = "Box", Box = 12 },
                 Previous = new List<Address> { shared, new Address { Street = "Old", Number = 1 } }
             };
             person.Self = person;
@@ -148,12 +159,14 @@ namespace Tests.Serialization
             Assert.Equal(person.Shift, copy.Shift);
             Assert.Equal(person.Id, copy.Id);
             Assert.Equal(person.Home, copy.Home);
+            Assert.Equal(person.Link, copy.Link);
             Assert.Equal(Colour.Blue, copy.Favourite);
             Assert.Equal(0, copy.Rank);
             Assert.Null(copy.NoRank);
             Assert.Equal(new[] { true, false, true }, ToBools(copy.Flags));
             Assert.Equal(person.Scores, copy.Scores);
             Assert.Equal(person.Grid, copy.Grid);
+            Assert.Equal(new[] { 0, 3 }, new[] { copy.NoRows.GetLength(0), copy.NoRows.GetLength(1) });
             Assert.Equal(person.Blob, copy.Blob);
             Assert.Equal(person.Tags, copy.Tags);
             Assert.Empty(copy.Things);
@@ -161,6 +174,7 @@ namespace Tests.Serialization
             Assert.Equal("Main", copy.Work.Street);
             Assert.Equal(7, copy.Work.Number);
             Assert.Same(copy.Work, copy.Postal);
+            Assert.Equal(12, Assert.IsType<PoBox>(copy.Billing).Box);
             Assert.Same(copy.Work, copy.Previous[0]);
             Assert.Equal("Old", copy.Previous[1].Street);
             Assert.Same(copy, copy.Self);
