@@ -20,6 +20,18 @@ namespace Tests.SerializationWinRT
         public List<string> Tags { get; set; }
         public Dictionary<string, int> Counts { get; set; }
         public int[] Numbers { get; set; }
+        public Uri Home { get; set; }
+        public int[,] Grid { get; set; }
+    }
+
+    public class Pupil : Person
+    {
+        public string School { get; set; }
+    }
+
+    public class TagBag : List<string>
+    {
+        private static readonly char[] Separators = { ',' };
     }
 
     public class SerializerWinRTTests
@@ -29,7 +41,7 @@ namespace Tests.SerializationWinRT
         {
             var ann = new Person { Name = "Ann", Age = 41, Born = new DateTime(1985, 3, 4), Score = 2.5,
                 Tags = new List<string> { "a", null, "c" }, Counts = new Dictionary<string, int> { { "x", 1 }, { "y", 2 } },
-                Numbers = new[] { 3, 0, 9 } };
+                Numbers = new[] { 3, 0, 9 }, Home = new Uri("docs/a.html", UriKind.Relative), Grid = new int[0, 2] };
             var bob = new Person { Name = "Bob", Friend = ann };
             ann.Friend = bob;
 
@@ -44,6 +56,8 @@ namespace Tests.SerializationWinRT
             Assert.Equal(new List<string> { "a", null, "c" }, copy.Tags);
             Assert.Equal(2, copy.Counts["y"]);
             Assert.Equal(new[] { 3, 0, 9 }, copy.Numbers);
+            Assert.Equal(new Uri("docs/a.html", UriKind.Relative), copy.Home);
+            Assert.Equal(new[] { 0, 2 }, new[] { copy.Grid.GetLength(0), copy.Grid.GetLength(1) });
             Assert.Equal("Bob", copy.Friend.Name);
             Assert.Null(copy.Friend.Score);
             Assert.Same(copy, copy.Friend.Friend);
@@ -73,6 +87,8 @@ namespace Tests.SerializationWinRT
             public object Payload { get; set; }
             public Mood Mood { get; set; }
             public Guid Id { get; set; }
+            public Person Sender { get; set; }
+            public TagBag Tags { get; set; }
         }
 
         [Fact]
@@ -80,12 +96,56 @@ namespace Tests.SerializationWinRT
         {
             var id = Guid.NewGuid();
             var serializer = new Serializer();
-            byte[] bytes = await serializer.SerializeAsync(new Envelope { Payload = new Person { Name = "Cy" }, Mood = Mood.Busy, Id = id });
+            byte[] bytes = await serializer.SerializeAsync(new Envelope { Payload = new Person { Name = "Cy" }, Mood = Mood.Busy, Id = id,
+                Sender = new Pupil { Name = "Di", School = "North" }, Tags = new TagBag { "t" } });
             var copy = await serializer.DeserializeAsync<Envelope>(bytes);
 
             Assert.Equal("Cy", Assert.IsType<Person>(copy.Payload).Name);
             Assert.Equal(Mood.Busy, copy.Mood);
             Assert.Equal(id, copy.Id);
+            Assert.Equal("North", Assert.IsType<Pupil>(copy.Sender).School);
+            Assert.Equal(new[] { "t" }, copy.Tags);
+        }
+
+        public static class Before
+        {
+            public class Record
+            {
+                public byte[] GoneBytes { get; set; }
+                public int[] GoneNumbers { get; set; }
+                public Person GoneNull { get; set; }
+                public Person Gone1 { get; set; }
+                public Person Gone2 { get; set; }
+                public Person Gone3 { get; set; }
+                public Person First { get; set; }
+                public Person Second { get; set; }
+                public string Name { get; set; }
+            }
+        }
+
+        public static class After
+        {
+            public class Record
+            {
+                public Person First { get; set; }
+                public Person Second { get; set; }
+                public string Name { get; set; }
+            }
+        }
+
+        [Fact]
+        public async Task MembersTheClassNoLongerHasAreReadPast()
+        {
+            var shared = new Person { Name = "Shared" };
+            var serializer = new Serializer();
+            byte[] bytes = await serializer.SerializeAsync(new Before.Record { GoneBytes = new byte[] { 4, 5 }, GoneNumbers = new[] { 1, 2 },
+                Gone1 = new Person(), Gone2 = new Person(), Gone3 = new Person(), First = shared, Second = shared, Name = "kept" });
+
+            After.Record copy = await serializer.DeserializeAsync<After.Record>(bytes);
+
+            Assert.Equal("kept", copy.Name);
+            Assert.Equal("Shared", copy.First.Name);
+            Assert.Same(copy.First, copy.Second);
         }
 
         [Fact]
@@ -108,6 +168,9 @@ namespace Tests.SerializationWinRT
             byte[] packed = await compressor.CompressBytesAsync(input);
             Assert.True(packed.Length < input.Length / 4);
             Assert.Equal(input, await compressor.DecompressBytesAsync(packed));
+
+            foreach (string tiny in new[] { "a", "ab", "abc" })
+                Assert.Equal(Encoding.UTF8.GetBytes(tiny), await compressor.DecompressBytesAsync(await compressor.CompressBytesAsync(Encoding.UTF8.GetBytes(tiny))));
         }
 
         [Fact]
