@@ -160,7 +160,7 @@ namespace KellermanSoftware.Caching.CacheProviders
             if (key == null)
                 return null;
 
-            CommitTransaction();
+            PerformCommitTransaction();
             string serialized = LoadSerializedByKey(key, objectColumn);
             return serialized == null ? null : DeserializeFromString<T>(serialized);
         }

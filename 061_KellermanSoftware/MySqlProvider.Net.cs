@@ -84,7 +84,7 @@ namespace KellermanSoftware.Caching.CacheProviders
         protected override Dictionary<string, CacheInfo> LoadListBySql()
         {
             var list = new Dictionary<string, CacheInfo>();
-            CommitTransaction();
+            PerformCommitTransaction();
             var records = GetRecords("SELECT CacheKey, CacheObject, DateAdded, DateLastAccessed, ExpirationInMinutes, ExpirationDate, ExpirationType, CacheDependency FROM " + CacheTableName);
 
             foreach (var row in records)

@@ -70,7 +70,7 @@ namespace KellermanSoftware.Caching.CacheProviders
         protected override Dictionary<string, CacheInfo> LoadListBySql()
         {
             var list = new Dictionary<string, CacheInfo>();
-            CommitTransaction();
+            PerformCommitTransaction();
             var records = GetRecords("SELECT CacheKey, CacheValue, CacheType, ExpirationType, TimeOut, Interval FROM " + CacheTableName);
 
             foreach (var row in records)

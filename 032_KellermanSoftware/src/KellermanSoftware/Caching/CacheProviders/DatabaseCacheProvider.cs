@@ -562,7 +562,7 @@ namespace KellermanSoftware.Caching.CacheProviders
         /// Commits only when a transaction was started, and resets the batch counter so the next
         /// batch starts counting from zero.
         /// </summary>
-        private void PerformCommitTransaction()
+        protected void PerformCommitTransaction()
         {
             if (_inTransaction)
             {
