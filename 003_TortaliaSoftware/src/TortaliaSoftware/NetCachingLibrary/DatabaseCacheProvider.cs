@@ -434,7 +434,7 @@ namespace TortaliaSoftware.NetCachingLibrary
             sql = sql.Replace("CacheTable", CacheTableName);
             OpenConnection();
             // A commit is issued before the delete runs.
-            CommitTransaction();
+            PerformCommitTransaction();
             ExecuteNonQuery(sql);
             // The connection is closed here, unlike the load and save paths, which leave it open.
             CloseConnection();
@@ -582,7 +582,7 @@ namespace TortaliaSoftware.NetCachingLibrary
 
             // Commits any open transaction before the read, so the read does not hold that
             // transaction's locks.
-            CommitTransaction(); //we don't want to lock for a load cared in SQL Server
+            PerformCommitTransaction(); //we don't want to lock for a load cared in SQL Server
             Dictionary<string, object> parms = new Dictionary<string, object>();
             parms.Add(string.Format("{0}cache", ParameterPrefix), cacheGuid);
             object theBinary = ExecuteScalar(sql, parms);
@@ -711,7 +711,7 @@ namespace TortaliaSoftware.NetCachingLibrary
 
             // Commits any open transaction before reading the whole table, so the read does not
             // hold those locks.
-            CommitTransaction(); //we don't want to lock for a load list in SQL Server
+            PerformCommitTransaction(); //we don't want to lock for a load list in SQL Server
 
             List<Dictionary<string, object>> results = GetRecords(sql);
 
@@ -796,7 +796,7 @@ namespace TortaliaSoftware.NetCachingLibrary
             object theBinary = null;
 
             // Commits any open transaction before the object is read.
-            CommitTransaction(); //we don't want to lock for a load cared in SQL Server
+            PerformCommitTransaction(); //we don't want to lock for a load cared in SQL Server
 
             Dictionary<string, object> parms = new Dictionary<string, object>();
             parms.Add(string.Format("{0}cache", ParameterPrefix), cacheGuid);
@@ -885,7 +885,7 @@ namespace TortaliaSoftware.NetCachingLibrary
             Dictionary<string, CacheInfo> returnList = new Dictionary<string, CacheInfo>();
 
             // Commits any open transaction before the procedure reads the list.
-            CommitTransaction(); //we don't want to lock for a load cared in SQL Server
+            PerformCommitTransaction(); //we don't want to lock for a load cared in SQL Server
 
             List<Dictionary<string, object>> results = GetRecordsBySproc(SprocNameLoadList);
 
@@ -950,8 +950,7 @@ namespace TortaliaSoftware.NetCachingLibrary
         {
             if (_transactionItems >= 100)
             {
-                _transactionItems = 0;
-                CommitTransaction();
+                PerformCommitTransaction();
             }
             else
             {
