@@ -64,6 +64,19 @@ namespace Tests.SmartCacheJobs
             Assert.Equal("apple", cache.AddOrGetExisting("a", "apricot", expiry, "fruit"));
             cache.Set("b", 42, expiry, "numbers");
 
+            // a value type: an absent key is added once, and its default value is no hit
+            Assert.True(cache.Add("n", 7, expiry, "counts"));
+            Assert.False(cache.Add("n", 8, expiry, "counts"));
+            Assert.Equal(7, cache.Secondary.Get<int>("n", "counts"));
+            Assert.Equal(0, cache.AddOrGetExisting("m", 3, expiry, "counts"));
+            Assert.Equal(3, cache.Get<int>("m", "counts"));
+
+            // a key only the secondary holds: both levels keep the existing value
+            cache.Secondary.Set("held", "old", expiry, "fruit");
+            Assert.Equal("old", cache.AddOrGetExisting(new SmartParms("held", "fruit", expiry, expiry), "new"));
+            Assert.Equal("old", cache.Primary.Get<string>("held", "fruit"));
+            cache.Remove<string>("held", "fruit");
+
             Assert.Equal("apple", cache.Get<string>("a", "fruit"));
             Assert.Equal(42, cache.Get<int>("b", "numbers"));
             Assert.True(cache.Contains("b", "numbers"));
@@ -75,6 +88,7 @@ namespace Tests.SmartCacheJobs
             Assert.Equal(1, cache.GetSecondaryCount("fruit"));
             Assert.Equal("apple", cache.Get<string>("a", "fruit"));
             Assert.Equal(1, cache.GetPrimaryCount("fruit"));
+            Assert.Equal(42, cache.Get<int>("b", "numbers"));
 
             Assert.Equal(42, cache.Remove<int>("b", "numbers"));
             Assert.False(cache.Contains("b", "numbers"));
@@ -113,6 +127,9 @@ namespace Tests.SmartCacheJobs
             var parms = new SmartParms("greeting", "r", DateTimeOffset.Now.AddMinutes(5), DateTimeOffset.Now.AddMinutes(50));
             Assert.Equal("hello world", cache.Get(parms, service, serviceParms));
             Assert.Equal(1, calls);
+
+            // a value type: a miss calls the service too
+            Assert.Equal(7, cache.Get("count", p => 7, serviceParms, "r"));
         }
 
         [Theory]
@@ -239,6 +256,14 @@ namespace Tests.SmartCacheJobs
         {
             var cache = NewCache(kind);
             ((IAsyncProvider)cache.Secondary).IsAsyncSetAndRemove = true;
+
+            // writes queued by a thread that ends at once are written all the same
+            var writer = new Thread(() => { for (int i = 0; i < 20; i++) cache.Set("w" + i, i, "w"); });
+            writer.Start();
+            writer.Join();
+            cache.Flush(10);
+            Assert.Equal(20, cache.GetSecondaryCount("w"));
+
             for (int i = 0; i < 20; i++)
                 cache.Set("k" + i, i, "r");
             cache.Remove<int>("k0", "r");
