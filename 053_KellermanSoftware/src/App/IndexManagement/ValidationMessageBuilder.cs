@@ -55,6 +55,9 @@ namespace App.IndexManagement
             {
                 foreach (KeyValuePair<PropertyInfo, object> pair in propertyCache.ValueCache[sourceClass])
                 {
+                    // A value the caller has set (one that is not the type's default) is kept.
+                    object current = pair.Key.GetValue(currentValue, null);
+                    if (current != null && !current.Equals(GetDefault(pair.Key.PropertyType))) continue;
                     // Exact type match (or a null default) only; a value of a derived or boxed numeric
                     // type such as int for a long property goes through the conversion branch instead.
                     if (pair.Value == null || pair.Value.GetType() == pair.Key.PropertyType)
