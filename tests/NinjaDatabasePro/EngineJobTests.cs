@@ -204,6 +204,8 @@ namespace Tests.NinjaDatabasePro
 
             var saved = db.Save(new Customer { Name = "Acme", Email = "a@b.c", Code = "ABC" });
             Assert.Equal(7, db.Load<Customer>(saved.CustomerId).Level);
+            var given = db.Save(new Customer { Name = "Beta", Email = "b@c.d", Code = "BCD", Level = 3 });
+            Assert.Equal(3, db.Load<Customer>(given.CustomerId).Level);
         }
 
         [Fact]

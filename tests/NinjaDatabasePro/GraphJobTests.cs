@@ -60,6 +60,10 @@ namespace Tests.NinjaDatabasePro
             var partial = db.LoadPartial<Person>(ann.PersonId, new List<string> { "Person.Age" });
             Assert.Null(partial.Name);
             Assert.Equal(30, partial.Age);
+
+            var tag = db.Save(new Tag { Label = "old" });
+            db.SavePartial(new Tag { TagId = tag.TagId, Label = "new" }, new List<string> { "Tag.Label" });
+            Assert.Equal("new", db.Load<Tag>(tag.TagId).Label);
             db.CloseDatabase();
         }
     }

@@ -37,6 +37,14 @@ namespace Tests.NinjaDatabasePro
         public string Text { get; set; }
     }
 
+    public class Tag
+    {
+        [PrimaryKey]
+        public int TagId { get; set; }
+
+        public string Label { get; set; }
+    }
+
     public class Customer
     {
         [PrimaryKey]
