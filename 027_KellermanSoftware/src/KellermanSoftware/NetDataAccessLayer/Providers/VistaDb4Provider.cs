@@ -785,12 +785,12 @@ namespace KellermanSoftware.NetDataAccessLayer.Providers
             // NoAction.
             foreignKeyConstraint.DeleteAction = ForeignKeyAction.NoAction;
 
-            // The tests run in order and the first matching bit wins.
-            if ((actions & 1) == 1)
+            // Both bits of each action are compared, so 3 is read as SetDefault.
+            if ((actions & 3) == 1)
             {
                 foreignKeyConstraint.UpdateAction = ForeignKeyAction.Cascade;
             }
-            else if ((actions & 2) == 2)
+            else if ((actions & 3) == 2)
             {
                 foreignKeyConstraint.UpdateAction = ForeignKeyAction.SetNull;
             }
@@ -800,15 +800,13 @@ namespace KellermanSoftware.NetDataAccessLayer.Providers
             }
 
 
-            // The delete tests also stop at the first match. For example 768 has bit 256 set, so
-            // it is read as Cascade.
-            if ((actions & 256) == 256)
+            if ((actions & 768) == 256)
             {
                 foreignKeyConstraint.DeleteAction = ForeignKeyAction.Cascade;
                 return;
             }
 
-            if ((actions & 512) == 512)
+            if ((actions & 768) == 512)
             {
                 foreignKeyConstraint.DeleteAction = ForeignKeyAction.SetNull;
                 return;
