@@ -9,6 +9,7 @@ namespace KellermanSoftware.NetDataAccessLayer.Providers
     using System.Data.Common;
     using System.Linq;
     using System.Text;
+    using System.Text.RegularExpressions;
     using KellermanSoftware.Common;
 
     #endregion
@@ -1007,9 +1008,9 @@ namespace KellermanSoftware.NetDataAccessLayer.Providers
             //We can't create a database if we are connected to it
             if (!string.IsNullOrEmpty(databaseName))
             {
-                // Every occurrence of the database name in the string is replaced with master, not
-                // only the catalog value.
-                ConnectionString = connectionString.Replace(databaseName, "master");
+                // Only the value of Initial Catalog= or Database= is replaced with master.
+                ConnectionString = Regex.Replace(connectionString, "(Initial Catalog=|Database=)" + Regex.Escape(databaseName) + "(?=;|$)",
+                    "${1}master", RegexOptions.IgnoreCase);
             }
         }
 
