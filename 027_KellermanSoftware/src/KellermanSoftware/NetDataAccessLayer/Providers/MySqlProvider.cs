@@ -679,11 +679,15 @@ AND    table_name = @TABLENAME";
             // take parameters. Callers must pass a valid identifier.
             var sql = String.Format("CREATE DATABASE {0}", databaseName);
 
-            ExecuteNonQuery(sql);
-
-            // ConnectionString is restored only when the create succeeds. A failure leaves it on
-            // the mysql database.
-            ConnectionString = originalConnectionString;
+            try
+            {
+                ExecuteNonQuery(sql);
+            }
+            finally
+            {
+                // ConnectionString is restored, also when the create fails.
+                ConnectionString = originalConnectionString;
+            }
         }
 
         /// <summary>
