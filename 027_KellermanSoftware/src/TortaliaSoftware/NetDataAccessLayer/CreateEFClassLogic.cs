@@ -186,7 +186,9 @@ namespace TortaliaSoftware.NetDataAccessLayer
 
                 if (field.ForeignKeyTable != null)
                 {
-                    output.AppendLine("\t\tpublic " + Pluralization.MakeSingular(field.ForeignKeyTable.TableName) + " " + Pluralization.MakeSingular(field.ForeignKeyTable.TableName) + PROPERTY_GET_SET);
+                    var parentClass = field.ForeignKeyTable.Singular.Replace(" ", "_");
+                    var parentProperty = table.Fields.Count(o => o.ForeignKeyTable != null && o.ForeignKeyTable.TableName == field.ForeignKeyTable.TableName) > 1 ? field.ColumnName.Replace(" ", "_") : parentClass;
+                    output.AppendLine("\t\tpublic " + parentClass + " " + parentProperty + PROPERTY_GET_SET);
                     output.AppendLine();
                 }
                 else
