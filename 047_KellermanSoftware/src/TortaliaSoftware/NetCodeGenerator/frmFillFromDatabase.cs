@@ -698,9 +698,9 @@ namespace TortaliaSoftware.NetCodeGenerator
         private void lstTables_ItemCheck(object sender, ItemCheckEventArgs e)
         {
             // ItemCheck fires before the checked state changes, so the new state must be taken
-            // from e.NewValue and not from the list box. The presenter receives the list box
-            // position as the table index.
-            Presenter.SelectTable(e.Index, e.NewValue == CheckState.Checked);
+            // from e.NewValue and not from the list box. The list is sorted, so the presenter
+            // receives the checked name's index in Tables.
+            Presenter.SelectTable(Tables.FindIndex(o => o.TableName == (string)lstTables.Items[e.Index]), e.NewValue == CheckState.Checked);
             UpdateState();
         }
         #endregion
