@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using KellermanSoftware.Common.Gui;
 using KellermanSoftware.NetDataAccessLayer;
@@ -96,6 +98,21 @@ namespace Tests.CodeGenerator
             {
                 dialog.Presenter.Connect(connectionName);
                 Assert.Equal(new[] { "customer", "order_line" }, dialog.Tables.Select(o => o.TableName));
+            }
+        }
+
+        [Fact]
+        public void ATableClickedOrCheckedInTheSortedListIsThatTable()
+        {
+            using (var dialog = new frmFillFromDatabase())
+            {
+                dialog.Tables = new List<Table> { new Table { TableName = "Zone" }, new Table { TableName = "alpha" } };
+                var list = (CheckedListBox)typeof(frmFillFromDatabase).GetField("lstTables", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog);
+
+                list.SelectedIndex = list.Items.IndexOf("alpha");
+                Assert.Equal("alpha", dialog.SelectedTable.TableName);
+                list.SetItemChecked(list.Items.IndexOf("alpha"), true);
+                Assert.Equal(new[] { "alpha" }, dialog.Tables.Where(o => o.Selected).Select(o => o.TableName));
             }
         }
 

@@ -43,6 +43,10 @@ namespace Tests.CodeGenerator
             Assert.Equal("Order", entity.Name);
             Assert.Equal(new[] { "Id", "Name", "Placed" }, entity.Properties.Select(o => o.Name));
             Assert.Equal(new DataType?[] { DataType.Int32, DataType.String, DataType.DateTime }, entity.Properties.Select(o => o.DataType));
+
+            Assert.Equal("Line", Parse("public sealed partial class Line\n{\n    public int Id { get; set; }\n}\n").project.Entities.Single().Name);
+            var contract = Parse("using System;\n\npublic interface IOrder\n{\n    int Id { get; set; }\n    void Save();\n}\n").project.Entities.Single();
+            Assert.Equal(new[] { "Id" }, contract.Properties.Select(o => o.Name));
         }
 
         [Fact]
@@ -51,16 +55,22 @@ namespace Tests.CodeGenerator
             var vb = Parse("Public Class Customer\n    Public Property Id() As Integer\n    Public Property Name() As String\nEnd Class\n");
             Assert.Equal("Customer", vb.project.Entities.Single().Name);
             Assert.Equal(new[] { "Id", "Name" }, vb.project.Entities.Single().Properties.Select(o => o.Name));
+            Assert.True(Parse("Public Class Visit\n    Public Property Seen() As Date?\nEnd Class\n").project.Entities.Single().Properties.Single().AllowNull);
 
             var ts = Parse("export class Invoice {\n    id: number;\n    paid: boolean;\n}\n");
             Assert.Equal("Invoice", ts.project.Entities.Single().Name);
             Assert.Equal(new DataType?[] { DataType.Decimal, DataType.Boolean }, ts.project.Entities.Single().Properties.Select(o => o.DataType));
+            Assert.Equal("Payment", Parse("export interface Payment {\n    amount: number;\n}\n").project.Entities.Single().Name);
 
             var json = Parse("{ \"id\": 5, \"active\": true, \"created\": \"2020-01-02T03:04:05\" }", "Account");
             Assert.Equal("JSON", json.parser);
             var account = json.project.Entities.Single();
             Assert.Equal("Account", account.Name);
             Assert.Equal(DataType.Boolean, account.Properties.Single(o => o.Name == "active").DataType);
+
+            var nested = Parse("{ \"id\": 5, \"owner\": { \"name\": \"Ann\", \"age\": 30 }, \"active\": true }", "Account").project.Entities;
+            Assert.Equal(new[] { "id", "active" }, nested.Single(o => o.Name == "Account").Properties.Select(o => o.Name));
+            Assert.Equal(new[] { "name", "age" }, nested.Single(o => o.Name == "owner").Properties.Select(o => o.Name));
         }
 
         [Fact]

@@ -44,7 +44,7 @@ namespace Tests.DataAccess.Model
     }
 }
 
-// A class with a GUID key, outside the namespace above (MySQL's provider maps no GUID columns).
+// A class with a GUID key, outside the namespace above.
 namespace Tests.DataAccess.GuidModel
 {
     public class Tag

@@ -6,6 +6,7 @@ using KellermanSoftware.NetDataAccessLayer;
 using KellermanSoftware.NetDataAccessLayer.Providers;
 using TortaliaSoftware.NetDataAccessLayer;
 using Tests.DataAccess.Model;
+using Tests.DataAccess.GuidModel;
 using Xunit;
 
 namespace Tests.DataAccess
@@ -94,6 +95,11 @@ namespace Tests.DataAccess
             Assert.Equal(new[] { "Bob" }, Db.Search(new Customer { City = "Ro%" }, "Name", 1, 10).Select(o => o.Name));
             Assert.Equal(1, Db.Delete("Customer", "Id", id));
             Assert.Equal(2L, Db.Count<Customer>());
+
+            // A GUID key left out of the values is made on insert
+            Db.CreateTableFromClass<Tag>();
+            object tagId = Db.Insert("Tag", new Dictionary<string, object> { { "Label", "red" } });
+            Assert.Equal("red", Db.LoadOne("Tag", "Id", tagId)["Label"]);
         }
 
         [Fact]
@@ -148,6 +154,9 @@ namespace Tests.DataAccess
             if (!Db.DatabaseExists(TestDatabase))
                 Db.CreateDatabase(TestDatabase);
             Assert.True(Db.DatabaseExists(TestDatabase));
+            Assert.ThrowsAny<Exception>(() => Db.CreateDatabase(TestDatabase));
+            Db.CloseConnection();
+            Assert.Equal(1L, Db.Count<Customer>());
             ChangeToTestDatabase();
         }
 
