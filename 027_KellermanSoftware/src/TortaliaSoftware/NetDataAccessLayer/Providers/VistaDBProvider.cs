@@ -545,8 +545,7 @@ namespace TortaliaSoftware.NetDataAccessLayer.Providers
                 case "timestamp":
                     return nullable ? typeof(Int64?) : typeof(Int64);
                 case "bit":
-                    // bit is reported as byte here, while GetDbType reports it as Boolean.
-                    return nullable ? typeof(byte?) : typeof(byte);
+                    return nullable ? typeof(bool?) : typeof(bool);
                 case "char":
                     return typeof(string);
                 case "nchar":
@@ -556,8 +555,7 @@ namespace TortaliaSoftware.NetDataAccessLayer.Providers
                 case "nvarchar":
                     return typeof(string);
                 case "real":
-                    // real is reported as string here, while GetDbType maps it to Double.
-                    return typeof(string);
+                    return nullable ? typeof(double?) : typeof(double);
                 case "text":
                     return typeof(string);
                 case "varchar":
