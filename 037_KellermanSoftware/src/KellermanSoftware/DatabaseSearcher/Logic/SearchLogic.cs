@@ -147,6 +147,9 @@ namespace KellermanSoftware.DatabaseSearcher.Logic
 
             foreach (var database in parms.Databases)
             {
+                if (parms.Cancelled)
+                    break;
+
                 // Databases whose schema failed to load are skipped here and only written to the
                 // process log.
                 if (parms.InvalidDatabases.Contains(database))
