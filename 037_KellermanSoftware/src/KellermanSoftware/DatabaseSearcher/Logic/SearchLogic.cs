@@ -800,8 +800,8 @@ namespace KellermanSoftware.DatabaseSearcher.Logic
                     }
                 }
 
-                //If the field is shorter than the search term then do not search this field
-                if (parms.DataType == SearchDataType.String && field.Length < parms.FromSearchTerm.Length)
+                //If the field is shorter than the search term without % then do not search this field
+                if (parms.DataType == SearchDataType.String && field.Length < parms.FromSearchTerm.Replace("%", "").Length)
                 {
                     continue;
                 }
