@@ -89,7 +89,7 @@ namespace KellermanSoftware.DatabaseSearcher.Logic
 
             //top 1 or rownum=1
             builder.Append("select");
-            if (parms.TopRows.HasValue)
+            if (parms.TopRows.HasValue && parms.TopRows > 0)
             {
                 if (parms.Db.Provider is ITopProvider top)
                 {
