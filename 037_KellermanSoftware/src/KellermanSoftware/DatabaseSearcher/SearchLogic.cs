@@ -639,7 +639,7 @@ AND (index_id=0 or index_id=1);";
 
             var sbSql = new StringBuilder();
 
-            if (parms.TopRows != null)
+            if (parms.TopRows != null && parms.TopRows > 0)
                 sbSql.AppendFormat("select top {0}{1} * ", parms.TopRows.Value, Environment.NewLine);
             else
                 sbSql.AppendLine("select * ");
