@@ -61,6 +61,22 @@ namespace Tests.ConfigHelper
             Assert.Equal(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "appsettings.json"), config.FilePath);
 
             Assert.Throws<FileNotFoundException>(() => config.FilePath = "missing-" + Guid.NewGuid().ToString("N") + ".json");
+
+            // so does a relative path with a folder
+            string folder = "confighelper-" + Guid.NewGuid().ToString("N");
+            string full = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, folder);
+            Directory.CreateDirectory(full);
+            try
+            {
+                File.WriteAllText(Path.Combine(full, "app.json"), @"{ ""Title"": ""Relative"" }");
+                config.FilePath = Path.Combine(folder, "app.json");
+                Assert.Equal(Path.Combine(full, "app.json"), config.FilePath);
+                Assert.Equal("Relative", config.ReadAppSetting("Title"));
+            }
+            finally
+            {
+                Directory.Delete(full, true);
+            }
         }
 
         [Fact]

@@ -141,6 +141,17 @@ namespace Tests.ConnectionDialog
                 form.Accept();
             });
             Assert.Equal("Server=db1; Database=Sales; User ID=sa; Password=pw", provider.ConnectionString);
+
+            // a parsed trusted flag is read in any case, as a yes/no, or left out
+            foreach (string flag in new[] { "false", "no", "" })
+            {
+                var parsed = new SqlServerNetConnectionStringProvider();
+                parsed.ParseConnectionString("Server=db1;Database=Sales;User ID=sa;Password=pw;Trusted_Connection=" + flag);
+                Assert.Equal("Server=db1; Database=Sales; User ID=sa; Password=pw", parsed.BuildConnectionString());
+            }
+            var yes = new SqlServerNetConnectionStringProvider();
+            yes.ParseConnectionString("Server=db1;Database=Sales;Trusted_Connection=yes");
+            Assert.Equal("Server=db1; Database=Sales; Trusted_Connection=yes", yes.BuildConnectionString());
         }
 
         [Fact]

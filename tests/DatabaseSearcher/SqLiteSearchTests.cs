@@ -37,6 +37,8 @@ namespace Tests.DatabaseSearcher
         [Fact]
         public void TextSearchFindsMatchesInEveryTable()
         {
+            Db.ExecuteNonQuery("CREATE TABLE Tag (TagId INTEGER PRIMARY KEY, Code VARCHAR(3))");
+            Db.ExecuteNonQuery("INSERT INTO Tag VALUES (1, 'ab1')");
             SearchParms parms = NewParms("%hotmail.com%");
             new SearchLogic().SearchDatabases(parms);
 
@@ -44,6 +46,11 @@ namespace Tests.DatabaseSearcher
             SearchResult customer = parms.Results.Single(o => o.TableName == "Customer");
             Assert.Equal(1, customer.Matches);
             Assert.Equal("Ann", customer.TableResult.Rows[0]["Name"]);
+
+            // the % signs don't count against a column's length
+            parms = NewParms("%b1%");
+            new SearchLogic().SearchDatabases(parms);
+            Assert.Equal("Tag", parms.Results.Single().TableName);
         }
 
         // Job 3: an integer with "primary keys only" matches the key columns alone
@@ -130,6 +137,12 @@ namespace Tests.DatabaseSearcher
             parms.TopRows = 1;
             new SearchLogic().SearchDatabases(parms);
             Assert.All(parms.Results, o => Assert.Equal(1, o.TableResult.Rows.Count));
+
+            // a top N of 0 means no limit
+            parms = NewParms("%o%");
+            parms.TopRows = 0;
+            new SearchLogic().SearchDatabases(parms);
+            Assert.Equal(new[] { "Customer", "Orders" }, parms.Results.Select(o => o.TableName).OrderBy(o => o));
         }
 
         // Job 4: schema search matches table and column names

@@ -142,6 +142,17 @@ namespace Tests.UnusedStoredProcedures
         }
 
         [Fact]
+        public void AQuotedLiteralBeforeANameIsNoComment()
+        {
+            Write("Sql/Run.sql", "IF @Mode = 'A' EXEC GetRefunds ");
+            Write("Data/Refunds.cs", "using System.Data;", "class Refunds { char c = 'x'; string s = \"GetReturns\"; }");
+
+            SearchResults results = RunWithoutDatabase(Parms(Sprocs("GetRefunds", "GetReturns")));
+
+            Assert.Equal(new[] { "GetRefunds", "GetReturns" }, Names(results.UsedSprocs));
+        }
+
+        [Fact]
         public void WildcardsChooseTheFiles()
         {
             WriteSources();
