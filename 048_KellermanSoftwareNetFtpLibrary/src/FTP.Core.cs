@@ -715,7 +715,7 @@ namespace KellermanSoftware.NetFtpLibrary
                 string line;
                 while ((line = _socketData.ReadLine()) != null)
                 {
-                    byte[] bytes = Encoding.ASCII.GetBytes(line + Environment.NewLine);
+                    byte[] bytes = GetCurrentEncoding().GetBytes(line + Environment.NewLine);
                     localStream.Write(bytes, 0, bytes.Length);
 
                     if (IsCancelled)
