@@ -87,8 +87,10 @@ namespace TortaliaSoftware.NetSFtpLibrary
 			try
 			{
 				// The caller's variable receives a new empty stream, and the log offset restarts
-				// at zero.
+				// at zero. When memory logging is on, the logger moves to the same fresh stream.
 				memStream = new MemoryStream();
+				if (this._logger.LogMemory != null)
+					this._logger.LogMemory = memStream;
 				this._logger.LogMemoryOffset = 0L;
 				return true;
 			}
