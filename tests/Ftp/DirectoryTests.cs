@@ -58,6 +58,11 @@ namespace Tests.Ftp
                 Assert.Equal("low", File.ReadAllText(Path.Combine(target, "copy", "sub", "deeper", "low.txt")));
                 Assert.Equal("top", File.ReadAllText(Path.Combine(target, "copy", "top.txt")));
 
+                string dated = FtpServer.TempDirectory();
+                ftp.DownloadDirectory(dated, "/tree/copy", false, DateTime.MinValue, DateTime.MaxValue);
+                Assert.True(File.Exists(Path.Combine(dated, "copy", "top.txt")));
+                Assert.False(Directory.Exists(Path.Combine(dated, "copy", "sub")));
+
                 Assert.True(ftp.DirectoriesEqual(tree, Path.Combine(target, "copy")));
                 File.WriteAllText(Path.Combine(target, "copy", "sub", "mid.txt"), "changed");
                 Assert.False(ftp.DirectoriesEqual(tree, Path.Combine(target, "copy")));

@@ -29,6 +29,10 @@ namespace Tests.Ftp
                 List<FTPFileInfo> sorted = ftp.SortDirectoryListing(listing, true, FtpSortColumn.SizeInBytes, false);
                 Assert.Equal(new[] { "sub", "b.txt", "a.txt" }, sorted.Select(f => f.FileName).ToArray());
 
+                // date and size ranges leave directories out unless they are asked for
+                Assert.DoesNotContain(ftp.GetDirectoryListing(System.DateTime.MinValue, System.DateTime.MaxValue, false), f => f.IsDirectory);
+                Assert.DoesNotContain(ftp.GetDirectoryListing(0, long.MaxValue, false), f => f.IsDirectory);
+
                 Assert.Contains("a.txt", ftp.GetDirectoryListingAsXML(listing));
                 Assert.Contains("b.txt", ftp.GetNameList());
 

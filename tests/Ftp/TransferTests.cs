@@ -59,6 +59,33 @@ namespace Tests.Ftp
         }
 
         [Fact]
+        public void TwoProgressHandlersAsciiAccentsAndARefusedUpload()
+        {
+            string text = "Grüße aus Köln, café" + Environment.NewLine;
+            using (FTP ftp = FtpServer.Create())
+            {
+                ftp.Connect();
+                FtpServer.FreshDirectory(ftp, "ascii");
+                int progress = 0;
+                ftp.FileProgressEvent += (s, e) => Interlocked.Increment(ref progress);
+                ftp.FileProgressEvent += (s, e) => Interlocked.Increment(ref progress);
+                ftp.UploadStream(new MemoryStream(Data(1000)), "binary.bin");
+                Assert.True(progress >= 2);
+
+                ftp.UseBinary = false;
+                ftp.UploadStream(new MemoryStream(System.Text.Encoding.UTF8.GetBytes(text)), "accents.txt");
+                MemoryStream back = new MemoryStream();
+                ftp.DownloadStream(back, "accents.txt");
+                Assert.Equal(text, System.Text.Encoding.UTF8.GetString(back.ToArray()));
+
+                ftp.CreateDirectory("taken");
+                DateTime start = DateTime.Now;
+                Assert.Throws<FtpException>(() => ftp.UploadStream(new MemoryStream(new byte[] { 65 }), "taken"));
+                Assert.True((DateTime.Now - start).TotalSeconds < 10);
+            }
+        }
+
+        [Fact]
         public void AsyncUploadReportsProgressAndCompletion()
         {
             string local = FtpServer.TempDirectory();
