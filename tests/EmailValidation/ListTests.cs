@@ -32,6 +32,11 @@ namespace Tests.EmailValidation
             Assert.Equal(3, validation.EmailsProcessed);
             Assert.False(validation.IsBusy);
             Assert.Contains(100, progress);
+
+            // a progress handler that throws in the last worker ends the run instead of hanging it
+            validation.ProgressEvent += (s, e) => throw new System.InvalidOperationException();
+            var run = System.Threading.Tasks.Task.Run(() => validation.ValidateList(new List<string> { "a@b.net" }, MailServers.Options(new[] { ValidationOptions.BasicSyntax })));
+            Assert.True(run.Wait(10000));
         }
 
         [Fact]
@@ -57,6 +62,17 @@ namespace Tests.EmailValidation
                 Thread.Sleep(100);
 
             Assert.Equal("7", Assert.Single(received).ContactId);
+
+            // two addresses asked for one after the other are counted in one run
+            received.Clear();
+            validation.ValidEmailAsync("8", "valid@emailcheck.net", MailServers.Options(Levels));
+            validation.ValidEmailAsync("9", "nobody@emailcheck.net", MailServers.Options(Levels));
+            Assert.Equal(2, validation.TotalEmailsToProcess);
+
+            for (int i = 0; i < 100 && validation.IsBusy; i++)
+                Thread.Sleep(100);
+
+            Assert.Equal(new[] { "8", "9" }, received.Select(r => r.ContactId).OrderBy(c => c));
 
             // a cancelled run ends without handing out the rest (a silent server keeps the addresses in progress)
             TcpListener silent = new TcpListener(IPAddress.Loopback, 0);
