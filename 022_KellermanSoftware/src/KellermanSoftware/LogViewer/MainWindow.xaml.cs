@@ -727,7 +727,14 @@ namespace KellermanSoftware.LogViewer
 
 		private void OnHyperlinkClick(object sender, RoutedEventArgs e)
 		{
-			DownloadFile();
+			try
+			{
+				DownloadFile();
+			}
+			catch (Exception ex)
+			{
+                  MessageBox.Show(ex.Message, "Contoso Log Viewer", MessageBoxButton.OK, MessageBoxImage.Error);
+			}
 		}
 
 		private void RegisterMenuItem_Click(object sender, RoutedEventArgs e)
