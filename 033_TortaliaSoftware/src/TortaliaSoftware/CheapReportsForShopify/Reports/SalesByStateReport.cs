@@ -17,6 +17,7 @@ namespace KellermanSoftware.CheapReportsForShopify.Reports
             var outputTable = new DataTable();
             var stateYearDictionary = new Dictionary<Tuple<string, int>, double>();
             string mostRecentOrderNumber = string.Empty;
+            Tuple<string, int> currentStateYearTuple = null;
 
             foreach (DataRow orderLineItem in data.Rows)
             {
@@ -25,13 +26,20 @@ namespace KellermanSoftware.CheapReportsForShopify.Reports
                     continue;
                 }
 
-                // Skips further line items of the same order. This assumes its rows are adjacent.
+                // Later line items of an order are added to the state and year of its first row.
+                // This assumes its rows are adjacent.
                 if (orderLineItem["Name"].ToString()== mostRecentOrderNumber)
                 {
+                    double extraLineItemPrice;
+                    if (currentStateYearTuple != null && double.TryParse(orderLineItem["Lineitemprice"].ToString(), NumberStyles.Any, CultureInfo.InvariantCulture, out extraLineItemPrice))
+                    {
+                        stateYearDictionary[currentStateYearTuple] += extraLineItemPrice;
+                    }
                     continue;
                 }
                 
                 mostRecentOrderNumber = orderLineItem["Name"].ToString();
+                currentStateYearTuple = null;
 
                 DateTime rowDate;
                 double orderTotal;
@@ -72,6 +80,7 @@ namespace KellermanSoftware.CheapReportsForShopify.Reports
                 {
                     stateYearDictionary.Add(stateYearTuple, (lineItemPrice - discountAmount));
                 }
+                currentStateYearTuple = stateYearTuple;
             }
             AddColumns("State", outputTable, stateYearDictionary);
 
