@@ -15,12 +15,13 @@ namespace KellermanSoftware.CheapReportsForShopify.Reports
         }
 
         /// <summary>
-        /// Sums yearly sales per billing country, counting only the first row of each order.
+        /// Sums yearly sales per billing country, adding an order's later line items to its first row.
         /// </summary>
         private Dictionary<Tuple<string, int>, double> BuildCountryYearDictionary(DataTable data)
         {
             var countryYearDictionary = new Dictionary<Tuple<string, int>, double>();
             string mostRecentOrderName = string.Empty;
+            Tuple<string, int> currentCountryYearTuple = null;
 
             foreach (DataRow row in data.Rows)
             {
@@ -35,10 +36,16 @@ namespace KellermanSoftware.CheapReportsForShopify.Reports
                 // interleaved, the same order can be counted more than once.
                 if (row["Name"].ToString() == mostRecentOrderName)
                 {
+                    double extraLineItemPrice;
+                    if (currentCountryYearTuple != null && double.TryParse(row["Lineitemprice"].ToString(), NumberStyles.Any, CultureInfo.InvariantCulture, out extraLineItemPrice))
+                    {
+                        countryYearDictionary[currentCountryYearTuple] += extraLineItemPrice;
+                    }
                     continue;
                 }
 
                 mostRecentOrderName = row["Name"].ToString();
+                currentCountryYearTuple = null;
 
                 double total;
                 DateTime rowDate;
@@ -68,15 +75,15 @@ namespace KellermanSoftware.CheapReportsForShopify.Reports
 
                 if (countryYearDictionary.ContainsKey(countryYearTuple))
                 {
-                    // Only the first line item's price minus the order discount is added. For
-                    // example, a price of 20 with a discount of 5 adds 15, even if the order has
-                    // more items.
+                    // The first line item's price minus the order discount is added; the order's
+                    // later line items are added above.
                     countryYearDictionary[countryYearTuple] += (lineItemPrice - discountAmount);
                 }
                 else
                 {
                     countryYearDictionary.Add(countryYearTuple, (lineItemPrice - discountAmount));
                 }
+                currentCountryYearTuple = countryYearTuple;
             }
 
             return countryYearDictionary;
