@@ -96,10 +96,10 @@ namespace KellermanSoftware.CheapReportsForShopify.Reports
 
                     double rowTotal;
 
-                    if (double.TryParse(row["Total"].ToString(), NumberStyles.Any, CultureInfo.InvariantCulture, out rowTotal))
+                    if (double.TryParse(Convert.ToString(row["Total"], CultureInfo.InvariantCulture), NumberStyles.Any, CultureInfo.InvariantCulture, out rowTotal))
                     {
                         double rowYearTotal;
-                        if (!double.TryParse(row[kvp.Key.Item2.ToString()].ToString(), NumberStyles.Any, CultureInfo.InvariantCulture, out rowYearTotal))
+                        if (!double.TryParse(Convert.ToString(row[kvp.Key.Item2.ToString()], CultureInfo.InvariantCulture), NumberStyles.Any, CultureInfo.InvariantCulture, out rowYearTotal))
                         {
                             rowYearTotal = 0;
                         }
