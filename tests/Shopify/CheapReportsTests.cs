@@ -204,9 +204,10 @@ namespace Tests.Shopify
         public void SalesByCountryStateAndZip_CountEachOrderOnce()
         {
             DataTable data = LoadOrders().GetFilteredData(AllFilters());
-            Assert.Equal(180m, new SalesByCountryReport().Build(data).Select("Country = 'US'").Single()["Total"]);
-            Assert.Equal(130m, new SalesByStateReport().Build(data).Select("State = 'CA'").Single()["Total"]);
-            Assert.Equal(130m, new SalesByZipReport().Build(data).Rows.Cast<DataRow>().Single(r => r[0].ToString() == "90210")["Total"]);
+            // #1001's two line items (60 + 40) less its discount (10) count once: 90, plus #1003's 80
+            Assert.Equal(220m, new SalesByCountryReport().Build(data).Select("Country = 'US'").Single()["Total"]);
+            Assert.Equal(170m, new SalesByStateReport().Build(data).Select("State = 'CA'").Single()["Total"]);
+            Assert.Equal(170m, new SalesByZipReport().Build(data).Rows.Cast<DataRow>().Single(r => r[0].ToString() == "90210")["Total"]);
         }
 
         [Fact]
