@@ -83,6 +83,9 @@ namespace KellermanSoftware.FileSearchLibrary.Indexer
             var result = new List<string>();
             int count = 0;
 
+            if (validIndexes == null)
+                return result;
+
             // HashSet order is not defined, so which files are kept when the MaxSearchResults cap
             // is reached is not fixed.
             foreach (var item in validIndexes)
