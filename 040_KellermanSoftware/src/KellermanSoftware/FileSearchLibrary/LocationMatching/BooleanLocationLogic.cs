@@ -32,15 +32,15 @@ namespace KellermanSoftware.FileSearchLibrary.LocationMatching
         /// <returns></returns>
         public List<MatchLocation> GetMatchLocations(SearchParms searchParms, string fileText)
         {
-            // The words are lowered unless the search is case sensitive, so the "or" keyword test
-            // works for "OR" as well.
+            // The words are lowered unless the search is case sensitive; the "or" keyword test
+            // ignores case, so it works for "OR" as well.
             List<string> searchWords = searchParms.CaseSensitive
                 ? Common.GetWords(searchParms.SearchString)
                 : Common.GetWords(searchParms.SearchString.ToLower());
 
             // Any "or" among the words makes the whole expression an any-word search; otherwise
             // every word must appear on a line.
-            if (searchWords.Contains("or"))
+            if (searchWords.Contains("or", System.StringComparer.OrdinalIgnoreCase))
             {
                 return MatchAny(searchParms, searchWords, fileText);
             }
