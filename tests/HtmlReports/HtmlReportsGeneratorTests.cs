@@ -251,6 +251,23 @@ namespace Tests.HtmlReports
         }
 
         [Fact]
+        public void TemplateWithABareHeadingDivAndAHeadSectionIsUsed()
+        {
+            var definition = Definition();
+            definition.TemplateText = TemplateFactory.GetTemplate(TemplateName.Dark)
+                .Replace("<div id=\"tableHeading\" class=\"tableHeading\">", "<div id=\"tableHeading\">")
+                .Replace("<tr id=\"tableHeaderRow\">", "<thead><tr id=\"tableHeaderRow\">")
+                .Replace("<tr id=\"groupRow\">", "</thead><tr id=\"groupRow\">")
+                .Replace("<th>", "<th class=\"head\">");
+            var generator = new HtmlReportsGenerator(string.Empty, string.Empty);
+            generator.AddTableFromList(Items(), definition);
+
+            XDocument doc = Generate(generator);
+            Assert.Equal("Category", Rows(doc)[0].Value[0]);
+            Assert.Equal("head", (string)doc.Descendants("th").First().Attribute("class"));
+        }
+
+        [Fact]
         public void TemplateWithoutARequiredTagOrUnknownPropertyIsRefused()
         {
             string template = TemplateFactory.GetTemplate(TemplateName.Dark);
