@@ -249,6 +249,23 @@ namespace Tests.WordReports
         }
 
         [Fact]
+        public void List_WithAnEmptyColumnDefinitionList_ShowsEveryProperty()
+        {
+            MemoryStream output = new MemoryStream();
+            new WordReportsGenerator().GenerateWordReport(Template(null, null, P("%Orders%")), output, new Dictionary<string, ReplacementItem>
+            {
+                { "%Orders%", new ReplacementItem { Value = new List<Order> { new Order { CustomerName = "Ann" } }, ColumnDefinitions = new List<ColumnDefinition>() } },
+            });
+
+            using (WordprocessingDocument document = Open(output))
+            {
+                W.Table table = document.MainDocumentPart.Document.Body.Elements<W.Table>().Single();
+                Assert.Equal(new[] { "Customer Name", "Quantity", "Paid", "State", "Shipped" }, Cells(table)[0]);
+                Assert.Equal("Ann", Cells(table)[1][0]);
+            }
+        }
+
+        [Fact]
         public void List_ColumnDefinitionNamingNoProperty_Throws()
         {
             var generator = new WordReportsGenerator();
