@@ -40,6 +40,11 @@ namespace Tests.CsvReports
             var reader = new CsvReader();
 
             var table = reader.CsvFileToDataTable(path);
+            using (new FileStream(path, FileMode.Open, FileAccess.Write, FileShare.Read))
+            {
+                // a file that another program holds open for writing is read all the same
+                Assert.Equal(2, reader.CsvFileToDataTable(path).Rows.Count);
+            }
             File.Delete(path);
 
             Assert.Equal(new[] { "Name", "FinancialStatus", "Createdat", "Notes" }, table.Columns.Cast<System.Data.DataColumn>().Select(c => c.ColumnName));
