@@ -187,6 +187,10 @@ namespace Tests.FileSearch
             parms.IgnoreCommentedLines = true;
             Assert.Equal(new[] { "code.cs", "plain.txt" }, Search(parms));
 
+            parms = Parms("fox and int", SearchExpressionType.BooleanExpression);
+            parms.IgnoreCommentedLines = true;
+            Assert.Equal(new[] { "code.cs" }, Search(parms));
+
             Assert.Equal(6, Search(Parms("fox")).Count);
         }
     }

@@ -53,6 +53,8 @@ namespace Tests.FileSearch
                 Assert.Equal(new[] { "notes.md", "readme.txt" }, SearchIndex("fox", SearchExpressionType.WholeWord));
                 Assert.Equal(new[] { "readme.txt" }, SearchIndex("fox and dog", SearchExpressionType.BooleanExpression));
                 Assert.Equal(new[] { "notes.md", "readme.txt" }, SearchIndex("dog or cat", SearchExpressionType.BooleanExpression));
+                Assert.Empty(SearchIndex("...", SearchExpressionType.PlainText));
+                Assert.Empty(SearchIndex("...", SearchExpressionType.BooleanExpression));
                 Assert.Equal(new[] { "notes.md", "other.txt", "readme.txt" }, SearchIndex("foxs", SearchExpressionType.Fuzzy));
                 Assert.Equal(new[] { "other.txt" }, SearchIndex("other", SearchExpressionType.FilesOnly));
                 Assert.Equal(new[] { "notes.md", "other.txt" }, SearchIndex("src", SearchExpressionType.DirectoriesOnly));
@@ -99,6 +101,9 @@ namespace Tests.FileSearch
             Assert.NotEqual(name, other.GenerateIndexHashNameBasedOnCriteria());
             other = IndexParms("fox");
             other.MinKB = 1;
+            Assert.NotEqual(name, other.GenerateIndexHashNameBasedOnCriteria());
+            other = IndexParms("fox");
+            other.ValidExtensions = new HashSet<string> { ".txt" };
             Assert.NotEqual(name, other.GenerateIndexHashNameBasedOnCriteria());
         }
     }

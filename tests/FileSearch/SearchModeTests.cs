@@ -38,6 +38,9 @@ namespace Tests.FileSearch
 
             Assert.Equal(new[] { "joined.txt" }, Search(Parms(@"begin\s+end", SearchExpressionType.RegularExpression)));
             Assert.Equal(new[] { "joined.txt", "split.txt" }, Search(Parms(@"begin\s+end", SearchExpressionType.MultilineRegularExpression)));
+            // the same pattern in both modes: ^ starts each line only in the multi-line one
+            Assert.Equal(new[] { "split.txt" }, Search(Parms("^end", SearchExpressionType.RegularExpression)));
+            Assert.Equal(new[] { "split.txt" }, Search(Parms("^end", SearchExpressionType.MultilineRegularExpression)));
         }
 
         [Fact]
@@ -49,6 +52,9 @@ namespace Tests.FileSearch
 
             Assert.Equal(new[] { "both.txt" }, Search(Parms("apple and banana", SearchExpressionType.BooleanExpression)));
             Assert.Equal(new[] { "both.txt", "cherry.txt" }, Search(Parms("BANANA OR cherry", SearchExpressionType.BooleanExpression)));
+            var caseSensitive = Parms("banana OR cherry", SearchExpressionType.BooleanExpression);
+            caseSensitive.CaseSensitive = true;
+            Assert.Equal(new[] { "both.txt", "cherry.txt" }, Search(caseSensitive));
         }
 
         [Fact]
@@ -88,6 +94,10 @@ namespace Tests.FileSearch
             var parms = Parms("b*", SearchExpressionType.DirectoriesOnly);
             parms.IncludeSubfolders = false;
             Assert.Empty(Search(parms));
+
+            var cancelled = Parms("b*", SearchExpressionType.DirectoriesOnly);
+            cancelled.FileFoundEvent += (sender, path) => ((KellermanSoftware.FileSearchLibrary.SearchParms)sender).IsCancelled = true;
+            Assert.Single(new KellermanSoftware.FileSearchLibrary.FileSearchLogic().SearchFiles(cancelled));
         }
     }
 }
