@@ -168,9 +168,9 @@ namespace KellermanSoftware.Caching
         {
             int tableId = storage.Database.GetTypeIndex(type);
             await storage.Database.DeleteByPrimaryKeyAsync<TableIndex>(tableId).ConfigureAwait(false);
-            // The whole cache is cleared, not just this table's entry, so the deleted table index
-            // is not served from memory later.
-            ClearTableCache();
+            // Only this table's entry leaves the cache, so the deleted table index is not served
+            // from memory later and unsaved changes of other tables are kept.
+            storage.Indices.RemoveAll(x => x.Id == tableId);
         }
 
         /// <summary>
