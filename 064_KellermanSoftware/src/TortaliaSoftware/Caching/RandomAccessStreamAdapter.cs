@@ -79,7 +79,8 @@ namespace KellermanSoftware.Caching
         {
             // Positions below the file size go straight to the device file, and positions at or
             // past it go to the memory buffer. A write that starts inside the file is sent to the
-            // file as a whole, even if it runs past the current end.
+            // file as a whole, even if it runs past the current end; the buffer is appended first
+            // then, so its bytes keep their logical offsets.
             if (System.Convert.ToUInt64(_position) < _storageStream.Size)
             {
                 return ForceStreamWriteAsync(buffer, offset, count);
@@ -221,6 +222,11 @@ namespace KellermanSoftware.Caching
         /// <param name="count"></param>
         private async Task ForceStreamWriteAsync(byte[] dataBuffer, int offset, int count)
         {
+            if (_position + count > System.Convert.ToInt64(_storageStream.Size))
+            {
+                await WriteStreamAsync().ConfigureAwait(false);
+            }
+
             _storageStream.Seek(System.Convert.ToUInt64(_position));
             Windows.Storage.Streams.IBuffer buffer = dataBuffer.AsBuffer(offset, count);
             await _storageStream.WriteAsync(buffer).AsTask().ConfigureAwait(false);
@@ -249,7 +255,7 @@ namespace KellermanSoftware.Caching
 
             Windows.Storage.Streams.IBuffer buffer = new Windows.Storage.Streams.Buffer(toRead);
 
-            await _storageStream.ReadAsync(buffer, toRead, Windows.Storage.Streams.InputStreamOptions.None).AsTask().ConfigureAwait(false);
+            buffer = await _storageStream.ReadAsync(buffer, toRead, Windows.Storage.Streams.InputStreamOptions.None).AsTask().ConfigureAwait(false);
             // This is the number of bytes actually read, which can be less than count near the end
             // of the file.
             result = System.Convert.ToInt32(buffer.Length);
