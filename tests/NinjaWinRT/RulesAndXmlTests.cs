@@ -281,6 +281,8 @@ namespace Tests.NinjaWinRT
             var db = await OpenAsync(NewFolder(), "People");
             Person saved = await db.SaveAsync(new Person { Name = "Ann", City = "Oslo" });
             Assert.Equal(18, (await db.LoadAsync<Person>(saved.Id)).Age);
+            Person set = await db.SaveAsync(new Person { Name = "Bo", City = "Oslo", Age = 30 });
+            Assert.Equal(30, (await db.LoadAsync<Person>(set.Id)).Age);
 
             saved.Age = 40;
             await db.SaveAsync(saved);

@@ -47,6 +47,11 @@ namespace KellermanSoftware.Caching
          using (System.Collections.Generic.Dictionary<PropertyInfo,object>.Enumerator e=d1.GetEnumerator()) {
             while (e.MoveNext()) {
                KeyValuePair<PropertyInfo,object> i2=e.Current;
+               // A value the caller already set is kept; only an unset (null or zero) value gets
+               // the default.
+               object v2=i2.Key.GetValue(o,null);
+               if (v2!=null && !object.Equals(v2,GetDefaultValue(i2.Key.PropertyType))) continue;
+
                // A default whose runtime type already matches the property is assigned as is;
                // anything else goes through conversion first.
                if (i2.Value.GetType()==i2.Key.PropertyType) {
