@@ -256,8 +256,15 @@ namespace KellermanSoftware.NinjaWinRTDatabase.Indices
                 _valueLookup.Remove(keyToRemove);
             }
 
-            // If no old entry was found, this adds the value as a new entry.
-            SingleIndexRecord<T, TIndex> indexToAdd = new SingleIndexRecord<T, TIndex>(this, primaryKey, ind);
+            // The lookup shares the record kept in _indexList for the same key; if there is none,
+            // a new record is added to both.
+            SingleIndexRecord<T, TIndex> indexToAdd = _indexList.FirstOrDefault(x => x.PrimaryKey == primaryKey);
+            if (indexToAdd == null)
+            {
+                indexToAdd = new SingleIndexRecord<T, TIndex>(this, primaryKey, ind);
+                _indexList.Add(indexToAdd);
+                NeedsSorted = true;
+            }
 
             _valueLookup.Add(ind, indexToAdd);
 
