@@ -411,17 +411,17 @@ namespace KellermanSoftware.Caching
         }
 
         /// <summary>
-        ///     Returns the base type when its name matches, otherwise the type itself
+        ///     Returns the base type when it is generic or its name matches, otherwise the type itself
         /// </summary>
         /// <param name="type">The type</param>
         /// <returns>The underlying type</returns>
         private static Type GetUnderlyingType(Type type)
         {
-            // Only the direct base type is checked, not the ones above it. When its full name
-            // contains the marker text, the base type is used instead of the type itself.
+            // Only the direct base type is checked, not the ones above it. When it is generic or its
+            // full name contains the marker text, the base type is used instead of the type itself.
             Type baseType = type.GetTypeInfo().BaseType;
 
-            if (baseType != null && baseType.FullName.Contains(BaseStorage.ResolveCachedLabel(0, 396249514, 14)))
+            if (baseType != null && (baseType.GetTypeInfo().IsGenericType || baseType.FullName.Contains(BaseStorage.ResolveCachedLabel(0, 396249514, 14))))
                 return baseType;
 
             return type;
