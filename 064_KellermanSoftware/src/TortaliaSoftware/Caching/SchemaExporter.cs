@@ -110,8 +110,7 @@ namespace KellermanSoftware.Caching
             }
 
             // The size is that of the read result, after decryption when a password is set, so it
-            // can differ from the byte count on disk. If ReadSchemaAsync returns null, Length
-            // throws here.
+            // can differ from the byte count on disk.
             var bits = await ReadSchemaAsync(SchemaFilePath).ConfigureAwait(false);
             return bits.Length;
         }
@@ -147,9 +146,7 @@ namespace KellermanSoftware.Caching
             else
             {
                 var bits = await ReadSchemaAsync(SchemaFilePath).ConfigureAwait(false);
-                // ReadSchemaAsync returns null when the read or decryption throws, so the
-                // deserializer is handed null in that case; what comes back then depends on the
-                // serializer.
+                // A failed read or decryption throws from ReadSchemaAsync, so nothing is cached.
                 _ninjaDbProException.Schemas = await _serializationHelper.DeserializeAsync<List<SchemaClass>>(bits).ConfigureAwait(false);
             }
 
@@ -184,7 +181,7 @@ namespace KellermanSoftware.Caching
         /// Read the schema file from disk
         /// </summary>
         /// <param name="schemaFile">The file to read</param>
-        /// <returns>Byte Array, or null when the file could not be read or decrypted</returns>
+        /// <returns>Byte Array; a failed read or decryption is passed on to the caller</returns>
         private async Task<byte[]> ReadSchemaAsync(string schemaFile)
         {
             try
@@ -209,8 +206,9 @@ namespace KellermanSoftware.Caching
             }
             catch
             {
-                //We might be reading a file that was created without a password
-                return null;
+                // A file written with another password, or none, fails here; the error is passed
+                // on rather than handing null to the callers.
+                throw;
             }
         }
 
