@@ -31,6 +31,8 @@ namespace Tests.NameParser
             Assert.Equal("Robert", nick.FirstName);
             Assert.Equal("Bob", nick.NickName);
             Assert.Equal("Smith", nick.LastName);
+            // a nickname never closed keeps its words
+            Assert.Equal("Smith", _parser.ParseName("Robert (Bob Smith", NameOrder.FirstLast).LastName);
 
 #pragma warning disable 618
             NameParts lastFirst = _parser.ParseName("Public, John Q.", true);
@@ -140,6 +142,9 @@ namespace Tests.NameParser
             Assert.False(_parser.NameMatch(bob, _parser.ParseName("Mary Smith", NameOrder.FirstLast)));
             // a first name on one side only never matches
             Assert.False(_parser.NameMatch(bob, new NameParts { LastName = "Smith" }));
+            // no first names, or initials too short for Soundex, are no match
+            Assert.False(_parser.NameMatch(new NameParts { LastName = "Smith" }, new NameParts { LastName = "Jones" }));
+            Assert.False(_parser.NameMatch(_parser.ParseName("J Smith", NameOrder.FirstLast), _parser.ParseName("K Smith", NameOrder.FirstLast)));
         }
 
         [Fact]
