@@ -54,6 +54,14 @@ namespace Tests.PasswordGenerator
                     Assert.True(_generator.ValidPassword(password), password);
                 }
             }
+
+            // one word of 3 to 8 letters: not the longest words only
+            _generator.ResetConfiguration();
+            _generator.Config.WordStyle = style;
+            _generator.Config.MinWords = _generator.Config.MaxWords = 1;
+            _generator.Config.MinLength = 6;
+            _generator.Config.MaxLength = 11;
+            Assert.True(Enumerable.Range(0, 50).Select(i => _generator.Generate().Count(char.IsLetter)).Distinct().Count() > 1);
         }
 
         [Fact]
