@@ -61,6 +61,11 @@ namespace Tests.NUnitTestGenerator
             Assert.Equal("Go", classes[1].Methods.Single().Name);
             Assert.True(classes[2].IsInterface);
             Assert.Equal("Area", classes[2].Methods.Single().Name);
+
+            // a generic method with a constraint and no body ends at its semicolon
+            ClassInfo shape = new CSharpParser(false, false, false).GetClasses(
+                "namespace N\r\n{\r\n    public interface IShape\r\n    {\r\n        T As<T>() where T : class;\r\n        double Area();\r\n    }\r\n}\r\n", "N").Single();
+            Assert.Equal(new[] { "As<T>", "Area" }, shape.Methods.Select(m => m.Name));
         }
 
         [Fact]
