@@ -109,27 +109,27 @@ namespace TortaliaSoftware.CodeSearcher
 
         public DateTime? MinLastWriteDate
         {
-            // DateTime.MinValue in ValueNullable marks "no lower limit", as in frmAddIndex.
-            get { return dtMinDate.Value == ConvertUtil.cDate(dtMinDate.ValueNullable) ? (DateTime?)null : dtMinDate.Value; }
+            // The picker's MinDate marks "no lower limit", as in frmAddIndex.
+            get { return dtMinDate.Value == dtMinDate.MinDate ? (DateTime?)null : dtMinDate.Value; }
             set
             {
                 OnUiThread(delegate
                 {
-                    dtMinDate.ValueNullable = DateTime.MinValue;
-                    dtMinDate.Value = value ?? DateTime.MinValue;
+                    dtMinDate.ValueNullable = dtMinDate.MinDate;
+                    dtMinDate.Value = value ?? dtMinDate.MinDate;
                 });
             }
         }
 
         public DateTime? MaxLastWriteDate
         {
-            get { return dtMaxDate.Value == ConvertUtil.cDate(dtMaxDate.ValueNullable) ? (DateTime?)null : dtMaxDate.Value; }
+            get { return dtMaxDate.Value == dtMaxDate.MaxDate ? (DateTime?)null : dtMaxDate.Value; }
             set
             {
                 OnUiThread(delegate
                 {
-                    dtMaxDate.ValueNullable = DateTime.MaxValue;
-                    dtMaxDate.Value = value ?? DateTime.MaxValue;
+                    dtMaxDate.ValueNullable = dtMaxDate.MaxDate;
+                    dtMaxDate.Value = value ?? dtMaxDate.MaxDate;
                 });
             }
         }
