@@ -548,7 +548,15 @@ namespace TortaliaSoftware.CodeSearcher.Logic.Presenters
             }
             else //Index Mode
             {
-                LoadCurrentIndex(currentIndex);
+                try
+                {
+                    LoadCurrentIndex(currentIndex);
+                }
+                catch
+                {
+                    this._loadingSettings = false;
+                    throw;
+                }
                 View.SetFileMode(false);
             }
 
