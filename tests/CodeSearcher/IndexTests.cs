@@ -87,6 +87,11 @@ namespace Tests.CodeSearcher
                 Assert.Equal(new List<string> { "*.cs" }, window.Form.FilesToInclude);
                 // Reading the index file goes through the library's licence check.
                 Assert.Contains("is invalid", window.LastMessage);
+
+                // the refused load does not stop a later choice
+                window.Form.SelectedIndex = "File Search Mode";
+                window.Raise("cboIndexes_SelectedIndexChanged");
+                Assert.Equal("\"File Search Mode\"", File.ReadAllText(window.DataFile("Indexes.json")));
             }
         }
     }
