@@ -1015,7 +1015,7 @@ namespace KellermanSoftware.NinjaDatabasePro
                 // Matches on both the member name and the type name.
                 string[] match = paths.Where(p => p[1] == property.Name && p[0] == type.Name).FirstOrDefault();
 
-                if (match != null && match[0] == type.Name)
+                if (match != null)
                 {
                     object value = property.GetValue(source, null);
 
@@ -1046,7 +1046,7 @@ namespace KellermanSoftware.NinjaDatabasePro
             {
                 string[] match = paths.Where(p => p[1] == field.Name && p[0] == type.Name).FirstOrDefault();
 
-                if (match != null && match[0] == type.Name)
+                if (match != null)
                 {
                     object value = field.GetValue(source);
 
