@@ -109,11 +109,14 @@ namespace KellermanSoftware.NinjaWinRTDatabase.Storages
         async public Task<byte[]> ReadAllBytesAsync()
         {
             byte[] bytes = new byte[Length];
+            _position = 0;
+            int fileLength = Convert.ToInt32(_stream.Size);
 
             //If reading in the middle of the stream, go direct to filestream
             if (Convert.ToUInt64(_position) < _stream.Size)
             {
-                await ReadFromStreamAsync(bytes, 0, bytes.Length).ConfigureAwait(false);
+                await ReadFromStreamAsync(bytes, 0, fileLength).ConfigureAwait(false);
+                await ReadFromBufferAsync(bytes, fileLength, bytes.Length - fileLength).ConfigureAwait(false);
             }
             //Else read from memory buffer on end
             else
@@ -137,6 +140,11 @@ namespace KellermanSoftware.NinjaWinRTDatabase.Storages
 
         async private Task WriteToStreamAsync(byte[] bytes, int offset, int count)
         {
+            if (_bufferStream.Length > 0 && Convert.ToUInt64(_position + count) > _stream.Size)
+            {
+                await FlushBufferAsync().ConfigureAwait(false);
+            }
+
             _stream.Seek(Convert.ToUInt64(_position));
 
             IBuffer buffer = bytes.AsBuffer(offset, count);
