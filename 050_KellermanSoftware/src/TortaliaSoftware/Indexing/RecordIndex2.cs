@@ -280,8 +280,8 @@ namespace TortaliaSoftware.Indexing
         {            
             foreach (KeyValuePair<long, Bounds> itemId in itemIds)
             {
-                // Each entry carries the table id, the item id and the stored length.
-                returnValue.Add(new StringDecoder(tableId, itemId.Key, itemId.Value.SecondValue));
+                // Each entry carries the table id, the item id and the storage position.
+                returnValue.Add(new StringDecoder(tableId, itemId.Key, itemId.Value.FirstValue));
             }
         }
 
