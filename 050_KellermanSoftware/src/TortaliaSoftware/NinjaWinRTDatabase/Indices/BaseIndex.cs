@@ -19,9 +19,10 @@ namespace TortaliaSoftware.NinjaWinRTDatabase.Indices
         /// Kept in a field of its own, not in the index definition.
         /// </summary>
         private bool _needsSorted;
+        private bool _isDirty;
         private NinjaDbPro _databaseReference;
         /// <summary>
-        /// IndexName, Style and IsDirty read and write this definition object, so those values live
+        /// IndexName and Style read and write this definition object, so those values live
         /// here rather than in fields of this class.
         /// </summary>
         private readonly RandomAccessStorageStream.IndexDefinition _indexDefinition = new RandomAccessStorageStream.IndexDefinition();
@@ -125,14 +126,13 @@ namespace TortaliaSoftware.NinjaWinRTDatabase.Indices
         {
             get
             {
-                // IsDirty is stored in the definition's Unique flag, so setting one changes the
-                // other as seen through the definition.
-                return _indexDefinition.Unique;
+                // IsDirty is kept in a field of its own, apart from the definition.
+                return _isDirty;
             }
 
             set
             {
-                _indexDefinition.Unique = value;
+                _isDirty = value;
             }
         }
 
