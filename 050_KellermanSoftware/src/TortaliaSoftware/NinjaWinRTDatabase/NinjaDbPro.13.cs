@@ -44,7 +44,7 @@ namespace TortaliaSoftware.NinjaWinRTDatabase
                 isNew = true;
                 DatabaseFileVersion = DatabaseAssemblyVersion;
                 await WriteFileVersionAsync(fileStream).ConfigureAwait(false);
-                await ReadFileVersionAsync(core.IndexStream).ConfigureAwait(false);
+                await WriteFileVersionAsync(core.IndexStream).ConfigureAwait(false);
                 await WriteCountAsync(core.IndexStream).ConfigureAwait(false);
                 core.SyncMode = SyncMode.None;
                 await WriteIndexAsync(core.IndexStream).ConfigureAwait(false);
