@@ -111,8 +111,8 @@ namespace TortaliaSoftware.NinjaWinRTDatabase
 
             var result = await this.TryUpdateAsync(stream, start, data, dataLength, allowedLength, transaction).ConfigureAwait(false);
 
-            // Only a forward request may stop after an in-place success.
-            if (forward && result.Item1)
+            // An in-place success ends the search.
+            if (result.Item1)
             {
                 return Tuple.Create(true, result.Item2);
             }
