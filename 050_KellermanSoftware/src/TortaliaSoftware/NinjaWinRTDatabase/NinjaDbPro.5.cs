@@ -535,7 +535,7 @@ namespace TortaliaSoftware.NinjaWinRTDatabase
 
         public Task BeginBulkOperationAsync()
         {
-            return Task.Run(() =>
+            return Task.Run(async () =>
                                {
                                    using (lockProvider.Open())
                                    {
@@ -546,18 +546,18 @@ namespace TortaliaSoftware.NinjaWinRTDatabase
                                        TurnOffStorageComparison();
                                        IndexPadding = 0;
                                        CacheInUse = false;
-                                       BeginTransactionAsync();
                                    }
+                                   await BeginTransactionAsync();
                                });
         }
 
         public Task CommitBulkOperationAsync()
         {
-            return Task.Run(() =>
+            return Task.Run(async () =>
                                {
+                                   await CommitTransactionAsync();
                                    using (lockProvider.Open())
                                    {
-                                       CommitTransactionAsync();
                                        // The cache is cleared because it was not kept up to date
                                        // while the bulk operation ran.
                                        cache.Clear();
