@@ -85,7 +85,7 @@ namespace TortaliaSoftware.NinjaWinRTDatabase
                     computedProperty.SetValue(context.GetValue(), DateTime.Now, null);
 
                 // On update, a record whose values test as zero goes to DeleteAsync3; any other
-                // record only has its flag cleared here.
+                // record has its flag cleared and is written here.
                 bool found = ReflectionCache.IsZeroValue(context.GetValue());
                 if (found)
                 {
@@ -96,8 +96,9 @@ namespace TortaliaSoftware.NinjaWinRTDatabase
                 }
                 else
                 {
-                    // This path does not call UpdateAsync.
+                    // This path writes the changed record through UpdateAsync.
                     context.SetFlag(false);
+                    await UpdateAsync(context, id, cancelToken).ConfigureAwait(false);
                 }
             }
             else
