@@ -45,6 +45,11 @@ namespace TortaliaSoftware.NinjaWinRTDatabase
                         Database.cacheSize++;
                         Database.InvokeTriggers(recordType, 0, TriggerAction.AfterDelete);
                     }
+                    if (Database.currentTable == null)
+                    {
+                        await AsyncStreamReader.ReadInt64Async(stream).ConfigureAwait(false);
+                        await AsyncStreamReader.ReadInt64Async(stream).ConfigureAwait(false);
+                    }
                     return true;
                 }
 
@@ -59,18 +64,21 @@ namespace TortaliaSoftware.NinjaWinRTDatabase
                 }
 
                 long? position = null;
+                long? streamPosition = Database.currentTable == null
+                    ? await AsyncStreamReader.ReadInt64Async(stream).ConfigureAwait(false)
+                    : (long?)null;
                 if (Database.indexMaps.ContainsKey(recordId) && Database.indexMaps[recordId].ContainsKey(key))
                 {
                     position = Database.indexMaps[recordId][key];
                 }
 
-                // The stream position is read only when the index map has no entry, so a known key
-                // consumes one fewer Int64 from the stream.
+                // The stream position is always consumed; it is used only when the index map has no
+                // entry for the key.
                 if (!position.HasValue)
                 {
                     if (Database.currentTable == null)
                     {
-                        position = await AsyncStreamReader.ReadInt64Async(stream).ConfigureAwait(false);
+                        position = streamPosition;
                     }
                     else
                     {
