@@ -120,16 +120,16 @@ namespace TortaliaSoftware.Caching.CacheProviders
                     // The index file sits in the same directory as the item files, so it is
                     // skipped here; otherwise its name would not match any item guid and it would
                     // be deleted along with the leftovers.
-                    if (file.ToLower() != CacheInfoListPath.ToLower())
+                    if (file.ToLower() != CacheInfoListName.ToLower())
                     {
                         if (cacheKeys.ContainsKey(Path.GetFileNameWithoutExtension(file)) == false)
                         {
                             // Reported as true only when at least one leftover file was removed,
                             // which signals that the base cleanup should run.
                             delete = true;
-                            // GetFileNames is called with the directory, so this deletes by the
-                            // bare name rather than by the full path.
-                            DeleteFile(file);
+                            // GetFileNames returns bare names, so the cache directory is joined
+                            // back on to delete by the full path.
+                            DeleteFile(Path.Combine(CachePath, file));
                         }
                     }
 
