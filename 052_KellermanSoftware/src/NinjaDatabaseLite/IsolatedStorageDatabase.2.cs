@@ -154,16 +154,16 @@ namespace KellermanSoftware.NinjaDatabaseLite
                 // Subdirectories are found by pattern and copied flat into destDir. Files from
                 // every subdirectory land beside each other, and names that repeat overwrite
                 // earlier copies.
-                string[] directories = store.GetDirectoryNames(sourceDir + NinjaDbStrings.SEARCH_ALL);
+                string[] directories = store.GetDirectoryNames(sourceDir + "/" + NinjaDbStrings.SEARCH_ALL);
 
                 foreach (string d in directories)
                 {
-                    string[] filenames = store.GetFileNames(d + NinjaDbStrings.SEARCH_ALL);
+                    string[] filenames = store.GetFileNames(sourceDir + "/" + d + "/" + NinjaDbStrings.SEARCH_ALL);
 
 
                     foreach (string file in filenames)
                     {
-                        CopyFile(d + file, destDir + "/" + file);
+                        CopyFile(sourceDir + "/" + d + "/" + file, destDir + "/" + file);
                     }
 
                 }
