@@ -81,16 +81,15 @@ namespace KellermanSoftware.NinjaDatabaseLite
             foreach (var file in source)
             {
 
-               // The listed names carry no folder part, so sourceDir must end with a separator.
-               // For example, "db\" + "a.dat" gives "db\a.dat".
-               string sourceFile = sourceDir + file;
+               // The listed names carry no folder part, so they are joined to sourceDir.
+               // For example, "db" and "a.dat" give "db\a.dat".
+               string sourceFile = Path.Combine(sourceDir, file);
 
                using (IStorageStream sourceStream = StreamFactory(sourceFile, FileMode.Open, FileAccess.Read))
                {
 
-                  // Same rule as the source path: destDir must end with a separator or the name is
-                  // run into the folder name.
-                  string destFile = destDir + file;
+                  // Same rule as the source path: the name is joined to destDir.
+                  string destFile = Path.Combine(destDir, file);
 
                   // FileMode.Create truncates an existing destination file, so a copy over an
                   // existing folder replaces same-named files. Files and subfolders are copied one
@@ -116,7 +115,7 @@ namespace KellermanSoftware.NinjaDatabaseLite
 
          //start deleting the files
          foreach (var file in files)
-            DeleteFile(dir + file);
+            DeleteFile(Path.Combine(dir, file));
 
          // Isolated Storage only deletes empty directories, so the files are removed first.
          // Subdirectories are not removed here, and any left make this call throw.
