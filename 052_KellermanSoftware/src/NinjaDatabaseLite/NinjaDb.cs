@@ -613,7 +613,9 @@ namespace KellermanSoftware.NinjaDatabaseLite
                     {
                         // Names that no longer resolve make Type.GetType return null or fail. Such
                         // entries are skipped silently and are dropped at the next SaveTypes.
-                        _baseStorageLogic._RegisteredTypes.Add(Type.GetType(types), item.Data[types]);
+                        _baseStorageLogic._RegisteredTypes.Add(Type.GetType(types, null, (assembly, name, ignoreCase) =>
+                            (assembly != null ? new[] { assembly } : AppDomain.CurrentDomain.GetAssemblies())
+                                .Select(a => a.GetType(name, false, ignoreCase)).FirstOrDefault(t => t != null)), item.Data[types]);
                     }
                     catch
                     {
@@ -663,8 +665,8 @@ namespace KellermanSoftware.NinjaDatabaseLite
             //Serialization can't handle the Type class, so convert all the keys to Strings
             foreach (Type t in _baseStorageLogic._RegisteredTypes.Keys)
             {
-                // Type.ToString gives the full name without the assembly. On reload, Type.GetType
-                // resolves it only against the calling and core assemblies.
+                // Type.ToString gives the full name without the assembly. On reload, the name is
+                // looked up in every loaded assembly.
                 typesAsStrings.Add(t.ToString(), _baseStorageLogic._RegisteredTypes[t]);
             }
 
@@ -834,7 +836,7 @@ namespace KellermanSoftware.NinjaDatabaseLite
             // The version is padded to 5 characters. A version string longer than 5 would shift
             // the date and break every read.
             newData.AddRange(Encoding.UTF8.GetBytes(DatabaseVersion.ToString().PadRight(5, ' ')));
-            newData.AddRange(Encoding.UTF8.GetBytes(DateTime.Now.ToString(NinjaDbStrings.MOD_DATE_FORMAT)));
+            newData.AddRange(Encoding.UTF8.GetBytes(DateTime.Now.ToString(NinjaDbStrings.MOD_DATE_FORMAT, NinjaDbStrings.MOD_DATE_CULTURE)));
            
             return newData.ToArray();
         }
