@@ -131,9 +131,10 @@ namespace KellermanSoftware.NinjaDatabasePro
             // the table id and whose size matches the source position. Each next step follows a
             // link whose height and size match the current layout's width and origin. It returns
             // true when any record it reaches is in DeletedRecords, so a deletion cascades through
-            // any number of links. The walk keeps no visited set, so it ends only if the links do
-            // not form a cycle.
+            // any number of links. A visited set lets each layout be queued through a link at most
+            // once, so the walk also ends when the links form a cycle.
             Queue<StorageLayout> queue = new Queue<StorageLayout>();
+            HashSet<StorageLayout> visited = new HashSet<StorageLayout>();
 
             foreach (StorageLayout layout in connectedPositions.Where(s => s.GetHeight() == tableId && s.GetSize() == sourcePosition))
             {
@@ -150,7 +151,8 @@ namespace KellermanSoftware.NinjaDatabasePro
 
                 foreach (StorageLayout innerLayout in connectedPositions.Where(s => s.GetHeight() == current.GetWidth() && s.GetSize() == current.GetOrigin()))
                 {
-                    queue.Enqueue(innerLayout);
+                    if (visited.Add(innerLayout))
+                        queue.Enqueue(innerLayout);
                 }
             }
 
