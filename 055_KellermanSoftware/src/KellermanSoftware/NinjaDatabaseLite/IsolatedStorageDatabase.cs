@@ -138,14 +138,20 @@ namespace KellermanSoftware.NinjaDatabaseLite
         /// <param name="dir"></param>
         public void DeleteDirectory(string dir)
         {
-            // Isolated storage only deletes empty directories, so the child folders are removed
+            // Isolated storage only deletes empty directories, so the files and child folders are removed
             // before the parent at the end of this method.
+            var files = GetFileNames(dir + "/");
+            foreach (var fileName in files)
+            {
+                _store.DeleteFile(dir + "/" + fileName);
+            }
+
             var folders = GetDirectoryNames(dir + "/") as string[];
 
             for (int i = 0; i < folders.Length; i++)
             {
                 var file = folders[i];
-                _store.DeleteDirectory(dir + file);
+                _store.DeleteDirectory(dir + "/" + file);
             }
 
             _store.DeleteDirectory(dir);
