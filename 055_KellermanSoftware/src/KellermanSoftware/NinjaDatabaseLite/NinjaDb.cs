@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Text;
 using KellermanSoftware.Serialization;
 using KellermanSoftware.Licensing;
@@ -556,13 +557,13 @@ namespace KellermanSoftware.NinjaDatabaseLite
 
                 foreach (var fileName in fileNames)
                 {
-                    object bytes = sourceStorage.GetFileBytes(dirName + fileName);
+                    object bytes = sourceStorage.GetFileBytes(Path.Combine(dirName, fileName));
 
                     // Only entries whose content comes back as a byte array are copied; anything
                     // else is skipped.
                     if (bytes is byte[])
                     {
-                        destinationStorage.SaveFileBytes((byte[])bytes, destinationStorage.StorageDirectory + dir + fileName);
+                        destinationStorage.SaveFileBytes((byte[])bytes, Path.Combine(destinationStorage.StorageDirectory + dir, fileName));
                     }
                 }
             }
@@ -597,9 +598,11 @@ namespace KellermanSoftware.NinjaDatabaseLite
                 {
                     foreach (string key in ((DataResult<Dictionary<string, string>>)typeData).Data.Keys)
                     {
-                        // Keys were stored with Type.ToString(), so Type.GetType must be able to
-                        // resolve that name in the running app for the entry to load.
-                        Base.RegisteredTypes.Add(Type.GetType(key), ((DataResult<Dictionary<string, string>>)typeData).Data[key]);
+                        // Keys were stored with Type.ToString(), which holds no assembly, so the name
+                        // is looked up in every loaded assembly for the entry to load.
+                        Base.RegisteredTypes.Add(Type.GetType(key, null, (assembly, name, ignoreCase) =>
+                            (assembly != null ? new[] { assembly } : AppDomain.CurrentDomain.GetAssemblies())
+                                .Select(a => a.GetType(name, false, ignoreCase)).FirstOrDefault(t => t != null)), ((DataResult<Dictionary<string, string>>)typeData).Data[key]);
                     }
                 }
             }
