@@ -165,9 +165,9 @@ namespace KellermanSoftware.NinjaDatabasePro
                 UniqueItems.Remove((string)foundIndex);
             }
 
-            // A new record object is created for the unique entry, so it does not share the lazy
-            // cache with the one in NonUniqueItems.
-            var newItem = new CompositeIndexRecord<T>(this, primaryKey, index);
+            // The unique entry reuses the record in NonUniqueItems when there is one, so both
+            // share the same lazy cache.
+            var newItem = NonUniqueItems.FirstOrDefault(item => item.PrimaryKey == primaryKey) ?? new CompositeIndexRecord<T>(this, primaryKey, index);
             UniqueItems.Add(index, newItem);
             IsDirty = true;
         }
@@ -180,7 +180,7 @@ namespace KellermanSoftware.NinjaDatabasePro
             if (existing == null)
             {
                 // Updating a primary key that is not in the index inserts it.
-                existing = new CompositeIndexRecord<T>(this, primaryKey, index);
+                existing = Style == IndexStyle.Unique ? UniqueItems[index] : new CompositeIndexRecord<T>(this, primaryKey, index);
                 NonUniqueItems.Add(existing);
                 IsDirty = true;
                 NeedsSorted = true;
