@@ -391,7 +391,7 @@ namespace KellermanSoftware.NinjaDatabasePro
 
             // With no matching records a single reference is left as it was. An array or list
             // still gets an empty collection.
-            if (records.Count == 0) return false;
+            if (records.Count <= index) return false;
 
             // On a child record the step holds the data position and the maximum holds the child
             // id. TryLoadReference reads the offset and minimum for the parent side.
@@ -537,6 +537,7 @@ namespace KellermanSoftware.NinjaDatabasePro
         {
             // Here the current type is the first key and the parent type the second, the reverse
             // of the FindRecords call in TryResolveReference.
+            if (!tableIds.ContainsKey(current.ValueType)) return false;
             var relatedRecord = FindRecord(tableIds[current.ValueType], tableIds[current.ParentType], current.ParentId, index) as ColumnLayout;
             if (relatedRecord == null) return false;
            
