@@ -28,10 +28,11 @@ namespace KellermanSoftware.NinjaDatabasePro
           long newFirstRow = Index[firstTable][firstRow];
           if (Context.owner.currentItem == null)
           {
-            // Writes at the stream's current position, right after the four values just read, so
-            // the new first row follows the second row value rather than overwriting the old first
-            // row.
+            // Steps back over both row values so the new first row overwrites the old first row,
+            // then returns to the end of the entry.
+            stream.Seek(-16, System.IO.SeekOrigin.Current);
             NinjaDbPro.WriteLong(stream, newFirstRow);
+            stream.Seek(8, System.IO.SeekOrigin.Current);
           }
           else
           {
@@ -53,6 +54,7 @@ namespace KellermanSoftware.NinjaDatabasePro
           long newSecondRow = Index[secondTable][secondRow];
           if (Context.owner.currentItem == null)
           {
+            stream.Seek(-8, System.IO.SeekOrigin.Current);
             NinjaDbPro.WriteLong(stream, newSecondRow);
           }
           else
