@@ -345,7 +345,7 @@ namespace KellermanSoftware.NinjaDatabasePro
             session.IndexTableSize = 4;
             for (var i = 0; i < count; i++)
             {
-                ReadInt(session.DatabaseFile);
+                var key = ReadInt(session.DatabaseFile);
                 session.IndexTableSize += 4;
                 var ids = new List<int>();
                 var idCount = ReadInt(session.DatabaseFile);
@@ -355,6 +355,7 @@ namespace KellermanSoftware.NinjaDatabasePro
                     ids.Add(ReadInt(session.DatabaseFile));
                     session.IndexTableSize += 4;
                 }
+                childIds.Add(key, ids);
             }
         }
 
@@ -464,7 +465,7 @@ namespace KellermanSoftware.NinjaDatabasePro
 
         private List<Segment> GetFreeBlocks()
         {
-            return session.DiskRecycling.GetAll(BlockKind.Empty);
+            return session.DiskRecycling.GetAll(BlockKind.Free);
         }
 
         private void AppendRecord(IStorageStream stream, int tableId, long key, long value)
