@@ -71,12 +71,12 @@ namespace TortaliaSoftware.Caching.CacheProviders
                     cacheGuidCheck.Add(kvp.Value.CacheGuid, kvp.Value.CacheKey);
                 }
 
-                string[] fileNames = _file.GetFileNames(CachePath);
+                string[] fileNames = _file.GetFileNames(CachePath + "/*");
 
                 foreach (string file in fileNames)
                 {
                     //Skip the cache info list itself
-                    if (file == FullCacheInfoListName)
+                    if (file == CacheInfoListName)
                     {
                         continue;
                     }
@@ -85,7 +85,7 @@ namespace TortaliaSoftware.Caching.CacheProviders
                     if (!cacheGuidCheck.ContainsKey(Path.GetFileNameWithoutExtension(file)))
                     {
                         removed = true;
-                        DeleteFile(file);
+                        DeleteFile(CachePath + "/" + file);
                     }
                 }
 
@@ -163,7 +163,7 @@ namespace TortaliaSoftware.Caching.CacheProviders
 
         private void SaveFile(string fullFilePath, byte[] data)
         {
-            using (IsolatedStorageFileStream dataFile = new IsolatedStorageFileStream(fullFilePath, FileMode.OpenOrCreate, FileAccess.Write, FileShare.None, _file))
+            using (IsolatedStorageFileStream dataFile = new IsolatedStorageFileStream(fullFilePath, FileMode.Create, FileAccess.Write, FileShare.None, _file))
             {
                 dataFile.Write(data, 0, data.Length);
             }
