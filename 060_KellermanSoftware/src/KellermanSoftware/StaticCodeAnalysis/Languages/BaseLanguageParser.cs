@@ -140,9 +140,9 @@ namespace KellermanSoftware.StaticCodeAnalysis.Languages {
             get {
                 lock (_locker) {
                     if (_originalLineCount == null) {
-                        // Empty entries are kept, so blank lines count. Each "\r\n" pair adds one
-                        // extra empty entry, so a CRLF file of 3 lines gives 5 or more.
-                        string[] lines = OriginalText.Split(new char[] {'\r', '\n'}, StringSplitOptions.None);
+                        // Empty entries are kept, so blank lines count. A "\r\n" pair counts as a
+                        // single line break.
+                        string[] lines = OriginalText.Split(new string[] {"\r\n", "\r", "\n"}, StringSplitOptions.None);
                         _originalLineCount = lines.Length;
                     }
                 }
@@ -195,10 +195,9 @@ namespace KellermanSoftware.StaticCodeAnalysis.Languages {
                         _totalParameterCount = 0;
                         foreach (MethodInformation mi in Methods.ToList()) {
 
-                            // Splits the whole signature on commas. A method with no parameters
-                            // still counts 1, and "f(int a, int b)" counts 2.
-                            string[] parameters = mi.Signature.Split(new char[] { ',' });
-                            _totalParameterCount += parameters.Length;
+                            // Counts top-level commas in the parameter list. A method with no
+                            // parameters counts 0, and "f(int a, int b)" counts 2.
+                            _totalParameterCount += CountParameters(mi.Signature, mi.MethodName);
 
                         }
                     }
@@ -259,6 +258,32 @@ namespace KellermanSoftware.StaticCodeAnalysis.Languages {
 
         #region Protected Methods
 
+        private static int CountParameters(string signature, string methodName) {
+            // The list is the first after the method name, so a Go receiver is skipped, and it ends
+            // at its matching ')', so a Go result list is not counted.
+            int start = signature.IndexOf('(', Math.Max(signature.IndexOf(methodName, StringComparison.Ordinal), 0));
+            string list = start >= 0 ? signature.Substring(start + 1) : signature;
+            int depth = 0;
+            int count = 1;
+            int length = 0;
+            foreach (char c in list) {
+                if (c == ')' && depth == 0) {
+                    break;
+                }
+                length++;
+                if (c == '<' || c == '(' || c == '[') {
+                    depth++;
+                }
+                else if ((c == '>' || c == ')' || c == ']') && depth > 0) {
+                    depth--;
+                }
+                else if (c == ',' && depth == 0) {
+                    count++;
+                }
+            }
+            return list.Substring(0, length).Trim().Length == 0 ? 0 : count;
+        }
+
         /// <summary>
         /// Remove comments and blank lines
         /// </summary>
@@ -289,9 +314,15 @@ namespace KellermanSoftware.StaticCodeAnalysis.Languages {
                     //Still a comment
                 }
                 else if (multiLineComment) {
-                    // The opening line is dropped. Any code on it before the comment marker is
-                    // lost as well.
-                    inComment = true;
+                    // When the comment does not close on this line, the opening line is dropped.
+                    // Any code on it before the comment marker is lost as well.
+                    int close = temp.IndexOf(EndMultiLineComment, BeginMultiLineComment.Length, StringComparison.Ordinal);
+                    if (close < 0) {
+                        inComment = true;
+                    }
+                    else {
+                        output.Add(temp.Substring(close + EndMultiLineComment.Length));
+                    }
                 }
                 else if (multiLineCommentEnd) {
                     inComment = false;
