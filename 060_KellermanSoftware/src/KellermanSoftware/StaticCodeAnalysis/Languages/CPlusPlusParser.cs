@@ -22,7 +22,7 @@ namespace KellermanSoftware.StaticCodeAnalysis.Languages {
         /// Control statements fit the same shape as a definition, so matches that start with these
         /// words are dropped.
         /// </summary>
-        private static List<string> _ignoreStartWords = new List<string>() {"if ", "else ", "while ", "for ", "case ", "if(", "else(", "while(", "for(", "case("};
+        private static List<string> _ignoreStartWords = new List<string>() {"if ", "else ", "while ", "for ", "case ", "catch ", "if(", "else(", "while(", "for(", "case(", "catch("};
 
         #region Public Properties
 
@@ -58,7 +58,7 @@ namespace KellermanSoftware.StaticCodeAnalysis.Languages {
             foreach (Match match in _methodRegex.Matches(ContentText)) {
 
                 //Causes false positive with functions like if (something...) {              
-                if (_ignoreStartWords.Any(o => match.Value.Trim().StartsWith(o))) {
+                if (_ignoreStartWords.Any(o => match.Value.Trim().TrimStart('}').TrimStart().StartsWith(o))) {
                     continue;
                 }
 
