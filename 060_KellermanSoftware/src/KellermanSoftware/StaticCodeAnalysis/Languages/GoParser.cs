@@ -23,7 +23,7 @@ namespace KellermanSoftware.StaticCodeAnalysis.Languages
         /// <summary>
         /// Method RegEx pattern
         /// </summary>
-        private const string METHOD_PATTERN = @"func\s+(?<methodName>[^\(\s]+)\s*(?<parameters>[^\)]*)\)\s*(?<returnType>[^\s{]+)\s*{";
+        private const string METHOD_PATTERN = @"func\s+(?:\([^\)]*\)\s*)?(?<methodName>[^\(\s]+)\s*(?<parameters>[^\)]*)\)\s*(?<returnType>[^{\r\n]*?)\s*{";
 
         /// <summary>
         /// Converts the Method RegEx Patterns to a enumerable regex object
