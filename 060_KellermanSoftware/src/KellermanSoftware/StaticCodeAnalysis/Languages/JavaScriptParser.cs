@@ -112,12 +112,21 @@ namespace KellermanSoftware.StaticCodeAnalysis.Languages
 
             foreach (var line in lines)
             {
-                // Lines are recorded only once nest is at least 1. The line holding the opening
-                // brace was seen with nest 0, so it is not part of the body.
+                // Lines are recorded once nest is at least 1. On the line holding the opening brace,
+                // only the text after that brace is added to the body.
+                var openIndex = nest < 1 ? line.IndexOf('{') : -1;
+
                 if (nest >= 1)
                 {
                     remainingLines.Add(line);
                     info.BodyLineCount++;
+                }
+                else if (maxNest == 0 && match.Value.EndsWith("=>") && line.Trim().Length > 0 && !line.TrimStart().StartsWith("{"))
+                {
+                    // An arrow function with an expression body has no braces; the expression is the body.
+                    info.MethodBody = line.Trim();
+                    info.BodyLineCount++;
+                    return;
                 }
 
                 // Braces are counted per character, so several on one line all take effect.
@@ -130,6 +139,12 @@ namespace KellermanSoftware.StaticCodeAnalysis.Languages
                     }
                     if (ch == '}')
                         nest--;
+                }
+
+                if (openIndex >= 0 && !String.IsNullOrWhiteSpace(line.Substring(openIndex + 1)))
+                {
+                    remainingLines.Add(line.Substring(openIndex + 1));
+                    info.BodyLineCount++;
                 }
 
                 // The closing line was added while nest was still positive, so it is removed here.
