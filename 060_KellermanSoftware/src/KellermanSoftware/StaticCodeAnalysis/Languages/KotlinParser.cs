@@ -23,7 +23,7 @@ namespace KellermanSoftware.StaticCodeAnalysis.Languages
         /// <summary>
         /// Method RegEx pattern
         /// </summary>
-        private const string METHOD_PATTERN = @"(?<scope>public\s|static\s|internal\s|protected\s|private\s)+\s*(?<open>open\s)*(?<final>final\s)?\s*(?<override>override\s)?\s*fun\s+(?<methodName>[^\(\s]+)\s*\((?<parameters>[^\)]*)\)\s*:\s*(?<returnType>[^{]+)\s*{";
+        private const string METHOD_PATTERN = @"(?=\S)(?<scope>public\s|static\s|internal\s|protected\s|private\s)*\s*(?<open>open\s)*(?<final>final\s)?\s*(?<override>override\s)?\s*\bfun\s+(?<methodName>[^\(\s]+)\s*\((?<parameters>[^\)]*)\)\s*(?::\s*(?<returnType>[^{]+))?\s*{";
 
         /// <summary>
         /// Converts the Method RegEx Patterns to a enumerable regex object
