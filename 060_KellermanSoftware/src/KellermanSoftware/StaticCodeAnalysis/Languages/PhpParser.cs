@@ -94,13 +94,16 @@ namespace KellermanSoftware.StaticCodeAnalysis.Languages
         /// <param name="info"></param>
         private void PopulateMethodBody(string input, Match match, MethodInformation info)
         {
-            // Starts at 1 as if the brace was consumed. For a return-type match, the brace is
-            // still ahead and raises nest to 2 on the first line scanned.
+            // Starts at 1 as the brace is consumed. For a return-type match, the scan begins
+            // after the opening brace that follows the match.
             var nest = 1;
             var maxNest = 0;
             // The scan resumes after the first occurrence of the matched text. Blank lines are
             // dropped by the split.
-            var lines = input.Substring(input.IndexOf(match.Value) + match.Value.Length)
+            var start = input.IndexOf(match.Value) + match.Value.Length;
+            if (!match.Value.EndsWith("{") && input.IndexOf('{', start) >= 0)
+                start = input.IndexOf('{', start) + 1;
+            var lines = input.Substring(start)
                 .Split(new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
 
             var remainingLines = new List<string>();
