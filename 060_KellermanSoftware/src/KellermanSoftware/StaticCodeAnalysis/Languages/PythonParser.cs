@@ -87,7 +87,13 @@ namespace KellermanSoftware.StaticCodeAnalysis.Languages
             var nest = 0;
             var maxNest = 0;
             // Blank lines are dropped, so they never change indentation or BodyLineCount.
-            var lines = input.Substring(input.IndexOf(match.Value) + match.Value.Length)
+            var defStart = input.IndexOf(match.Value);
+            var defLineStart = input.LastIndexOfAny(new char[] { '\r', '\n' }, Math.Max(defStart - 1, 0)) + 1;
+            var defPrefix = input.Substring(defLineStart, defStart - defLineStart);
+            var defIndent = defPrefix.Length - defPrefix.TrimStart().Length;
+            var rest = input.Substring(defStart + match.Value.Length);
+            var onDefLine = rest.Length > 0 && rest[0] != '\r' && rest[0] != '\n';
+            var lines = rest
                 .Split(new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
 
             var remainingLines = new List<string>();
@@ -96,10 +102,12 @@ namespace KellermanSoftware.StaticCodeAnalysis.Languages
 
             foreach (var line in lines)
             {
-                // The body ends only at the next line starting with "def ", or at the end of the
-                // file. Top-level lines in between are included.
-                if (line.Trim().StartsWith("def "))
+                // The body ends at the first code line indented no deeper than the def line, or at
+                // the end of the file. Nested defs are included in the body.
+                if (!onDefLine && line.Trim().Length > 0 && !line.TrimStart().StartsWith("#")
+                    && line.Length - line.TrimStart().Length <= defIndent)
                     break;
+                onDefLine = false;
 
                 remainingLines.Add(line);
                 info.BodyLineCount++;
