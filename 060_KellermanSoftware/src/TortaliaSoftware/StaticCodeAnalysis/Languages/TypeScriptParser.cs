@@ -101,10 +101,12 @@ namespace TortaliaSoftware.StaticCodeAnalysis.Languages
             var lines = input.Substring(input.IndexOf(match.Value) + match.Value.Length).Split(new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
             var bodyText = new List<string>();
 
-            // The line holding the opening brace is not added to the body, because bracesFound is
-            // still 0 when that line is checked.
+            // On the line holding the opening brace, only the text after that brace is added to the
+            // body.
             foreach (var line in lines)
             {
+                var openIndex = bracesFound < 1 ? line.IndexOf('{') : -1;
+
                 if (bracesFound >= 1)
                 {
                     bodyText.Add(line);
@@ -121,6 +123,12 @@ namespace TortaliaSoftware.StaticCodeAnalysis.Languages
 
                     if (c == '}')
                         bracesFound--;
+                }
+
+                if (openIndex >= 0 && !String.IsNullOrWhiteSpace(line.Substring(openIndex + 1)))
+                {
+                    bodyText.Add(line.Substring(openIndex + 1));
+                    info.BodyLineCount++;
                 }
 
                 if (bracesFound <= 0 && bodyText.Count > 1)
