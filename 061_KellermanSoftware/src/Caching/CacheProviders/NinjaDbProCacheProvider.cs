@@ -103,7 +103,7 @@ namespace KellermanSoftware.Caching.CacheProviders
         {
             Setup();
 
-            if (!_database.MemoryCache)
+            if (_database.MemoryCache)
             {
                 return;
             }
