@@ -27,6 +27,8 @@ namespace TortaliaSoftware.NinjaDatabaseLite
 				//If the directory exists, destroy it and start over
 				if (storageFile.DirectoryExists(dest))
 				{
+					foreach (string oldFile in this.GetFileNames(dest))
+						storageFile.DeleteFile(oldFile);
 					storageFile.DeleteDirectory(dest);
 				}
 
