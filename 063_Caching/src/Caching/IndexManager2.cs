@@ -54,8 +54,8 @@ namespace Caching
             var tableId = holder.Database.GetTableId(type);
             holder.Database.Delete<TableIndex>(tableId);
             // The cached TableIndex for this type would otherwise still list the deleted indexes.
-            // Clearing the whole cache makes the next lookup read the stored state.
-            ResetTableCache();
+            // Dropping only this type's cached entry makes the next lookup read the stored state.
+            this.tableIndexes.RemoveAll(t => t.Id == tableId);
         }
         /// <summary>
         /// Returns every primary key in descending order
