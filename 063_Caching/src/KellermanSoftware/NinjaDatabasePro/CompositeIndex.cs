@@ -169,7 +169,7 @@ namespace KellermanSoftware.NinjaDatabasePro
             }
 
             //Insert the new item
-            var indexRecord = new CompositeIndexRecord<T>(this, primaryKey, indexValueParts);
+            var indexRecord = NonUniqueItems.FirstOrDefault(x => x.PrimaryKey == primaryKey) ?? new CompositeIndexRecord<T>(this, primaryKey, indexValueParts);
             UniqueItems.Add(indexValueParts, indexRecord);
 
             IsDirty = true;
@@ -198,7 +198,7 @@ namespace KellermanSoftware.NinjaDatabasePro
             else
             {
                 //Doesn't exist so just insert it
-                var indexRecord = new CompositeIndexRecord<T>(this, primaryKey, indexValueParts);
+                var indexRecord = Style == IndexStyle.Unique && UniqueItems.ContainsKey(indexValueParts) ? UniqueItems[indexValueParts] : new CompositeIndexRecord<T>(this, primaryKey, indexValueParts);
 
                 //Insert the new record
                 NonUniqueItems.Add(indexRecord);
