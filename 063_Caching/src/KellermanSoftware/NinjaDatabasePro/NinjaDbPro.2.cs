@@ -565,8 +565,8 @@ namespace KellermanSoftware.NinjaDatabasePro
                 return false;
             }
 
-            // If there are no related rows, the member keeps its current value.
-            if (related.Count == 0)
+            // If there is no related row at this index, the member keeps its current value.
+            if (related.Count <= index)
                 return false;
 
             object value = MaterializeObject(related[index].GetData(), elementType, related[index].GetVersion());
@@ -580,14 +580,17 @@ namespace KellermanSoftware.NinjaDatabasePro
         /// </summary>
         private void BuildChildList(Queue<ColumnMetadata> queue, ColumnMetadata current, Type itemType, List<ChildValue> related)
         {
-            // A List<T> is always created, whatever list type the member declares.
+            // A List<T> is created when the member accepts one, otherwise the declared list type.
             Type listType = typeof(List<>).MakeGenericType(new[] { itemType });
-            var list = (IList)Activator.CreateInstance(listType);
+            if (!current.GetDataType().IsAssignableFrom(listType))
+                listType = current.GetDataType();
+            object list = Activator.CreateInstance(listType);
+            MethodInfo addMethod = typeof(ICollection<>).MakeGenericType(new[] { itemType }).GetMethod("Add");
 
             foreach (ChildValue childValue in related)
             {
                 object item = MaterializeObject(childValue.GetData(), itemType, childValue.GetVersion());
-                list.Add(item);
+                addMethod.Invoke(list, new[] { item });
 
                 var child = new ColumnMetadata();
                 child.Value = item;
