@@ -44,9 +44,9 @@ namespace KellermanSoftware.NinjaDatabasePro
         {
             IReflect type = typeof(T);
             MemberInfo primaryKey = GetPrimaryKey(type as Type);
-            // The key is cast straight to long, so T's primary key must be a long property; any
-            // other key type makes this cast throw.
-            long primaryKeyValue = (long)((PropertyInfo)primaryKey).GetValue(value, null);
+            // The key is converted to long, so T's primary key may be any integral property
+            // whose value fits in a long.
+            long primaryKeyValue = Convert.ToInt64(((PropertyInfo)primaryKey).GetValue(value, null));
 
             // Zero marks a new object that gets a fresh instance; any other key loads the stored
             // row, so members not named in the list keep their stored values.
