@@ -20,9 +20,12 @@ namespace KellermanSoftware.NinjaDatabasePro
         public static List<object> Deserialize(string serializedString)
         {
             // The input is split on '|', so every part, including the last, is decoded as one
-            // value; an empty input yields one part, and DeserializeValue then reads data[0] of an
-            // empty array.
+            // value; an empty input, as written for an empty list, yields an empty list.
             List<object> results = new List<object>();
+            if (serializedString.Length == 0)
+            {
+                return results;
+            }
             string[] parts = serializedString.Split('|');
 
             foreach (string part in parts)
