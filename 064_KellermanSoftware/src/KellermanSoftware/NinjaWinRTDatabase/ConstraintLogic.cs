@@ -62,6 +62,11 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
                 foreach (KeyValuePair<PropertyInfo, object> keyValuePair in defaults)
                 {
+                    // A value already set by the caller is kept.
+                    object currentValue = keyValuePair.Key.GetValue(value, null);
+                    if (currentValue != null && !currentValue.Equals(GetDefaultValue(keyValuePair.Key.PropertyType)))
+                        continue;
+
                     // Exact type match is set directly; otherwise the value is converted, for
                     // example an int default on a long property.
                     if (keyValuePair.Value.GetType() == keyValuePair.Key.PropertyType)
