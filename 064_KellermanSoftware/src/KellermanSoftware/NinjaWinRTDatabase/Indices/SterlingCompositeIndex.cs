@@ -99,8 +99,8 @@ namespace KellermanSoftware.NinjaWinRTDatabase.Indices
             var serialized = ObjectArrayStringSerializer.Serialize(indexValues);
 
 
-            // Uniqueness is checked only on insert; an update can still give a record the same
-            // string as another.
+            // Uniqueness is checked on insert and on update, so no two records share the same
+            // string.
             if (Style == IndexStyle.Unique && Records.Any(p => p.GetIndexString() == serialized))
             {
                 var message = BaseIndex.BuildUniqueIndexViolationMessage(indexValues, primaryKey, ClassName, IndexName);
@@ -115,6 +115,12 @@ namespace KellermanSoftware.NinjaWinRTDatabase.Indices
         {
             var serialized = ObjectArrayStringSerializer.Serialize(indexValues);
 
+
+            if (Style == IndexStyle.Unique && Records.Any(p => p.PrimaryKey != primaryKey && p.GetIndexString() == serialized))
+            {
+                var message = BaseIndex.BuildUniqueIndexViolationMessage(indexValues, primaryKey, ClassName, IndexName);
+                throw new NinjaDbProException(message);
+            }
 
             var localRecord = Records.FirstOrDefault(p => p.PrimaryKey == primaryKey);
 
@@ -135,7 +141,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase.Indices
             }
 
 
-            // A key that is not present yet is inserted without the uniqueness check.
+            // A key that is not present yet is inserted after the uniqueness check above.
             InternalInsert(primaryKey, serialized);
 
         }
