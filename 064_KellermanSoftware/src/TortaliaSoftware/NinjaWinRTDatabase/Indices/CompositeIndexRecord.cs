@@ -100,10 +100,11 @@ namespace KellermanSoftware.NinjaWinRTDatabase.Indices
         public override bool Equals(object obj)
         {
             // The hash comparison rejects most objects cheaply. Only an object whose hash equals
-            // this key's hash reaches the cast.
+            // this key's hash reaches the type check.
             if (obj != null && obj.GetHashCode() == PrimaryKey.GetHashCode())
             {
-                return ((CompositeIndexRecord<T>)obj).PrimaryKey.Equals(PrimaryKey);
+                var other = obj as CompositeIndexRecord<T>;
+                return other != null && other.PrimaryKey.Equals(PrimaryKey);
             }
 
             return false;
