@@ -49,9 +49,8 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 {
                     cancellationToken.ThrowIfCancellationRequested();
 
-                    // The cast throws if the flag value is null. That exception is caught below
-                    // and rethrown after cleanup.
-                    if (keyProperty2 != null && (bool)keyProperty2.GetValue(items[i], null))
+                    // A null flag value is treated as false.
+                    if (keyProperty2 != null && (bool?)keyProperty2.GetValue(items[i], null) == true)
                     {
                         //get the primary key value
                         long keyValue = Convert.ToInt64(keyProperty.GetValue(items[i], null));
