@@ -75,7 +75,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             {
                 k = databaseContext.Writer.FindByIdPriority(FieldType.UsedStorageInTransaction, p);
             }
-            Tuple<bool, long> TDSO = await TryReadBlockAsync(L, p, w, s, v, k).ConfigureAwait(false);
+            Tuple<bool, long> TDSO = b ? await TryReadBlockAsync(L, p, w, s, v, k).ConfigureAwait(false) : Tuple.Create<bool, long>(false, 0L);
             if (b && TDSO.Item1)
             {
                 return Tuple.Create<bool, long>(true, TDSO.Item2);
