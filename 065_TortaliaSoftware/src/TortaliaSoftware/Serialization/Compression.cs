@@ -372,7 +372,7 @@ namespace KellermanSoftware.Serialization
 
                 do
                 {
-                    if (!match_next)
+                    if (!match_next && !match_copied)
                     {
                         if(t >= 64)
                         {
