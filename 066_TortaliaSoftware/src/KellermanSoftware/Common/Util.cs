@@ -17,7 +17,7 @@ internal static class Util
 
         if (text.Length == 0 && wildcardPattern[0] == '*')
         {
-            return true;
+            return MatchWildcard(text, wildcardPattern.Substring(1));
         }
 
         if (text.Length == 0)
@@ -60,7 +60,7 @@ internal static class Util
         // Tags match case-sensitively and each is expanded once, in this order.
         if (resultPath.Contains("|DataDirectory|"))
         {
-            resultPath = resultPath.Replace("|DataDirectory|", AppDomain.CurrentDomain.GetData("DataDirectory").ToString());
+            resultPath = resultPath.Replace("|DataDirectory|", Convert.ToString(AppDomain.CurrentDomain.GetData("DataDirectory")));
         }
 
         if (resultPath.Contains("%ApplicationData%"))
