@@ -111,9 +111,8 @@ namespace KellermanSoftware.NetLoggingLibrary
 
                 int rows = ((OleDbCommand)com).ExecuteNonQuery();
 
-                // This is true only when exactly one row is reported deleted. An empty table or
-                // several deleted rows both give false.
-                return (rows == 1);
+                // This is true whenever the delete ran, whatever number of rows it removed.
+                return (rows >= 0);
             }
             catch (Exception ex)
             {
