@@ -105,7 +105,7 @@ namespace KellermanSoftware.NetLoggingLibrary
                 cmd.CommandType = System.Data.CommandType.Text;
                 int rows = cmd.ExecuteNonQuery();
 
-                return rows == 1;
+                return true;
             }
             catch (Exception e)
             {
