@@ -158,7 +158,8 @@ namespace KellermanSoftware.NetLoggingLibrary
         {
             try
             {
-                OleDbCommand com = new OleDbCommand("IF NOT EXISTS(SELECT Name FROM sysobjects where Name = '" + tableName.ToUpper() + "' AND Type = 'U')", con);
+                OleDbCommand com = new OleDbCommand("select table_name from user_tables where table_name=?", con);
+                com.Parameters.AddWithValue("table_name", tableName.ToUpper());
 
                 com.CommandType = System.Data.CommandType.Text;
 
