@@ -16,8 +16,8 @@ namespace KellermanSoftware.NetLoggingLibrary.Targets
         }
 
         /// <summary>
-        /// Set before Initialize runs, so the HttpContext lookup happens only on the first
-        /// LogMessage call, even if no context was available then.
+        /// Set before Initialize runs on the first LogMessage call; later calls look up the
+        /// HttpContext again whenever a different current context is available.
         /// </summary>
         private bool _initialized = false;
 
@@ -39,14 +39,13 @@ namespace KellermanSoftware.NetLoggingLibrary.Targets
 
         public override bool LogMessage(LogEntry entry)
         {
-            if (!_initialized)
+            if (!_initialized || (HttpContext.Current != null && HttpContext.Current != Context))
             {
                 _initialized = true;
                 Initialize();
             }
 
-            // With no HttpContext on the first call, every later entry returns false, because
-            // Context is not looked up again.
+            // With no HttpContext available, the entry is not logged and false is returned.
             if (Context == null) return false;
 
             // Each entry overwrites the single "entry" item, so Items holds only the most recent
@@ -71,7 +70,7 @@ namespace KellermanSoftware.NetLoggingLibrary.Targets
         {
             base.ClearLog();
             if (Context != null)
-                Context.Items.Clear();
+                Context.Items.Remove("entry");
         }
     }
 }
