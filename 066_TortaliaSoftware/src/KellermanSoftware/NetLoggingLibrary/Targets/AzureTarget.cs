@@ -133,8 +133,9 @@ namespace KellermanSoftware.NetLoggingLibrary.Targets
         /// <returns></returns>
         public bool TableExists(string tableName)
         {
-            // The whole tableName is compared with TABLE_NAME, and the schema is not checked.
-            var command = new SqlCommand("SELECT 1 FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_TYPE='BASE TABLE' AND TABLE_NAME=@TableName", _conn) { CommandType = CommandType.Text };
+            // The whole tableName is compared with TABLE_NAME, or with TABLE_SCHEMA.TABLE_NAME when
+            // it carries a schema prefix such as "log.tblLog".
+            var command = new SqlCommand("SELECT 1 FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_TYPE='BASE TABLE' AND (TABLE_NAME=@TableName OR TABLE_SCHEMA + '.' + TABLE_NAME=@TableName)", _conn) { CommandType = CommandType.Text };
             // A null name is sent as DBNull, which matches no row, so the result is false.
             command.Parameters.Add("@TableName", SqlDbType.NVarChar, 128).Value = (object)tableName ?? DBNull.Value;
             var adapter = new SqlDataAdapter(command);
