@@ -87,7 +87,6 @@ namespace KellermanSoftware.NetLoggingLibrary.Targets
                 {
                     OpenConnection();
                     _currentEntry = entry;
-                    ProcessHeaderAndFooter();
 
                     // Time rolling is checked before the write, so the entry goes into the fresh
                     // file. Size and count rolling are checked after it.
@@ -96,6 +95,7 @@ namespace KellermanSoftware.NetLoggingLibrary.Targets
                         FileRolling();
                     }
 
+                    ProcessHeaderAndFooter();
                     WriteLogEntry();
                     _currentCount++;
 
@@ -437,6 +437,8 @@ namespace KellermanSoftware.NetLoggingLibrary.Targets
             }
 
             _archiving = true;
+            try
+            {
             // Shifts from the oldest down. With 3 archives: delete -3, move -2 to -3, move -1 to
             // -2, then close and move the live file to -1.
             for (int i = FileRollingMaxArchiveFiles; i >= 1; i--)
@@ -472,7 +474,11 @@ namespace KellermanSoftware.NetLoggingLibrary.Targets
             // The new file starts empty, so the entry count restarts.
             _currentCount = 0;
             SetFileCreationTime();
-            _archiving = false;
+            }
+            finally
+            {
+                _archiving = false;
+            }
 
             //Reopen the connection to the new file
             OpenConnection();
@@ -658,9 +664,7 @@ namespace KellermanSoftware.NetLoggingLibrary.Targets
             {
                 // Skips the newline so the kept text starts at the first retained line. The header
                 // is written back in front of it.
-                _reader.BaseStream.Seek(startIndex + Environment.NewLine.Length, SeekOrigin.Begin);
-
-                string result = _reader.ReadToEnd();
+                string result = text.Substring(startIndex + Environment.NewLine.Length);
                 //Close existing connection
                 _stream.Close();
 
