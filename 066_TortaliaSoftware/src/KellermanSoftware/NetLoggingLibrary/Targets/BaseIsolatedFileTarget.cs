@@ -279,7 +279,18 @@ namespace KellermanSoftware.NetLoggingLibrary.Targets
         /// <returns></returns>
         public byte[] GetFileBytes(string path)
         {
-            // Opens the connection if needed and leaves it open. The position is left at the end,
+            if (path != LogFilePath)
+            {
+                using (var stream = new IsolatedStorageFileStream(path, FileMode.Open, FileAccess.Read,
+                        FileShare.ReadWrite, _store))
+                {
+                    var bytes = new byte[stream.Length];
+                    stream.Read(bytes, 0, bytes.Length);
+                    return bytes;
+                }
+            }
+
+            // For the log file path, opens the connection if needed and leaves it open. The position is left at the end,
             // so the next write appends correctly.
             OpenConnection();
             var data = new byte[_fileStream.Length];
