@@ -67,7 +67,8 @@ namespace KellermanSoftware.NetLoggingLibrary.Targets
         {
             // Creation happens only when the queue is missing and CreateNewQueue is true;
             // otherwise a missing queue is left for the send to deal with.
-            bool found = System.Messaging.MessageQueue.Exists(Queue);
+            bool found = Queue.StartsWith("FormatName:", StringComparison.OrdinalIgnoreCase)
+                || System.Messaging.MessageQueue.Exists(Queue);
             if(!found && CreateNewQueue)
             {
                 System.Messaging.MessageQueue.Create(Queue);
