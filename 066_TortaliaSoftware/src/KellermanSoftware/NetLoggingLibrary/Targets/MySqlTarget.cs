@@ -172,16 +172,17 @@ namespace KellermanSoftware.NetLoggingLibrary.Targets
             aSql += " THEN";
             aSql += " BEGIN";
             aSql += " SET @val = pMaxEntries;";
-            // TempTable is created and then dropped inside the same call, so a second caller
-            // running the procedure at the same moment can hit an existing TempTable.
-            aSql += " CREATE TABLE TempTable(ID INT);";
+            // TempTable is a per-session temporary table, created and then dropped inside the same
+            // call.
+            aSql += " DROP TEMPORARY TABLE IF EXISTS TempTable;";
+            aSql += " CREATE TEMPORARY TABLE TempTable(ID INT);";
             aSql += " PREPARE STMT FROM 'Insert Into TempTable Select LogID From " + tableName + " order by LogID Desc LIMIT ?';";
             aSql += " EXECUTE STMT USING @val;";
             // Trimming uses the highest LogID before this insert, so the window assumes LogID
             // values have no large gaps.
             aSql += " SET @maxVal = (SELECT MAX(LogID) FROM " + tableName + ");";
             aSql += " DELETE FROM " + tableName + " where LogID <= @maxVal - @MaxEntries + 1 and @MaxEntries > 0;";
-            aSql += " DROP TABLE TempTable;";
+            aSql += " DROP TEMPORARY TABLE TempTable;";
             aSql += " END;";
             aSql += " END IF;";
             aSql += " INSERT INTO " + tableName + " (LogDate,Message,Additional,ElapsedMilliseconds,LogLevel,MachineName,UserName,ProcessName,CallingMethod,LineNumber) " +
@@ -219,9 +220,9 @@ namespace KellermanSoftware.NetLoggingLibrary.Targets
         /// <param name="tableName">Name of the table.</param>
         public void CreateTable(string tableName)
         {
-            // LogID is MEDIUMINT AUTO_INCREMENT, and the column lengths match the parameter sizes
+            // LogID is INT AUTO_INCREMENT, and the column lengths match the parameter sizes
             // used in InsertLogRecord.
-            string aSql = $"CREATE TABLE {tableName} (LogID MEDIUMINT NOT NULL AUTO_INCREMENT,LogDate datetime NOT NULL ,Message LONGTEXT NOT NULL,Additional LONGTEXT NULL,ElapsedMilliseconds FLOAT NOT NULL ,LogLevel varchar(50) NOT NULL ,MachineName varchar(100) NOT NULL,UserName varchar(100) NOT NULL,ProcessName varchar(100) NOT NULL ,CallingMethod varchar(255) NULL,LineNumber varchar(100) NOT NULL ,PRIMARY KEY (LogID));";
+            string aSql = $"CREATE TABLE {tableName} (LogID INT NOT NULL AUTO_INCREMENT,LogDate datetime NOT NULL ,Message LONGTEXT NOT NULL,Additional LONGTEXT NULL,ElapsedMilliseconds FLOAT NOT NULL ,LogLevel varchar(50) NOT NULL ,MachineName varchar(100) NOT NULL,UserName varchar(100) NOT NULL,ProcessName varchar(100) NOT NULL ,CallingMethod varchar(255) NULL,LineNumber varchar(100) NOT NULL ,PRIMARY KEY (LogID));";
             OdbcCommand myCommand = new(aSql, _conn)
             {
                 CommandType = CommandType.Text
