@@ -225,10 +225,10 @@ public class SqlServerTarget : BaseDatabaseTarget, IAutoSetupTable, IAutoSetupSt
     {
         // CREATE PROCEDURE fails if the procedure already exists, so any existing one is dropped
         // first.
-        var sqlDrop = "IF EXISTS (SELECT * FROM sys.objects WHERE object_id = OBJECT_ID(N'spinsert_" + tableName + "') AND type in (N'P', N'PC')) \r\n";
-        sqlDrop += "\tDROP PROCEDURE spinsert_" + tableName;
+        var sqlDrop = "IF EXISTS (SELECT * FROM sys.objects WHERE object_id = OBJECT_ID(N'" + storedProcedureName + "') AND type in (N'P', N'PC')) \r\n";
+        sqlDrop += "\tDROP PROCEDURE " + storedProcedureName;
 
-        string sql = "CREATE PROCEDURE spinsert_" + tableName + "\r\n";
+        string sql = "CREATE PROCEDURE " + storedProcedureName + "\r\n";
 
 
         if (UseDateTimeOffset)
