@@ -35,7 +35,7 @@ public class SybaseOdbcTarget : BaseDatabaseTarget, IDatabaseRolling
     public override void ClearTable(string tableName)
     {
         // A plain DELETE is used here, which leaves the table's identity counter as it is.
-        OdbcCommand command = new OdbcCommand("delete from " + TableName, _conn);
+        OdbcCommand command = new OdbcCommand("delete from " + tableName, _conn);
         command.CommandType = CommandType.Text;
         command.ExecuteNonQuery();
     }
