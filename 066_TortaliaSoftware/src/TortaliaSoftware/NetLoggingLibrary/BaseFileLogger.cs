@@ -415,7 +415,7 @@ namespace KellermanSoftware.NetLoggingLibrary
                     }
                     break;
                 case RollingTimePeriod.Hourly:
-                    if (span.Hours >= 1)
+                    if (span.TotalHours >= 1)
                     {
                         ArchiveFiles();
                     }
@@ -509,7 +509,7 @@ namespace KellermanSoftware.NetLoggingLibrary
 
             if (index == -1) return;
 
-            _fileReader.BaseStream.Seek(index + Environment.NewLine.Length, SeekOrigin.Begin);
+            _fileReader.BaseStream.Seek(_fileReader.CurrentEncoding.GetByteCount(entries.Substring(0, index + Environment.NewLine.Length)), SeekOrigin.Begin);
             var remaining = _fileReader.ReadToEnd();
             // The old handle shares only Read, so it must be closed before the file can be
             // reopened with write access for truncation.
