@@ -15,14 +15,15 @@ namespace KellermanSoftware.NetLoggingLibrary.ChainSaw
         {
             Uri uri = new Uri(url);
 
-            // Only the first resolved address is tried. The socket is IPv4-only, so an IPv6 first
-            // address makes Connect fail.
+            // An IPv4 address is preferred; otherwise the first resolved address is used, and the
+            // socket is created for that address's family.
             IPHostEntry ipHostEntry = Dns.GetHostEntry(uri.Host);
             int remotePort = uri.Port;
+            IPAddress address = Array.Find(ipHostEntry.AddressList, a => a.AddressFamily == AddressFamily.InterNetwork) ?? ipHostEntry.AddressList[0];
 
-            _socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+            _socket = new Socket(address.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
 
-            _socket.Connect(new IPEndPoint(ipHostEntry.AddressList[0], remotePort));
+            _socket.Connect(new IPEndPoint(address, remotePort));
 
             _encoding = Encoding.UTF8;
         }
