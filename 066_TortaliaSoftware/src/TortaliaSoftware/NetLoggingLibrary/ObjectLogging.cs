@@ -225,9 +225,8 @@ namespace KellermanSoftware.NetLoggingLibrary
 
             for (int i = 0; i < table.Columns.Count; i++)
             {
-                // Columns are looked up by caption, so this assumes each caption matches its
-                // column name.
-                colummnNames[i] = table.Columns[i].Caption;
+                // Columns are looked up by column name.
+                colummnNames[i] = table.Columns[i].ColumnName;
                 maxLen = Math.Max(colummnNames[i].Length, maxLen);
             }
 
