@@ -15,18 +15,21 @@ namespace KellermanSoftware.NetLoggingLibrary
 
         public static FieldInfo[] GetFields(Type type)
         {
-            // The dictionaries have no lock; concurrent first calls for the same type can make Add
-            // throw on a duplicate key.
-            if (_fieldList.ContainsKey(type))
+            // Each dictionary is locked, so concurrent first calls for the same type add one
+            // entry.
+            lock (_fieldList)
             {
-                return _fieldList[type];
-            }
+                if (_fieldList.ContainsKey(type))
+                {
+                    return _fieldList[type];
+                }
 
-            // Only public instance and static fields are returned, as with the parameterless
-            // GetFields.
-            var fields = type.GetFields();
-            _fieldList.Add(type, fields);
-            return fields;
+                // Only public instance and static fields are returned, as with the parameterless
+                // GetFields.
+                var fields = type.GetFields();
+                _fieldList.Add(type, fields);
+                return fields;
+            }
         }
 
         public static FieldInfo GetField(Type type, string fieldName)
@@ -42,14 +45,17 @@ namespace KellermanSoftware.NetLoggingLibrary
 
         public static PropertyInfo[] GetProperties(Type type)
         {
-            if (_propertyList.ContainsKey(type))
+            lock (_propertyList)
             {
-                return _propertyList[type];
-            }
+                if (_propertyList.ContainsKey(type))
+                {
+                    return _propertyList[type];
+                }
 
-            var properties = type.GetProperties();
-            _propertyList.Add(type, properties);
-            return properties;
+                var properties = type.GetProperties();
+                _propertyList.Add(type, properties);
+                return properties;
+            }
         }
 
         public static PropertyInfo GetProperty(Type type, string propertyName)
