@@ -121,7 +121,8 @@ namespace KellermanSoftware.NetLoggingLibrary
 
                 var cmd = new SqlCommand(string.Concat("TRUNCATE TABLE dbo.", QuoteName(tableName)), m_connection.Connection);
                 cmd.CommandType = CommandType.Text;
-                return cmd.ExecuteNonQuery() == 1;
+                cmd.ExecuteNonQuery();
+                return true;
             }
             catch (Exception ex)
             {
@@ -172,9 +173,9 @@ namespace KellermanSoftware.NetLoggingLibrary
 
                 sql = sql + " INSERT INTO dbo." + QuoteName(tableName);
                 sql = sql + "([ServerTime],[Message],[AdditionalData],[ClassName],";
-                sql = sql + "[ElapsedTime],[LogLevel],[ProcessName],[MachineName]";
+                sql = sql + "[ElapsedTime],[LogLevel],[UserName],[ProcessName],[MachineName]";
                 sql = sql + ") values (getdate(),@Message,@AdditionalData,@ClassName,";
-                sql = sql + "@ElapsedTime,@LogLevel,@ProcessName,@MachineName)";
+                sql = sql + "@ElapsedTime,@LogLevel,@UserName,@ProcessName,@MachineName)";
 
                 sql = sql + " set @RecordCount = (select count(*) from dbo.";
                 sql = sql + QuoteName(tableName);
@@ -238,7 +239,7 @@ namespace KellermanSoftware.NetLoggingLibrary
                 sql = sql + "[Message] [TEXT] COLLATE SQL_Latin1_General_CP1_CI_AS NULL , ";
                 sql = sql + "[AdditionalData] [TEXT] COLLATE SQL_Latin1_General_CP1_CI_AS NULL ,";
                 sql = sql + "[ServerTime] [DATETIME]  ,";
-                sql = sql + "[ClassName] [VARCHAR] (50) COLLATE SQL_Latin1_General_CP1_CI_AS NULL ,";
+                sql = sql + "[ClassName] [VARCHAR] (255) COLLATE SQL_Latin1_General_CP1_CI_AS NULL ,";
                 sql = sql + "[ElapsedTime] [FLOAT]  NULL ,";
                 sql = sql + "[ExceptionMessage] [TEXT] COLLATE SQL_Latin1_General_CP1_CI_AS NULL , ";
                 sql = sql + "[ExceptionType] [VARCHAR] (1024) COLLATE SQL_Latin1_General_CP1_CI_AS NULL ,";
