@@ -135,55 +135,72 @@ namespace KellermanSoftware.NetLoggingLibrary.Targets
         {
             LogEntry queuedEntry;
 
-            do
+            while (true)
             {
-                queuedEntry = GetQueuedEvent();
-
-                if (queuedEntry != null)
+                do
                 {
-                    try
-                    {
-                        _wrappedTarget.LogMessage(queuedEntry);
-                    }
-                    catch (Exception ex)
-                    {
-                        // Keeps the failure on the owning log, then reports it through the
-                        // fallback targets; the entry is still removed so one bad entry cannot
-                        // block the queue.
-                        _wrappedTarget.ParentLog.LoggingException = ex;
-                        LogInternalFailureLogic.LogException(ex);
-                    }
+                    queuedEntry = GetQueuedEvent();
 
-                    lock (_events)
+                    if (queuedEntry != null)
                     {
-                        if (_events.Count > 0)
+                        try
                         {
-                            _events.Dequeue();
+                            _wrappedTarget.LogMessage(queuedEntry);
                         }
-                    }
+                        catch (Exception ex)
+                        {
+                            // Keeps the failure on the owning log, then reports it through the
+                            // fallback targets; the entry is still removed so one bad entry cannot
+                            // block the queue.
+                            _wrappedTarget.ParentLog.LoggingException = ex;
+                            LogInternalFailureLogic.LogException(ex);
+                        }
 
-                    lock (_locker)
-                    {
-                        _queueLength--;
-                    }
+                        lock (_events)
+                        {
+                            if (_events.Count > 0)
+                            {
+                                _events.Dequeue();
+                            }
+                        }
 
-                    // If the thread that started this worker has ended, the remaining entries are
-                    // dropped and the worker exits.
-                    if (IsThreadStopped(_parentThread))
-                    {
-                        //Parent thread must be dead
-                        ClearQueue();
-                        break;
+                        lock (_locker)
+                        {
+                            _queueLength--;
+                        }
+
+                        // If the thread that started this worker has ended, the remaining entries are
+                        // dropped and the worker exits.
+                        if (IsThreadStopped(_parentThread))
+                        {
+                            //Parent thread must be dead
+                            ClearQueue();
+                            break;
+                        }
+
                     }
 
                 }
+                while (queuedEntry != null);
 
+                // Runs once the queue is empty or dropped, so the wrapped target's connection is not
+                // held while the worker is idle.
+                CloseConnection();
+
+                // The worker gives up its slot only while the queue is empty under the same lock
+                // that StartProcessThread uses, so an entry queued meanwhile is still processed.
+                lock (_locker)
+                {
+                    lock (_events)
+                    {
+                        if (_events.Count == 0)
+                        {
+                            _logThread = null;
+                            return;
+                        }
+                    }
+                }
             }
-            while (queuedEntry != null);
-
-            // Runs once the queue is empty or dropped, so the wrapped target's connection is not
-            // held while the worker is idle.
-            CloseConnection();
         }
 
         private bool IsThreadStopped(Thread myThread)
