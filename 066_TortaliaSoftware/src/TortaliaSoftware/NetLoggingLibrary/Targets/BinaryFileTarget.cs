@@ -230,8 +230,7 @@ namespace KellermanSoftware.NetLoggingLibrary.Targets
             if (_logEntries % _indexSize == 0)
                 // if log is empty or last index section is full
                     AddNewIndexSection();
-            else
-                SeekToIndex(entryData);
+            SeekToIndex(entryData);
             // Entry bytes always go at the end of the file, after any index section just added.
             _logFileWriter.BaseStream.Position = _logFileWriter.BaseStream.Length;
             _logFileWriter.Write(entryData);
