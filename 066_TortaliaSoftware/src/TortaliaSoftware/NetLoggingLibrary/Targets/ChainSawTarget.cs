@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.Text;
+using KellermanSoftware.Common;
 using KellermanSoftware.NetLoggingLibrary.ChainSaw;
 
 namespace KellermanSoftware.NetLoggingLibrary.Targets
@@ -63,15 +64,16 @@ namespace KellermanSoftware.NetLoggingLibrary.Targets
 			newMessage.Append(MessageFormat);
 			// Placeholders sit in XML attribute positions, so their values are wrapped in quotes.
 			// The message text is not quoted because it is element content.
-			newMessage.Replace("%Logger%", "\"" + this.Name + "\"");
+			newMessage.Replace("%Logger%", "\"" + Util.ReplaceXMLCharacters(this.Name) + "\"");
 			newMessage.Replace("%Level%", "\"" + entry.Level.ToString() + "\"");
 			// This gives milliseconds since the Unix epoch in UTC. For example, 1970-01-02 00:00
 			// UTC gives "86400000".
 			newMessage.Replace("%Timestamp%", "\"" + Convert.ToString((long) (entry.LogDate.ToUniversalTime() - new DateTime(1970, 1, 1)).TotalMilliseconds, CultureInfo.InvariantCulture) + "\"");
-			newMessage.Replace("%thread%", "\"" + entry.ProcessName + "\"");
-			newMessage.Replace("%Message%", entry.Message + Environment.NewLine + entry.AdditionalData);
-            newMessage.Replace("%CurrentAppDomain%", "\"" + entry.CurrentAppDomain + "\"");
-            newMessage.Replace("%MachineName%", "\"" + entry.MachineName + "\"");
+			newMessage.Replace("%thread%", "\"" + Util.ReplaceXMLCharacters(entry.ProcessName) + "\"");
+			newMessage.Replace("%Message%", Util.ReplaceXMLCharacters(entry.Message + Environment.NewLine + entry.AdditionalData));
+            newMessage.Replace("%CurrentAppDomain%", "\"" + Util.ReplaceXMLCharacters(entry.CurrentAppDomain) + "\"");
+            newMessage.Replace("%AppName%", "\"" + Util.ReplaceXMLCharacters(entry.CurrentAppDomain) + "\"");
+            newMessage.Replace("%MachineName%", "\"" + Util.ReplaceXMLCharacters(entry.MachineName) + "\"");
 
             return newMessage.ToString();
 		}
