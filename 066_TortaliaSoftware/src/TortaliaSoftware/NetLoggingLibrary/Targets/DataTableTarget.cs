@@ -17,8 +17,8 @@ namespace KellermanSoftware.NetLoggingLibrary.Targets
 		public DataTableTarget()
 		{
 			Name = "DataTableTarget";
-		    // This table has no columns. It is replaced on the first LogMessage, so any binding
-		    // made before then points at the old instance.
+		    // This table has no columns until the first LogMessage adds them to this same
+		    // instance, so any binding made before then stays valid.
 		    DataTable = new DataTable("DataTableTarget");
 		}
 
@@ -33,9 +33,9 @@ namespace KellermanSoftware.NetLoggingLibrary.Targets
 		/// </summary>
 		private void Initialized()
 		{
-			// A new table object is created. Earlier references to DataTable do not see the
-			// columns or rows.
-			DataTable = new DataTable("DataTableTarget");
+			// Columns are added to the existing table object, so earlier references to DataTable
+			// see the columns and rows.
+			if (DataTable == null) DataTable = new DataTable("DataTableTarget");
 			DataTable.Columns.Add("Level", typeof(string));
 			DataTable.Columns.Add("LogDate", typeof(DateTime));
 			DataTable.Columns.Add("Message", typeof(string));
