@@ -99,11 +99,11 @@ namespace KellermanSoftware.NetLoggingLibrary.Targets
 
         public void CreateTable(string tableName)
         {
-            // The LogDate column is created as DATE, while the insert binds a DateTime.
+            // The LogDate column is created as TIMESTAMP, matching the DateTime the insert binds.
             OdbcCommand cmd = new OdbcCommand(
                 "CREATE TABLE " + tableName + 
                 " (LogID BIGINT NOT NULL, PRIMARY KEY (LogID)," +
-                "LogDate DATE, Message VARCHAR(8000), Additional VARCHAR(8000), ElapsedMilliseconds FLOAT, LogLevel VARCHAR(50), MachineName VARCHAR(100), UserName VARCHAR(100), ProcessName VARCHAR(100), CallingMethod VARCHAR(255), LineNumber VARCHAR(100))", _conn);
+                "LogDate TIMESTAMP, Message VARCHAR(8000), Additional VARCHAR(8000), ElapsedMilliseconds FLOAT, LogLevel VARCHAR(50), MachineName VARCHAR(100), UserName VARCHAR(100), ProcessName VARCHAR(100), CallingMethod VARCHAR(255), LineNumber VARCHAR(100))", _conn);
             cmd.CommandType = CommandType.Text;
             cmd.ExecuteNonQuery();
 
