@@ -26,11 +26,12 @@ namespace KellermanSoftware.NetLoggingLibrary.Targets
         private void Initialize()
         {
             // The stream is created on the first write only. A stream assigned before that write
-            // is replaced.
+            // is kept.
             if (_initialized == false)
             {
                 _initialized = true;
-                MemStream = new MemoryStream();
+                if (MemStream == null)
+                    MemStream = new MemoryStream();
             }
         }
 
