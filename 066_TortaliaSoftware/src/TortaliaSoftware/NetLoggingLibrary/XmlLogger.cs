@@ -30,7 +30,7 @@ namespace KellermanSoftware.NetLoggingLibrary
         /// </summary>
         protected override string Header
         {
-            get { return String.Concat("<", "&lt"); }
+            get { return "<Entry>"; }
         }
 
         /// <summary>
