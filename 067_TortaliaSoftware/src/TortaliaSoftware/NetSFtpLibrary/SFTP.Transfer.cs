@@ -659,6 +659,7 @@ namespace TortaliaSoftware.NetSFtpLibrary
                 IsBusy = true;
                 AsyncInProgress = true;
                 VerifyLocalDirectoryForDownload(localDirectory);
+                VerifyLocalDirectoryForDownloadWithDelete(localDirectory);
                 VerifyFtpDirectoryForDownload(ftpDirectory);
                 CustomObject = customObject;
                 // DownloadDirectory runs in the background in SyncWithDelete mode. Local files and
@@ -940,6 +941,7 @@ namespace TortaliaSoftware.NetSFtpLibrary
                 IsBusy = true;
                 AsyncInProgress = true;
                 VerifyLocalDirectoryForDownload(localDirectory);
+                VerifyLocalDirectoryForDownloadWithDelete(localDirectory);
                 VerifyFtpDirectoryForDownload(ftpDirectory);
                 CustomObject = customObject;
                 TransferDirectoryDelegate tdd = new TransferDirectoryDelegate(DownloadDirectory);
@@ -1013,7 +1015,7 @@ namespace TortaliaSoftware.NetSFtpLibrary
                 VerifyLocalDirectoryForDownload(localDirectory);
                 VerifyFtpDirectoryForDownload(ftpDirectory);
                 // Pattern mode, with the wildcard as the filter argument.
-                return DownloadDirectory(localDirectory, ftpDirectory, true, DirectoryTransferModes.Pattern, wildCardPattern);
+                return DownloadDirectory(localDirectory, ftpDirectory, subDirectories, DirectoryTransferModes.Pattern, wildCardPattern);
             }
             catch (Exception ex)
             {
@@ -1103,7 +1105,7 @@ namespace TortaliaSoftware.NetSFtpLibrary
                 VerifyLocalDirectoryForDownload(localDirectory);
                 VerifyFtpDirectoryForDownload(ftpDirectory);
                 // The Regex object itself is passed as the filter argument in Regex mode.
-                return DownloadDirectory(localDirectory, ftpDirectory, true, DirectoryTransferModes.Regex, regularExpression);
+                return DownloadDirectory(localDirectory, ftpDirectory, subDirectories, DirectoryTransferModes.Regex, regularExpression);
             }
             catch (Exception ex)
             {
@@ -1251,7 +1253,7 @@ namespace TortaliaSoftware.NetSFtpLibrary
                 VerifyFtpDirectoryForDownload(ftpDirectory);
                 // The two dates are wrapped in a DateRange object that acts as the filter in
                 // DateRange mode.
-                return DownloadDirectory(localDirectory, ftpDirectory, true, DirectoryTransferModes.DateRange,
+                return DownloadDirectory(localDirectory, ftpDirectory, subDirectories, DirectoryTransferModes.DateRange,
                     new DateRange(startDate, endDate));
             }
             catch (Exception ex)
@@ -1337,7 +1339,7 @@ namespace TortaliaSoftware.NetSFtpLibrary
                 VerifyFtpDirectoryForDownload(ftpDirectory);
                 // The sizes are ints, so the bounds cannot exceed 2,147,483,647 bytes, about 2 GB.
                 // They are wrapped in a ByteRange object that acts as the filter.
-                return DownloadDirectory(localDirectory, ftpDirectory, true, DirectoryTransferModes.ByteSize,
+                return DownloadDirectory(localDirectory, ftpDirectory, subDirectories, DirectoryTransferModes.ByteSize,
                     new ByteRange(minSizeInBytes, maxSizeInBytes));
             }
             catch (Exception ex)
