@@ -110,7 +110,7 @@ namespace TortaliaSoftware.Caching.CacheProviders
                 // Every file in the cache directory is checked against the guids gathered above,
                 // so any file whose name without extension is not a known guid is treated as a
                 // leftover.
-                var objs = _store.GetFileNames(CachePath);
+                var objs = _store.GetFileNames(Path.Combine(CachePath, "*"));
 
 
                 for (int i = 0; i < objs.Length; i++)
