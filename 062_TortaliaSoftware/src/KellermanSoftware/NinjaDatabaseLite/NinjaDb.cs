@@ -725,7 +725,7 @@ namespace KellermanSoftware.NinjaDatabaseLite
         {
             var listOfBytes = new List<byte>();
             listOfBytes.AddRange(Encoding.UTF8.GetBytes(DatabaseVersion.ToString().PadRight(5, ' ')));
-            listOfBytes.AddRange(Encoding.UTF8.GetBytes(DateTime.UtcNow.ToString(Constants.LongDate)));
+            listOfBytes.AddRange(Encoding.UTF8.GetBytes(DateTime.UtcNow.ToString(Constants.LongDate, CultureInfo.InvariantCulture)));
             return listOfBytes.ToArray();
         }
 
