@@ -760,7 +760,7 @@ namespace KellermanSoftware.NinjaDatabaseLite
             headerBytes = new List<byte>();
             (headerBytes as List<byte>).AddRange(Encoding.UTF8.GetBytes(DatabaseVersion.ToString().PadLeft(5, ' ')));
             dateTimeStamp = DateTime.UtcNow;
-            (headerBytes as List<byte>).AddRange(Encoding.UTF8.GetBytes(dateTimeStamp.ToString(NinjaConstants.DateFormat)));
+            (headerBytes as List<byte>).AddRange(Encoding.UTF8.GetBytes(dateTimeStamp.ToString(NinjaConstants.DateFormat, CultureInfo.InvariantCulture)));
 
             return (headerBytes as List<byte>).ToArray();
         }
