@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using KellermanSoftware.NinjaDatabaseLite;
@@ -173,6 +174,19 @@ namespace Tests.NinjaDatabaseLite
 
                 Assert.Null(db.LoadWithMetaData<Car>());
                 Assert.Null(db.LoadWithMetaData<Car>("none.dat"));
+
+                // saved and read back under a culture whose time separator is not ':'
+                var culture = CultureInfo.CurrentCulture;
+                CultureInfo.CurrentCulture = new CultureInfo("fi-FI");
+                try
+                {
+                    db.SaveWithMetaData(new Car { Make = "Saab" }, "Saab.dat", new Dictionary<string, string> { { "color", "blue" } });
+                    Assert.InRange(db.LoadWithMetaData<Car>("Saab.dat").ModifiedDate, before, DateTime.UtcNow.AddSeconds(1));
+                }
+                finally
+                {
+                    CultureInfo.CurrentCulture = culture;
+                }
             }
         }
 
