@@ -526,8 +526,8 @@ namespace KellermanSoftware.NinjaDatabaseLite
         /// <param name="destinationStorage"></param>
         public static void CopyStorage(IStorage sourceStorage, IStorage destinationStorage)
         {
-            // Only top-level directories are walked, one level deep. Each source path is
-            // "directory + name", and on the destination it is prefixed with the destination's
+            // Only top-level directories are walked, one level deep. Each source path joins
+            // directory and name, and on the destination it is prefixed with the destination's
             // StorageDirectory.
             object obj = sourceStorage.GetDirectoryNames(NinjaDbStrings.SEARCH_ALL);
 
@@ -549,7 +549,7 @@ namespace KellermanSoftware.NinjaDatabaseLite
                     }
 
                     //Get all the files in the directory
-                    object obj2 = sourceStorage.GetFileNames(directory + NinjaDbStrings.SEARCH_ALL);
+                    object obj2 = sourceStorage.GetFileNames(Path.Combine(directory, NinjaDbStrings.SEARCH_ALL));
 
                     if (obj2 != null)
                     {
@@ -559,10 +559,10 @@ namespace KellermanSoftware.NinjaDatabaseLite
                         {
                             string filename = files[x];
 
-                            var bytes = sourceStorage.GetFileBytes(directory + filename);
+                            var bytes = sourceStorage.GetFileBytes(Path.Combine(directory, filename));
                             if (bytes != null)
                             {
-                                destinationStorage.SaveFileBytes(bytes, (destinationStorage.StorageDirectory + directory + filename));
+                                destinationStorage.SaveFileBytes(bytes, Path.Combine(destinationStorage.StorageDirectory + directory, filename));
                             }
 
                         }
