@@ -37,8 +37,8 @@ namespace TortaliaSoftware.NinjaDatabaseLite
 
         public void DeleteDirectory(string dir)
         {
-            // Not recursive, so this throws on a directory that is not empty.
-            Directory.Delete(dir);
+            // Recursive, so the files and subfolders go with the directory.
+            Directory.Delete(dir, true);
         }
 
         public IStorageStream StreamFactory(string path, FileMode fileMode, FileAccess fileAccess)

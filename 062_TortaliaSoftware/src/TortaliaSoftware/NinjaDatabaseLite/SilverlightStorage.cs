@@ -53,6 +53,8 @@ namespace TortaliaSoftware.NinjaDatabaseLite
         {
 			using (IsolatedStorageFile storageFile = IsolatedStorageFile.GetUserStoreForApplication())
 			{
+			    foreach (string oldFile in this.GetFileNames(dir))
+			        storageFile.DeleteFile(oldFile);
 			    storageFile.DeleteDirectory(dir);
 			}
         }
