@@ -19,7 +19,7 @@ namespace KellermanSoftware.Common
 
             if (text.Length == 0 && wildcardPattern[0] == '*')
             {
-                return true;
+                return MatchWildcard(text, wildcardPattern.Substring(1));
             }
 
             if (text.Length == 0)
@@ -62,7 +62,7 @@ namespace KellermanSoftware.Common
             // Tags match case-sensitively and each is expanded once, in this order.
             if (resultPath.Contains("|DataDirectory|"))
             {
-                resultPath = resultPath.Replace("|DataDirectory|", AppDomain.CurrentDomain.GetData("DataDirectory").ToString());
+                resultPath = resultPath.Replace("|DataDirectory|", Convert.ToString(AppDomain.CurrentDomain.GetData("DataDirectory")));
             }
 
             if (resultPath.Contains("%ApplicationData%"))
