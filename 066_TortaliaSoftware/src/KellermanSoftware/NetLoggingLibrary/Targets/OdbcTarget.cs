@@ -109,8 +109,7 @@ namespace KellermanSoftware.NetLoggingLibrary.Targets
         /// </summary>
         public override void ClearTable(string tableName)
         {
-            // The tableName argument is ignored, and the TableName property is used instead.
-            string aSql = "delete from " + TableName;
+            string aSql = "delete from " + tableName;
             OdbcCommand aCommand = new(aSql, _conn)
             {
                 CommandType = CommandType.Text
