@@ -123,12 +123,12 @@ public class SqlServerTarget : BaseDatabaseTarget, IAutoSetupTable, IAutoSetupSt
     /// <returns></returns>
     public bool TableExists(string tableName)
     {
-        var cmd = new SqlCommand("SELECT 1 FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_TYPE='BASE TABLE' AND TABLE_NAME=@TableName", _conn)
+        var cmd = new SqlCommand("SELECT 1 FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_TYPE='BASE TABLE' AND (TABLE_NAME=@TableName OR TABLE_SCHEMA + '.' + TABLE_NAME=@TableName)", _conn)
         {
             CommandType = CommandType.Text
         };
-        // Compares only the bare table name, because TABLE_NAME holds no schema. A null name is
-        // sent as DBNull, which matches no row, so the result is false.
+        // A name with a schema prefix such as "audit.Log" is compared with TABLE_SCHEMA.TABLE_NAME.
+        // A null name is sent as DBNull, which matches no row, so the result is false.
         cmd.Parameters.Add("@TableName", SqlDbType.NVarChar, 128).Value = (object?)tableName ?? DBNull.Value;
         var value = cmd.ExecuteScalar();
         if (value == null || value == DBNull.Value)
