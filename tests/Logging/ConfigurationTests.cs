@@ -98,6 +98,7 @@ namespace Tests.Logging
             var errors = Use(new StringBuilderTarget { Name = "errors", MessageFormat = "%Message%;", MinimumLevel = LoggingLevel.ERROR });
             var mine = Use(new StringBuilderTarget { Name = "mine", MessageFormat = "%Message%;", ClassNameFilter = "Nobody*, Configuration*" });
             var others = Use(new StringBuilderTarget { Name = "others", MessageFormat = "%Message%;", MethodNameFilter = "Other*" });
+            var longer = Use(new StringBuilderTarget { Name = "longer", MessageFormat = "%Message%;", ClassNameFilter = "ConfigurationTests*Other" });
             Log.Config.IgnoreDuplicates = true;
             Log.Config.MaxDuplicates = 2;
             Log.MessagePrefix = "P:";
@@ -117,6 +118,7 @@ namespace Tests.Logging
             Assert.Equal("P:b;", errors.Builder.ToString());
             Assert.Equal("P:a;P:a;P:b;", mine.Builder.ToString());
             Assert.Equal("", others.Builder.ToString());
+            Assert.Equal("", longer.Builder.ToString());
 
             // A failing target is skipped in fail-safe mode; otherwise its exception escapes
             Log.Config.Targets.Insert(0, new FileTarget(Path.Combine(Dir, "missing", "x.txt")));

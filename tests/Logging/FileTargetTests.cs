@@ -84,6 +84,13 @@ namespace Tests.Logging
                 FileRollingStyle = RollingStyle.DiscardMaxLogEntries,
                 MaxLogEntries = 3
             });
+            Use(new FileTarget(PathOf("accents.txt"))
+            {
+                Name = "accents",
+                MessageFormat = "\u00e9 %Message%%NewLine%",
+                FileRollingStyle = RollingStyle.DiscardMaxLogEntries,
+                MaxLogEntries = 3
+            });
 
             for (int i = 0; i < 8; i++)
             {
@@ -100,6 +107,11 @@ namespace Tests.Logging
             Assert.True(kept.Length <= 6, string.Join(",", kept));
             Assert.Equal("message7", kept.Last());
             Assert.DoesNotContain("message0", kept);
+
+            // Discarding cuts a file with non-ASCII text between whole lines.
+            string[] accents = File.ReadAllLines(PathOf("accents.txt"));
+            Assert.All(accents, line => Assert.Matches("^\u00e9 message[1-7]$", line));
+            Assert.Equal("\u00e9 message7", accents.Last());
         }
     }
 }
