@@ -112,6 +112,13 @@ namespace TortaliaSoftware.StaticCodeAnalysis.Languages
                     bodyText.Add(line);
                     info.BodyLineCount++;
                 }
+                else if (maxNesting == 0 && match.Value.EndsWith("=>") && line.Trim().Length > 0 && !line.TrimStart().StartsWith("{"))
+                {
+                    // An arrow function with an expression body has no braces; the expression is the body.
+                    info.MethodBody = line.Trim();
+                    info.BodyLineCount++;
+                    return;
+                }
 
                 foreach (var c in line)
                 {
