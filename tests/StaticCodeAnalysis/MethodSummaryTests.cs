@@ -30,16 +30,33 @@ namespace Tests.StaticCodeAnalysis
             { "calc.kt", "public fun add(a: Int, b: Int): Int {\n    return a + b\n}\n\npublic fun twice(a: Int): Int {\n    val r = a * 2\n    return r\n}\n" },
         };
 
+        /// <summary>
+        /// The same two functions in other common forms: code after a closed block comment, a
+        /// catch on the line of the try's closing brace, a body on the header line, return types,
+        /// module code after the last function, a receiver, no return type and no modifier
+        /// </summary>
+        public static readonly Dictionary<string, string> OtherForms = new Dictionary<string, string>
+        {
+            { "forms.cs", "namespace Calc\n{\n    public class Calc\n    {\n        /* adds */ public int add(int a, int b)\n        {\n            return a + b;\n        }\n\n        /* doubles */ public static int twice(int a)\n        {\n            int r = a * 2;\n            return r;\n        }\n    }\n}\n" },
+            { "forms.cpp", "int Calc::add(int a, int b)\n{\n    return a + b;\n}\n\nint Calc::twice(int a)\n{\n    try { return a * 2; } catch (...) { throw; }\n    return 0;\n}\n" },
+            { "forms.js", "function add(a, b) { return a + b; }\n\nfunction twice(a) {\n    return a * 2;\n}\n" },
+            { "forms.ts", "function add(a: number, b: number): number { return a + b; }\n\nfunction twice(a: number): number {\n    return a * 2;\n}\n" },
+            { "forms.py", "def add(a, b):\n    return a + b\n\ndef twice(a):\n    r = a * 2\n    return r\n\nprint(twice(2))\n" },
+            { "forms.php", "<?php\nfunction add($a, $b): int {\n    return $a + $b;\n}\n\nfunction twice($a): int {\n    $r = $a * 2;\n    return $r;\n}\n" },
+            { "forms.go", "package calc\n\nfunc (c Calc) add(a int, b int) (int, error) {\n    return a + b, nil\n}\n\nfunc twice(a int) {\n    r := a * 2\n    fmt.Println(r)\n}\n" },
+            { "forms.kt", "fun add(a: Int, b: Int): Int {\n    return a + b\n}\n\nfun twice(a: Int) {\n    val r = a * 2\n    println(r)\n}\n" },
+        };
+
         public static IEnumerable<object[]> Files()
         {
-            return Sources.Keys.Select(o => new object[] { o });
+            return Sources.Keys.Concat(OtherForms.Keys).Select(o => new object[] { o });
         }
 
         [Theory]
         [MemberData(nameof(Files))]
         public void SummaryOfFile_FindsBothMethods(string fileName)
         {
-            string path = Write(fileName, Sources[fileName]);
+            string path = Write(fileName, Sources.ContainsKey(fileName) ? Sources[fileName] : OtherForms[fileName]);
 
             List<MethodSummary> summaries = new QualityLogic().GetMethodSummaryForFile(path);
 

@@ -59,6 +59,7 @@ int twice(int a)
             Assert.Equal(9, goTo.LineNumber);
 
             Assert.Equal(1, result.NumberOfFiles);
+            Assert.Equal(CSharpViolations.Split('\n').Length, result.TotalLinesAnalyzedWithCommentsAndBlankLines);
             Assert.Equal(7, result.MethodsAnalyzed);
             Assert.Equal(14, result.HighestComplexity);
             Assert.Equal(path, result.MostComplexFile);
