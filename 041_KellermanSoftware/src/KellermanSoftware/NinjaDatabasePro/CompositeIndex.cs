@@ -186,8 +186,8 @@ namespace KellermanSoftware.NinjaDatabasePro
                 }
 
                 // A record not yet in the unique map is added here too, so an update can also act
-                // as an insert.
-                var record = new CompositeIndexRecord<T>(this, key, keyValue);
+                // as an insert. It reuses the NonUniqueItems record, so both share the lazy value.
+                var record = NonUniqueItems.FirstOrDefault(x => x.PrimaryKey == key) ?? new CompositeIndexRecord<T>(this, key, keyValue);
                 UniqueItems.Add(keyValue, record);
                 IsDirty = true;
             }
@@ -200,7 +200,7 @@ namespace KellermanSoftware.NinjaDatabasePro
 
             if(record == null)
             {
-                record = new CompositeIndexRecord<T>(this, key, keyValue);
+                record = Style == IndexStyle.Unique ? UniqueItems[keyValue] : new CompositeIndexRecord<T>(this, key, keyValue);
                 NonUniqueItems.Add(record);
                 IsDirty = true;
                 NeedsSorted = true;
