@@ -569,13 +569,16 @@ namespace KellermanSoftware.NinjaDatabasePro
         }
 
         /// <summary>
-        /// Builds a List&lt;T&gt; of every matching record, assigns it to the owning member, and
-        /// queues each item so its own relations are loaded too.
+        /// Builds a List&lt;T&gt; (or the member's own list type where it cannot hold one) of every
+        /// matching record, assigns it to the owning member, and queues each item so its own
+        /// relations are loaded too.
         /// </summary>
         private void MaterializeList(Queue<IFieldWrapper> queue, IFieldWrapper node, Type elementType, List<PageHeader> records)
         {
             var genericList = typeof(List<>);
             var listType = genericList.MakeGenericType(elementType);
+            if (!node.Ⴍ().IsAssignableFrom(listType))
+                listType = node.Ⴍ();
             var list = (IList) Activator.CreateInstance(listType);
 
             foreach (var record in records)
