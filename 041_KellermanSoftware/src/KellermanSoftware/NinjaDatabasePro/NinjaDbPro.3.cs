@@ -906,8 +906,12 @@ namespace KellermanSoftware.NinjaDatabasePro
 
         private bool TryReadReference(IFieldWrapper wrapper, int index)
         {
-            // Throws KeyNotFoundException if either the value type or the parent type has no
-            // registered type id.
+            // A value type with no registered type id was never stored, so nothing is read.
+            if (!context.TypeIds.ContainsKey(wrapper.GetValueType()))
+            {
+                return false;
+            }
+
             PageHeader header = FindBlockAtIndex(context.TypeIds[wrapper.GetValueType()], context.TypeIds[wrapper.GetParentType()], wrapper.GetParentOffset(), index);
 
             if (header == null)
