@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
 using KellermanSoftware.NinjaDatabasePro;
 using Xunit;
@@ -17,6 +18,7 @@ namespace Tests.NinjaDatabasePro
             var ann = new Person { Name = "Ann", Addresses = new List<Address> { new Address { City = "Oslo" }, new Address { City = "Rome" } } };
             db.Save(ann);
             db.Save(new Person { Name = "Bob", Addresses = new List<Address> { new Address { City = "Kyiv" } } });
+            var folder = db.Save(new Folder { Notes = new ObservableCollection<Note> { new Note { Text = "Packing list" } } });
 
             Assert.All(ann.Addresses, a => Assert.True(a.AddressId > 0));
             Assert.Equal(3, db.RowCount<Address>());
@@ -30,6 +32,11 @@ namespace Tests.NinjaDatabasePro
             var all = db.LoadAllWithChildren<Person>();
             Assert.Equal(new[] { "Kyiv" }, all.Single(p => p.Name == "Bob").Addresses.Select(a => a.City).ToArray());
             Assert.Equal(new[] { "Bob" }, db.LoadPageWithChildren<Person>(1, 1, false).Select(p => p.Name).ToArray());
+
+            // The children come back in the member's own list type; the owner was never stored.
+            var loadedFolder = db.Load<Folder>(folder.FolderId);
+            Assert.Equal("Packing list", loadedFolder.Notes.Single().Text);
+            Assert.Null(loadedFolder.Owner);
             db.CloseDatabase();
         }
 

@@ -82,6 +82,15 @@ namespace Tests.NinjaDatabasePro
             var found = db.CreateCompositeIndexQuery<Person>("AgeName", new List<object> { 30, "Bob" });
             Assert.Equal("Bob", db.Load<Person>(found.Single().PrimaryKey).Name);
             Assert.Equal(3, db.CreateCompositeIndexQuery<Person>("NameAge").Count);
+
+            // After an update that changes the unique values, a later change is not hidden by a
+            // stale lazy value.
+            var trip = db.Save(new Trip { Title = "Alps", Season = Season.Winter });
+            db.AddCompositeIndex<Trip>("ByTitle", new List<string> { "Title" }, IndexStyle.Unique);
+            db.Save(new Trip { TripId = trip.TripId, Title = "Andes", Season = Season.Winter });
+            Assert.Equal(Season.Winter, db.CreateCompositeIndexQuery<Trip>("ByTitle", new List<object> { "Andes" }).Single().LazyValue.Season);
+            db.Save(new Trip { TripId = trip.TripId, Title = "Andes", Season = Season.Summer });
+            Assert.Equal(Season.Summer, db.CreateCompositeIndexQuery<Trip>("ByTitle", new List<object> { "Andes" }).Single().LazyValue.Season);
             db.CloseDatabase();
         }
 

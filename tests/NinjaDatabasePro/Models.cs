@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using KellermanSoftware.NinjaDatabasePro;
 using KellermanSoftware.NinjaDatabasePro.Constraint;
 
@@ -61,5 +62,36 @@ namespace Tests.NinjaDatabasePro
 
         [DefaultValue(7)]
         public int Level { get; set; }
+    }
+
+    /// <summary>
+    /// Its children sit in an ObservableCollection; its owner is a parent that may never be stored.
+    /// </summary>
+    public class Folder
+    {
+        [PrimaryKey]
+        public long FolderId { get; set; }
+
+        [ForeignKey(Relationship.Parent)]
+        public Customer Owner { get; set; }
+
+        [ForeignKey(Relationship.Child)]
+        public ObservableCollection<Note> Notes { get; set; }
+    }
+
+    public enum Season
+    {
+        Winter,
+        Summer,
+    }
+
+    public class Trip
+    {
+        [PrimaryKey]
+        public long TripId { get; set; }
+
+        public string Title { get; set; }
+
+        public Season Season { get; set; }
     }
 }
