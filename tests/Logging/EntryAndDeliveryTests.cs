@@ -29,6 +29,7 @@ namespace Tests.Logging
 
             var table = new DataTable("People");
             table.Columns.Add("Name");
+            table.Columns["Name"].Caption = "Full name";
             table.Rows.Add("Ann");
             table.Rows.Add("Bob");
             var set = new DataSet("Set");
@@ -125,8 +126,10 @@ namespace Tests.Logging
         [Fact]
         public void InProcessTargetsReceiveEntries()
         {
-            var memory = Use(new MemoryStreamTarget { MessageFormat = "%Message%" });
+            var stream = new MemoryStream();
+            var memory = Use(new MemoryStreamTarget { MessageFormat = "%Message%", MemStream = stream });
             var table = Use(new DataTableTarget());
+            DataTable bound = table.DataTable;
             Use(new NullTarget());
             Use(new ConsoleTarget { MessageFormat = "console %Message%%NewLine%" });
             Use(new ColoredConsoleTarget { MessageFormat = "colored %Message%%NewLine%" });
@@ -153,6 +156,8 @@ namespace Tests.Logging
             Assert.Equal("hello", Encoding.UTF8.GetString(memory.MemStream.ToArray()));
             Assert.Equal("WARN", table.DataTable.Rows[0]["Level"]);
             Assert.Equal("hello", table.DataTable.Rows[0]["Message"]);
+            Assert.Equal("hello", Encoding.UTF8.GetString(stream.ToArray()));
+            Assert.Equal("hello", bound.Rows[0]["Message"]);
             Assert.Contains("console hello", consoleText.ToString());
             Assert.Contains("colored hello", consoleText.ToString());
             Assert.Contains("debug hello", listener.ToString());

@@ -42,6 +42,7 @@ namespace Tests.Logging
         public void BinaryXmlAndLog4jFilesReadBack()
         {
             var binary = Use(new BinaryFileTarget(PathOf("log.bin")) { IndexSize = 4 });
+            Use(new BinaryFileTarget(PathOf("single.bin")) { IndexSize = 1 });
             Use(new XmlTarget(PathOf("log.xml")));
             Use(new XmlLog4jTarget(PathOf("log4j.xml")));
 
@@ -56,6 +57,9 @@ namespace Tests.Logging
             Assert.Equal(LoggingLevel.INFO, page[0].Level);
             Assert.Equal(1, binary.GetLogEntries(4, 3).Count);
             Log.CloseAllConnections();
+            var reopened = new BinaryFileTarget(PathOf("single.bin"));
+            Assert.Equal("entry 9", reopened.GetLogEntries(10, 1)[0].Message);
+            reopened.CloseConnection();
 
             var xml = new System.Xml.XmlDocument();
             xml.Load(PathOf("log.xml"));

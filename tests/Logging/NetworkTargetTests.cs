@@ -85,7 +85,9 @@ namespace Tests.Logging
 
                 Assert.Equal("udp a<b", ReadUdp(udp));
                 Assert.Contains("<log4net:message>a&lt;b</log4net:message>", ReadUdp(log4view));
-                Assert.Contains("level=\"WARN\"", ReadUdp(chainsaw));
+                string chainsawEvent = ReadUdp(chainsaw);
+                Assert.Contains("level=\"WARN\"", chainsawEvent);
+                Assert.Equal("a<b", System.Xml.Linq.XElement.Parse("<events xmlns:log4j=\"http://jakarta.apache.org/log4j/\">" + chainsawEvent + "</events>").Value.Trim());
                 Assert.Equal("nlog a<b", ReadUdp(nlog));
             }
         }
