@@ -1054,7 +1054,7 @@ namespace TortaliaSoftware.NetSFtpLibrary
                 CustomObject = customObject;
 
                 TransferDirectoryDelegate tdd = new TransferDirectoryDelegate(DownloadDirectory);
-                tdd.BeginInvoke(localDirectory, ftpDirectory, true, DirectoryTransferModes.Pattern, wildCardPattern, null, null);
+                tdd.BeginInvoke(localDirectory, ftpDirectory, subDirectories, DirectoryTransferModes.Pattern, wildCardPattern, null, null);
             }
             catch (Exception ex)
             {
@@ -1144,7 +1144,7 @@ namespace TortaliaSoftware.NetSFtpLibrary
                 CustomObject = customObject;
 
                 TransferDirectoryDelegate tdd = new TransferDirectoryDelegate(DownloadDirectory);
-                tdd.BeginInvoke(localDirectory, ftpDirectory, true, DirectoryTransferModes.Regex, regularExpression, null, null);
+                tdd.BeginInvoke(localDirectory, ftpDirectory, subDirectories, DirectoryTransferModes.Regex, regularExpression, null, null);
             }
             catch (Exception ex)
             {
@@ -1394,7 +1394,7 @@ namespace TortaliaSoftware.NetSFtpLibrary
                 TransferDirectoryDelegate tdd = new TransferDirectoryDelegate(DownloadDirectory);
                 // A new ByteRange is built for each call and handed to the worker thread, so later
                 // calls do not share it.
-                tdd.BeginInvoke(localDirectory, ftpDirectory, true, DirectoryTransferModes.ByteSize,
+                tdd.BeginInvoke(localDirectory, ftpDirectory, subDirectories, DirectoryTransferModes.ByteSize,
                     new ByteRange(minSizeInBytes, maxSizeInBytes), null, null);
             }
             catch (Exception ex)
@@ -1430,7 +1430,7 @@ namespace TortaliaSoftware.NetSFtpLibrary
 
                 TransferDirectoryDelegate tdd = new TransferDirectoryDelegate(DownloadDirectory);
                 // A new DateRange is built for each call and handed to the worker thread.
-                tdd.BeginInvoke(localDirectory, ftpDirectory, true, DirectoryTransferModes.DateRange,
+                tdd.BeginInvoke(localDirectory, ftpDirectory, subDirectories, DirectoryTransferModes.DateRange,
                     new DateRange(startDate, endDate), null, null);
             }
             catch (Exception ex)
