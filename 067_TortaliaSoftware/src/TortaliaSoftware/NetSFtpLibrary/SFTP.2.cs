@@ -606,6 +606,12 @@ namespace TortaliaSoftware.NetSFtpLibrary
 		{
 			long totalSize = 0L;
 			string currentDirectory = this.CurrentDirectory;
+			string originalLocalPath = localPath;
+			int queuedCount = this.FilesToTransfer.Count;
+			int directoryCount = this.DirectoryCount;
+			int fileCount = this.FileCount;
+			int skippedFiles = this.SkippedFiles;
+			long bytesSkipped = this.BytesSkipped;
 			bool isBusy = this.IsBusy;
 			this.IsBusy = true;
 			bool implicitConnection = this.ImplicitConnection;
@@ -818,11 +824,17 @@ namespace TortaliaSoftware.NetSFtpLibrary
 			catch (System.Exception ex)
 			{
 				// After a lost connection and a successful reconnect, the whole call is repeated
-				// from the same d. Entries already added to FilesToTransfer, and the counts, are
-				// added again.
+				// from the same d. The paths, the entries added to FilesToTransfer and the counts are
+				// first rolled back to their values at entry.
 				if (this.IsConnectionLostException(ex) && this.ReconnectRetryLoop())
 				{
-					return this.GetRemoteDirectorySizeForDownload(d, localPath, subDirectories, mode, filter);
+					this.CurrentDirectory = currentDirectory;
+					this.FilesToTransfer.RemoveRange(queuedCount, this.FilesToTransfer.Count - queuedCount);
+					this.DirectoryCount = directoryCount;
+					this.FileCount = fileCount;
+					this.SkippedFiles = skippedFiles;
+					this.BytesSkipped = bytesSkipped;
+					return this.GetRemoteDirectorySizeForDownload(d, originalLocalPath, subDirectories, mode, filter);
 				}
 				this.ExceptionHandler(ex);
 				throw;
