@@ -61,6 +61,18 @@ namespace Tests.Serialization
         }
 
         [Fact]
+        public void DecompressesAFarMatchRightAfterALiteralRun()
+        {
+            // A valid LZO1X stream of another encoder: 2049 literals, then a 3-byte match of
+            // the first bytes (opcode below 16 right after a literal run), then the end marker
+            byte[] literals = Sample().Take(2049).ToArray();
+            byte[] stream = new byte[] { 0, 0, 0, 0, 0, 0, 0, 0, 246 }.Concat(literals)
+                .Concat(new byte[] { 0, 0, 17, 0, 0, 2052 & 255, 2052 >> 8, 0, 0 }).ToArray();
+
+            Assert.Equal(literals.Concat(literals.Take(3)).ToArray(), new Compression().DecompressBytes(stream));
+        }
+
+        [Fact]
         public void CorruptedCompressedBytesThrowOverflow()
         {
             var compression = new Compression();

@@ -169,6 +169,10 @@ namespace Tests.Sftp
                 Assert.Equal(3, down.Count(t => !t.FileInfo.IsDirectory));
                 Assert.Equal(current, sftp.CurrentDirectory);
 
+                string flat = Path.Combine(_local, "flat");
+                Directory.CreateDirectory(flat);
+                Assert.Equal(new[] { "top.txt" }, sftp.DownloadDirectory(flat, "copy", false, "*.txt").Select(t => t.FileInfo.FileName));
+
                 Assert.True(sftp.DirectoriesEqual(tree, Path.Combine(target, "copy")));
                 File.WriteAllText(Path.Combine(target, "copy", "sub", "inner.txt"), "changed");
                 Assert.False(sftp.DirectoriesEqual(tree, Path.Combine(target, "copy")));
