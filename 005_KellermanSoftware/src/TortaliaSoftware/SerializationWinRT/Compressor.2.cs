@@ -295,7 +295,7 @@ namespace TortaliaSoftware.SerializationWinRT
 
                         backrefOffset = backrefOffset - 0x4000u;
                     }
-                    else if (firstLiteralRun)
+                    else if (firstLiteralRun || matchLiteralRun)
                     {
                         matchLiteralRun = true;
                     }
