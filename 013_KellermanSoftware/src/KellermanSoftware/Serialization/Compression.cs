@@ -456,7 +456,7 @@ namespace KellermanSoftware.Serialization
 
                 do
                 {
-                    if (continueOuterWhileLoop2)
+                    if (continueOuterWhileLoop2 || continueOuterWhileLoop4)
                     {
                         tempOutputIndex = outputIndex;
                         continueOuterWhileLoop4 = true;
