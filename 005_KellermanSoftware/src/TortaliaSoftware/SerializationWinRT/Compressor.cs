@@ -493,7 +493,7 @@ namespace TortaliaSoftware.SerializationWinRT
 
                 do
                 {
-                    if (!matchNext)
+                    if (!matchNext && !matchDone)
                     {
                         if (length >= 64u)
                         {
