@@ -140,8 +140,7 @@ namespace KellermanSoftware.NetLoggingLibrary.Targets
 
         public override void ClearTable(string tableName)
         {
-            // The tableName argument is not used. This always clears the configured TableName.
-            OdbcCommand cmd = new OdbcCommand("delete from " + TableName, _conn);
+            OdbcCommand cmd = new OdbcCommand("delete from " + tableName, _conn);
             cmd.CommandType = CommandType.Text;
             cmd.ExecuteNonQuery();
         }

@@ -125,8 +125,7 @@ namespace KellermanSoftware.NetLoggingLibrary.Targets
 
         public override void ClearTable(string tableName)
         {
-            // Clears the configured TableName, not the tableName argument.
-            OleDbCommand cmd = new OleDbCommand("delete from " + TableName, _conn);
+            OleDbCommand cmd = new OleDbCommand("delete from " + tableName, _conn);
             cmd.CommandType = CommandType.Text;
             cmd.ExecuteNonQuery();
         }
