@@ -234,9 +234,8 @@ namespace KellermanSoftware.Caching
                // produces a message.
                int l2=Convert.ToString(r2).Length;
                if (l2>i2.Value) {
-                  // The placeholder indices are out of order: {3} is the value and {2} the type
-                  // name, so the words "type" and "set to" show the swapped arguments.
-                  s.AppendFormat("The {0} property for type {3} must be <= {1} chars and it is set to '{2}'\n",GetCaption(t,i2.Key),i2.Value,GetTypeName(t),r2);
+                  // {2} is the type name and {3} the value.
+                  s.AppendFormat("The {0} property for type {2} must be <= {1} chars and it is set to '{3}'\n",GetCaption(t,i2.Key),i2.Value,GetTypeName(t),r2);
                }
             }
          }
