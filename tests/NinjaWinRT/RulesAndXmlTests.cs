@@ -265,7 +265,8 @@ namespace Tests.NinjaWinRT
             await Assert.ThrowsAsync<NinjaDbProException>(() => db.SaveAsync(new Person { Name = null, City = "Oslo" }));
             await Assert.ThrowsAsync<NinjaDbProException>(() => db.SaveAsync(new Person { Name = "", City = "Oslo" }));
             await Assert.ThrowsAsync<NinjaDbProException>(() => db.SaveAsync(new Person { Name = "Ann", City = null }));
-            await Assert.ThrowsAsync<NinjaDbProException>(() => db.SaveAsync(new Person { Name = "Annabel", City = "Oslo" }));
+            var tooLong = await Assert.ThrowsAsync<NinjaDbProException>(() => db.SaveAsync(new Person { Name = "Annabel", City = "Oslo" }));
+            Assert.Contains("for type Person must be <= 5 chars and it is set to 'Annabel'", tooLong.Message);
             Assert.Equal(0, await db.RowCountAsync<Person>());
 
             // NotNull lets an empty text pass; MaxLength lets a text of exactly its length pass.
