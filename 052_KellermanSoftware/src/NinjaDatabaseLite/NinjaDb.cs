@@ -613,9 +613,7 @@ namespace KellermanSoftware.NinjaDatabaseLite
                     {
                         // Names that no longer resolve make Type.GetType return null or fail. Such
                         // entries are skipped silently and are dropped at the next SaveTypes.
-                        _baseStorageLogic._RegisteredTypes.Add(Type.GetType(types, null, (assembly, name, ignoreCase) =>
-                            (assembly != null ? new[] { assembly } : AppDomain.CurrentDomain.GetAssemblies())
-                                .Select(a => a.GetType(name, false, ignoreCase)).FirstOrDefault(t => t != null)), item.Data[types]);
+                        _baseStorageLogic._RegisteredTypes.Add(types.ToType(), item.Data[types]);
                     }
                     catch
                     {

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.Linq;
 using System.Text;
 using KellermanSoftware.Serialization;
 using KellermanSoftware.Licensing;
@@ -600,9 +599,7 @@ namespace KellermanSoftware.NinjaDatabaseLite
                     {
                         // Keys were stored with Type.ToString(), which holds no assembly, so the name
                         // is looked up in every loaded assembly for the entry to load.
-                        Base.RegisteredTypes.Add(Type.GetType(key, null, (assembly, name, ignoreCase) =>
-                            (assembly != null ? new[] { assembly } : AppDomain.CurrentDomain.GetAssemblies())
-                                .Select(a => a.GetType(name, false, ignoreCase)).FirstOrDefault(t => t != null)), ((DataResult<Dictionary<string, string>>)typeData).Data[key]);
+                        Base.RegisteredTypes.Add(key.ToType(), ((DataResult<Dictionary<string, string>>)typeData).Data[key]);
                     }
                 }
             }
