@@ -340,15 +340,15 @@ namespace KellermanSoftware.NinjaDatabaseLite
         {
             lock (_locker)
             {
-                object result = null;
+                DataResult<T> result = null;
                 var type = typeof(T);
                 // An unregistered type returns null here without touching storage.
-                if (IsTypeRegistered(type as Type))
+                if (IsTypeRegistered(type))
                 {
-                    result = LoadWithMetaData<T>(_registeredTypes[type as Type]);
+                    result = LoadWithMetaData<T>(_registeredTypes[type]);
                 }
 
-                return (DataResult<T>)result;
+                return result;
             }
         }
 
@@ -369,7 +369,7 @@ namespace KellermanSoftware.NinjaDatabaseLite
                 //Check for first time load of this type
                 if (dataResult is DataResult<T>)
                 {
-                    return ((DataResult<T>)dataResult).Data;
+                    return dataResult.Data;
                 }
 
                 return default(T);
@@ -396,7 +396,7 @@ namespace KellermanSoftware.NinjaDatabaseLite
                     result.MetaData = LoadMetaData(Path.Combine(DatabaseName, GetMetaFileName(fileName)));
                 }
 
-                return (DataResult<T>)result;
+                return result;
             }
         }
 
@@ -411,14 +411,14 @@ namespace KellermanSoftware.NinjaDatabaseLite
             {
                 //Delete the file if it's type has been registered
                 var type = typeof(T);
-                if (IsTypeRegistered(type as Type))
+                if (IsTypeRegistered(type))
                 {
                     // Only the data file is removed; the metadata file written alongside it is
                     // left in place.
                     Delete(_registeredTypes[type]);
 
                     //Unregister the type
-                    _registeredTypes.Remove(type as Type);
+                    _registeredTypes.Remove(type);
 
                     //Commit to disk
                     SaveTypes();
@@ -526,11 +526,11 @@ namespace KellermanSoftware.NinjaDatabaseLite
 
                 if (result is DataResult<Dictionary<string, string>>)
                 {
-                    foreach (var key in ((DataResult<Dictionary<string, string>>)result).Data.Keys)
+                    foreach (var key in result.Data.Keys)
                     {
                         // Keys are stored as Type.ToString() by SaveTypes and turned back into a
                         // Type here; a duplicate key would make Add throw.
-                        _registeredTypes.Add(((string)key).ToType(), ((DataResult<Dictionary<string, string>>)result).Data[key]);
+                        _registeredTypes.Add(key.ToType(), result.Data[key]);
                     }
                 }
             }
@@ -578,7 +578,7 @@ namespace KellermanSoftware.NinjaDatabaseLite
             //Cycle through the types
             foreach (var type in _registeredTypes.Keys)
             {
-                obj.Add(((Type)type).ToString(), _registeredTypes[type]);
+                obj.Add(type.ToString(), _registeredTypes[type]);
             }
 
             //Save the file
