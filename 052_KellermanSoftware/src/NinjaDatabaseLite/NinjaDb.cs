@@ -549,11 +549,11 @@ namespace KellermanSoftware.NinjaDatabaseLite
                     }
 
                     //Get all the files in the directory
-                    object obj2 = sourceStorage.GetFileNames(Path.Combine(directory, NinjaDbStrings.SEARCH_ALL));
+                    object fileNames = sourceStorage.GetFileNames(Path.Combine(directory, NinjaDbStrings.SEARCH_ALL));
 
-                    if (obj2 != null)
+                    if (fileNames != null)
                     {
-                        string[] files = obj2 as string[];
+                        string[] files = fileNames as string[];
 
                         for (int x = 0; x < files.Length; x++)
                         {
