@@ -8,7 +8,7 @@ using System.Threading;
 internal sealed class SafeCriticalUtil
 {
     [SecuritySafeCritical()]
-    internal static void Monitor_Safecritical_3_0<T0>(T0 lockObject, ref bool lockTaken)
+    internal static void Monitor_Safecritical_Enter<T0>(T0 lockObject, ref bool lockTaken)
     {
         System.Threading.Monitor.Enter(lockObject, ref lockTaken);
     }

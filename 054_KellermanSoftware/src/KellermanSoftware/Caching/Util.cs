@@ -28,37 +28,37 @@ namespace KellermanSoftware.Caching
         /// Each wrapper only forwards its arguments, so the results match the direct platform call.
         /// </summary>
         [SecuritySafeCritical()]
-        internal static System.IO.IsolatedStorage.IsolatedStorageFile UserStoreForApplication_Safecritical_0_0()
+        internal static System.IO.IsolatedStorage.IsolatedStorageFile UserStoreForApplication_Safecritical_Get()
         {
             return System.IO.IsolatedStorage.IsolatedStorageFile.GetUserStoreForApplication();
         }
 
         [SecuritySafeCritical()]
-        internal static bool DateTime_Safecritical_4_3(System.DateTime dt1, System.DateTime dt2)
+        internal static bool DateTime_Safecritical_NotEqual(System.DateTime dt1, System.DateTime dt2)
         {
             return dt1 != dt2;
         }
 
         [SecuritySafeCritical()]
-        internal static bool DateTime_Safecritical_2_7(System.DateTime dt1, System.DateTime dt2)
+        internal static bool DateTime_Safecritical_LessThanOrEqual(System.DateTime dt1, System.DateTime dt2)
         {
             return dt1 <= dt2;
         }
 
         [SecuritySafeCritical()]
-        internal static bool DateTime_Safecritical_1_2(System.DateTime dt1, System.DateTime dt2)
+        internal static bool DateTime_Safecritical_Equal(System.DateTime dt1, System.DateTime dt2)
         {
             return dt1 == dt2;
         }
 
         [SecuritySafeCritical()]
-        internal static bool DateTime_Safecritical_10_1(System.DateTime dt1, System.DateTime dt2)
+        internal static bool DateTime_Safecritical_LessThan(System.DateTime dt1, System.DateTime dt2)
         {
             return dt1 < dt2;
         }
 
         [SecuritySafeCritical()]
-        internal static void GC_Safecritical_9_3<T0>(T0 objPlaceHolder0)
+        internal static void GC_Safecritical_SuppressFinalize<T0>(T0 objPlaceHolder0)
         {
             System.GC.SuppressFinalize(objPlaceHolder0);
         }
@@ -75,21 +75,21 @@ namespace KellermanSoftware.Caching
         /// type throws InvalidCastException.
         /// </summary>
         [SecuritySafeCritical()]
-        internal static string Regex_Safecritical_5_12<T0>(T0 pattern)
+        internal static string Regex_Safecritical_Escape<T0>(T0 pattern)
             where T0 : class
         {
             return System.Text.RegularExpressions.Regex.Escape((string)(object)pattern);
         }
 
         [SecuritySafeCritical()]
-        internal static string Path_Safecritical_1_4<T0>(T0 strFileName)
+        internal static string Path_Safecritical_GetFileNameWithoutExtension<T0>(T0 strFileName)
             where T0 : class
         {
             return System.IO.Path.GetFileNameWithoutExtension((string)(object)strFileName);
         }
 
         [SecuritySafeCritical()]
-        internal static byte[] Encoding_Safecritical_1_3<T0, T1>(T1 objEncoding, T0 strText)
+        internal static byte[] Encoding_Safecritical_GetBytes<T0, T1>(T1 objEncoding, T0 strText)
             where T0 : class
             where T1 : System.Text.Encoding
         {
@@ -97,7 +97,7 @@ namespace KellermanSoftware.Caching
         }
 
         [SecuritySafeCritical()]
-        internal static System.Text.StringBuilder StringBuilder_Safecritical_3_10<T0>(T0 sb, char c)
+        internal static System.Text.StringBuilder StringBuilder_Safecritical_Append<T0>(T0 sb, char c)
             where T0 : System.Text.StringBuilder
         {
             return sb.Append(c);
