@@ -65,7 +65,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase.Storages
             internal NinjaDbPro Database;
         }
 
-        // Hidden strings (PLAN.md): the decoders exist nowhere; a stable token from the call's arguments.
+        // Hidden strings: the decoders exist nowhere; a stable token from the call's arguments.
         internal static string ResolveCachedName(int id, char marker, int a, int b)
         {
             return "~" + id + "." + (int)marker + "." + a + "." + b;
@@ -90,7 +90,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase.Attributes
     }
 }
 
-// Hidden strings (PLAN.md): these decoders exist nowhere; each returns a stable token from its call's arguments.
+// Hidden strings: these decoders exist nowhere; each returns a stable token from its call's arguments.
 namespace KellermanSoftware.NinjaWinRTDatabase.Attributes
 {
     public sealed partial class DefaultValueAttribute
