@@ -9,15 +9,15 @@ namespace KellermanSoftware.Caching
 	/// </summary>
 	internal sealed partial class EntryCache
 	{
-		private readonly Dictionary<FieldType, Dictionary<long, CacheEntry2>> byId;
+		private readonly Dictionary<FieldType, Dictionary<long, FileSpan>> byId;
 
-		private readonly Dictionary<FieldType, SortedDictionary<long, List<CacheEntry2>>> byPriority;
+		private readonly Dictionary<FieldType, SortedDictionary<long, List<FileSpan>>> byPriority;
 
-		private readonly Dictionary<FieldType, Dictionary<long, CacheEntry2>> byIdAndPriority;
+		private readonly Dictionary<FieldType, Dictionary<long, FileSpan>> byIdAndPriority;
 
 		private RecordKey.ColumnCollection entries;
 
-		public IEnumerable<CacheEntry2> Entries
+		public IEnumerable<FileSpan> Entries
 		{
 			get { return this.entries.Columns; }
 		}
@@ -34,40 +34,40 @@ namespace KellermanSoftware.Caching
 		/// Adding the same id twice under a key replaces the id lookup entry but leaves both copies
 		/// in the list and priority bucket.
 		/// </summary>
-		public void Add2(CacheEntry2 entry)
+		public void Add2(FileSpan entry)
 		{
 			this.entries.Columns.Add(entry);
 
 			if (this.byId.ContainsKey(entry.Key))
 			{
-				Dictionary<long, CacheEntry2> ids = this.byId[entry.Key];
+				Dictionary<long, FileSpan> ids = this.byId[entry.Key];
 				ids[entry.Id] = entry;
 			}
 			else
 			{
-				Dictionary<long, CacheEntry2> ids = new Dictionary<long, CacheEntry2>();
+				Dictionary<long, FileSpan> ids = new Dictionary<long, FileSpan>();
 				ids.Add(entry.Id, entry);
 				this.byId.Add(entry.Key, ids);
 			}
 
 			if (this.byPriority.ContainsKey(entry.Key))
 			{
-				SortedDictionary<long, List<CacheEntry2>> priorities = this.byPriority[entry.Key];
+				SortedDictionary<long, List<FileSpan>> priorities = this.byPriority[entry.Key];
 				if (priorities.ContainsKey(entry.Priority))
 				{
 					priorities[entry.Priority].Add(entry);
 				}
 				else
 				{
-					List<CacheEntry2> bucket = new List<CacheEntry2>();
+					List<FileSpan> bucket = new List<FileSpan>();
 					bucket.Add(entry);
 					priorities.Add(entry.Priority, bucket);
 				}
 			}
 			else
 			{
-				SortedDictionary<long, List<CacheEntry2>> priorities = new SortedDictionary<long, List<CacheEntry2>>();
-				List<CacheEntry2> bucket = new List<CacheEntry2>();
+				SortedDictionary<long, List<FileSpan>> priorities = new SortedDictionary<long, List<FileSpan>>();
+				List<FileSpan> bucket = new List<FileSpan>();
 				bucket.Add(entry);
 				priorities.Add(entry.Priority, bucket);
 				this.byPriority.Add(entry.Key, priorities);
@@ -75,14 +75,14 @@ namespace KellermanSoftware.Caching
 
 			if (this.byIdAndPriority.ContainsKey(entry.Key))
 			{
-				Dictionary<long, CacheEntry2> combined = this.byIdAndPriority[entry.Key];
+				Dictionary<long, FileSpan> combined = this.byIdAndPriority[entry.Key];
 				// The combined key is a plain sum, so id 3 with priority 5 and id 5 with priority
 				// 3 both map to 8; the later one wins.
 				combined[entry.Id + entry.Priority] = entry;
 				return;
 			}
 
-			Dictionary<long, CacheEntry2> newCombined = new Dictionary<long, CacheEntry2>();
+			Dictionary<long, FileSpan> newCombined = new Dictionary<long, FileSpan>();
 			newCombined.Add(entry.Id + entry.Priority, entry);
 			this.byIdAndPriority.Add(entry.Key, newCombined);
 		}
@@ -91,22 +91,22 @@ namespace KellermanSoftware.Caching
 		/// Removal relies on reference equality in the list and bucket; a different instance with
 		/// equal fields is not removed from them.
 		/// </summary>
-		public void Remove(CacheEntry2 entry)
+		public void Remove(FileSpan entry)
 		{
 			this.entries.Columns.Remove(entry);
 
 			if (this.byId.ContainsKey(entry.Key))
 			{
-				Dictionary<long, CacheEntry2> ids = this.byId[entry.Key];
+				Dictionary<long, FileSpan> ids = this.byId[entry.Key];
 				ids.Remove(entry.Id);
 			}
 
 			if (this.byPriority.ContainsKey(entry.Key))
 			{
-				SortedDictionary<long, List<CacheEntry2>> priorities = this.byPriority[entry.Key];
+				SortedDictionary<long, List<FileSpan>> priorities = this.byPriority[entry.Key];
 				if (priorities.ContainsKey(entry.Priority))
 				{
-					List<CacheEntry2> bucket = priorities[entry.Priority];
+					List<FileSpan> bucket = priorities[entry.Priority];
 					// A bucket with one entry is dropped whole so empty priority levels never
 					// remain in the sorted dictionary.
 					if (bucket.Count == 1)
@@ -122,14 +122,14 @@ namespace KellermanSoftware.Caching
 
 			if (this.byIdAndPriority.ContainsKey(entry.Key))
 			{
-				Dictionary<long, CacheEntry2> combined = this.byIdAndPriority[entry.Key];
+				Dictionary<long, FileSpan> combined = this.byIdAndPriority[entry.Key];
 				combined.Remove(entry.Id + entry.Priority);
 			}
 		}
 
-		public List<CacheEntry2> GetAllForKey(FieldType key)
+		public List<FileSpan> GetAllForKey(FieldType key)
 		{
-			List<CacheEntry2> result = new List<CacheEntry2>();
+			List<FileSpan> result = new List<FileSpan>();
 			if (this.byId.ContainsKey(key))
 			{
 				result.AddRange(this.byId[key].Values);
@@ -137,14 +137,14 @@ namespace KellermanSoftware.Caching
 			return result;
 		}
 
-		public CacheEntry2 Find(FieldType key, long id)
+		public FileSpan Find(FieldType key, long id)
 		{
 			if (!this.byId.ContainsKey(key))
 			{
 				return null;
 			}
 
-			Dictionary<long, CacheEntry2> ids = this.byId[key];
+			Dictionary<long, FileSpan> ids = this.byId[key];
 			if (!ids.ContainsKey(id))
 			{
 				return null;
@@ -152,14 +152,14 @@ namespace KellermanSoftware.Caching
 			return ids[id];
 		}
 
-		public CacheEntry2 FindByIdPriority(FieldType key, long idAndPriority)
+		public FileSpan FindByIdPriority(FieldType key, long idAndPriority)
 		{
 			if (!this.byIdAndPriority.ContainsKey(key))
 			{
 				return null;
 			}
 
-			Dictionary<long, CacheEntry2> combined = this.byIdAndPriority[key];
+			Dictionary<long, FileSpan> combined = this.byIdAndPriority[key];
 			if (!combined.ContainsKey(idAndPriority))
 			{
 				return null;
@@ -171,17 +171,17 @@ namespace KellermanSoftware.Caching
 		/// Walks priorities from highest down and stops below the requested value, so the result is
 		/// the first entry of the lowest priority that is at least the one given, or null if none.
 		/// </summary>
-		public CacheEntry2 FindNearest(FieldType key, long priority)
+		public FileSpan FindNearest(FieldType key, long priority)
 		{
 			if (!this.byPriority.ContainsKey(key))
 			{
 				return null;
 			}
 
-			SortedDictionary<long, List<CacheEntry2>> priorities = this.byPriority[key];
+			SortedDictionary<long, List<FileSpan>> priorities = this.byPriority[key];
 			// Keys are copied into a list so they can be indexed from the end.
 			List<long> keys = new List<long>(priorities.Keys);
-			CacheEntry2 nearest = null;
+			FileSpan nearest = null;
 
 			for (int index = keys.Count - 1; index > -1; index--)
 			{
@@ -200,11 +200,11 @@ namespace KellermanSoftware.Caching
 		/// </summary>
 		public EntryCache()
 		{
-			List<CacheEntry2> list = new List<CacheEntry2>();
+			List<FileSpan> list = new List<FileSpan>();
 			this.entries.Columns = list;
-			this.byId = new Dictionary<FieldType, Dictionary<long, CacheEntry2>>();
-			this.byPriority = new Dictionary<FieldType, SortedDictionary<long, List<CacheEntry2>>>();
-			this.byIdAndPriority = new Dictionary<FieldType, Dictionary<long, CacheEntry2>>();
+			this.byId = new Dictionary<FieldType, Dictionary<long, FileSpan>>();
+			this.byPriority = new Dictionary<FieldType, SortedDictionary<long, List<FileSpan>>>();
+			this.byIdAndPriority = new Dictionary<FieldType, Dictionary<long, FileSpan>>();
 		}
 
 		internal sealed class CacheKey

@@ -61,7 +61,7 @@ namespace KellermanSoftware.Caching
         [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Auto)]
         internal struct ColumnCollection
         {
-            internal System.Collections.Generic.List<KellermanSoftware.Caching.CacheEntry2> Columns;
+            internal System.Collections.Generic.List<KellermanSoftware.Caching.FileSpan> Columns;
         }
 
         int rank;

@@ -201,9 +201,9 @@ namespace KellermanSoftware.Caching
     /// </summary>
     /// <param name="storageStream">Any readable stream based storage that supports the BaseStorage API</param>
     /// <returns>The number of bytes read and the entries</returns>
-    public static async Task<Tuple<int, List<CacheEntry2>>> ReadTupleAsync(IStorageStream storageStream)
+    public static async Task<Tuple<int, List<FileSpan>>> ReadTupleAsync(IStorageStream storageStream)
     {
-        List<CacheEntry2> cache = new List<CacheEntry2>();
+        List<FileSpan> cache = new List<FileSpan>();
 
         int count = await ReadInt32Async(storageStream).ConfigureAwait(false);
         // Each entry is 1 kind byte plus two eight byte values, 17 bytes, so two entries give 4 +
@@ -223,7 +223,7 @@ namespace KellermanSoftware.Caching
             long value = await ReadInt64Async(storageStream).ConfigureAwait(false);
             loadedSize += 8;
 
-            cache.Add(new CacheEntry2(kind, id, value));
+            cache.Add(new FileSpan(kind, id, value));
         }
 
         return Tuple.Create(loadedSize, cache);

@@ -117,14 +117,14 @@ namespace KellermanSoftware.Caching
         /// Writes the cache entries
         /// </summary>
         /// <returns>The number of bytes written</returns>
-        public static async Task<int> WriteEntriesAsync(IStorageStream stream, IEnumerable<CacheEntry2> items)
+        public static async Task<int> WriteEntriesAsync(IStorageStream stream, IEnumerable<FileSpan> items)
         {
             // Count() enumerates the items once before the loop enumerates them again, so the
             // sequence must yield the same items both times.
             await WriteIntAsync(stream, items.Count()).ConfigureAwait(false);
             int count = 4;
 
-            foreach (CacheEntry2 currentItem in items)
+            foreach (FileSpan currentItem in items)
             {
                 // Only the low 8 bits of the key are kept. Each entry takes 1 + 8 + 8 = 17 bytes.
                 await stream.WriteByteAsync((byte)currentItem.Key).ConfigureAwait(false);

@@ -14,7 +14,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         /// deleted and the state reset before reopening, so the reopened store does not see them.
         /// </summary>
         public async Task CommitBulkOperationAsync() { using (var scope = accessLock.CreateScope()) { await ClearAsync().ConfigureAwait(false); } }
-        private async Task ClearAsync() { { EnsureDatabaseOpen(); if (!IsTransactionOpen) throw new NinjaDbProException(ExceptionLibrary.TransactionOpenOnOpen); IsTransactionOpen = false; nestedOffsets.Clear(); await databaseContext.Storage.DeleteFileAsync(GetLogFilePath()).ConfigureAwait(false); databaseContext.State = default(DatabaseState); await databaseContext.Mapper.SaveAllDirtyTables().ConfigureAwait(false); await OpenAsync().ConfigureAwait(false); databaseContext.Writer.Clear(); if (IsEmpty()) { await WriteRecordCountAsync(databaseContext.IndexStream).ConfigureAwait(false); } else { await SaveAsync(false).ConfigureAwait(false); } } }
+        private async Task ClearAsync() { { EnsureDatabaseOpen(); if (!IsTransactionOpen) throw new NinjaDbProException(ExceptionLibrary.TransactionOpenOnOpen); IsTransactionOpen = false; nestedOffsets.Clear(); await databaseContext.Storage.DeleteFileAsync(GetLogFilePath()).ConfigureAwait(false); databaseContext.State = default(DatabaseState); await databaseContext.Mapper.SaveAllDirtyTables().ConfigureAwait(false); await OpenAsync().ConfigureAwait(false); databaseContext.Writer.Clear(); if (IsEmpty()) { await WriteStateAsync(databaseContext.IndexStream).ConfigureAwait(false); } else { await SaveAsync(false).ConfigureAwait(false); } } }
         /// <summary>
         /// Both existence checks start before either is awaited; either file being present counts
         /// as an existing database.

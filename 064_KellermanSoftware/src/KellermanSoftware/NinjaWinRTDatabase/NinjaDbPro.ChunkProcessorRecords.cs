@@ -69,7 +69,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
 					if (existing.HasValue)
 					{
-						await Context.Owner.ReadAtAsync(existing.Value, newPosition).ConfigureAwait(false);
+						await Context.Owner.WriteLongAtAsync(existing.Value, newPosition).ConfigureAwait(false);
 					}
 
 					Store.SetEntryValue(index, key, newPosition);

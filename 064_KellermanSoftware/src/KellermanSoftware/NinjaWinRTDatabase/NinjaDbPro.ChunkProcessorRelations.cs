@@ -52,14 +52,14 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                         }
                         else
                         {
-                            // In the cached case, ReadFromOffsetAsync runs with the new offset
+                            // In the cached case, WriteLongAtOrAfterAsync runs with the new offset
                             // before the cached record is changed, and only when GetOwnerValue
                             // returns a value. The flag is true for the first link and false for
                             // the second.
                             long? ownerValue = Store.GetOwnerValue(Context.Owner.databaseContext.CurrentKey);
                             if (ownerValue.HasValue)
                             {
-                                await Context.Owner.ReadFromOffsetAsync(ownerValue.Value, newFirstOffset, true).ConfigureAwait(false);
+                                await Context.Owner.WriteLongAtOrAfterAsync(ownerValue.Value, newFirstOffset, true).ConfigureAwait(false);
                             }
 
                             Context.Owner.databaseContext.CurrentKey.SetKeyLimit(newFirstOffset);
@@ -84,7 +84,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                             long? ownerValue = Store.GetOwnerValue(Context.Owner.databaseContext.CurrentKey);
                             if (ownerValue.HasValue)
                             {
-                                await Context.Owner.ReadFromOffsetAsync(ownerValue.Value, newSecondOffset, false).ConfigureAwait(false);
+                                await Context.Owner.WriteLongAtOrAfterAsync(ownerValue.Value, newSecondOffset, false).ConfigureAwait(false);
                             }
 
                             Context.Owner.databaseContext.CurrentKey.SetRevision(newSecondOffset);

@@ -27,7 +27,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             {
                 var processor = new ChunkProcessor();
                 processor.Context = fileEntry;
-                await ReadHeaderAsync(fileEntry.Stream).ConfigureAwait(false);
+                await WriteDataFileVersionAsync(fileEntry.Stream).ConfigureAwait(false);
                 processor.Store = await LoadDatabaseAsync().ConfigureAwait(false);
                 processor.OffsetMap = new Dictionary<int, Dictionary<long, long>>();
                 Func<IStorageStream, Task<bool>> copyPredicate = processor.ReadChunkAsync;

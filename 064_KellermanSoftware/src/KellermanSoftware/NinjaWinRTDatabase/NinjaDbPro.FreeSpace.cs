@@ -33,7 +33,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                     {
                         // A gap directly after a TableIndex block is tagged IndexFree rather than
                         // Free.
-                        CacheEntry2 gap = new CacheEntry2(afterTableIndex ? FieldType.IndexFree : FieldType.Free, position, header.Size - position);
+                        FileSpan gap = new FileSpan(afterTableIndex ? FieldType.IndexFree : FieldType.Free, position, header.Size - position);
                         databaseContext.Writer.Add2(gap);
                     }
                     Task<int> readTask = ReadPageAsync(databaseContext.DataStream, header.Size);
@@ -47,11 +47,11 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 // Any space between the last block and the file size becomes one trailing free
                 // gap.
                 if (position < totalSize)
-                    databaseContext.Writer.Add2(new CacheEntry2(FieldType.Free, position, totalSize - position));
+                    databaseContext.Writer.Add2(new FileSpan(FieldType.Free, position, totalSize - position));
             }
             else if (totalSize > 8)
             {
-                databaseContext.Writer.Add2(new CacheEntry2(FieldType.Free, 8, totalSize - 8));
+                databaseContext.Writer.Add2(new FileSpan(FieldType.Free, 8, totalSize - 8));
             }
         }
 

@@ -8,132 +8,128 @@ namespace KellermanSoftware.NinjaWinRTDatabase
     public sealed partial class NinjaDbPro: IDisposable
     {
         /// <summary>
-        /// Writes the record at offset w, then, when it shrank from p to v bytes (v &lt; p),
-        /// returns the tail p - v to free space and trims any transaction entry for w to the new
-        /// length v.
+        /// Writes the record at offset recordPosition, then, when it shrank from oldLength to
+        /// newLength bytes (newLength &lt; oldLength), returns the tail oldLength - newLength to free
+        /// space and trims any transaction entry for recordPosition to the new length newLength.
         /// </summary>
-        private async Task SaveRecordAsync(IStorageStream L, long w, byte[] s, int v, int p, bool b)
+        private async Task SaveRecordAsync(IStorageStream stream, long recordPosition, byte[] data, int newLength, int oldLength, bool keepExisting)
         {
-            L.Seek(w);
-            Task ByteAsync = L.WriteByteAsync((byte)DataFormat);
-            await ByteAsync.ConfigureAwait(false);
-            Task task = StreamWriter.WriteBytesAsync(L, s);
-            await task.ConfigureAwait(false);
+            stream.Seek(recordPosition);
+            await stream.WriteByteAsync((byte)DataFormat).ConfigureAwait(false);
+            await StreamWriter.WriteBytesAsync(stream, data).ConfigureAwait(false);
             // Nothing was freed when the new length is equal or larger, so the bookkeeping stays
             // as it is.
-            if (v >= p)
+            if (newLength >= oldLength)
                 return;
-            CacheEntry2 storageInformation = null;
-            // With b set, a used entry that starts right after the old end is looked up first; a
+            FileSpan neighbour = null;
+            // With keepExisting set, a used entry that starts right after the old end is looked up first; a
             // reusable entry at that offset is the fallback.
-            if (b)
-                storageInformation = databaseContext.Writer.FindByIdPriority(FieldType.UsedStorage, w + (long)p);
-            if (storageInformation == null)
-                storageInformation = databaseContext.Writer.FindByIdPriority(FieldType.ResuableStorage, w + (long)p);
-            // No neighbour starts at the old end, so the tail becomes a free entry of its own at w
-            // + v. Example: w = 100, v = 30, p = 50 gives an entry at 130 of length 20.
-            if (storageInformation == null)
+            if (keepExisting)
+                neighbour = databaseContext.Writer.FindByIdPriority(FieldType.UsedStorage, recordPosition + oldLength);
+            if (neighbour == null)
+                neighbour = databaseContext.Writer.FindByIdPriority(FieldType.ResuableStorage, recordPosition + oldLength);
+            // No neighbour starts at the old end, so the tail becomes a free entry of its own at recordPosition
+            // + newLength. Example: recordPosition = 100, newLength = 30, oldLength = 50 gives an entry at 130 of length 20.
+            if (neighbour == null)
             {
-                CacheEntry2 freeEntry = new CacheEntry2(FieldType.ResuableStorage, w + (long)v, p - v);
+                FileSpan freeEntry = new FileSpan(FieldType.ResuableStorage, recordPosition + newLength, oldLength - newLength);
                 databaseContext.Writer.Add2(freeEntry);
             }
             else
             {
                 // The neighbour is removed before the grown entry is added, so the same space is
                 // never listed twice.
-                databaseContext.Writer.Remove(storageInformation);
-                // The neighbour is moved back by p - v and grown by the same amount, which joins
+                databaseContext.Writer.Remove(neighbour);
+                // The neighbour is moved back by oldLength - newLength and grown by the same amount, which joins
                 // the freed tail to it.
-                long num = storageInformation.Id - (long)(p - v);
-                long num2 = storageInformation.Priority + p - v;
-                CacheEntry2 mergedEntry = new CacheEntry2(storageInformation.Key, num, num2);
+                long mergedStart = neighbour.Id - (oldLength - newLength);
+                long mergedLength = neighbour.Priority + oldLength - newLength;
+                FileSpan mergedEntry = new FileSpan(neighbour.Key, mergedStart, mergedLength);
                 databaseContext.Writer.Add2(mergedEntry);
             }
             if (IsTransactionOpen)
             {
-                CacheEntry2 storageInformation2 = databaseContext.Writer.FindByIdPriority(FieldType.UsedStorageInTransaction, w);
-                if (storageInformation2 != null)
+                FileSpan transactionEntry = databaseContext.Writer.FindByIdPriority(FieldType.UsedStorageInTransaction, recordPosition);
+                if (transactionEntry != null)
                 {
-                    databaseContext.Writer.Remove(storageInformation2);
+                    databaseContext.Writer.Remove(transactionEntry);
 
-                    // The transaction entry keeps its key and offset, and its length becomes v.
-                    CacheEntry2 storageInformation3 = new CacheEntry2(storageInformation2.Key, storageInformation2.Id, v);
-                    databaseContext.Writer.Add2(storageInformation3);
+                    // The transaction entry keeps its key and offset, and its length becomes newLength.
+                    FileSpan trimmedEntry = new FileSpan(transactionEntry.Key, transactionEntry.Id, newLength);
+                    databaseContext.Writer.Add2(trimmedEntry);
                 }
             }
         }
 
         /// <summary>
-        /// Tries, in order, an in-place write (only when b is set), then a reusable entry found by
-        /// k, then a reusable entry at p + v, then LookupKeyAsync. The first success returns its
-        /// offset.
+        /// Tries, in order, an in-place write (only when keepExisting is set), then the reusable entry
+        /// ending at recordPosition, then the reusable entry at recordPosition + oldLength, then
+        /// GrowIntoSurroundingBlocksAsync. The first success returns its offset.
         /// </summary>
-        private async Task<Tuple<bool, long>> FindSegmentAsync(IStorageStream L, long p, byte[] w, int s, int v, bool b)
+        private async Task<Tuple<bool, long>> FindSegmentAsync(IStorageStream stream, long recordPosition, byte[] data, int newLength, int oldLength, bool keepExisting)
         {
-            CacheEntry2 k = null;
+            FileSpan recordEntry = null;
             if (IsTransactionOpen)
             {
-                k = databaseContext.Writer.FindByIdPriority(FieldType.UsedStorageInTransaction, p);
+                recordEntry = databaseContext.Writer.FindByIdPriority(FieldType.UsedStorageInTransaction, recordPosition);
             }
-            Tuple<bool, long> TDSO = b ? await TryReadBlockAsync(L, p, w, s, v, k).ConfigureAwait(false) : Tuple.Create<bool, long>(false, 0L);
-            if (b && TDSO.Item1)
+            Tuple<bool, long> attempt = keepExisting ? await TryWriteInPlaceAsync(stream, recordPosition, data, newLength, oldLength, recordEntry).ConfigureAwait(false) : Tuple.Create<bool, long>(false, 0L);
+            if (keepExisting && attempt.Item1)
             {
-                return Tuple.Create<bool, long>(true, TDSO.Item2);
+                return Tuple.Create<bool, long>(true, attempt.Item2);
             }
-            CacheEntry2 tdS = databaseContext.Writer.Find(FieldType.ResuableStorage, p);
-            TDSO = await GrowIntoPreviousBlockAsync(L, tdS, p, w, s, v, k).ConfigureAwait(false);
-            if (TDSO.Item1)
+            FileSpan previousBlock = databaseContext.Writer.Find(FieldType.ResuableStorage, recordPosition);
+            attempt = await GrowIntoPreviousBlockAsync(stream, previousBlock, recordPosition, data, newLength, oldLength, recordEntry).ConfigureAwait(false);
+            if (attempt.Item1)
             {
-                return Tuple.Create<bool, long>(true, TDSO.Item2);
+                return Tuple.Create<bool, long>(true, attempt.Item2);
             }
-            CacheEntry2 storageInformation = databaseContext.Writer.FindByIdPriority(FieldType.ResuableStorage, p + (long)v);
-            TDSO = await GrowIntoNextBlockAsync(L, storageInformation, p, w, s, v, k).ConfigureAwait(false);
-            if (TDSO.Item1)
+            FileSpan nextBlock = databaseContext.Writer.FindByIdPriority(FieldType.ResuableStorage, recordPosition + oldLength);
+            attempt = await GrowIntoNextBlockAsync(stream, nextBlock, recordPosition, data, newLength, oldLength, recordEntry).ConfigureAwait(false);
+            if (attempt.Item1)
             {
-                return Tuple.Create<bool, long>(true, TDSO.Item2);
+                return Tuple.Create<bool, long>(true, attempt.Item2);
             }
-            Tuple<bool, long> result = await GrowIntoSurroundingBlocksAsync(L, tdS, storageInformation, w, s, v, k).ConfigureAwait(false);
+            Tuple<bool, long> result = await GrowIntoSurroundingBlocksAsync(stream, previousBlock, nextBlock, data, newLength, oldLength, recordEntry).ConfigureAwait(false);
             return result;
         }
 
-        private async Task<Tuple<bool, long>> TryReadBlockAsync(IStorageStream L, long K, byte[] w, int s, int v, CacheEntry2 stg)
+        private async Task<Tuple<bool, long>> TryWriteInPlaceAsync(IStorageStream stream, long recordPosition, byte[] data, int newLength, int oldLength, FileSpan recordEntry)
         {
-            long num = 0L;
-            CacheEntry2 storageInformation = databaseContext.Writer.FindByIdPriority(FieldType.UsedStorage, K + (long)v);
-            if (storageInformation == null)
+            long position = 0L;
+            FileSpan followingEntry = databaseContext.Writer.FindByIdPriority(FieldType.UsedStorage, recordPosition + oldLength);
+            if (followingEntry == null)
             {
-                return Tuple.Create<bool, long>(false, num);
+                return Tuple.Create<bool, long>(false, position);
             }
-            // The used entry after the record, together with the record's v bytes, is too small to
-            // hold s bytes.
-            if (storageInformation.Priority + v < s)
+            // The used entry after the record, together with the record's oldLength bytes, is too small to
+            // hold newLength bytes.
+            if (followingEntry.Priority + oldLength < newLength)
             {
-                MergeInterval(storageInformation);
-                return Tuple.Create<bool, long>(false, num);
+                MergeInterval(followingEntry);
+                return Tuple.Create<bool, long>(false, position);
             }
-            num = K;
-            L.Seek(num);
-            Task ByteAsync = L.WriteByteAsync((byte)DataFormat);
-            await ByteAsync.ConfigureAwait(false);
-            Task task = StreamWriter.WriteBytesAsync(L, w);
-            await task.ConfigureAwait(false);
-            databaseContext.Writer.Remove(storageInformation);
-            // Any space left beyond s bytes is put back with its start moved forward and its
-            // length cut by s - v.
-            if (storageInformation.Priority + v > s)
+            position = recordPosition;
+            stream.Seek(position);
+            await stream.WriteByteAsync((byte)DataFormat).ConfigureAwait(false);
+            await StreamWriter.WriteBytesAsync(stream, data).ConfigureAwait(false);
+            databaseContext.Writer.Remove(followingEntry);
+            // Any space left beyond newLength bytes is put back with its start moved forward and its
+            // length cut by newLength - oldLength.
+            if (followingEntry.Priority + oldLength > newLength)
             {
-                long num2 = storageInformation.Id + s - v;
-                long num3 = storageInformation.Priority - (s - v);
-                CacheEntry2 remainder = new CacheEntry2(storageInformation.Key, num2, num3);
+                long remainderStart = followingEntry.Id + newLength - oldLength;
+                long remainderLength = followingEntry.Priority - (newLength - oldLength);
+                FileSpan remainder = new FileSpan(followingEntry.Key, remainderStart, remainderLength);
                 databaseContext.Writer.Add2(remainder);
             }
-            if (stg != null)
+            if (recordEntry != null)
             {
-                databaseContext.Writer.Remove(stg);
-                CacheEntry2 storageInformation2 = new CacheEntry2(stg.Key, num, s);
-                databaseContext.Writer.Add2(storageInformation2);
+                databaseContext.Writer.Remove(recordEntry);
+                FileSpan transactionEntry = new FileSpan(recordEntry.Key, position, newLength);
+                databaseContext.Writer.Add2(transactionEntry);
             }
-            return Tuple.Create<bool, long>(true, num);
+            return Tuple.Create<bool, long>(true, position);
         }
     }
 }

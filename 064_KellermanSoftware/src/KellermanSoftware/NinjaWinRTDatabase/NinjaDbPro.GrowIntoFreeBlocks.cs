@@ -19,12 +19,12 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         /// <param name="recordEntry"></param>
         private async Task<Tuple<bool, long>> GrowIntoPreviousBlockAsync(
           IStorageStream stream,
-          CacheEntry2 previousBlock,
+          FileSpan previousBlock,
           long recordPosition,
           byte[] data,
           int newLength,
           int oldLength,
-          CacheEntry2 recordEntry)
+          FileSpan recordEntry)
         {
             long position = 0L;
             // Priority() serves as the free block's length here; the record fits only if that
@@ -50,7 +50,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 // The leftover keeps the block's original start, e.g. a 40-byte block with 30
                 // bytes of growth leaves 10 bytes at previousBlock.Id().
                 long remainingLength = previousBlock.Priority - (newLength - oldLength);
-                CacheEntry2 remainingBlock = new CacheEntry2(previousBlock.Key, previousBlock.Id, remainingLength);
+                FileSpan remainingBlock = new FileSpan(previousBlock.Key, previousBlock.Id, remainingLength);
                 databaseContext.Writer.Add2(remainingBlock);
             }
 
@@ -61,7 +61,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 databaseContext.Writer.Remove(recordEntry);
                 // The location entry is rebuilt because both its start and its length have
                 // changed.
-                CacheEntry2 movedEntry = new CacheEntry2(recordEntry.Key, position, newLength);
+                FileSpan movedEntry = new FileSpan(recordEntry.Key, position, newLength);
                 databaseContext.Writer.Add2(movedEntry);
             }
 
@@ -80,12 +80,12 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         /// <param name="recordEntry"></param>
         private async Task<Tuple<bool, long>> GrowIntoNextBlockAsync(
           IStorageStream stream,
-          CacheEntry2 nextBlock,
+          FileSpan nextBlock,
           long recordPosition,
           byte[] data,
           int newLength,
           int oldLength,
-          CacheEntry2 recordEntry)
+          FileSpan recordEntry)
         {
             long position = 0L;
             if (nextBlock == null || nextBlock.Priority + oldLength < newLength)
@@ -107,14 +107,14 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 // bytes of growth leaves 10 bytes at 530.
                 long remainingStart = nextBlock.Id + newLength - oldLength;
                 long remainingLength = nextBlock.Priority - (newLength - oldLength);
-                CacheEntry2 remainingBlock = new CacheEntry2(nextBlock.Key, remainingStart, remainingLength);
+                FileSpan remainingBlock = new FileSpan(nextBlock.Key, remainingStart, remainingLength);
                 databaseContext.Writer.Add2(remainingBlock);
             }
 
             if (recordEntry != null)
             {
                 databaseContext.Writer.Remove(recordEntry);
-                CacheEntry2 movedEntry = new CacheEntry2(recordEntry.Key, position, newLength);
+                FileSpan movedEntry = new FileSpan(recordEntry.Key, position, newLength);
                 databaseContext.Writer.Add2(movedEntry);
             }
 
@@ -133,12 +133,12 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         /// <param name="recordEntry"></param>
         private async Task<Tuple<bool, long>> GrowIntoSurroundingBlocksAsync(
           IStorageStream stream,
-          CacheEntry2 previousBlock,
-          CacheEntry2 nextBlock,
+          FileSpan previousBlock,
+          FileSpan nextBlock,
           byte[] data,
           int newLength,
           int oldLength,
-          CacheEntry2 recordEntry)
+          FileSpan recordEntry)
         {
             long position = 0L;
             if (previousBlock == null
@@ -164,14 +164,14 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 // 140, it gives 20 and leaves 20 bytes at 520.
                 long remainingStart = nextBlock.Id + newLength - oldLength - previousBlock.Priority;
                 long remainingLength = nextBlock.Priority - (newLength - oldLength - previousBlock.Priority);
-                CacheEntry2 remainingBlock = new CacheEntry2(nextBlock.Key, remainingStart, remainingLength);
+                FileSpan remainingBlock = new FileSpan(nextBlock.Key, remainingStart, remainingLength);
                 databaseContext.Writer.Add2(remainingBlock);
             }
 
             if (recordEntry != null)
             {
                 databaseContext.Writer.Remove(recordEntry);
-                CacheEntry2 movedEntry = new CacheEntry2(recordEntry.Key, position, newLength);
+                FileSpan movedEntry = new FileSpan(recordEntry.Key, position, newLength);
                 databaseContext.Writer.Add2(movedEntry);
             }
 

@@ -40,10 +40,10 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
         private async Task LoadCacheEntriesAsync()
         {
-            Tuple<int, List<CacheEntry2>> result = await StreamHelpers.ReadTupleAsync(this.databaseContext.IndexStream).ConfigureAwait(false);
+            Tuple<int, List<FileSpan>> result = await StreamHelpers.ReadTupleAsync(this.databaseContext.IndexStream).ConfigureAwait(false);
             this.backupCounter = result.Item1;
 
-            foreach (CacheEntry2 entry in result.Item2)
+            foreach (FileSpan entry in result.Item2)
             {
                 this.databaseContext.Writer.Add2(entry);
             }

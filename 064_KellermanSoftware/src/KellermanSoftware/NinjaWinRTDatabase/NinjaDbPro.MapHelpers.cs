@@ -219,7 +219,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         /// Merge a free interval with the free intervals directly before and after it
         /// </summary>
         /// <param name="interval">The interval to merge</param>
-        private void MergeInterval(CacheEntry2 interval)
+        private void MergeInterval(FileSpan interval)
         {
             // A free region ends exactly where this interval starts, and the next one starts
             // exactly at Id + Priority. For example, interval 100 with length 20 looks for a free
@@ -233,21 +233,21 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             {
                 databaseContext.Writer.Remove(previous);
                 databaseContext.Writer.Remove(next);
-                databaseContext.Writer.Add2(new CacheEntry2(FieldType.Free, previous.Id, previous.Priority + interval.Priority + next.Priority));
+                databaseContext.Writer.Add2(new FileSpan(FieldType.Free, previous.Id, previous.Priority + interval.Priority + next.Priority));
             }
             else if (previous != null)
             {
                 databaseContext.Writer.Remove(previous);
-                databaseContext.Writer.Add2(new CacheEntry2(FieldType.Free, previous.Id, previous.Priority + interval.Priority));
+                databaseContext.Writer.Add2(new FileSpan(FieldType.Free, previous.Id, previous.Priority + interval.Priority));
             }
             else if (next != null)
             {
                 databaseContext.Writer.Remove(next);
-                databaseContext.Writer.Add2(new CacheEntry2(FieldType.Free, interval.Id, interval.Priority + next.Priority));
+                databaseContext.Writer.Add2(new FileSpan(FieldType.Free, interval.Id, interval.Priority + next.Priority));
             }
             else
             {
-                databaseContext.Writer.Add2(new CacheEntry2(FieldType.Free, interval.Id, interval.Priority));
+                databaseContext.Writer.Add2(new FileSpan(FieldType.Free, interval.Id, interval.Priority));
             }
 
             // The interval is removed only after the merged free region has been added. When
@@ -259,7 +259,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         /// <summary>
         /// Returns all allocated intervals
         /// </summary>
-        private List<CacheEntry2> GetAllIntervals()
+        private List<FileSpan> GetAllIntervals()
         {
             // Only Allocated entries are returned, and Free regions are left out.
             return databaseContext.Writer.GetAllForKey(FieldType.Allocated);
@@ -268,7 +268,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         /// <summary>
         /// Write the database file version to the stream
         /// </summary>
-        private Task ReadHeaderAsync(IStorageStream stream)
+        private Task WriteDataFileVersionAsync(IStorageStream stream)
         {
             // This writes the version exactly as WriteHeaderAsync does.
             return StreamWriter.WriteDecimalAsync(stream, DatabaseFileVersion);
@@ -283,11 +283,11 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         }
 
         /// <summary>
-        /// Write the index byte at position 8 of the stream
+        /// Write the state byte at position 8 of the stream
         /// </summary>
-        private Task WriteRecordCountAsync(IStorageStream stream)
+        private Task WriteStateAsync(IStorageStream stream)
         {
-            // The cast keeps only the low 8 bits of Index, so values above 255 wrap. Byte 8 is a
+            // The cast keeps only the low 8 bits of State, so values above 255 wrap. Byte 8 is a
             // fixed header position.
             return StreamWriter.SeekAndWriteByteAsync(stream, 8, (byte)databaseContext.State);
         }
@@ -297,7 +297,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         /// </summary>
         private Task WriteFlagsAsync(IStorageStream stream)
         {
-            // Byte 9 sits right after the index byte, and the cast keeps only the low 8 bits.
+            // Byte 9 sits right after the state byte, and the cast keeps only the low 8 bits.
             return StreamWriter.SeekAndWriteByteAsync(stream, 9, (byte)dataWriter);
         }
         #endregion

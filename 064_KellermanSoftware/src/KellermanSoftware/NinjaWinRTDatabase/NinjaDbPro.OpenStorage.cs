@@ -69,9 +69,9 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 isNewDatabase = true;
                 // A new database is stamped with the assembly's own version.
                 DatabaseFileVersion = DatabaseAssemblyVersion;
-                await ReadHeaderAsync(databaseContext.DataStream).ConfigureAwait(false);
+                await WriteDataFileVersionAsync(databaseContext.DataStream).ConfigureAwait(false);
                 await WriteHeaderAsync(databaseContext.IndexStream).ConfigureAwait(false);
-                await WriteRecordCountAsync(databaseContext.IndexStream).ConfigureAwait(false);
+                await WriteStateAsync(databaseContext.IndexStream).ConfigureAwait(false);
                 dataWriter = ColumnCache.None;
                 await WriteFlagsAsync(databaseContext.IndexStream).ConfigureAwait(false);
                 await WriteTypeMapAsync(databaseContext.IndexStream).ConfigureAwait(false);
@@ -98,7 +98,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             if (databaseContext.State == DatabaseState.Closed)
             {
                 databaseContext.State = DatabaseState.Open;
-                await WriteRecordCountAsync(databaseContext.IndexStream).ConfigureAwait(false);
+                await WriteStateAsync(databaseContext.IndexStream).ConfigureAwait(false);
             }
             else if (databaseContext.State == DatabaseState.Transaction)
             {

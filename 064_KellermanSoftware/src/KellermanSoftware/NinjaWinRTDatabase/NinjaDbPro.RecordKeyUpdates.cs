@@ -34,7 +34,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 {
                     // The read finishes before the cached key changes, because each step awaits
                     // before the next runs.
-                    await ReadFromOffsetAsync(token.GetOffset(), newValue, true).ConfigureAwait(false);
+                    await WriteLongAtOrAfterAsync(token.GetOffset(), newValue, true).ConfigureAwait(false);
                 }
 
                 token.GetOwner().SetKeyLimit(newValue);
@@ -49,7 +49,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 {
                     // The last argument is false here and true in the first loop, so the read
                     // differs by whether the kind or the value matched.
-                    await ReadFromOffsetAsync(token.GetOffset(), newValue, false).ConfigureAwait(false);
+                    await WriteLongAtOrAfterAsync(token.GetOffset(), newValue, false).ConfigureAwait(false);
                 }
 
                 token.GetOwner().SetRevision(newValue);

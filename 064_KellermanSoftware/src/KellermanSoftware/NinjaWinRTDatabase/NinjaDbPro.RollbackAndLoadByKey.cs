@@ -60,11 +60,11 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             await databaseContext.Storage.DeleteFileAsync(GetLogFilePath()).ConfigureAwait(false);
             databaseContext.State = DatabaseState.Open;
 
-            await WriteRecordCountAsync(databaseContext.IndexStream).ConfigureAwait(false);
+            await WriteStateAsync(databaseContext.IndexStream).ConfigureAwait(false);
 
             // The intervals are captured while the header, offsets and streams are still live,
             // because all of them are reset below.
-            List<CacheEntry2> intervals = GetAllIntervals();
+            List<FileSpan> intervals = GetAllIntervals();
             databaseHeader = null;
             nestedOffsets.Clear();
             databaseContext.DataStream.Dispose();

@@ -10,23 +10,23 @@ namespace KellermanSoftware.NinjaWinRTDatabase
     {
         internal async Task Setup(decimal version)
         {
-            decimal num = await ReadVersionAsync(databaseContext.DataStream).ConfigureAwait(false), 
-                    num2 = await ReadVersionAsync(databaseContext.IndexStream).ConfigureAwait(false);
+            decimal dataFileVersion = await ReadVersionAsync(databaseContext.DataStream).ConfigureAwait(false), 
+                    indexFileVersion = await ReadVersionAsync(databaseContext.IndexStream).ConfigureAwait(false);
 
             // Files stored with a version below 1.0 get an index row count before any version is
             // rewritten; only the read file's version decides this.
-            if (num < 1.0m)
+            if (dataFileVersion < 1.0m)
             {
                 await CountRowsAsync<TableIndex>().ConfigureAwait(false);
             }
-            if (num != version)
+            if (dataFileVersion != version)
             {
                 // The value written is DatabaseAssemblyVersion, not the version argument, so the
                 // two may differ.
                 await StreamWriter.WriteDecimalAsync(databaseContext.DataStream, DatabaseAssemblyVersion).ConfigureAwait(false);
             }
             // Each file is checked and rewritten on its own.
-            if (num2 != version)
+            if (indexFileVersion != version)
             {
                 await StreamWriter.WriteDecimalAsync(databaseContext.IndexStream, DatabaseAssemblyVersion).ConfigureAwait(false);
             }

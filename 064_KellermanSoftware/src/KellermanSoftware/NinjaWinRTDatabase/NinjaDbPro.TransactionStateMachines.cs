@@ -229,7 +229,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 									// copy; a non-empty one has journaling turned off instead.
 									if (Database.IsEmpty())
 									{
-										prepareAwaiter = Database.WriteRecordCountAsync(Database.databaseContext.w).ConfigureAwait(false).GetAwaiter();
+										prepareAwaiter = Database.WriteStateAsync(Database.databaseContext.w).ConfigureAwait(false).GetAwaiter();
 										if (!prepareAwaiter.IsCompleted)
 										{
 											State = 0;

@@ -75,9 +75,9 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 if (IsTransactionOpen)
                 {
                     object entry = databaseContext.Writer.Find(FieldType.Value, position.Value);
-                    if (entry is CacheEntry2)
+                    if (entry is FileSpan)
                     {
-                        MergeInterval((CacheEntry2)entry);
+                        MergeInterval((FileSpan)entry);
                     }
                 }
                 else
@@ -85,7 +85,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                     long? counter = store.FindCounter(packId, id);
                     if (counter.HasValue)
                     {
-                        await ReadAtAsync(counter.Value, newPosition).ConfigureAwait(false);
+                        await WriteLongAtAsync(counter.Value, newPosition).ConfigureAwait(false);
                     }
                 }
 

@@ -27,7 +27,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                                   FileMode.Create, FileAccessMode.ReadWrite).ConfigureAwait(false))
             {
                 await WriteHeaderAsync(tempStream).ConfigureAwait(false);
-                await WriteRecordCountAsync(tempStream).ConfigureAwait(false);
+                await WriteStateAsync(tempStream).ConfigureAwait(false);
                 await WriteFlagsAsync(tempStream).ConfigureAwait(false);
                 await WriteTypeMapAsync(tempStream).ConfigureAwait(false);
                 await SaveIndexMapAsync(tempStream).ConfigureAwait(false);
@@ -68,7 +68,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                                 {
                                     // A missing cache entry is skipped, but the index value is
                                     // still removed.
-                                    CacheEntry2 cacheEntry = (CacheEntry2)databaseContext.Writer.Find(FieldType.Row, value.Value);
+                                    FileSpan cacheEntry = (FileSpan)databaseContext.Writer.Find(FieldType.Row, value.Value);
                                     if (cacheEntry != null)
                                         MergeInterval(cacheEntry);
 

@@ -24,7 +24,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 limit += IndexPadding;
             }
             long position;
-            CacheEntry2 entry = databaseContext.Writer.FindNearest(FieldType.Free, limit);
+            FileSpan entry = databaseContext.Writer.FindNearest(FieldType.Free, limit);
             if (entry != null)
             {
                 position = entry.Id;
@@ -34,7 +34,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 // 60 bytes returns a 40-byte span at offset Id + 60 under the same key.
                 if (entry.Priority > limit)
                 {
-                    CacheEntry2 remainder = new CacheEntry2(entry.Key, entry.Id + limit, entry.Priority - limit);
+                    FileSpan remainder = new FileSpan(entry.Key, entry.Id + limit, entry.Priority - limit);
                     databaseContext.Writer.Add2(remainder);
                 }
             }
@@ -57,7 +57,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             // as uncommitted.
             if (IsTransactionOpen)
             {
-                databaseContext.Writer.Add2(new CacheEntry2(FieldType.Uncommitted, position, limit));
+                databaseContext.Writer.Add2(new FileSpan(FieldType.Uncommitted, position, limit));
             }
             if (isWriting && IndexPadding > 0)
             {
@@ -66,7 +66,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 // The padding span covers the last IndexPadding bytes of the reserved span. For
                 // example, with limit 60 and padding 8 at offset 500, the padding span is 552 to
                 // 560.
-                CacheEntry2 footerSpan = new CacheEntry2(FieldType.Padding, position + limit - IndexPadding, IndexPadding);
+                FileSpan footerSpan = new FileSpan(FieldType.Padding, position + limit - IndexPadding, IndexPadding);
                 databaseContext.Writer.Add2(footerSpan);
             }
             return position;

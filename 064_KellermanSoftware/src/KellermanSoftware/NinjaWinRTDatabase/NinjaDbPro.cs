@@ -40,7 +40,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             databaseContext.RowOffsets.Add(tableNameHashCode, new List<long> { id });
         }
 
-        private Task ReadAtAsync(long position, long value)
+        private Task WriteLongAtAsync(long position, long value)
         {
             // The seek must come first so the long overwrites the eight bytes starting at position
             // rather than wherever the stream last stopped.
@@ -48,7 +48,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             return StreamWriter.WriteLongAsync(databaseContext.IndexStream, value);
         }
 
-        private Task ReadFromOffsetAsync(long position, long value, bool exact)
+        private Task WriteLongAtOrAfterAsync(long position, long value, bool exact)
         {
             // When exact is false the write skips one 8-byte long slot, so position 100 writes at
             // 108; when true it writes at 100.

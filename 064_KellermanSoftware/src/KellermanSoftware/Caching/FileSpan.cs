@@ -1,10 +1,10 @@
 namespace KellermanSoftware.Caching
 {
 	/// <summary>
-	/// Immutable record of a type key, an id and a priority; the cache indexes rely on these values
-	/// never changing after insertion.
+	/// Immutable span of the data file: its kind (key), its start (id) and its length (priority);
+	/// the span lists rely on these values never changing after insertion.
 	/// </summary>
-	internal sealed class CacheEntry2
+	internal sealed class FileSpan
 	{
 		private readonly FieldType key;
 
@@ -27,7 +27,7 @@ namespace KellermanSoftware.Caching
 			get { return this.priority; }
 		}
 
-		public CacheEntry2(FieldType key, long id, long priority)
+		public FileSpan(FieldType key, long id, long priority)
 		{
 			this.key = key;
 			this.id = id;
