@@ -483,19 +483,19 @@ AND    table_name = @TABLENAME";
 
             var returnValue = new List<Table>();
             // The Connection must be a DbConnection for GetSchema to be available.
-            var dt = ((DbConnection)Connection).GetSchema("Tables");
+            var tables = ((DbConnection)Connection).GetSchema("Tables");
 
-            foreach (DataRow row in dt.Rows)
+            foreach (DataRow row in tables.Rows)
             {
                 var table = new Table { TableName = row["table_name"].ToString() };
                 returnValue.Add(table);
             }
 
-            var dt2 = ((DbConnection)Connection).GetSchema("Columns");
+            var columns = ((DbConnection)Connection).GetSchema("Columns");
 
             // Each column is matched to its table by name, so the cost grows as tables times
             // columns.
-            foreach (DataRow row in dt2.Rows)
+            foreach (DataRow row in columns.Rows)
             {
                 foreach (var table in returnValue)
                 {

@@ -898,14 +898,14 @@ where
                 {
                     // The key text is copied from the string itself, so the original casing is
                     // kept and the Replace matches exactly.
-                    string text = conn.Substring(index, "Database=".Length);
-                    return conn.Replace(text + currentDatabase + ";", text + databaseName + ";");
+                    string databaseKey = conn.Substring(index, "Database=".Length);
+                    return conn.Replace(databaseKey + currentDatabase + ";", databaseKey + databaseName + ";");
                 }
 
                 // Attempt to read the friendly name
                 index = conn.ToUpper().IndexOf("Initial Catalog=".ToUpper());
-                string text2 = conn.Substring(index, "Initial Catalog=".Length);
-                return conn.Replace(text2 + currentDatabase + ";", text2 + databaseName + ";");
+                string catalogKey = conn.Substring(index, "Initial Catalog=".Length);
+                return conn.Replace(catalogKey + currentDatabase + ";", catalogKey + databaseName + ";");
             }
 
             // No current database was found, so a Database key is appended after the ';' added
