@@ -313,10 +313,10 @@ namespace TortaliaSoftware.DatabaseSearcher
         {
           //If they changed databases in the connection string, 
           //then check that database based on the connection
-          string db2 = db.Provider.GetDatabaseNameFromConnectionString();
-          if (!string.IsNullOrEmpty(db2))
+          string databaseName = db.Provider.GetDatabaseNameFromConnectionString();
+          if (!string.IsNullOrEmpty(databaseName))
           {
-            var i = lstDatabases.FindStringExact(db2);
+            var i = lstDatabases.FindStringExact(databaseName);
             if (i >= 0)
               lstDatabases.SetItemChecked(i, true);
 
