@@ -163,14 +163,14 @@ namespace KellermanSoftware.UnusedStoredProcedures
         public string RemoveSprocComments(string sprocText)
         {
             const string SQL_COMMENT_PATTERN = @"--[^\r\n]+\r\n";
-            const string SQL_COMMENT_PATTERN2 = @"/\*[^\*]+\*/";
+            const string SQL_BLOCK_COMMENT_PATTERN = @"/\*[^\*]+\*/";
 
             //Form regular expressions that we'll use to remove comments
-            Regex regex = GetFromCache(SQL_COMMENT_PATTERN);
-            Regex regex2 = GetFromCache(SQL_COMMENT_PATTERN2);
+            Regex lineCommentRegex = GetFromCache(SQL_COMMENT_PATTERN);
+            Regex blockCommentRegex = GetFromCache(SQL_BLOCK_COMMENT_PATTERN);
 
-            sprocText = regex.Replace(sprocText, string.Empty);
-            sprocText = regex2.Replace(sprocText, Environment.NewLine);
+            sprocText = lineCommentRegex.Replace(sprocText, string.Empty);
+            sprocText = blockCommentRegex.Replace(sprocText, Environment.NewLine);
 
             return sprocText;
         }
@@ -239,14 +239,14 @@ namespace KellermanSoftware.UnusedStoredProcedures
             //If the stored proc text contains the term surrounding by spacers
             //OR the sproc is at the end of the procedure
 
-            string pattern1 = string.Format("{0}{1}{2}", @"[\s \.\[""]", term.ToLower(), @"[\s \]""]");
-            string pattern2 = string.Format("{0}{1}{2}", @"[\s \.\[""]", term.ToLower(), @"$");
+            string surroundedPattern = string.Format("{0}{1}{2}", @"[\s \.\[""]", term.ToLower(), @"[\s \]""]");
+            string atEndPattern = string.Format("{0}{1}{2}", @"[\s \.\[""]", term.ToLower(), @"$");
 
             //Convert the search term to a regular expression and make it case insensitive
-            Regex regex = GetFromCache(pattern1);
-            Regex regex2 = GetFromCache(pattern2);
+            Regex surroundedRegex = GetFromCache(surroundedPattern);
+            Regex atEndRegex = GetFromCache(atEndPattern);
 
-            return regex.IsMatch(sprocText) || regex2.IsMatch(sprocText);
+            return surroundedRegex.IsMatch(sprocText) || atEndRegex.IsMatch(sprocText);
         }
 
         private void ProcessTerms(string filename, string fileText)
@@ -291,22 +291,22 @@ namespace KellermanSoftware.UnusedStoredProcedures
             const string C_STYLE_PATTERN = @"/\*[^\*]+\*/";
             const string HTML_PATTERN = @"<!--[^-]+-->";
             const string SQL_COMMENT_PATTERN = @"--[^\r\n]+\r\n";
-            const string COMMENT_PATTERN = @"'[^\r\n]+\r\n";
-            const string COMMENT_PATTERN2 = @"//[^\r\n]+\r\n";
+            const string VB_COMMENT_PATTERN = @"'[^\r\n]+\r\n";
+            const string CPP_STYLE_PATTERN = @"//[^\r\n]+\r\n";
 
             //Form regular expressions that we'll use to remove comments
-            Regex regex = GetFromCache(C_STYLE_PATTERN);
-            Regex regex2 = GetFromCache(HTML_PATTERN);
-            Regex regex3 = GetFromCache(SQL_COMMENT_PATTERN);
-            Regex regex4 = GetFromCache(COMMENT_PATTERN);
-            Regex regex5 = GetFromCache(COMMENT_PATTERN2);
+            Regex cStyleRegex = GetFromCache(C_STYLE_PATTERN);
+            Regex htmlRegex = GetFromCache(HTML_PATTERN);
+            Regex sqlCommentRegex = GetFromCache(SQL_COMMENT_PATTERN);
+            Regex vbCommentRegex = GetFromCache(VB_COMMENT_PATTERN);
+            Regex cppStyleRegex = GetFromCache(CPP_STYLE_PATTERN);
 
-            fileText = regex.Replace(fileText, string.Empty);
-            fileText = regex2.Replace(fileText, string.Empty);
-            fileText = regex3.Replace(fileText, Environment.NewLine);
+            fileText = cStyleRegex.Replace(fileText, string.Empty);
+            fileText = htmlRegex.Replace(fileText, string.Empty);
+            fileText = sqlCommentRegex.Replace(fileText, Environment.NewLine);
             if (vbComments)
-                fileText = regex4.Replace(fileText, Environment.NewLine);
-            fileText = regex5.Replace(fileText, Environment.NewLine);
+                fileText = vbCommentRegex.Replace(fileText, Environment.NewLine);
+            fileText = cppStyleRegex.Replace(fileText, Environment.NewLine);
 
             return fileText;
         }
