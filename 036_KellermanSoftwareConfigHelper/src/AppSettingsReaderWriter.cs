@@ -204,22 +204,22 @@ namespace KellermanSoftware.ConfigHelper
                 // Only the first segment becomes a key here, so "Smtp:Host" yields "Smtp" with the
                 // remainder "Host" handled by the recursive call; deeper paths nest one level per
                 // call.
-                var splits = item.Key.Substring(0, item.Key.IndexOf(':'));
+                var sectionName = item.Key.Substring(0, item.Key.IndexOf(':'));
                 Dictionary<string, object> child;
 
-                if (dict.ContainsKey(splits))
+                if (dict.ContainsKey(sectionName))
                 {
                     // The cast assumes this key already holds a nested section; if a plain value
                     // was stored under the same name first, the cast throws.
-                    child = (Dictionary<string, object>)dict[splits];
+                    child = (Dictionary<string, object>)dict[sectionName];
                 }
                 else
                 {
                     child = new Dictionary<string, object>();
-                    dict.Add(splits, child);
+                    dict.Add(sectionName, child);
                 }
 
-                var childKey = item.Key.Substring(splits.Length + 1);
+                var childKey = item.Key.Substring(sectionName.Length + 1);
                 PopulateChildren(child, new KeyValuePair<string, string>(childKey, item.Value));
             }
         }
