@@ -204,7 +204,7 @@ namespace TortaliaSoftware.DatabaseSearcher
     {
       try
       {
-        ConfigLogic c = new ConfigLogic();
+        ConfigLogic logic = new ConfigLogic();
         _config.selectedConnectionName = cboConnectionName.Text;
         _config.txtFrom = txtFrom.Text;
         _config.txtTo = txtTo.Text;
@@ -233,7 +233,7 @@ namespace TortaliaSoftware.DatabaseSearcher
             }
           }
         }
-        c.SaveConfig(_config);
+        logic.SaveConfig(_config);
       }
       catch (Exception ex)
       {
@@ -475,13 +475,13 @@ namespace TortaliaSoftware.DatabaseSearcher
 
     public string ShowConnectionDialog(string provider)
     {
-      DatabaseLogic l = new DatabaseLogic();
-      var cs = GetConnectionDialog(provider);
-      DialogResult result = l.ShowForm(cs);
+      DatabaseLogic logic = new DatabaseLogic();
+      var connectionStringProvider = GetConnectionDialog(provider);
+      DialogResult result = logic.ShowForm(connectionStringProvider);
 
       if (result == DialogResult.OK)
       {
-        return cs.ConnectionString;
+        return connectionStringProvider.ConnectionString;
       }
 
       return null;
@@ -910,8 +910,8 @@ namespace TortaliaSoftware.DatabaseSearcher
       txtFromDate.Enabled = false;
       txtToDate.Enabled = false;
 
-      var c = DatabaseCommon.DetermineSearchDataType(chkForceStringSearch.Checked, txtFrom.Text);
-      switch (c)
+      var searchDataType = DatabaseCommon.DetermineSearchDataType(chkForceStringSearch.Checked, txtFrom.Text);
+      switch (searchDataType)
       {
         case SearchDataType.Date:
         case SearchDataType.Integer:
@@ -926,7 +926,7 @@ namespace TortaliaSoftware.DatabaseSearcher
           break;
       }
 
-      if (c == SearchDataType.Date)
+      if (searchDataType == SearchDataType.Date)
       {
         txtFromDate.Enabled = false;
         txtToDate.Enabled = false;
@@ -937,15 +937,15 @@ namespace TortaliaSoftware.DatabaseSearcher
         txtToDate.Enabled = true;
       }
 
-      lblDataType.Text = @"Search data types of " + c;
+      lblDataType.Text = @"Search data types of " + searchDataType;
     }
 
     private void btnExportToExcel_Click(object sender, EventArgs e)
     {
       if (saveDialog.ShowDialog(this) == DialogResult.OK)
       {
-        ExcelExportLogic l = new ExcelExportLogic();
-        l.ExportToExcel(_searchParms, saveDialog.FileName);
+        ExcelExportLogic logic = new ExcelExportLogic();
+        logic.ExportToExcel(_searchParms, saveDialog.FileName);
       }
     }
 
@@ -1556,16 +1556,16 @@ namespace TortaliaSoftware.DatabaseSearcher
     private void copyToolStripMenuItem_Click(object sender, EventArgs e)
     {
       var grid = GetCurrentDataGridView();
-      var os = string.Empty;
+      var clipboardText = string.Empty;
       for (int i = 0; i < grid.SelectedCells.Count; i++)
       {
-        if (!string.IsNullOrEmpty(os))
-          os += Environment.NewLine;
+        if (!string.IsNullOrEmpty(clipboardText))
+          clipboardText += Environment.NewLine;
 
-        os += grid.SelectedCells[i].Value.ToString();
+        clipboardText += grid.SelectedCells[i].Value.ToString();
       }
-      if (!string.IsNullOrEmpty(os))
-        Clipboard.SetText(os);
+      if (!string.IsNullOrEmpty(clipboardText))
+        Clipboard.SetText(clipboardText);
     }
 
     private void grdMatches_DataError(object sender, DataGridViewDataErrorEventArgs e)
