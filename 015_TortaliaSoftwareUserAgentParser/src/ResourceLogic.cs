@@ -160,7 +160,7 @@ namespace TortaliaSoftware.UserAgentParser
 
         private static bool CheckFileFormat(string modelFile)
         {
-            return Factory.GetResourceLogic().GetFileFormat(modelFile) <= 1;
+            return Factory.GetResourceLogic().GetFileFormat(modelFile) <= Configuration.MaxModelFileFormat;
         }
 
         private void FileUpdater_CheckingForUpdate(object sender, EventArgs e)
