@@ -287,11 +287,11 @@ namespace KellermanSoftware.FileSearchLibrary
         private void IndexFile(FileInfo file, Index index)
         {
             // Atomic increment gives each file a unique number even across parallel workers.
-            var num = Interlocked.Increment(ref index.FileNumber);
+            var fileNumber = Interlocked.Increment(ref index.FileNumber);
 
             lock (index.FileIndex)
             {
-                index.FileIndex.Add(num, file.FullName);
+                index.FileIndex.Add(fileNumber, file.FullName);
             }
 
             //Need to read all bytes (no CR/LF issues) but very slow on Network
@@ -311,7 +311,7 @@ namespace KellermanSoftware.FileSearchLibrary
                         index.WordIndex.Add(word, new List<long>());
                     }
 
-                    index.WordIndex[word].Add(num);
+                    index.WordIndex[word].Add(fileNumber);
                 }
             }
             
