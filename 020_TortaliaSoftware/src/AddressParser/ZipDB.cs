@@ -39,11 +39,11 @@ namespace TortaliaSoftware.AddressParser
                 if (_byZip == null)
                 {
                     _byZip = new Dictionary<string, ZipCodeInfo>();
-                    foreach (var zipCode1 in ZipCodeInfos)
+                    foreach (var zipCodeInfo in ZipCodeInfos)
                     {
                         // With duplicate Zip values, the first record in the list wins.
-                        if (!_byZip.ContainsKey(zipCode1.Zip))
-                            _byZip.Add(zipCode1.Zip, zipCode1);
+                        if (!_byZip.ContainsKey(zipCodeInfo.Zip))
+                            _byZip.Add(zipCodeInfo.Zip, zipCodeInfo);
                     }
                 }
 
