@@ -142,7 +142,7 @@ namespace KellermanSoftware.CheapTaxesForShopify
                         return false;
                     }
 
-                    var query = from p in csvFile.AsEnumerable()
+                    var zipTotals = from p in csvFile.AsEnumerable()
                                 where p.Field<string>("FinancialStatus") == "paid" &&
                                         Convert.ToDouble(p.Field<string>("Taxes"), CultureInfo.InvariantCulture) > 0 && IsDateWithinRange(p.Field<string>("Createdat"))
                                 group p by p.Field<string>("BillingZip") into g
@@ -160,7 +160,7 @@ namespace KellermanSoftware.CheapTaxesForShopify
                                                                   g.Sum(p => Convert.ToDouble(p.Field<string>("Subtotal"))))
                                 };
 
-                    var query2 = from p in query
+                    var countyTotals = from p in zipTotals
                                  group p by p.County
                                  into g
                                  select new Order
@@ -171,7 +171,7 @@ namespace KellermanSoftware.CheapTaxesForShopify
                                      OrderTax = g.Sum(p => p.OrderTax),
                                      TaxPercent = FormatTaxPercent(g.Sum(p => p.OrderTax), g.Sum(p => p.OrderTotal))
                                  };
-                    dataGrid.DataContext = query2;
+                    dataGrid.DataContext = countyTotals;
 
                     var totalTaxable = csvFile.AsEnumerable()
                         .Where(p => p.Field<string>("FinancialStatus") == "paid" &&
