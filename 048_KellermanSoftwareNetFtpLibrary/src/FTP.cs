@@ -280,11 +280,11 @@ namespace KellermanSoftware.NetFtpLibrary
             if (match.Success)
             {
                 // The number is increased by one. For example, "[3]a.txt" becomes "[4]a.txt".
-                int num = int.Parse(match.Groups[2].Value) + 1;
+                int nextNumber = int.Parse(match.Groups[2].Value) + 1;
 
                 // Only the leading bracket group is replaced, so brackets elsewhere in the name
                 // are kept.
-                string newFileName = Regex.Replace(name, @"^\[(\d+)\]", "[" + num + "]");
+                string newFileName = Regex.Replace(name, @"^\[(\d+)\]", "[" + nextNumber + "]");
 
                 // The call recurses until a free name is found. There is one server FileExists
                 // round trip for each name that is already taken.
