@@ -31,7 +31,7 @@ namespace KellermanSoftware.Serialization
         /// <summary>
         /// Queue of objects waiting to be deserialized
         /// </summary>
-        private Queue<ConstantTables> deserializeQueue;
+        private Queue<DeserializeItem> deserializeQueue;
 
         /// <summary>
         /// The original type from the assembly that originally invoked this class
@@ -71,7 +71,7 @@ namespace KellermanSoftware.Serialization
         /// <summary>
         /// The memory locations of the objects being deserialized
         /// </summary>
-        private StringDecoder.MemberList memoryLocations = new StringDecoder.MemberList();
+        private MemoryLocations.MemberList memoryLocations = new MemoryLocations.MemberList();
 
         /// <summary>
         /// Initializes an instance of the Serializer class
@@ -88,7 +88,7 @@ namespace KellermanSoftware.Serialization
         private void InitializeCaches()
         {
             this.serializeQueue = new Queue<SerializeItem>();
-            this.deserializeQueue = new Queue<ConstantTables>();
+            this.deserializeQueue = new Queue<DeserializeItem>();
             this.references = new List<object>();
             this.memoryLocations.members = new List<MemberDescriptor>();
         }
@@ -171,7 +171,7 @@ namespace KellermanSoftware.Serialization
                 this.references.Clear();
                 this.memoryLocations.members.Clear();
                 this.memoryLocations.members.Add(new MemberDescriptor(GetDefaultValue(typeOfTheObject), -1, null, null, null));
-                this.deserializeQueue.Enqueue(new ConstantTables(0, typeOfTheObject, null, null, null));
+                this.deserializeQueue.Enqueue(new DeserializeItem(0, typeOfTheObject, null, null, null));
 
                 while (this.deserializeQueue.Count > 0)
                 {
@@ -298,7 +298,7 @@ namespace KellermanSoftware.Serialization
         /// <exception cref="System.ArgumentException">Thrown if a Type cannot be determined</exception>
         /// <exception cref="System.TypeLoadException">Thrown if a type could not be loaded</exception>
         /// <exception cref="System.ObjectDisposedException">Thrown if the stream was already disposed</exception>
-        private void Deserialize(BinaryReader stream, ConstantTables value)
+        private void Deserialize(BinaryReader stream, DeserializeItem value)
         {
             Type type = DeserializeTypeHeader(stream);
 
@@ -407,7 +407,7 @@ namespace KellermanSoftware.Serialization
         /// <param name="value">The value containing properties</param>
         /// <param name="valueType">The type</param>
         /// <param name="serializedValueType">The serialize type</param>
-        private void DeserializeBitArray(BinaryReader w, ConstantTables value, Type valueType, ValueFlag serializedValueType)
+        private void DeserializeBitArray(BinaryReader w, DeserializeItem value, Type valueType, ValueFlag serializedValueType)
         {
             if (serializedValueType == ValueFlag.Null)
             {
@@ -431,7 +431,7 @@ namespace KellermanSoftware.Serialization
         /// <param name="value">The value to deserialize</param>
         /// <param name="valueType">The type</param>
         /// <param name="serializedValueType">The serialization type</param>
-        private void DeserializeArray(BinaryReader w, ConstantTables value, Type valueType, ValueFlag serializedValueType)
+        private void DeserializeArray(BinaryReader w, DeserializeItem value, Type valueType, ValueFlag serializedValueType)
         {
             if (serializedValueType == ValueFlag.Null)
             {
@@ -476,7 +476,7 @@ namespace KellermanSoftware.Serialization
             }
 
             for (int i = 0; i < allRank; i++)
-                this.deserializeQueue.Enqueue(value == null ? null : new ConstantTables(this.memoryLocations.members.Count - 1, objType, null, null, i));
+                this.deserializeQueue.Enqueue(value == null ? null : new DeserializeItem(this.memoryLocations.members.Count - 1, objType, null, null, i));
         }
 
         /// <summary>
@@ -515,7 +515,7 @@ namespace KellermanSoftware.Serialization
         /// <param name="value">The value to deserialize</param>
         /// <param name="valueType">The type</param>
         /// <param name="serializedValueType">The serialization type</param>
-        private void DeserializeList(BinaryReader w, ConstantTables value, Type valueType, ValueFlag serializedValueType)
+        private void DeserializeList(BinaryReader w, DeserializeItem value, Type valueType, ValueFlag serializedValueType)
         {
             if (serializedValueType == ValueFlag.Null)
             {
@@ -551,7 +551,7 @@ namespace KellermanSoftware.Serialization
 
             // Process count number of items
             for (int i = 0; i < count; i++)
-                this.deserializeQueue.Enqueue(value == null ? null : new ConstantTables(this.memoryLocations.members.Count - 1, collectionElementType, null, null, i));
+                this.deserializeQueue.Enqueue(value == null ? null : new DeserializeItem(this.memoryLocations.members.Count - 1, collectionElementType, null, null, i));
         }
 
         /// <summary>
@@ -598,7 +598,7 @@ namespace KellermanSoftware.Serialization
         /// <param name="value">The value to deserialize</param>
         /// <param name="valueType">The type</param>
         /// <param name="serializedValueType">The serialization type</param>
-        private void DeserializeDictionary(BinaryReader w, ConstantTables value, Type valueType, ValueFlag serializedValueType)
+        private void DeserializeDictionary(BinaryReader w, DeserializeItem value, Type valueType, ValueFlag serializedValueType)
         {
             if (serializedValueType == ValueFlag.Null)
             {
@@ -641,8 +641,8 @@ namespace KellermanSoftware.Serialization
             // Process count number of items
             for (int i = 0; i < count; i++)
             {
-                this.deserializeQueue.Enqueue(value == null ? null : new ConstantTables(this.memoryLocations.members.Count - 1, keyCollectionElementType, null, null, internalPointer++));
-                this.deserializeQueue.Enqueue(value == null ? null : new ConstantTables(this.memoryLocations.members.Count - 1, valueCollectionElementType, null, null, internalPointer++));
+                this.deserializeQueue.Enqueue(value == null ? null : new DeserializeItem(this.memoryLocations.members.Count - 1, keyCollectionElementType, null, null, internalPointer++));
+                this.deserializeQueue.Enqueue(value == null ? null : new DeserializeItem(this.memoryLocations.members.Count - 1, valueCollectionElementType, null, null, internalPointer++));
             }
         }
 
@@ -693,7 +693,7 @@ namespace KellermanSoftware.Serialization
         /// <param name="value">The value that needs the returned object</param>
         /// <param name="type">The type of the output</param>
         /// <param name="valueType">The type of value to serialize</param>
-        private void DeserializeValueType(BinaryReader w, ConstantTables value, Type type, ValueFlag valueType)
+        private void DeserializeValueType(BinaryReader w, DeserializeItem value, Type type, ValueFlag valueType)
         {
             object output;
             switch (valueType)
@@ -729,7 +729,7 @@ namespace KellermanSoftware.Serialization
         /// <param name="value">The value that needs the object</param>
         /// <param name="output">The deserialized object</param>
         /// <param name="type">The type of the deserialized object</param>
-        private void EnqueueInternalValue(ConstantTables value, object output, Type type)
+        private void EnqueueInternalValue(DeserializeItem value, object output, Type type)
         {
             if (value != null)
             {
@@ -770,7 +770,7 @@ namespace KellermanSoftware.Serialization
         /// <param name="outerValue">The value that needs the object returned</param>
         /// <param name="type">The type of object to deserialize</param>
         /// <param name="valueType">The object type ValueFlag</param>
-        private void DeserializeCustomObject(BinaryReader w, ConstantTables outerValue, Type type, ValueFlag valueType)
+        private void DeserializeCustomObject(BinaryReader w, DeserializeItem outerValue, Type type, ValueFlag valueType)
         {
             // If pointed referenced we already deserialized it
             if (outerValue != null)
@@ -905,7 +905,7 @@ namespace KellermanSoftware.Serialization
         /// </summary>
         /// <param name="w">The stream reader</param>
         /// <param name="outerValue">The value pointed by</param>
-        private void DeserializeCustomObjectProperties(BinaryReader w, ConstantTables outerValue)
+        private void DeserializeCustomObjectProperties(BinaryReader w, DeserializeItem outerValue)
         {
             // Parse the Fields first
             ushort fieldCount = w.ReadUInt16();
@@ -924,7 +924,7 @@ namespace KellermanSoftware.Serialization
                     this.deserializeQueue.Enqueue(null);
                     continue;
                 }
-                this.deserializeQueue.Enqueue(new ConstantTables(this.memoryLocations.members.Count - 1, ((FieldInfo)newProp).FieldType, ((FieldInfo)newProp), null, null));
+                this.deserializeQueue.Enqueue(new DeserializeItem(this.memoryLocations.members.Count - 1, ((FieldInfo)newProp).FieldType, ((FieldInfo)newProp), null, null));
             }
 
             // Parse the properties next
@@ -945,7 +945,7 @@ namespace KellermanSoftware.Serialization
                     continue;
                 }
 
-                this.deserializeQueue.Enqueue(new ConstantTables(this.memoryLocations.members.Count - 1, ((PropertyInfo)newProp).PropertyType, null, ((PropertyInfo)newProp), null));
+                this.deserializeQueue.Enqueue(new DeserializeItem(this.memoryLocations.members.Count - 1, ((PropertyInfo)newProp).PropertyType, null, ((PropertyInfo)newProp), null));
             }
         }
 

@@ -4,9 +4,9 @@ using Tortalia.Serialization.Metadata;
 namespace TortaliaSoftware.Serialization
 {
     /// <summary>
-    /// Holder of the Serializer's list of memory locations (no string decoding is done here)
+    /// Holder of the Serializer's list of memory locations
     /// </summary>
-    internal static class StringDecoder
+    internal static class MemoryLocations
     {
         internal sealed class MemberList
         {

@@ -7,7 +7,7 @@ namespace TortaliaSoftware.Serialization
     /// A value waiting in the deserialize queue: the memory location (Pointer) of the object that needs it,
     /// the type it is declared as, and the field, property or collection index it goes to
     /// </summary>
-    internal sealed class ConstantTables
+    internal sealed class DeserializeItem
     {
         private readonly int pointer;
         private Type targetType;
@@ -15,7 +15,7 @@ namespace TortaliaSoftware.Serialization
         private readonly PropertyInfo property;
         private readonly int? index;
 
-        public ConstantTables(int pointer, Type targetType, FieldInfo field, PropertyInfo property, int? index)
+        public DeserializeItem(int pointer, Type targetType, FieldInfo field, PropertyInfo property, int? index)
         {
             this.pointer = pointer;
             this.targetType = targetType;
