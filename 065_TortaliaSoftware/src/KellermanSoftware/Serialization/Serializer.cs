@@ -66,7 +66,7 @@ namespace KellermanSoftware.Serialization
         /// <summary>
         /// Regex for removing version, public token, etc from a FQN
         /// </summary>
-        private static Regex RegAssemblyName = new Regex(@"(.+?), Version.+?(, .+)", default(System.Text.RegularExpressions.RegexOptions) | System.Text.RegularExpressions.RegexOptions.Compiled);
+        private static Regex RegAssemblyName = new Regex(@"(.+?), Version.+?(, .+)", RegexOptions.Compiled);
 
         /// <summary>
         /// The memory locations of the objects being deserialized
@@ -261,9 +261,9 @@ namespace KellermanSoftware.Serialization
             else
             {
                 stream.Write((byte)ValueFlag.Value);
-                if (IsInternalType(type as Type))
+                if (IsInternalType(type))
                 {
-                    WriteOtherType(stream, value.Value(), (Type)type);
+                    WriteOtherType(stream, value.Value(), type);
                 }
                 else if (value.Value() is BitArray)
                 {
@@ -283,7 +283,7 @@ namespace KellermanSoftware.Serialization
                 }
                 else
                 {
-                    this.SerializeCustomObject(stream, value.Value(), (Type)type);
+                    this.SerializeCustomObject(stream, value.Value(), type);
                 }
             }
         }
@@ -534,8 +534,8 @@ namespace KellermanSoftware.Serialization
             }
 
             // Largest type is all we can support
-            Type collectionElementType = ((Type)type).IsGenericType
-                                             ? ((Type)type).GetGenericArguments()[0]
+            Type collectionElementType = type.IsGenericType
+                                             ? type.GetGenericArguments()[0]
                                              : typeof(object);
 
             if (value != null)
@@ -1084,7 +1084,7 @@ namespace KellermanSoftware.Serialization
             {
                 w.Write((byte)TypeTag.BitArray);
             }
-            else if (((Type)nodeType).IsEnum)
+            else if (nodeType.IsEnum)
             {
                 w.Write((byte)TypeTag.Enum);
             }
@@ -1095,7 +1095,7 @@ namespace KellermanSoftware.Serialization
             else
             {
                 w.Write((byte)TypeTag.Custom);
-                w.Write(((Type)nodeType).AssemblyQualifiedName);
+                w.Write(nodeType.AssemblyQualifiedName);
             }
         }
 
@@ -1116,7 +1116,7 @@ namespace KellermanSoftware.Serialization
                 }
             }
 
-            IReflect inputType;
+            Type inputType;
             Exception innerEx = null;
 
             try
@@ -1143,21 +1143,21 @@ namespace KellermanSoftware.Serialization
 
 
             // Look for the exact type name (Use Fully Qualified Names!)
-            if (inputType is Type == false)
+            if (inputType == null)
             {
                 inputType = FindInAssembly(originalAssembly, typeName);
             }
 
-            if (inputType is Type == false)
+            if (inputType == null)
             {
                 throw new SerializerException(string.Format(errorMessage, typeName), innerEx);
             }
 
             lock (CachedCustomTypes)
             {
-                CachedCustomTypes[typeName] = (Type)inputType;
+                CachedCustomTypes[typeName] = inputType;
             }
-            return inputType as Type;
+            return inputType;
         }
 
 
@@ -1187,7 +1187,7 @@ namespace KellermanSoftware.Serialization
         {
             var nullable = (NullableFlag)w.ReadByte();
             var typeFlags = (TypeTag)w.ReadByte();
-            IReflect type;
+            Type type;
             switch (typeFlags)
             {
                 // Is a custom type
@@ -1336,13 +1336,13 @@ namespace KellermanSoftware.Serialization
                 // 1st parameter not nullable type
                 case NullableFlag.NotNullable:
                     {
-                        return (Type)type;
+                        return type;
                     }
 
                 // 1st parameter is nullable
                 case NullableFlag.Nullable:
                     {
-                        return typeof(Nullable<>).MakeGenericType((Type)type);
+                        return typeof(Nullable<>).MakeGenericType(type);
                     }
 
                 default:
@@ -1719,8 +1719,8 @@ namespace KellermanSoftware.Serialization
                 var type = Nullable.GetUnderlyingType(valueType);
 
                 // Serializes enums as strings but can be converted
-                if (conversionType == typeof(string) || (((Type)type) == typeof(int) && conversionType.IsEnum))
-                    valueType = (Type)type;
+                if (conversionType == typeof(string) || (type == typeof(int) && conversionType.IsEnum))
+                    valueType = type;
                 else
                     ThrowCastException(valueType, conversionType, value);
             }
