@@ -183,7 +183,7 @@ namespace KellermanSoftware.Serialization
             if (inputBytes == null) return null;
             
             //Entire decompressed length is kicked at end of stream, in little-endian
-            Array outputBytes = new byte[inputBytes[inputBytes.Length - 4] | inputBytes[inputBytes.Length - 3] << 8
+            byte[] outputBytes = new byte[inputBytes[inputBytes.Length - 4] | inputBytes[inputBytes.Length - 3] << 8
                         | (inputBytes[inputBytes.Length - 2] << 16) | (inputBytes[inputBytes.Length - 1] << 24)];
 
 
@@ -191,7 +191,7 @@ namespace KellermanSoftware.Serialization
             uint mPos = 0;
             uint inputByteIndex = 0;
             uint inputByteLength = (uint)(inputBytes.Length - 4);
-            uint outputByteLength = (uint)((byte[])outputBytes).Length;
+            uint outputByteLength = (uint)outputBytes.Length;
             uint outputByteIndex = 0;
             bool match_next = false;
             bool match_done = false;
@@ -224,7 +224,7 @@ namespace KellermanSoftware.Serialization
 
                     do
                     {
-                        ((byte[])outputBytes)[outputByteIndex] = inputBytes[inputByteIndex];
+                        outputBytes[outputByteIndex] = inputBytes[inputByteIndex];
                         outputByteIndex++;
                         inputByteIndex++;
                     } while (--t > 0);
@@ -281,7 +281,7 @@ namespace KellermanSoftware.Serialization
 
                         for (var i = 0; i < 4;i++ )
                         {
-                            ((byte[])outputBytes)[outputByteIndex] = inputBytes[inputByteIndex];
+                            outputBytes[outputByteIndex] = inputBytes[inputByteIndex];
                             inputByteIndex++;
                             outputByteIndex++;
                         }
@@ -294,7 +294,7 @@ namespace KellermanSoftware.Serialization
                                 {
                                     for (var i = 0; i < 4; i++)
                                     {
-                                        ((byte[])outputBytes)[outputByteIndex] = inputBytes[inputByteIndex];
+                                        outputBytes[outputByteIndex] = inputBytes[inputByteIndex];
                                         inputByteIndex++;
                                         outputByteIndex++;
                                     }
@@ -305,7 +305,7 @@ namespace KellermanSoftware.Serialization
                                 {
                                     do
                                     {
-                                        ((byte[])outputBytes)[outputByteIndex] = inputBytes[inputByteIndex];
+                                        outputBytes[outputByteIndex] = inputBytes[inputByteIndex];
                                         inputByteIndex++;
                                         outputByteIndex++;
                                     } while (--t > 0);
@@ -315,7 +315,7 @@ namespace KellermanSoftware.Serialization
                             {
                                 do
                                 {
-                                    ((byte[])outputBytes)[outputByteIndex] = inputBytes[inputByteIndex];
+                                    outputBytes[outputByteIndex] = inputBytes[inputByteIndex];
                                     inputByteIndex++;
                                     outputByteIndex++;
                                 } while (--t > 0);
@@ -351,16 +351,16 @@ namespace KellermanSoftware.Serialization
                             throw new OverflowException();
                         }
 
-                        ((byte[])outputBytes)[outputByteIndex] = ((byte[])outputBytes)[mPos];
+                        outputBytes[outputByteIndex] = outputBytes[mPos];
                         outputByteIndex++;
                         mPos++;
 
-                        ((byte[])outputBytes)[outputByteIndex] = ((byte[])outputBytes)[mPos];
+                        outputBytes[outputByteIndex] = outputBytes[mPos];
                         outputByteIndex++;
                         mPos++;
 
 
-                        ((byte[])outputBytes)[outputByteIndex] = ((byte[])outputBytes)[mPos];
+                        outputBytes[outputByteIndex] = outputBytes[mPos];
                         outputByteIndex++;
                         mPos++;
 
@@ -489,11 +489,11 @@ namespace KellermanSoftware.Serialization
                                 throw new OverflowException();
                             }
 
-                            ((byte[])outputBytes)[outputByteIndex] = ((byte[])outputBytes)[mPos];
+                            outputBytes[outputByteIndex] = outputBytes[mPos];
                             outputByteIndex++;
                             mPos++;
 
-                            ((byte[])outputBytes)[outputByteIndex] = ((byte[])outputBytes)[mPos];
+                            outputBytes[outputByteIndex] = outputBytes[mPos];
                             outputByteIndex++;
                             mPos++;
                             match_copied = true;
@@ -518,7 +518,7 @@ namespace KellermanSoftware.Serialization
                         {
                             for (var i = 0; i < 4;i++ )
                             {
-                                ((byte[])outputBytes)[outputByteIndex] = ((byte[])outputBytes)[mPos];
+                                outputBytes[outputByteIndex] = outputBytes[mPos];
                                 outputByteIndex++;
                                 mPos++;
                             }
@@ -529,7 +529,7 @@ namespace KellermanSoftware.Serialization
                             {
                                 for (var i = 0; i < 4; i++)
                                 {
-                                    ((byte[])outputBytes)[outputByteIndex] = ((byte[])outputBytes)[mPos];
+                                    outputBytes[outputByteIndex] = outputBytes[mPos];
                                     outputByteIndex++;
                                     mPos++;
                                 }
@@ -540,7 +540,7 @@ namespace KellermanSoftware.Serialization
                             {
                                 do
                                 {
-                                    ((byte[])outputBytes)[outputByteIndex] = ((byte[])outputBytes)[mPos];
+                                    outputBytes[outputByteIndex] = outputBytes[mPos];
                                     outputByteIndex++;
                                     mPos++;
                                 } while (--t > 0);
@@ -550,17 +550,17 @@ namespace KellermanSoftware.Serialization
                         else if (!eof && !match_copied)
                         {
                             short_match = false;
-                            ((byte[])outputBytes)[outputByteIndex] = ((byte[])outputBytes)[mPos];
+                            outputBytes[outputByteIndex] = outputBytes[mPos];
                             outputByteIndex++;
                             mPos++;
 
-                            ((byte[])outputBytes)[outputByteIndex] = ((byte[])outputBytes)[mPos];
+                            outputBytes[outputByteIndex] = outputBytes[mPos];
                             outputByteIndex++;
                             mPos++;
 
                             do
                             {
-                                ((byte[])outputBytes)[outputByteIndex] = ((byte[])outputBytes)[mPos];
+                                outputBytes[outputByteIndex] = outputBytes[mPos];
                                 outputByteIndex++;
                                 mPos++;
                             } while (--t > 0);
@@ -593,19 +593,19 @@ namespace KellermanSoftware.Serialization
                         }
 
 
-                        ((byte[])outputBytes)[outputByteIndex] = inputBytes[inputByteIndex];
+                        outputBytes[outputByteIndex] = inputBytes[inputByteIndex];
                         outputByteIndex++;
                         inputByteIndex++;
 
                         if (t > 1)
                         {
-                            ((byte[])outputBytes)[outputByteIndex] = inputBytes[inputByteIndex];
+                            outputBytes[outputByteIndex] = inputBytes[inputByteIndex];
                             outputByteIndex++;
                             inputByteIndex++;
 
                             if (t > 2)
                             {
-                                ((byte[])outputBytes)[outputByteIndex] = inputBytes[inputByteIndex];
+                                outputBytes[outputByteIndex] = inputBytes[inputByteIndex];
                                 outputByteIndex++;
                                 inputByteIndex++;
                             }
@@ -632,7 +632,7 @@ namespace KellermanSoftware.Serialization
                 throw new OverflowException();
             }
 
-            return ((byte[])outputBytes);
+            return outputBytes;
         }
 
         //End of decompress function
