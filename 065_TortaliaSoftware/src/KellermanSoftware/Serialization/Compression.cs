@@ -644,11 +644,11 @@ namespace KellermanSoftware.Serialization
         /// <param name="inputStart"></param>
         /// <param name="inputLength"></param>
         /// <param name="compressedBuffer"></param>
-        /// <param name="inputByteIndex"></param>
+        /// <param name="outputStart"></param>
         /// <param name="outputLength"></param>
         /// <param name="cb_wrkmem"></param>
         /// <returns></returns>
-        private uint CompressCore(byte[] input, uint inputStart, uint inputLength, byte[] compressedBuffer, uint inputByteIndex, uint outputLength, uint[] cb_wrkmem)
+        private uint CompressCore(byte[] input, uint inputStart, uint inputLength, byte[] compressedBuffer, uint outputStart, uint outputLength, uint[] cb_wrkmem)
         {
             uint t;
             if (cb_wrkmem == null)
@@ -668,9 +668,9 @@ namespace KellermanSoftware.Serialization
                 uint inEnd = inputStart + inputLength - 8 - 5;
                 uint inLiteralHolder = inputStart;
                 uint inputPos = inputStart + 4;
-                uint outputByteIndex = inputByteIndex;
-                bool the = false;
-                bool mPos = false;
+                uint outputByteIndex = outputStart;
+                bool noMatch = false;
+                bool matchFound = false;
 
                 while (true)
                 {
@@ -678,60 +678,60 @@ namespace KellermanSoftware.Serialization
                     uint mLen = 0;
 
                     uint dictIndex = DictionaryIndex(input, inputPos);
-                    uint mPos2 = inputPos - (inputPos - cb_wrkmem[dictIndex]);
+                    uint matchPos = inputPos - (inputPos - cb_wrkmem[dictIndex]);
 
-                    if (mPos2 >= inputStart)
+                    if (matchPos >= inputStart)
                     {
-                        uint offset = inputPos - mPos2;
+                        uint offset = inputPos - matchPos;
                         mLen = offset;
 
                         if (offset > 0 && mLen <= 49151)
                         {
-                            if (mLen > 2048 && input[mPos2 + 3] != input[inputPos + 3])
+                            if (mLen > 2048 && input[matchPos + 3] != input[inputPos + 3])
                             {
                                 dictIndex = AlternateIndex(dictIndex);
-                                mPos2 = inputPos - (inputPos - cb_wrkmem[dictIndex]);
+                                matchPos = inputPos - (inputPos - cb_wrkmem[dictIndex]);
 
-                                if (mPos2 >= inputStart)
+                                if (matchPos >= inputStart)
                                 {
-                                    uint offset2 = inputPos - mPos2;
+                                    uint offset2 = inputPos - matchPos;
                                     mLen = offset2;
 
                                     if (offset2 > 0 && mLen <= 49151)
                                     {
-                                        if (mLen > 2048 && input[mPos2 + 3] != input[inputPos + 3])
+                                        if (mLen > 2048 && input[matchPos + 3] != input[inputPos + 3])
                                         {
-                                            the = true;
+                                            noMatch = true;
                                         }
                                     }
                                     else
                                     {
-                                        the = true;
+                                        noMatch = true;
                                     }
                                 }
                                 else
                                 {
-                                    the = true;
+                                    noMatch = true;
                                 }
                             }
                         }
                         else
                         {
-                            the = true;
+                            noMatch = true;
                         }
                     }
                     else
                     {
-                        the = true;
+                        noMatch = true;
                     }
 
-                    if (!the && (ReadUInt16(input, mPos2) == ReadUInt16(input, inputPos)) && input[mPos2 + 2] == input[inputPos + 2])
+                    if (!noMatch && (ReadUInt16(input, matchPos) == ReadUInt16(input, inputPos)) && input[matchPos + 2] == input[inputPos + 2])
                     {
-                        mPos = true;
+                        matchFound = true;
                     }
 
-                    the = false;
-                    if (!mPos)
+                    noMatch = false;
+                    if (!matchFound)
                     {
                         cb_wrkmem[dictIndex] = inputPos;
                         inputPos++;
@@ -743,7 +743,7 @@ namespace KellermanSoftware.Serialization
                         break;
                     }
 
-                    mPos = false;
+                    matchFound = false;
 
                     cb_wrkmem[dictIndex] = inputPos;
 
@@ -791,12 +791,12 @@ namespace KellermanSoftware.Serialization
                     inputPos += 3;
 
 
-                    if ((input[mPos2 + 3] != input[inputPos++]) ||
-                                    (input[mPos2 + 4] != input[inputPos++]) ||
-                                    (input[mPos2 + 5] != input[inputPos++]) ||
-                                    (input[mPos2 + 6] != input[inputPos++]) ||
-                                    (input[mPos2 + 7] != input[inputPos++]) ||
-                                    (input[mPos2 + 8] != input[inputPos++]))
+                    if ((input[matchPos + 3] != input[inputPos++]) ||
+                                    (input[matchPos + 4] != input[inputPos++]) ||
+                                    (input[matchPos + 5] != input[inputPos++]) ||
+                                    (input[matchPos + 6] != input[inputPos++]) ||
+                                    (input[matchPos + 7] != input[inputPos++]) ||
+                                    (input[matchPos + 8] != input[inputPos++]))
                     {
                         inputPos--;
 
@@ -833,7 +833,7 @@ namespace KellermanSoftware.Serialization
                     }
                     else
                     {
-                        for (var vm = (mPos2 + 8 + 1); inputPos < inTotal && input[vm] == input[inputPos]; vm++, inputPos++) { }
+                        for (var vm = (matchPos + 8 + 1); inputPos < inTotal && input[vm] == input[inputPos]; vm++, inputPos++) { }
 
                         t = (inputPos - inLiteralHolder);
 
@@ -901,7 +901,7 @@ namespace KellermanSoftware.Serialization
                 }
 
                 //Update number of bytes in output buffer
-                outputLength = outputByteIndex - inputByteIndex;
+                outputLength = outputByteIndex - outputStart;
                 t = inTotal - inLiteralHolder;
             }
 
