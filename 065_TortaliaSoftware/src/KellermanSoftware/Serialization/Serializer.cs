@@ -1132,8 +1132,8 @@ namespace KellermanSoftware.Serialization
             {
                 try
                 {
-                    string typeName2 = ConvertTypeString(typeName);
-                    inputType = Type.GetType(typeName2, false);
+                    string convertedTypeName = ConvertTypeString(typeName);
+                    inputType = Type.GetType(convertedTypeName, false);
                 }
                 catch (Exception ex)
                 {
