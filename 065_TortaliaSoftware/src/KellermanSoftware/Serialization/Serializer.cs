@@ -190,7 +190,7 @@ namespace KellermanSoftware.Serialization
                     var o = this.memoryLocations.members[i];
                     if (o.Target() is ValueContainer)
                     {
-                        var value = ((ValueContainer)o.Target()).ChangeValue();
+                        var value = ((ValueContainer)o.Target()).BuildObject();
 
                         // Set the field value
                         if (o.Field() != null)

@@ -91,7 +91,7 @@ namespace Tortalia.Serialization.Metadata
         /// Get the object after it has been populated
         /// </summary>
         /// <returns></returns>
-        public object ChangeValue()
+        public object BuildObject()
         {
             var ordered = indexHolders.OrderBy(p => p.GetIndex());
 
