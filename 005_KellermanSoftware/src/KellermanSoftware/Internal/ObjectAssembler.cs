@@ -21,7 +21,7 @@ namespace KellermanSoftware.Internal
         /// <summary>
         /// Collection that is deserializing and its kind
         /// </summary>
-        private CompressorState _state = new CompressorState();
+        private CollectionState _state = new CollectionState();
 
         /// <summary>
         /// Constructor
@@ -41,12 +41,12 @@ namespace KellermanSoftware.Internal
         /// </summary>
         public CollectionKind GetKind()
         {
-            return _state.Descriptor;
+            return _state.Kind;
         }
 
         private void SetKind(CollectionKind value)
         {
-            _state.Descriptor = value;
+            _state.Kind = value;
         }
 
         /// <summary>
@@ -126,7 +126,7 @@ namespace KellermanSoftware.Internal
         /// </summary>
         /// <param name="index">Linear value assignment element</param>
         /// <param name="value">The value</param>
-        public void Add2(int index, object value)
+        public void Add(int index, object value)
         {
             _assignments.Add(new IndexedItem(index,value));
         }
@@ -140,12 +140,12 @@ namespace KellermanSoftware.Internal
         private static void GetIndices(int linearIndex, int[] indices, int[] lengths)
         {
             var numDims = indices.Length;
-            var f = true;
+            var hasRemainder = true;
             var curr = linearIndex;
 
             for (var i = 0; i < numDims; i++)
             {
-                if (f)
+                if (hasRemainder)
                 {
                     var reverseCoefficient = GetReverseCoefficient(i, lengths);
                     indices[i] = curr/reverseCoefficient;
@@ -154,7 +154,7 @@ namespace KellermanSoftware.Internal
 
                     if (curr == 0)
                     {
-                        f = false;
+                        hasRemainder = false;
                     }
                 }
                 else

@@ -249,7 +249,7 @@ namespace KellermanSoftware.SerializationWinRT
                         else if (item.GetOptionalIndex().HasValue)
                         {
                             ObjectAssembler parent = (ObjectAssembler)_serializationContext.descriptors[item.GetOrder()].GetTarget();
-                            parent.Add2(item.GetOptionalIndex().Value, built);
+                            parent.Add(item.GetOptionalIndex().Value, built);
                         }
                     }
                     else if (item.GetFieldInfo() != null)
@@ -265,7 +265,7 @@ namespace KellermanSoftware.SerializationWinRT
                     else if (item.GetOptionalIndex().HasValue)
                     {
                         ObjectAssembler parent = (ObjectAssembler)_serializationContext.descriptors[item.GetOrder()].GetTarget();
-                        parent.Add2(item.GetOptionalIndex().Value, item.GetTarget());
+                        parent.Add(item.GetOptionalIndex().Value, item.GetTarget());
                     }
                 }
 
@@ -961,7 +961,7 @@ namespace KellermanSoftware.SerializationWinRT
                     {
                         object parent = TypeHelper.GetDefaultValue(info.GetTargetType());
                         ObjectAssembler array = (ObjectAssembler)deserializedObject.GetTarget();
-                        array.Add2(info.GetOptionalIndex().Value, parent);
+                        array.Add(info.GetOptionalIndex().Value, parent);
                         return;
                     }
 
@@ -974,7 +974,7 @@ namespace KellermanSoftware.SerializationWinRT
                         object parent = _serializationContext.objects[index];
 
                         ObjectAssembler array = (ObjectAssembler)deserializedObject.GetTarget();
-                        array.Add2(info.GetOptionalIndex().Value, parent);
+                        array.Add(info.GetOptionalIndex().Value, parent);
                         return;
                     }
 
@@ -1073,7 +1073,7 @@ namespace KellermanSoftware.SerializationWinRT
                 else if (info.GetOptionalIndex().HasValue)
                 {
                     ObjectAssembler array = (ObjectAssembler)deserializedObjectInfo.GetTarget();
-                    array.Add2(info.GetOptionalIndex().Value, deserializedObject);
+                    array.Add(info.GetOptionalIndex().Value, deserializedObject);
                 }
                 else
                 {

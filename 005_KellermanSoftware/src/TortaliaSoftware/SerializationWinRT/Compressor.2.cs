@@ -732,10 +732,10 @@ namespace TortaliaSoftware.SerializationWinRT
         const uint LastLiterals = 5;
         #endregion
 
-        internal sealed class CompressorState
+        internal sealed class CollectionState
         {
             internal object Value;
-            internal CollectionKind Descriptor;
+            internal CollectionKind Kind;
         }
     }
 }
