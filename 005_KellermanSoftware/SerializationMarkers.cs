@@ -1,4 +1,5 @@
-// Types the built 005 files use that stand in none of its parts; their byte values follow what the writers
+// The byte markers the built 005 files read and write, SerializerException.FieldHolder and the declaration of
+// StringResolver.ResolveString, which stand in none of its parts; the markers' byte values follow what the writers
 // write (0 = null / already written, 1 = value / new).
 using System.Reflection;
 
@@ -78,7 +79,7 @@ namespace KellermanSoftware.Internal
     internal sealed partial class StringResolver
     {
         /// <summary>
-        /// The hidden-string decoder its callers name exists nowhere (PLAN.md "Hidden strings"): this gives a stable
+        /// The hidden-string decoder its callers name exists nowhere: this gives a stable
         /// token made from the call's own arguments, not the hidden text, so that names and keys stay distinct.
         /// </summary>
         internal static string ResolveString(int id, char key, int a, int b)
