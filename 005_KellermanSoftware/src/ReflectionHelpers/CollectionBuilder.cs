@@ -93,7 +93,7 @@ namespace ReflectionHelpers
             return target.Value;
         }
 
-        public void Add2(int index, object value)
+        public void Add(int index, object value)
         {
             items.Add(new CollectionBuilder.IndexedValue(index, value));
         }
