@@ -144,7 +144,7 @@ namespace BitmapSerialization
         /// </summary>
         /// <param name="index">The index</param>
         /// <param name="value">The value</param>
-        public void Add2(int index, object value)
+        public void Add(int index, object value)
         {
             entries.Add(new IndexedEntry(index, value));
         }
