@@ -981,12 +981,12 @@ namespace KellermanSoftware.Serialization
             return (ushort)(data[index] + (data[index + 1] * 256));
         }
 
-        internal sealed class RangeState
+        internal sealed class PositionState
         {
-            internal int Count;
-            internal int? Limit;
+            internal int Position;
+            internal int? Index;
 
-            internal RangeState()
+            internal PositionState()
             {
             }
         }

@@ -210,7 +210,7 @@ namespace KellermanSoftware.Serialization
                         // Set the value in an array
                         else
                         {
-                            if (o.Limit() != null) ((ValueContainer)(this.memoryLocations.members[o.Position()].Target())).SetValue((int)o.Limit(), value);
+                            if (o.Index() != null) ((ValueContainer)(this.memoryLocations.members[o.Position()].Target())).SetValue((int)o.Index(), value);
                         }
                     }
                     else
@@ -225,7 +225,7 @@ namespace KellermanSoftware.Serialization
                         }
                         else
                         {
-                            if (o.Limit() != null) ((ValueContainer)(this.memoryLocations.members[o.Position()].Target())).SetValue((int)o.Limit(), o.Target());
+                            if (o.Index() != null) ((ValueContainer)(this.memoryLocations.members[o.Position()].Target())).SetValue((int)o.Index(), o.Target());
                         }
                     }
                 }

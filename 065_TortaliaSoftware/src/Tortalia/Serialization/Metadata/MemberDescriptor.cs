@@ -13,30 +13,30 @@ namespace Tortalia.Serialization.Metadata
 		private object target;
 		private FieldInfo field;
 		private PropertyInfo property;
-		private RangeState state = new RangeState();
+		private PositionState state = new PositionState();
 
 		/// <summary>
-		/// The field initializer creates state before this body runs, so Position and Limit can
+		/// The field initializer creates state before this body runs, so Position and Index can
 		/// write into it.
 		/// </summary>
-		public MemberDescriptor(object target, int position, FieldInfo field, PropertyInfo property, int? limit) {
+		public MemberDescriptor(object target, int position, FieldInfo field, PropertyInfo property, int? index) {
 			this.Target(target);
 			this.Position(position);
 			this.Field(field);
 			this.Property(property);
-			this.Limit(limit);
+			this.Index(index);
 		}
 
 		public object Target() {return target;}
 		public void Target(object value) {target = value;}
 		/// <summary>
-		/// Position is kept in RangeState.Count.
+		/// Position is kept in PositionState.Position.
 		/// </summary>
 		public int Position() {
-			return this.state.Count; }
+			return this.state.Position; }
 		private void Position(int value)
 		{
-			this.state.Count = value; }
+			this.state.Position = value; }
 		public FieldInfo Field() {
 			return this.field; }
 		private void Field(FieldInfo x)
@@ -47,11 +47,11 @@ namespace Tortalia.Serialization.Metadata
 		private void Property(PropertyInfo x)
 		{
 			this.property = x; }
-		public int? Limit() {
-			return this.state.Limit; }
-		private void Limit(int? value)
+		public int? Index() {
+			return this.state.Index; }
+		private void Index(int? value)
 		{
-			this.state.Limit = value; }
+			this.state.Index = value; }
 
 		internal sealed class MemberState
 		{
