@@ -989,10 +989,10 @@ namespace KellermanSoftware.ExcelReports
             const int maxWidth = 640;
             // The width of one "W" in the sheet's font sets the AutoFit ceiling; e.g. a width of 2
             // allows up to 640*3/2 = 960.
-            var widthOfWaitText = EstimateTextWidth("W", worksheet.Cells[1, 1].Style.Font);
+            var widthOfW = EstimateTextWidth("W", worksheet.Cells[1, 1].Style.Font);
             int columnsCount = worksheet.Dimension.End.Column;
             for (int columnIndex = 1; columnIndex <= columnsCount; columnIndex++)
-                worksheet.Column(columnIndex).AutoFit(0, maxWidth * 3 / widthOfWaitText);
+                worksheet.Column(columnIndex).AutoFit(0, maxWidth * 3 / widthOfW);
         }
 
         private static double EstimateTextWidth(string text, ExcelFont excelFont)
