@@ -1016,7 +1016,7 @@ namespace KellermanSoftware.ExcelReports
             }
             // Correct result width
             //http://msdn.microsoft.com/en-us/library/documentformat.openxml.spreadsheet.column.aspx
-            return (double)Decimal.Round((decimal)((((stringSize.Width / 7d) * 256) - 18) / 256) + (new decimal(5, 0, 0, false, 1)), 2);
+            return (double)Decimal.Round((decimal)((((stringSize.Width / 7d) * 256) - 18) / 256) + 0.5m, 2);
         }
 
         private void ReplaceValue(ExcelRange range, Dictionary<string, string> replacementValues)
