@@ -98,7 +98,7 @@ namespace KellermanSoftware.HtmlReports
             // tag is absent.
             LoadGroupRowSettings();
             LoadNormalRowSettings();
-            LoadLoadAltRowSettings();
+            LoadAltRowSettings();
         }
 
         private void LoadGroupRowSettings()
@@ -127,7 +127,7 @@ namespace KellermanSoftware.HtmlReports
 
         }
 
-        private void LoadLoadAltRowSettings()
+        private void LoadAltRowSettings()
         {
             //Load <tr id="altRow">
             TrAltBeginTag = StringUtil.GetTag(TableBlock, "<tr id=\"altRow\"", ">");
