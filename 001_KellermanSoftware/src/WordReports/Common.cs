@@ -16,7 +16,7 @@ namespace KellermanSoftware.WordReports
         public static string InsertSpaces(string input)
         {
             bool upperCase = false;
-            bool lastIsUpperCase = false;
+            bool isCurrLower = false;
             bool lastWasCapital = true;
             bool isNextLower = false;
 
@@ -66,9 +66,7 @@ namespace KellermanSoftware.WordReports
 
                 bool isCurrSpace = temp[i] == ' ';
 
-                // Despite its name, this flag is true when the current character is a lowercase
-                // letter.
-                lastIsUpperCase = temp[i] >= 'a' && temp[i] <= 'z';
+                isCurrLower = temp[i] >= 'a' && temp[i] <= 'z';
 
                 // Spaces are copied through but never change lastWasCapital, so the state carries
                 // across an existing space.
@@ -82,7 +80,7 @@ namespace KellermanSoftware.WordReports
                         sb.Append(' ');
                         lastWasCapital = true;
                     }
-                    else if (lastIsUpperCase)
+                    else if (isCurrLower)
                     {
                         // A lowercase letter ends the word, so the next capital after it gets a
                         // space, e.g. "DataSet" becomes "Data Set".
