@@ -202,7 +202,7 @@ namespace KellermanSoftware.WordReports
                     // index.
                     if (originalParagraph.ParentContainer == ContainerType.Cell)
                     {
-                        Table table = document.WordDocument.Tables.Where(table1 => table1.Index == originalParagraph.StartIndex).FirstOrDefault();
+                        Table table = document.WordDocument.Tables.Where(candidate => candidate.Index == originalParagraph.StartIndex).FirstOrDefault();
 
                         if (table != null)
                         {
@@ -809,13 +809,13 @@ namespace KellermanSoftware.WordReports
                 // Replace template with image
                 while (true)
                 {
-                    List<int> indexes1 = CurrentParagraph.FindAll(replacementTemplate);
-                    if (indexes1.Count == 0)
+                    List<int> remainingIndexes = CurrentParagraph.FindAll(replacementTemplate);
+                    if (remainingIndexes.Count == 0)
                     {
                         break;
                     }
 
-                    int startIndex = indexes1[0];
+                    int startIndex = remainingIndexes[0];
 
                     // Remove the template except its last character
                     CurrentParagraph.RemoveText(startIndex, replacementTemplate.Length - 1);
