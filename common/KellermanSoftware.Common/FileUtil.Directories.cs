@@ -44,8 +44,6 @@ namespace KellermanSoftware.Common
 		}
 
 		/// <summary>
-
-		/// <summary>
 		/// Copies a folder tree, overwriting files, except the files that match one of the wildcard patterns (*.tt)
 		/// </summary>
 		public static void CopyDirectory(string sourceDirectory, string targetDirectory, List<string> excludePatterns)
