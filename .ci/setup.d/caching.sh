@@ -1,5 +1,5 @@
 #!/usr/bin/env bash
-# Caching (issue 13): the MySQL provider's tests reach MariaDB on 127.0.0.1:3306, database
+# Caching: the MySQL provider's tests reach MariaDB on 127.0.0.1:3306, database
 # cachetest, user dal (password dal). dal.sh installs and starts the server and makes the user;
 # it is idempotent, so it is run here first whatever the order of the scripts.
 # Idempotent: creates the database only when it is absent.
