@@ -58,7 +58,7 @@ namespace KellermanSoftware.NUnitTestGenerator_Library
         public string TestIndexerFormatString { get; private set; }
 
         /// <summary>
-        /// Stands for the missing decoder of the hidden strings in CSharpParser (PLAN.md "Hidden strings"):
+        /// Stands for the missing decoder of the hidden strings in CSharpParser:
         /// not a decoding, a stable token made from the call's own arguments.
         /// </summary>
         internal static string GetNotObfuscatedString(int id, int length, char key, int shift)
