@@ -9,7 +9,7 @@ using KellermanSoftware.Licensing;
 namespace TortaliaSoftware.CodeSearcher
 {
     /// <summary>
-    /// The ICodeSearcherView members and the event handlers that frmMain.cs and frmMain.2.cs name
+    /// The ICodeSearcherView members and the event handlers that frmMain.cs and frmMain.Designer.cs name
     /// but do not hold: thin view code that hands on to the presenter.
     /// </summary>
     public partial class frmMain
