@@ -33,18 +33,18 @@ namespace KellermanSoftware.CodeSearcher.LexerStyles
 
         private void SetStyle(Scintilla textArea)
         {
-            textArea.Styles[(int)Style.Js.Default].ForeColor = Color.Black;
-            textArea.Styles[(int)Style.Js.Identifier].ForeColor = Color.Black;
-            textArea.Styles[(int)Style.Js.Commentline].ForeColor = Color.Green;
-            textArea.Styles[(int)Style.Js.Commentlinedoc].ForeColor = Color.Green;
-            textArea.Styles[(int)Style.Js.Stringeol].ForeColor = Color.Black;
-            textArea.Styles[(int)Style.Js.Char].ForeColor = Color.Blue;
-            textArea.Styles[(int)Style.Js.Double].ForeColor = Color.Blue;
-            textArea.Styles[(int)Style.Js.Number].ForeColor = Color.Blue;
-            textArea.Styles[(int)Style.Js.Operator].ForeColor = Color.Black;
-            textArea.Styles[(int)Style.Js.Regex].ForeColor = ColorTranslator.FromHtml("#c000c0");            
-            textArea.Styles[(int)Style.Js.Verbatim].ForeColor = Color.Blue;
-            textArea.Styles[(int)Style.Js.Primary].ForeColor = Color.Blue;
+            textArea.Styles[Style.Js.Default].ForeColor = Color.Black;
+            textArea.Styles[Style.Js.Identifier].ForeColor = Color.Black;
+            textArea.Styles[Style.Js.Commentline].ForeColor = Color.Green;
+            textArea.Styles[Style.Js.Commentlinedoc].ForeColor = Color.Green;
+            textArea.Styles[Style.Js.Stringeol].ForeColor = Color.Black;
+            textArea.Styles[Style.Js.Char].ForeColor = Color.Blue;
+            textArea.Styles[Style.Js.Double].ForeColor = Color.Blue;
+            textArea.Styles[Style.Js.Number].ForeColor = Color.Blue;
+            textArea.Styles[Style.Js.Operator].ForeColor = Color.Black;
+            textArea.Styles[Style.Js.Regex].ForeColor = ColorTranslator.FromHtml("#c000c0");            
+            textArea.Styles[Style.Js.Verbatim].ForeColor = Color.Blue;
+            textArea.Styles[Style.Js.Primary].ForeColor = Color.Blue;
             textArea.Lexer = Lexer.Json;
         }
     }
