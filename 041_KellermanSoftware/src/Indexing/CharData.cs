@@ -1,8 +1,8 @@
 namespace Indexing
 {
     /// <summary>
-    /// One block of the data file: its kind, start and length. RecordIndex keeps blocks by start
-    /// (Ⴓ), by length (Ⴃ) and by start plus length (their end).
+    /// One block of the data file: its kind, start and length. RecordIndex keeps blocks by start,
+    /// by length and by start plus length (their end).
     /// </summary>
     internal sealed class CharData
     {
@@ -33,21 +33,6 @@ namespace Indexing
         }
 
         public long GetLength()
-        {
-            return length;
-        }
-
-        public BlockKind Ⴅ()
-        {
-            return kind;
-        }
-
-        public long Ⴓ()
-        {
-            return start;
-        }
-
-        public long Ⴃ()
         {
             return length;
         }

@@ -27,11 +27,10 @@ namespace Indexing
 
         /// <summary>
         /// The state of one NinjaDbPro instance. Several members are one value under two names
-        /// (the engine's files use both): the type table (TypeTable, TypeIds, TableIds, Types,
-        /// ႣႣ), the block map (RecordIndex, BlockMap, FreeBlocks, ႣႳ), the page index (PageIndex,
-        /// Graph), the data stream (DataStream, Ⴜ), the serializer (Serializer, ႣႥ), the storage
-        /// (Storage, Providers), the relations between tables (IndexTable, RelatedTypes, ႣႨ,
-        /// TableIndexes), the record size cache (RecordSizes, RecordCache) and the deleted rows
+        /// (the engine's files use both): the type table (TypeTable, TypeIds, TableIds, Types),
+        /// the block map (RecordIndex, BlockMap, FreeBlocks), the page index (PageIndex, Graph),
+        /// the storage (Storage, Providers), the relations between tables (IndexTable,
+        /// RelatedTypes, TableIndexes), the record size cache (RecordSizes, RecordCache) and the deleted rows
         /// (RowsDeleted, CascadeCount).
         /// </summary>
         internal sealed class DatabaseContext
@@ -104,7 +103,6 @@ namespace Indexing
             public Dictionary<Type, int> TypeTable { get { return typeIds; } }
             public Dictionary<Type, int> TableIds { get { return typeIds; } }
             public Dictionary<Type, int> Types { get { return typeIds; } }
-            public Dictionary<Type, int> ႣႣ { get { return typeIds; } }
 
             public SerializerContext Serializer
             {
@@ -116,14 +114,10 @@ namespace Indexing
                 }
             }
 
-            public SerializerContext ႣႥ { get { return serializer; } }
-            public IStorageStream Ⴜ { get { return DataStream; } }
             public IStorage Providers { get { return Storage; } }
             public IIndex2 Graph { get { return PageIndex; } }
             public RecordIndex BlockMap { get { return RecordIndex; } }
             public RecordIndex FreeBlocks { get { return RecordIndex; } }
-            public RecordIndex ႣႳ { get { return RecordIndex; } }
-            public Dictionary<int, List<int>> ႣႨ { get { return IndexTable; } }
             public Dictionary<int, List<int>> TableIndexes { get { return IndexTable; } }
             public Dictionary<long, int> RecordCache { get { return RecordSizes; } }
             public SchemaManager IndexFile { get { return SchemaManager; } }

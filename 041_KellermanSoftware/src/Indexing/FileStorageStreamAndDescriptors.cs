@@ -277,49 +277,49 @@ namespace Indexing
         [System.Runtime.CompilerServices.SpecialName]
         public int GetRowCount()
         {
-            return this.header.Ⴓ;
+            return this.header.RowCount;
         }
 
         [System.Runtime.CompilerServices.SpecialName]
         private void SetRowCount(int value)
         {
-            this.header.Ⴓ = value;
+            this.header.RowCount = value;
         }
 
         [System.Runtime.CompilerServices.SpecialName]
         public long GetOffset()
         {
-            return this.header.Ⴀ;
+            return this.header.Offset;
         }
 
         [System.Runtime.CompilerServices.SpecialName]
         private void SetOffset(long value)
         {
-            this.header.Ⴀ = value;
+            this.header.Offset = value;
         }
 
         [System.Runtime.CompilerServices.SpecialName]
         public long GetSize()
         {
-            return this.header.Ⴈ;
+            return this.header.Size;
         }
 
         [System.Runtime.CompilerServices.SpecialName]
         private void SetSize(long value)
         {
-            this.header.Ⴈ = value;
+            this.header.Size = value;
         }
 
         [System.Runtime.CompilerServices.SpecialName]
         public long GetRevision()
         {
-            return this.header.Ⴄ;
+            return this.header.Revision;
         }
 
         [System.Runtime.CompilerServices.SpecialName]
         public void SetRevision(long value)
         {
-            this.header.Ⴄ = value;
+            this.header.Revision = value;
         }
 
         [System.Runtime.CompilerServices.SpecialName]

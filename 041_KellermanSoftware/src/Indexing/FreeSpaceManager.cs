@@ -121,10 +121,10 @@ namespace Indexing
         /// </summary>
         internal sealed class HeaderFields
         {
-            internal int Ⴓ;
-            internal long Ⴀ;
-            internal long Ⴈ;
-            internal long Ⴄ;
+            internal int RowCount;
+            internal long Offset;
+            internal long Size;
+            internal long Revision;
         }
     }
 }

@@ -37,23 +37,12 @@ namespace Indexing
         public FieldInfo GetField() { return field; }
         public PropertyInfo GetProperty() { return property; }
 
-        public void Ⴗ(object value) { instance = value; }
-        public Type Ⴗ() { return parentType; }
-        public void Ⴍ(Type value) { valueType = value; }
-        public Type Ⴍ() { return valueType; }
-        public void Ⴀ(long value) { offset = value; }
-        public long Ⴀ() { return offset; }
-        public Relationship? Ⴃ() { return relationship; }
-        public void Ⴃ(long value) { parentOffset = value; }
-        public void Ⴈ(Relationship value) { relationship = value; }
-        public long Ⴈ() { return parentOffset; }
-        public object Ⴅ() { return owner; }
-        public void Ⴅ(Type value) { parentType = value; }
-        public object Ⴓ() { return instance; }
-        public void Ⴓ(object value) { owner = value; }
-        public FieldInfo Ⴐ() { return field; }
-        public void Ⴐ(FieldInfo value) { field = value; }
-        public PropertyInfo Ⴜ() { return property; }
-        public void Ⴜ(PropertyInfo value) { property = value; }
+        public Relationship? GetRelationship() { return relationship; }
+        public void SetRelationship(Relationship value) { relationship = value; }
+        public void SetOwner(object value) { owner = value; }
+        public void SetParentType(Type value) { parentType = value; }
+        public void SetParentOffset(long value) { parentOffset = value; }
+        public void SetField(FieldInfo value) { field = value; }
+        public void SetProperty(PropertyInfo value) { property = value; }
     }
 }

@@ -95,11 +95,6 @@ namespace Indexing
             return links.ToList();
         }
 
-        public List<KeyReference> Ⴗ()
-        {
-            return links.ToList();
-        }
-
         public List<long> GetPrimaryKeys(int table)
         {
             return GetBlocks(table).Select(b => b.GetKey()).ToList();
@@ -116,15 +111,10 @@ namespace Indexing
             return block == null ? (long?)null : block.GetPosition();
         }
 
-        public long? Ⴈ(int table, long key)
-        {
-            return FindPosition(table, key);
-        }
-
         /// <summary>
         /// Where the record mark keeps the record position in the index file.
         /// </summary>
-        public long? Ⴅ(int table, long key)
+        public long? FindLengthPosition(int table, long key)
         {
             BlockInfo block = FindBlock(table, key);
             return block == null ? (long?)null : block.GetLengthPosition();
@@ -133,7 +123,7 @@ namespace Indexing
         /// <summary>
         /// The record moved in the data file.
         /// </summary>
-        public void Ⴃ(int table, long key, long position)
+        public void SetRecordPosition(int table, long key, long position)
         {
             BlockInfo block = FindBlock(table, key);
             if (block != null)
@@ -155,9 +145,9 @@ namespace Indexing
         /// </summary>
         internal sealed class IndexTables
         {
-            internal Dictionary<BlockKind, Dictionary<long, CharData>> Ⴈ;
-            internal Dictionary<BlockKind, SortedDictionary<long, List<CharData>>> Ⴗ;
-            internal Dictionary<BlockKind, Dictionary<long, CharData>> Ⴅ;
+            internal Dictionary<BlockKind, Dictionary<long, CharData>> ByStart;
+            internal Dictionary<BlockKind, SortedDictionary<long, List<CharData>>> ByLength;
+            internal Dictionary<BlockKind, Dictionary<long, CharData>> ByEnd;
         }
 
         /// <summary>
@@ -187,7 +177,7 @@ namespace Indexing
             /// <summary>
             /// Key of the parent end.
             /// </summary>
-            public long Ⴈ()
+            public long GetParentKey()
             {
                 return parent.GetOffset();
             }
@@ -195,7 +185,7 @@ namespace Indexing
             /// <summary>
             /// Key of the child end.
             /// </summary>
-            public long Ⴅ()
+            public long GetChildKey()
             {
                 return parent.GetSize();
             }

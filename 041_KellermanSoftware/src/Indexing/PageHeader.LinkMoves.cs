@@ -5,7 +5,7 @@ namespace Indexing
         /// <summary>
         /// The parent end of a link moved: its position is the revision.
         /// </summary>
-        public void Ⴈ(long position)
+        public void SetParentEndPosition(long position)
         {
             SetRevision(position);
         }
@@ -13,7 +13,7 @@ namespace Indexing
         /// <summary>
         /// The child end of a link moved: its position is the timestamp.
         /// </summary>
-        public void Ⴅ(long position)
+        public void SetChildEndPosition(long position)
         {
             SetTimestamp(position);
         }

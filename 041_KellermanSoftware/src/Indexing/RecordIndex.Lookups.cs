@@ -45,11 +45,6 @@ namespace Indexing
             return FindById(kind, start);
         }
 
-        public CharData Ⴄ(BlockKind kind, long start)
-        {
-            return FindById(kind, start);
-        }
-
         public CharData FindEndingAt(BlockKind kind, long end)
         {
             return FindByCombinedKey(kind, end);

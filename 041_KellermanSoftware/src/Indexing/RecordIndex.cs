@@ -3,8 +3,8 @@ using System.Linq;
 
 namespace Indexing {
 	/// <summary>
-	/// Keeps a flat list of records plus three lookups per kind: by id, by position (sorted,
-	/// several records per position) and by id plus position added together.
+	/// Keeps a flat list of records plus three lookups per kind: by start, by length (sorted,
+	/// several records per length) and by start plus length added together (the end).
 	/// </summary>
 	internal sealed partial class RecordIndex
 	{
@@ -25,97 +25,97 @@ namespace Indexing {
 		public void Clear()
 		{
 			records.Clear();
-			tables.Ⴈ.Clear();
-			tables.Ⴗ.Clear();
-			tables.Ⴅ.Clear();
+			tables.ByStart.Clear();
+			tables.ByLength.Clear();
+			tables.ByEnd.Clear();
 		}
 
 		public void Add2(CharData record)
 		{
 			records.Add(record);
 
-			if (tables.Ⴈ.ContainsKey(record.Ⴅ())) {
-				Dictionary<long, CharData> byId = tables.Ⴈ[record.Ⴅ()];
-				// A second record of the same kind and id replaces the first here, while the flat
+			if (tables.ByStart.ContainsKey(record.GetKind())) {
+				Dictionary<long, CharData> byStart = tables.ByStart[record.GetKind()];
+				// A second record of the same kind and start replaces the first here, while the flat
 				// list keeps both.
-				byId[record.Ⴓ()] = record;
+				byStart[record.GetStart()] = record;
 			} else {
-				Dictionary<long, CharData> byId = new Dictionary<long, CharData>();
-				byId.Add(record.Ⴓ(), record);
-				tables.Ⴈ.Add(record.Ⴅ(), byId);
+				Dictionary<long, CharData> byStart = new Dictionary<long, CharData>();
+				byStart.Add(record.GetStart(), record);
+				tables.ByStart.Add(record.GetKind(), byStart);
 			}
 
-			if (tables.Ⴗ.ContainsKey(record.Ⴅ())) {
-				SortedDictionary<long, List<CharData>> byPosition = tables.Ⴗ[record.Ⴅ()];
-				if (byPosition.ContainsKey(record.Ⴃ())) {
-					byPosition[record.Ⴃ()].Add(record);
+			if (tables.ByLength.ContainsKey(record.GetKind())) {
+				SortedDictionary<long, List<CharData>> byLength = tables.ByLength[record.GetKind()];
+				if (byLength.ContainsKey(record.GetLength())) {
+					byLength[record.GetLength()].Add(record);
 				} else {
 					List<CharData> list = new List<CharData>();
 					list.Add(record);
-					byPosition.Add(record.Ⴃ(), list);
+					byLength.Add(record.GetLength(), list);
 				}
 			} else {
-				SortedDictionary<long, List<CharData>> byPosition = new SortedDictionary<long, List<CharData>>();
+				SortedDictionary<long, List<CharData>> byLength = new SortedDictionary<long, List<CharData>>();
 				List<CharData> list = new List<CharData>();
 				list.Add(record);
-				byPosition.Add(record.Ⴃ(), list);
-				tables.Ⴗ.Add(record.Ⴅ(), byPosition);
+				byLength.Add(record.GetLength(), list);
+				tables.ByLength.Add(record.GetKind(), byLength);
 			}
 
-			if (tables.Ⴅ.ContainsKey(record.Ⴅ())) {
-				Dictionary<long, CharData> byCombinedKey = tables.Ⴅ[record.Ⴅ()];
-				// The key is the sum of id and position, so two records with different pairs but
+			if (tables.ByEnd.ContainsKey(record.GetKind())) {
+				Dictionary<long, CharData> byEnd = tables.ByEnd[record.GetKind()];
+				// The key is the sum of start and length, so two records with different pairs but
 				// the same sum share one slot and the later one replaces the earlier.
-				byCombinedKey[record.Ⴓ() + record.Ⴃ()] = record;
+				byEnd[record.GetStart() + record.GetLength()] = record;
 				return;
 			}
-			Dictionary<long, CharData> newByCombinedKey = new Dictionary<long, CharData>();
-			newByCombinedKey.Add(record.Ⴓ() + record.Ⴃ(), record);
-			tables.Ⴅ.Add(record.Ⴅ(), newByCombinedKey);
+			Dictionary<long, CharData> newByEnd = new Dictionary<long, CharData>();
+			newByEnd.Add(record.GetStart() + record.GetLength(), record);
+			tables.ByEnd.Add(record.GetKind(), newByEnd);
 		}
 
 		public void Remove2(CharData record)
 		{
 			records.Remove(record);
 
-			if (tables.Ⴈ.ContainsKey(record.Ⴅ())) {
-				Dictionary<long, CharData> byId = tables.Ⴈ[record.Ⴅ()];
-				byId.Remove(record.Ⴓ());
+			if (tables.ByStart.ContainsKey(record.GetKind())) {
+				Dictionary<long, CharData> byStart = tables.ByStart[record.GetKind()];
+				byStart.Remove(record.GetStart());
 			}
 
-			if (tables.Ⴗ.ContainsKey(record.Ⴅ())) {
-				SortedDictionary<long, List<CharData>> byPosition = tables.Ⴗ[record.Ⴅ()];
-				if (byPosition.ContainsKey(record.Ⴃ())) {
-					List<CharData> list = byPosition[record.Ⴃ()];
+			if (tables.ByLength.ContainsKey(record.GetKind())) {
+				SortedDictionary<long, List<CharData>> byLength = tables.ByLength[record.GetKind()];
+				if (byLength.ContainsKey(record.GetLength())) {
+					List<CharData> list = byLength[record.GetLength()];
 					// Dropping the whole entry when only one record is left keeps no empty lists
-					// in the position table.
+					// in the length table.
 					if (list.Count == 1) {
-						byPosition.Remove(record.Ⴃ());
+						byLength.Remove(record.GetLength());
 					} else {
 						list.Remove(record);
 					}
 				}
 			}
 
-			if (tables.Ⴅ.ContainsKey(record.Ⴅ())) {
-				Dictionary<long, CharData> byCombinedKey = tables.Ⴅ[record.Ⴅ()];
-				byCombinedKey.Remove(record.Ⴓ() + record.Ⴃ());
+			if (tables.ByEnd.ContainsKey(record.GetKind())) {
+				Dictionary<long, CharData> byEnd = tables.ByEnd[record.GetKind()];
+				byEnd.Remove(record.GetStart() + record.GetLength());
 			}
 		}
 
 		public List<CharData> FindAllByKey(BlockKind kind)
 		{
 			List<CharData> list = new List<CharData>();
-			if (tables.Ⴈ.ContainsKey(kind)) {
-				list.AddRange(tables.Ⴈ[kind].Values);
+			if (tables.ByStart.ContainsKey(kind)) {
+				list.AddRange(tables.ByStart[kind].Values);
 			}
 			return list;
 		}
 
 		public CharData FindById(BlockKind kind, long id)
 		{
-			if (tables.Ⴈ.ContainsKey(kind)) {
-				Dictionary<long, CharData> dictionary = tables.Ⴈ[kind];
+			if (tables.ByStart.ContainsKey(kind)) {
+				Dictionary<long, CharData> dictionary = tables.ByStart[kind];
 				if (dictionary.ContainsKey(id)) {
 					return dictionary[id];
 				}
@@ -125,8 +125,8 @@ namespace Indexing {
 
 		public CharData FindByCombinedKey(BlockKind kind, long key)
 		{
-			if (tables.Ⴅ.ContainsKey(kind)) {
-				Dictionary<long, CharData> dictionary = tables.Ⴅ[kind];
+			if (tables.ByEnd.ContainsKey(kind)) {
+				Dictionary<long, CharData> dictionary = tables.ByEnd[kind];
 				if (dictionary.ContainsKey(key)) {
 					return dictionary[key];
 				}
@@ -134,18 +134,18 @@ namespace Indexing {
 			return null;
 		}
 
-		public CharData FindFirstFrom(BlockKind kind, long position)
+		public CharData FindFirstFrom(BlockKind kind, long length)
 		{
-			if (tables.Ⴗ.ContainsKey(kind)) {
-				SortedDictionary<long, List<CharData>> dictionary = tables.Ⴗ[kind];
+			if (tables.ByLength.ContainsKey(kind)) {
+				SortedDictionary<long, List<CharData>> dictionary = tables.ByLength[kind];
 				// The keys are copied so the loop can index them by number.
 				List<long> keys = new List<long>(dictionary.Keys);
 				CharData found = null;
-				// Walks positions from highest down and stops at the first one below the position
-				// asked for, so the last record kept is the first one at the smallest position at
+				// Walks lengths from highest down and stops at the first one below the length
+				// asked for, so the last record kept is the first one at the smallest length at
 				// or above it.
 				for (int i = keys.Count - 1; i > -1; i--) {
-					if (keys[i] < position) {
+					if (keys[i] < length) {
 						break;
 					}
 					found = dictionary[keys[i]].First();
@@ -159,9 +159,9 @@ namespace Indexing {
 		{
 			tables = new IIndex2.IndexTables();
 			records = new List<CharData>();
-			tables.Ⴈ = new Dictionary<BlockKind, Dictionary<long, CharData>>();
-			tables.Ⴗ = new Dictionary<BlockKind, SortedDictionary<long, List<CharData>>>();
-			tables.Ⴅ = new Dictionary<BlockKind, Dictionary<long, CharData>>();
+			tables.ByStart = new Dictionary<BlockKind, Dictionary<long, CharData>>();
+			tables.ByLength = new Dictionary<BlockKind, SortedDictionary<long, List<CharData>>>();
+			tables.ByEnd = new Dictionary<BlockKind, Dictionary<long, CharData>>();
 		}
 	}
 }

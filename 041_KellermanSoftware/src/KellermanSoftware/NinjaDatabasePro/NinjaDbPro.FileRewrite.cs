@@ -367,7 +367,7 @@ namespace KellermanSoftware.NinjaDatabasePro
                     context.DataStream.Seek(block.GetPosition(), SeekOrigin.Begin);
                     // A record is its format byte and its byte array; the page index follows it.
                     newStream.WriteByte((byte)context.DataStream.ReadByte());
-                    pageIndex.Ⴃ(block.GetTypeId(), block.GetKey(), newMap[block.GetTypeId()][block.GetPosition()]);
+                    pageIndex.SetRecordPosition(block.GetTypeId(), block.GetKey(), newMap[block.GetTypeId()][block.GetPosition()]);
                     WriteByteArray(newStream, ReadByteArray(context.DataStream));
                     return true;
                 };

@@ -19,9 +19,9 @@ namespace KellermanSoftware.NinjaDatabasePro
         {
             indexManager.InsertIntoIndexes(descriptor.GetValueType(), descriptor.GetMetadataValue(), key);
 
-            var data = context.ႣႥ.Serialize(descriptor.GetMetadataValue(), descriptor.GetValueType());
-            var position = WriteRecord(context.Ⴜ, data, true, descriptor.GetValueType() == typeof(TableIndex));
-            var tableId = context.ႣႣ[descriptor.GetValueType()];
+            var data = context.Serializer.Serialize(descriptor.GetMetadataValue(), descriptor.GetValueType());
+            var position = WriteRecord(context.DataStream, data, true, descriptor.GetValueType() == typeof(TableIndex));
+            var tableId = context.TypeIds[descriptor.GetValueType()];
             WriteSimpleRecord(storageStream, tableId, key, position);
 
             descriptor.SetPayload(data);
@@ -47,28 +47,28 @@ namespace KellermanSoftware.NinjaDatabasePro
 
         private void UpdateEntity(FieldDescriptor descriptor, long key)
         {
-            if (!context.ႣႣ.ContainsKey(descriptor.GetValueType()))
+            if (!context.TypeIds.ContainsKey(descriptor.GetValueType()))
             {
                 throw new NinjaDbProException("NinjaDbPro: Unable to locate type '{0}' in key {1}", new object[] { descriptor.GetValueType().Name, key });
             }
 
-            var tableId = context.ႣႣ[descriptor.GetValueType()];
+            var tableId = context.TypeIds[descriptor.GetValueType()];
             indexManager.UpdateIndexes(tableId, descriptor.GetValueType(), descriptor.GetMetadataValue(), key);
             var pageIndex = GetOrLoadPageIndex(storageStream);
             // Updating needs an existing record; a missing position means the key was never stored
             // for this table.
-            var oldPosition = pageIndex.Ⴈ(tableId, key);
+            var oldPosition = pageIndex.FindPosition(tableId, key);
             if (!oldPosition.HasValue)
             {
                 throw new NinjaDbProException("NinjaDbPro: Unable to locate data to update for {0} with key {1}", new object[] { descriptor.GetValueType().Name, key });
             }
 
-            var data = context.ႣႥ.Serialize(descriptor.GetMetadataValue(), descriptor.GetValueType());
+            var data = context.Serializer.Serialize(descriptor.GetMetadataValue(), descriptor.GetValueType());
 
             // Writing starts at the old position so the record is overwritten in place when it
             // still fits.
-            context.Ⴜ.Seek(oldPosition.Value, SeekOrigin.Begin);
-            var newPosition = WriteRecord(context.Ⴜ, data, false, descriptor.GetValueType() == typeof(TableIndex));
+            context.DataStream.Seek(oldPosition.Value, SeekOrigin.Begin);
+            var newPosition = WriteRecord(context.DataStream, data, false, descriptor.GetValueType() == typeof(TableIndex));
 
             // The record only moves when the new data does not fit in the old slot; every lookup
             // that holds the old position must then be repointed.
@@ -99,15 +99,15 @@ namespace KellermanSoftware.NinjaDatabasePro
                 {
                     // In a transaction the old slot is marked bad and merged into free space
                     // instead of patching the on-disk link.
-                    var block = context.ႣႳ.Ⴄ(BlockKind.BadRecord, oldPosition.Value);
+                    var block = context.RecordIndex.FindStartingAt(BlockKind.BadRecord, oldPosition.Value);
                     if (block is CharData)
                     {
-                        CoalesceFreeSpace((CharData) block);
+                        CoalesceFreeSpace(block);
                     }
                 }
                 else
                 {
-                    var linkPosition = pageIndex.Ⴅ(tableId, key);
+                    var linkPosition = pageIndex.FindLengthPosition(tableId, key);
                     if (linkPosition.HasValue)
                     {
                         WriteRecordLink(linkPosition.Value, newPosition);
@@ -115,7 +115,7 @@ namespace KellermanSoftware.NinjaDatabasePro
                 }
                 // The page index is updated last, after the lookups above that still needed the
                 // old position.
-                pageIndex.Ⴃ(tableId, key, newPosition);
+                pageIndex.SetRecordPosition(tableId, key, newPosition);
             }
 
             descriptor.SetPayload(data);
@@ -160,7 +160,7 @@ namespace KellermanSoftware.NinjaDatabasePro
 
             var pageIndex = GetOrLoadPageIndex(storageStream);
 
-            var firstLinks = pageIndex.Ⴗ().Where(em => em.Ⴈ() == key);
+            var firstLinks = pageIndex.GetKeyReferences().Where(em => em.GetParentKey() == key);
             foreach (var link in firstLinks)
             {
                 // Outside a transaction the link is patched on disk straight away; the in-memory
@@ -169,17 +169,17 @@ namespace KellermanSoftware.NinjaDatabasePro
                 {
                     WriteLinkOffset(link.GetId(), newPosition, true);
                 }
-                link.GetParent().Ⴈ(newPosition);
+                link.GetParent().SetParentEndPosition(newPosition);
             }
 
-            var secondLinks = pageIndex.Ⴗ().Where(em => em.Ⴅ() == key);
+            var secondLinks = pageIndex.GetKeyReferences().Where(em => em.GetChildKey() == key);
             foreach (var link in secondLinks)
             {
                 if (!IsTransactionOpen)
                 {
                     WriteLinkOffset(link.GetId(), newPosition, false);
                 }
-                link.GetParent().Ⴅ(newPosition);
+                link.GetParent().SetChildEndPosition(newPosition);
             }
         }
 
@@ -289,9 +289,9 @@ namespace KellermanSoftware.NinjaDatabasePro
             {
                 var current = pending.Dequeue();
 
-                if (context.ႣႨ.ContainsKey(current))
+                if (context.RelatedTypes.ContainsKey(current))
                 {
-                    foreach (var childId in context.ႣႨ[current])
+                    foreach (var childId in context.RelatedTypes[current])
                     {
                         result.Add(childId);
                         if (visited.Add(childId))
@@ -319,7 +319,7 @@ namespace KellermanSoftware.NinjaDatabasePro
             while (pending.Count > 0)
             {
                 var current = pending.Dequeue();
-                foreach (var relation in context.ႣႨ)
+                foreach (var relation in context.RelatedTypes)
                 {
                     if (relation.Value.Contains(current))
                     {
@@ -340,7 +340,7 @@ namespace KellermanSoftware.NinjaDatabasePro
         /// </summary>
         private bool HasRelations(int tableId)
         {
-            return context.ႣႨ.ContainsKey(tableId) || context.ႣႨ.Values.Any(children => children.Contains(tableId));
+            return context.RelatedTypes.ContainsKey(tableId) || context.RelatedTypes.Values.Any(children => children.Contains(tableId));
         }
 
         /// <summary>
@@ -359,9 +359,9 @@ namespace KellermanSoftware.NinjaDatabasePro
             var done = new List<IFieldWrapper>(); //done list;
 
             var root = new IFieldWrapper();
-            root.Ⴗ(entity);
-            root.Ⴍ(entityType);
-            root.Ⴀ(key);
+            root.SetInstance(entity);
+            root.SetValueType(entityType);
+            root.SetOffset(key);
             queue.Enqueue(root);
 
             //Keys are unique object references
@@ -373,12 +373,12 @@ namespace KellermanSoftware.NinjaDatabasePro
             {
                 var node = queue.Dequeue();
 
-                if (node.Ⴃ().HasValue)
+                if (node.GetRelationship().HasValue)
                 {
-                    if (node.Ⴃ().Value == Relationship.Parent)
+                    if (node.GetRelationship().Value == Relationship.Parent)
                     {
-                        var owner = node.Ⴅ();
-                        var memberType = node.Ⴍ();
+                        var owner = node.GetOwner();
+                        var memberType = node.GetValueType();
 
                         if (!parentIterations.ContainsKey(owner))
                         {
@@ -405,8 +405,8 @@ namespace KellermanSoftware.NinjaDatabasePro
                     }
                     else
                     {
-                        var owner = node.Ⴅ();
-                        var memberType = node.Ⴍ();
+                        var owner = node.GetOwner();
+                        var memberType = node.GetValueType();
 
                         if (!childIterations.ContainsKey(owner))
                         {
@@ -431,13 +431,13 @@ namespace KellermanSoftware.NinjaDatabasePro
 
                     // A node is created from either a field or a property, never both, so one
                     // setter is chosen.
-                    if (node.Ⴐ() != null)
+                    if (node.GetField() != null)
                     {
-                        node.Ⴐ().SetValue(node.Ⴅ(), node.Ⴓ());
+                        node.GetField().SetValue(node.GetOwner(), node.GetInstance());
                     }
-                    else if (node.Ⴜ() != null)
+                    else if (node.GetProperty() != null)
                     {
-                        node.Ⴜ().SetValue(node.Ⴅ(), node.Ⴓ(), null);
+                        node.GetProperty().SetValue(node.GetOwner(), node.GetInstance(), null);
                     }
                 }
 
@@ -452,34 +452,34 @@ namespace KellermanSoftware.NinjaDatabasePro
         /// </summary>
         private void EnqueuePropertyNodes(Queue<IFieldWrapper> queue, IFieldWrapper node, IEnumerable<IFieldWrapper> done)
         {
-            foreach (var property in GetForeignKeyProperties(node.Ⴍ()))
+            foreach (var property in GetForeignKeyProperties(node.GetValueType()))
             {
-                var relationship = node.Ⴃ();
+                var relationship = node.GetRelationship();
 
                 // Parent members, and child members whose type matches the owner's type, are
                 // linked to an object already built during this walk instead of being read again,
                 // which stops parent/child cycles from looping forever.
                 if (((!relationship.HasValue || relationship == Relationship.Child) && property.Value == Relationship.Parent) ||
-                    (relationship == Relationship.Child && property.Value == Relationship.Child && node.Ⴗ() == property.Key.PropertyType))
+                    (relationship == Relationship.Child && property.Value == Relationship.Child && node.GetParentType() == property.Key.PropertyType))
                 {
                     // Matching is by type only, so the first finished node of that type wins when
                     // several exist.
-                    var existing = done.FirstOrDefault(wrapper => wrapper.Ⴍ() == property.Key.PropertyType);
+                    var existing = done.FirstOrDefault(wrapper => wrapper.GetValueType() == property.Key.PropertyType);
 
                     if (existing != null)
                     {
-                        property.Key.SetValue(node.Ⴓ(), existing.Ⴓ(), null);
+                        property.Key.SetValue(node.GetInstance(), existing.GetInstance(), null);
                         continue;
                     }
                 }
 
                 var child = new IFieldWrapper();
-                child.Ⴍ(property.Key.PropertyType);
-                child.Ⴈ(property.Value);
-                child.Ⴅ(node.Ⴍ());
-                child.Ⴓ(node.Ⴓ());
-                child.Ⴃ(node.Ⴀ());
-                child.Ⴜ(property.Key);
+                child.SetValueType(property.Key.PropertyType);
+                child.SetRelationship(property.Value);
+                child.SetParentType(node.GetValueType());
+                child.SetOwner(node.GetInstance());
+                child.SetParentOffset(node.GetOffset());
+                child.SetProperty(property.Key);
                 queue.Enqueue(child);
             }
         }
@@ -491,27 +491,27 @@ namespace KellermanSoftware.NinjaDatabasePro
         /// </summary>
         private void EnqueueFieldNodes(Queue<IFieldWrapper> queue, IFieldWrapper node, IEnumerable<IFieldWrapper> done)
         {
-            foreach (var field in GetForeignKeyFields(node.Ⴍ()))
+            foreach (var field in GetForeignKeyFields(node.GetValueType()))
             {
                 // Fields reuse built objects only for parent links on the root node; every other
                 // field is queued for loading.
-                if (!node.Ⴃ().HasValue && field.Value == Relationship.Parent)
+                if (!node.GetRelationship().HasValue && field.Value == Relationship.Parent)
                 {
-                    var existing = done.FirstOrDefault(wrapper => wrapper.Ⴍ() == field.Key.FieldType);
+                    var existing = done.FirstOrDefault(wrapper => wrapper.GetValueType() == field.Key.FieldType);
                     if (existing != null)
                     {
-                        field.Key.SetValue(node.Ⴓ(), existing.Ⴓ());
+                        field.Key.SetValue(node.GetInstance(), existing.GetInstance());
                         continue;
                     }
                 }
 
                 var child = new IFieldWrapper();
-                child.Ⴍ(field.Key.FieldType);
-                child.Ⴈ(field.Value);
-                child.Ⴅ(node.Ⴍ());
-                child.Ⴓ(node.Ⴓ());
-                child.Ⴃ(node.Ⴀ());
-                child.Ⴐ(field.Key);
+                child.SetValueType(field.Key.FieldType);
+                child.SetRelationship(field.Value);
+                child.SetParentType(node.GetValueType());
+                child.SetOwner(node.GetInstance());
+                child.SetParentOffset(node.GetOffset());
+                child.SetField(field.Key);
                 queue.Enqueue(child);
             }
         }
@@ -522,32 +522,32 @@ namespace KellermanSoftware.NinjaDatabasePro
         /// </summary>
         private bool ResolveRelation(Queue<IFieldWrapper> queue, IFieldWrapper node, int iteration)
         {
-            Type elementType = node.Ⴍ();
-            if (node.Ⴍ().IsArray)
+            Type elementType = node.GetValueType();
+            if (node.GetValueType().IsArray)
             {
-                elementType = node.Ⴍ().GetElementType();
+                elementType = node.GetValueType().GetElementType();
             }
-            else if (IsListType(node.Ⴍ()))
+            else if (IsListType(node.GetValueType()))
             {
-                elementType = node.Ⴍ().IsGenericType ? node.Ⴍ().GetGenericArguments()[0] : typeof(object);
+                elementType = node.GetValueType().IsGenericType ? node.GetValueType().GetGenericArguments()[0] : typeof(object);
             }
 
 
             // Types that were never registered have no table, so nothing can be loaded for them.
-            if (!context.ႣႣ.ContainsKey(elementType))
+            if (!context.TypeIds.ContainsKey(elementType))
             {
                 return false;
             }
 
             // Records are looked up by the owner's table, the element's table and the parent key
             // carried on the node.
-            var records = FindBlocks(context.ႣႣ[node.Ⴗ()], context.ႣႣ[elementType], node.Ⴈ());
-            if (node.Ⴍ().IsArray)
+            var records = FindBlocks(context.TypeIds[node.GetParentType()], context.TypeIds[elementType], node.GetParentOffset());
+            if (node.GetValueType().IsArray)
             {
                 LoadArrayValues(queue, node, elementType, records);
                 return false;
             }
-            if (IsListType(node.Ⴍ()))
+            if (IsListType(node.GetValueType()))
             {
                 MaterializeList(queue, node, elementType, records);
                 return false;
@@ -560,10 +560,10 @@ namespace KellermanSoftware.NinjaDatabasePro
             // The iteration counter indexes records directly, so repeated same-typed members bind
             // to successive records.
             var value = ReadRecord(records[iteration].GetTimestamp(), elementType, records[iteration].GetSize());
-            node.Ⴗ(value);
+            node.SetInstance(value);
             // The record's size value is stored as the node's key, and that key is later passed to
             // children as their parent key.
-            node.Ⴀ(records[iteration].GetSize());
+            node.SetOffset(records[iteration].GetSize());
 
             return true;
         }
@@ -577,8 +577,8 @@ namespace KellermanSoftware.NinjaDatabasePro
         {
             var genericList = typeof(List<>);
             var listType = genericList.MakeGenericType(elementType);
-            if (!node.Ⴍ().IsAssignableFrom(listType))
-                listType = node.Ⴍ();
+            if (!node.GetValueType().IsAssignableFrom(listType))
+                listType = node.GetValueType();
             var list = (IList) Activator.CreateInstance(listType);
 
             foreach (var record in records)
@@ -586,21 +586,21 @@ namespace KellermanSoftware.NinjaDatabasePro
                 var item = ReadRecord(record.GetTimestamp(), elementType, record.GetSize());
                 list.Add(item);
                 var child = new IFieldWrapper();
-                child.Ⴗ(item);
-                child.Ⴍ(elementType);
+                child.SetInstance(item);
+                child.SetValueType(elementType);
                 // The element type must expose a primary-key property convertible to Int64,
                 // otherwise building the list fails.
-                child.Ⴀ(Convert.ToInt64(GetPrimaryKeyProperty(elementType).GetValue(item, null)));
+                child.SetOffset(Convert.ToInt64(GetPrimaryKeyProperty(elementType).GetValue(item, null)));
                 queue.Enqueue(child);
             }
 
-            if (node.Ⴐ() != null)
+            if (node.GetField() != null)
             {
-                node.Ⴐ().SetValue(node.Ⴅ(), list);
+                node.GetField().SetValue(node.GetOwner(), list);
             }
-            else if (node.Ⴜ() != null)
+            else if (node.GetProperty() != null)
             {
-                node.Ⴜ().SetValue(node.Ⴅ(), list, null);
+                node.GetProperty().SetValue(node.GetOwner(), list, null);
             }
         }
 
