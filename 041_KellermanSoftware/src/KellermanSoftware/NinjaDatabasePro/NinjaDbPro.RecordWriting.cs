@@ -19,9 +19,9 @@ namespace KellermanSoftware.NinjaDatabasePro
         /// </summary>
         private void DeleteEntity(Indexing.IColumnDescriptor descriptor)
         {
-            IComparable<string> cacheKey = BuildCacheKey(descriptor.GetValueType(), descriptor.GetOffset());
-            object metadata = new Indexing.ColumnMetadata(descriptor.GetPayload());
-            freeSpace.Set(cacheKey as string, metadata as Indexing.ColumnMetadata);
+            string cacheKey = BuildCacheKey(descriptor.GetValueType(), descriptor.GetOffset());
+            Indexing.ColumnMetadata metadata = new Indexing.ColumnMetadata(descriptor.GetPayload());
+            freeSpace.Set(cacheKey, metadata);
         }
 
 		#region Private Methods
@@ -127,11 +127,11 @@ namespace KellermanSoftware.NinjaDatabasePro
             }
             else if (context.TypeIds.ContainsKey(type))
             {
-                object pageIndex = GetOrLoadPageIndex(storageStream);
+                Indexing.IIndex2 pageIndex = GetOrLoadPageIndex(storageStream);
 
-                object keys = (pageIndex as Indexing.IIndex2).GetPrimaryKeys(context.TypeIds[type]);
+                List<long> keys = pageIndex.GetPrimaryKeys(context.TypeIds[type]);
                 
-                long nextId = (keys as IList<long>).Count == 0 ? 1 : (keys as List<long>).Max() + 1;
+                long nextId = keys.Count == 0 ? 1 : keys.Max() + 1;
 
                 identityCounters.Add(type, nextId);
                 return nextId;
@@ -209,10 +209,10 @@ namespace KellermanSoftware.NinjaDatabasePro
             //Not a perfect fit
             if (recordLength < availableLength)
             {
-                object followingBlock = null;
+                Indexing.CharData followingBlock = null;
               
                 if (indexed)
-                    followingBlock = context.FreeBlocks.FindStartingAt(Indexing.BlockKind.Padding, (long) (offset + availableLength));
+                    followingBlock = context.FreeBlocks.FindStartingAt(Indexing.BlockKind.Padding, offset + availableLength);
 
                 // If no padding block follows, or the record is not indexed, a following Free
                 // block is looked for instead.
@@ -221,29 +221,29 @@ namespace KellermanSoftware.NinjaDatabasePro
 
                 if (!(followingBlock is Indexing.CharData))
                 {
-                    object remainder = new Indexing.CharData(Indexing.BlockKind.Free, (long) (offset + recordLength), (long) (availableLength - recordLength));
-                    context.FreeBlocks.Add(remainder as Indexing.CharData);
+                    Indexing.CharData remainder = new Indexing.CharData(Indexing.BlockKind.Free, offset + recordLength, availableLength - recordLength);
+                    context.FreeBlocks.Add(remainder);
                 }
                 else
                 {
-                    context.FreeBlocks.Remove(followingBlock as Indexing.CharData);
-                    long newOffset = (followingBlock as Indexing.CharData).GetOffset() - (availableLength - recordLength);
-                    long newLength = (followingBlock as Indexing.CharData).GetLength() + availableLength - recordLength;
-                    object merged = new Indexing.CharData((followingBlock as Indexing.CharData).GetKind(), newOffset, newLength);
-                    context.FreeBlocks.Add(merged as Indexing.CharData);
+                    context.FreeBlocks.Remove(followingBlock);
+                    long newOffset = followingBlock.GetOffset() - (availableLength - recordLength);
+                    long newLength = followingBlock.GetLength() + availableLength - recordLength;
+                    Indexing.CharData merged = new Indexing.CharData(followingBlock.GetKind(), newOffset, newLength);
+                    context.FreeBlocks.Add(merged);
                 }
 
                 // In a transaction the pending block at this offset is shrunk to the new record
                 // length, so it covers only the bytes now in use.
                 if (IsTransactionOpen)
                 {
-                    object pendingBlock = context.FreeBlocks.FindStartingAt(Indexing.BlockKind.Transaction, offset);
+                    Indexing.CharData pendingBlock = context.FreeBlocks.FindStartingAt(Indexing.BlockKind.Transaction, offset);
 
                     if (pendingBlock is Indexing.CharData)
                     {
-                        context.FreeBlocks.Remove(pendingBlock as Indexing.CharData);
-                        object resized = new Indexing.CharData((pendingBlock as Indexing.CharData).GetKind(), (pendingBlock as Indexing.CharData).GetOffset(), recordLength);
-                        context.FreeBlocks.Add(resized as Indexing.CharData);
+                        context.FreeBlocks.Remove(pendingBlock);
+                        Indexing.CharData resized = new Indexing.CharData(pendingBlock.GetKind(), pendingBlock.GetOffset(), recordLength);
+                        context.FreeBlocks.Add(resized);
                     }
                 }
             }
@@ -256,25 +256,25 @@ namespace KellermanSoftware.NinjaDatabasePro
 		/// </summary>
 		private bool TryWriteIntoFreeBlock(IStorageStream stream, long offset, byte[] data, int recordLength, int availableLength, bool indexed, out long newOffset)
         {
-            object pendingBlock = null;
+            Indexing.CharData pendingBlock = null;
 
             if (IsTransactionOpen)
                 pendingBlock = context.FreeBlocks.FindStartingAt(Indexing.BlockKind.Transaction, offset);
 
-            if (indexed && TryReuseFollowingBlock(stream, offset, data, recordLength, availableLength, pendingBlock as Indexing.CharData, out newOffset))
+            if (indexed && TryReuseFollowingBlock(stream, offset, data, recordLength, availableLength, pendingBlock, out newOffset))
                 return true;
 
-            object previousBlock = context.FreeBlocks.FindEndingAt(Indexing.BlockKind.Free, offset);
+            Indexing.CharData previousBlock = context.FreeBlocks.FindEndingAt(Indexing.BlockKind.Free, offset);
 
-            if (TryWriteIntoPreviousBlock(stream, previousBlock as Indexing.CharData, offset, data, recordLength, availableLength, pendingBlock as Indexing.CharData, out newOffset))
+            if (TryWriteIntoPreviousBlock(stream, previousBlock, offset, data, recordLength, availableLength, pendingBlock, out newOffset))
                 return true;
 
-            object nextBlock = context.FreeBlocks.FindStartingAt(Indexing.BlockKind.Free, offset + availableLength);
+            Indexing.CharData nextBlock = context.FreeBlocks.FindStartingAt(Indexing.BlockKind.Free, offset + availableLength);
 
-            if (TryWriteIntoNextBlock(stream, nextBlock as Indexing.CharData, offset, data, recordLength, availableLength, pendingBlock as Indexing.CharData, out newOffset))
+            if (TryWriteIntoNextBlock(stream, nextBlock, offset, data, recordLength, availableLength, pendingBlock, out newOffset))
                 return true;
 
-           return TryWriteIntoMergedBlocks(stream, previousBlock as Indexing.CharData, nextBlock as Indexing.CharData, data, recordLength, availableLength, pendingBlock as Indexing.CharData, out newOffset);
+           return TryWriteIntoMergedBlocks(stream, previousBlock, nextBlock, data, recordLength, availableLength, pendingBlock, out newOffset);
         }
 
 		/// <summary>
@@ -285,11 +285,11 @@ namespace KellermanSoftware.NinjaDatabasePro
 		private bool TryReuseFollowingBlock(IStorageStream stream, long offset, byte[] data, int recordLength, int availableLength, Indexing.CharData pendingBlock, out long newOffset)
         {
             newOffset = 0;
-            object paddingBlock = context.FreeBlocks.FindStartingAt(Indexing.BlockKind.Padding, (long) (offset + availableLength));
+            Indexing.CharData paddingBlock = context.FreeBlocks.FindStartingAt(Indexing.BlockKind.Padding, offset + availableLength);
 
             if (paddingBlock == null) return false;
 
-            if ((paddingBlock as Indexing.CharData).GetLength() + availableLength >= recordLength)
+            if (paddingBlock.GetLength() + availableLength >= recordLength)
             {
                 newOffset = offset;
 
@@ -297,28 +297,28 @@ namespace KellermanSoftware.NinjaDatabasePro
                 stream.WriteByte((byte)DataFormat);
                 WriteByteArray(stream, data);
 
-                context.FreeBlocks.Remove(paddingBlock as Indexing.CharData);
+                context.FreeBlocks.Remove(paddingBlock);
 
-                if ((paddingBlock as Indexing.CharData).GetLength() + availableLength > recordLength)
+                if (paddingBlock.GetLength() + availableLength > recordLength)
                 {
-                    long remainderOffset = (paddingBlock as Indexing.CharData).GetOffset() + recordLength - availableLength;
-                    long remainderLength = (paddingBlock as Indexing.CharData).GetLength() - (recordLength - availableLength);
-                    object remainder = new Indexing.CharData((paddingBlock as Indexing.CharData).GetKind(), remainderOffset, remainderLength);
-                    context.FreeBlocks.Add(remainder as Indexing.CharData);
+                    long remainderOffset = paddingBlock.GetOffset() + recordLength - availableLength;
+                    long remainderLength = paddingBlock.GetLength() - (recordLength - availableLength);
+                    Indexing.CharData remainder = new Indexing.CharData(paddingBlock.GetKind(), remainderOffset, remainderLength);
+                    context.FreeBlocks.Add(remainder);
                 }
 
                 if (pendingBlock != null)
                 {
                     context.FreeBlocks.Remove(pendingBlock);
 
-                    object resized = new Indexing.CharData(pendingBlock.GetKind(), newOffset, (long) (recordLength));
-                    context.FreeBlocks.Add(resized as Indexing.CharData);
+                    Indexing.CharData resized = new Indexing.CharData(pendingBlock.GetKind(), newOffset, recordLength);
+                    context.FreeBlocks.Add(resized);
                 }
                 return true;
             }
             // When the padding is too small, it is handed to CoalesceFreeSpace before the other
             // strategies run.
-            CoalesceFreeSpace(paddingBlock as Indexing.CharData);
+            CoalesceFreeSpace(paddingBlock);
             return false;
         }
 
@@ -343,16 +343,16 @@ namespace KellermanSoftware.NinjaDatabasePro
             if ((previousBlock.GetLength() + availableLength) > recordLength)
             {
                 long remainderLength = (previousBlock.GetLength() - (recordLength - availableLength));
-                object remainder = new Indexing.CharData(previousBlock.GetKind(), previousBlock.GetOffset(), remainderLength);
-                context.FreeBlocks.Add(remainder as Indexing.CharData);
+                Indexing.CharData remainder = new Indexing.CharData(previousBlock.GetKind(), previousBlock.GetOffset(), remainderLength);
+                context.FreeBlocks.Add(remainder);
             }
 
             if (pendingBlock != null)
             {
                 context.FreeBlocks.Remove(pendingBlock);
 
-                object moved = new Indexing.CharData(pendingBlock.GetKind(), newOffset, recordLength);
-                context.FreeBlocks.Add(moved as Indexing.CharData);
+                Indexing.CharData moved = new Indexing.CharData(pendingBlock.GetKind(), newOffset, recordLength);
+                context.FreeBlocks.Add(moved);
             }
 
             return true;
@@ -380,16 +380,16 @@ namespace KellermanSoftware.NinjaDatabasePro
             {
                 long remainderOffset = nextBlock.GetOffset() + recordLength - availableLength;
                 long remainderLength = nextBlock.GetLength() - (recordLength - availableLength);
-                object remainder = new Indexing.CharData(nextBlock.GetKind(), remainderOffset, remainderLength);
-                context.FreeBlocks.Add(remainder as Indexing.CharData);
+                Indexing.CharData remainder = new Indexing.CharData(nextBlock.GetKind(), remainderOffset, remainderLength);
+                context.FreeBlocks.Add(remainder);
             }
 
             if (pendingBlock != null)
             {
                 context.FreeBlocks.Remove(pendingBlock);
 
-                object resized = new Indexing.CharData(pendingBlock.GetKind(), newOffset, (long) recordLength);
-                context.FreeBlocks.Add(resized as Indexing.CharData);
+                Indexing.CharData resized = new Indexing.CharData(pendingBlock.GetKind(), newOffset, recordLength);
+                context.FreeBlocks.Add(resized);
             }
 
             return true;
@@ -419,16 +419,16 @@ namespace KellermanSoftware.NinjaDatabasePro
             {
                 long remainderOffset = (nextBlock.GetOffset() + recordLength - availableLength - previousBlock.GetLength());
                 long remainderLength = (nextBlock.GetLength() - (recordLength - availableLength - previousBlock.GetLength()));
-                object remainder = new Indexing.CharData(nextBlock.GetKind(), remainderOffset, remainderLength);
-                context.FreeBlocks.Add(remainder as Indexing.CharData);
+                Indexing.CharData remainder = new Indexing.CharData(nextBlock.GetKind(), remainderOffset, remainderLength);
+                context.FreeBlocks.Add(remainder);
             }
 
             if (pendingBlock != null)
             {
                 context.FreeBlocks.Remove(pendingBlock);
 
-                object moved = new Indexing.CharData(pendingBlock.GetKind(), newOffset, recordLength);
-                context.FreeBlocks.Add(moved as Indexing.CharData);
+                Indexing.CharData moved = new Indexing.CharData(pendingBlock.GetKind(), newOffset, recordLength);
+                context.FreeBlocks.Add(moved);
             }
 
             return true;
@@ -446,7 +446,7 @@ namespace KellermanSoftware.NinjaDatabasePro
 
             long offset;
 
-            object freeBlock = context.FreeBlocks.FindFit(Indexing.BlockKind.Free, (long)recordLength);
+            Indexing.CharData freeBlock = context.FreeBlocks.FindFit(Indexing.BlockKind.Free, recordLength);
 
             if (freeBlock == null)
             {
@@ -458,16 +458,16 @@ namespace KellermanSoftware.NinjaDatabasePro
             }
             else
             {
-                offset = stream.Seek((freeBlock as Indexing.CharData).GetOffset(), SeekOrigin.Begin);
+                offset = stream.Seek(freeBlock.GetOffset(), SeekOrigin.Begin);
 
-                context.FreeBlocks.Remove(freeBlock as Indexing.CharData);
+                context.FreeBlocks.Remove(freeBlock);
 
                 // Only the unused tail of the reused block stays free. An exact fit removes the
                 // block entirely.
-                if ((freeBlock as Indexing.CharData).GetLength() > recordLength)
+                if (freeBlock.GetLength() > recordLength)
                 {
-                    object remainder = new Indexing.CharData((freeBlock as Indexing.CharData).GetKind(), (freeBlock as Indexing.CharData).GetOffset() + recordLength, (freeBlock as Indexing.CharData).GetLength() - recordLength);
-                    context.FreeBlocks.Add(remainder as Indexing.CharData);
+                    Indexing.CharData remainder = new Indexing.CharData(freeBlock.GetKind(), freeBlock.GetOffset() + recordLength, freeBlock.GetLength() - recordLength);
+                    context.FreeBlocks.Add(remainder);
                 }
             }
 
@@ -477,16 +477,16 @@ namespace KellermanSoftware.NinjaDatabasePro
             if (IsTransactionOpen)
             {
                 // The pending block spans the whole reservation, padding included.
-                object pendingBlock = new Indexing.CharData(Indexing.BlockKind.Transaction, offset, recordLength);
-                context.FreeBlocks.Add(pendingBlock as Indexing.CharData);
+                Indexing.CharData pendingBlock = new Indexing.CharData(Indexing.BlockKind.Transaction, offset, recordLength);
+                context.FreeBlocks.Add(pendingBlock);
             }
          
             //calc index padding for updates to existing records
             if (indexed && IndexPadding > 0)
             {
                 WritePadding(stream, IndexPadding);
-                object paddingBlock = new Indexing.CharData(Indexing.BlockKind.Padding, offset + recordLength - IndexPadding, IndexPadding);
-                context.FreeBlocks.Add(paddingBlock as Indexing.CharData);
+                Indexing.CharData paddingBlock = new Indexing.CharData(Indexing.BlockKind.Padding, offset + recordLength - IndexPadding, IndexPadding);
+                context.FreeBlocks.Add(paddingBlock);
             }
 
             return offset;
@@ -536,11 +536,11 @@ namespace KellermanSoftware.NinjaDatabasePro
 		private byte[] ReadRecord(IStorageStream stream)
 		{
             EncodingFormat format = (EncodingFormat)stream.ReadByte();
-            object data = ReadByteArray(stream);
+            byte[] data = ReadByteArray(stream);
 
             //Always decompress first
             if (format == EncodingFormat.Compressed || format == EncodingFormat.EncryptedAndCompressed)
-                data = compression.DecompressBytes(data as byte[]);
+                data = compression.DecompressBytes(data);
 
             //Decrypt
             if (format == EncodingFormat.Encrypted || format == EncodingFormat.EncryptedAndCompressed)
@@ -549,10 +549,10 @@ namespace KellermanSoftware.NinjaDatabasePro
                 encryption.KeySize = EncryptionKeySize;
                 encryption.BlockSize = EncryptionBlockSize;
 
-                data = encryption.DecryptBytes(data as byte[], EncryptionPassword);
+                data = encryption.DecryptBytes(data, EncryptionPassword);
             }
 
-            return data as byte[];
+            return data;
         }
 
 		private int GetRecordSize(IStorageStream stream, long offset)
