@@ -254,8 +254,7 @@ namespace KellermanSoftware.NinjaDatabasePro
             // serialized index text.
             var serial = (string)Common.ChangeType(indexValue, typeof (Object), typeof (string));
             var temp = NonUniqueItems.Where(x => Common.Compare(x.GetIndexText(), serial));
-            var result = temp.Select(x => x.PrimaryKey).ToList();
-            return result as List<long>;
+            return temp.Select(x => x.PrimaryKey).ToList();
         }
 
         public override List<long> GetAllPrimaryKeysDescending()

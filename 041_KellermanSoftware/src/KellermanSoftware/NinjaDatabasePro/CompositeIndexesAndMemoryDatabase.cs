@@ -323,16 +323,14 @@ namespace KellermanSoftware.NinjaDatabasePro
             string indexValueString = (string)Common.ChangeType(indexValue, typeof(object), typeof(string));
             // A match can return several keys, because non-unique indexes allow repeats. If
             // nothing matches, the result is an empty list.
-            object result = Records.Where(x => Common.Compare(x.GetIndexText(), indexValueString)).Select(x => x.PrimaryKey).ToList();
-            return result as List<long>;
+            return Records.Where(x => Common.Compare(x.GetIndexText(), indexValueString)).Select(x => x.PrimaryKey).ToList();
         }
 
         public override List<long> GetAllPrimaryKeysDescending()
         {
             // The order comes from the serialized text, not the original typed values, so numbers
             // are compared as strings.
-            object result = Records.OrderByDescending(x => x.GetIndexText()).Select(x => x.PrimaryKey).ToList();
-            return result as List<long>;
+            return Records.OrderByDescending(x => x.GetIndexText()).Select(x => x.PrimaryKey).ToList();
         }
 
         /// <summary>
@@ -432,7 +430,7 @@ namespace KellermanSoftware.NinjaDatabasePro
             string value = ObjectArrayStringSerializer.Serialize(indexValues);
 
             //Get the index value for the primary key
-            object findIndex = Records.FirstOrDefault(t => t.PrimaryKey == primaryKey);
+            CompositeIndexRecord<T> findIndex = Records.FirstOrDefault(t => t.PrimaryKey == primaryKey);
 
             //Does this index already exist?
             if (findIndex == null)
@@ -441,22 +439,22 @@ namespace KellermanSoftware.NinjaDatabasePro
                 findIndex = new CompositeIndexRecord<T>(this, primaryKey, value);
                 // An update for an unknown key behaves like an insert, but no uniqueness check is
                 // made.
-                Records.Add(findIndex as CompositeIndexRecord<T>);
+                Records.Add(findIndex);
                 IsDirty = true;
                 NeedsSorted = true;
                 return;
             }
 
             //Only update the property if it has changed!
-            if ((findIndex as CompositeIndexRecord<T>).GetIndexText() != value as string)
+            if (findIndex.GetIndexText() != value)
             {
                 // Only real text changes mark the index as dirty and unsorted. The cached value is
                 // then cleared because it no longer matches the text.
                 IsDirty = true;
                 NeedsSorted = true;
 
-                (findIndex as CompositeIndexRecord<T>).SetIndexText(value as string);
-                ((CompositeIndexRecord<T>)findIndex).LazyValue = null;
+                findIndex.SetIndexText(value);
+                findIndex.LazyValue = null;
             }
         }
 

@@ -365,13 +365,13 @@ namespace Indexing
         /// </summary>
         public override string ToString()
         {
-            object obj = new StringBuilder();
-            (obj as StringBuilder).Append("{ ");
-            (obj as StringBuilder).Append(this.first);
-            (obj as StringBuilder).Append(", ");
-            (obj as StringBuilder).Append(this.second);
-            (obj as StringBuilder).Append(" }");
-            return ((StringBuilder)obj).ToString();
+            StringBuilder sb = new StringBuilder();
+            sb.Append("{ ");
+            sb.Append(this.first);
+            sb.Append(", ");
+            sb.Append(this.second);
+            sb.Append(" }");
+            return sb.ToString();
         }
 
         /// <summary>
@@ -393,12 +393,12 @@ namespace Indexing
         /// </summary>
         public override int GetHashCode()
         {
-            var num = 777757106;
+            var hash = 777757106;
             // EqualityComparer<TFirst>.Default returns 0 for a null part, so a null First hashes
             // without throwing.
-            num = ((-1521134295 * num)) + EqualityComparer<TFirst>.Default.GetHashCode(this.first);
-            num = ((-1521134295 * num)) + EqualityComparer<TSecond>.Default.GetHashCode(this.second);
-            return num;
+            hash = ((-1521134295 * hash)) + EqualityComparer<TFirst>.Default.GetHashCode(this.first);
+            hash = ((-1521134295 * hash)) + EqualityComparer<TSecond>.Default.GetHashCode(this.second);
+            return hash;
         }
     }
 

@@ -35,7 +35,7 @@ namespace KellermanSoftware.NinjaDatabasePro
                 var tableId = GetTableId(table);
                 var index = indexManager.FindIndexByName(tableId, indexName);
 
-                return index as IIndex;
+                return index;
             }
         }
 
@@ -48,7 +48,7 @@ namespace KellermanSoftware.NinjaDatabasePro
             {
                 // The "as" cast turns a missing index or one of the wrong type into null, and
                 // either case ends up in the exception below.
-                object index = (this.GetIndex<T>(indexName)) as FullTextIndex<T>;
+                FullTextIndex<T> index = this.GetIndex<T>(indexName) as FullTextIndex<T>;
                 if (!(index is FullTextIndex<T>))
                 {
                     throw new NinjaDbProException("Index must be of type FullTextIndex<T>: " + indexName);
@@ -57,8 +57,7 @@ namespace KellermanSoftware.NinjaDatabasePro
                 // Cached lazy values for this index are cleared before searching, so the results
                 // do not carry values from earlier reads.
                 indexManager.ClearIndexLazyValues<T>(indexName);
-                object record = (index as FullTextIndex<T>).SearchByRegex(searchRegex);
-                return record as List<SingleIndexRecord<T, string>>;
+                return index.SearchByRegex(searchRegex);
             }
         }
 
@@ -69,15 +68,14 @@ namespace KellermanSoftware.NinjaDatabasePro
         {
             lock (syncLock)
             {
-                object index = (this.GetIndex<T>(indexName)) as FullTextIndex<T>;
+                FullTextIndex<T> index = this.GetIndex<T>(indexName) as FullTextIndex<T>;
                 if (index == null)
                 {
                     throw new NinjaDbProException("Index must be of type FullTextIndex<T>: " + indexName);
                 }
 
                 indexManager.ClearIndexLazyValues<T>(indexName);
-                object record = (index as FullTextIndex<T>).SearchPhrase(phrase, ignoreCase);
-                return record as List<SingleIndexRecord<T, string>>;
+                return index.SearchPhrase(phrase, ignoreCase);
             }
         }
 
@@ -88,15 +86,14 @@ namespace KellermanSoftware.NinjaDatabasePro
         {
             lock (syncLock)
             {
-                object index = (this.GetIndex<T>(indexName)) as FullTextIndex<T>;
+                FullTextIndex<T> index = this.GetIndex<T>(indexName) as FullTextIndex<T>;
                 if (index == null)
                 {
                     throw new NinjaDbProException("Index must be of type FullTextIndex<T>: " + indexName);
                 }
 
                 indexManager.ClearIndexLazyValues<T>(indexName);
-                object record = (index as FullTextIndex<T>).SearchAllKeywords(keywords, ignoreCase);
-                return record as List<SingleIndexRecord<T, string>>;
+                return index.SearchAllKeywords(keywords, ignoreCase);
             }
         }
 
@@ -107,15 +104,14 @@ namespace KellermanSoftware.NinjaDatabasePro
         {
             lock (syncLock)
             {
-                object index = (this.GetIndex<T>(indexName)) as FullTextIndex<T>;
+                FullTextIndex<T> index = this.GetIndex<T>(indexName) as FullTextIndex<T>;
                 if (index == null)
                 {
                     throw new NinjaDbProException("Index must be of type FullTextIndex<T>: " + indexName);
                 }
 
                 indexManager.ClearIndexLazyValues<T>(indexName);
-                object record = (index as FullTextIndex<T>).SearchAnyKeywords(keywords, ignoreCase);
-                return record as List<SingleIndexRecord<T, string>>;
+                return index.SearchAnyKeywords(keywords, ignoreCase);
             }
         }
 
@@ -128,12 +124,12 @@ namespace KellermanSoftware.NinjaDatabasePro
         public void AddFullTextIndex<T>(string indexName, string propertyName) where T : class, new()
         {
             var index = new FullTextIndex<T>();
-            (index as FullTextIndex<T>).IndexName = indexName;
-            (index as FullTextIndex<T>).PropertyName = propertyName;
-            (index as FullTextIndex<T>).Style = IndexStyle.NonUnique;
+            index.IndexName = indexName;
+            index.PropertyName = propertyName;
+            index.Style = IndexStyle.NonUnique;
             // A full-text index is always non-unique and keyed by string. It goes through
             // AddIndex, so it is rebuilt right away.
-            AddIndex<T, string>(index as FullTextIndex<T>);
+            AddIndex<T, string>(index);
         }
 
         /// <summary>
@@ -540,8 +536,7 @@ namespace KellermanSoftware.NinjaDatabasePro
                 // records returned load fresh data.
                 indexManager.ClearIndexLazyValues<T>(indexName);
 
-                object result = indexManager.QuerySingleIndex<T, TIndex>(indexName);
-                return result as List<SingleIndexRecord<T, TIndex>>;
+                return indexManager.QuerySingleIndex<T, TIndex>(indexName);
             }
         }
 
@@ -560,8 +555,7 @@ namespace KellermanSoftware.NinjaDatabasePro
 
                 indexManager.ClearIndexLazyValues<T>(indexName);
 
-                object result = indexManager.QueryCompositeIndex<T>(indexName);
-                return result as List<CompositeIndexRecord<T>>;
+                return indexManager.QueryCompositeIndex<T>(indexName);
             }
         }
 
@@ -582,8 +576,7 @@ namespace KellermanSoftware.NinjaDatabasePro
 
                 indexManager.ClearIndexLazyValues<T>(indexName);
 
-                object result = indexManager.FindSingleIndexRecords<T, TIndex>(indexName, valueToFind);
-                return result as List<SingleIndexRecord<T, TIndex>>;
+                return indexManager.FindSingleIndexRecords<T, TIndex>(indexName, valueToFind);
             }
         }
 
@@ -602,8 +595,7 @@ namespace KellermanSoftware.NinjaDatabasePro
 
                 indexManager.ClearIndexLazyValues<T>(indexName);
 
-                object result = indexManager.FindCompositeIndexRecords<T>(indexName, valuesToFind);
-                return result as List<CompositeIndexRecord<T>>;
+                return indexManager.FindCompositeIndexRecords<T>(indexName, valuesToFind);
             }
         }
 
@@ -726,11 +718,11 @@ namespace KellermanSoftware.NinjaDatabasePro
         private bool IsNewRecord(object row)
         {
             System.Type type = row.GetType();
-            object insertFlag = GetInsertFlagProperty(type);
+            PropertyInfo insertFlag = GetInsertFlagProperty(type);
             // A record counts as new when the type has no insert-flag property or when that flag
             // is true. Only when the flag exists and is false does the primary key decide, where a
             // key of 0 means new.
-            if (!(insertFlag is PropertyInfo) || (bool)((PropertyInfo)insertFlag).GetValue(row, null))
+            if (!(insertFlag is PropertyInfo) || (bool)insertFlag.GetValue(row, null))
             {
                 return true;
             }
@@ -767,10 +759,10 @@ namespace KellermanSoftware.NinjaDatabasePro
         public T SavePartial<T>(T value, List<string> fieldsOrPropertiesToSave) where T : class, new()
         {
             System.Type type = typeof(T);
-            object pk = GetPrimaryKeyProperty(type);
+            PropertyInfo pk = GetPrimaryKeyProperty(type);
 
             //Have to load any previous data and update only the properties/fields passed in
-            long primaryKey = Convert.ToInt64((pk as PropertyInfo).GetValue(value, null));
+            long primaryKey = Convert.ToInt64(pk.GetValue(value, null));
 
             T loadedFromDisk;
             // A key of 0 marks an unsaved object, so the merge starts from a fresh default
@@ -791,7 +783,7 @@ namespace KellermanSoftware.NinjaDatabasePro
 
             //Save and return the actual object on disk
             T saveResult = Save<T>(loadedFromDisk);
-            (pk as PropertyInfo).SetValue(value, ((PropertyInfo)pk).GetValue(saveResult, null), null);
+            pk.SetValue(value, pk.GetValue(saveResult, null), null);
             return saveResult;
         }
 
@@ -808,7 +800,7 @@ namespace KellermanSoftware.NinjaDatabasePro
 
                 System.Type type = typeof(T);
                 PropertyInfo pkProperty = GetPrimaryKeyProperty(type);
-                object deleteFlag = GetSoftDeleteProperty(type);
+                PropertyInfo deleteFlag = GetSoftDeleteProperty(type);
 
                 System.Collections.Generic.List<int> indexesToDelete = new System.Collections.Generic.List<int>();
 
@@ -829,9 +821,9 @@ namespace KellermanSoftware.NinjaDatabasePro
                         // A row whose soft-delete property is true is deleted by its primary key
                         // instead of saved. Its position is remembered so it can be removed from
                         // the returned list.
-                        if (deleteFlag is PropertyInfo && (bool)((PropertyInfo)deleteFlag).GetValue(list[i], null))
+                        if (deleteFlag is PropertyInfo && (bool)deleteFlag.GetValue(list[i], null))
                         {
-                            long primaryKey = Convert.ToInt64((pkProperty as PropertyInfo).GetValue(list[i], null));
+                            long primaryKey = Convert.ToInt64(pkProperty.GetValue(list[i], null));
                             DeleteRecord(type, primaryKey);
                             indexesToDelete.Add(i);
                         }
@@ -898,13 +890,13 @@ namespace KellermanSoftware.NinjaDatabasePro
             {
                 System.Type type = typeof(T);
 
-                object pk = GetPrimaryKeyProperty(type);
+                GetPrimaryKeyProperty(type);
 
                 // Returns 0 when the type has no cached key property. Otherwise the row is deleted
                 // through its key value.
                 if (keyPropertyCache.ContainsKey(type))
                 {
-                    return Delete<T>(Convert.ToInt64((keyPropertyCache[type] as PropertyInfo).GetValue(row, null)));
+                    return Delete<T>(Convert.ToInt64(keyPropertyCache[type].GetValue(row, null)));
                 }
 
                 return 0;

@@ -251,7 +251,7 @@ namespace KellermanSoftware.NinjaDatabasePro
 
         public override List<SingleIndexRecord<T, TIndex>> GetIndexRecordExactMatch(TIndex indexValue)
         {
-            object result = new List<SingleIndexRecord<T, TIndex>>();
+            List<SingleIndexRecord<T, TIndex>> result = new List<SingleIndexRecord<T, TIndex>>();
 
             // A unique index answers from the dictionary in constant time. Other styles scan the
             // list and use Common.Compare instead of dictionary equality.
@@ -259,13 +259,13 @@ namespace KellermanSoftware.NinjaDatabasePro
             {
                 if (UniqueItems.ContainsKey(indexValue))
                 {
-                    ((List<SingleIndexRecord<T, TIndex>>)result).Add(UniqueItems[indexValue]);
+                    result.Add(UniqueItems[indexValue]);
                 }
             }
             else
-                (result as List<SingleIndexRecord<T, TIndex>>).AddRange(NonUniqueItems.Where(x => Common.Compare(x.Index, indexValue)));
+                result.AddRange(NonUniqueItems.Where(x => Common.Compare(x.Index, indexValue)));
 
-            return result as List<SingleIndexRecord<T, TIndex>>;
+            return result;
         }
 
         /// <summary>
@@ -275,8 +275,7 @@ namespace KellermanSoftware.NinjaDatabasePro
         public override List<long> GetAllPrimaryKeysDescending()
         {
             // This sorts a fresh sequence each call and does not consult or clear NeedsSorted.
-            object result = NonUniqueItems.OrderByDescending(x => x.Index);			
-			return  (result as IOrderedEnumerable<SingleIndexRecord<T, TIndex>>).Select(x => x.PrimaryKey).ToList();
+			return NonUniqueItems.OrderByDescending(x => x.Index).Select(x => x.PrimaryKey).ToList();
         }
 
         /// <summary>

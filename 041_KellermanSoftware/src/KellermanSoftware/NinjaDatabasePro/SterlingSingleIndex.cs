@@ -90,8 +90,7 @@ namespace KellermanSoftware.NinjaDatabasePro
             // Converts the search value to TIndex so it can be compared with each stored index.
             TIndex serial = (TIndex)Common.ChangeType(indexValue, typeof(Object), typeof(TIndex));
             var temp = Records.Where(x => Common.Compare(x.Index, (TIndex)serial));
-            var result = temp.Select(x => x.PrimaryKey).ToList();
-            return result as List<long>;
+            return temp.Select(x => x.PrimaryKey).ToList();
         }
 
         public override List<long> GetAllPrimaryKeysDescending()
