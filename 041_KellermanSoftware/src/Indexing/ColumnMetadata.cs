@@ -29,9 +29,8 @@ namespace Indexing
         /// The state of one NinjaDbPro instance. Several members are one value under two names
         /// (the engine's files use both): the type table (TypeTable, TypeIds, TableIds, Types),
         /// the block map (RecordIndex, BlockMap, FreeBlocks), the page index (PageIndex, Graph),
-        /// the storage (Storage, Providers), the relations between tables (IndexTable,
-        /// RelatedTypes, TableIndexes), the record size cache (RecordSizes, RecordCache) and the deleted rows
-        /// (RowsDeleted, CascadeCount).
+        /// the relations between tables (IndexTable, RelatedTypes, TableIndexes) and the deleted
+        /// rows (RowsDeleted, CascadeCount).
         /// </summary>
         internal sealed class DatabaseContext
         {
@@ -114,13 +113,10 @@ namespace Indexing
                 }
             }
 
-            public IStorage Providers { get { return Storage; } }
             public IIndex2 Graph { get { return PageIndex; } }
             public RecordIndex BlockMap { get { return RecordIndex; } }
             public RecordIndex FreeBlocks { get { return RecordIndex; } }
             public Dictionary<int, List<int>> TableIndexes { get { return IndexTable; } }
-            public Dictionary<long, int> RecordCache { get { return RecordSizes; } }
-            public SchemaManager IndexFile { get { return SchemaManager; } }
         }
 
         /// <summary>

@@ -263,7 +263,7 @@ namespace KellermanSoftware.NinjaDatabasePro
         /// </summary>
         public void Dispose()
         {
-            Dispose2(true);
+            Dispose(true);
         }
 
         /// <summary>
@@ -290,7 +290,7 @@ namespace KellermanSoftware.NinjaDatabasePro
         /// Disposes the database
         /// </summary>
         /// <param name="disposing">True if disposing, false if not</param>
-        private void Dispose2(bool disposing)
+        private void Dispose(bool disposing)
         {
             lock (syncLock)
             {

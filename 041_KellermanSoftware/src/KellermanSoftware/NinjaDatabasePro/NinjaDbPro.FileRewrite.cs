@@ -220,7 +220,7 @@ namespace KellermanSoftware.NinjaDatabasePro
             // Places the old stream at the start of the record area so it lines up with the new
             // file, which has just had its header tables written.
             storageStream.Seek(GetHeaderSize(), SeekOrigin.Begin);
-            using (var newStream = context.Providers.StreamFactory(GetTempFilePath(), FileMode.Create,
+            using (var newStream = context.Storage.StreamFactory(GetTempFilePath(), FileMode.Create,
                 FileAccess.ReadWrite))
             {
                 WriteVersion(newStream, DatabaseFileVersion);
@@ -249,7 +249,7 @@ namespace KellermanSoftware.NinjaDatabasePro
                             context.Graph.UpdateStreamPosition(positionMove);
                         }
 
-                        context.Providers.CopyStream(storageStream, newStream);
+                        context.Storage.CopyStream(storageStream, newStream);
                     }
                 }
                 else
@@ -292,13 +292,13 @@ namespace KellermanSoftware.NinjaDatabasePro
                 // The rewritten temp file replaces the storage file: the old stream is closed, the
                 // file is recreated empty, and the temp contents are copied in from the start.
                 storageStream.Dispose();
-                storageStream = context.Providers.StreamFactory(GetIndexFilePath(), FileMode.Create,
+                storageStream = context.Storage.StreamFactory(GetIndexFilePath(), FileMode.Create,
                     FileAccess.ReadWrite);
                 newStream.Seek(0, SeekOrigin.Begin);
-                context.Providers.CopyStream(newStream, storageStream);
+                context.Storage.CopyStream(newStream, storageStream);
             }
 
-            context.Providers.DeleteFile(GetTempFilePath());
+            context.Storage.DeleteFile(GetTempFilePath());
             // The journal is flushed only after a merge, since only then have deletions been
             // applied.
             bool saveNeedsLock = needIndex;
@@ -344,11 +344,11 @@ namespace KellermanSoftware.NinjaDatabasePro
             long newSize;
             // Both caches are cleared before every record is streamed in sequence, so cached
             // objects cannot refer to old positions.
-            context.RecordCache.Clear();
+            context.RecordSizes.Clear();
             context.Serializer.ClearCache();
             var pageIndex = GetOrLoadPageIndex(storageStream);
 
-            using (var newStream = context.Providers.StreamFactory(GetTempFilePath(), FileMode.Create, FileAccess.ReadWrite))
+            using (var newStream = context.Storage.StreamFactory(GetTempFilePath(), FileMode.Create, FileAccess.ReadWrite))
             {
                 WriteVersion(newStream, DatabaseFileVersion);
 
@@ -417,12 +417,12 @@ namespace KellermanSoftware.NinjaDatabasePro
                 newSize = context.DataStream.Length - newStream.Length;
                 context.DataStream.Dispose();
 
-                context.DataStream = context.Providers.StreamFactory(GetDataFilePath(), FileMode.Create, FileAccess.ReadWrite);
+                context.DataStream = context.Storage.StreamFactory(GetDataFilePath(), FileMode.Create, FileAccess.ReadWrite);
                 newStream.Seek(0, SeekOrigin.Begin);
-                context.Providers.CopyStream(newStream, context.DataStream);
+                context.Storage.CopyStream(newStream, context.DataStream);
             }
 
-            context.Providers.DeleteFile(GetTempFilePath());
+            context.Storage.DeleteFile(GetTempFilePath());
 
             // The index file is written again from the moved page index, and the free space is
             // counted anew.

@@ -683,9 +683,9 @@ namespace KellermanSoftware.NinjaDatabasePro
 
                     // The third file path is deleted as well, so no index file from an earlier
                     // database is picked up when a new one is created in the same directory.
-                    if (this.Storage.FileExists(context.IndexFile.GetFilePath()))
+                    if (this.Storage.FileExists(context.SchemaManager.GetFilePath()))
                     {
-                        this.Storage.DeleteFile(context.IndexFile.GetFilePath());
+                        this.Storage.DeleteFile(context.SchemaManager.GetFilePath());
                     }
 
                     context.PageIndex = null;

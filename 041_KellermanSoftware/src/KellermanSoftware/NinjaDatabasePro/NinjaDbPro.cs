@@ -459,10 +459,10 @@ namespace KellermanSoftware.NinjaDatabasePro
                 // shorter entry throws here instead of failing in Array.Copy.
                 this.ValidateNonNegative("Deserialize", "SchemaCollection", allBytes.Length - 4);
 
-                var array = new byte[allBytes.Length - 4];
-                Array.Copy(allBytes, 4, array, 0, array.Length);
+                var nameBytes = new byte[allBytes.Length - 4];
+                Array.Copy(allBytes, 4, nameBytes, 0, nameBytes.Length);
 
-                var typeName = context.Serializer.Deserialize<string>(array);
+                var typeName = context.Serializer.Deserialize<string>(nameBytes);
                 var type = Serializer.GetCustomType(typeName, Strings.DbEngineTypeMissing);
                 // The first 4 bytes of the entry are the type index. A type name that appears
                 // twice makes Dictionary.Add throw.
