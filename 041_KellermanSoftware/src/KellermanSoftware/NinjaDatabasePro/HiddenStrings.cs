@@ -1,4 +1,4 @@
-// The string decoders that the engine calls exist nowhere (PLAN.md "Hidden strings"). Each is
+// The string decoders that the engine calls exist nowhere. Each is
 // declared once, with the signature its callers use, and returns a stable token made from its own
 // arguments: not a decoding and not the hidden text. Texts left unknown are listed in the README.
 using System;
