@@ -245,15 +245,15 @@ namespace KellermanSoftware.NinjaDatabasePro
         /// <summary>
         /// Returns a generated list of indexes
         /// </summary>
-        /// <param name="x">Type to examine</param>
+        /// <param name="type">Type to examine</param>
         /// <returns>List of table indexes</returns>
-        private List<string> GetTableIndexes(Type x)
+        private List<string> GetTableIndexes(Type type)
         {
             var returnValue = new List<string>();
             // This expects every table type to have a primary key property.
-            returnValue.Add(GetPrimaryKeyProperty(x).Name);
+            returnValue.Add(GetPrimaryKeyProperty(type).Name);
 
-            var tableId = GetTableId(x);
+            var tableId = GetTableId(type);
             returnValue.AddRange(indexManager.GetIndexNames(tableId));
             return returnValue;
         }
@@ -326,27 +326,27 @@ namespace KellermanSoftware.NinjaDatabasePro
 
         #region Helpers
 
-        private static Type GetTypeKey(KeyValuePair<Type, int> x)
+        private static Type GetTypeKey(KeyValuePair<Type, int> entry)
         {
-            return x.Key;
+            return entry.Key;
         }
 
-        private static bool IsColumnField(FieldInfo x)
+        private static bool IsColumnField(FieldInfo field)
         {
-            return x.GetCustomAttributes(typeof(IgnoreColumnAttribute), false).Count() == 0;
+            return field.GetCustomAttributes(typeof(IgnoreColumnAttribute), false).Count() == 0;
         }
 
-        private static bool IsWritableColumnProperty(PropertyInfo x)
+        private static bool IsWritableColumnProperty(PropertyInfo property)
         {
             // A property counts only if it has a public setter and is not marked IgnoreColumn,
             // because the loader needs to assign it.
-            return x.GetCustomAttributes(typeof(IgnoreColumnAttribute), false).Count() == 0 && x.GetSetMethod() != null;
+            return property.GetCustomAttributes(typeof(IgnoreColumnAttribute), false).Count() == 0 && property.GetSetMethod() != null;
         }
 
-        private static long GetRecordId(BlockInfo x)
+        private static long GetRecordId(BlockInfo block)
         {
             // This returns the record's storage position, not its key.
-            return x.GetValue();
+            return block.GetValue();
         }
 
         #endregion

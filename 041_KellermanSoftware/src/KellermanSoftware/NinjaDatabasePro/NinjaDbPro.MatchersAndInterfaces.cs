@@ -21,10 +21,10 @@ namespace KellermanSoftware.NinjaDatabasePro
             /// shorter array throws IndexOutOfRangeException, and an unset Field throws
             /// NullReferenceException.
             /// </summary>
-            public bool MatchesColumnName(string[] x)
+            public bool MatchesColumnName(string[] entry)
             {
                 // Ordinal, case-sensitive string comparison.
-                return (x[1] == Field.Name);
+                return (entry[1] == Field.Name);
             }
         }
 
@@ -41,9 +41,9 @@ namespace KellermanSoftware.NinjaDatabasePro
             /// declaring type and its metadata value is the same reference as Column's cached
             /// value. Both tests compare references, not contents.
             /// </summary>
-            public bool Matches(Indexing.FieldDescriptor x)
+            public bool Matches(Indexing.FieldDescriptor descriptor)
             {
-                return ((object)x.GetValueType() == (object)Column.GetMetadataDeclaringType() && (x.GetMetadataValue() == Column.GetCachedValue()));
+                return ((object)descriptor.GetValueType() == (object)Column.GetMetadataDeclaringType() && (descriptor.GetMetadataValue() == Column.GetCachedValue()));
             }
         }
 
@@ -59,9 +59,9 @@ namespace KellermanSoftware.NinjaDatabasePro
             /// <summary>
             /// Compares by reference, so a boxed value type matches only the same boxed instance.
             /// </summary>
-            public bool Matches(Indexing.FieldDescriptor x)
+            public bool Matches(Indexing.FieldDescriptor descriptor)
             {
-                return (x.GetMetadataValue() == Value);
+                return (descriptor.GetMetadataValue() == Value);
             }
         }
 
@@ -74,9 +74,9 @@ namespace KellermanSoftware.NinjaDatabasePro
             {
             }
 
-            public bool Matches(Indexing.FieldDescriptor x)
+            public bool Matches(Indexing.FieldDescriptor descriptor)
             {
-                return (x.GetMetadataValue() == Value);
+                return (descriptor.GetMetadataValue() == Value);
             }
         }
 
@@ -97,18 +97,18 @@ namespace KellermanSoftware.NinjaDatabasePro
             /// FirstColumn and SecondColumn must be set before calling, or this throws
             /// NullReferenceException.
             /// </summary>
-            public bool MatchesFirst(Indexing.PageHeader x)
+            public bool MatchesFirst(Indexing.PageHeader header)
             {
-                return (((x.GetSlot() == Group) && (x.GetRowCount() == Index)) && (x.GetSize() == SecondColumn.GetOffset()));
+                return (((header.GetSlot() == Group) && (header.GetRowCount() == Index)) && (header.GetSize() == SecondColumn.GetOffset()));
             }
 
             /// <summary>
             /// Same Group and Index test as MatchesFirst, but here the header's offset must equal
             /// FirstColumn's offset.
             /// </summary>
-            public bool MatchesSecond(Indexing.PageHeader x)
+            public bool MatchesSecond(Indexing.PageHeader header)
             {
-                return (((x.GetSlot() == Group) && (x.GetRowCount() == Index)) && (x.GetOffset() == FirstColumn.GetOffset()));
+                return (((header.GetSlot() == Group) && (header.GetRowCount() == Index)) && (header.GetOffset() == FirstColumn.GetOffset()));
             }
         }
     }
@@ -338,10 +338,10 @@ namespace Indexing
         private readonly TFirst first;
         private readonly TSecond second;
 
-        public CompositeKey(TFirst x, TSecond y)
+        public CompositeKey(TFirst first, TSecond second)
         {
-            this.first = x;
-            this.second = y;
+            this.first = first;
+            this.second = second;
         }
 
         public TFirst First
@@ -379,10 +379,10 @@ namespace Indexing
         /// parts match under their default comparers. A null argument or any other type gives
         /// false.
         /// </summary>
-        public override bool Equals(object x)
+        public override bool Equals(object obj)
         {
-            object y = x as CompositeKey<TFirst, TSecond>;
-            return ((y != null) && (EqualityComparer<TFirst>.Default.Equals(this.first, (y as CompositeKey<TFirst, TSecond>).first) && EqualityComparer<TSecond>.Default.Equals(this.second, (y as CompositeKey<TFirst, TSecond>).second)));
+            CompositeKey<TFirst, TSecond> other = obj as CompositeKey<TFirst, TSecond>;
+            return ((other != null) && (EqualityComparer<TFirst>.Default.Equals(this.first, other.first) && EqualityComparer<TSecond>.Default.Equals(this.second, other.second)));
         }
 
         /// <summary>
