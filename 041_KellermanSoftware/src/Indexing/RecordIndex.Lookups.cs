@@ -11,13 +11,13 @@ namespace Indexing
     {
         public void Add(CharData record)
         {
-            Add2(record);
+            AddRecord(record);
         }
 
         public void Remove(CharData record)
         {
             if (record != null)
-                Remove2(record);
+                RemoveRecord(record);
         }
 
         public void Reset()

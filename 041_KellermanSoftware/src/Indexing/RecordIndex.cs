@@ -30,7 +30,7 @@ namespace Indexing {
 			tables.ByEnd.Clear();
 		}
 
-		public void Add2(CharData record)
+		public void AddRecord(CharData record)
 		{
 			records.Add(record);
 
@@ -74,7 +74,7 @@ namespace Indexing {
 			tables.ByEnd.Add(record.GetKind(), newByEnd);
 		}
 
-		public void Remove2(CharData record)
+		public void RemoveRecord(CharData record)
 		{
 			records.Remove(record);
 
