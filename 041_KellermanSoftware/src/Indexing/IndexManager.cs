@@ -199,7 +199,7 @@ namespace Indexing
             }
 
 
-            return (index as BaseCompositeIndex<T>).GetIndexRecordExactMatch(values);
+            return compositeIndex.GetIndexRecordExactMatch(values);
         }
 
         /// <summary>
@@ -267,7 +267,7 @@ namespace Indexing
                 // An index that is neither single nor composite stays empty after the clear.
                 if (singleIndex is ISingleIndex)
                 {
-                    Insert(singleIndex as ISingleIndex, objectType, entity, key);
+                    Insert(singleIndex, objectType, entity, key);
                 }
                 else if (compositeIndex is ICompositeIndex)
                 {
@@ -314,7 +314,7 @@ namespace Indexing
 
                     if (singleIndex is ISingleIndex)
                     {
-                        Insert(singleIndex as ISingleIndex, objectType, entity, key);
+                        Insert(singleIndex, objectType, entity, key);
                     }
                     else if (compositeIndex is ICompositeIndex)
                     {
@@ -379,7 +379,7 @@ namespace Indexing
         {
             BaseSingleIndex<T, TO> index = new SingleIndex<T, TO>();
             index.IndexName = indexName;
-            (index as SingleIndex<T, TO>).PropertyName = propertyName;
+            index.PropertyName = propertyName;
             index.Style = style;
 
             AddSingleIndex(index);
@@ -426,9 +426,9 @@ namespace Indexing
         public void CreateCompositeIndex<T>(string indexName, List<string> propertyList, IndexStyle style) where T : class, new()
         {
             BaseCompositeIndex<T> index = new CompositeIndex<T>();
-            (index as CompositeIndex<T>).IndexName = indexName;
+            index.IndexName = indexName;
             index.Properties = propertyList;
-            (index as CompositeIndex<T>).Style = style;
+            index.Style = style;
 
             AddCompositeIndex(index);
         }
@@ -623,7 +623,7 @@ namespace Indexing
 
                 if (singleIndex is ISingleIndex)
                 {
-                    Insert(singleIndex as ISingleIndex, objectType, item, primaryKey);
+                    Insert(singleIndex, objectType, item, primaryKey);
                 }
                 else
                 {
@@ -631,7 +631,7 @@ namespace Indexing
 
                     if (compositeIndex is ICompositeIndex)
                     {
-                        Insert(compositeIndex as ICompositeIndex, objectType, item, primaryKey);
+                        Insert(compositeIndex, objectType, item, primaryKey);
                     }
                 }
             }
@@ -650,9 +650,9 @@ namespace Indexing
         /// </summary>
         private void Insert(ICompositeIndex singleIndex, Type objectType, object item, long primaryKey)
         {
-            object list = GetCompositeKeyValues(singleIndex, objectType, item);
+            List<object> list = GetCompositeKeyValues(singleIndex, objectType, item);
 
-            singleIndex.Insert(primaryKey, list as List<object>);
+            singleIndex.Insert(primaryKey, list);
         }
 
         /// <summary>
@@ -674,7 +674,7 @@ namespace Indexing
 
                 if (singleIndex is ISingleIndex)
                 {
-                    Update((ISingleIndex)singleIndex, objectType, item, primaryKey);
+                    Update(singleIndex, objectType, item, primaryKey);
                 }
                 else
                 {
@@ -682,7 +682,7 @@ namespace Indexing
 
                     if (compositeIndex is ICompositeIndex)
                     {
-                        Update((ICompositeIndex)compositeIndex, objectType, item, primaryKey);
+                        Update(compositeIndex, objectType, item, primaryKey);
                     }
                 }
             }
@@ -696,8 +696,8 @@ namespace Indexing
 
         private void Update(ICompositeIndex singleIndex, Type objectType, object item, long primaryKey)
         {
-            object list = GetCompositeKeyValues(singleIndex, objectType, item);
-            singleIndex.Update(primaryKey, list as List<object>);
+            List<object> list = GetCompositeKeyValues(singleIndex, objectType, item);
+            singleIndex.Update(primaryKey, list);
         }
 
         /// <summary>

@@ -190,7 +190,7 @@ namespace KellermanSoftware.NinjaDatabasePro
             }
 
             //If the newIndex and same existingIndex we don't need to update anything
-            if (Common.Compare(((SingleIndexRecord<T, TIndex>)existingObject).Index, newIndex))
+            if (Common.Compare(existingObject.Index, newIndex))
             {
                 return;
             }
@@ -198,8 +198,8 @@ namespace KellermanSoftware.NinjaDatabasePro
             {
                 IsDirty = true;
                 NeedsSorted = true;
-                ((SingleIndexRecord<T, TIndex>)existingObject).Index = newIndex;
-                (existingObject as SingleIndexRecord<T, TIndex>).LazyValue = null;
+                existingObject.Index = newIndex;
+                existingObject.LazyValue = null;
             }
         }
 
