@@ -90,8 +90,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             {
                 return Tuple.Create<bool, long>(true, attempt.Item2);
             }
-            Tuple<bool, long> result = await GrowIntoSurroundingBlocksAsync(stream, previousBlock, nextBlock, data, newLength, oldLength, recordEntry).ConfigureAwait(false);
-            return result;
+            return await GrowIntoSurroundingBlocksAsync(stream, previousBlock, nextBlock, data, newLength, oldLength, recordEntry).ConfigureAwait(false);
         }
 
         private async Task<Tuple<bool, long>> TryWriteInPlaceAsync(IStorageStream stream, long recordPosition, byte[] data, int newLength, int oldLength, FileSpan recordEntry)

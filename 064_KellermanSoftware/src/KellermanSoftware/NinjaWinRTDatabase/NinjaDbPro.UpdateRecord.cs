@@ -74,10 +74,10 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 // keeping bookkeeping until the transaction ends.
                 if (IsTransactionOpen)
                 {
-                    object entry = databaseContext.Writer.Find(FieldType.Value, position.Value);
-                    if (entry is FileSpan)
+                    FileSpan entry = databaseContext.Writer.Find(FieldType.Value, position.Value);
+                    if (entry != null)
                     {
-                        MergeInterval((FileSpan)entry);
+                        MergeInterval(entry);
                     }
                 }
                 else

@@ -68,7 +68,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                                 {
                                     // A missing cache entry is skipped, but the index value is
                                     // still removed.
-                                    FileSpan cacheEntry = (FileSpan)databaseContext.Writer.Find(FieldType.Row, value.Value);
+                                    FileSpan cacheEntry = databaseContext.Writer.Find(FieldType.Row, value.Value);
                                     if (cacheEntry != null)
                                         MergeInterval(cacheEntry);
 
