@@ -120,6 +120,9 @@ namespace Tests.Shopify
             OrderFilters product = AllFilters();
             product.Product = ".NET Mug";
             Assert.Equal(new object[] { "#1001", "#1003" }, manager.GetFilteredData(product).Rows.Cast<DataRow>().Select(r => r["Name"]).ToArray());
+            // on a fresh load, #1001's Poster line item keeps the order's date although its first line item is filtered out
+            product.Product = "Poster";
+            Assert.Equal(new object[] { "#1001", "#1002", "#1004" }, LoadOrders().GetFilteredData(product).Rows.Cast<DataRow>().Select(r => r["Name"]).ToArray());
 
             OrderFilters discount = AllFilters();
             discount.DiscountCode = "SAVE10";

@@ -108,8 +108,8 @@ namespace KellermanSoftware.CheapReportsForShopify
             // Rows are added by ItemArray, so the result holds copies of the values and not the
             // original rows.
             DataTable filteredTable = _orderTable.Clone();
-            // Holds the last row that passed. Normalization therefore only fills gaps from an
-            // earlier row of the same order that was kept.
+            // Holds the row before, kept or not, so a later line item is filled from its order
+            // even when the earlier line items were filtered out.
             DataRow previousRow = null;
 
             foreach (DataRow row in _orderTable.Rows)
@@ -134,8 +134,8 @@ namespace KellermanSoftware.CheapReportsForShopify
                     )
                 {
                     filteredTable.Rows.Add(row.ItemArray);
-                    previousRow = row;
                 }
+                previousRow = row;
             }
 
             return filteredTable;
