@@ -270,6 +270,15 @@ namespace Tests.DataAccess
             return "@" + name.ToLower();
         }
 
+        [Fact]
+        public void DecimalsKeepTheirDigits()
+        {
+            Db.CreateTableFromClass<Customer>();
+            Customer ann = Db.Insert(new Customer { Name = "Ann", Credit = 3.125m });
+            Assert.Equal(3.125m, Db.LoadByPrimaryKey<Customer>(ann.Id).Credit);
+            Assert.Equal(new[] { "Ann" }, Db.Search(new Customer { Credit = 3.125m }, "Name", 1, 10).Select(o => o.Name));
+        }
+
         protected override void CreateProcedures()
         {
             Db.ExecuteNonQuery("CREATE OR REPLACE FUNCTION dal_add_customer(p_name VARCHAR, p_city VARCHAR) RETURNS void AS $$ INSERT INTO customer (name, city) VALUES (p_name, p_city) $$ LANGUAGE sql");

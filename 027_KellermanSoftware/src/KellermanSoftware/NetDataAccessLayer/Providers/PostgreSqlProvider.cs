@@ -235,9 +235,9 @@ namespace KellermanSoftware.NetDataAccessLayer.Providers
                     case DbType.Boolean:
                         return "bool";
                     case DbType.Currency:
-                    case DbType.Decimal:
-                        // Both Currency and Decimal are created as money.
                         return "money";
+                    case DbType.Decimal:
+                        return "numeric";
                     case DbType.Date:
                         return "date";
                     case DbType.DateTime:
@@ -397,8 +397,8 @@ AND    i.indisprimary";
             sql.AppendFormat("{0} {1}", column.ColumnName,
                              GetDatabaseTypeForDbType(column.DatabaseType, column.IsLongText));
 
-            // Decimal maps to money, which takes no length, so the length is left out. For other
-            // types a length is added whenever one is set.
+            // Decimal maps to numeric with no precision, so it keeps every digit and the length is
+            // left out. For other types a length is added whenever one is set.
             if (column.DatabaseType != DbType.Decimal && column.Length.HasValue)
             {
                 sql.AppendFormat("({0})", column.Length);
