@@ -355,9 +355,9 @@ namespace TortaliaSoftware.NetDataAccessLayer.Providers
 
                         if (field.FieldType == typeof (string))
                         {
-                            // Convert.ToInt32 turns a DBNull length into 0, which the next check
+                            // A DBNull length, as for ntext, is taken as 0, which the next check
                             // then handles.
-                            field.Length = Convert.ToInt32(row["CHARACTER_MAXIMUM_LENGTH"]);
+                            field.Length = row.IsNull("CHARACTER_MAXIMUM_LENGTH") ? 0 : Convert.ToInt32(row["CHARACTER_MAXIMUM_LENGTH"]);
 
                             int? length = field.Length;
                             // This is true only when the length has a value that is zero or
