@@ -34,6 +34,13 @@ namespace Tests.NUnitTestGenerator
             MethodInfo plus = info.Methods.Last();
             Assert.Equal(OperatorType.Add, plus.OperatorType);
             Assert.True(plus.IsStaticOrShared);
+
+            // the same file saved with Unix line ends, after a comment line, with a summary of two lines
+            string unix = "// Billing\n" + LibraryTests.CSharpSource.Replace("/// Adds two numbers.", "/// Adds two\r\n        /// numbers.").Replace("\r\n", "\n");
+            ClassInfo unixInfo = new CSharpParser(false, false, false).GetClasses(unix, "Billing").Single();
+            Assert.Equal("CustMgr", unixInfo.ClassName);
+            Assert.Equal(new[] { "Add", "Reset", "OperatorAdd" }, unixInfo.Methods.Select(m => m.Name));
+            Assert.Equal("Adds two numbers.", unixInfo.Methods.First().Summary);
         }
 
         [Fact]

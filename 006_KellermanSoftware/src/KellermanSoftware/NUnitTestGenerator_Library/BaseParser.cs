@@ -320,7 +320,7 @@ namespace KellermanSoftware.NUnitTestGenerator_Library
         {
             _sourceText = sourceText;
             var wordsList = new List<string>();
-            string[] lines = sourceText.Split(new[] { "\r\n" }, StringSplitOptions.None);
+            string[] lines = sourceText.Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
 
             foreach (string line in lines)
             {
@@ -774,7 +774,7 @@ namespace KellermanSoftware.NUnitTestGenerator_Library
                 {
                     _sourceTextPosition = indexSummaryEnd + SourceWordConstants.EndSummary.Length;
 
-                    string[] lines = summarySource.Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+                    string[] lines = summarySource.Split(new string[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
 
                     return string.Join(" ", lines.Select(x => x.Trim())
                         .Where(x => !string.IsNullOrEmpty(x))
