@@ -97,6 +97,13 @@ namespace Tests.NUnitTestGenerator
             Assert.Equal(new[] { "Sum", "Clear", "OperatorSubtract" }, info.Methods.Select(m => m.Name));
             Assert.Equal("Function Sum(ByVal a As Integer, ByVal b As Integer) As Integer", info.Methods.First().Signature);
             Assert.Equal(OperatorType.Subtract, info.Methods.Last().OperatorType);
+
+            // a class after an interface closed with End Interface is not nested in it
+            var classes = new VBDotNetParser(false, false, false).GetClasses(LibraryTests.VbSource.Replace(
+                "    Public Class Ledger", "    Public Interface IShape\r\n        Function Area() As Double\r\n    End Interface\r\n    Public Class Ledger"), "Billing");
+            Assert.Equal(new[] { "IShape", "Ledger" }, classes.Select(c => c.ClassName));
+            Assert.Equal("Area", classes[0].Methods.Single().Name);
+            Assert.Equal(new[] { "Sum", "Clear", "OperatorSubtract" }, classes[1].Methods.Select(m => m.Name));
         }
 
         [Fact]

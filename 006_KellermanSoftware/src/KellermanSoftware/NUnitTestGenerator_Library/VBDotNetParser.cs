@@ -388,6 +388,7 @@ namespace KellermanSoftware.NUnitTestGenerator_Library
 
          if (!CurrentSourceWord.Next.GetWord().Equals("Class", Comparison) &&
              !CurrentSourceWord.Next.GetWord().Equals("Module", Comparison) &&
+             !CurrentSourceWord.Next.GetWord().Equals("Interface", Comparison) &&
              CurrentSourceWord.Next.GetWord() != "Namespace")
          {
             return false;
