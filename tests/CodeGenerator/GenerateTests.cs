@@ -46,6 +46,11 @@ namespace Tests.CodeGenerator
         [Fact]
         public void TheTemplatesAreTransformedIntoTheOutputFolder()
         {
+            // A template that reads its own folder
+            string entities = Path.Combine(_templates, "Entities", "Entities.tt");
+            string template = File.ReadAllText(entities).Replace("var project = LoadProject();", "var project = LoadProject();\r\n    var folder = Path.GetDirectoryName(Host.TemplateFile);");
+            File.WriteAllText(entities, template);
+
             using (var form = ProjectForm(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TextTransform.exe")))
             {
                 form.Presenter.BuildProject();
@@ -62,6 +67,7 @@ namespace Tests.CodeGenerator
 
                 // The templates are left as they were, with nothing generated beside them
                 Assert.Contains("$(projectDir)", File.ReadAllText(Path.Combine(_templates, "Includes", "GenerationInput.tt")));
+                Assert.Equal(template, File.ReadAllText(entities));
                 Assert.Equal(2, Directory.GetFiles(_templates, "*", SearchOption.AllDirectories).Length);
             }
 

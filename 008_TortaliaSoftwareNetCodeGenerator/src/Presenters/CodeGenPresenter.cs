@@ -828,9 +828,7 @@ namespace TortaliaSoftware.NetCodeGenerator.Logic.Presenters
                 var contents = File.ReadAllText(file);
                 var fileSpecificDir = Path.GetDirectoryName(file).TrimEnd('\\');
                 // Reverses the Host.TemplateFile substitution done in PreProcessTemplateDirectory.
-                // The text must match exactly, including the "return " prefix, so only occurrences
-                // written as return statements are restored.
-                contents = contents.Replace($"return @\"{fileSpecificDir}\"", "return Path.GetDirectoryName(Host.TemplateFile)");
+                contents = contents.Replace($"@\"{fileSpecificDir}\"", "Path.GetDirectoryName(Host.TemplateFile)");
                 contents = contents.Replace(match, "$(projectDir)");
                 File.WriteAllText(file, contents);
             }
