@@ -37,6 +37,13 @@ namespace Tests.NinjaDatabasePro
             var loadedFolder = db.Load<Folder>(folder.FolderId);
             Assert.Equal("Packing list", loadedFolder.Notes.Single().Text);
             Assert.Null(loadedFolder.Owner);
+
+            // A parent that grows out of its place keeps the links to its own children.
+            loaded.Name = new string('A', 500);
+            db.Save(loaded);
+            db.CloseDatabase();
+            db.OpenDatabase();
+            Assert.Equal(new[] { "Oslo", "Rome" }, db.Load<Person>(ann.PersonId).Addresses.Select(a => a.City).OrderBy(c => c).ToArray());
             db.CloseDatabase();
         }
 

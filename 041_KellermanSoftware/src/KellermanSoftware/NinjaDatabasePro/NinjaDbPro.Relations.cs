@@ -147,8 +147,8 @@ namespace KellermanSoftware.NinjaDatabasePro
         }
 
         /// <summary>
-        /// Repoints every stored link whose first or second end has this key to the record's new
-        /// position.
+        /// Repoints every stored link whose first or second end is this record (its table and key)
+        /// to the record's new position.
         /// </summary>
         private void UpdateChildIndexes(int tableId, long key, long newPosition)
         {
@@ -160,7 +160,7 @@ namespace KellermanSoftware.NinjaDatabasePro
 
             var pageIndex = GetOrLoadPageIndex(storageStream);
 
-            var firstLinks = pageIndex.GetKeyReferences().Where(em => em.GetParentKey() == key);
+            var firstLinks = pageIndex.GetKeyReferences().Where(em => em.GetParent().GetSlot() == tableId && em.GetParentKey() == key);
             foreach (var link in firstLinks)
             {
                 // Outside a transaction the link is patched on disk straight away; the in-memory
@@ -172,7 +172,7 @@ namespace KellermanSoftware.NinjaDatabasePro
                 link.GetParent().SetParentEndPosition(newPosition);
             }
 
-            var secondLinks = pageIndex.GetKeyReferences().Where(em => em.GetChildKey() == key);
+            var secondLinks = pageIndex.GetKeyReferences().Where(em => em.GetParent().GetRowCount() == tableId && em.GetChildKey() == key);
             foreach (var link in secondLinks)
             {
                 if (!IsTransactionOpen)

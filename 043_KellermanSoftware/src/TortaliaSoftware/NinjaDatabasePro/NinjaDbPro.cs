@@ -178,9 +178,9 @@ namespace TortaliaSoftware.NinjaDatabasePro
         }
 
         /// <summary>
-        /// Repoints relation links after a record moves. Nodes listing this table as a child get
-        /// the new offset in their first slot; nodes owned by this table get it in their second
-        /// slot.
+        /// Repoints relation links after a record moves. Links whose first end is this record (table
+        /// and key) get the new offset in their first slot; links whose second end is this record
+        /// get it in their second slot.
         /// </summary>
         private void RelinkChildren(int tableId, long key, long offset)
         {
@@ -188,8 +188,9 @@ namespace TortaliaSoftware.NinjaDatabasePro
             if (!HasRelations(tableId)) return;
 
             IStorageReader reader = GetStorageReader(storageStream);
+            var filter = new TableRelationFilter { Page = tableId, Key = key };
 
-            foreach (RecordNode node in reader.GetNodes().Where(n => n.ChildTableIds().Contains(tableId)))
+            foreach (RecordNode node in reader.GetNodes().Where(filter.Matches))
             {
                 // Outside a transaction the link is written to the file now; the in-memory entry
                 // is always updated so reads in the same transaction see the new offset.
@@ -202,7 +203,7 @@ namespace TortaliaSoftware.NinjaDatabasePro
 
             }
 
-            foreach (RecordNode node in reader.GetNodes().Where(n => n.TableId() == tableId))
+            foreach (RecordNode node in reader.GetNodes().Where(filter.MatchesRef))
             {
                 if (!IsTransactionOpen)
                 {
