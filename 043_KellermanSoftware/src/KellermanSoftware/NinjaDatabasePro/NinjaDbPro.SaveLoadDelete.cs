@@ -86,17 +86,17 @@ namespace KellermanSoftware.NinjaDatabasePro
                         }
                     }
 
-                    // This tests the root item, not the current node, so every node in one graph
-                    // gets the same answer.
-                    skipRecord = ShouldSkipRecord(item);
+                    // Each node is tested on its own, so a related object is treated by its own
+                    // flag and key, not the root's.
+                    skipRecord = ShouldSkipRecord(node.GetValue());
 
                     if (skipRecord)
                     {
                         AddToIndex(node.GetEntityType(), node.GetValue());
                     }
 
-                    // A transaction is opened at most once, and only when the root is skipped,
-                    // none is open yet, and related nodes remain queued. A single-node save never
+                    // A transaction is opened at most once, at the first skipped node, and only when
+                    // none is open yet and related nodes remain queued. A single-node save never
                     // creates one.
                     if (firstRun)
                     {

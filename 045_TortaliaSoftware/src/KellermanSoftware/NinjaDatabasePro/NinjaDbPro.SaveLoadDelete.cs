@@ -81,9 +81,9 @@ namespace KellermanSoftware.NinjaDatabasePro
                         }
                     }
 
-                    // This checks the root object t, not the current record. Validation of the
-                    // current record therefore depends on whether the root still has no key.
-                    keyUnassigned = IsKeyUnassigned(t);
+                    // Each record is checked on its own, so a related record is validated by its own
+                    // flag and key, not the root's.
+                    keyUnassigned = IsKeyUnassigned(current.RecordObject());
                     if (keyUnassigned)
                     {
                         ValidateValue(current.RecordType(), current.RecordObject());
