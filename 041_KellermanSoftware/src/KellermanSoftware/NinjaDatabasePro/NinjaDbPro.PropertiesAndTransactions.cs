@@ -740,17 +740,17 @@ namespace KellermanSoftware.NinjaDatabasePro
         {
             lock (syncLock)
             {
-                // Clears the table cache and free space before checking the transaction flag. A
-                // call with no open transaction therefore still discards these caches before it
-                // throws.
-                indexManager.ClearTableCache();
-                freeSpace.Clear();
                 EnsureDatabaseOpen();
 
                 if (!IsTransactionOpen)
                 {
                     throw new NinjaDbProException(Constraint.MaxLengthAttribute.DecodeString(null, 2, 2043791909), new object[0]);
                 }
+
+                // The table cache and the object cache are cleared only once the rollback is
+                // known to go ahead; a refused call leaves them as they are.
+                indexManager.ClearTableCache();
+                freeSpace.Clear();
 
                 storageStream.Seek(0, SeekOrigin.Begin);
 

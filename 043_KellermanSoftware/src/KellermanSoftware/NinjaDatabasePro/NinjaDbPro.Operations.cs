@@ -30,14 +30,15 @@ namespace KellermanSoftware.NinjaDatabasePro
 			// it is truncated and refilled from the archive.
 			lock (syncLock) 
 			{
-				indexManager.ClearTables();
-				storage.Clear();
 				VerifyDatabaseIsOpen();
 
 				if (!IsTransactionOpen)
 				{
                     throw new NinjaDbProException(DatabaseResources.TransactionMustBeOpen);
 				}
+
+				indexManager.ClearTables();
+				storage.Clear();
 				
 				//Rewind the write stream
 				storageStream.Seek(0, SeekOrigin.Begin);

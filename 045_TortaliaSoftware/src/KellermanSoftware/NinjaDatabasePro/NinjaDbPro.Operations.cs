@@ -20,12 +20,13 @@ namespace KellermanSoftware.NinjaDatabasePro
         {
             lock (syncRoot)
             {
-                changeLog.ResetIndexCache();
-                schema.Header.ClearCache();
                 EnsureOpen();
 
                 if (!IsTransactionOpen)
                     throw new NinjaDbProException(Language.TransactionClosed);
+
+                changeLog.ResetIndexCache();
+                schema.Header.ClearCache();
 
                 // The journal file at the index path holds the pre-transaction copy of the schema
                 // file, so recreating the schema file and copying the journal in restores the
