@@ -226,6 +226,10 @@ namespace Tests.Serialization
         {
             var ex = Assert.Throws<SerializerException>(() => new Serializer().Deserialize<int>(new byte[] { 0, 200, 1 }));
             Assert.Contains("unknown Type Flag", ex.Message);
+
+            var serializer = new Serializer();
+            byte[] address = serializer.Serialize<object>(new Address { Street = "Main" });
+            Assert.Throws<SerializerException>(() => serializer.Deserialize<IComparable>(address));
         }
 
         [Fact]

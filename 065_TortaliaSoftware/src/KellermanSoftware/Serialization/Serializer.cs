@@ -302,6 +302,11 @@ namespace KellermanSoftware.Serialization
         {
             Type type = DeserializeTypeHeader(stream);
 
+            if (value != null && value.TargetType().IsInterface && !value.TargetType().IsAssignableFrom(type))
+            {
+                throw new SerializerException(string.Format("The serialized class of type {0} does not implement {1}", type, value.TargetType()));
+            }
+
             if (value != null && (value.TargetType() == typeof(object) || value.TargetType().IsInterface
                 || (value.TargetType().IsClass && value.TargetType().IsAssignableFrom(type))))
             {
