@@ -83,6 +83,15 @@ namespace Tests.Serialization
         public int Value { get; set; }
     }
 
+    public class Score
+    {
+        public string Name { get; set; }
+        public List<string> Tags { get; set; }
+        public int Total { get; set; }
+        public int Count { get; set; }
+        public int Average { get { return Total / Count; } set { Total = value * Count; } }
+    }
+
     public class Holder
     {
         public NoDefaultConstructor Inner { get; set; }
@@ -219,6 +228,19 @@ namespace Tests.Serialization
             Array.Copy(bytes, truncated, truncated.Length);
 
             Assert.Throws<BytesCorruptedException>(() => new Serializer().Deserialize<Person>(truncated));
+
+            Assert.Throws<BytesCorruptedException>(() => serializer.Deserialize<Person>(truncated));
+            Assert.Equal("Ann", serializer.Deserialize<Person>(bytes).Name);
+        }
+
+        [Fact]
+        public void AFailedSerializeLeavesNothingForTheNextOne()
+        {
+            var serializer = new Serializer();
+            Assert.ThrowsAny<Exception>(() => serializer.Serialize(new Score { Name = "empty", Tags = new List<string> { "a" } }));
+
+            var score = new Score { Name = "two", Total = 6, Count = 2 };
+            Assert.Equal(new Serializer().Serialize(score), serializer.Serialize(score));
         }
 
         [Fact]

@@ -125,6 +125,7 @@ namespace KellermanSoftware.Serialization
             using (BinaryWriter binaryWriter = new BinaryWriter(memoryStream))
             {
                 this.references.Clear();
+                this.serializeQueue.Clear();
                 this.serializeQueue.Enqueue(new SerializeItem(objectToSerialize, typeOfTheObject));
 
                 while (this.serializeQueue.Count > 0)
@@ -170,6 +171,7 @@ namespace KellermanSoftware.Serialization
             {
                 this.references.Clear();
                 this.memoryLocations.members.Clear();
+                this.deserializeQueue.Clear();
                 this.memoryLocations.members.Add(new MemberDescriptor(GetDefaultValue(typeOfTheObject), -1, null, null, null));
                 this.deserializeQueue.Enqueue(new DeserializeItem(0, typeOfTheObject, null, null, null));
 
