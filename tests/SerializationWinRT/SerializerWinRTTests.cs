@@ -105,6 +105,9 @@ namespace Tests.SerializationWinRT
             Assert.Equal(id, copy.Id);
             Assert.Equal("North", Assert.IsType<Pupil>(copy.Sender).School);
             Assert.Equal(new[] { "t" }, copy.Tags);
+
+            byte[] person = await serializer.SerializeAsync<object>(new Person { Name = "Ed" });
+            await Assert.ThrowsAsync<SerializerException>(() => serializer.DeserializeAsync<IComparable>(person));
         }
 
         public static class Before

@@ -576,6 +576,8 @@ namespace KellermanSoftware.SerializationWinRT
             //Objects that don't exist are enqueued as null
             if (info != null)
             {
+                if (info.GetTargetType().GetTypeInfo().IsInterface && !info.GetTargetType().GetTypeInfo().IsAssignableFrom(originalType.GetTypeInfo()))
+                    throw new SerializerException($"The type {originalType} in the stream does not implement {info.GetTargetType()}");
                 if (info.GetTargetType() == typeof(object) || info.GetTargetType().GetTypeInfo().IsInterface
                     || (info.GetTargetType().GetTypeInfo().IsClass && info.GetTargetType().GetTypeInfo().IsAssignableFrom(originalType.GetTypeInfo())))
                     info.SetTargetType(originalType);
