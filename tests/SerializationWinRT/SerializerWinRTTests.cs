@@ -61,6 +61,9 @@ namespace Tests.SerializationWinRT
             Assert.Equal("Bob", copy.Friend.Name);
             Assert.Null(copy.Friend.Score);
             Assert.Same(copy, copy.Friend.Friend);
+
+            await Assert.ThrowsAnyAsync<Exception>(() => serializer.DeserializeAsync<Person>(bytes.Take(bytes.Length / 2).ToArray()));
+            Assert.Equal("Bob", (await serializer.DeserializeAsync<Person>(bytes)).Friend.Name);
         }
 
         [Fact]

@@ -216,6 +216,7 @@ namespace KellermanSoftware.SerializationWinRT
             {
                 _serializationContext.objects.Clear();
                 _serializationContext.descriptors.Clear();
+                _objectQueue.Clear();
 
                 object instance = TypeHelper.GetDefaultValue(typeOfTheObject);
                 _serializationContext.descriptors.Add(new MemberDescriptor(instance, -1, null, null, null));
