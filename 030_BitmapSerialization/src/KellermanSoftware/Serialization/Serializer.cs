@@ -138,6 +138,8 @@ namespace KellermanSoftware.Serialization
         private void Deserialize(BinaryReader binaryReader, PendingMember deserializationInfo)
         {
             var currentDeserializationType = ReadTypeInfo(binaryReader);
+            if (deserializationInfo != null && deserializationInfo.GetTypeOfObject().IsInterface && !deserializationInfo.GetTypeOfObject().IsAssignableFrom(currentDeserializationType))
+                throw new SerializerException(string.Format("Mismatch in types. Variable type is {0} and serialized object is {1}", deserializationInfo.GetTypeOfObject(), currentDeserializationType));
             if (deserializationInfo != null && (deserializationInfo.GetTypeOfObject() == typeof(Object) || deserializationInfo.GetTypeOfObject().IsInterface))
                 deserializationInfo.SetType(currentDeserializationType);
             var objectTypeByte = (ValueKind)binaryReader.ReadByte();

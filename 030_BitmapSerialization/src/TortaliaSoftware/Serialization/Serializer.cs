@@ -281,6 +281,11 @@ namespace TortaliaSoftware.Serialization
             #region Read Type            
             var type = ReadType(reader);
 
+            if (par != null && par.GetMemberType().IsInterface && !par.GetMemberType().IsAssignableFrom(type))
+            {
+                throw new SerializerException(string.Format(CultureInfo.CurrentCulture, "The type {0} in the stream does not implement the expected type {1}", type, par.GetMemberType()));
+            }
+
             if (par != null && (par.GetMemberType() == typeof(object) || par.GetMemberType().IsInterface))
             {
                 par.SetMemberType(type);                
