@@ -244,6 +244,9 @@ namespace KellermanSoftware.Serialization {
         /// </summary>
         private void DoDeserializations(BinaryReader reader, DeserializeItem state) {
             Type serializedType = DeserializeTheType(reader); // Deserialize the type so that we know what to expect later on
+            if (state != null && state.GetTargetType().IsInterface && !state.GetTargetType().IsAssignableFrom(serializedType)) {
+                throw new SerializerException($"The type {serializedType} in the stream does not implement {state.GetTargetType()}");
+            }
             if (state != null && (state.GetTargetType() == typeof(object) || state.GetTargetType().IsInterface)) {
                 state.SetTargetType(serializedType);
             }
