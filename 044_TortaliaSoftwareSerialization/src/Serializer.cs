@@ -224,6 +224,9 @@ namespace TortaliaSoftware.Serialization {
         {
             Type itemType = ReadType(reader);
 
+            if (serializedObject != null && serializedObject.Handler.IsInterface && !serializedObject.Handler.IsAssignableFrom(itemType))
+                throw new SerializerException("The type " + itemType + " in the stream does not implement " + serializedObject.Handler);
+
             if (serializedObject != null && (serializedObject.Handler == typeof(Object) || serializedObject.Handler.IsInterface))
                 serializedObject.Handler = (Type)itemType;
 

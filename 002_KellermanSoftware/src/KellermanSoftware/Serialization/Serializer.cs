@@ -263,6 +263,9 @@ namespace KellermanSoftware.Serialization
         {
             MemberInfo typeInternal = DeserializeValueType(reader);
 
+            if (deserializationInfo != null && deserializationInfo.GetTargetType().IsInterface && !deserializationInfo.GetTargetType().IsAssignableFrom((Type)typeInternal))
+                throw new SerializerException(string.Format("Serializer ERROR: Type {0} does not match the expected type {1}", typeInternal, deserializationInfo.GetTargetType()));
+
             if (deserializationInfo != null && (deserializationInfo.GetTargetType() == typeof(object) || deserializationInfo.GetTargetType().IsInterface || deserializationInfo.GetTargetType().IsAssignableFrom((Type)typeInternal)))
                 deserializationInfo.SetTargetType((Type)typeInternal);
 

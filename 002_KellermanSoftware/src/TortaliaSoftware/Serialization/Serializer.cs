@@ -446,6 +446,11 @@ namespace TortaliaSoftware.Serialization
         {
             Type type = ReadObjectHeader(reader);
 
+            if (currentItem != null && currentItem.GetElementType().IsInterface && !currentItem.GetElementType().IsAssignableFrom(type))
+            {
+                throw new SerializerException(string.Format(CultureInfo.InvariantCulture, "The type {0} in the stream does not implement {1}", type, currentItem.GetElementType()));
+            }
+
             if (currentItem != null && (currentItem.GetElementType() == typeof(object) || currentItem.GetElementType().IsInterface || currentItem.GetElementType().IsAssignableFrom(type)))
             {
                 currentItem.SetElementType(type);

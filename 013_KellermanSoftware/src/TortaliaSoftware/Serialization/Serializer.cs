@@ -218,6 +218,11 @@ namespace TortaliaSoftware.Serialization
         {
             Type actualType = readTypeType(reader);
 
+            if (referenceType != null && referenceType.GetMemberType().IsInterface && !referenceType.GetMemberType().IsAssignableFrom(actualType))
+            {
+                throw new SerializerException(string.Format("The type of object {0} does not implement {1}", actualType, referenceType.GetMemberType()));
+            }
+
             if (referenceType != null && (referenceType.GetMemberType() == typeof(object) || referenceType.GetMemberType().IsInterface))
             {
                 referenceType.SetMemberType(actualType);
