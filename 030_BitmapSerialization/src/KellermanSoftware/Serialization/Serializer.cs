@@ -43,6 +43,7 @@ namespace KellermanSoftware.Serialization
                 using (var binaryWriter = new BinaryWriter(memoryStream))
                 {
                     _serializerInternal.ObjectReferences.Clear();
+                    _serializerInternal.SerializationQueue.Clear();
                     _serializerInternal.SerializationQueue.Enqueue(new TypedValue(objectToSerialize, typeOfTheObject));
                     while (_serializerInternal.SerializationQueue.Count > 0)
                         Serialize(binaryWriter, _serializerInternal.SerializationQueue.Dequeue());
@@ -62,6 +63,7 @@ namespace KellermanSoftware.Serialization
                 {
                     _serializerInternal.ObjectReferences.Clear();
                     _serializerInternal.DeserializedObjects.Clear();
+                    _serializerInternal.DeserializationQueue.Clear();
                     _serializerInternal.DeserializedObjects.Add(new ObjectSlot(GetDefaultValue(typeOfTheObject), -1, null, null, null));
                     _serializerInternal.DeserializationQueue.Enqueue(new PendingMember(0, typeOfTheObject, null, null, null));
                     while (_serializerInternal.DeserializationQueue.Count > 0)

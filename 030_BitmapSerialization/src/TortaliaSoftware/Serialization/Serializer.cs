@@ -92,6 +92,7 @@ namespace TortaliaSoftware.Serialization
             using (BinaryWriter writer = new BinaryWriter(stream))
             {
                 state.VisitedObjects.Clear();
+                state.PendingObjects.Clear();
                 state.PendingObjects.Enqueue(new TypedObject(objectToSerialize, typeOfTheObject));
 
                 while (state.PendingObjects.Count > 0)
@@ -130,6 +131,7 @@ namespace TortaliaSoftware.Serialization
 
                 state.Entries.Clear();
                 state.VisitedObjects.Clear();
+                state.PendingEntries.Clear();
                 state.Entries.Add(new ObjectNode(GetDefaultValue(typeOfTheObject), -1, null, null, null));
                 state.PendingEntries.Enqueue(new MemberTarget(0, typeOfTheObject, null, null, null));
 
