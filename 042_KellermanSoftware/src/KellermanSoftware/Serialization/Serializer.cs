@@ -115,6 +115,7 @@ namespace KellermanSoftware.Serialization {
             using (var memStream = new MemoryStream())
             using (var reader = new BinaryWriter(memStream)) {
                 this._foundation.ObjectsSoFar.Clear();
+                this._foundation.SerializationQueue.Clear();
                 this._foundation.SerializationQueue.Enqueue(new SerializeItem(objectToSerialize, typeOfTheObject));
                 while (this._foundation.SerializationQueue.Count > 0) {
                     DoSerializations(reader, this._foundation.SerializationQueue.Dequeue());
@@ -153,6 +154,7 @@ namespace KellermanSoftware.Serialization {
             using (var reader = new BinaryReader(memStream)) {
                 this._foundation.ObjectsSoFar.Clear();
                 this._foundation.ConstructionArgumentsToBeUsed.Clear();
+                this._foundation.DeserializationQueue.Clear();
                 this._foundation.ConstructionArgumentsToBeUsed.Add(new BoundMember(GetDefaultValueForType(typeOfTheObject), -1, null, null, null));
                 this._foundation.DeserializationQueue.Enqueue(new DeserializeItem(0, typeOfTheObject, null, null, null));
                 while (this._foundation.DeserializationQueue.Count > 0) {
