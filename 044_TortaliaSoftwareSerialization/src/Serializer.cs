@@ -67,6 +67,7 @@ namespace TortaliaSoftware.Serialization {
             using (BinaryWriter writer = new BinaryWriter(stream))
             {
                 state._objs.Clear();
+                state._queue.Clear();
                 state._queue.Enqueue(new UnserializeItem(objectToSerialize, typeOfTheObject));
                 while (state._queue.Count > 0)
                 {
@@ -100,6 +101,7 @@ namespace TortaliaSoftware.Serialization {
 
                 state._objs.Clear();
                 state._refTypes.Clear();
+                state._readQueue.Clear();
                 state._refTypes.Add(new RefTypeItem(GetEmptyValue(typeOfTheObject), -1, null, null, null));
 
                 //This is the object we will be returning

@@ -87,6 +87,7 @@ namespace KellermanSoftware.Serialization
             using (BinaryWriter writer = new BinaryWriter(stream))
             {
                 serializeDataManager.DeserializeTypeList.Clear();
+                _serQueue.Clear();
                 _serQueue.Enqueue(new QueuedValue(objectToSerialize, typeOfTheObject));
                 
                 while (_serQueue.Count > 0)
@@ -118,6 +119,7 @@ namespace KellermanSoftware.Serialization
                 serializeDataManager.DeserializeTypeList.Clear();
 
                 serializeDataManager.DeserializationInfoList.Clear();
+                serializeDataManager.deserializeQueue.Clear();
 
                 //Pre-populate the static object. Reference will be object[0]
                 serializeDataManager.DeserializationInfoList.Add(new MemberAccessInfo(CreateDefaultValue(typeOfTheObject), -1, null, null, null));

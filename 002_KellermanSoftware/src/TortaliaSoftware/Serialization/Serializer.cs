@@ -116,6 +116,7 @@ namespace TortaliaSoftware.Serialization
             using (BinaryWriter writer = new BinaryWriter(stream))
             {
                 _state.References.Clear();
+                _state.ReadQueue.Clear();
                 _state.ReadQueue.Enqueue(new PendingValue(objectToSerialize, typeOfTheObject));
 
                 while (_state.ReadQueue.Count > 0)
@@ -159,6 +160,7 @@ namespace TortaliaSoftware.Serialization
             {
                 _state.References.Clear();
                 _state.Entries.Clear();
+                _state.WriteQueue.Clear();
                 _state.Entries.Add(new MemberEntry(GetDefaultValue(typeOfTheObject), -1, null, null, null));
                 _state.WriteQueue.Enqueue(new TypedMemberInfo(0, typeOfTheObject, null, null, null));
 
