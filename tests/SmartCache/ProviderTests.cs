@@ -140,6 +140,33 @@ namespace Tests.SmartCacheJobs
             System.Threading.Thread.Sleep(1500);
             ((IScavenge)cache).Scavenge();
             Assert.Equal(new[] { "new" }, cache.GetKeys("r"));
+
+            // a timed pass that fails (a damaged cache file, the database locked by another
+            // process) leaves the timer running: a later pass removes what expires afterwards
+            var timed = kind == "file"
+                ? (BaseCacheProvider)new FileCacheProvider(Path.Combine(_dir, "files")) { ScavengingIntervalMilliseconds = 300 }
+                : new SqliteCacheProvider("Data Source=" + Path.Combine(_dir, "cache.db") + ";Default Timeout=1") { ScavengingIntervalMilliseconds = 300 };
+            _providers.Add(timed);
+            timed.Set("later", "z", DateTimeOffset.Now.AddSeconds(1), "r");
+            if (kind == "file")
+            {
+                string halfWritten = Path.Combine(_dir, "files", "r", "CacheInfo1.bin");
+                File.WriteAllBytes(halfWritten, new byte[] { 1, 2, 3 });
+                System.Threading.Thread.Sleep(1000);
+                File.Delete(halfWritten);
+            }
+            else
+            {
+                using (var other = new System.Data.SQLite.SQLiteConnection("Data Source=" + Path.Combine(_dir, "cache.db")))
+                {
+                    other.Open();
+                    using (var command = new System.Data.SQLite.SQLiteCommand("BEGIN EXCLUSIVE", other))
+                        command.ExecuteNonQuery();
+                    System.Threading.Thread.Sleep(2500);
+                }
+            }
+            System.Threading.Thread.Sleep(2000);
+            Assert.Equal(1, timed.GetCount("r"));
         }
 
         [Fact]

@@ -624,11 +624,11 @@ namespace KellermanSoftware.NetCachingLibrary.CacheProviders
                         PackIfPossible();
                     }
                 }
-                
-                _scavengingTimer.Start();
             }
             finally
             {
+                // The timer restarts even when a pass throws, so a failed pass is retried.
+                _scavengingTimer.Start();
                 IsBusy = false;
                 ResumeProcess();
             }
@@ -1070,8 +1070,16 @@ namespace KellermanSoftware.NetCachingLibrary.CacheProviders
         private void ScavengeTimerTick(object source, ElapsedEventArgs e)
         {
             // This runs on a thread-pool thread from System.Timers, at the same time as callers.
-            // It relies on the locks and on the pause flag inside Scavenge.
-            Scavenge();
+            // It relies on the locks and on the pause flag inside Scavenge. The timer would drop
+            // an exception, so it is logged as the async processor logs its own.
+            try
+            {
+                Scavenge();
+            }
+            catch (Exception ex)
+            {
+                Logger.Log(ex.ToString());
+            }
         }
 
         #endregion

@@ -626,22 +626,26 @@ namespace KellermanSoftware.NetCachingLibrary.CacheProviders
 
 
 
-                // Expired items are removed first, so the size trim only evicts live items when it
-                // is still needed.
-                DeleteExpiredCacheItems();
-                DeleteCacheItemsUntilTargetSizeReached();
-
-
-                //Resume scavenge
-                lock (_locker)
+                try
                 {
-                    //Multiple scavenge could have fired
-                    _scavengingTimer.Start();
+                    // Expired items are removed first, so the size trim only evicts live items when
+                    // it is still needed.
+                    DeleteExpiredCacheItems();
+                    DeleteCacheItemsUntilTargetSizeReached();
+                }
+                finally
+                {
+                    //Resume scavenge, also after a pass that throws
+                    lock (_locker)
+                    {
+                        //Multiple scavenge could have fired
+                        _scavengingTimer.Start();
+                    }
                 }
             }
             finally
             {
-                // This runs even if scavenging throws, which leaves the timer stopped.
+                // This runs even if scavenging throws.
                 IsBusy = false;
 
                 ResumeProcess();
@@ -746,7 +750,15 @@ namespace KellermanSoftware.NetCachingLibrary.CacheProviders
 
         private void ScavengeTimerTick(object source, ElapsedEventArgs e)
         {
-            Scavenge();
+            // The timer would drop an exception, so it is logged as the async processor logs its own.
+            try
+            {
+                Scavenge();
+            }
+            catch (Exception ex)
+            {
+                Logger.Log(ex.ToString());
+            }
         }
 
 
