@@ -118,6 +118,41 @@ namespace Tests.Caching
             }
         }
 
+        private class AccessStatements : MsAccessCacheProvider
+        {
+            public readonly List<string> Sql = new List<string>();
+
+            protected override int ExecuteNonQuery(string sql, Dictionary<string, object> parms)
+            {
+                Sql.Add(sql);
+                return 1;
+            }
+
+            public void SaveList(Dictionary<string, CacheInfo> list)
+            {
+                SaveListBySql(list);
+            }
+        }
+
+        [Fact]
+        public void AccessProviderWritesLastUsedInAnyCulture()
+        {
+            // no Access here: the statement the provider sends is read instead
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                var access = new AccessStatements();
+                var info = new CacheInfo { CacheGuid = "g", LastUsed = new DateTime(2024, 1, 31, 10, 5, 0), TimesUsed = 3, IsDirty = true };
+                access.SaveList(new Dictionary<string, CacheInfo> { { "k", info } });
+                Assert.Contains("LastUsed = '2024-01-31 10:05:00', TimesUsed = 3", access.Sql[0]);
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
         [Fact]
         public void MySqlProviderCreatesItsTablesAndKeepsItems()
         {

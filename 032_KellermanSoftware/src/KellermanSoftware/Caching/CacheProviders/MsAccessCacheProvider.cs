@@ -469,8 +469,8 @@ namespace KellermanSoftware.Caching.CacheProviders
         protected override void SaveListBySql(Dictionary<string, CacheInfo> cacheInfoList)
         {
             // The LastUsed and TimesUsed values are written into the SQL text rather than bound,
-            // so only the cache guid travels as a parameter. LastUsed is quoted as a date literal,
-            // and its text comes from the current culture's DateTime.ToString format.
+            // so only the cache guid travels as a parameter. LastUsed is quoted as a date literal
+            // in the year-first form, whatever the current culture.
             string sql = "UPDATE $$$ SET LastUsed = '{LastUsed}', TimesUsed = {TimesUsed} WHERE " + CACHE_GUID + " = @CacheGuid";
 
             // The table name is put into the text because identifiers cannot be passed as
@@ -486,7 +486,7 @@ namespace KellermanSoftware.Caching.CacheProviders
 
                 // Each item gets its own copy of the statement, because the {LastUsed} and
                 // {TimesUsed} markers have to stay in the shared template for the next item.
-                string itemSql = sql.Replace("{LastUsed}", key.Value.LastUsed.ToString());
+                string itemSql = sql.Replace("{LastUsed}", key.Value.LastUsed.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture));
                 itemSql = itemSql.Replace("{TimesUsed}", key.Value.TimesUsed.ToString());
 
                 Dictionary<string, object> parms = new Dictionary<string, object>();
