@@ -118,7 +118,8 @@ namespace KellermanSoftware.Caching.CacheProviders
         }
 
         /// <summary>
-        ///     Record the change date of the cache in the sync table by SQL
+        ///     Record the change date of the cache in the sync table by SQL, in the row keyed by the
+        ///     cache table's name that IsCacheChangedBySql reads
         /// </summary>
         protected virtual void UpdateSyncBySql()
         {
@@ -126,13 +127,13 @@ namespace KellermanSoftware.Caching.CacheProviders
             {
                 var parms = new Dictionary<string, object>();
                 parms.Add(ParameterPrefix + "ChangeDate", GetDatabaseServerDate());
-                string sql = "UPDATE " + SyncTableName + " SET ChangeDate = " + ParameterPrefix + "ChangeDate";
+                parms.Add(ParameterPrefix + "SyncGuid", CacheTableName);
+                string sql = "UPDATE " + SyncTableName + " SET ChangeDate = " + ParameterPrefix + "ChangeDate WHERE SyncGuid = " + ParameterPrefix + "SyncGuid";
 
                 if (ExecuteNonQuery(sql, parms) > 0)
                     return;
 
-                parms.Add(ParameterPrefix + "SyncGuid", Guid.NewGuid().ToString());
-                sql = "INSERT INTO " + SyncTableName + " (SyncGuid, ChangeDate) VALUES (" + ParameterPrefix + "SyncGuid, " + ParameterPrefix + "ChangeDate)";
+                sql = "INSERT INTO " + SyncTableName + " (ChangeDate, SyncGuid) VALUES (" + ParameterPrefix + "ChangeDate, " + ParameterPrefix + "SyncGuid)";
                 ExecuteNonQuery(sql, parms);
             }
         }

@@ -118,6 +118,54 @@ namespace Tests.Caching
             }
         }
 
+        private class OracleOnSqLite : OracleCacheProvider
+        {
+            private readonly SQLiteConnection _db;
+
+            public OracleOnSqLite(SQLiteConnection db)
+            {
+                _db = db;
+            }
+
+            private SQLiteCommand Command(string sql, Dictionary<string, object> parms)
+            {
+                var command = new SQLiteCommand(sql, _db);
+                foreach (var parm in parms)
+                    command.Parameters.AddWithValue(parm.Key, parm.Value);
+                return command;
+            }
+
+            protected override int ExecuteNonQuery(string sql) { return Command(sql, new Dictionary<string, object>()).ExecuteNonQuery(); }
+            protected override int ExecuteNonQuery(string sql, Dictionary<string, object> parms) { return Command(sql, parms).ExecuteNonQuery(); }
+            protected override object ExecuteScalar(string sql, Dictionary<string, object> parms) { return Command(sql, parms).ExecuteScalar(); }
+            protected override DateTime GetDatabaseServerDate() { return DateTime.Now; }
+
+            public void CreateTables() { CreateSyncTable(); }
+            public void Change() { UpdateSyncBySql(); }
+            public bool ChangedSince(DateTime loaded) { OtherServerDate = loaded; return IsCacheChangedBySql(); }
+        }
+
+        [Fact]
+        public void AChangeByAnotherInstanceIsSeenOnThePlainSqlPath()
+        {
+            // the base provider's SQL path (Oracle's, no Oracle here) on a SQLite sync table
+            using (var db = new SQLiteConnection("Data Source=:memory:"))
+            {
+                db.Open();
+                var reader = new OracleOnSqLite(db);
+                var writer = new OracleOnSqLite(db);
+                reader.CreateTables();
+                DateTime loaded = DateTime.Now.AddMinutes(-1);
+                Assert.False(reader.ChangedSince(loaded));
+
+                writer.Change();
+                Assert.True(reader.ChangedSince(loaded));
+                writer.Change();
+                Assert.True(reader.ChangedSince(loaded));
+                Assert.False(reader.ChangedSince(DateTime.Now.AddMinutes(1)));
+            }
+        }
+
         private class AccessStatements : MsAccessCacheProvider
         {
             public readonly List<string> Sql = new List<string>();

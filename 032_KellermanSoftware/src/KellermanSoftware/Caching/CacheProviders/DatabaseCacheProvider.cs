@@ -423,8 +423,8 @@ namespace KellermanSoftware.Caching.CacheProviders
             {
                 string sql = "SELECT ChangeDate FROM " + SyncTableName + " WHERE SyncGuid = " + ParameterPrefix + "isChanged";
                 var parms = new Dictionary<string, object>();
-                // A fresh Guid is passed as the SyncGuid parameter on every call.
-                parms.Add(ParameterPrefix + "isChanged", Guid.NewGuid());
+                // The sync row is keyed by the cache table's name, as UpdateSyncBySql writes it.
+                parms.Add(ParameterPrefix + "isChanged", CacheTableName);
                 var obj = ExecuteScalar(sql, parms);
                 var returnValue = Util.CDate(obj);
 
