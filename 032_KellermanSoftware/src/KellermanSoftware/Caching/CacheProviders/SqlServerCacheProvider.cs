@@ -659,9 +659,10 @@ namespace KellermanSoftware.Caching.CacheProviders
         {
             string sql = null;
 
-            // This removes every sync row. TABLOCKX holds an exclusive lock on the whole table
-            // while the delete runs.
-            sql = "CREATE Procedure [" + this.SprocNameUpdateSync + "] AS " + "delete FROM [" + this.SyncTableName + "]  WITH (TABLOCKX)";
+            // This replaces every sync row with one row holding the server's date and the id the
+            // base provider passes as @isChanged. TABLOCKX holds an exclusive lock on the whole
+            // table while the delete runs.
+            sql = "CREATE Procedure [" + this.SprocNameUpdateSync + "] ( @isChanged uniqueidentifier ) AS " + "delete FROM [" + this.SyncTableName + "]  WITH (TABLOCKX); " + "insert into [" + this.SyncTableName + "] (UpdateDate, UpdateBy) values (GetDate(), @isChanged)";
         
             this.ExecuteNonQuery(sql);
         }
