@@ -57,6 +57,15 @@ namespace Tests.NinjaDatabasePro
             Assert.Equal(2, db.Delete(ann));
 
             Assert.Equal(new[] { "Kyiv" }, db.LoadAll<Address>().Select(a => a.City).ToArray());
+
+            // Truncating the parent drops its children and the links to them: Bob's key 2 comes
+            // back for a person without addresses.
+            Assert.Equal(2, db.Truncate<Person>());
+            db.Save(new List<Person> { new Person { Name = "Cy", Addresses = new List<Address> { new Address { City = "Rome" } } }, new Person { Name = "Dee" } });
+            db.CloseDatabase();
+            db.OpenDatabase();
+            Assert.Equal("Dee", db.Load<Person>(2).Name);
+            Assert.Empty(db.Load<Person>(2).Addresses);
             db.CloseDatabase();
         }
 

@@ -47,8 +47,10 @@ namespace Tests.NinjaDatabasePro
             Assert.Null(db.Load<Person>(ann.PersonId));
             Assert.Equal(1, db.RowCount<Person>());
             Assert.Equal(3, db.GetNextPrimaryKeyValue<Person>());
-            db.Truncate<Person>();
+            Assert.Equal(1, db.Truncate<Person>());
             Assert.Equal(0, db.RowCount<Person>());
+            Assert.Equal(1, db.Save(new Person { Name = "Cy" }).PersonId);
+            Assert.Equal(new[] { "Cy" }, db.LoadAll<Person>().Select(p => p.Name).ToArray());
 
             db.CloseDatabase();
             Assert.False(db.IsDatabaseOpen);

@@ -34,9 +34,9 @@ namespace KellermanSoftware.NinjaDatabasePro
             Func<IStorageStream, bool> collectRecord = stream =>
             {
                 var block = context.CurrentBlock;
-                // Records queued for deletion are not gathered, so they never reach the new file;
-                // their after-delete triggers fire.
-                if (lazyValueCache.ContainsKey(block.GetTypeId()) && lazyValueCache[block.GetTypeId()].Contains(block.GetRecordId()))
+                // Records queued for deletion and the rows of truncated tables are not gathered, so
+                // they never reach the new file; the after-delete triggers of a queued record fire.
+                if (freeSlots.Contains(block.GetTypeId()) || lazyValueCache.ContainsKey(block.GetTypeId()) && lazyValueCache[block.GetTypeId()].Contains(block.GetRecordId()))
                 {
                     context.RowsDeleted++;
                     FireTriggers(GetTypeById(block.GetTypeId()), block.GetRecordId(), TriggerAction.AfterDelete);
@@ -113,11 +113,12 @@ namespace KellermanSoftware.NinjaDatabasePro
 
             }
 
-            // Headers are written only after all records, and only when they are not excluded and
-            // not already listed in the block list, which stops duplicates.
+            // Headers are written only after all records, and only when they are not excluded, do
+            // not link into a truncated table and are not already listed in the block list, which
+            // stops duplicates.
             foreach (var input in pendingHeaders)
             {
-                if (!excludeInserts.Contains(input))
+                if (!excludeInserts.Contains(input) && !freeSlots.Contains(input.GetRowCount()))
                 {
                     if (!blocks.Any(b => b.GetSlot() == input.GetSlot() && b.GetOffset() == input.GetOffset()))
                     {
