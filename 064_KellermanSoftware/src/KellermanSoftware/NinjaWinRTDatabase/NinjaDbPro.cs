@@ -11,8 +11,8 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
         private void InsertRecord(Type type, long offset)
         {
-            databaseContext.Schema.RemovePage(BuildKeyText(type, offset));
             EnsureDatabaseOpen();
+            databaseContext.Schema.RemovePage(BuildKeyText(type, offset));
 
             // Types without an entry in ColumnOffsets only get the schema key, so their offsets
             // are never tracked in memory.
