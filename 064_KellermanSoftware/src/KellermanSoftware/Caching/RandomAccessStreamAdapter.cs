@@ -157,13 +157,16 @@ namespace KellermanSoftware.Caching
         /// <returns>Bytes from the current file</returns>
         public async Task<byte[]> ReadAllBytesAsync()
         {
-            // The array is sized to the full logical length, buffered bytes included. Only the
-            // branch chosen by the current position fills it.
+            // The array is sized to the full logical length, buffered bytes included, and is
+            // filled from the start: the file's bytes first, then the buffered ones.
             var result = new byte[Length];
+            _position = 0;
+            int fileLength = System.Convert.ToInt32(_storageStream.Size);
 
              if (System.Convert.ToUInt64(_position) < _storageStream.Size)
             {
-                await ForceStreamReadAsync(result, 0, result.Length).ConfigureAwait(false);
+                await ForceStreamReadAsync(result, 0, fileLength).ConfigureAwait(false);
+                await ReadMemoryStreamAsync(result, fileLength, result.Length - fileLength).ConfigureAwait(false);
             }
             else
              {
