@@ -109,16 +109,16 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 					}
 					try
 					{
-						ConfiguredTaskAwaitable.ConfiguredTaskAwaiter commitAwaiter;
+						ConfiguredTaskAwaitable.ConfiguredTaskAwaiter rollbackAwaiter;
 						if (state != 0)
 						{
-							commitAwaiter = Database.CommitAsync().ConfigureAwait(false).GetAwaiter();
-							if (!commitAwaiter.IsCompleted)
+							rollbackAwaiter = Database.InsertRemainingRecordsAsync().ConfigureAwait(false).GetAwaiter();
+							if (!rollbackAwaiter.IsCompleted)
 							{
 								State = 0;
-								awaiter = commitAwaiter;
-								Builder.AwaitUnsafeOnCompleted(ref commitAwaiter, ref this);
-								// The lock stays held across the pending commit; it is released by
+								awaiter = rollbackAwaiter;
+								Builder.AwaitUnsafeOnCompleted(ref rollbackAwaiter, ref this);
+								// The lock stays held across the pending rollback; it is released by
 								// the resumed call.
 								disposeConnection = false;
 								return;
@@ -126,11 +126,11 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 						}
 						else
 						{
-							commitAwaiter = awaiter;
+							rollbackAwaiter = awaiter;
 							awaiter = default(ConfiguredTaskAwaitable.ConfiguredTaskAwaiter);
 							State = -1;
 						}
-						commitAwaiter.GetResult();
+						rollbackAwaiter.GetResult();
 					}
 					finally
 					{
