@@ -29,13 +29,13 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             }
         }
 
-        public async Task DeleteBackupAsync()
+        public async Task DeleteBackupDatabaseAsync(int backupNumber)
         {
             using (accessLock.CreateScope())
             {
-                // Only the backup formatted from number 1 is removed; backups made with any other
+                // Only the backup formatted from this number is removed; backups made with any other
                 // number are left in place.
-                await databaseContext.Storage.DeleteDirectoryAsync(FormatName(1)).ConfigureAwait(false);
+                await databaseContext.Storage.DeleteDirectoryAsync(FormatName(backupNumber)).ConfigureAwait(false);
             }
         }
 

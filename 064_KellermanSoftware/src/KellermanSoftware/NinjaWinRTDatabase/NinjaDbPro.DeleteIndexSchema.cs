@@ -138,7 +138,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         /// <param name="backupNumber">An identifier for the backup</param>
         public async Task DeleteBackupAsync(int backupNumber)
         {
-            await DeleteBackupAsync().ConfigureAwait(false);
+            await DeleteBackupDatabaseAsync(backupNumber).ConfigureAwait(false);
         }
 
         /// <summary>
