@@ -12,7 +12,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 #region Database Operations
 
         /// <summary>
-        /// Writes the database into a temporary file, replaces the data file with it and reopens the database
+        /// Writes the index into a temporary file, replaces the index file with it and reopens the database
         /// </summary>
         public async Task SaveAsync(bool isRetry)
         {
@@ -89,14 +89,14 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 }
 
                 databaseContext.IndexStream.Dispose();
-                // FileMode.Create replaces the old data file, so the previous stream is disposed
+                // FileMode.Create replaces the old index file, so the previous stream is disposed
                 // before it is reopened.
                 databaseContext.IndexStream = await databaseContext.Storage.StreamFactoryAsync(GetIndexFilePath(),
                                   FileMode.Create, FileAccessMode.ReadWrite).ConfigureAwait(false);
 
                 // Go to the beginning of the file
                 tempStream.Seek(0L);
-                // The whole temporary file, from offset 0, becomes the new data file.
+                // The whole temporary file, from offset 0, becomes the new index file.
                 await databaseContext.Storage.CopyStreamAsync(tempStream, databaseContext.IndexStream).ConfigureAwait(false);
             }
 
