@@ -44,7 +44,7 @@ namespace TortaliaSoftware.NinjaWinRTDatabase
 
             if (!IsTransactionOpen)
             {
-                await OpenAsync().ConfigureAwait(false);
+                await BeginTransactionCoreAsync().ConfigureAwait(false);
                 openedTransaction = true;
             }
 
