@@ -85,7 +85,11 @@ namespace TortaliaSoftware.NinjaWinRTDatabase
                         }
                         else
                         {
+                            // The whole entry has been read, so the first key lies 16 bytes back;
+                            // the stream is left at the entry's end again for the next read.
+                            stream.Seek(stream.Position - 16L);
                             await StorageWriter.WriteInt64Async(stream, newFirstKey).ConfigureAwait(false);
+                            stream.Seek(stream.Position + 8L);
                         }
                     }
                 }
@@ -109,7 +113,8 @@ namespace TortaliaSoftware.NinjaWinRTDatabase
                         else
                         {
                             // Only the stream path writes here, and only when this key was
-                            // remapped.
+                            // remapped; it is the entry's last 8 bytes.
+                            stream.Seek(stream.Position - 8L);
                             await StorageWriter.WriteInt64Async(stream, newSecondKey).ConfigureAwait(false);
                         }
                     }
