@@ -115,8 +115,8 @@ namespace Caching
 						this.files.Remove(entry.Key);
 					}
 				}
+				this.info.Created = DateTime.Now;
 			}
-			this.info.Created = DateTime.Now;
 		}
 	}
 }
