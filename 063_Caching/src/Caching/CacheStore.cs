@@ -131,9 +131,9 @@ namespace Caching
                         _cachedObjects.Remove(pair.Key);
                     }
                 }
-            }
 
-            _lastPurge = DateTime.Now;
+                _lastPurge = DateTime.Now;
+            }
         }
 
     }
