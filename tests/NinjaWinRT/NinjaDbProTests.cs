@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Threading.Tasks;
 using KellermanSoftware.NinjaWinRTDatabase;
 using KellermanSoftware.NinjaWinRTDatabase.Attributes;
@@ -84,7 +85,27 @@ namespace Tests.NinjaWinRT
             Assert.Null(await db.LoadAsync<Goal>(first.Id));
             Assert.Equal(1, await db.RowCountAsync<Goal>());
 
+            // a record left unread for the expiry time leaves the page cache, however often others are read
+            db.CacheExpirationTime = TimeSpan.FromMilliseconds(500);
+            await db.LoadAsync<Goal>(second.Id);
+            await db.SaveAsync(new Goal { Name = "Kite", Cost = 20m });
+            for (int i = 0; i < 10; i++)
+            {
+                await Task.Delay(100);
+                Assert.Equal("Trip", (await db.LoadAsync<Goal>(second.Id)).Name);
+            }
+            Assert.Equal(1, PageCacheCount(db));
+
             await db.CloseDatabaseAsync();
+        }
+
+        private static int PageCacheCount(NinjaDbPro db)
+        {
+            const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+            object context = typeof(NinjaDbPro).GetField("databaseContext", Fields).GetValue(db);
+            object schema = context.GetType().GetField("Schema", Fields).GetValue(context);
+            object info = schema.GetType().GetField("cacheInfo", Fields).GetValue(schema);
+            return ((System.Collections.IDictionary)info.GetType().GetField("Entries", Fields).GetValue(info)).Count;
         }
     
         [Fact]

@@ -133,8 +133,8 @@ namespace KellermanSoftware.Caching
                         cacheInfo.Entries.Remove(item.Key);
                     }
                 }
+                cacheInfo.LastUpdated = DateTime.Now;
             }
-            cacheInfo.LastUpdated = DateTime.Now;
         }
     }
 }

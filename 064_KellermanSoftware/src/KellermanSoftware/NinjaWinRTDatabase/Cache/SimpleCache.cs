@@ -161,11 +161,9 @@ namespace KellermanSoftware.NinjaWinRTDatabase.Cache
                         _cache.Remove(keyPair.Key);
                     }
                 }
-            }
-         
 
-            // Also stamped when no sweep ran, so frequent reads keep putting off the next one.
-            _lastCacheExpirationTime = DateTime.Now;
+                _lastCacheExpirationTime = DateTime.Now;
+            }
         }
         #endregion
     }
