@@ -140,6 +140,9 @@ namespace Tests.NameParser
             // no shared root, same Soundex
             Assert.True(_parser.NameMatch(_parser.ParseName("Jon Doe", NameOrder.FirstLast), _parser.ParseName("John Doe", NameOrder.FirstLast)));
             Assert.False(_parser.NameMatch(bob, _parser.ParseName("Mary Smith", NameOrder.FirstLast)));
+            // a shared root or sound is no match when the last names differ
+            Assert.False(_parser.NameMatch(bob, _parser.ParseName("Robert Jones", NameOrder.FirstLast)));
+            Assert.False(_parser.NameMatch(_parser.ParseName("Jon Doe", NameOrder.FirstLast), _parser.ParseName("John Roe", NameOrder.FirstLast)));
             // a first name on one side only never matches
             Assert.False(_parser.NameMatch(bob, new NameParts { LastName = "Smith" }));
             // no first names, or initials too short for Soundex, are no match

@@ -42,8 +42,8 @@ namespace KellermanSoftware.NameParser
              nameParts2.FirstName.ToUpper() && nameParts1.LastName.ToUpper() == nameParts2.LastName.ToUpper())
             return true;
 
-         // Determine if the first names indicate a strong match
-         return CheckFirstNames(nameParts1, nameParts2);
+         // Same last name: determine if the first names indicate a strong match
+         return string.Compare(nameParts1.LastName, nameParts2.LastName, true) == 0 && CheckFirstNames(nameParts1, nameParts2);
       }
 
       /// <summary>

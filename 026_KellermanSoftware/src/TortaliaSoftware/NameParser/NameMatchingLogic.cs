@@ -71,9 +71,10 @@ namespace TortaliaSoftware.NameParser
                 }
             }
 
-            // Falls through to a first name only check, so last names are not compared here; "Bob
-            // Smith" and "Robert Jones" can match through a shared root name.
-            return CheckFirstNames(nameParts1, nameParts2);
+            // With the same last name, "Bob Smith" and "Robert Smith" match through a shared root
+            // name; "Robert Jones" does not.
+            return string.Equals(nameParts1.LastName, nameParts2.LastName, StringComparison.CurrentCultureIgnoreCase)
+                && CheckFirstNames(nameParts1, nameParts2);
         }
 
         /// <summary>
