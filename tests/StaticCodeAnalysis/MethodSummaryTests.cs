@@ -33,11 +33,13 @@ namespace Tests.StaticCodeAnalysis
         /// <summary>
         /// The same two functions in other common forms: code after a closed block comment, a
         /// catch on the line of the try's closing brace, a body on the header line, return types,
-        /// module code after the last function, a receiver, no return type and no modifier
+        /// module code after the last function, a receiver, no return type and no modifier, and a
+        /// line that closes one block and opens two
         /// </summary>
         public static readonly Dictionary<string, string> OtherForms = new Dictionary<string, string>
         {
             { "forms.cs", "namespace Calc\n{\n    public class Calc\n    {\n        /* adds */ public int add(int a, int b)\n        {\n            return a + b;\n        }\n\n        /* doubles */ public static int twice(int a)\n        {\n            int r = a * 2;\n            return r;\n        }\n    }\n}\n" },
+            { "blocks.cs", "class Calc\n{\n    public int add(int a, int b)\n    {\n        if (a > 0) {\n            if (b > 0) { a++; } else {\n                a--;\n            }\n        }\n        return a + b;\n    }\n\n    public int twice(int a)\n    {\n        if (a > 0) {\n            if (a > 1) { a++; } else {\n                a--;\n            }\n        }\n        int r = a * 2;\n        return r;\n    }\n}\n" },
             { "forms.cpp", "int Calc::add(int a, int b)\n{\n    return a + b;\n}\n\nint Calc::twice(int a)\n{\n    try { return a * 2; } catch (...) { throw; }\n    return 0;\n}\n" },
             { "forms.js", "function add(a, b) { return a + b; }\n\nfunction twice(a) {\n    return a * 2;\n}\n" },
             { "forms.ts", "function add(a: number, b: number): number { return a + b; }\n\nfunction twice(a: number): number {\n    return a * 2;\n}\n" },

@@ -121,15 +121,18 @@ namespace KellermanSoftware.StaticCodeAnalysis.Languages
                     info.BodyLineCount++;
                 }
 
-                // Braces are counted per line, not per character. A line holding both "{" and "}"
-                // adds one and subtracts one, and several braces on one line still count once.
-                if (line.Contains("{"))
+                // Each brace on a line adjusts nest, so several blocks opened or closed on one
+                // line are all counted.
+                foreach (var ch in line)
                 {
-                    nest++;
-                    maxNest = System.Math.Max(maxNest, nest);
+                    if (ch == '{')
+                    {
+                        nest++;
+                        maxNest = System.Math.Max(maxNest, nest);
+                    }
+                    if (ch == '}')
+                        nest--;
                 }
-                if (line.Contains("}"))
-                    nest--;
 
                 // The body and nesting are set only when the closing line is not the first line
                 // scanned. Otherwise the loop runs to the end and leaves both unset.
