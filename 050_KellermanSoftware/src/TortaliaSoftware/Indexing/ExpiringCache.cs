@@ -197,11 +197,9 @@ namespace TortaliaSoftware.Indexing
                         items.Remove(element.Key);
                     }
                 }
-            }
 
-            // This runs on every lookup, even when no sweep happened, so the sweep only runs after
-            // a gap between lookups longer than TimeToLive.
-            lastTrimCheck = DateTime.Now;
+                lastTrimCheck = DateTime.Now;
+            }
         }
 
         internal struct SchemaRecord

@@ -172,11 +172,9 @@ namespace KellermanSoftware.NinjaWinRTDatabase.Cache
                         _cache.Remove(item.Key);
                     }
                 }
-            }
 
-            // The check time is set even when no scan ran, so scans happen at most once per expiry
-            // period.
-            _lastCacheExpirationTime = DateTime.Now;
+                _lastCacheExpirationTime = DateTime.Now;
+            }
         }
     }
 }
