@@ -143,8 +143,8 @@ namespace Caching.Internal
                         _entries.Remove(pair.Key);
                     }
                 }
+                _usage.Timestamp = DateTime.Now;
             }
-            _usage.Timestamp = DateTime.Now;
         }
     }
 }
