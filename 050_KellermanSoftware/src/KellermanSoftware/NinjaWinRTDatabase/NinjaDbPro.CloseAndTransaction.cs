@@ -59,7 +59,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         {
             using (var scope = lockProvider.Open())
             {
-                await OpenAsync().ConfigureAwait(false);
+                await BeginTransactionCoreAsync().ConfigureAwait(false);
             }
         }
 
