@@ -13,8 +13,9 @@ namespace KellermanSoftware.Caching
         Allocated,
         IndexFree,
         Padding,
-        ResuableStorage,
-        UsedStorage,
+        // The free and padding spans under the names the in-place rewrites of a record use.
+        ResuableStorage = Free,
+        UsedStorage = Padding,
         // A span written inside a transaction: one kind under the names its writer (Uncommitted), its
         // resizers (UsedStorageInTransaction), the frees of rows rewritten or deleted in it (Value, Row)
         // and the rollback (Allocated) use.

@@ -182,6 +182,8 @@ namespace Tests.NinjaWinRT
         {
             var db = await OpenWithThreeGoalsAsync();
             await db.AddFullTextIndexAsync<Goal>("Words", "Name");
+            // The index record grows into its own padding instead of taking a second padded slot.
+            Assert.True(db.DataFileSize < 2L * db.IndexPadding, db.DataFileSize.ToString());
 
             var pies = await db.SearchAllKeywordsAsync<Goal>("Words", "pie", true);
             Assert.Equal(new long[] { 1, 3 }, pies.Select(r => r.PrimaryKey).OrderBy(k => k));

@@ -25,9 +25,9 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             // With keepExisting set, a used entry that starts right after the old end is looked up first; a
             // reusable entry at that offset is the fallback.
             if (keepExisting)
-                neighbour = databaseContext.Writer.FindByIdPriority(FieldType.UsedStorage, recordPosition + oldLength);
+                neighbour = databaseContext.Writer.Find(FieldType.UsedStorage, recordPosition + oldLength);
             if (neighbour == null)
-                neighbour = databaseContext.Writer.FindByIdPriority(FieldType.ResuableStorage, recordPosition + oldLength);
+                neighbour = databaseContext.Writer.Find(FieldType.ResuableStorage, recordPosition + oldLength);
             // No neighbour starts at the old end, so the tail becomes a free entry of its own at recordPosition
             // + newLength. Example: recordPosition = 100, newLength = 30, oldLength = 50 gives an entry at 130 of length 20.
             if (neighbour == null)
@@ -49,7 +49,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             }
             if (IsTransactionOpen)
             {
-                FileSpan transactionEntry = databaseContext.Writer.FindByIdPriority(FieldType.UsedStorageInTransaction, recordPosition);
+                FileSpan transactionEntry = databaseContext.Writer.Find(FieldType.UsedStorageInTransaction, recordPosition);
                 if (transactionEntry != null)
                 {
                     databaseContext.Writer.Remove(transactionEntry);
@@ -71,20 +71,20 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             FileSpan recordEntry = null;
             if (IsTransactionOpen)
             {
-                recordEntry = databaseContext.Writer.FindByIdPriority(FieldType.UsedStorageInTransaction, recordPosition);
+                recordEntry = databaseContext.Writer.Find(FieldType.UsedStorageInTransaction, recordPosition);
             }
             Tuple<bool, long> attempt = keepExisting ? await TryWriteInPlaceAsync(stream, recordPosition, data, newLength, oldLength, recordEntry).ConfigureAwait(false) : Tuple.Create<bool, long>(false, 0L);
             if (keepExisting && attempt.Item1)
             {
                 return Tuple.Create<bool, long>(true, attempt.Item2);
             }
-            FileSpan previousBlock = databaseContext.Writer.Find(FieldType.ResuableStorage, recordPosition);
+            FileSpan previousBlock = databaseContext.Writer.FindByIdPriority(FieldType.ResuableStorage, recordPosition);
             attempt = await GrowIntoPreviousBlockAsync(stream, previousBlock, recordPosition, data, newLength, oldLength, recordEntry).ConfigureAwait(false);
             if (attempt.Item1)
             {
                 return Tuple.Create<bool, long>(true, attempt.Item2);
             }
-            FileSpan nextBlock = databaseContext.Writer.FindByIdPriority(FieldType.ResuableStorage, recordPosition + oldLength);
+            FileSpan nextBlock = databaseContext.Writer.Find(FieldType.ResuableStorage, recordPosition + oldLength);
             attempt = await GrowIntoNextBlockAsync(stream, nextBlock, recordPosition, data, newLength, oldLength, recordEntry).ConfigureAwait(false);
             if (attempt.Item1)
             {
@@ -96,7 +96,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         private async Task<Tuple<bool, long>> TryWriteInPlaceAsync(IStorageStream stream, long recordPosition, byte[] data, int newLength, int oldLength, FileSpan recordEntry)
         {
             long position = 0L;
-            FileSpan followingEntry = databaseContext.Writer.FindByIdPriority(FieldType.UsedStorage, recordPosition + oldLength);
+            FileSpan followingEntry = databaseContext.Writer.Find(FieldType.UsedStorage, recordPosition + oldLength);
             if (followingEntry == null)
             {
                 return Tuple.Create<bool, long>(false, position);
