@@ -72,6 +72,9 @@ namespace Tests.Logging
             Log.LoadConfigurationFromAppConfig(config);
             AssertTwoTargets();
             Assert.Equal(42, Log.Config.StackInactivityTimeout);
+            // A target saved without maxEntries has no limit
+            var section = (LoggingTargetConfigurationSection)AppConfigLogic.CurrentConfiguration.Sections["LoggingTargets"];
+            Assert.Null(section.Targets.Cast<TargetConfigurationElement>().First().MaxEntries);
             AppConfigLogic.ExternalConfigurationFilePath = null;
             AppConfigLogic.CurrentConfiguration = null;
         }

@@ -141,7 +141,7 @@ namespace Tests.Logging
                 var received = new System.Collections.Generic.List<string>();
                 Task server = Task.Run(() =>
                 {
-                    for (int i = 0; i < 2; i++)
+                    for (int i = 0; i < 3; i++)
                     {
                         HttpListenerContext context = listener.GetContext();
                         string body = new StreamReader(context.Request.InputStream).ReadToEnd();
@@ -153,6 +153,9 @@ namespace Tests.Logging
                 });
 
                 Log.Info("posted");
+                // Field values are URL-encoded into the form body
+                Log.Config.Targets.Remove(service);
+                Log.Info("a&b=c+d 100%");
                 Assert.True(server.Wait(20000));
 
                 Assert.Equal("/post  Message=posted&LogLevel=INFO", received[0]);
@@ -160,6 +163,7 @@ namespace Tests.Logging
                 Assert.Equal("OK", http.LastStatusCode);
                 Assert.StartsWith("/soap http://test/Write ", received[1]);
                 Assert.Contains("<Write xmlns=\"http://test/\"><text>posted</text><level>INFO</level></Write>", received[1]);
+                Assert.Equal("/post  Message=a%26b%3Dc%2Bd+100%25&LogLevel=INFO", received[2]);
             }
         }
     }

@@ -119,7 +119,7 @@ namespace Tests.LoggingTools
                 saved.Add(target.Name);
             }
 
-            // Members only the editor sets (ConfigureTargetWindow.SavePerfCounterTarget, SaveOracleTarget)
+            // Members only the editor sets (ConfigureTargetWindow.SavePerfCounterTarget, SaveOracleTarget, SaveHttpPostTarget)
             var perf = Log.Config.Targets.OfType<PerfCounterTarget>().Single();
             perf.Category = "Editor";
             perf.CounterName = "Entries";
@@ -128,6 +128,7 @@ namespace Tests.LoggingTools
             oracle.TableName = "EDITOR_LOG";
             oracle.StoredProcedureName = "EDITOR_PROC";
             oracle.MaxEntries = 99;
+            Log.Config.Targets.OfType<HttpPostTarget>().Single().Uri = "http://127.0.0.1/post";
 
             foreach (bool xml in new[] { true, false })
             {
@@ -143,6 +144,7 @@ namespace Tests.LoggingTools
                 Assert.Equal("EDITOR_LOG", oracle.TableName);
                 Assert.Equal("EDITOR_PROC", oracle.StoredProcedureName);
                 Assert.Equal(99, oracle.MaxEntries);
+                Assert.Equal("http://127.0.0.1/post", Log.Config.Targets.OfType<HttpPostTarget>().Single().Uri);
                 if (xml)
                     Assert.Equal(PerformanceCounterType.RateOfCountsPerSecond32, perf.Type);
                 AppConfigLogic.ExternalConfigurationFilePath = null;

@@ -123,8 +123,8 @@ namespace KellermanSoftware.NetLoggingLibrary
         {
             get
             {
-                // Zero or any negative value means no limit and comes back as null.
-                var value = (int)base["maxEntries"];
+                // No value, zero or any negative value means no limit and comes back as null.
+                var value = (int?)base["maxEntries"];
                 if (value > 0)
                 {
                     return value;
@@ -367,9 +367,9 @@ namespace KellermanSoftware.NetLoggingLibrary
         }
 
         [ConfigurationProperty("uri")]
-        public Uri Uri
+        public string Uri
         {
-            get { return (Uri)base["uri"]; }
+            get { return (string)base["uri"]; }
             set { base["uri"] = value; }
         }
 

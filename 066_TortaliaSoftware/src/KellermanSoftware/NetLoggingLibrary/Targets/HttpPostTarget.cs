@@ -25,8 +25,7 @@ namespace KellermanSoftware.NetLoggingLibrary.Targets
         public HttpPostTarget()
         {
             Name = "HttpPostTarget";
-            // Field values are placed into this key=value template as they stand, with no URL
-            // encoding.
+            // Field values are URL-encoded into this key=value template (see ProcessField).
             MessageFormat = "Message=%Message%&LogTime=%LogTime%&LastMilliseconds=%TotalMilliseconds%&LogLevel=%LogLevel%&Machine=%MachineName%&User=%UserName%&Process=%ProcessName%&CallingMethod=%CallingMethod%&LineNumber=%LineNumber%&Additional=%Additional%";
         }
 
@@ -39,7 +38,8 @@ namespace KellermanSoftware.NetLoggingLibrary.Targets
             request.ProtocolVersion = HttpVersion.Version10;
             request.Method = "POST";
 
-            // ASCII encoding turns every non-ASCII character into '?'.
+            // The field values are URL-encoded, so ASCII encoding turns only non-ASCII text of the
+            // template itself into '?'.
             var requestData = Encoding.ASCII.GetBytes(message);
 
             request.ContentType = "application/x-www-form-urlencoded";
@@ -56,6 +56,11 @@ namespace KellermanSoftware.NetLoggingLibrary.Targets
             LastStatusCode = response.StatusCode.ToString();
 
             return true;
+        }
+
+        protected override string ProcessField(string field)
+        {
+            return WebUtility.UrlEncode(field);
         }
     }
 }
