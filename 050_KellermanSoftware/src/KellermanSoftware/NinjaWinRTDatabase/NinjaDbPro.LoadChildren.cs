@@ -97,7 +97,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 // Each element is queued with its own type and id so its members load in a later
                 // pass.
                 MemberDescriptor entry = new MemberDescriptor();
-                entry.Value = value;
+                entry.Instance = value;
                 entry.RecordType = itemType;
                 entry.RecordId = id;
                 queue.Enqueue(entry);
