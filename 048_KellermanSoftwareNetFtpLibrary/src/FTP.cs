@@ -795,7 +795,7 @@ namespace KellermanSoftware.NetFtpLibrary
         /// <param name="ftpDirectory">FTP directory to synchronize from</param>
         public List<TransferInfo> SynchronizeDownload(string localDirectory, string ftpDirectory)
         {
-            // This blocking sync always includes subdirectories, because it passes true. IsBusy is
+            // This blocking sync leaves subdirectories out, because it passes false. IsBusy is
             // set to false in the finally block rather than restored to its earlier value.
             try
             {
@@ -807,7 +807,7 @@ namespace KellermanSoftware.NetFtpLibrary
                 VerifyLocalDirectoryForDownload(localDirectory);
                 VerifyFtpDirectoryForDownload(ftpDirectory);
 
-                return DownloadDirectory(localDirectory, ftpDirectory, true,
+                return DownloadDirectory(localDirectory, ftpDirectory, false,
                     DirectoryTransferModes.Sync, null);
             }
             catch (Exception ex)
@@ -844,7 +844,7 @@ namespace KellermanSoftware.NetFtpLibrary
                 VerifyLocalDirectoryForDownloadWithDelete(localDirectory);
                 VerifyFtpDirectoryForDownload(ftpDirectory);
 
-                return DownloadDirectory(localDirectory, ftpDirectory, true,
+                return DownloadDirectory(localDirectory, ftpDirectory, false,
                     DirectoryTransferModes.SyncWithDelete, null);
             }
             catch (Exception ex)

@@ -97,10 +97,16 @@ namespace Tests.Ftp
                 ftp.CurrentDirectory = "/";
                 ftp.DownloadDirectory(local, "/sync");
                 File.WriteAllText(Path.Combine(local, "sync", "stray.txt"), "x");
+                File.WriteAllText(Path.Combine(local, "sync", "sub", "kept.txt"), "x");
                 ftp.CurrentDirectory = "/";
                 ftp.SynchronizeDownloadWithDelete(local, "/sync");
                 Assert.False(File.Exists(Path.Combine(local, "sync", "stray.txt")));
                 Assert.True(File.Exists(Path.Combine(local, "sync", "sub", "mid.txt")));
+                // the two-argument form leaves subdirectories alone; with subDirectories it goes into them
+                Assert.True(File.Exists(Path.Combine(local, "sync", "sub", "kept.txt")));
+                ftp.CurrentDirectory = "/";
+                ftp.SynchronizeDownloadWithDelete(local, "/sync", true);
+                Assert.False(File.Exists(Path.Combine(local, "sync", "sub", "kept.txt")));
             }
         }
     }

@@ -923,8 +923,8 @@ namespace KellermanSoftware.NetFtpLibrary.Sockets
             buffer[2] = (byte)(userpass ? 2 : 0);
             buffer[3] = 0;
 
-            // Talk to proxy
-            Socks5Talk(buffer, bytes, 0);
+            // Talk to proxy; with credentials it answers with the username/password method (2)
+            Socks5Talk(buffer, bytes, userpass ? 2 : 0);
 
             // Username/Password authentication?
             if (userpass)
@@ -935,17 +935,17 @@ namespace KellermanSoftware.NetFtpLibrary.Sockets
                 buffer[0] = 1;
 
                 // Username
-                bytes = proxy.UserName.Length;
+                bytes = 3 + proxy.UserName.Length;
                 buffer[1] = (byte)proxy.UserName.Length;
-                encoding.GetBytes(proxy.UserName, 0, buffer[1], buffer, 1);
+                encoding.GetBytes(proxy.UserName, 0, buffer[1], buffer, 2);
 
                 // Password
                 bytes += proxy.Password.Length;
                 buffer[2 + buffer[1]] = (byte)proxy.Password.Length;
-                encoding.GetBytes(proxy.Password, 0, buffer[2 + buffer[1]], buffer, buffer[3 + buffer[1]]);
+                encoding.GetBytes(proxy.Password, 0, buffer[2 + buffer[1]], buffer, 3 + buffer[1]);
 
-                // Talk to the proxy
-                Socks5Talk(buffer, bytes, 0);
+                // Talk to the proxy; its reply carries the sub-negotiation version 1
+                Socks5Talk(buffer, bytes, 0, 1);
             }
 
             // CMD
@@ -971,7 +971,8 @@ namespace KellermanSoftware.NetFtpLibrary.Sockets
         /// <param name="buffer">Send buffer</param>
         /// <param name="bytes">Количество байт, которые необходимо отправить.</param>
         /// <param name="code">Код ответа сервера</param>
-        private void Socks5Talk(byte[] buffer, int bytes, int code)
+        /// <param name="version">Version the reply starts with (1 for the username/password reply)</param>
+        private void Socks5Talk(byte[] buffer, int bytes, int code, int version = 5)
         {
             if (Send(buffer, 0, bytes) != bytes)
             {
@@ -986,7 +987,7 @@ namespace KellermanSoftware.NetFtpLibrary.Sockets
             }
 
             // Only see this if there was no error
-            if (received < 2 || buffer[0] != 0x05)
+            if (received < 2 || buffer[0] != version)
             {
                 throw new ConnectionException(ConnectionStatus.ProxyError);
             }
@@ -1019,7 +1020,7 @@ namespace KellermanSoftware.NetFtpLibrary.Sockets
 
             if (response != null)
             {
-                Regex regex = new Regex(@"^HTTP/1.0\s+(\d{3})\s+(.*)");
+                Regex regex = new Regex(@"^HTTP/1\.\d\s+(\d{3})\s+(.*)");
                 GroupCollection groups = regex.Match(response).Groups;
 
                 // There must be an HTTP status in the response
