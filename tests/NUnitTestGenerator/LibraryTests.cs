@@ -226,6 +226,8 @@ namespace Tests.NUnitTestGenerator
             Assert.Contains("Tests of CustomerMgr: Sums invoices.", csharp);
             Assert.Contains("#region Method Tests", csharp);
             Assert.Contains("CustMgr results = _custMgr + y;", csharp);
+            string notEqual = Generator().GenerateTests(CSharpSource.Replace("CustMgr operator +", "bool operator !="), File.ReadAllText(Template("NUnit.cs")), true, "Billing").Single();
+            Assert.Contains("bool results = _custMgr != y;", notEqual);
 
             string vb = Generator().GenerateTests(VbSource, File.ReadAllText(Template("NUnit.vb")), false, "Billing", null, false).Single();
             Assert.Contains("Public Class LedgerTest", vb);

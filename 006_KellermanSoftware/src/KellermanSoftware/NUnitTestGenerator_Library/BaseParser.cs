@@ -281,7 +281,7 @@ namespace KellermanSoftware.NUnitTestGenerator_Library
                     return string.Format("{0} - ", variable);
 
                 case OperatorType.NotEqual:
-                    return string.Format("!{0} ", variable);
+                    return string.Format("{0} != ", variable);
 
                 case OperatorType.UnaryNot:
                     return string.Format("!{0} ", variable);
