@@ -49,12 +49,13 @@ namespace Tests.CodeGenerator
             {
                 form.Presenter.AddEntity("Order", false);
                 form.Presenter.SaveProject();
-                Assert.False(form.IsDirty);
+                Assert.True(form.IsDirty);
 
                 string path = Path.Combine(Folder, "first.json");
                 form.FilesToPick.Enqueue(path);
                 form.Presenter.SaveProject();
                 Assert.True(File.Exists(path));
+                Assert.False(form.IsDirty);
 
                 form.Presenter.AddEntity("Customer", false);
                 form.Presenter.SaveProject();

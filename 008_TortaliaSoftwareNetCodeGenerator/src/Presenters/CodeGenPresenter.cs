@@ -193,7 +193,7 @@ namespace TortaliaSoftware.NetCodeGenerator.Logic.Presenters
 
             // The save dialog is shown when there is no path yet or when the folder of the
             // remembered path no longer exists. If the dialog is cancelled, _projectPath becomes
-            // empty and IsDirty is still cleared.
+            // empty and the project stays dirty.
             if (string.IsNullOrEmpty(_projectPath) ||
                 !Directory.Exists(FileUtil.ExtractPath(_projectPath)))
             {
@@ -211,7 +211,8 @@ namespace TortaliaSoftware.NetCodeGenerator.Logic.Presenters
                 project.SaveToFile(_projectPath);
             }
 
-            View.IsDirty = false;
+            if (!string.IsNullOrEmpty(_projectPath))
+                View.IsDirty = false;
         }
 
         public void SaveAsProject()
