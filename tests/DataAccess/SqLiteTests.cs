@@ -314,6 +314,12 @@ namespace Tests.DataAccess
             Assert.Contains(_db.GetDatabaseTables().Single(o => o.TableName == "Customer").Fields, o => o.ColumnName == "Note");
             _db.DropTable<Purchase>();
             Assert.False(_db.TableExists("Purchase"));
+
+            // SQL Server: a double is the 8-byte float, a single the 4-byte real, both ways
+            var sqlServer = new SqlServerProvider();
+            Assert.Equal("Float", sqlServer.GetDatabaseTypeForDbType(DbType.Double, false));
+            Assert.Equal(DbType.Double, sqlServer.GetDbType("t", "c", "float"));
+            Assert.Equal(typeof(double), sqlServer.GetFieldType("t", "c", "real", false));
         }
 
         [Fact]

@@ -348,18 +348,18 @@ namespace KellermanSoftware.NetDataAccessLayer.LoadWithChildren
 
                                 object composition = field.CompositionProperty.GetValue(entity, null);
 
-                                if (record[key] == DBNull.Value || record[key] == null)
-                                {
-                                    field.PropertyInfo.SetValue(composition, null, null);
-                                    break;
-                                }
-
                                 // A field whose property belongs to another composition type is
                                 // passed over, so a later field with the same column name can take
                                 // the value.
                                 if (field.PropertyInfo.ReflectedType != composition.GetType())
                                 {
                                     continue;
+                                }
+
+                                if (record[key] == DBNull.Value || record[key] == null)
+                                {
+                                    field.PropertyInfo.SetValue(composition, null, null);
+                                    break;
                                 }
 
                                 //convert the type

@@ -144,9 +144,9 @@ namespace KellermanSoftware.NetDataAccessLayer.Providers
                     case DbType.String:
                         return isLongText ? "NText" : "NVarChar";
                     case DbType.Double:
-                        return "Real";
-                    case DbType.Single:
                         return "Float";
+                    case DbType.Single:
+                        return "Real";
                     case DbType.Boolean:
                         return "Bit";
                     case DbType.Currency:
@@ -553,7 +553,7 @@ namespace KellermanSoftware.NetDataAccessLayer.Providers
                     return DbType.Decimal;
 
                 case "float":
-                    return DbType.Single;
+                    return DbType.Double;
 
                 case "image":
                 case "binary":
@@ -577,7 +577,7 @@ namespace KellermanSoftware.NetDataAccessLayer.Providers
                     return DbType.AnsiString;
 
                 case "real":
-                    return DbType.Double;
+                    return DbType.Single;
 
                 case "smallint":
                 case "tinyint":
@@ -625,8 +625,6 @@ namespace KellermanSoftware.NetDataAccessLayer.Providers
                 case "nchar":
                 case "ntext":
                 case "nvarchar":
-                // Real is mapped to string here, although GetDbType maps it to Double.
-                case "real":
                 case "text":
                 case "varchar":
                 case "geography":
@@ -645,6 +643,7 @@ namespace KellermanSoftware.NetDataAccessLayer.Providers
                 case "numeric":
                     return !nullable ? typeof(decimal) : typeof(decimal?);
 
+                case "real":
                 case "float":
                     return !nullable ? typeof(Double) : typeof(Double?);
 

@@ -124,10 +124,10 @@ namespace KellermanSoftware.NetDataAccessLayer.Providers
                     case DbType.Decimal:
                         return "Decimal";
 
-                    // Single maps to Float and Double maps to Real. GetDbType reverses this
+                    // Single maps to Real and Double maps to Float. GetDbType reverses this
                     // pairing, so a round trip keeps the same DbType.
                     case DbType.Single:
-                        return "Float";
+                        return "Real";
 
                     case DbType.Binary:
                         return "Image";
@@ -144,7 +144,7 @@ namespace KellermanSoftware.NetDataAccessLayer.Providers
                         return isLongText ? "TEXT" : "VarChar";
 
                     case DbType.Double:
-                        return "Real";
+                        return "Float";
 
                     case DbType.Int16:
                         return "SmallInt";
@@ -612,10 +612,10 @@ namespace KellermanSoftware.NetDataAccessLayer.Providers
 
 
                 case "float":
-                    return DbType.Single;
+                    return DbType.Double;
 
                 case "real":
-                    return DbType.Double;
+                    return DbType.Single;
 
                 case "varbinary":
                 case "image":

@@ -102,7 +102,7 @@ namespace KellermanSoftware.NetDataAccessLayer.Providers {
 					case DbType.Decimal:
 						return "Decimal";
 					case DbType.Single:
-						return "Float";
+						return "Real";
 					case DbType.Binary:
 						return "Image";
 					case DbType.StringFixedLength:
@@ -114,7 +114,7 @@ namespace KellermanSoftware.NetDataAccessLayer.Providers {
 					case DbType.AnsiString:
 						return isLongText ? "TEXT" : "VarChar";
 					case DbType.Double:
-						return "Real";
+						return "Float";
 					case DbType.Int16:
 						return "SmallInt";
 					case DbType.Guid:
@@ -473,9 +473,9 @@ namespace KellermanSoftware.NetDataAccessLayer.Providers {
 				case "smallmoney":
 					return DbType.Decimal;
 				case "float":
-					return DbType.Single;
-				case "real":
 					return DbType.Double;
+				case "real":
+					return DbType.Single;
 				case "image":
 				case "varbinary":
 					return DbType.Binary;

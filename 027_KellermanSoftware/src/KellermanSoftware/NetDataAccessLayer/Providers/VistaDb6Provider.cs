@@ -136,7 +136,7 @@ namespace KellermanSoftware.NetDataAccessLayer.Providers
                     case DbType.Decimal:
                         return "Decimal";
                     case DbType.Single:
-                        return "Float";
+                        return "Real";
                     case DbType.Binary:
                         return "Image";
                     case DbType.StringFixedLength:
@@ -148,7 +148,7 @@ namespace KellermanSoftware.NetDataAccessLayer.Providers
                     case DbType.AnsiString:
                         return isLongText ? "TEXT" : "VarChar";
                     case DbType.Double:
-                        return "Real";
+                        return "Float";
                     case DbType.Int16:
                         return "SmallInt";
                     case DbType.Guid:
@@ -581,10 +581,10 @@ namespace KellermanSoftware.NetDataAccessLayer.Providers
                     return DbType.Decimal;
 
                 case "float":
-                    return DbType.Single;
+                    return DbType.Double;
 
                 case "real":
-                    return DbType.Double;
+                    return DbType.Single;
 
                 case "image":
                 case "varbinary":

@@ -90,7 +90,7 @@ namespace TortaliaSoftware.NetDataAccessLayer.Providers
                 case DbType.Decimal:
                     return "Decimal";
                 case DbType.Single:
-                    return "Float";
+                    return "Real";
                 case DbType.Binary:
                     return "Image";
                 case DbType.StringFixedLength:
@@ -100,7 +100,7 @@ namespace TortaliaSoftware.NetDataAccessLayer.Providers
                 case DbType.AnsiString:
                     return "NVarChar";
                 case DbType.Double:
-                    return "Real";
+                    return "Float";
                 case DbType.Int16:
                     return "SmallInt";
                 case DbType.Guid:
@@ -179,7 +179,7 @@ namespace TortaliaSoftware.NetDataAccessLayer.Providers
             // without brackets.
             sb.AppendFormat("{0} [{1}]", column.ColumnName, databaseFieldType);
 
-            // NText and Real get no length suffix even when Length is set. Every other type gets
+            // NText and Float get no length suffix even when Length is set. Every other type gets
             // "(n)" when a length is present, for example "Name [NVarChar](50)".
             if (column.DatabaseType != DbType.String && column.DatabaseType != DbType.Double)
             {
@@ -489,9 +489,9 @@ namespace TortaliaSoftware.NetDataAccessLayer.Providers
                 case "smallmoney":
                     return DbType.Decimal;
                 case "float":
-                    return DbType.Single;
-                case "real":
                     return DbType.Double;
+                case "real":
+                    return DbType.Single;
                 case "image":
                     return DbType.Binary;
                 case "varbinary":
@@ -569,7 +569,6 @@ namespace TortaliaSoftware.NetDataAccessLayer.Providers
                 case "smallmoney":
                     return nullable ? typeof(decimal?) : typeof(decimal);
                 case "float":
-                    // float becomes double here, while GetDbType maps float to Single.
                     return nullable ? typeof(double?) : typeof(double);
                 case "tinyint":
                     return nullable ? typeof(byte?) : typeof(byte);
