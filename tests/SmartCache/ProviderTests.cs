@@ -167,6 +167,26 @@ namespace Tests.SmartCacheJobs
             }
             System.Threading.Thread.Sleep(2000);
             Assert.Equal(1, timed.GetCount("r"));
+
+            // a first setup that fails once (a file where the cache folder goes, the database
+            // locked) runs again on the next call, table and timer included
+            string blocked = Path.Combine(_dir, "blocked");
+            var retried = kind == "file"
+                ? (BaseCacheProvider)new FileCacheProvider(blocked) { ScavengingIntervalMilliseconds = 300 }
+                : new SqliteCacheProvider("Data Source=" + blocked + ";Default Timeout=1") { ScavengingIntervalMilliseconds = 300 };
+            _providers.Add(retried);
+            using (var other = new System.Data.SQLite.SQLiteConnection("Data Source=" + blocked))
+            {
+                other.Open();
+                using (var command = new System.Data.SQLite.SQLiteCommand("BEGIN EXCLUSIVE", other))
+                    command.ExecuteNonQuery();
+                Assert.ThrowsAny<Exception>(() => retried.Set("first", "a", "r"));
+            }
+            if (kind == "file")
+                File.Delete(blocked);
+            retried.Set("soon", "w", DateTimeOffset.Now.AddSeconds(1), "r");
+            System.Threading.Thread.Sleep(2000);
+            Assert.Equal(0, retried.GetCount("r"));
         }
 
         [Fact]

@@ -707,10 +707,6 @@ namespace KellermanSoftware.NetCachingLibrary.CacheProviders
             {
                 if (!_isInitialized)
                 {
-                    // The flag is set before the setup steps run, so later calls never repeat
-                    // them, even if a step throws partway through.
-                    _isInitialized = true;
-
                     CreateDatabaseIfNeeded();
 
                     // TableCreationSql is executed only when the table named by CacheTableName is
@@ -728,6 +724,10 @@ namespace KellermanSoftware.NetCachingLibrary.CacheProviders
                     _scavengingTimer.Elapsed += ScavengeTimerTick;
                     _scavengingTimer.Interval = ScavengingIntervalMilliseconds;
                     _scavengingTimer.Start();
+
+                    // The flag is set only after every step has run, so a setup that throws
+                    // partway through runs again on the next call.
+                    _isInitialized = true;
                 }
             }
         }

@@ -722,10 +722,6 @@ namespace KellermanSoftware.NetCachingLibrary.CacheProviders
             {
                 if (_isInitialized) return;
 
-                // The flag is set before the directory and timer work, so a failure there is not
-                // retried on the next call.
-                _isInitialized = true;
-
                 if (!Directory.Exists(CacheDirectory))
                 {
                     Directory.CreateDirectory(CacheDirectory);
@@ -737,6 +733,10 @@ namespace KellermanSoftware.NetCachingLibrary.CacheProviders
                 _scavengingTimer.Elapsed += ScavengeTimerTick;
                 _scavengingTimer.Interval = ScavengingIntervalMilliseconds;
                 _scavengingTimer.Start();
+
+                // Set only after the directory and timer work, so a failure there is retried on
+                // the next call.
+                _isInitialized = true;
             }
         }
 
