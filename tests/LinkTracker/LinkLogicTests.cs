@@ -172,6 +172,14 @@ namespace Tests.LinkTracker
             Assert.Equal("a,b\n1,2\n", System.Text.Encoding.ASCII.GetString(request.Body.ToArray()));
             Assert.Equal("attachment; filename=\"report.csv\"", request.Headers["Content-Disposition"]);
             Assert.Equal("application/octet-stream", request.Headers["Content-Type"]);
+
+            // A second visitor downloads while another still reads the file.
+            using (File.OpenRead(Path.Combine(_folder, "report.csv")))
+            {
+                var second = new WebRequest("127.0.0.2");
+                _logic.ProcessLink(second.Context, _logic.GetLinkByGuid(second.Context, created.LinkGuid));
+                Assert.Equal("a,b\n1,2\n", System.Text.Encoding.ASCII.GetString(second.Body.ToArray()));
+            }
         }
 
         [Fact]

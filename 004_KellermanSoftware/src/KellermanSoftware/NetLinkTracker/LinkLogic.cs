@@ -524,7 +524,7 @@ namespace KellermanSoftware.NetLinkTracker
 
             var response = context.Response;
 
-            using (var fileStream = new FileStream(path, FileMode.Open))
+            using (var fileStream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
                 response.ClearHeaders();
                 response.Clear();
