@@ -357,9 +357,8 @@ namespace KellermanSoftware.ExcelReports
 
             var csvReader = new CsvReader();
             var csvValues = csvReader.CsvStringToStringList(csvString);
-            // Needs at least two header fields; a one-column CSV is rejected along with an empty
-            // one.
-            if (csvValues.Count == 0 || csvValues[0].Count <= 1)
+            // Needs at least one header field, so only an empty CSV is rejected.
+            if (csvValues.Count == 0 || csvValues[0].Count == 0)
                 throw new ArgumentException("CSV doesn't contain columns", "csvString");
 
             FillWorksheet(worksheet, csvValues);
@@ -397,8 +396,8 @@ namespace KellermanSoftware.ExcelReports
 
             var csvReader = new CsvReader();
             var csvValues = csvReader.CsvStreamToStringList(csvStream);
-            // Same rule as the string overload: the first parsed row must have two or more fields.
-            if (csvValues.Count == 0 || csvValues[0].Count <= 1)
+            // Same rule as the string overload: the first parsed row must have a field.
+            if (csvValues.Count == 0 || csvValues[0].Count == 0)
                 throw new ArgumentException("CSV doesn't contain columns", "csvStream");
 
             FillWorksheet(worksheet, csvValues);

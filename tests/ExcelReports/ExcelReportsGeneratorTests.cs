@@ -109,6 +109,14 @@ namespace Tests.ExcelReports
                 Assert.Equal("3", Cell(sheet, "A3"));
                 Assert.Equal("4", Cell(sheet, "B3"));
             }
+
+            var oneColumn = new MemoryStream();
+            generator.GenerateFromCsvStream(ToStream("OnlyOne\n1\n"), "One", oneColumn);
+            using (var package = Open(oneColumn))
+                Assert.Equal("1", Cell(package.Workbook.Worksheets["One"], "A2"));
+            var single = new Worksheet();
+            generator.FillFromCsvString(single, "OnlyOne\n1\n");
+            Assert.Equal(new[] { "OnlyOne" }, single.ColumnNames);
         }
 
         [Fact]
@@ -340,7 +348,6 @@ namespace Tests.ExcelReports
             Assert.Throws<ArgumentException>(() => generator.SaveWorkbook(workbook, output));
             Assert.Equal(0, output.Length);
 
-            Assert.Throws<ArgumentException>(() => generator.FillFromCsvString(new Worksheet(), "OnlyOne\n1\n"));
             Assert.Throws<ArgumentException>(() => generator.FillFromCsvStream(new Worksheet(), ToStream("")));
             Assert.Throws<ArgumentException>(() => generator.FillFromDataTable(new Worksheet(), new DataTable()));
             Assert.Throws<ArgumentNullException>(() => generator.GenerateFromClassList(People(), "", new MemoryStream()));
