@@ -55,6 +55,13 @@ namespace Tests.NinjaDatabasePro
             Assert.Throws<NinjaDbProException>(() => db.Save(new Person { Name = "Ann" }));
             Assert.Throws<NinjaDbProException>(() => db.AddIndex<Person, int>("ByAge", "Age", IndexStyle.Unique));
             Assert.False(db.IndexExists<Person>("ByAge"));
+
+            // A person without a name is indexed, updated and found again after a reopen.
+            var nameless = db.Save(new Person { Age = 50 });
+            db.Save(new Person { PersonId = nameless.PersonId, Age = 51 });
+            db.CloseDatabase();
+            db.OpenDatabase();
+            Assert.Equal(nameless.PersonId, db.CreateIndexQuery<Person, string>("ByName", null).Single().PrimaryKey);
             db.CloseDatabase();
         }
 

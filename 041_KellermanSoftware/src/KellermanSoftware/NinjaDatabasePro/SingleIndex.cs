@@ -14,7 +14,9 @@ namespace KellermanSoftware.NinjaDatabasePro
     {
         /// <summary>
         /// Holds one entry per indexed value and is filled only when Style is Unique. It gives
-        /// constant-time lookup for uniqueness checks and exact matches.
+        /// constant-time lookup for uniqueness checks and exact matches. A null value can't be a
+        /// dictionary key, so null entries stand in NonUniqueItems alone and are not checked for
+        /// uniqueness.
         /// </summary>
         protected Dictionary<TIndex, SingleIndexRecord<T, TIndex>> UniqueItems = new Dictionary<TIndex, SingleIndexRecord<T, TIndex>>();
         /// <summary>
@@ -46,7 +48,7 @@ namespace KellermanSoftware.NinjaDatabasePro
                 {
                     NonUniqueItems.Add(item);
 
-                    if (Style == IndexStyle.Unique)
+                    if (Style == IndexStyle.Unique && item.Index != null)
                         UniqueItems.Add(item.Index, item);
                 }
             }
@@ -89,7 +91,7 @@ namespace KellermanSoftware.NinjaDatabasePro
             IsDirty = true;
             NeedsSorted = true;
 
-            if (Style == IndexStyle.Unique)
+            if (Style == IndexStyle.Unique && newIndex != null)
             {
                 // The check runs before anything is added, so a violation leaves both collections
                 // unchanged. Only IsDirty and NeedsSorted have been set by then.
@@ -125,7 +127,7 @@ namespace KellermanSoftware.NinjaDatabasePro
             TIndex newIndex = (TIndex)(Common.ChangeType(indexValue, typeof(object),typeof(TIndex)));
 
             //Already changed?
-            if (UniqueItems.ContainsKey(newIndex))
+            if (newIndex != null && UniqueItems.ContainsKey(newIndex))
             {
                 // If the key already holds this value, nothing changes. If another key holds it,
                 // the update is refused before either collection is touched.
@@ -167,7 +169,8 @@ namespace KellermanSoftware.NinjaDatabasePro
                 NonUniqueItems.Add(newRecord);
                 NeedsSorted = true;
             }
-            UniqueItems.Add(newIndex, newRecord);
+            if (newIndex != null)
+                UniqueItems.Add(newIndex, newRecord);
             IsDirty = true;
         }
 
@@ -253,9 +256,9 @@ namespace KellermanSoftware.NinjaDatabasePro
         {
             List<SingleIndexRecord<T, TIndex>> result = new List<SingleIndexRecord<T, TIndex>>();
 
-            // A unique index answers from the dictionary in constant time. Other styles scan the
-            // list and use Common.Compare instead of dictionary equality.
-            if (Style == IndexStyle.Unique)
+            // A unique index answers from the dictionary in constant time. Other styles, and a null
+            // value, scan the list and use Common.Compare instead of dictionary equality.
+            if (Style == IndexStyle.Unique && indexValue != null)
             {
                 if (UniqueItems.ContainsKey(indexValue))
                 {
