@@ -43,7 +43,7 @@ namespace TortaliaSoftware.NinjaDatabasePro
                 {
                     NonUniqueItems.Add(item);
 
-                    if (Style == IndexStyle.SingleIndex)
+                    if (Style == IndexStyle.SingleIndex && item.Index != null)
                     {
                         // Dictionary.Add throws if the stored data repeats an index value, so a
                         // unique index cannot load with duplicates.
@@ -90,7 +90,7 @@ namespace TortaliaSoftware.NinjaDatabasePro
             IsDirty = true;
             NeedsSorted = true;
 
-            if (Style == IndexStyle.SingleIndex)
+            if (Style == IndexStyle.SingleIndex && typeIndex != null)
             {
                 // The unique check runs before either collection is changed, so a rejected insert
                 // leaves both collections as they were.
@@ -134,7 +134,7 @@ namespace TortaliaSoftware.NinjaDatabasePro
             var typeIndex = (TIndex)Common.ChangeType(indexValue, typeof(object), typeof(TIndex));
 
             //Requested index doesn't exist for any record
-            if (!UniqueItems.ContainsKey(typeIndex))
+            if (typeIndex == null || !UniqueItems.ContainsKey(typeIndex))
             {
                 var containsPrimaryKey = false;
                 TIndex oldIndexValue = default;
@@ -163,7 +163,8 @@ namespace TortaliaSoftware.NinjaDatabasePro
 
                 //Insert new item
                 var newIndexRecord = new SingleIndexRecord<T, TIndex>(this, primaryKey, typeIndex);
-                UniqueItems.Add(typeIndex, newIndexRecord);
+                if (typeIndex != null)
+                    UniqueItems.Add(typeIndex, newIndexRecord);
                 IsDirty = true;
             }
             else
@@ -306,7 +307,7 @@ namespace TortaliaSoftware.NinjaDatabasePro
         {
             var pkList = new List<SingleIndexRecord<T, TIndex>>();
 
-            if (Style == IndexStyle.SingleIndex)
+            if (Style == IndexStyle.SingleIndex && indexValue != null)
             {
                 // A unique index has at most one match, so the result holds zero or one record.
                 if (UniqueItems.ContainsKey(indexValue))

@@ -52,7 +52,7 @@ namespace TortaliaSoftware.NinjaDatabasePro
                {
                    NonUniqueItems.Add(item);
                    
-                   if (Style == IndexSearchStyle.ExactMatchOnly)
+                   if (Style == IndexSearchStyle.ExactMatchOnly && item.Index != null)
                    {
                        // Dictionary.Add throws on a duplicate index value, so loading data with
                        // two records sharing a value fails for an exact-match index.
@@ -104,7 +104,7 @@ namespace TortaliaSoftware.NinjaDatabasePro
            IsDirty = true;
            NeedsSorted = true;
            
-           if (Style == IndexSearchStyle.ExactMatchOnly)
+           if (Style == IndexSearchStyle.ExactMatchOnly && typedValue != null)
            {
                // The uniqueness check runs before the record is added to either collection, so a
                // violation leaves both unchanged apart from the dirty and sort flags set above.
@@ -137,7 +137,7 @@ namespace TortaliaSoftware.NinjaDatabasePro
                
                // If the value already belongs to this same record, nothing changes in the unique
                // dictionary.
-               if (UniqueItems.ContainsKey(typedValue))
+               if (typedValue != null && UniqueItems.ContainsKey(typedValue))
                {
                    //Same value for another record is a primary key violation
                    if (UniqueItems[typedValue].PrimaryKey != primaryKey)
@@ -171,7 +171,8 @@ namespace TortaliaSoftware.NinjaDatabasePro
                    SingleIndexRecord<T, TIndex> newRecord = new SingleIndexRecord<T, TIndex>(this, primaryKey, typedValue);
                    // The new record here is a separate object from the one kept in NonUniqueItems
                    // for the same key.
-                   UniqueItems.Add(typedValue, newRecord);
+                   if (typedValue != null)
+                       UniqueItems.Add(typedValue, newRecord);
                    IsDirty = true;
                }
            }
@@ -308,7 +309,7 @@ namespace TortaliaSoftware.NinjaDatabasePro
 
            result = new List<SingleIndexRecord<T, TIndex>>();
 
-           if (Style == IndexSearchStyle.ExactMatchOnly)
+           if (Style == IndexSearchStyle.ExactMatchOnly && indexValue != null)
            {
                // Exact-match indexes answer with a single dictionary lookup, giving at most one
                // record.
