@@ -174,6 +174,11 @@ namespace Tests.NinjaWinRT
 
             await db.RemoveIndexAsync<Goal>("ByCost");
             Assert.False(await db.IndexExistsAsync<Goal>("ByCost"));
+
+            // A unique index takes a goal with no name
+            await db.AddIndexAsync<Goal, string>("ByName", "Name", IndexStyle.Unique);
+            await db.SaveAsync(new Goal { Cost = 1m });
+            Assert.Equal(4, Assert.Single(await db.CreateIndexQueryAsync<Goal, string>("ByName", null)).PrimaryKey);
             await db.CloseDatabaseAsync();
         }
 

@@ -42,7 +42,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase.Indices
                     _orderedItems.Add(record);
                     // In a unique style, Dictionary.Add throws if two saved records share an index
                     // value, and the records added before it stay loaded.
-                    if (Style != IndexStyle.ORDERED) _items.Add(record.Index, record);
+                    if (Style != IndexStyle.ORDERED && record.Index != null) _items.Add(record.Index, record);
                 }
             }
         }
@@ -140,7 +140,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase.Indices
 
             IsDirty = true;
             NeedsSorted = true;
-            if (Style != IndexStyle.ORDERED)
+            if (Style != IndexStyle.ORDERED && convertedValue != null)
             {
                 // Checked before anything is added, so a rejected insert leaves both collections
                 // unchanged.
@@ -170,7 +170,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase.Indices
             TIndex convertedValue = (TIndex)ReflectionCache.ConvertValue(indexValue, typeof(object), typeof(TIndex));
 
             // If the new value already belongs to this primary key, nothing in the hash changes.
-            if (_items.ContainsKey(convertedValue))
+            if (convertedValue != null && _items.ContainsKey(convertedValue))
             {
                 //See if key matches for update...it is ok
                 if (_items[convertedValue].PrimaryKey != primaryKey)
@@ -208,7 +208,8 @@ namespace KellermanSoftware.NinjaWinRTDatabase.Indices
                     _orderedItems.Add(newRecord);
                     NeedsSorted = true;
                 }
-                _items.Add(convertedValue, newRecord);
+                if (convertedValue != null)
+                    _items.Add(convertedValue, newRecord);
                 IsDirty = true;
             }
         }
@@ -249,7 +250,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase.Indices
         public override List<SingleIndexRecord<T, TIndex>> GetIndexRecordExactMatch(TIndex indexValue)
         {
             var retVal = new List<SingleIndexRecord<T, TIndex>>();
-            if (Style != IndexStyle.ORDERED)
+            if (Style != IndexStyle.ORDERED && indexValue != null)
             {
                 if (_items.ContainsKey(indexValue))
                 {

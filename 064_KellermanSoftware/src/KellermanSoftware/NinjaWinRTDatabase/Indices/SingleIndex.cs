@@ -41,7 +41,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase.Indices
                 foreach (var item in items)
                 {
                     _indexList.Add(item); 
-                    if (Style == IndexStyle.Unique)
+                    if (Style == IndexStyle.Unique && item.Index != null)
                     {
                         // A stored index may set this before its Style (still the default
                         // Unique then), so a repeated value of a non-unique index replaces the
@@ -154,7 +154,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase.Indices
             IsDirty = true;
             NeedsSorted = true;
 
-            if (Style == IndexStyle.Unique)
+            if (Style == IndexStyle.Unique && castedValue != null)
             {
                 // The lookup is checked before the list is touched, so a duplicate value throws
                 // with _indexList unchanged.
@@ -193,7 +193,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase.Indices
         {
             var recsToReturn = new List<SingleIndexRecord<T, TIndex>>();
 
-            if (Style == IndexStyle.Unique)
+            if (Style == IndexStyle.Unique && indexValue != null)
             {
                 // Speed mode keeps one record per value, so at most one record is returned.
                 if (_valueLookup.ContainsKey(indexValue))
@@ -217,7 +217,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase.Indices
         private void UpdateDictionary(long primaryKey, object indexValue)
         {
             TIndex ind = (TIndex)MetadataCache.ConvertValue(indexValue, typeof(object), typeof(TIndex));
-            if (_valueLookup.ContainsKey(ind))
+            if (ind != null && _valueLookup.ContainsKey(ind))
             {
                 // Re-setting a record to the value it already holds is a no-op, not a violation.
                 if (_valueLookup[ind].PrimaryKey == primaryKey)
@@ -266,7 +266,8 @@ namespace KellermanSoftware.NinjaWinRTDatabase.Indices
                 NeedsSorted = true;
             }
 
-            _valueLookup.Add(ind, indexToAdd);
+            if (ind != null)
+                _valueLookup.Add(ind, indexToAdd);
 
             IsDirty = true;
         }
