@@ -70,9 +70,9 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 // The cache entry keeps the raw bytes with type and offset, so the next lookup for
                 // this offset can skip the file read.
                 var descriptor = new MemberDescriptor();
-                descriptor.Payload(bytes);
-                descriptor.RecordType(type);
-                descriptor.RecordId(offset);
+                descriptor.Payload = bytes;
+                descriptor.RecordType = type;
+                descriptor.RecordId = offset;
                 AddToCache(descriptor);
 
                 return result;

@@ -35,13 +35,13 @@ namespace KellermanSoftware.NinjaWinRTDatabase
         {
             // Only record types registered in the table map can be updated; any other type throws
             // before anything is written.
-            if (!core.TableIds.ContainsKey(p_oArtifact.RecordType()))
-                throw new NinjaDbProException(StringDecoder.DecodeString(31, 5, 1794408352), p_oArtifact.RecordType().Name, p_oGuid);
+            if (!core.TableIds.ContainsKey(p_oArtifact.RecordType))
+                throw new NinjaDbProException(StringDecoder.DecodeString(31, 5, 1794408352), p_oArtifact.RecordType.Name, p_oGuid);
 
-            int l_iTableId = core.TableIds[p_oArtifact.RecordType()];
+            int l_iTableId = core.TableIds[p_oArtifact.RecordType];
 
             //Update the index entries
-            await recordWriter.UpdateIndexEntriesAsync(l_iTableId, p_oArtifact.RecordType(), p_oArtifact.GetValue(), p_oGuid).ConfigureAwait(false);
+            await recordWriter.UpdateIndexEntriesAsync(l_iTableId, p_oArtifact.RecordType, p_oArtifact.GetValue(), p_oGuid).ConfigureAwait(false);
 
             //Get the position cache
             RecordIndex2 l_oCacheInfo;l_oCacheInfo = await InitializeAsync().ConfigureAwait(false);
@@ -50,13 +50,13 @@ namespace KellermanSoftware.NinjaWinRTDatabase
             long? l_oPosition;l_oPosition = l_oCacheInfo.GetSecondValue(l_iTableId, p_oGuid);
             // A record with no stored position is treated as missing, so an update never creates a
             // new record.
-            if (l_oPosition == null) throw new NinjaDbProException(StringDecoder.DecodeString(7, 1, 1794408356), p_oArtifact.RecordType().Name, p_oGuid);
+            if (l_oPosition == null) throw new NinjaDbProException(StringDecoder.DecodeString(7, 1, 1794408356), p_oArtifact.RecordType.Name, p_oGuid);
 
             // The object is serialized before seeking so the stream is only moved once the bytes
             // are ready.
-            byte[] l_bData;l_bData = await core.Serializer.SerializeAsync(p_oArtifact.GetValue(), p_oArtifact.RecordType(), cancellationToken).ConfigureAwait(false);
+            byte[] l_bData;l_bData = await core.Serializer.SerializeAsync(p_oArtifact.GetValue(), p_oArtifact.RecordType, cancellationToken).ConfigureAwait(false);
             fileStream.Seek(l_oPosition.Value);
-            long l_lNewPosition;l_lNewPosition = await WriteBytesAsync(fileStream, l_bData, false, p_oArtifact.RecordType() == typeof (TableIndex), cancellationToken).ConfigureAwait(false);
+            long l_lNewPosition;l_lNewPosition = await WriteBytesAsync(fileStream, l_bData, false, p_oArtifact.RecordType == typeof (TableIndex), cancellationToken).ConfigureAwait(false);
 
             // When the write returns a different position than the old slot, the record moved and
             // every position lookup must follow it.
@@ -95,9 +95,9 @@ namespace KellermanSoftware.NinjaWinRTDatabase
 
             // The cached object is refreshed with the written bytes, final position and key so
             // later reads match the file.
-            p_oArtifact.Payload(l_bData);
+            p_oArtifact.Payload = l_bData;
             p_oArtifact.SetPosition(l_lNewPosition);
-            p_oArtifact.RecordId(p_oGuid);
+            p_oArtifact.RecordId = p_oGuid;
             this.AddToCache(p_oArtifact);
 
             // Inside a transaction the index save is left out here.
@@ -105,7 +105,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase
                 await recordWriter.SaveIndexesAsync(l_iTableId).ConfigureAwait(false);
 
             // After-update triggers fire last, once the record, indexes and cache are all current.
-            this.InvokeTriggers(p_oArtifact.RecordType(), p_oArtifact.GetValue(), TriggerAction.AfterUpdate);
+            this.InvokeTriggers(p_oArtifact.RecordType, p_oArtifact.GetValue(), TriggerAction.AfterUpdate);
         }
         #endregion
 

@@ -11,7 +11,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase.Indices
     public class SingleIndex<T, TIndex> : BaseSingleIndex<T, TIndex>  where T : class, new()
     {
         /// <summary>
-        /// Filled only when Style is not ORDERED. It maps each index value to its single record,
+        /// Filled only when Style is Unique. It maps each index value to its single record,
         /// which is what enforces uniqueness.
         /// </summary>
         private readonly Dictionary<TIndex, SingleIndexRecord<T, TIndex>> _items =
@@ -32,7 +32,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase.Indices
                 // cleared. Each pair maps a primary key to its index value.
                 var records = value.Select(item => new SingleIndexRecord<T, TIndex>(this, item.Key, item.Value));
                 _orderedItems.Clear();
-                if (Style != IndexStyle.ORDERED)
+                if (Style != IndexStyle.NonUnique)
                 {
                     _items.Clear();
                 }
@@ -42,7 +42,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase.Indices
                     _orderedItems.Add(record);
                     // In a unique style, Dictionary.Add throws if two saved records share an index
                     // value, and the records added before it stay loaded.
-                    if (Style != IndexStyle.ORDERED && record.Index != null) _items.Add(record.Index, record);
+                    if (Style != IndexStyle.NonUnique && record.Index != null) _items.Add(record.Index, record);
                 }
             }
         }
@@ -70,7 +70,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase.Indices
         /// <inheritdoc />
         public override void Delete(long primaryKey)
         {
-            if (Style != IndexStyle.ORDERED)
+            if (Style != IndexStyle.NonUnique)
             {
                 // Finds the entry by a linear scan on primary key and removes only the first
                 // match.
@@ -140,7 +140,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase.Indices
 
             IsDirty = true;
             NeedsSorted = true;
-            if (Style != IndexStyle.ORDERED && convertedValue != null)
+            if (Style != IndexStyle.NonUnique && convertedValue != null)
             {
                 // Checked before anything is added, so a rejected insert leaves both collections
                 // unchanged.
@@ -158,7 +158,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase.Indices
         /// <inheritdoc />
         public override void Update(long primaryKey, object indexValue)
         {
-            if (Style != IndexStyle.ORDERED)
+            if (Style != IndexStyle.NonUnique)
                 UpdateFromHash(primaryKey, indexValue);
 
             UpdateFromOrdered(primaryKey, indexValue);
@@ -250,7 +250,7 @@ namespace KellermanSoftware.NinjaWinRTDatabase.Indices
         public override List<SingleIndexRecord<T, TIndex>> GetIndexRecordExactMatch(TIndex indexValue)
         {
             var retVal = new List<SingleIndexRecord<T, TIndex>>();
-            if (Style != IndexStyle.ORDERED && indexValue != null)
+            if (Style != IndexStyle.NonUnique && indexValue != null)
             {
                 if (_items.ContainsKey(indexValue))
                 {
