@@ -6,21 +6,9 @@ namespace KellermanSoftware.Serialization
 	/// Raised when writing or rebuilding serialized data fails, for example when bitmap dimensions
 	/// or data are invalid.
 	/// </summary>
-	public class SerializerException : Exception
+	public partial class SerializerException : Exception
 	{
-		#region Constructors
-
-		public SerializerException(string message)
-			: base(message)
-		{
-		}
-
-		public SerializerException(string message, Exception innerException)
-			: base(message, innerException)
-		{
-		}
-
-		#endregion
+		// The two constructors: one copy, in SerializerException.cs (the same in both).
 
 		/// <summary>
 		/// A field together with its position

@@ -6,7 +6,7 @@ namespace KellermanSoftware.Serialization
     /// <summary>
     /// Exception thrown by the serializers
     /// </summary>
-    public class SerializerException : Exception
+    public partial class SerializerException : Exception
     {
         /// <summary>
         /// Create a new instance of the SerializerException class

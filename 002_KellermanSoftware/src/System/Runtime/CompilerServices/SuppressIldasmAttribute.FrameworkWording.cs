@@ -3,13 +3,8 @@ namespace System.Runtime.CompilerServices
 	/// <summary>
 	/// Protects the method implementation from normal inspection by the IL Disassembler (Ildasm.exe).
 	/// </summary>
-	public class SuppressIldasmAttribute : Attribute
+	public partial class SuppressIldasmAttribute : Attribute
     {
-        /// <summary>
-        /// Parameterless, so it can be applied as a plain attribute.
-        /// </summary>
-        public SuppressIldasmAttribute()
-        {
-        }
+        // The parameterless constructor: one copy, in SuppressIldasmAttribute.cs (the same in both).
 	}
 }

@@ -3,7 +3,7 @@ namespace System.Runtime.CompilerServices
     /// <summary>
     /// Suppress ILDasm from being able read the IL
     /// </summary>
-    public class SuppressIldasmAttribute : Attribute
+    public partial class SuppressIldasmAttribute : Attribute
     {
         /// <summary>
         /// Default Constructor
