@@ -38,6 +38,7 @@ namespace Tests.CodeGenerator
             {
                 form.Presenter.OpenLastProject();
                 Assert.Equal(new[] { "Customer", "Order" }, form.Entities.Select(o => o.Name));
+                Assert.Equal(ViewState.ProjectSelected, form.State);
                 Assert.Same(form.Entities.Last(), form.Entities.Last().Properties.Single().Entity);
             }
         }

@@ -145,8 +145,7 @@ namespace TortaliaSoftware.NetCodeGenerator.Logic.Presenters
 
             if (!string.IsNullOrEmpty(lastProject) && File.Exists(lastProject))
             {
-                // Unlike OpenProject, this does not set View.State and does not rewrite the
-                // LastProject setting.
+                // Unlike OpenProject, this does not rewrite the LastProject setting.
                 var project = CodeGenProject.LoadFromFile(lastProject, false);
 
                 View.Project = project;
@@ -157,6 +156,7 @@ namespace TortaliaSoftware.NetCodeGenerator.Logic.Presenters
                 if (View.Entities.Any())
                     View.SelectedEntity = View.Entities.First();
 
+                View.State = ViewState.ProjectSelected;
                 View.UpdateState();
                 _projectPath = lastProject;
                 View.IsDirty = false;                
