@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using System.Xml;
 using KellermanSoftware.NetLoggingLibrary;
 using KellermanSoftware.NetLoggingLibrary.Targets;
@@ -121,6 +122,31 @@ namespace Tests.Logging
             Log.ClearLog();
             Assert.Equal("", async.Builder.ToString());
             Assert.Equal(0, Log.TotalLogCount);
+
+            // The worker is started from a thread that then ends; entries of the living thread still arrive.
+            Log.Config.Targets.Clear();
+            var gate = new GateStream();
+            Use(new MemoryStreamTarget { MessageFormat = "%Message%;", Mode = LoggingMode.Asynchronous, MemStream = gate });
+            var starter = new Thread(() => Log.Info("a"));
+            starter.Start();
+            starter.Join();
+            Log.Info("b");
+            Log.Info("c");
+            gate.Open.Set();
+            Assert.True(Log.Flush(10000));
+            Assert.Equal("a;b;c;", Encoding.UTF8.GetString(gate.ToArray()));
+        }
+
+        /// <summary>Holds every write until Open is set.</summary>
+        private sealed class GateStream : MemoryStream
+        {
+            public readonly ManualResetEventSlim Open = new ManualResetEventSlim();
+
+            public override void Write(byte[] buffer, int offset, int count)
+            {
+                Open.Wait();
+                base.Write(buffer, offset, count);
+            }
         }
 
         [Fact]

@@ -69,6 +69,9 @@ namespace KellermanSoftware.NetLoggingLibrary.Targets
                 // The count goes up before the enqueue, so for a moment it can run one ahead of
                 // the queue.
                 _queueLength++;
+                // The caller that queues an entry becomes the parent whose lifetime decides
+                // whether queued entries are still written.
+                _parentThread = Thread.CurrentThread;
             }
 
             lock (_events)
@@ -169,7 +172,7 @@ namespace KellermanSoftware.NetLoggingLibrary.Targets
                             _queueLength--;
                         }
 
-                        // If the thread that started this worker has ended, the remaining entries are
+                        // If the thread that queued the latest entry has ended, the remaining entries are
                         // dropped and the worker exits.
                         if (IsThreadStopped(_parentThread))
                         {
@@ -233,10 +236,6 @@ namespace KellermanSoftware.NetLoggingLibrary.Targets
                      _logThread.ThreadState == ThreadState.Aborted ||
                     _logThread.ThreadState == ThreadState.Suspended)
                 {
-                    // The caller that starts the worker becomes the parent whose lifetime decides
-                    // whether queued entries are still written.
-                    _parentThread = Thread.CurrentThread;
-
                     _logThread = new Thread(DumpEntries)
                     {
                         Name = Name,
