@@ -27,7 +27,11 @@ namespace Tests.CsvReports
                 Assert.Equal("FullName", reader.GetName(1));
                 Assert.Equal(1, reader.GetOrdinal("FullName"));
                 Assert.Equal(typeof(string), reader.GetFieldType(3));
-                Assert.Equal("FullName", reader.GetSchemaTable().Columns[1].ColumnName);
+                DataTable schema = reader.GetSchemaTable();
+                Assert.Equal(6, schema.Rows.Count);
+                Assert.Equal("FullName", schema.Rows[1]["ColumnName"]);
+                Assert.Equal(1, schema.Rows[1]["ColumnOrdinal"]);
+                Assert.Equal(typeof(string), schema.Rows[1]["DataType"]);
 
                 Assert.True(reader.Read());
                 Assert.Equal(7, reader.GetInt32(0));

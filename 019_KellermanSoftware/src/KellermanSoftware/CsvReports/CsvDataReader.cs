@@ -108,17 +108,19 @@ namespace KellermanSoftware.CsvReports
         }
 
         /// <summary>
-        /// Not sure how to implement this so I just build up column list
+        /// Returns one schema row per column: its name, ordinal and type (always string)
         /// </summary>
         /// <returns></returns>
         public DataTable GetSchemaTable()
         {
             var table = new DataTable();
+            table.Columns.Add("ColumnName", typeof(string));
+            table.Columns.Add("ColumnOrdinal", typeof(int));
+            table.Columns.Add("DataType", typeof(Type));
 
-            // One string column per header name; no rows are added.
-            foreach (var column in Header)
+            for (int i = 0; i < Header.Count; i++)
             {
-                table.Columns.Add(column, typeof (string ));
+                table.Rows.Add(Header[i], i, typeof (string ));
             }
 
             return table;

@@ -160,7 +160,12 @@ namespace KellermanSoftware.CsvReports
 
         private static DataTable DataReaderToDataTable(CsvDataReader reader)
         {
-            var table = reader.GetSchemaTable();
+            var table = new DataTable();
+
+            foreach (DataRow column in reader.GetSchemaTable().Rows)
+            {
+                table.Columns.Add((string)column["ColumnName"], (Type)column["DataType"]);
+            }
 
             while (reader.Read())
             {
