@@ -188,6 +188,13 @@ namespace Tests.DataAccess
             Db.DropTable<Purchase>();
             Assert.False(Db.TableExists("Purchase"));
 
+            // A string key with no Length set
+            var people = new Table { TableName = "People" };
+            people.Fields.Add(new Field { ColumnName = "Code", Table = people, FieldType = typeof(string), DatabaseType = System.Data.DbType.AnsiString, IsPrimaryKey = true });
+            foreach (string statement in Db.Provider.GetCreateTableSql(people))
+                Db.ExecuteNonQuery(statement);
+            Assert.True(Db.TableExists("People"));
+
             string folder = Path.Combine(Path.GetTempPath(), "dal" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             try

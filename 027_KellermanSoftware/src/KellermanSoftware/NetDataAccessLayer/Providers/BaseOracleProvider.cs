@@ -295,7 +295,7 @@ namespace KellermanSoftware.NetDataAccessLayer.Providers
             string sLength = null;
             if (primaryKeyField.DatabaseType == DbType.AnsiString || primaryKeyField.DatabaseType == DbType.String)
             {
-                sLength = String.Format("({0})", primaryKeyField.Length);
+                sLength = String.Format("({0})", primaryKeyField.Length ?? 255);
             }
 
             StringBuilder builder = new StringBuilder();

@@ -297,10 +297,10 @@ AND    table_name = @TABLENAME";
 
             string length = null;
 
-            // Only string keys get a length. VARCHAR and NVARCHAR need one in MySQL, so a null
-            // Length here yields "()" and invalid SQL.
+            // Only string keys get a length. VARCHAR and NVARCHAR need one in MySQL, so a key with
+            // no Length gets 255.
             if (primaryKey.DatabaseType == DbType.AnsiString || primaryKey.DatabaseType == DbType.String)
-                length = string.Format("({0})", primaryKey.Length);
+                length = string.Format("({0})", primaryKey.Length ?? 255);
 
             // The primary key is always written first, before the other fields added below.
             sb.AppendFormat("CREATE TABLE {0} ({1} {2}{3} NOT NULL{4},\r\n",

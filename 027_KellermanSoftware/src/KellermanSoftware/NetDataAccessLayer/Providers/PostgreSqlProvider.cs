@@ -277,10 +277,10 @@ namespace KellermanSoftware.NetDataAccessLayer.Providers
             }
 
             string length = null;
-            // The length is added only for string keys. With a null Length this produces "()".
+            // The length is added only for string keys, 255 when the key has no Length.
             if (pk.DatabaseType == DbType.AnsiString || pk.DatabaseType == DbType.String)
             {
-                length = string.Format("({0})", pk.Length);
+                length = string.Format("({0})", pk.Length ?? 255);
             }
 
             StringBuilder builder = new StringBuilder();

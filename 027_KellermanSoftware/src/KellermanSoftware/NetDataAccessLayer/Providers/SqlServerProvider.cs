@@ -181,7 +181,7 @@ namespace KellermanSoftware.NetDataAccessLayer.Providers
             if (primaryKey.DatabaseType == DbType.AnsiString ||
                 primaryKey.DatabaseType == DbType.String)
             {
-                size = string.Format("({0})", primaryKey.Length);
+                size = string.Format("({0})", primaryKey.Length ?? 255);
             }
 
             StringBuilder sql = new StringBuilder();

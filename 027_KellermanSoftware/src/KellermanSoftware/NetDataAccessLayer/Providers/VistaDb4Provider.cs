@@ -183,7 +183,7 @@ namespace KellermanSoftware.NetDataAccessLayer.Providers
 
             //We can specify a length for these two
             if (primaryKey.DatabaseType == DbType.AnsiString || primaryKey.DatabaseType == DbType.String)
-                length = string.Format("({0})", primaryKey.Length);
+                length = string.Format("({0})", primaryKey.Length ?? 255);
 
             StringBuilder sbOutput = new StringBuilder();
 

@@ -139,7 +139,7 @@ namespace KellermanSoftware.NetDataAccessLayer.Providers {
 			// Only variable-length string keys get a length. Worked example: a String key of
 			// length 50 gives NVarChar(50).
 			if (primaryKey1.DatabaseType == DbType.AnsiString || primaryKey1.DatabaseType == DbType.String) {
-				length = String.Format("({0})", primaryKey1.Length);
+				length = String.Format("({0})", primaryKey1.Length ?? 255);
 			}
 
 			StringBuilder sb = new StringBuilder();

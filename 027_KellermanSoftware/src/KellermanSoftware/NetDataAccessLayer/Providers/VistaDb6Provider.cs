@@ -179,7 +179,7 @@ namespace KellermanSoftware.NetDataAccessLayer.Providers
             //Append length
             if (primaryKeyField.DatabaseType == DbType.AnsiString || primaryKeyField.DatabaseType == DbType.String)
             {
-                customLength = string.Format("({0})", primaryKeyField.Length);
+                customLength = string.Format("({0})", primaryKeyField.Length ?? 255);
             }
 
             StringBuilder sql = new StringBuilder();

@@ -526,9 +526,9 @@ AND TRIM(RDB$RELATION_NAME) = upper(@TableName)";
             // Only string keys get a size. DbType.String also gets the UNICODE_FSS character set
             // so it can hold non-ANSI text. Other key types take no size.
             if (pk.DatabaseType == DbType.String)
-                size = string.Format("({0}) CHARACTER SET UNICODE_FSS", pk.Length);
+                size = string.Format("({0}) CHARACTER SET UNICODE_FSS", pk.Length ?? 255);
             else if (pk.DatabaseType == DbType.AnsiString)
-                size = string.Format("({0})", pk.Length);
+                size = string.Format("({0})", pk.Length ?? 255);
 
             if (IsBatchMode)
             {
