@@ -974,7 +974,7 @@ namespace KellermanSoftware.NetFtpLibrary
                     this.WriteCommand("PASV");
                     this.WaitResponse(200, 227);
 
-                    while (LastFtpResponse.Text.EndsWith(",0,0)") || LastFtpResponse.Text.EndsWith(",0,0"))
+                    if (LastFtpResponse.Text.EndsWith(",0,0)") || LastFtpResponse.Text.EndsWith(",0,0"))
                     {
                         this.Disconnect();
                         this.Connect(true);

@@ -2,7 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
+using System.Threading.Tasks;
 using KellermanSoftware.NetFtpLibrary;
 using Xunit;
 
@@ -39,6 +42,23 @@ namespace Tests.Ftp
                 ftp.DownloadStream(back, "/transfer/stream.bin");
                 Assert.Equal(data.Take(1000).ToArray(), back.ToArray());
             }
+
+            // a server that answers PASV with port 0 again after the reconnect: the download fails
+            int logins = 0;
+            TcpListener zero = FtpServer.StartScripted(IPAddress.Loopback, (command, writer) =>
+            {
+                if (command.StartsWith("USER"))
+                    Interlocked.Increment(ref logins);
+                return command == "PASV" ? "227 Entering Passive Mode (127,0,0,1,0,0)" : null;
+            });
+            using (FTP ftp = FtpServer.Create(zero))
+            {
+                ftp.ReadWriteTimeout = 2000;
+                AggregateException e = Assert.Throws<AggregateException>(() => Task.Run(() => ftp.DownloadStream(new MemoryStream(), "zero.bin")).Wait(30000));
+                Assert.IsType<ConnectionException>(e.InnerException);
+                Assert.Equal(2, logins);
+            }
+            zero.Stop();
         }
 
         [Fact]
@@ -56,6 +76,40 @@ namespace Tests.Ftp
                 ftp.DownloadStream(back, "a.bin");
                 Assert.Equal(data, back.ToArray());
             }
+
+            // a server that opens the data connection only after the timeout finds nobody listening
+            IPEndPoint dataPoint = null;
+            bool lateConnection = false;
+            TcpListener late = FtpServer.StartScripted(IPAddress.Loopback, (command, writer) =>
+            {
+                string[] p = command.Split(' ', ',');
+                if (p[0] == "PORT")
+                    dataPoint = new IPEndPoint(IPAddress.Parse(string.Join(".", p, 1, 4)), int.Parse(p[5]) * 256 + int.Parse(p[6]));
+                if (p[0] != "RETR")
+                    return null;
+                writer.WriteLine("150 opening");
+                Thread.Sleep(2000);
+                try
+                {
+                    using (TcpClient client = new TcpClient())
+                    {
+                        client.Connect(dataPoint);
+                        lateConnection = true;
+                    }
+                }
+                catch (SocketException)
+                {
+                }
+                return "226 done";
+            });
+            using (FTP ftp = FtpServer.Create(late))
+            {
+                ftp.UsePassive = false;
+                ftp.Timeout = 1000;
+                Assert.Throws<ConnectionException>(() => ftp.DownloadStream(new MemoryStream(), "late.bin"));
+                Assert.False(lateConnection);
+            }
+            late.Stop();
         }
 
         [Fact]

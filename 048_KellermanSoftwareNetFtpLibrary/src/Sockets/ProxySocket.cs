@@ -829,7 +829,12 @@ namespace KellermanSoftware.NetFtpLibrary.Sockets
             buffer[2] = BitConverter.GetBytes(point.Port)[1];
             buffer[3] = BitConverter.GetBytes(point.Port)[0];
 
-            // Address
+            // Address; a SOCKS4 request carries an IPv4 address only
+            if (point.AddressFamily != AddressFamily.InterNetwork)
+            {
+                throw new ConnectionException(ConnectionStatus.ProxyError);
+            }
+
             point.Address.GetAddressBytes().CopyTo(buffer, 4);
 
             string username;
@@ -952,17 +957,18 @@ namespace KellermanSoftware.NetFtpLibrary.Sockets
             buffer[0] = 5;
             buffer[1] = 1;
             buffer[2] = 0;
-            buffer[3] = 1;
+            buffer[3] = (byte)(point.AddressFamily == AddressFamily.InterNetworkV6 ? 4 : 1);
 
             // Target IP endpoint
-            point.Address.GetAddressBytes().CopyTo(buffer, 4);
+            byte[] address = point.Address.GetAddressBytes();
+            address.CopyTo(buffer, 4);
 
             // Target port
-            buffer[8] = BitConverter.GetBytes(point.Port)[1];
-            buffer[9] = BitConverter.GetBytes(point.Port)[0];
+            buffer[4 + address.Length] = BitConverter.GetBytes(point.Port)[1];
+            buffer[5 + address.Length] = BitConverter.GetBytes(point.Port)[0];
 
             // Connect to the target
-            Socks5Talk(buffer, 10, 0);
+            Socks5Talk(buffer, 6 + address.Length, 0);
         }
 
         /// <summary>
@@ -1024,7 +1030,7 @@ namespace KellermanSoftware.NetFtpLibrary.Sockets
                 GroupCollection groups = regex.Match(response).Groups;
 
                 // There must be an HTTP status in the response
-                if (groups.Count != 3)
+                if (!groups[0].Success)
                 {
                     throw new ConnectionException(ConnectionStatus.ProxyError);
                 }

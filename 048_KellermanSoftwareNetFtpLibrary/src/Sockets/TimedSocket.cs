@@ -40,8 +40,10 @@ namespace KellermanSoftware.NetFtpLibrary.Sockets
                         // Sometimes the operation completes before we can close
                         if (!_completed)
                         {
-                            // On timeout the pending accept is left running on the socket and null
-                            // is returned.
+                            // Closing the socket ends the pending accept, so no later connection is
+                            // accepted into a socket nobody closes
+                            s.Close();
+                            listenArgs.Dispose();
                             return null;
                         }
                         else
