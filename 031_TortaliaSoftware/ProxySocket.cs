@@ -223,6 +223,13 @@ namespace TortaliaSoftware.NetEmailValidation.Proxy
             buffer[1] = 1; // connect
             buffer[2] = (byte)(point.Port >> 8);
             buffer[3] = (byte)point.Port;
+
+            // a SOCKS4 request carries an IPv4 address only
+            if (point.AddressFamily != AddressFamily.InterNetwork)
+            {
+                throw new ConnectionException(ConnectionStatus.ProxyError, point);
+            }
+
             point.Address.GetAddressBytes().CopyTo(buffer, 4);
             int bytes = 8 + Encoding.ASCII.GetBytes(user, 0, user.Length, buffer, 8);
             buffer[bytes++] = 0;
@@ -253,15 +260,16 @@ namespace TortaliaSoftware.NetEmailValidation.Proxy
                 ProxyTalk(buffer, bytes, 1, 0, 2);
             }
 
-            // Connect to an IPv4 address
+            // Connect to an IPv4 or an IPv6 address
+            byte[] address = point.Address.GetAddressBytes();
             buffer[0] = 5;
             buffer[1] = 1;
             buffer[2] = 0;
-            buffer[3] = 1;
-            point.Address.GetAddressBytes().CopyTo(buffer, 4);
-            buffer[8] = (byte)(point.Port >> 8);
-            buffer[9] = (byte)point.Port;
-            ProxyTalk(buffer, 10, 5, 0, 4);
+            buffer[3] = (byte)(point.AddressFamily == AddressFamily.InterNetworkV6 ? 4 : 1);
+            address.CopyTo(buffer, 4);
+            buffer[4 + address.Length] = (byte)(point.Port >> 8);
+            buffer[5 + address.Length] = (byte)point.Port;
+            ProxyTalk(buffer, 6 + address.Length, 5, 0, 4);
         }
 
         /// <summary>
